@@ -1,0 +1,19 @@
+namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject
+{
+    /// <summary>
+    /// Load data connection source app enum id that define
+    /// - Quotes (e.g. Quote Service + Schedule Borrow Service)
+    /// - Alerts
+    /// - News
+    /// </summary>
+    public enum ConnectionSource
+    {
+        /// <summary>
+        /// Implicit values start at zero with Quotes; add new sources at the end to keep existing
+        /// values.
+        /// </summary>
+        Quotes,
+        Alerts,
+        News
+    }
+}

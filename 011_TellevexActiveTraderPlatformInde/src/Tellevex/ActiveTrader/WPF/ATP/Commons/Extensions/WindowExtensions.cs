@@ -1,0 +1,132 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Interop;
+using Tellevex.Kali.Common.Abstractions;
+
+namespace Tellevex.ActiveTrader.WPF.ATP.Commons.Extensions
+{
+    public static class WindowExtensions
+    {
+        ///<summary>
+        /// The windows parent property is being used to set ownership.
+        /// Owner = windows parents
+        /// There is a need to keep track of windows that have opened child windows.
+        /// List is needed to hold one or more parent window.
+        ///</summary>
+        private static List<Window> parentWindows;
+
+        /// <summary>
+        /// Runs on first use of the class and needs Application.Current. Whatever MainWindow is at
+        /// that moment stays at the bottom of the stack.
+        /// </summary>
+        static WindowExtensions() 
+        {
+            parentWindows = new List<Window>();
+            parentWindows.Add(Application.Current.MainWindow);
+        }
+
+        /// <summary>
+        /// Shows the window modally, owned by the most recently opened modal tool, so nested
+        /// dialogs stack correctly. A null window returns false without showing anything.
+        /// </summary>
+        public static bool? ShowModalTool(this Window window, Context context)
+        {
+            bool? showDialog = false;
+            if (window != null)
+            {
+                // Set the LocalContext on the ToolViewModel if it is an IActivate
+                IActivate activate = null;
+                if (window is IActivate)
+                {
+                    activate = window as IActivate;
+                }
+                else if (window.DataContext != null && window.DataContext is IActivate)
+                {
+                    activate = window.DataContext as IActivate;
+                }
+
+                if (activate != null)
+                {
+                    List<Context> lc = new List<Context>();
+                    lc.Add(context);
+                    activate.LocalContext = lc;
+                    // An IActivate receives a one-item context list and is activated before
+                    // showing, then deactivated after the dialog closes.
+                    activate.ActivatePane(); // Setting the context will not cause deactivate to happen
+                }
+
+                // Owner is a part of the window that I want i.e. window.Owner = windows parent
+                if (window.Owner == null)
+                {
+                    // Taken before this window is pushed, so a window never becomes its own owner.
+                    window.Owner = MainWindow(window);
+                }
+
+                // Need to know who the parent is as well as the child windows
+                parentWindows.Add(window);
+
+                // Blocks until closed. While open, this window is the owner for any tool opened
+                // from it, and it is popped once ShowDialog returns.
+                showDialog = window.ShowDialog();
+
+                parentWindows.Remove(window);
+
+                if (activate != null)
+                {
+                    activate.Deactivate();
+                }
+            }
+
+            return showDialog;
+        }
+
+        /// <summary>
+        /// Returns the last pushed window. Reading Application.MainWindow from a non-UI thread
+        /// throws InvalidOperationException, which yields null.
+        /// </summary>
+        public static Window GetMainWindow()
+        {
+            try
+            {
+                if (parentWindows != null && parentWindows.Count > 0)
+                { 
+                    return parentWindows[parentWindows.Count - 1]; 
+                }
+                else
+                { 
+                    return Application.Current.MainWindow; 
+                }
+            }
+            catch (InvalidOperationException) {return null;}
+        }
+
+        public static int? GetWindowHandle(Window window)
+        {
+            int? ret = null;
+
+            // A handle is only returned once the window is loaded; otherwise null.
+            if (window != null && window.IsLoaded)
+            {
+                ret = new WindowInteropHelper(window).Handle.ToInt32();
+            }
+
+            return ret;
+        }
+
+        public static Window MainWindow(this Window window)
+        {
+            return GetMainWindow();
+        }
+
+        public static int? MainWindowHandle(this Window window)
+        {
+            return WindowExtensions.GetWindowHandle(WindowExtensions.GetMainWindow());
+        }
+
+        public static int? WindowHandle(this Window window)
+        {
+            return WindowExtensions.GetWindowHandle(window);
+        }
+    }
+}

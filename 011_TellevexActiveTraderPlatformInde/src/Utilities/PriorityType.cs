@@ -1,0 +1,13 @@
+namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utilities
+{
+    /// <summary>
+    /// Members run from highest priority, Realtime at zero, down to Low.
+    /// </summary>
+    public enum PriorityType
+    {
+        Realtime,
+        High,
+        Medium,
+        Low
+    }
+}

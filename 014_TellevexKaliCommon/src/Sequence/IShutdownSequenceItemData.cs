@@ -1,0 +1,8 @@
+namespace Tellevex.Kali.Common.Sequence {
+    /// <summary>
+    /// Order decides where this step runs among the shutdown steps.
+    /// </summary>
+    public interface IShutdownSequenceItemData {
+        int Order { get; }
+    }
+}

@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
+using System.Configuration;
+using Tellevex.Kali.Common.Abstractions;
+
+namespace Tellevex.Kali.Common.Util
+{
+    [Export(typeof(IConfiguration))]
+    public class SimpleConfiguration : IConfiguration
+    {
+        /// <summary>
+        /// The store is static, so every SimpleConfiguration instance shares the dictionaries
+        /// merged from the server and those built from app settings.
+        /// </summary>
+        static private Dictionary<String, ConfigurationDictionary> _configuration;
+
+        private System.Configuration.Configuration config;
+
+        public SimpleConfiguration()
+        {
+            lock (this)
+            {
+                if (_configuration == null)
+                {
+                    _configuration = new Dictionary<string, ConfigurationDictionary>();
+                }
+            }
+            // Note that the following call only applies in .Net Clients.
+            // Create the configuration.
+            config = ConfigurationManager.OpenExeConfiguration(
+                                ConfigurationUserLevel.None);
+        }
+
+        public string GetValue(string key)
+        {
+            return config.AppSettings.Settings[key].Value;
+        }
+
+
+        #region IConfiguration Members
+
+        /// <summary>
+        /// Builds the dictionary from app settings whose keys start with "name.", with that prefix
+        /// stripped. For example, "Log.level" becomes "level" under "Log". The result is cached.
+        /// </summary>
+        public ConfigurationDictionary GetDictionary(string name)
+        {
+            ConfigurationDictionary dct;
+            lock (_configuration)
+            {
+                if (_configuration.TryGetValue(name, out dct))
+                {
+                    return dct;
+                }
+            }
+
+            //didn't find it - need to create it.
+            dct = new ConfigurationDictionary();
+            string fullKey = name + ".";
+            foreach(string key in config.AppSettings.Settings.AllKeys)
+            {
+                if(key.StartsWith(fullKey))
+                {
+                    string keyName = key.Substring(fullKey.Length);
+                    dct.Add(keyName, GetValue(key));
+                }
+            }
+
+            //cache it and exit
+            lock (_configuration)
+            {
+                _configuration.Add(name, dct);
+            }
+
+            return dct;
+        }
+
+        /// <summary>
+        /// If the name is new, the supplied dictionary is stored as it is; otherwise it is merged
+        /// into the existing one.
+        /// </summary>
+        public void SetDictionary(string name, ConfigurationDictionary data)
+        {
+            lock (_configuration)
+            {
+                ConfigurationDictionary dct;
+                if (!_configuration.TryGetValue(name, out dct))
+                {
+                    _configuration.Add(name, data);
+                }
+                else
+                {
+                    _configuration[name].Merge(data);
+                }
+            }
+        }
+
+        #endregion
+    }
+}

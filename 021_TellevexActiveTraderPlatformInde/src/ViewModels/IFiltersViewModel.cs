@@ -1,0 +1,23 @@
+namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
+{
+    using System.Collections.ObjectModel;
+
+    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
+    using Tellevex.Kali.Common.Abstractions;
+
+    /// <summary>
+    ///     IFiltersViewModel
+    /// </summary>
+    public interface IFiltersViewModel : IViewModel, IActivate
+    {
+        /// <summary>
+        ///     Gets or sets ActiveItem.
+        /// </summary>
+        IFiltersItemViewModel ActiveItem { get; set; }
+
+        /// <summary>
+        ///     Gets Items.
+        /// </summary>
+        ReadOnlyCollection<IFiltersItemViewModel> Items { get; }
+    }
+}

@@ -1,0 +1,12 @@
+using Tellevex.Kali.CommonUI.PAL;
+
+namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
+{
+    /// <summary>
+    /// Contract under which the find-positions view model is exported and imported through MEF.
+    /// </summary>
+    public interface IFindPosInAccountsViewModel : IViewModel
+    {
+        IContextViewModel ContextViewModel { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Tellevex.AdvancedChart.Views
+{
+    using System.Windows;
+
+    public partial class ChartSettingsView : Window
+    {
+        public ChartSettingsView()
+        {
+            InitializeComponent();
+        }
+    }
+}

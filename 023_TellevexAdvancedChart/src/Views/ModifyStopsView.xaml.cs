@@ -1,0 +1,12 @@
+namespace Tellevex.AdvancedChart.Views
+{
+    using System.Windows;
+
+    public partial class ModifyStopsView : Window
+    {
+        public ModifyStopsView()
+        {
+            InitializeComponent();
+        }
+    }
+}

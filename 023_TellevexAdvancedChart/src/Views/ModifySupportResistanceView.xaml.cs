@@ -1,0 +1,12 @@
+namespace Tellevex.AdvancedChart.Views
+{
+    using System.Windows;
+
+    public partial class ModifySupportResistanceView : Window
+    {
+        public ModifySupportResistanceView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,79 @@
+using System;
+using System.Xml.Serialization;
+using Tellevex.Ralrivik.Commons.Recognia.Interfaces.Properties;
+
+namespace Tellevex.Ralrivik.Commons.Services.Recognia
+{
+    [XmlType("event_type")]
+    public class RecogniaEventType
+    {
+        /// <summary>
+        /// The Elliott Wave event type ID; events of this type get 777xx specific IDs in
+        /// RecogniaEvent.
+        /// </summary>
+        public const int ElliottWavesTypeID = 2000;
+
+        public RecogniaEventType()
+        {
+            // Description is not part of the XML and is filled in later; this default stays if no
+            // description is found.
+            Description = "No description available.";
+        }
+
+        [XmlElement("trend_indication")]
+        public RecogniaEventTrendIndications TrendIndication { get;set; }
+
+        [XmlElement("trade_type")]
+        public RecogniaEventTradeType TradeType { get; set; }
+
+        [XmlElement("default_chart_type")]
+        public RecogniaEventChartType DefaultChartType { get; set; }
+
+        [XmlElement("class")]
+        public RecogniaEventClass Class { get; set; }
+
+        [XmlElement("id")]
+        public int ID { get; set; }
+
+        [XmlElement("name")]
+        public string Name { get; set; }
+
+        [XmlElement("abbreviation")]
+        public string Abbreviation { get; set; }
+
+        [XmlIgnore]
+        public string FullName 
+        {
+            get
+            {
+                // A Name "Head and Shoulders" with Abbreviation "HS" gives "Head and
+                // Shoulders-HS"; a blank abbreviation gives the name alone.
+                return string.IsNullOrWhiteSpace(Abbreviation) ? Name : string.Format("{0}-{1}",Name,Abbreviation);
+            } 
+        }
+
+        [XmlElement("trend_change_type")]
+        public RecogniaEventTrendChangeType TrendChangeType { get; set; }
+
+        [XmlIgnore]
+        public string Description { get; set; }
+
+        [XmlIgnore]
+        public string DescriptionID
+        {
+            get
+            {
+                // For 777xx IDs, subtracting 57700 gives 20xx, and an underscore is inserted after
+                // four digits: 77703 → 20003 → "2000_3". Other IDs are returned unchanged.
+                int currentID = this.ID;
+                if (currentID.ToString().StartsWith("777") )
+                {
+                    int specificeID = this.ID - 57700;
+                    return specificeID.ToString().Insert(4, "_");
+                }
+
+                return ID.ToString();
+            }
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Tellevex.WealthLab.Chart.Enums
+{
+	/// <summary>
+	/// Explicit values keep line styles stable if stored; Histogram draws bars.
+	/// </summary>
+	public enum LineStyleType
+	{
+		Solid = 0,
+		Dotted = 1,
+		Dashed = 2,
+		Histogram = 3,
+	}
+}

@@ -1,0 +1,21 @@
+using System;
+
+namespace Tellevex.WealthLab.Chart.Enums
+{
+	/// <summary>
+	/// Value kind of an indicator parameter, which decides how it is edited.
+	/// </summary>
+	public enum ParameterType
+	{
+		Color,
+		DataSeries,
+		Int,
+		Double,
+		Enum,
+		LineStyle,
+		Bool,
+		String,
+		StringReadOnly,
+		Custom
+	} 
+}

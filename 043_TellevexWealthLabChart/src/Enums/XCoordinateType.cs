@@ -1,0 +1,12 @@
+namespace Tellevex.WealthLab.Chart.Enums
+{
+	/// <summary>
+	/// Absolute is a screen position, while Bar and Date anchor to data.
+	/// </summary>
+	public enum XCoordinateType
+	{
+		Absolute,
+		Bar,
+		Date
+	}	
+}

@@ -1,0 +1,16 @@
+namespace Tellevex.WealthLab.Chart.UserControls
+{
+	/// <summary>
+	/// Current mouse interaction mode, deciding how input is handled.
+	/// </summary>
+	public enum ChartMode
+	{
+		Normal,
+		DragScroll,
+		DragHandle,
+		Draw,
+		CrossHair,
+		Zoom,
+		Erase
+	}
+}

@@ -1,0 +1,32 @@
+using System.ComponentModel.Composition;
+using System.Windows.Controls;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels;
+using System.Diagnostics.CodeAnalysis;
+
+namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
+{
+    [Export("MarketBarView", typeof(UserControl))]
+    [PartCreationPolicy(CreationPolicy.NonShared)]
+    public partial class MarketBarView
+    {
+        [ImportingConstructor]
+        public MarketBarView()
+        {
+            InitializeComponent();
+
+            // Each view asks the factory for a view model and does not share it with the resource
+            // dictionary's proxy.
+            var marketBarViewModel = new MarketBarViewModelLocator().ViewModel;
+            this.DataContext = marketBarViewModel;
+
+            this.Unloaded += OnMarketBarViewUnloaded;
+        }
+
+        private void OnMarketBarViewUnloaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            // Runs once; if the control is later loaded again its DataContext stays null.
+            this.Unloaded -= OnMarketBarViewUnloaded;
+            this.DataContext = null;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
+{
+    /// <summary>
+    /// The numeric values may be stored, so existing members must keep their numbers.
+    /// </summary>
+    public enum EdbPreferenceType
+    {
+        CustomScan = 0,
+    }
+}

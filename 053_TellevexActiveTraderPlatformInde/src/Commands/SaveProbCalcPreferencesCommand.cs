@@ -1,0 +1,59 @@
+using System;
+using System.Linq;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences;
+using Telerik.Windows.Controls;
+
+namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commands
+{
+    /// <summary>
+    /// Saves the grid's visible columns, in display order and with their widths, into the prob
+    /// calculator preferences.
+    /// </summary>
+    public class SaveProbCalcPreferencesCommand : BaseCommand, IDisposable
+    {
+        private IProbCalculatorPreferences _preferences;
+
+        public SaveProbCalcPreferencesCommand(IProbCalculatorPreferences probCalculatorPreferences)
+        {
+            _preferences = probCalculatorPreferences;
+        }
+
+        public override bool CanExecute(object parameter)
+        {
+            return _preferences != null;
+        }
+
+        public override void Execute(object parameter)
+        {
+            RadGridView grid = parameter as RadGridView;
+            if (grid != null)
+            { 
+                SavePreferences(grid);
+            }
+        }
+
+        private void SavePreferences(RadGridView grid)
+        {
+            // Hidden columns are left out, so they come back hidden. Order follows DisplayIndex,
+            // not the position in the collection. Auto-width columns are saved as 0 and the others
+            // as their ActualWidth.
+            var columns = (from c in grid.Columns.Cast<GridViewColumn>()
+                           where c.IsVisible
+                           orderby c.DisplayIndex
+                           select new OAPositionsColumnPreference 
+                               { 
+                                   ColumnID = c.UniqueName,
+                                   ColumnWidth = c.Width.IsAuto ? 0 : c.ActualWidth
+                               }).ToList();
+            _preferences.Update(columns); 
+        }
+
+        public void Dispose()
+        {
+            if(_preferences != null)
+            {
+                _preferences = null;
+            }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System.Windows.Controls;
+using System.Windows;
+
+namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
+{
+    /// <summary>
+    /// Adds no behaviour to GridSplitter. Having its own type lets styles target it alone.
+    /// </summary>
+    public class ATGridSplitter : GridSplitter { }
+}

@@ -1,0 +1,29 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using System.Windows.Media.Animation;
+using System.Diagnostics.CodeAnalysis;
+
+using Tellevex.ActiveTrader.PlatformIndependent.Commons;
+using Tellevex.ActiveTrader.PlatformIndependent.Commons.Constants;
+using Tellevex.ActiveTrader.PlatformIndependent.Quotes.Classes;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commons.Exceptions;
+using Tellevex.ActiveTrader.PlatformIndependent.OptionChain.Classes;
+using Tellevex.ActiveTrader.View.Themes;
+
+namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
+{
+    public partial class PutCallRatioControl : UserControl
+    {
+        /// <summary>
+        /// Builds the bullish and bearish captions, the background and the two opposing ratio bars
+        /// from the XAML. Named parts exist only after this constructor returns.
+        /// </summary>
+        public PutCallRatioControl()
+        {
+            // Must stay the first call, since the named elements are null until
+            // InitializeComponent has loaded the markup.
+            this.InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
+
+using Tellevex.Kali.Common.Abstractions;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Interfaces;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
+
+namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
+{
+    public enum CacheItemState
+    {
+        /// <summary>
+        /// Only Inflight has an explicit value; the rest follow in declared order, so inserting a
+        /// member renumbers those after it.
+        /// </summary>
+        Inflight = 0, StreamingSnapshot, Snapshot, Streaming, Unsubscribed
+    }
+
+    public enum ConflationLevel
+    {
+        None, Normal, OptionChain
+    }
+    
+    /// <summary>
+    /// One service streams several request and response pairs; each IStreamingService pairing is
+    /// selected by its request and result types.
+    /// </summary>
+    public interface IQuoteService : IInitializeDataService, IInitialize, IStreamingService<QuoteRequest, QuoteResponse>, IStreamingService<QuoteRequest, List<QuoteItem>>, 
+                                        IStreamingService<OptionChainRequest, List<OptionLeg>>, IStreamingService<FilterRequest, ResponseWrapper<System.Collections.ObjectModel.ReadOnlyObservableCollection<FilterQuoteItem>>>,
+                                        IStreamingService<string, DepthOfBook> 
+    {
+        bool IsConnected { get; }
+        /// <summary>
+        /// Upper bound the service reports for option requests; callers are expected to read it
+        /// rather than hard-code a number.
+        /// </summary>
+        int OptionRequestLimit { get; }
+        /// <summary>
+        /// Marks, per tool and symbol, whether live volatility data must be fetched; passing false
+        /// clears that tool's need.
+        /// </summary>
+        void SetLiveVolDataRequired(string toolName, string symbol, bool required);
+    }
+}

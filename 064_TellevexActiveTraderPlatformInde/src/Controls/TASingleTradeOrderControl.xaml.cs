@@ -1,0 +1,33 @@
+using System.Windows;
+using System.Windows.Controls;
+
+using Tellevex.ActiveTrader.Environment;
+using Tellevex.ActiveTrader.Environment.Licensing;
+using Tellevex.ActiveTrader.Environment.Presentation;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Presentation;
+using Tellevex.ActiveTrader.TradeArmor.Domain;
+using Tellevex.ActiveTrader.TradeArmor.Logic;
+using Tellevex.ActiveTrader.TradeArmor.Presentation;
+
+namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
+{
+	/// <summary>
+	/// The TASingleTradeOrderControl control represents TradeArmor's single-legged trade confirmation component.
+	/// This control is designed to work specifically in Active Trader applications.
+	/// </summary>
+	public partial class TASingleTradeOrderControl : UserControl
+	{
+		#region Public Constructors
+
+		/// <summary>
+		/// Creates a new instance of the TASingleTradeOrderControl object.
+		/// </summary>
+		public TASingleTradeOrderControl()
+			: base()
+		{
+			InitializeComponent();
+		}
+
+		#endregion Public Constructors
+	}
+}

@@ -1,0 +1,14 @@
+namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
+{
+    /// <summary>
+    /// Section of a conditional order.
+    /// </summary>
+    public enum SectionType
+    {
+        /// <summary>
+        /// The explicit values keep the condition section ahead of the order section.
+        /// </summary>
+        ConditionSection = 0,
+        OrderSection = 1,
+    }
+}

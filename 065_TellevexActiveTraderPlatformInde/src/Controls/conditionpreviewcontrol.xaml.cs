@@ -1,0 +1,29 @@
+namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
+{
+    using System.Windows;
+    using System.Windows.Controls;
+
+    using Tellevex.ActiveTrader.PlatformIndependent;
+    using Tellevex.ActiveTrader.PlatformIndependent.Controls;
+    using Tellevex.ActiveTrader.PlatformIndependent.DockableElements;
+    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls;
+    using Tellevex.ActiveTrader.PlatformIndependent.Quotes;
+    using Tellevex.ActiveTrader.PlatformIndependent.Trades;
+    using Tellevex.ActiveTrader.PlatformIndependent.Trades.Conditional;
+    using Tellevex.ActiveTrader.PlatformIndependent.Trades.Order;
+    using Tellevex.ActiveTrader.PlatformIndependent.Utilities;
+
+    public partial class ConditionPreviewControl : UserControl
+    {
+        /// <summary>
+        /// Not exported through MEF, so callers create this preview directly rather than importing
+        /// it by contract name.
+        /// </summary>
+        public ConditionPreviewControl()
+        {
+            // Loads the XAML that lays out the order fields shown before submission; this control
+            // only displays them.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,25 @@
+namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
+{
+    #region Using Directives
+
+    using System.Windows.Input;
+    using Tellevex.Kali.Framework;
+    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
+
+    #endregion
+
+    /// <summary>
+    /// Interface for the LoadBidColumnsCommand
+    /// </summary>
+    public interface ILoadDTBidColumnsCommand : ICommand
+    {
+        #region Methods
+
+        /// <summary>
+        /// Dispose of this objects resources
+        /// </summary>
+        void Dispose();
+
+        #endregion
+    }
+}
