@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Solvenor.Infrastructure.Preferences;
-using Solvenor.HttpInfrastructure.BusinessObject;
 
 namespace Preferences.Model
 {

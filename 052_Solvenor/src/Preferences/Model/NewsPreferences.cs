@@ -3,9 +3,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Collections.Specialized;
-using Solvenor.Infrastructure.Common;
 using Solvenor.Infrastructure.BusinessObject;
-using Solvenor.Infrastructure.Account;
 using Preferences.Model;
 using Solvenor.Infrastructure.Preferences;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Solvenor.Commons.Enums;
 using Solvenor.Commons.Utility;
-using Solvenor.Infrastructure.News;
 using System.Runtime.Serialization;
 
 namespace Solvenor.Infrastructure.BusinessObject

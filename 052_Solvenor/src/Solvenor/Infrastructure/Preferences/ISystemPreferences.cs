@@ -4,7 +4,7 @@ namespace Solvenor.Infrastructure.Preferences
     /// System display settings. SystemPreferences implements this and returns "LayoutDoNotSave"
     /// when LayoutSaveSetting is empty.
     /// </summary>
-    public interface ISystemPreferences : IPreferences
+    public partial interface ISystemPreferences : IPreferences
     {
         string Color { get; set; }
         string Layout { get; set; }
