@@ -8,7 +8,20 @@ namespace Tellevex.Kali.CommonUI.Services
         SelectedMouseOver,
         SelectedMouseOut,
         UnselectedMouseOver,
-        UnselectedMouseOut
+        UnselectedMouseOut,
+        // The names the tool windows and view models use: "focused" means the mouse is over the
+        // tool, so FocusedAndSelected is SelectedMouseOver and SelectedAndUnfocused is
+        // UnselectedMouseOver.
+        FocusedAndSelected = SelectedMouseOver,
+        FocusedAndUnselected = SelectedMouseOut,
+        SelectedAndUnfocused = UnselectedMouseOver,
+        Unselected = UnselectedMouseOut,
+        Focused,
+        Default,
+        Single,
+        Multiple,
+        Hidden,
+        Background
     }
 
     /// <summary>
@@ -20,7 +33,24 @@ namespace Tellevex.Kali.CommonUI.Services
         Normal,
         LeftDock,
         RightDock,
-        TornOff
+        TornOff,
+        // The names the layouts, hosts and tool windows use for the same four placements: the
+        // main canvas (where top and bottom tools are laid out), the two side bars and floating.
+        Main = Normal,
+        MainCanvas = Normal,
+        Chart = Normal,
+        Top = Normal,
+        Bottom = Normal,
+        Left = LeftDock,
+        DockedLeft = LeftDock,
+        Right = RightDock,
+        DockedRight = RightDock,
+        Float = TornOff,
+        Floating = TornOff,
+        Docked,
+        Inline,
+        DockTop,
+        DockBottom
     }
 
 }

@@ -3,6 +3,10 @@ namespace Tellevex.Kali.Common.Abstractions {
     /// The state reported to the callback that was passed to IConnection.Connect.
     /// </summary>
     public enum ConnectionState {
-        NotInitialized, Connected, ReConnected, Disconnected
+        NotInitialized, Connected, ReConnected, Disconnected,
+        // The names the streaming adapters and the alert service use for the same states.
+        Unknown = NotInitialized, Arbitrating = NotInitialized,
+        Live = Connected, Connect = Connected,
+        Dead = Disconnected, Disconnect = Disconnected
     }
 }
