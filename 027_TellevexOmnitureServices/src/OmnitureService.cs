@@ -19,13 +19,13 @@ namespace Tellevex.Omniture.Services
             try {
                 // An invalid record.Url makes this throw, and the catch below silently drops the
                 // event.
-                new Uri(string.IsNullOrWhiteSpace(record.Url) ? Resource.DefaultServer : record.Url);
+                var server = new Uri(string.IsNullOrWhiteSpace(record.Url) ? Resource.DefaultServer : record.Url);
                 // The template's placeholders {0} to {8} take these values in this exact order.
                 var requestUriPart = string.Format(Resource.OmnitureTemplate, record.Log, record.Version, record.Page,
                                                    record.Module, record.Description, record.Event, record.Bricklet,
                                                    record.Channel, record.Vid);
                 var omnitureRequest = new System.Net.WebClient();
-                omnitureRequest.OpenWriteAsync(new Uri(string.Format("{0}{1}", Resource.DefaultServer, requestUriPart)));
+                omnitureRequest.DownloadStringAsync(new Uri(string.Format("{0}{1}", server, requestUriPart)));
             }
             catch (Exception) {}
         }

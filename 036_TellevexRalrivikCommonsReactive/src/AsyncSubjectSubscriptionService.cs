@@ -13,7 +13,7 @@ namespace Tellevex.Ralrivik.Commons.Reactive
 	/// AsyncSubject per event type, created on first request.
 	/// </summary>
 	[ExportService(typeof(IAsyncSubjectSubscriptionService), Name = "Asynchronous Subject Pub/Sub")]
-	public class AsyncSubjectSubscriptionService : ISubjectSubscriptionService
+	public class AsyncSubjectSubscriptionService : IAsyncSubjectSubscriptionService
 	{
 		public IObservable<TEvent> GetEvent<TEvent>()
 		{

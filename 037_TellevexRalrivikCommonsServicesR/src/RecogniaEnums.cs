@@ -44,7 +44,23 @@ namespace Tellevex.Ralrivik.Commons.Services.Recognia
         Oscillator,
 
         [XmlEnum("W")]
-        ElliottWaves
+        ElliottWaves,
+
+        // The classes below are those the chart's event filters and detail views group by.
+        Breakout,
+        TrendChanged,
+        TrendGeneric,
+        UpBounceCandidate,
+        UpPullbackCandidate,
+        DownBounceCandidate,
+        DownPullbackCandidate,
+        TechnicalCategory,
+        SwingStudies,
+        PatternStudies,
+        MajorTrendStudies,
+        Indicator2,
+        ShortTermPattern,
+        Overlay
     }  
 
     public enum RecogniaEventClosePosition
@@ -125,7 +141,9 @@ namespace Tellevex.Ralrivik.Commons.Services.Recognia
         Daily,
 
         [XmlEnum("W")]
-        Weekly
+        Weekly,
+
+        Real_Time
     }
 
     public enum RecogniaEventStatus
@@ -150,6 +168,14 @@ namespace Tellevex.Ralrivik.Commons.Services.Recognia
         [XmlEnum("U")]
         [EnumDescription("Other")]
         Undefined,
+
+        // Other names of the three trade types, as the chart's views use them.
+        Bullish = Long,
+        Bearish = Short,
+        Neutral = Undefined,
+
+        // No trade type known.
+        None
     }
 
     /// <summary>
@@ -166,7 +192,14 @@ namespace Tellevex.Ralrivik.Commons.Services.Recognia
         IntermediateTerm = 2,
         
         [XmlEnum("L")]
-        LongTerm = 4
+        LongTerm = 4,
+
+        // Other names of the three horizons, as the chart's views and preferences use them.
+        Short = ShortTerm,
+        Intermediate = IntermediateTerm,
+        MidTerm = IntermediateTerm,
+        Long = LongTerm,
+        ALL = ShortTerm | IntermediateTerm | LongTerm
     }
 
     public enum RecogniaEventTrendChangeType
@@ -201,7 +234,12 @@ namespace Tellevex.Ralrivik.Commons.Services.Recognia
         [XmlEnum("others")]
         Other = 4,
 
-        All = 7
+        All = 7,
+
+        // Other names, as the chart's event filters use them.
+        Both = Bearish | Bullish,
+        Others = Other,
+        Neutral = Other
     }
 
     /// <summary>
@@ -213,21 +251,24 @@ namespace Tellevex.Ralrivik.Commons.Services.Recognia
         FifteenMinutes,
         Daily,
         Weekly,
-        Monthy
+        Monthly
     }
 
     public enum RecogniaStopRiskFactor
     {
         Tight,
         Medium,
-        Loose
+        Loose,
+
+        // The stop that allows the largest move against the position.
+        HighRisk = Loose
     } 
 
     public enum RecogniaSupportResistancePricePeriod
     {
         Daily,
         Weekly,
-        Monthy
+        Monthly
     }
 
     public enum RecogniaThresholdDirection
@@ -252,14 +293,14 @@ namespace Tellevex.Ralrivik.Commons.Services.Recognia
         [XmlEnum("S")]
         Support,
 
-        /// <summary>
-        /// The spelling is kept as it is, since code refers to this member by name.
-        /// </summary>
         [XmlEnum("R")]
-        Resistnace,
+        Resistance,
         /// <summary>
         /// Stop has no XML value; it is only set in code by RecogniaStop.
         /// </summary>
-        Stop
+        Stop,
+
+        // The line drawn for a stop on the chart; no XML value either.
+        Pivot
     }
 }

@@ -13,6 +13,24 @@ namespace Tellevex.Ralrivik.Commons.Services.Recognia
         /// </summary>
         public const int ElliottWavesTypeID = 2000;
 
+        // IDs of the indicator and oscillator event types that the chart plots with an indicator
+        // of its own (see RecogniaEventTypes.xml).
+        public const int RSI = 101;
+        public const int MACD = 102;
+        public const int StandardMomentum = 103;
+        public const int KSTWeeklyContrarian = 104;
+        public const int KSTDailyReversal = 105;
+        public const int KSTWeeklyIdentity = 106;
+        public const int WilliamsRange = 107;
+        public const int CCI = 108;
+        public const int Stochastics = 109;
+        public const int SlowStochastics = 110;
+        public const int SMA50 = 111;
+        public const int SMA100 = 112;
+        public const int SMA200 = 113;
+        public const int BollingerBand = 114;
+        public const int ElliottWaves = ElliottWavesTypeID;
+
         public RecogniaEventType()
         {
             // Description is not part of the XML and is filled in later; this default stays if no

@@ -4,6 +4,6 @@ namespace Tellevex.Ralrivik.Commons.Services.TLA {
     /// explicitly.
     /// </summary>
     public enum TLASecurityType {
-        CUSIP, FTS, SASFN, FISFN
+        CUSIP, FTS, SASFN, FISFN, Sec
     }
 }

@@ -11,7 +11,9 @@ namespace Tellevex.Ralrivik.Commons.Interactivity.InteractionRequest
 		YesNoCancel = 98,
 		YesNo = 96,
 		AbortRetryIgnore = 28,
-		RetryCancel = 10
+		RetryCancel = 10,
+		Yes = 32,
+		No = 64
 	}
 	public enum MessageBoxIcon
 	{

@@ -33,6 +33,6 @@ namespace Tellevex.Ralrivik.Commons.Services.Cookie
         /// </summary>
         /// <param name="uri">URI to get cookies for</param>
         /// <returns>cookie collection</returns>
-        ICollection<Cookie> GetCookies(Uri uri);
+        ICollection<System.Net.Cookie> GetCookies(Uri uri);
     }
 }

@@ -64,6 +64,11 @@ namespace Tellevex.Ralrivik.Commons.Services.Logging
         Warning = 2,
 
         /// <summary>
+        /// Another name for <see cref="Warning"/>.
+        /// </summary>
+        Warn = Warning,
+
+        /// <summary>
         /// Indicates a logic or technical error within the application.
         /// </summary>
         [Description("Indicates a logic or technical error within the application.")]

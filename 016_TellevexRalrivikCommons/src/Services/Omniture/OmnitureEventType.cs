@@ -58,6 +58,36 @@ namespace Tellevex.Ralrivik.Commons.Services.Omniture
         /// <summary>
         /// Events that are comparable ot JavaScript's onMouseOver()
         /// </summary>
-        Hover
+        Hover,
+
+        /// <summary>
+        /// Events recording an action the user applied
+        /// </summary>
+        Action,
+
+        /// <summary>
+        /// Events recording a button click
+        /// </summary>
+        ButtonClicked,
+
+        /// <summary>
+        /// Events recording the choice of a function (a tool, an indicator, a view)
+        /// </summary>
+        FunctionalSelection,
+
+        /// <summary>
+        /// Events recording an interaction with a view
+        /// </summary>
+        Interaction,
+
+        /// <summary>
+        /// Events recording an ordinary click
+        /// </summary>
+        StandardClick,
+
+        /// <summary>
+        /// Events tracking a setting the user chose
+        /// </summary>
+        Track
     }
 }

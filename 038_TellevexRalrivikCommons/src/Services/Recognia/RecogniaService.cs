@@ -610,11 +610,11 @@ namespace Tellevex.Ralrivik.Commons.Services.Recognia
         {
             switch (riskFactor)
             {
-                case RecogniaStopRiskFactor.Short:
+                case RecogniaStopRiskFactor.Tight:
                     return 1.5d;
                 case RecogniaStopRiskFactor.Medium:
                     return 3d;
-                case RecogniaStopRiskFactor.Long:
+                case RecogniaStopRiskFactor.Loose:
                     return 4.5d;
                 default:
                     throw new ArgumentOutOfRangeException("Invalid risk factor.");
@@ -628,11 +628,11 @@ namespace Tellevex.Ralrivik.Commons.Services.Recognia
         {
             switch (tradingHorizon)
             {
-                case RecogniaEventTradingHorizon.Short:
+                case RecogniaEventTradingHorizon.ShortTerm:
                     return 100;
-                case RecogniaEventTradingHorizon.Medium:
+                case RecogniaEventTradingHorizon.IntermediateTerm:
                     return 250;
-                case RecogniaEventTradingHorizon.Long:
+                case RecogniaEventTradingHorizon.LongTerm:
                     return 500;
                 default:
                     throw new ArgumentOutOfRangeException("Invalid trading horizon.");
@@ -646,9 +646,9 @@ namespace Tellevex.Ralrivik.Commons.Services.Recognia
         {
             switch (period)
             {
-                case RecogniaStopPricePeriod.Intraday5:
+                case RecogniaStopPricePeriod.FiveMinutes:
                     return "I5";
-                case RecogniaStopPricePeriod.Intraday15:
+                case RecogniaStopPricePeriod.FifteenMinutes:
                     return "I15";
                 case RecogniaStopPricePeriod.Daily:
                     return "D";
@@ -682,7 +682,7 @@ namespace Tellevex.Ralrivik.Commons.Services.Recognia
         // uid=<Your User Id>&cid=<Your Group Id>&pwd=<Your Password>
         private static string GenerateUserInfoQueryString(RecogniaRequest request)
         {
-            return string.Format(UserInfoQueryStringFormat, request.ClientId, request.ClientUserId, request.Password);
+            return string.Format(UserInfoQueryStringFormat, request.ClientUserId, request.ClientId, request.Password);
         }
 
         // exc=<exchange 1>:<exchange 2>:<exchange n>
