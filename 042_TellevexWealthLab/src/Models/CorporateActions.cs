@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
-using Tellevex.Ralrivik.Commons.Extensions;
+using Tellevex.WealthLab.Extensions;
 using Tellevex.WealthLab.Enums;
 
 namespace Tellevex.WealthLab.Models
