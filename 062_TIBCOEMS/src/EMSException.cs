@@ -5,7 +5,7 @@ namespace TIBCO.EMS
     /// <summary>
     /// An exception is thrown by the Tibco JMS classes or Provider to indicate that a JMS problem is preventing method call completion and when default exception handling is not appropriate.
     /// </summary>
-    public class EMSException : Exception
+    public partial class EMSException : Exception
     {
         private string errorCode;
         private int    errorNumber;

@@ -304,4 +304,26 @@ namespace TIBCO.EMS
         TRANSACTION_ROLLBACK = 107, /* transaction rolled back */
         TRANSACTION_RETRY = 108     /* transaction not fully marked */
     }
+
+    // -------------------------------------
+    // Codes in the naming service's replies (LookupContext).
+
+    public enum EMSDestinationType
+    {
+        QUEUE = Const._DEST_QUEUE_,
+        TOPIC = Const._DEST_TOPIC_
+    }
+
+    public enum EMSConnectionFactoryType
+    {
+        UNIFIED = Const._GENERIC_,
+        QUEUES = Const._QUEUE_,
+        TOPICS = Const._TOPIC_
+    }
+
+    public enum EMSSSLEncodingType
+    {
+        EMSSSL_ENCODING_PEM = EMSSSL.ENCODING_PEM,
+        EMSSSL_ENCODING_PKCS12 = EMSSSL.ENCODING_PKCS12
+    }
 }

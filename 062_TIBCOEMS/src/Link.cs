@@ -26,7 +26,17 @@ namespace TIBCO.EMS
 			_ResendNoReconnectIgnore = 1,
 			_ResendReconnectResend = 2,
 			_ResendReconnectException = 3,
-			_ResendReconnectIgnore = 4 
+			_ResendReconnectIgnore = 4,
+			// no reconnect here: a failed send waits for the reader's reconnect and is sent again
+			_ResendNoReconnectKeepMsg = 5
+		}
+
+		/// <summary>
+		/// Link states as named values of _state.
+		/// </summary>
+		internal static class LinkState
+		{
+			internal const int Connected = _STATE_CONNECTED;
 		}
 
 		internal interface ILinkEventHandler

@@ -35,7 +35,7 @@ namespace TIBCO.EMS
 
         internal SslStream _sslStream;
 
-        internal Stream _tcpNetStream;
+        internal System.IO.Stream _tcpNetStream;
 
         internal long _last_renegotiate = 0L;
 

@@ -250,6 +250,14 @@ namespace TIBCO.EMS
         internal static int _FC_MAX_MSGS = 1024;      // max entries in hash - cleanup if higher
         internal static int _FC_MAX_BYTES = 65536;    // max msg per sec - use FC when higher
         internal static long _FC_MAX_INTERVAL = 250;  // use FC if time bet msgs is less than this,
+
+        // Whether a non-persistent send waits for the server's reply (the modes of
+        // Talmero.SetNPSendCheckMode); unset means the connection's mode applies.
+        internal const int NPSEND_UNSET = Talmero.NPSEND_CHECK_DEFAULT;
+        internal const int WaitPersistentOnly = Talmero.NPSEND_CHECK_ALWAYS;
+        internal const int NoWait = Talmero.NPSEND_CHECK_NEVER;
+        internal const int WaitTemporary = Talmero.NPSEND_CHECK_TEMP_DEST;
+        internal const int WaitTemporaryOrNonSecure = Talmero.NPSEND_CHECK_TEMP_AUTH;
         // and msg rate is exceeded.
         internal bool IsClosed
         {

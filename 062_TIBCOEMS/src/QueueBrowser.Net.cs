@@ -226,7 +226,7 @@ public class QueueBrowser : System.Collections.IEnumerator
 						// messages; the loop then moves on to the next sequence number.
 						if (_session._IsMsgExpired(_message))
 						{
-							if (_session._connection._traceTarget != TraceTarget.TRACE_NONE)
+							if (_session._connection._traceTarget != Trace.NONE)
 								 Trace.Write (
 									 _session._connection._traceTarget,
 									 "Msg Expired conn={0,1:d} sess={1,1:d} seqid={2,1:d} msgid={3}",

@@ -5,6 +5,8 @@ namespace TIBCO.EMS
 	/// </summary>
 	class Response
 	{
+		// status of a request that has had no reply yet
+		internal const byte ZERO = 0;
 	
 		public byte Status
 		{

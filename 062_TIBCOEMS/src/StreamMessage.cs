@@ -174,7 +174,7 @@ namespace TIBCO.EMS
 		/// Class default constructor
 		/// </summary>
 		internal StreamMessage()
-			: base((byte)Message.Type.StreamMessage)
+			: base((byte)Const._STREAM_MSG_)
 		{
 			_position = 0;
 			_readState = false;
@@ -186,7 +186,7 @@ namespace TIBCO.EMS
                 /// The constructor for the StreamMessage object from inside of a session.
                 /// </summary>
                 /// <param name="session"> the session object, required for calling on Acknowledge() method.</param>
-                public StreamMessage (Session session) : base (session, (byte)Message.Type.StreamMessage)
+                public StreamMessage (Session session) : base (session, (byte)Const._STREAM_MSG_)
                 {
                         _position = 0;
                         _readState = false;
@@ -236,7 +236,7 @@ namespace TIBCO.EMS
                 ///        Message.ReadMode.AdminMode, or
                 ///        Message.ReadMode.ProviderMode, or
                 ///        Message.ReadMode.SessionMode </param>
-                internal StreamMessage (byte[] bytes, int readMode) : base ((byte)Message.Type.StreamMessage)
+                internal StreamMessage (byte[] bytes, int readMode) : base ((byte)Const._STREAM_MSG_)
                 {
                         // Messages built from raw bytes start in read mode with the cursor at the
                         // first element.

@@ -1334,7 +1334,7 @@ namespace TIBCO.EMS
 
         if (_connection._flowControl)
         {
-          MessageProducer.Mrd mrd = null;
+          MRD mrd = null;
           //is there response required to producer's control
           if (err != 0)           //if response required
           {
@@ -3122,7 +3122,7 @@ namespace TIBCO.EMS
     /// Client-side acknowledge. It is skipped for AUTO and DUPS_OK, where dispatch already
     /// acknowledges each message.
     /// </summary>
-    private void _ConfirmNonAuto(Message message)
+    internal void _ConfirmNonAuto(Message message)
     {
       if (_ackMode == SessionMode.AutoAcknowledge ||
           _ackMode == SessionMode.DupsOkAcknowledge) return;

@@ -49,6 +49,13 @@ namespace TIBCO.EMS
         /// defaults are used.
         internal static int DupsLimit = 0;
 
+        // XA flags, as the DTC enlistment passes them to its resource
+        internal const int TMNOFLAGS = XAResource.TMNOFLAGS;
+        internal const int TMSUCCESS = XAResource.TMSUCCESS;
+        internal const int TMFAIL = XAResource.TMFAIL;
+        internal const int TMSTARTRSCAN = XAResource.TMSTARTRSCAN;
+        internal const int TMENDRSCAN = XAResource.TMENDRSCAN;
+
         internal static bool MulticastEnabled = true; // tibco.tibjms.multicast.enabled
         internal static string MulticastDaemon = null; // tibco.tibjms.multicast.daemon
 

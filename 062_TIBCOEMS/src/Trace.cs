@@ -19,6 +19,7 @@ namespace TIBCO.EMS
 		internal const short _TRACE_TARGET_NONE   = 0;
 		internal const short _TRACE_TARGET_STDOUT = 1;
 		internal const short _TRACE_TARGET_STDERR = 2;
+		internal const short NONE = _TRACE_TARGET_NONE;
 
 		private static void Write(StreamWriter tracer, short traceTarget, String format, Object[] args)
 		{
@@ -100,12 +101,12 @@ namespace TIBCO.EMS
 			}
 		}
 
-		public static void Write(short traceTarget, String format, Object[] args)
+		public static void Write(short traceTarget, String format, params Object[] args)
 		{
 			Write(null, traceTarget, format, args);
 		}
 
-		public static void Write(StreamWriter tracer, String format, Object[] args)
+		public static void Write(StreamWriter tracer, String format, params Object[] args)
 		{
 			Write(tracer, _TRACE_TARGET_STDERR, format, args);
 		}
