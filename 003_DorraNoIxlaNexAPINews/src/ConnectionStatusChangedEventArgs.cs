@@ -1,6 +1,5 @@
 namespace DorraNo.IxlaNex.API.News
 {
-    using global::DorraNo.IxlaNex.API.News.Impl;
     using System;
 
     /// <summary>

@@ -6,8 +6,6 @@ using System.Threading;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 #endregion
-using DorraNo.IxlaNex.API.Logging;
-using DorraNo.IxlaNex.Connectivity;
 
 namespace DorraNo.IxlaNex.API.News {
     /// <summary>

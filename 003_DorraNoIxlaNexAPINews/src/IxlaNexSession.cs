@@ -1,11 +1,5 @@
 namespace DorraNo.IxlaNex.API.News
 {
-    using DorraNo.IxlaNex.API.News.Impl;
-    using global::Com.DorraNo.IxlaNex.Desktop.Businesslogic;
-    using global::Com.DorraNo.IxlaNex.Desktop.ClientInfo;
-    using global::Com.DorraNo.IxlaNex.Desktop.DownloadEngine;
-    using global::Com.DorraNo.IxlaNex.Desktop.Rules;
-    using global::Com.DorraNo.IxlaNex.Desktop.Util;
     using System;
     using System.Net.Sockets;
     using System.Runtime.CompilerServices;

@@ -258,8 +258,8 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
     /// </summary>
     public MetaDataType MetaDataType
     {
-      get { return m_Alert.MetaData; }
-      set { m_Alert.MetaData = value; }
+      get { return (MetaDataType)m_Alert.MetaData; }
+      set { m_Alert.MetaData = (ANEAPINews.MetaDataType)value; }
     }
 
     /// <summary>

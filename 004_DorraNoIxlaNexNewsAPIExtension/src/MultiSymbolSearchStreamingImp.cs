@@ -129,8 +129,8 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
     /// </summary>
     public MetaDataType MetaDataType
     {
-      get { return m_MultiSymbolSearch.MetaDataType; }
-      set { m_MultiSymbolSearch.MetaDataType = value; }
+      get { return (MetaDataType)m_MultiSymbolSearch.MetaDataType; }
+      set { m_MultiSymbolSearch.MetaDataType = (ANEAPINews.MetaDataType)value; }
     }
 
     /// <summary>

@@ -7,7 +7,7 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
     /// <summary>
     /// Provides both polling and streaming functionality
     /// </summary>
-    public class NewsTrade : IStreamingModeLocked, IConnectionStatusChanged
+    public class NewsTrade : IStreamingModeLocked, IConnectionStatusChanged, Interface.INewsTrade, Interface.IServerDetails
     {
         // shared by streaming and polling
         private ConnectionInfo m_CxnInfo;
@@ -28,7 +28,7 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
         // to decide if we need switch over to polling mode
         private int m_ConnectionFailureCount;
         /// <summary>
-        /// Stored but not passed to either session.
+        /// Handed on to the polling session; the streaming library keeps its own threshold.
         /// </summary>
         private readonly uint m_PingFailureThreshold;
 
@@ -310,6 +310,7 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
 
             // make a copy of the same settings
             polling.EventsLogger.Enabled = m_Logger.Enabled;
+            polling.PingFailedThreshold = m_PingFailureThreshold;
 
             return polling;
         }
@@ -351,7 +352,7 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
                 newscxn = new DorraNo.IxlaNex.API.News.ConnectionInfo(
                     m_CxnInfo.StreamingHostName, m_CxnInfo.StreamingPort, "", "", "",
                     m_CxnInfo.AppName, m_CxnInfo.AppVersion, proxy.Host, proxy.Port.ToString(), "", "",
-                    DorraNo.IxlaNex.API.News.ConnectionMethod.AppProxy, m_CxnInfo.SessionCookies);
+                    DorraNo.IxlaNex.API.News.ConnectionMethod.HttpProxy, m_CxnInfo.SessionCookies);
             }
 
             m_StreamingEventsListener = new StreamingEventListener(m_Logger);
@@ -402,7 +403,7 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
             {
                 if (!m_ModeLocked)
                 {
-                    return StreamingMode.NotDetermined;
+                    return StreamingMode.None;
                 }
 
                 // Once the mode is locked, a null streaming session is taken to mean polling, so

@@ -15,6 +15,14 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
         }
 
         /// <summary>
+        /// Formatted lines are not used: the typed overload below hands every event to the logger.
+        /// </summary>
+        protected override void WriteLine(string eventmsg)
+        {
+            m_Logger.LogInfo(eventmsg);
+        }
+
+        /// <summary>
         /// Maps polling event types onto the shared logger. Types outside these four are ignored,
         /// and sf, threadname and threadid are not used.
         /// </summary>

@@ -262,8 +262,8 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
     /// </summary>
     public MetaDataType MetaDataType
     {
-      get { return m_Search.MetaData; }
-      set { m_Search.MetaData = value; }
+      get { return (MetaDataType)m_Search.MetaData; }
+      set { m_Search.MetaData = (ANEAPINews.MetaDataType)value; }
     }
 
     /// <summary>

@@ -4,7 +4,7 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
     /// <summary>
     /// For Streaming mode only
     /// </summary>
-    internal class WireInfoStreamingImp : IWireInfo, System.ICloneable
+    internal class WireInfoStreamingImp : IWireInfo, System.ICloneable, Interface.ITaggable
     {
         /// <summary>
         /// Set by the ProviderSvc setter, which also fills ProviderName and ServiceName.

@@ -5,6 +5,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
     using System.Net;
     using System.Security.Cryptography;
     using System.Threading;
+    using DorraNo.IxlaNex.NewsAPI.Extension;
 
     /// <summary>
     /// Runs one HTTP login on a pool thread and reports the result once through Completed, from

@@ -6,7 +6,6 @@ using System.Text;
 using System.Collections.Generic;
 using System.Linq;
 
-using PK.IPCLib;
 
 using DorraNo.IxlaNex.NewsAPI;
 using DorraNo.IxlaNex.NewsAPI.Extension;

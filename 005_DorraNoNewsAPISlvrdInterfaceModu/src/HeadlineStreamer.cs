@@ -5,8 +5,6 @@ using System.Net;
 using System.Collections.Generic;
 using System.Linq;
 
-using PK.IPCLib;
-using PK.IPCLib.Streaming;
 
 using DorraNo.IxlaNex.NewsAPI;
 using DorraNo.IxlaNex.NewsAPI.Extension;

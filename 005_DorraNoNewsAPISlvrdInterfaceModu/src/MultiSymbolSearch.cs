@@ -27,7 +27,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
         private uint m_HeadlineLimit = 1;
         private bool m_IsExclude = true;
         private string m_WireCodes = "";
-        private MetaDataType m_MetaDataType = MetaDataType.FullMeta;
+        private MetaDataType m_MetaDataType = MetaDataType.FULL_METADATA;
         private string m_FilterString = "";
         private object m_Tag = null;
         private string m_Name = string.Empty;

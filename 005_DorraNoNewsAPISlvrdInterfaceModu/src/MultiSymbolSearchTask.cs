@@ -1,7 +1,6 @@
 using System;
 
-using DorraNo.News.API.Util;
-using DorraNo.News.API.Util.Task.Util;
+using DorraNo.IxlaNex.NewsAPI.Extension;
 
 namespace DorraNo.News.API.SlvrdInterfaceModule
 {

@@ -1,4 +1,5 @@
 using System;
+using DorraNo.IxlaNex.NewsAPI.Extension;
 
 namespace DorraNo.News.API.SlvrdInterfaceModule
 {

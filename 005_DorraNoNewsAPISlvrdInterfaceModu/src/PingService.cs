@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime;
 using System.Threading;
+using DorraNo.IxlaNex.NewsAPI.Extension;
 
 
 namespace DorraNo.News.API.SlvrdInterfaceModule

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using DorraNo.IxlaNex.NewsAPI.Extension;
 
 namespace DorraNo.News.API.SlvrdInterfaceModule
 {

@@ -165,7 +165,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
             }
         }
 
-        private MetaDataType m_MetaDataType = MetaDataType.MetaDataFull;
+        private MetaDataType m_MetaDataType = MetaDataType.FULL_METADATA;
         public MetaDataType MetaDataType
         {
             get { return this.m_MetaDataType; }

@@ -1,6 +1,5 @@
 using System;
 
-using PK.IPCLib;
 
 using DorraNo.IxlaNex.NewsAPI;
 using DorraNo.IxlaNex.NewsAPI.Extension;

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 
-using PK.IPCLib;
 
 using DorraNo.IxlaNex.NewsAPI;
 using DorraNo.IxlaNex.NewsAPI.Extension;

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Collections.Generic;
 
-using PK.IPCLib;
 
 using DorraNo.IxlaNex.NewsAPI;
 using DorraNo.IxlaNex.NewsAPI.Extension;

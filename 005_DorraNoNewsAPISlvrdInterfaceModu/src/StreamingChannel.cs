@@ -4,6 +4,7 @@ using System.Text;
 using System.Threading;
 using System.Net;
 using System.IO;
+using DorraNo.IxlaNex.NewsAPI.Extension;
 
 namespace DorraNo.News.API.SlvrdInterfaceModule
 {

@@ -429,7 +429,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                                     object sender,
                                     EventArgs e)
         {
-            OnStreamingObjectChanged((IStreaming)sender, StreamingObjectChangedType.Updated);
+            OnStreamingObjectChanged((IStreaming)sender, StreamingObjectChangedType.Property);
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using DorraNo.IxlaNex.NewsAPI.Extension;
 namespace DorraNo.News.API.SlvrdInterfaceModule
 {
     /// <summary>

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Net;
 using System.IO;                      
+using DorraNo.IxlaNex.NewsAPI.Extension;
 
 #endregion
 

@@ -166,5 +166,25 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
         #region Implement IWireInfo.Tag
         public object Tag { get; set; }
         #endregion
+
+        /// <summary>
+        /// True only when Code is exactly the two-character base and DisplayCode equals it.
+        /// </summary>
+        public bool IsBaseWire
+        {
+            get
+            {
+                return BaseCode.Equals(Code) && BaseCode.Equals(DisplayCode);
+            }
+        }
+
+        public string BaseCode
+        {
+            get
+            {
+                // Throws when Code is shorter than two characters.
+                return Code.Substring(0, 2);
+            }
+        }
     }
 }

@@ -10,7 +10,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
     /// This class holds a wire list and is able to find wire information
     /// by giving a wire code.
     /// </summary>
-    public class WireSources
+    public class WireSources : IWireSources
     {
         List<IWireInfo> m_Wires = null;
 
@@ -190,6 +190,17 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
             }
 
             return false;
+        }
+
+        // we don't have/expose master wire list in this interface
+        public List<IWireInfo> Masters
+        {
+            get { return null; }
+        }
+
+        public List<IWireInfo> GetAll()
+        {
+            return m_Wires;
         }
 
         /// <summary>

@@ -8,6 +8,8 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
         MT_NONE = 0,
         MT_SYMBOLS_AND_CODES = 1,
         MT_SYMBOLS = 2,
-        MT_CODES_ONLY = 3
+        MT_CODES_ONLY = 3,
+        // full metadata is symbols and codes
+        FULL_METADATA = MT_SYMBOLS_AND_CODES
     }
 }

@@ -1,12 +1,13 @@
 namespace DorraNo.IxlaNex.NewsAPI.Extension
 {
     /// <summary>
-    /// Transport mode; None is the last value, not zero.
+    /// Transport mode; None and Failed come last, not zero.
     /// </summary>
     public enum StreamingMode
     {
         Streaming = 0,
         Polling = 1,
-        None = 2
+        None = 2,
+        Failed = 3
     }
 }

@@ -1,0 +1,137 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using DorraNo.IxlaNex.API.News;
+using DorraNo.IxlaNex.NewsAPI.Extension;
+using Xunit;
+using ConnectionInfo = DorraNo.IxlaNex.NewsAPI.Extension.ConnectionInfo;
+using ConnectionStatusChangedEventArgs = DorraNo.IxlaNex.NewsAPI.Extension.ConnectionStatusChangedEventArgs;
+using ISearch = DorraNo.IxlaNex.NewsAPI.Extension.ISearch;
+using NewsTrade = DorraNo.IxlaNex.NewsAPI.Extension.NewsTrade;
+using StreamingMode = DorraNo.IxlaNex.NewsAPI.Extension.StreamingMode;
+
+namespace ActiveTraderPro.Tests.News
+{
+    public class NewsTradeTests
+    {
+        private const int Wait = 15000;
+
+        [Fact]
+        public void QuipHeaderIsEncryptedOnTheWireAndParsesBackOnceDecrypted()
+        {
+            byte[] sent = QuipHeader.CreateQuipHeaderBuffer(7, false, 42, 0, 1234, (QuipHeader.QuipPort)80);
+            byte[] plain = FakeQuipServer.Plain(sent);
+
+            QuipHeader header = QuipHeader.Create(plain, QuipHeader.HeaderLength);
+
+            Assert.Equal(7, header.ChannelID);
+            Assert.Equal(42u, header.PayloadLength);
+            Assert.True(header.IsMessageBegin && header.IsMessageEnd);
+            Assert.False(header.IsCommandError);
+            // The encrypted bytes do not pass the checksum, nor does a header with one bit changed.
+            Assert.Throws<Exception>(() => QuipHeader.Create(sent, QuipHeader.HeaderLength));
+            plain[9] ^= 1;
+            Assert.Throws<Exception>(() => QuipHeader.Create(plain, QuipHeader.HeaderLength));
+        }
+
+        private static NewsTrade Trade(int streamingPort, int pollingPort)
+        {
+            return new NewsTrade(new ConnectionInfo("ATP", "1.0", "127.0.0.1", streamingPort.ToString(),
+                "127.0.0.1", pollingPort.ToString(), false, "sid=cookie1"), TimeSpan.FromMilliseconds(200), 10);
+        }
+
+        private static ConnectionStatusChangedEventArgs WaitStatus(NewsTrade trade, Action start)
+        {
+            ConnectionStatusChangedEventArgs status = null;
+            var done = new ManualResetEvent(false);
+            trade.CxnStatusChanged += (s, e) => { if (status == null) { status = e; done.Set(); } };
+            start();
+            Assert.True(done.WaitOne(Wait), "no connection status");
+            return status;
+        }
+
+        private static SearchCompletedEventArgs Search(ISearch search, string filter)
+        {
+            SearchCompletedEventArgs result = null;
+            var done = new ManualResetEvent(false);
+            search.SearchCompleted += (s, e) => { result = e; done.Set(); };
+            search.FilterString = filter;
+            Assert.True(search.StartSearchAsync("token"));
+            Assert.True(done.WaitOne(Wait), "no search result");
+            return result;
+        }
+
+        [Fact]
+        public void StreamingSessionLogsInAndSearchReturnsHeadlines()
+        {
+            using (var quip = new FakeQuipServer())
+            {
+                NewsTrade trade = Trade(quip.Port, 1);
+                StreamingMode locked = StreamingMode.None;
+                trade.StreamingModeLocked += (s, e) => locked = e.Mode;
+
+                ConnectionStatusChangedEventArgs status = WaitStatus(trade, () => trade.Start(null));
+
+                Assert.True(status.Connected, status.Message);
+                Assert.Equal(StreamingMode.Streaming, locked);
+                Assert.Equal(3199u, trade.ServerInfo.FilterStringLengthLimit);
+                Assert.Equal("AB", trade.WireSources.Single().Code);
+                Assert.Contains(quip.Received, r => r.StartsWith("U ") && r.EndsWith(" -C sid=cookie1"));
+
+                SearchCompletedEventArgs result = Search(trade.CreateSearchObject(), "/IBM.NaE");
+
+                Assert.False(result.Error, result.ErrMessage);
+                Assert.Equal("token", result.UserToken);
+                Assert.Equal(new[] { "IBM beats estimates", "IBM opens lower" }, result.Headlines.Select(h => h.HeadlineText));
+                Assert.Equal("Alpha Wire", result.Headlines[0].WireDescription);
+                Assert.Contains(quip.Received, r => r.StartsWith("&1 /IBM.NaE "));
+                trade.Stop();
+            }
+        }
+
+        [Fact]
+        public void RejectedStreamingLoginIsReportedAsFinal()
+        {
+            using (var quip = new FakeQuipServer())
+            {
+                quip.Answer = r => r.StartsWith("U ") ? "ERR Invalid password." : FakeQuipServer.DefaultAnswer(r);
+                NewsTrade trade = Trade(quip.Port, 1);
+
+                ConnectionStatusChangedEventArgs status = WaitStatus(trade, () => trade.Start(null));
+
+                Assert.False(status.Connected);
+                Assert.True(status.Finalized);
+                Assert.Equal("ERROR 102: Invalid password.", status.Message);
+                trade.Stop();
+            }
+        }
+
+        [Fact]
+        public void StreamingFailureSwitchesToPollingAndSearchesOverHttp()
+        {
+            using (var quip = new FakeQuipServer { CloseAfterLogin = true })
+            using (var slvrd = new FakeSlvrdServer())
+            {
+                NewsTrade trade = Trade(quip.Port, slvrd.Port);
+                // The sixth failure switches; letting the first one do so keeps the test short.
+                typeof(NewsTrade).GetField("m_PollingModeSwitchThreshold", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(trade, 0);
+                StreamingMode locked = StreamingMode.None;
+                trade.StreamingModeLocked += (s, e) => locked = e.Mode;
+                var connected = new ManualResetEvent(false);
+                trade.CxnStatusChanged += (s, e) => { if (e.Connected) connected.Set(); };
+
+                trade.Start(null);
+
+                Assert.True(connected.WaitOne(Wait), "polling session did not connect");
+                Assert.Equal(StreamingMode.Polling, locked);
+                Assert.Equal(StreamingMode.Polling, trade.Mode);
+                Assert.Contains(slvrd.Received, r => r.StartsWith("/slvrd/login?app=ATP&ver=1.0"));
+                SearchCompletedEventArgs result = Search(trade.CreateSearchObject(), "IBM");
+                Assert.Equal(2, result.Headlines.Count);
+                Assert.True(slvrd.WasAsked("/slvrd/search"));
+                trade.Stop();
+            }
+        }
+    }
+}
