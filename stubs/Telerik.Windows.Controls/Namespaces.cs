@@ -1,0 +1,37 @@
+// Stand-in for the outside library Telerik RadControls for WPF: namespaces of the library that project
+// files import but take no type from. Each holds one internal marker so that the namespace exists for
+// those using directives.
+namespace Telerik.Windows.Controls.Input
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Telerik.Windows.Controls.Navigation
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Telerik.Windows.Controls.DataVisualization
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Telerik.Windows.Controls.DataVisualization.Charting
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Telerik.Windows.Controls.DataVisualization.CoordinateSystem
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
