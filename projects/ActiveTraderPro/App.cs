@@ -1,0 +1,46 @@
+using System;
+using System.Threading;
+using System.Windows;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Composite.BootStrapper;
+using Tellevex.Kali.Common.Util;
+
+namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
+{
+    /// <summary>
+    /// ActiveTraderPro.exe. The login window opens before the shell, so the application ends only
+    /// when told to until the shell is shown; from then on it ends when the shell closes.
+    /// </summary>
+    public class App : Application
+    {
+        private SequenceRunner _runner;
+
+        [STAThread]
+        public static void Main()
+        {
+            // The module paths in the AppModules settings are relative to the program's folder.
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            new App { ShutdownMode = ShutdownMode.OnExplicitShutdown }.Run();
+        }
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+
+            // UISync binds to the dispatcher of the thread that touches it first, which must be
+            // this one.
+            bool onUIThread = UISync.IsUIThread;
+            new Bootstrapper();
+
+            _runner = new SequenceRunner(() => Dispatcher.Invoke(new Action(ShowShell)), () => Dispatcher.Invoke(new Action(Shutdown)));
+            new Thread(_runner.Start) { IsBackground = true, Name = "StartupSequence" }.Start();
+        }
+
+        private void ShowShell()
+        {
+            ShellView shell = new ShellView(_runner);
+            MainWindow = shell;
+            ShutdownMode = ShutdownMode.OnMainWindowClose;
+            shell.Show();
+        }
+    }
+}

@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using Tellevex.Kali.Common.Abstractions;
+using Tellevex.Kali.Common.Sequence;
+using Tellevex.Kali.Common.Util;
+
+namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
+{
+    /// <summary>
+    /// Decides what follows the start-up sequence and a close request of the shell. The sequence
+    /// result either shows the shell or ends the program; a close request runs the shutdown items
+    /// and releases the container, unless an item declines. What showing and ending mean is handed
+    /// in by the application, so this class holds no UI type.
+    /// </summary>
+    public class SequenceRunner
+    {
+        private readonly Action _showShell;
+        private readonly Action _shutDown;
+        private readonly List<IInitializeDataService> _dataServices = new List<IInitializeDataService>();
+
+        public SequenceRunner(Action showShell, Action shutDown)
+        {
+            _showShell = showShell;
+            _shutDown = shutDown;
+        }
+
+        /// <summary>
+        /// Runs the start-up sequence (login, then the upgrade check). Its items do their UI work
+        /// through UISync and wait for it, so this is called off the UI thread. A false result
+        /// (login cancelled or failed, a required upgrade being installed) ends the program.
+        /// Otherwise the data services start, each with the settings section named after its
+        /// class, and the shell is shown.
+        /// </summary>
+        public void Start()
+        {
+            if (!ClassFactory.CreateInstance<IStartupSequence>().Invoke())
+            {
+                _shutDown();
+                return;
+            }
+
+            IConfiguration configuration = ClassFactory.CreateInstance<IConfiguration>();
+            foreach (IInitializeDataService service in ClassFactory.Container.GetExportedValues<IInitializeDataService>())
+            {
+                service.Initialize(configuration.GetDictionary(service.GetType().Name));
+                _dataServices.Add(service);
+            }
+            _showShell();
+        }
+
+        /// <summary>
+        /// Handles a close request of the shell. The layout, which is no exported shutdown item,
+        /// confirms first (it offers to save the layout and closes its windows); then the shutdown
+        /// sequence confirms and invokes its items. Returns false, leaving everything running,
+        /// when one of them declines; otherwise the data services stop, the container is disposed
+        /// and true lets the shell close.
+        /// </summary>
+        public bool Close(IShutdownSequenceItem layout)
+        {
+            if (layout != null && !layout.Confirm())
+            {
+                return false;
+            }
+            if (!ClassFactory.CreateInstance<IShutdownSequence>().Invoke())
+            {
+                return false;
+            }
+            if (layout != null)
+            {
+                layout.Invoke();
+            }
+
+            foreach (IInitializeDataService service in _dataServices)
+            {
+                service.FinalizeService();
+            }
+            ClassFactory.Dispose();
+            return true;
+        }
+    }
+}

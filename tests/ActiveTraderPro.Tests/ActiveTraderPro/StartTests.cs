@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
+using System.IO;
+using ActiveTraderPro.Tests.Kali;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Composite.BootStrapper;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell;
+using Tellevex.Kali.Common.Abstractions;
+using Tellevex.Kali.Common.Sequence;
+using Tellevex.Kali.Common.Util;
+using Tellevex.Ralrivik.Commons.Composition;
+using Xunit;
+
+namespace ActiveTraderPro.Tests.Start
+{
+    [Export]
+    public class StartMarker
+    {
+    }
+
+    /// <summary>
+    /// Runs the program's bootstrapper inside a domain whose configuration file stands in for
+    /// ActiveTraderPro.exe.config.
+    /// </summary>
+    public class BootstrapRunner : MarshalByRefObject
+    {
+        public bool[] Bootstrap()
+        {
+            new Bootstrapper();
+            StartMarker marker = ClassFactory.CreateInstance<StartMarker>();
+            return new[] { marker != null, ReferenceEquals(marker, ServiceManager.GetInstance<StartMarker>()) };
+        }
+    }
+
+    public class BootstrapperTests
+    {
+        [Fact]
+        public void TheConfiguredModulesAreComposedIntoOneContainerForBothLocators()
+        {
+            // The test assembly may run from a shadow copy; the domain and the module list use the
+            // build folder, where its references are.
+            string folder = AppDomain.CurrentDomain.BaseDirectory;
+            string config = ConfiguredDomain.WriteConfig(
+                "AppModules.Key", "Startup",
+                "AppModules.Startup", Path.Combine(folder, "ActiveTraderPro.Tests.dll"));
+            AppDomain domain = AppDomain.CreateDomain("start-" + Guid.NewGuid().ToString("N"), null,
+                new AppDomainSetup { ApplicationBase = folder, ConfigurationFile = config });
+
+            var runner = (BootstrapRunner)domain.CreateInstanceAndUnwrap(typeof(BootstrapRunner).Assembly.FullName, typeof(BootstrapRunner).FullName);
+            bool[] result = runner.Bootstrap();
+            AppDomain.Unload(domain);
+
+            Assert.Equal(new[] { true, true }, result);
+        }
+    }
+
+    [Collection("Kali class factory")]
+    public class SequenceRunnerTests
+    {
+        private static readonly List<string> Ran = new List<string>();
+        private static bool _loginSucceeds;
+        private static bool _layoutConfirms;
+
+        [Export(typeof(IStartupSequenceItem)), Export(typeof(IShutdownSequenceItem)), ExportMetadata("Order", 2500)]
+        public class LoginStep : IStartupSequenceItem, IShutdownSequenceItem
+        {
+            bool IStartupSequenceItem.Invoke() { Ran.Add("login"); return _loginSucceeds; }
+            public bool Confirm() { Ran.Add("confirm logout"); return true; }
+            void IShutdownSequenceItem.Invoke() { Ran.Add("logout"); }
+        }
+
+        [Export(typeof(IInitializeDataService))]
+        public class QuoteFeed : IInitializeDataService
+        {
+            public bool Initialize(ConfigurationDictionary properties) { Ran.Add("start feed " + properties["interval"]); return true; }
+            public void FinalizeService() { Ran.Add("stop feed"); }
+        }
+
+        public class Layout : IShutdownSequenceItem
+        {
+            public bool Confirm() { Ran.Add("confirm layout"); return _layoutConfirms; }
+            public void Invoke() { Ran.Add("layout"); }
+        }
+
+        private readonly CompositionContainer _container = new CompositionContainer(new TypeCatalog(typeof(StartupSequence),
+            typeof(ShutdownSequence), typeof(SimpleConfiguration), typeof(RecordingLog), typeof(LoginStep), typeof(QuoteFeed)));
+
+        private SequenceRunner CreateRunner()
+        {
+            Ran.Clear();
+            ClassFactory.Container = _container;
+            new SimpleConfiguration().SetDictionary("QuoteFeed", new ConfigurationDictionary { { "interval", "5" } });
+            return new SequenceRunner(() => Ran.Add("show shell"), () => Ran.Add("shut down"));
+        }
+
+        [Fact]
+        public void AFailedStartupSequenceEndsTheProgramWithoutTheShell()
+        {
+            _loginSucceeds = false;
+            CreateRunner().Start();
+
+            Assert.Equal(new[] { "login", "shut down" }, Ran);
+        }
+
+        [Fact]
+        public void AfterLoginTheShellShowsAndClosingItShutsEverythingDown()
+        {
+            _loginSucceeds = true;
+            _layoutConfirms = true;
+            SequenceRunner runner = CreateRunner();
+
+            runner.Start();
+            Assert.Equal(new[] { "login", "start feed 5", "show shell" }, Ran);
+
+            Ran.Clear();
+            Assert.True(runner.Close(new Layout()));
+            Assert.Equal(new[] { "confirm layout", "confirm logout", "logout", "layout", "stop feed" }, Ran);
+            Assert.Throws<ObjectDisposedException>(() => _container.GetExportedValue<IConfiguration>());
+        }
+
+        [Fact]
+        public void ALayoutThatDeclinesKeepsTheProgramRunning()
+        {
+            _loginSucceeds = true;
+            _layoutConfirms = false;
+            SequenceRunner runner = CreateRunner();
+            runner.Start();
+
+            Ran.Clear();
+            Assert.False(runner.Close(new Layout()));
+            Assert.Equal(new[] { "confirm layout" }, Ran);
+            Assert.NotNull(ClassFactory.CreateInstance<IConfiguration>());
+        }
+    }
+}
