@@ -1,5 +1,4 @@
 using System.Windows;
-using Tellevex.WealthLab.Chart.ChartPanes;
 using Tellevex.WealthLab.Chart.Models;
 
 namespace Tellevex.WealthLab.Chart.ChartStyles
@@ -11,6 +10,8 @@ namespace Tellevex.WealthLab.Chart.ChartStyles
 	{
 		Standard = 0,
 		Hollow = 1,
-		Solid = 2
+		Solid = 2,
+		// "Candlestick (Filled)" of the chart hosts.
+		Filled = Solid
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Media;
-using Tellevex.WealthLab.Chart.ChartPanes;
 using Tellevex.WealthLab.Chart.DrawingObjects;
 using Tellevex.WealthLab.Chart.Models;
 using Tellevex.WealthLab.Chart.UserControls;

@@ -9,5 +9,7 @@ namespace Tellevex.WealthLab.Chart.Enums
 		Dotted = 1,
 		Dashed = 2,
 		Histogram = 3,
+		// Used by the chart hosts' dash-array converter (drawn there like Solid); the series styles do not take it.
+		NoLine = 4,
 	}
 }

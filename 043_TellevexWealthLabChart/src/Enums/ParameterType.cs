@@ -16,6 +16,9 @@ namespace Tellevex.WealthLab.Chart.Enums
 		Bool,
 		String,
 		StringReadOnly,
-		Custom
+		Custom,
+		// Other names of Color and Int used by helpers of the chart hosts.
+		ColorComboBox = Color,
+		Integer = Int
 	} 
 }

@@ -10,6 +10,8 @@ namespace Tellevex.WealthLab.Chart.Enums
 		High,
 		Low,
 		Close,
-		Value
+		Value,
+		// The tax-lot glyphs' name for High: placed above the bar like the fundamental glyphs.
+		LowHigh = High
 	}
 }

@@ -10,7 +10,6 @@ using Tellevex.WealthLab.Chart.Contracts;
 using Tellevex.WealthLab.Chart.IndicatorHelpers;
 using Tellevex.WealthLab.Chart.UserControls;
 using Tellevex.WealthLab.Chart.SeriesStyles;
-using Tellevex.WealthLab.Chart.Indicators;
 
 namespace Tellevex.WealthLab.Chart.IndicatorHelpers {
     public partial class ADXHelper : IndicatorHelper {
@@ -30,7 +29,7 @@ namespace Tellevex.WealthLab.Chart.IndicatorHelpers {
             Tellevex.WealthLab.Indicators.DirectionalMovement dm = new Tellevex.WealthLab.Indicators.DirectionalMovement(Chart.Bars, period);
             var desc = InitializeHelpers(this, parameters, dm);
 
-            IndicatorHelper.MakeColorUnique(desc);
+            MakeColorUnique(desc);
 
             return desc;
         }

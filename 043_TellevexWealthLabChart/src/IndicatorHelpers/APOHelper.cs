@@ -8,7 +8,6 @@ using Tellevex.WealthLab.Chart.Contracts;
 using Tellevex.WealthLab.Chart.IndicatorHelpers;
 using Tellevex.WealthLab.Chart.UserControls;
 using Tellevex.WealthLab.Chart.SeriesStyles;
-using Tellevex.WealthLab.Chart.Indicators;
 
 namespace Tellevex.WealthLab.Chart.IndicatorHelpers {
     public partial class APOHelper : IndicatorHelper {

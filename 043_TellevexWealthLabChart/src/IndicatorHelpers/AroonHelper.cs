@@ -9,7 +9,6 @@ using Tellevex.WealthLab.Chart.Contracts;
 using Tellevex.WealthLab.Chart.IndicatorHelpers;
 using Tellevex.WealthLab.Chart.UserControls;
 using Tellevex.WealthLab.Chart.SeriesStyles;
-using Tellevex.WealthLab.Chart.Indicators;
 
 namespace Tellevex.WealthLab.Chart.IndicatorHelpers {
     public partial class AroonHelper : IndicatorHelper {
@@ -76,7 +75,7 @@ namespace Tellevex.WealthLab.Chart.IndicatorHelpers {
 
             GenerateIndicators(descriptor);
 
-            IndicatorHelper.MakeColorUnique(ret);
+            MakeColorUnique(ret);
 
             return ret;
         }

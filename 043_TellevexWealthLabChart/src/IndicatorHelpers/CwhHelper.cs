@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Media;
-using Tellevex.WealthLab.Chart.Components;
 using Tellevex.WealthLab.Chart.Enums;
 using Tellevex.WealthLab.Chart.Models;
 using Tellevex.WealthLab.Chart.SeriesStyles;

@@ -7,6 +7,10 @@ namespace Tellevex.WealthLab.Chart.IndicatorHelpers
 	{
 		ShortTerm,
 		IntermediateTerm,
-		LongTerm
+		LongTerm,
+		// The KST variants of the pattern-recognition (Recognia) events plotted by the chart hosts.
+		KSTWeeklyContrarian,
+		KSTDailyReversal,
+		KSTWeeklyIdentity
 	}
 }

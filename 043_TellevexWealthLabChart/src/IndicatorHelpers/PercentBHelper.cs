@@ -6,7 +6,6 @@ using Tellevex.WealthLab.Chart.Enums;
 using Tellevex.WealthLab.Chart.Models;
 using Tellevex.WealthLab.Chart.SeriesStyles;
 using Tellevex.WealthLab.Chart.UserControls;
-using WealthLab;
 using Tellevex.WealthLab.Indicators;
 
 namespace Tellevex.WealthLab.Chart.IndicatorHelpers

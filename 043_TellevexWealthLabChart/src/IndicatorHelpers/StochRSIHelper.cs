@@ -4,7 +4,6 @@ using Tellevex.Components;
 using Tellevex.WealthLab.Chart.Models;
 using Tellevex.WealthLab.Chart.SeriesStyles;
 using Tellevex.WealthLab.Chart.UserControls;
-using WealthLab;
 using Tellevex.WealthLab.Indicators;
 using Tellevex.WealthLab.Chart.Contracts;
 using Tellevex.WealthLab.Chart.Enums;

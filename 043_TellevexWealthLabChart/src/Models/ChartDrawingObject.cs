@@ -215,7 +215,7 @@ namespace Tellevex.WealthLab.Chart.Models
             return true;
         }
 
-        public bool MouseOverLine(int bar1, double value1, int bar2, double value2, double x, double y, bool extendLeft, bool extendRight)
+        public bool MouseOverLine(int bar1, double value1, int bar2, double value2, double x, double y, bool extendLeft = false, bool extendRight = false)
         {
             // The mouse y is moved up 4 pixels before the test; 4 pixels is also the hit tolerance
             // used throughout.
@@ -260,7 +260,7 @@ namespace Tellevex.WealthLab.Chart.Models
             return returnValue;
         }
 
-        public bool MouseOverLine(ChartDrawingObjectHandle handleStart, ChartDrawingObjectHandle handleEnd, double x, double y, bool extendLeft, bool extendRight)
+        public bool MouseOverLine(ChartDrawingObjectHandle handleStart, ChartDrawingObjectHandle handleEnd, double x, double y, bool extendLeft = false, bool extendRight = false)
         {
             y -= 4;
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Tellevex.WealthLab.Chart.Contracts;
-using Tellevex.WealthLab.Chart.Contracts.DrawingObjects;
 using Tellevex.WealthLab.Chart.DrawingObjects;
 using Tellevex.WealthLab.Chart.UserControls;
 

@@ -96,7 +96,7 @@ namespace Tellevex.WealthLab.Chart.Models
         /// <summary>
         /// Returns a SettingsDialog for this Helper.
         /// </summary>
-        public SettingsDialog GetSettingsDialog(HelperBase helper, IndicatorDescriptor indDesc, IndicatorManager mgr)
+        public SettingsDialog GetSettingsDialog(HelperBase helper, IndicatorDescriptor indDesc = null, IndicatorManager mgr = null)
         {
             var sd = new SettingsDialog();
             sd.CreateUserInterface(helper, indDesc, mgr);

@@ -5,14 +5,10 @@ using System.Xml.Serialization;
 using System.Collections.Generic;
 using Tellevex.Components;
 using Tellevex.WealthLab.Chart.IndicatorHelpers;
-using Tellevex.Ralrivik.Commons.Maths;
-using Tellevex.Ralrivik.Commons.Logging;
-using Tellevex.Ralrivik.Commons.Collections.Generic;
 using Tellevex.WealthLab.Chart.Enums;
 using Tellevex.WealthLab.Chart.UserControls;
 using Tellevex.WealthLab.Chart.Contracts;
 using Tellevex.WealthLab.Indicators;
-using Tellevex.WealthLab.TradingAlerts;
 
 namespace Tellevex.WealthLab.Chart.Models
 {

@@ -15,7 +15,7 @@ namespace Tellevex.WealthLab.Chart.Models
     /// </summary>
     public class PlottedHorizontalLine : PlottedObject
     {
-        public PlottedHorizontalLine(double value, Color color, double width)
+        public PlottedHorizontalLine(double value, Color color, double width = 1)
         {
             Color = color;
             Value = value;

@@ -270,7 +270,7 @@ namespace Tellevex.WealthLab.Chart.Models
 			else if (dt > Bars.Date[Bars.Count - 1]) 
 				barIndex = Bars.Count - 1 + (Bars.Date[Bars.Count - 1].CalculateSyntheticBarsCount(dt, Bars.Scale, Bars.BarInterval) - 1);
 			else
-				barIndex = GetBarIndex(Bars.Date, dt);
+				barIndex = GetBarIndex(Bars.Date as List<DateTime> ?? Bars.Date.ToList(), dt);
 
 			return barIndex;
 		}

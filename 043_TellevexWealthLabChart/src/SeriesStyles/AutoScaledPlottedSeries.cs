@@ -3,10 +3,8 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
 
-using Tellevex.WealthLab.Chart.Controls;
 using Tellevex.WealthLab.Chart.Models;
 using Tellevex.WealthLab.Chart.UserControls;
-using Tellevex.WealthLab.Chart.Utils;
 using Tellevex.WealthLab.Chart.Enums;
 using Tellevex.WealthLab.Chart.Contracts;
 
@@ -23,7 +21,7 @@ namespace Tellevex.WealthLab.Chart.SeriesStyles
         { }
 
         public AutoScaledPlottedSeries(DataSeries series, IChartHost host, ChartPane pane)
-            : base(series, host, pane, blockRender: true)
+            : base(series, host, pane, hasMarginMaker: true)
         { }
 
         public double LastPlotY { get; set; }

@@ -6,19 +6,15 @@ using System.Windows.Documents;
 using System.Windows.Ink;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using Tellevex.WealthLab.Chart.Glyphs;
 using Tellevex.WealthLab.Chart.Models;
-using Tellevex.WealthLab.Chart.Input;
 using Tellevex.WealthLab.Chart.UserControls;
 using Tellevex.WealthLab.Chart.Extensions;
 using Tellevex.WealthLab.Chart.Contracts;
 using System.Windows.Automation;
 using System.Windows.Media.Effects;
-using Tellevex.WealthLab.Framework;
 using System.Windows.Threading;
 using System.Windows.Markup;
 using Tellevex.WealthLab.Enums;
-using Tellevex.WealthLab.Chart.Data;
 
 namespace Tellevex.WealthLab.Chart.UserControls
 {
@@ -206,7 +202,7 @@ namespace Tellevex.WealthLab.Chart.UserControls
         /// <summary>
         /// Gets/sets list of bars to be displayed in the chart control
         /// </summary>
-        public Tellevex.WealthLab.Framework.Bars Bars
+        public Bars Bars
         {
             get { return (Bars)GetValue(BarsProperty); }
             set { SetValue(BarsProperty, value); }
@@ -588,9 +584,9 @@ namespace Tellevex.WealthLab.Chart.UserControls
             // The chart is redrawn before OffsetChanged is raised, so listeners see the new view.
             Chart chart = sender as Chart;
             chart.GenerateChart();
-            if (chart.OffsetChanged != null)
+            if (chart._offsetChangedEvent != null)
             {
-                chart.OffsetChanged(chart, EventArgs.Empty);
+                chart._offsetChangedEvent(chart, EventArgs.Empty);
             }
         }
 
@@ -920,7 +916,7 @@ namespace Tellevex.WealthLab.Chart.UserControls
         private static void OnBarsChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             Chart chart = o as Chart;
-            chart.UpdateBarsChanged(e.NewValue as Tellevex.WealthLab.Framework.Bars, e.OldValue as Tellevex.WealthLab.Framework.Bars);            
+            chart.UpdateBarsChanged(e.NewValue as Bars, e.OldValue as Bars);            
         }
 
         private static void OnIsPricePaneMenuVisiableChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -939,7 +935,7 @@ namespace Tellevex.WealthLab.Chart.UserControls
         /// axis and glyph state are rebuilt. The matching chart is then drawn once, and streaming
         /// is restarted last so it only starts once a chart for the new bars exists.
         /// </summary>
-        private void UpdateBarsChanged(Tellevex.WealthLab.Framework.Bars newBars, Tellevex.WealthLab.Framework.Bars oldBars)
+        private void UpdateBarsChanged(Bars newBars, Bars oldBars)
         {
             _ignoreRegenerateChart = true;
             _barMouseIsOver = -1;
@@ -958,16 +954,16 @@ namespace Tellevex.WealthLab.Chart.UserControls
                 }
                 else
                 {
-                    // StreamingEnded is raised only when a stream was requested for the old
+                    // StreamingStopped is raised only when a stream was requested for the old
                     // symbol. This holds whether the symbol changed or the new bars are null. The
                     // flag is cleared first so the old symbol is never ended twice.
                     if (_streamingRequested)
                     {
                         //Old symbol
                         _streamingRequested = false;
-                        if (StreamingEnded != null)
+                        if (StreamingStopped != null)
                         {
-                            StreamingEnded(this, new Tellevex.WealthLab.Chart.Events.SymbolEventArgs(oldBars.Symbol, true));
+                            StreamingStopped(this, new Tellevex.WealthLab.Chart.Events.SymbolEventArgs(oldBars.Symbol, true));
                         }
                     }
                     // Minus one marks the daily volume total as unknown, so no figure from the old

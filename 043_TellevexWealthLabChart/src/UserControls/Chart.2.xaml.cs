@@ -53,9 +53,9 @@ namespace Tellevex.WealthLab.Chart.UserControls
             // ConvertXToBar may return -1 or a bar past EndBar. The date text, the hovered bar and
             // the indicator labels are updated only for bars in range.
             int mouseBar = this.ConvertXToBar(point.X);
-            if (this.OnBarMouseEnter != null)
+            if (this.MouseMoveBar != null)
             {
-                this.OnBarMouseEnter((object)this, new BarNumberEventArgs(mouseBar));
+                this.MouseMoveBar((object)this, new BarNumberEventArgs(mouseBar));
             }
             this.MoveCustomCursors(point.X, point.Y);
             if (mouseBar >= 0 && mouseBar <= this.EndBar)
@@ -99,9 +99,9 @@ namespace Tellevex.WealthLab.Chart.UserControls
                                 // ScrollToOffset can move the view.
                                 this.UnlockEnforcedStartBar();
                                 this.ScrollToOffset(newOffset);
-                                if (this.OnScroll != null)
+                                if (this.Scrolled != null)
                                 {
-                                    this.OnScroll((object)this, new ScrollEventArgs(ScrollEventType.ThumbTrack, this.scroll.Value));
+                                    this.Scrolled((object)this, new ScrollEventArgs(ScrollEventType.ThumbTrack, this.scroll.Value));
                                     break;
                                 }
                                 break;
@@ -313,8 +313,8 @@ namespace Tellevex.WealthLab.Chart.UserControls
                             this.Regenerate();
                             // Listeners are told only when the synthetic bar count actually
                             // changed during this move.
-                            if (addedSyntheticBars != 0 && this.OnBarHistoryLengthChange != null)
-                                this.OnBarHistoryLengthChange((object)this, EventArgs.Empty);
+                            if (addedSyntheticBars != 0 && this._chartPaddingChangedEvent != null)
+                                this._chartPaddingChangedEvent((object)this, EventArgs.Empty);
                         }
                         else if (this.AllowPaddingSpace)
                         {
@@ -439,9 +439,9 @@ namespace Tellevex.WealthLab.Chart.UserControls
                 }
             }
             int mouseBar = this.ConvertXToBar(point.X);
-            if (this.OnBarMouseEnter != null)
+            if (this.MouseMoveBar != null)
             {
-                this.OnBarMouseEnter((object)this, new BarNumberEventArgs(mouseBar));
+                this.MouseMoveBar((object)this, new BarNumberEventArgs(mouseBar));
             }
             this.MoveCustomCursors(point.X, point.Y);
             // Only the hovered bar is updated here. Date text and indicator labels are not
@@ -471,8 +471,8 @@ namespace Tellevex.WealthLab.Chart.UserControls
                         if (newOffset < 0)
                             break;
                         this.UnlockEnforcedPnFStartBar();
-                        if (this.OnScroll != null)
-                            this.OnScroll((object)this, new ScrollEventArgs(ScrollEventType.ThumbTrack, this.scroll.Value));
+                        if (this.Scrolled != null)
+                            this.Scrolled((object)this, new ScrollEventArgs(ScrollEventType.ThumbTrack, this.scroll.Value));
                         this.PnFOffSet = newOffset;
                         this.GenerateChart();
                         break;

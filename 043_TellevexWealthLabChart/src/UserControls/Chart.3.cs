@@ -1,14 +1,8 @@
 using Tellevex.WealthLab.Chart.Contracts;
 using Tellevex.WealthLab.Chart.Enums;
 using Tellevex.WealthLab.Chart.Events;
-using Tellevex.WealthLab.Chart.Helpers;
-using Tellevex.WealthLab.Chart.Interfaces;
 using Tellevex.WealthLab.Chart.Models;
-using Tellevex.WealthLab.Chart.UserControls.Factories;
-using Tellevex.WealthLab.Chart.Utility;
-using Tellevex.WealthLab.Dialog;
 using Tellevex.WealthLab.Indicators;
-using Tellevex.WealthLab.UI.Exceptions;
 using Tellevex.Ralrivik.Commons.Interactivity;
 using Tellevex.Ralrivik.Commons.Interactivity.Commanding;
 using System;
@@ -217,15 +211,15 @@ namespace Tellevex.WealthLab.Chart.UserControls
 		/// </summary>
 		private void GeneratedChart()
 		{
-			if (ChartRegeneratedEvent != null)
-				ChartRegeneratedEvent(this, EventArgs.Empty);
+			if (_chartRegeneratedEvent != null)
+				_chartRegeneratedEvent(this, EventArgs.Empty);
 			// A change in pane count since the last regeneration is reported as a removal; the
 			// count is saved so this fires once per change.
 			if (this.Panes.Count != this._paneCount)
 			{
 				this._paneCount = this.Panes.Count;
-				if (ChartPaneRemovedEvent != null)
-					ChartPaneRemovedEvent(this, EventArgs.Empty);
+				if (_paneCountChangedEvent != null)
+					_paneCountChangedEvent(this, EventArgs.Empty);
 			}
 		}
 
@@ -533,7 +527,7 @@ namespace Tellevex.WealthLab.Chart.UserControls
 		private DateTime _nextTimeStamp = DateTime.MinValue;
 		/// <summary>
 		/// Starts at 2 panes, so a first regeneration with another count raises
-		/// ChartPaneRemovedEvent.
+		/// _paneCountChangedEvent.
 		/// </summary>
 		private int _paneCount = 2;
 		private double _totalDailyVolume = -1;

@@ -676,8 +676,8 @@ namespace Tellevex.WealthLab.Chart.UserControls
                 this.Offset = offset;
             // The callback is raised on every scroll event, even when the offset did not change,
             // and it always reports ThumbTrack whatever kind of scroll came in.
-            if (ca != null)
-                ca(this, new ScrollEventArgs(ScrollEventType.ThumbTrack, scroll.Value));
+            if (Scrolled != null)
+                Scrolled(this, new ScrollEventArgs(ScrollEventType.ThumbTrack, scroll.Value));
         }
 #endregion
     }

@@ -7,19 +7,11 @@ namespace Tellevex.WealthLab.Chart.UserControls {
 	using System.Windows.Shapes;
 	using System.Windows.Threading;
 	using Tellevex.Ralrivik.Commons.Interactivity.Commanding;
-	using Tellevex.WealthLab.Chart.Common;
 	using Tellevex.WealthLab.Chart.Contracts;
 	using Tellevex.WealthLab.Chart.Events;
 	using Tellevex.WealthLab.Chart.Models;
-	using Tellevex.WealthLab.Chart.Serializers;
-	using Tellevex.WealthLab.Chart.Services;
 	using Tellevex.WealthLab.Indicators;
 	using Tellevex.WealthLab.Models;
-	using Tellevex.WealthLab.Models.Collections;
-	using Telerik.Windows.Controls.DataVisualization;
-	using Telerik.Windows.Controls.DataVisualization.Charting;
-	using Telerik.Windows.Controls.DataVisualization.CoordinateSystem;
-	using BarEventArgs = Tellevex.WealthLab.Chart.Events.BarEventArgs;
 	using Point = System.Windows.Point;
 	using Rectangle = System.Windows.Shapes.Rectangle;
 	/// <summary>
@@ -91,25 +83,16 @@ namespace Tellevex.WealthLab.Chart.UserControls {
 
 		#region Constructors
 
-		/// <summary>
-		/// Initializes a new instance of the <see cref="Chart"/> class.
-		/// </summary>
-		public Chart() {
-			// InitializeComponent loads the XAML and wires up the named elements. Nothing that
-			// reads those elements may run before this call.
-			this.InitializeComponent();
-		}
-
 		#region DependencyProperties
 
 		/// <summary>
 		/// The drawing objects property
 		/// </summary>
-		public static readonly DependencyProperty DrawingObjectsProperty = DependencyProperty.Register("DrawingObjects", typeof(DrawingObjectCollection), typeof(Chart), new PropertyMetadata(null, null));
+		public static readonly DependencyProperty DrawingObjectsProperty = DependencyProperty.Register("DrawingObjects", typeof(DrawingObjectManager), typeof(Chart), new PropertyMetadata(null, OnDrawingObjectsChanged));
 		/// <summary>
 		/// The watermark scale property
 		/// </summary>
-		public static readonly DependencyProperty WatermarkScaleProperty = DependencyProperty.Register("WatermarkScale", typeof(double), typeof(Chart), new PropertyMetadata(1d));
+		public static readonly DependencyProperty WatermarkScaleProperty = DependencyProperty.Register("WatermarkScale", typeof(double), typeof(Chart), new PropertyMetadata(1d, OnWatermarkScaleChanged));
 		/// <summary>
 		/// The chart actual width property
 		/// </summary>
@@ -130,45 +113,45 @@ namespace Tellevex.WealthLab.Chart.UserControls {
 		/// <summary>
 		/// The track ball bar property
 		/// </summary>
-		public static readonly DependencyProperty TrackBallBarProperty = DependencyProperty.Register("TrackBallBar", typeof(int), typeof(Chart), new PropertyMetadata(0));
+		public static readonly DependencyProperty TrackBallBarProperty = DependencyProperty.Register("TrackBallBar", typeof(int), typeof(Chart), new PropertyMetadata(0, OnTrackBallBarChanged));
 
 		/// <summary>
 		/// The chart style property
 		/// </summary>
-		public static readonly DependencyProperty ChartStyleProperty = DependencyProperty.Register("ChartStyle", typeof(ChartStyle), typeof(Chart), new PropertyMetadata(ChartsFacade.DefaultStyle));
+		public static readonly DependencyProperty ChartStyleProperty = DependencyProperty.Register("ChartStyle", typeof(ChartStyle), typeof(Chart), new PropertyMetadata(ChartsFacade.DefaultStyle, OnChartStyleChanged));
 		/// <summary>
 		/// The update chart property
 		/// </summary>
-		public static readonly DependencyProperty UpdateChartProperty = DependencyProperty.Register("UpdateChart", typeof(bool), typeof(Chart), new PropertyMetadata(true));
+		public static readonly DependencyProperty UpdateChartProperty = DependencyProperty.Register("UpdateChart", typeof(bool), typeof(Chart), new PropertyMetadata(true, OnUpdateChartChanged));
 		/// <summary>
 		/// The mode property
 		/// </summary>
-		public static readonly DependencyProperty ModeProperty = DependencyProperty.Register("Mode", typeof(ChartMode), typeof(Chart), new PropertyMetadata(ChartMode.Normal));
+		public static readonly DependencyProperty ModeProperty = DependencyProperty.Register("Mode", typeof(ChartMode), typeof(Chart), new PropertyMetadata(ChartMode.Normal, OnModeChanged));
 
 		/// <summary>
 		/// The indicators property
 		/// </summary>
-		public static readonly DependencyProperty IndicatorsProperty = DependencyProperty.Register("Indicators", typeof(DescriptorsCollection<IndicatorDescriptor>), typeof(Chart), new PropertyMetadata(null));
+		public static readonly DependencyProperty IndicatorsProperty = DependencyProperty.Register("Indicators", typeof(IndicatorManager), typeof(Chart), new PropertyMetadata(null, OnIndicatorsChanged));
 		/// <summary>
 		/// The is extended hours visible property
 		/// </summary>
-		public static readonly DependencyProperty IsExtendedHoursVisibleProperty = DependencyProperty.Register("IsExtendedHoursVisible", typeof(bool), typeof(Chart), new PropertyMetadata(false));
+		public static readonly DependencyProperty IsExtendedHoursVisibleProperty = DependencyProperty.Register("IsExtendedHoursVisible", typeof(bool), typeof(Chart), new PropertyMetadata(false, OnIsExtendedHoursVisibleChanged));
 		/// <summary>
 		/// The price pane scale property
 		/// </summary>
-		public static readonly DependencyProperty PricePaneScaleProperty = DependencyProperty.Register("PricePaneScale", typeof(double), typeof(Chart), new PropertyMetadata(2d));
+		public static readonly DependencyProperty PricePaneScaleProperty = DependencyProperty.Register("PricePaneScale", typeof(Enums.ScaleModeType), typeof(Chart), new PropertyMetadata(Enums.ScaleModeType.Linear, OnPricePaneScaleChanged));
 		/// <summary>
 		/// The is water mark visible property
 		/// </summary>
-		public static readonly DependencyProperty IsWaterMarkVisibleProperty = DependencyProperty.Register("IsWaterMarkVisible", typeof(bool), typeof(Chart), new PropertyMetadata(false));
+		public static readonly DependencyProperty IsWaterMarkVisibleProperty = DependencyProperty.Register("IsWaterMarkVisible", typeof(bool), typeof(Chart), new PropertyMetadata(false, OnIsWaterMarkVisibleChanged));
 		/// <summary>
 		/// The watermark opacity property
 		/// </summary>
-		public static readonly DependencyProperty WatermarkOpacityProperty = DependencyProperty.Register("WatermarkOpacity", typeof(double), typeof(Chart), new PropertyMetadata(0.5));
+		public static readonly DependencyProperty WatermarkOpacityProperty = DependencyProperty.Register("WatermarkOpacity", typeof(double), typeof(Chart), new PropertyMetadata(0.5, OnWatermarkOpacityChanged));
 		/// <summary>
 		/// The is volume pane visible property
 		/// </summary>
-		public static readonly DependencyProperty IsVolumePaneVisibleProperty = DependencyProperty.Register("IsVolumePaneVisible", typeof(bool), typeof(Chart), new PropertyMetadata(false));
+		public static readonly DependencyProperty IsVolumePaneVisibleProperty = DependencyProperty.Register("IsVolumePaneVisible", typeof(bool), typeof(Chart), new PropertyMetadata(false, OnIsVolumePaneVisibleChanged));
 
 		/// <summary>
 		/// The is vertical grid visible property
@@ -177,17 +160,17 @@ namespace Tellevex.WealthLab.Chart.UserControls {
 		/// <summary>
 		/// The is scroll bar visible property
 		/// </summary>
-		public static readonly DependencyProperty IsScrollBarVisibleProperty = DependencyProperty.Register("IsScrollBarVisible", typeof(bool), typeof(Chart), new PropertyMetadata(true));
+		public static readonly DependencyProperty IsScrollBarVisibleProperty = DependencyProperty.Register("IsScrollBarVisible", typeof(bool), typeof(Chart), new PropertyMetadata(true, OnIsScrollBarVisibleChanged));
 
 		/// <summary>
 		/// The panes property
 		/// </summary>
-		public static readonly DependencyProperty PanesProperty = DependencyProperty.Register("Panes", typeof(ChartPaneCollection), typeof(Chart), new PropertyMetadata(null));
+		public static readonly DependencyProperty PanesProperty = DependencyProperty.Register("Panes", typeof(System.Collections.Generic.List<ChartPane>), typeof(Chart), new PropertyMetadata(null));
 
 		/// <summary>
 		/// The bars property
 		/// </summary>
-		public static readonly DependencyProperty BarsProperty = DependencyProperty.Register("Bars", typeof(Bars), typeof(Chart), new PropertyMetadata(null));
+		public static readonly DependencyProperty BarsProperty = DependencyProperty.Register("Bars", typeof(Bars), typeof(Chart), new PropertyMetadata(null, OnBarsChanged));
 		/// <summary>
 		/// The chart background property
 		/// </summary>
@@ -196,11 +179,11 @@ namespace Tellevex.WealthLab.Chart.UserControls {
 		/// <summary>
 		/// The offset property
 		/// </summary>
-		public static readonly DependencyProperty OffsetProperty = DependencyProperty.Register("Offset", typeof(int), typeof(WealthLab.Chart.UserControls.Chart), new PropertyMetadata(0));
+		public static readonly DependencyProperty OffsetProperty = DependencyProperty.Register("Offset", typeof(int), typeof(WealthLab.Chart.UserControls.Chart), new PropertyMetadata(0, OnOffsetPropertyChanged));
 		/// <summary>
 		/// The bar spacing property
 		/// </summary>
-		public static readonly DependencyProperty BarSpacingProperty = DependencyProperty.Register("BarSpacing", typeof(double), typeof(Chart), new PropertyMetadata(1d));
+		public static readonly DependencyProperty BarSpacingProperty = DependencyProperty.Register("BarSpacing", typeof(double), typeof(Chart), new PropertyMetadata(1d, OnBarSpacingPropertyChanged));
 
 		/// <summary>
 		/// The margin font size property
@@ -210,11 +193,11 @@ namespace Tellevex.WealthLab.Chart.UserControls {
 		/// <summary>
 		/// The up bars brush property
 		/// </summary>
-		public static readonly DependencyProperty UpBarsBrushProperty = DependencyProperty.Register("UpBarsBrush", typeof(Brush), typeof(Chart), new PropertyMetadata(new SolidColorBrush(Colors.Green)));
+		public static readonly DependencyProperty UpBarsBrushProperty = DependencyProperty.Register("UpBarsBrush", typeof(Brush), typeof(Chart), new PropertyMetadata(new SolidColorBrush(Colors.Green), OnUpBarsBrushChanged));
 		/// <summary>
 		/// The down bars brush property
 		/// </summary>
-		public static readonly DependencyProperty DownBarsBrushProperty = DependencyProperty.Register("DownBarsBrush", typeof(Brush), typeof(Chart), new PropertyMetadata(new SolidColorBrush(Colors.Red)));
+		public static readonly DependencyProperty DownBarsBrushProperty = DependencyProperty.Register("DownBarsBrush", typeof(Brush), typeof(Chart), new PropertyMetadata(new SolidColorBrush(Colors.Red), OnDownBarsBrushChanged));
 
 		/// <summary>
 		/// The theme up bars brush property
@@ -245,11 +228,11 @@ namespace Tellevex.WealthLab.Chart.UserControls {
 		/// <summary>
 		/// The right axis label brush property
 		/// </summary>
-		public static readonly DependencyProperty RightAxisLabelBrushProperty = DependencyProperty.Register("RightAxisLabelBrush", typeof(Brush), typeof(Chart), new PropertyMetadata(new SolidColorBrush(Colors.Black)));
+		public static readonly DependencyProperty RightAxisLabelBrushProperty = DependencyProperty.Register("RightAxisLabelBrush", typeof(Brush), typeof(Chart), new PropertyMetadata(new SolidColorBrush(Colors.Black), OnRightAxisLabelBrushChanged));
 		/// <summary>
 		/// The bottom axis label brush property
 		/// </summary>
-		public static readonly DependencyProperty BottomAxisLabelBrushProperty = DependencyProperty.Register("BottomAxisLabelBrush", typeof(Brush), typeof(Chart), new PropertyMetadata(new SolidColorBrush(Colors.Black)));
+		public static readonly DependencyProperty BottomAxisLabelBrushProperty = DependencyProperty.Register("BottomAxisLabelBrush", typeof(Brush), typeof(Chart), new PropertyMetadata(new SolidColorBrush(Colors.Black), OnBottomAxisLabelBrushChanged));
 		/// <summary>
 		/// The last price label brush property
 		/// </summary>
@@ -266,11 +249,11 @@ namespace Tellevex.WealthLab.Chart.UserControls {
 		/// <summary>
 		/// The water mark font family property
 		/// </summary>
-		public static readonly DependencyProperty WaterMarkFontFamilyProperty = DependencyProperty.Register("WaterMarkFontFamily", typeof(string), typeof(Chart), new PropertyMetadata("Arial"));
+		public static readonly DependencyProperty WaterMarkFontFamilyProperty = DependencyProperty.Register("WaterMarkFontFamily", typeof(FontFamily), typeof(Chart), new PropertyMetadata(new FontFamily("Arial")));
 		/// <summary>
 		/// The margin font family property
 		/// </summary>
-		public static readonly DependencyProperty MarginFontFamilyProperty = DependencyProperty.Register("MarginFontFamily", typeof(string), typeof(Chart), new PropertyMetadata("Arial"));
+		public static readonly DependencyProperty MarginFontFamilyProperty = DependencyProperty.Register("MarginFontFamily", typeof(FontFamily), typeof(Chart), new PropertyMetadata(new FontFamily("Arial")));
 
 		/// <summary>
 		/// The indicator menu arrow brush property
@@ -339,12 +322,12 @@ namespace Tellevex.WealthLab.Chart.UserControls {
 		/// <summary>
 		/// The grid line Opacity property
 		/// </summary>
-		public static readonly DependencyProperty GridLineOpacityProperty = DependencyProperty.Register("GridLineOpacity", typeof(double), typeof(Chart), new PropertyMetadata(0.5));
+		public static readonly DependencyProperty GridLineOpacityProperty = DependencyProperty.Register("GridLineOpacity", typeof(double), typeof(Chart), new PropertyMetadata(0.5, OnGridLineOpacityChanged));
 
 		/// <summary>
 		/// The is last close visible property
 		/// </summary>
-		public static readonly DependencyProperty IsLastCloseVisibleProperty = DependencyProperty.Register("IsLastCloseVisible", typeof(bool), typeof(Chart), new PropertyMetadata(true));
+		public static readonly DependencyProperty IsLastCloseVisibleProperty = DependencyProperty.Register("IsLastCloseVisible", typeof(bool), typeof(Chart), new PropertyMetadata(true, OnIsLastCloseVisibleChanged));
 
 		/// <summary>
 		/// The price tool tips
@@ -370,35 +353,35 @@ namespace Tellevex.WealthLab.Chart.UserControls {
 		/// <summary>
 		/// The is right axis visible
 		/// </summary>
-		public static readonly DependencyProperty IsRightAxisMarginVisibleProperty = DependencyProperty.Register("IsRightAxisMarginVisible", typeof(bool), typeof(Chart), new PropertyMetadata(true));
+		public static readonly DependencyProperty IsRightAxisMarginVisibleProperty = DependencyProperty.Register("IsRightAxisMarginVisible", typeof(bool), typeof(Chart), new PropertyMetadata(true, OnIsRightAxisMarginVisibleChanged));
 
 		/// <summary>
 		/// The plotted indicators property
 		/// </summary>
-		public static readonly DependencyProperty PlottedIndicatorsProperty = DependencyProperty.Register("PlottedIndicators", typeof(IndicatorCollection), typeof(Chart), new PropertyMetadata(null));
+		public static readonly DependencyProperty PlottedIndicatorsProperty = DependencyProperty.Register("PlottedIndicators", typeof(System.Collections.Generic.List<DataSeries>), typeof(Chart), new PropertyMetadata(null));
 
 		/// <summary>
 		/// The chart glyph manager property
 		/// </summary>
-		public static readonly DependencyProperty ChartGlyphManagerProperty = DependencyProperty.Register("ChartGlyphManager", typeof(IChartGlyphManager), typeof(Chart), null);
+		public static readonly DependencyProperty ChartGlyphManagerProperty = DependencyProperty.Register("ChartGlyphManager", typeof(ChartGlyphManager), typeof(Chart), new PropertyMetadata(null, OnChartGlyphManagerChanged));
 
 		/// <summary>
 		/// The show dividends property
 		/// </summary>
-		public static readonly DependencyProperty ShowDividendsProperty = DependencyProperty.Register("ShowDividends", typeof(bool), typeof(Chart), new PropertyMetadata(false));
+		public static readonly DependencyProperty ShowDividendsProperty = DependencyProperty.Register("ShowDividends", typeof(bool), typeof(Chart), new PropertyMetadata(false, OnShowDividendsChanged));
 		/// <summary>
 		/// The show splits property
 		/// </summary>
-		public static readonly DependencyProperty ShowSplitsProperty = DependencyProperty.Register("ShowSplits", typeof(bool), typeof(Chart), new PropertyMetadata(false));
+		public static readonly DependencyProperty ShowSplitsProperty = DependencyProperty.Register("ShowSplits", typeof(bool), typeof(Chart), new PropertyMetadata(false, OnShowSplitsChanged));
 		/// <summary>
 		/// The show earnings property
 		/// </summary>
-		public static readonly DependencyProperty ShowEarningsProperty = DependencyProperty.Register("ShowEarnings", typeof(bool), typeof(Chart), new PropertyMetadata(false));
+		public static readonly DependencyProperty ShowEarningsProperty = DependencyProperty.Register("ShowEarnings", typeof(bool), typeof(Chart), new PropertyMetadata(false, OnShowEarningsChanged));
 
 		/// <summary>
 		/// The is volume profile visible property
 		/// </summary>
-		public static readonly DependencyProperty IsPriceVolumeDistributionVisibleProperty = DependencyProperty.Register("IsPriceVolumeDistributionVisible", typeof(bool), typeof(Chart), new PropertyMetadata(false));
+		public static readonly DependencyProperty IsPriceVolumeDistributionVisibleProperty = DependencyProperty.Register("IsPriceVolumeDistributionVisible", typeof(bool), typeof(Chart), new PropertyMetadata(false, OnIsPriceVolumeDistributionVisibleChanged));
 
 		/// <summary>
 		/// The volume profile brush property
@@ -408,11 +391,11 @@ namespace Tellevex.WealthLab.Chart.UserControls {
 		/// <summary>
 		/// The is bottom axis visible
 		/// </summary>
-		public static readonly DependencyProperty IsXAxisMarginVisibleProperty = DependencyProperty.Register("IsXAxisMarginVisible", typeof(bool), typeof(Chart), new PropertyMetadata(true));
+		public static readonly DependencyProperty IsXAxisMarginVisibleProperty = DependencyProperty.Register("IsXAxisMarginVisible", typeof(bool), typeof(Chart), new PropertyMetadata(true, OnIsXAxisMarginVisibleChanged));
 		/// <summary>
 		/// The is price labels visible
 		/// </summary>
-		public static readonly DependencyProperty IsPriceLabelsVisibleProperty = DependencyProperty.Register("IsPriceLabelsVisible", typeof(bool), typeof(Chart), new PropertyMetadata(false));
+		public static readonly DependencyProperty IsPriceLabelsVisibleProperty = DependencyProperty.Register("IsPriceLabelsVisible", typeof(bool), typeof(Chart), new PropertyMetadata(false, OnIsPriceLabelsVisibleChanged));
 
 		/// <summary>
 		/// The allow padding space  property
@@ -427,12 +410,12 @@ namespace Tellevex.WealthLab.Chart.UserControls {
 		/// <summary>
 		/// The show abbreviate labels property
 		/// </summary>
-		public static readonly DependencyProperty ShowAbbreviateLabelsProperty = DependencyProperty.Register("ShowAbbreviateLabels", typeof(bool), typeof(Chart), new PropertyMetadata(false));
+		public static readonly DependencyProperty ShowAbbreviateLabelsProperty = DependencyProperty.Register("ShowAbbreviateLabels", typeof(bool), typeof(Chart), new PropertyMetadata(false, OnShowAbbreviateLabelsChanged));
 
 		/// <summary>
 		/// The plot area width
 		/// </summary>
-		public static readonly DependencyProperty PlotAreaWidthProperty = DependencyProperty.Register("PlotAreaWidth", typeof(int), typeof(Chart), new PropertyMetadata(0));
+		public static readonly DependencyProperty PlotAreaWidthProperty = DependencyProperty.Register("PlotAreaWidth", typeof(double), typeof(Chart), new PropertyMetadata(0d));
 
 		/// <summary>
 		/// The P&F Plot Area Width
@@ -450,7 +433,7 @@ namespace Tellevex.WealthLab.Chart.UserControls {
 		/// <summary>
 		/// The is pricepane menu visible property
 		/// </summary>
-		public static readonly DependencyProperty IsPricePaneMenuVisiableProperty = DependencyProperty.Register("IsPricePaneMenuVisiable", typeof(bool), typeof(Chart), new PropertyMetadata(true));
+		public static readonly DependencyProperty IsPricePaneMenuVisiableProperty = DependencyProperty.Register("IsPricePaneMenuVisiable", typeof(bool), typeof(Chart), new PropertyMetadata(true, OnIsPricePaneMenuVisiableChangedCallback));
 
 		/// <summary>
 		/// The p & f box size property
@@ -487,10 +470,6 @@ namespace Tellevex.WealthLab.Chart.UserControls {
 		/// </summary>
 		public event EventHandler<EventArgs> ClearChart;
 		/// <summary>
-		/// The indicator removed event
-		/// </summary>
-		public event EventHandler<ChartPaneIndicatorRemovedEventArgs> IndicatorRemoved;
-		/// <summary>
 		/// Occurs when the chart is to be saved.
 		/// </summary>
 		public event EventHandler<EventArgs> SaveChart;
@@ -503,10 +482,6 @@ namespace Tellevex.WealthLab.Chart.UserControls {
 		/// Occurs when the chart is scrolled.
 		/// </summary>
 		public event EventHandler<System.Windows.Controls.Primitives.ScrollEventArgs> ChartScrolled;
-		/// <summary>
-		/// Occurs when the chart is regenerated.
-		/// </summary>
-		public event EventHandler<EventArgs> ChartRegenerated;
 		/// <summary>
 		/// Occurs when the chart is refreshed.
 		/// </summary>

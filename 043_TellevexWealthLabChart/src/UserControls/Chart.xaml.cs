@@ -9,33 +9,13 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 
-using Tellevex.Collections.Generic;
-using Tellevex.Globalization;
 using Tellevex.WealthLab.Enums;
 using Tellevex.WealthLab.Chart.Models;
 using Tellevex.WealthLab.Chart.Extensions;
 using Tellevex.WealthLab.Chart.Enums;
-using Tellevex.WealthLab.Chart.Controls;
 using Tellevex.WealthLab.Chart.Contracts;
-using Tellevex.WealthLab.CultureSupport;
-using Tellevex.WealthLab.Controls;
-using Tellevex.WealthLab.Container;
-using Tellevex.WealthLab.Drawing;
-using Tellevex.WealthLab.Structures;
-using Tellevex.WealthLab.Backtest;
-using Tellevex.WealthLab.Data;
 using Tellevex.WealthLab.Extensions;
-using Tellevex.WealthLab.Fundamentals;
-using Tellevex.WealthLab.GlobalMarket;
 using Tellevex.WealthLab.Indicators;
-using Tellevex.WealthLab.Interfaces;
-using Tellevex.WealthLab.Portfolio;
-using Tellevex.WealthLab.RuntimeCode;
-using Tellevex.WealthLab.Settings;
-using Tellevex.WealthLab.Styles;
-using Tellevex.WealthLab.Support;
-using Tellevex.WealthLab.SystemIndicators;
-using Tellevex.WealthLab.Chart.Integration;
 
 namespace Tellevex.WealthLab.Chart.UserControls
 {
@@ -494,9 +474,9 @@ namespace Tellevex.WealthLab.Chart.UserControls
 		{
 			StreamingRegenerate();
 			
-			if(cm!=null)
+			if(_streamingBarAdded!=null)
 			{
-				cm(this, EventArgs.Empty);
+				_streamingBarAdded(this, EventArgs.Empty);
 			}
 		}
 		
@@ -718,8 +698,8 @@ namespace Tellevex.WealthLab.Chart.UserControls
 				Cursor = System.Windows.Input.Cursors.SizeWE;
 			}
 			
-			if (cd != null)
-				cd(this, EventArgs.Empty);
+			if (_modeChangedEvent != null)
+				_modeChangedEvent(this, EventArgs.Empty);
 		}
 		
 

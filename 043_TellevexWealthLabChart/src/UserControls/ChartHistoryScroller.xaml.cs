@@ -4,8 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using Tellevex.WealthLab.Chart.Theme;
-using Tellevex.WealthLab.Chart.Visuals;
 
 namespace Tellevex.WealthLab.Chart.UserControls
 {

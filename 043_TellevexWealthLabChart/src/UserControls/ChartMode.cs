@@ -11,6 +11,8 @@ namespace Tellevex.WealthLab.Chart.UserControls
 		Draw,
 		CrossHair,
 		Zoom,
-		Erase
+		Erase,
+		// The name the chart hosts' eraser tool uses.
+		EraserTools = Erase
 	}
 }

@@ -531,7 +531,7 @@ namespace Tellevex.WealthLab.Chart.UserControls
         /// <param name="y">screen y</param>
         /// <param name="relativeToChart">if true, y is relative to the chart control, otherwise, to the whole chart</param>
         /// <returns>value on the y axis</returns>
-        public double ConvertYToValue(double y, bool relativeToChart)
+        public double ConvertYToValue(double y, bool relativeToChart = false)
         {
             if (relativeToChart)
                 y -= Top;
@@ -1648,13 +1648,13 @@ namespace Tellevex.WealthLab.Chart.UserControls
         }
 
         protected internal Path GetPathWithGeometryGroup(Brush fillBrush, Brush strokeBrush, double strokeThickness,
-                                                         int ZIndex)
+                                                         int zIndex)
         {
-            return GetPathWithGeometryGroup(fillBrush, strokeBrush, strokeThickness, ZIndex, false);
+            return GetPathWithGeometryGroup(fillBrush, strokeBrush, strokeThickness, zIndex, false);
         }
 
         protected internal Path GetPathWithGeometryGroup(Brush fillBrush, Brush strokeBrush, double strokeThickness,
-                                                         int ZIndex, bool alwaysCreate)
+                                                         int zIndex, bool alwaysCreate)
         {
             // Paths are shared by fill colour, stroke brush instance, thickness and z-index, so
             // matching shapes go into one GeometryGroup. Passing alwaysCreate gives a path that is
@@ -1664,7 +1664,7 @@ namespace Tellevex.WealthLab.Chart.UserControls
                 foreach (var kvp in _paths)
                 {
                     if (IsSameBrush(kvp.Key.FillBrush, fillBrush) && kvp.Key.StrokeBrush == strokeBrush &&
-                        kvp.Key.StrokeThickness == strokeThickness && kvp.Key.ZIndex == ZIndex)
+                        kvp.Key.StrokeThickness == strokeThickness && kvp.Key.ZIndex == zIndex)
                     {
                         return kvp.Value;
                     }
@@ -1682,7 +1682,7 @@ namespace Tellevex.WealthLab.Chart.UserControls
                                     FillBrush = fillBrush,
                                     StrokeBrush = strokeBrush,
                                     StrokeThickness = strokeThickness,
-                                    ZIndex = ZIndex
+                                    ZIndex = zIndex
                                 };
 
                 _paths[props] = path;

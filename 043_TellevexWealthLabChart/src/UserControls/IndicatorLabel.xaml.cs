@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Tellevex.WealthLab.Chart.IndicatorHelpers;
 using Tellevex.WealthLab.Chart.Models;
-using WealthLab;
 
 namespace Tellevex.WealthLab.Chart.UserControls
 {
