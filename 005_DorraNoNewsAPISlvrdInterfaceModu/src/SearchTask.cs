@@ -4,8 +4,9 @@ using DorraNo.IxlaNex.NewsAPI.Extension;
 namespace DorraNo.News.API.SlvrdInterfaceModule
 {
     /// <summary>
-    /// Request task for a news search (first or next page): posts the search body and reports the
-    /// raw headline lines as its result once the status prefix is checked.
+    /// Request task that posts a body to a slvrd command and reports the reply after its status
+    /// prefix: the raw headline lines of a search (first or next page), or the message of a
+    /// streaming profile submit or update.
     /// </summary>
     internal class SearchTask : TaskExtBase<string>
     {
@@ -49,7 +50,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                 }
                 catch (Exception)
                 {
-                    string msg = "Failed to parse search response.";
+                    string msg = "Failed to parse the response.";
                     m_Logger.LogError(msg);
                     e = new TaskCompletedEventArgs<string>(CompletionType.TaskError, null, msg);
                 }

@@ -240,7 +240,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
 
                 StringBuilder postData = new StringBuilder();
                 string url = ProfileURL("/slvrd/profilesubmit", postData);
-                ProfileSubmit task = new ProfileSubmit(m_SessionInfo, m_TaskMgr, m_Logger, url, postData.ToString());
+                SearchTask task = new SearchTask(m_SessionInfo, m_TaskMgr, m_Logger, url, postData.ToString());
                 task.Completed += new EventHandler<TaskCompletedEventArgs<string>>(OnSubmitCompleted);
                 task.Tag = userToken;
                 m_CurrentTask = task;
@@ -284,7 +284,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
 
                 StringBuilder postData = new StringBuilder();
                 string url = ProfileURL("/slvrd/profileupdate", postData);
-                ProfileSubmit task = new ProfileSubmit(m_SessionInfo, m_TaskMgr, m_Logger, url, postData.ToString());
+                SearchTask task = new SearchTask(m_SessionInfo, m_TaskMgr, m_Logger, url, postData.ToString());
                 task.Completed += new EventHandler<TaskCompletedEventArgs<string>>(OnUpdateCompleted);
                 task.Tag = userToken;
                 m_CurrentTask = task;
