@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Threading;
 
@@ -21,8 +23,7 @@ namespace Tellevex.Ralrivik.Commons
                 return;
             }
 
-            Application application = Application.Current;
-            Dispatcher dispatcher = application == null ? null : application.Dispatcher;
+            Dispatcher dispatcher = CurrentDispatcher();
             if (dispatcher == null || dispatcher.CheckAccess())
             {
                 action();
@@ -31,6 +32,29 @@ namespace Tellevex.Ralrivik.Commons
             {
                 dispatcher.BeginInvoke(action);
             }
+        }
+
+        /// <summary>
+        /// The application's dispatcher, or null when no application runs. Where the WPF framework
+        /// is not installed (Mono), there is no application either.
+        /// </summary>
+        private static Dispatcher CurrentDispatcher()
+        {
+            try
+            {
+                return ApplicationDispatcher();
+            }
+            catch (FileNotFoundException)
+            {
+                return null;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static Dispatcher ApplicationDispatcher()
+        {
+            Application application = Application.Current;
+            return application == null ? null : application.Dispatcher;
         }
     }
 }

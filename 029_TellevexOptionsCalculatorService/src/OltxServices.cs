@@ -1,12 +1,10 @@
 using System;
 using System.ComponentModel.Composition;
-using Tellevex.OptionsCalculator.Common.Controllers;
 using Tellevex.OptionsCalculator.Common.Services;
 using Tellevex.Ralrivik.Commons.Services.Logging;
 using Tellevex.OptionsCalculator.Services.Interface;
 using Tellevex.Ralrivik.Commons;
 using Tellevex.Ralrivik.Commons.Extensions;
-using Tellevex.OptionsCalculator.Common.Utilities;
 using Tellevex.OptionsCalculator.Common.Models;
 using Tellevex.OptionsCalculator.Services.Models;
 using System.Net;

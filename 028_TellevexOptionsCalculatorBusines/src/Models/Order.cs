@@ -4,7 +4,6 @@ using System.ComponentModel.Composition;
 using Tellevex.OptionsCalculator.BusinessLogic.Subjects;
 using Tellevex.OptionsCalculator.Common.Models;
 using Tellevex.OptionsCalculator.Common.Services;
-using Tellevex.OptionsCalculator.Common.Utilities;
 using Tellevex.Ralrivik.Commons;
 using Tellevex.Ralrivik.Commons.Composition;
 using Tellevex.Ralrivik.Commons.Extensions;

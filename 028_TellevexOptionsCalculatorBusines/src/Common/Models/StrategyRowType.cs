@@ -1,0 +1,55 @@
+namespace Tellevex.OptionsCalculator.Common.Models
+{
+    /// <summary>
+    /// The kind of a row of the positions and strategies grid: headers, totals, real and
+    /// simulated orders, stock and option legs, and the Greeks summary rows.
+    /// </summary>
+    public enum StrategyRowType
+    {
+        ClosingTrade,
+        Controls,
+        Custom,
+        Equity,
+        EquityPosition,
+        ExistingCustomOption,
+        ExistingOption,
+        ExistingStock,
+        ExistingStrategy,
+        InsertRow,
+        Leg,
+        LinkID,
+        Option,
+        OptionEntry,
+        OptionLeg,
+        OptionLegAsUnpairedStrategy,
+        OptionLegStrategy,
+        OptionPosition,
+        OptionPositionLeg,
+        Order,
+        Rollup,
+        RowForOneByOneGreeks,
+        RowForPortflio,
+        RowHeader,
+        SelectedOptionRow,
+        SimulatedChildRow,
+        SimulatedClosingTrade,
+        SimulatedCustomOption,
+        SimulatedOption,
+        SimulatedOrder,
+        SimulatedStock,
+        SimulatedStrategy,
+        Spread,
+        Stock,
+        StockLeg,
+        StockLegAsUnpairedStrategy,
+        StockLegStrategy,
+        Strategy,
+        StrategyTotal,
+        SubTotal,
+        Total,
+        TotalsRow,
+        UL,
+        Unpaired,
+        UnpairedStock,
+    }
+}
