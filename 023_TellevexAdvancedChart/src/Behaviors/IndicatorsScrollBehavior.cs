@@ -10,7 +10,6 @@ namespace Tellevex.AdvancedChart.Behaviors
     using Tellevex.AdvancedChart.Subjects;
     using Tellevex.AdvancedChart.ViewModels;
     using Telerik.Windows.Controls;
-    using Pane = Tellevex.WealthLab.Chart.Models.Pane;
 
     /// <summary>
     /// Pages the indicator list sideways one column of six items at a time, driven by the

@@ -16,7 +16,7 @@ namespace Tellevex.AdvancedChart.Models
         {
             this.Add(new PrimaryFrequencies() 
                 { 
-                    Frequency = TimePeriodType.OneMinute,
+                    Frequency = TimePeriodType.Today,
                     IsOneMinutePrimary = true,
                     IsFiveMinutePrimary = true,
                     IsTenMinutePrimary = true,
@@ -27,7 +27,7 @@ namespace Tellevex.AdvancedChart.Models
                 });
             this.Add(new PrimaryFrequencies() 
                 { 
-                    Frequency = TimePeriodType.FiveMinute,
+                    Frequency = TimePeriodType.OneDay,
                     IsOneMinutePrimary = true,
                     IsFiveMinutePrimary = true,
                     IsTenMinutePrimary = true,
@@ -38,7 +38,7 @@ namespace Tellevex.AdvancedChart.Models
                 });
             this.Add(new PrimaryFrequencies() 
                 { 
-                    Frequency = TimePeriodType.TenMinute,
+                    Frequency = TimePeriodType.TwoDay,
                     IsOneMinutePrimary = true,
                     IsFiveMinutePrimary = true,
                     IsTenMinutePrimary = true,
@@ -49,7 +49,7 @@ namespace Tellevex.AdvancedChart.Models
                 });
             this.Add(new PrimaryFrequencies() 
                 { 
-                    Frequency = TimePeriodType.FifteenMinute,
+                    Frequency = TimePeriodType.FiveDay,
                     IsFiveMinutePrimary = true,
                     IsTenMinutePrimary = true,
                     IsFifteenMinutePrimary = true,
@@ -60,7 +60,7 @@ namespace Tellevex.AdvancedChart.Models
                 });
             this.Add(new PrimaryFrequencies() 
                 { 
-                    Frequency = TimePeriodType.ThirtyMinute,
+                    Frequency = TimePeriodType.TenDay,
                     IsTenMinutePrimary = true,
                     IsFifteenMinutePrimary = true,
                     IsThirtyMinutePrimary = true,
@@ -70,7 +70,7 @@ namespace Tellevex.AdvancedChart.Models
                 });
             this.Add(new PrimaryFrequencies() 
                 { 
-                    Frequency = TimePeriodType.SixtyMinute,
+                    Frequency = TimePeriodType.OneMonth,
                     IsThirtyMinutePrimary = true,
                     IsSixtyMinutePrimary = true,
                     IsDailyPrimary = true,
@@ -80,7 +80,7 @@ namespace Tellevex.AdvancedChart.Models
             // quarterly at Weekly and to yearly at Yearly and Active.
             this.Add(new PrimaryFrequencies() 
                 { 
-                    Frequency = TimePeriodType.Daily,
+                    Frequency = TimePeriodType.ThreeMonth,
                     IsDailyPrimary = true,
                     IsWeeklyPrimary = true,
                     IsMonthlyPrimary = true,
@@ -88,16 +88,7 @@ namespace Tellevex.AdvancedChart.Models
                 });
             this.Add(new PrimaryFrequencies() 
                 { 
-                    Frequency = TimePeriodType.Weekly,
-                    IsDailyPrimary = true,
-                    IsWeeklyPrimary = true,
-                    IsMonthlyPrimary = true,
-                    IsQuarterlyPrimary = true,
-                    HasSecondaryOptions = true
-                });
-            this.Add(new PrimaryFrequencies() 
-                { 
-                    Frequency = TimePeriodType.Monthly,
+                    Frequency = TimePeriodType.SixMonth,
                     IsDailyPrimary = true,
                     IsWeeklyPrimary = true,
                     IsMonthlyPrimary = true,
@@ -106,7 +97,7 @@ namespace Tellevex.AdvancedChart.Models
                 });
             this.Add(new PrimaryFrequencies() 
                 { 
-                    Frequency = TimePeriodType.Quarterly,
+                    Frequency = TimePeriodType.YearToDate,
                     IsDailyPrimary = true,
                     IsWeeklyPrimary = true,
                     IsMonthlyPrimary = true,
@@ -115,7 +106,7 @@ namespace Tellevex.AdvancedChart.Models
                 });
             this.Add(new PrimaryFrequencies() 
                 { 
-                    Frequency = TimePeriodType.HalfYearly,
+                    Frequency = TimePeriodType.OneYear,
                     IsDailyPrimary = true,
                     IsWeeklyPrimary = true,
                     IsMonthlyPrimary = true,
@@ -124,7 +115,16 @@ namespace Tellevex.AdvancedChart.Models
                 });
             this.Add(new PrimaryFrequencies() 
                 { 
-                    Frequency = TimePeriodType.Yearly,
+                    Frequency = TimePeriodType.TwoYear,
+                    IsDailyPrimary = true,
+                    IsWeeklyPrimary = true,
+                    IsMonthlyPrimary = true,
+                    IsQuarterlyPrimary = true,
+                    HasSecondaryOptions = true
+                });
+            this.Add(new PrimaryFrequencies() 
+                { 
+                    Frequency = TimePeriodType.FiveYear,
                     IsDailyPrimary = true,
                     IsWeeklyPrimary = true,
                     IsMonthlyPrimary = true,
@@ -134,7 +134,7 @@ namespace Tellevex.AdvancedChart.Models
                 });
             this.Add(new PrimaryFrequencies() 
                 { 
-                    Frequency = TimePeriodType.Active,
+                    Frequency = TimePeriodType.TenYear,
                     IsDailyPrimary = true,
                     IsWeeklyPrimary = true,
                     IsMonthlyPrimary = true,
@@ -145,7 +145,7 @@ namespace Tellevex.AdvancedChart.Models
             // CompareToCategory allows only monthly, quarterly and yearly bars.
             this.Add(new PrimaryFrequencies() 
                 { 
-                    Frequency = TimePeriodType.CompareToCategory,
+                    Frequency = TimePeriodType.Max,
                     IsMonthlyPrimary = true,
                     IsQuarterlyPrimary = true,
                     IsYearlyPrimary = true,

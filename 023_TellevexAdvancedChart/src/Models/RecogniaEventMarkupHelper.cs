@@ -6,8 +6,6 @@ using System.Windows;
 using System.Windows.Media;
 using Tellevex.Components;
 using Tellevex.Ralrivik.Commons;
-using Tellevex.Ralrivik.Commons.Services.Ciq;
-using Tellevex.Ralrivik.Commons.Services.Ciq.Enums;
 using Tellevex.Ralrivik.Commons.Services.Recognia;
 using Tellevex.WealthLab.Chart.Enums;
 using Tellevex.WealthLab.Chart.IndicatorHelpers;

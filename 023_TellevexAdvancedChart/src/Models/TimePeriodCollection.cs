@@ -12,17 +12,13 @@ namespace Tellevex.AdvancedChart.Models
         public TimePeriodCollection()
         {
             Add(new TimePeriodInfo(TimePeriodType.FiveDay));
-            Add(new TimePeriodInfo(TimePeriodType.Month));
-            Add(new TimePeriodInfo(TimePeriodType.SixMonths));
+            Add(new TimePeriodInfo(TimePeriodType.OneMonth));
+            Add(new TimePeriodInfo(TimePeriodType.SixMonth));
             Add(new TimePeriodInfo(TimePeriodType.YearToDate));
             Add(new TimePeriodInfo(TimePeriodType.OneYear));
-            Add(new TimePeriodInfo(TimePeriodType.TwoYears));
-            Add(new TimePeriodInfo(TimePeriodType.ThreeYears));
-            Add(new TimePeriodInfo(TimePeriodType.FiveYears));
-            Add(new TimePeriodInfo(TimePeriodType.TenYears));
-            Add(new TimePeriodInfo(TimePeriodType.FifteenYears));
-            Add(new TimePeriodInfo(TimePeriodType.TwentyYears));
-            Add(new TimePeriodInfo(TimePeriodType.TwentyFiveYears));
+            Add(new TimePeriodInfo(TimePeriodType.TwoYear));
+            Add(new TimePeriodInfo(TimePeriodType.FiveYear));
+            Add(new TimePeriodInfo(TimePeriodType.TenYear));
             Add(new TimePeriodInfo(TimePeriodType.Max)); 
         }
 

@@ -36,8 +36,8 @@ namespace Tellevex.AdvancedChart.Services
         /// </summary>
         private const ChartPreferenceType AllPreferenceTypes =
             ChartPreferenceType.DrawingObjects | ChartPreferenceType.RecentIndicators |
-            ChartPreferenceType.SavedViews | ChartPreferenceType.LastUsedViewName |
-            ChartPreferenceType.DefaultViewName | ChartPreferenceType.CurrentView;
+            ChartPreferenceType.ChartViews | ChartPreferenceType.LastUsedViewName |
+            ChartPreferenceType.DefaultViewName | ChartPreferenceType.CurrentChartState;
 
         private static readonly object PreferencesLock = new object();
         /// <summary>
@@ -248,7 +248,7 @@ namespace Tellevex.AdvancedChart.Services
 
             // The flag is checked rather than CurrentView itself, so a current view that failed to
             // parse into an empty ChartPreference still counts as present.
-            if (!preferenceType.HasFlag(ChartPreferenceType.CurrentView))
+            if (!preferenceType.HasFlag(ChartPreferenceType.CurrentChartState))
             {
                 var view = preferences.FindView(preferences.DefaultViewName);
                 if (view != null)
@@ -276,7 +276,7 @@ namespace Tellevex.AdvancedChart.Services
                                                                  var oldPreferences = RestorePreferences(
                                                                      response.Preferences, ref oldPreferenceType);
                                                                  if (oldPreferenceType.HasFlag(
-                                                                     ChartPreferenceType.SavedViews) &&
+                                                                     ChartPreferenceType.ChartViews) &&
                                                                      oldPreferences.ChartViews.Count > 0)
                                                                  {
                                                                      MergeChartViews(preferences, oldPreferences,
@@ -395,7 +395,7 @@ namespace Tellevex.AdvancedChart.Services
                     view.ViewName = changedViewName;
                 }
                 preferences.ChartViews.Add(view);
-                preferenceType |= ChartPreferenceType.SavedViews;
+                preferenceType |= ChartPreferenceType.ChartViews;
             }
         }
 
@@ -586,7 +586,7 @@ namespace Tellevex.AdvancedChart.Services
         {
             switch (type)
             {
-                case ChartPreferenceType.SavedViews:
+                case ChartPreferenceType.ChartViews:
                     return SerializeChartViews(preferences.ChartViews);
                 case ChartPreferenceType.DrawingObjects:
                     return string.Empty;
@@ -596,7 +596,7 @@ namespace Tellevex.AdvancedChart.Services
                     return preferences.LastUsedViewName ?? preferences.DefaultViewName;
                 case ChartPreferenceType.RecentIndicators:
                     return SerializeRecentIndicators(preferences.RecentIndicators);
-                case ChartPreferenceType.CurrentView:
+                case ChartPreferenceType.CurrentChartState:
                     return SerializeChartView(preferences.CurrentView);
             }
             return null;
@@ -606,7 +606,7 @@ namespace Tellevex.AdvancedChart.Services
         {
             switch (type)
             {
-                case ChartPreferenceType.SavedViews:
+                case ChartPreferenceType.ChartViews:
                     {
                         preferences.ChartViews = DeserializeChartViews(preferenceValue.Value, preferenceValue.Version);
                         break;
@@ -634,7 +634,7 @@ namespace Tellevex.AdvancedChart.Services
                         }
                         break;
                     }
-                case ChartPreferenceType.CurrentView:
+                case ChartPreferenceType.CurrentChartState:
                     {
                         preferences.CurrentView = DeserializeChartView(preferenceValue);
                         break;
@@ -780,7 +780,7 @@ namespace Tellevex.AdvancedChart.Services
         private ChartPreferenceType RestoreSavedViews(IDictionary<string, PreferenceValue> dictionary,
                                                       ChartPreferences preferences)
         {
-            var preferenceValue = LookUpPreferenceText(dictionary, ChartPreferenceType.SavedViews);
+            var preferenceValue = LookUpPreferenceText(dictionary, ChartPreferenceType.ChartViews);
             if (preferenceValue == null || string.IsNullOrWhiteSpace(preferenceValue.Value))
             {
                 return ChartPreferenceType.None;
@@ -796,19 +796,19 @@ namespace Tellevex.AdvancedChart.Services
                                                    });
             }
 
-            return ChartPreferenceType.SavedViews;
+            return ChartPreferenceType.ChartViews;
         }
 
         private ChartPreferenceType RestoreCurrentView(IDictionary<string, PreferenceValue> dictionary,
                                                        ChartPreferences preferences)
         {
-            var preferenceValue = LookUpPreferenceText(dictionary, ChartPreferenceType.CurrentView);
+            var preferenceValue = LookUpPreferenceText(dictionary, ChartPreferenceType.CurrentChartState);
             var preferenceType = ChartPreferenceType.None;
             // A missing entry gives a null view and no flag, and CurrentView is then set to null.
             var chartView = DeserializeChartView(preferenceValue);
             if (chartView != null)
             {
-                preferenceType = ChartPreferenceType.CurrentView;
+                preferenceType = ChartPreferenceType.CurrentChartState;
                 // A current view stored under version "1" gets a Preference added if it has none,
                 // so that the drawing objects have somewhere to go.
                 if (ChartPreference.CompareVersion(preferenceValue.Version, ChartView.PreferenceVersion) == 0)

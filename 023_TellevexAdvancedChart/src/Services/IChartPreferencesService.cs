@@ -22,6 +22,6 @@ namespace Tellevex.AdvancedChart.Services
         /// </summary>
         /// <param name="data">The data.</param>
         /// <param name="onCompleted">The on completed.</param>
-        void Save(ChartPreferencesRequest data, Action<ChartPreferencesResponse> onCompleted);
+        void Save(ChartPreferencesRequest data, Action<ChartPreferencesResponse> onCompleted = null);
     }
 }

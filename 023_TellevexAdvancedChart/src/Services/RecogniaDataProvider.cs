@@ -220,7 +220,7 @@ namespace Tellevex.AdvancedChart.Services
             Task.Factory.StartNew(() =>
             {
                 // ALL is excluded so that each horizon is requested only once.
-                var tradingHorizons = EnumHelper.GetValues<RecogniaEventTradingHorizon>().Where(horizon => horizon != RecogniaEventTradingHorizon.ALL).ToList();
+                var tradingHorizons = EnumHelper.GetValues(typeof(RecogniaEventTradingHorizon)).Cast<RecogniaEventTradingHorizon>().Where(horizon => horizon != RecogniaEventTradingHorizon.ALL).ToList();
                 var results = new List<RecogniaSupportResistance>();
                 var tasks = new List<Task<bool>>();
 
@@ -289,7 +289,7 @@ namespace Tellevex.AdvancedChart.Services
 
             Task.Factory.StartNew(() =>
             {
-                var riskFactors = EnumHelper.GetValues<RecogniaStopRiskFactor>();
+                var riskFactors = EnumHelper.GetValues(typeof(RecogniaStopRiskFactor)).Cast<RecogniaStopRiskFactor>();
                 var tasks = new List<Task<bool>>();
                 var result = new List<RecogniaStop>();
 
@@ -339,6 +339,11 @@ namespace Tellevex.AdvancedChart.Services
                 CallOnCompleted(result, onCompleted);
             });
 
+        }
+
+        public void GetEventTypes(Action<RecogniaEventTypes> onCompleted, Action<RecogniaError> onError)
+        {
+            InitializeEventTypes(() => CallOnCompleted(RecogniaEventTypes, onCompleted), onError);
         }
 
         /// <summary>

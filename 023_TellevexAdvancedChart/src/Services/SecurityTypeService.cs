@@ -8,9 +8,6 @@ using System.Xml.Linq;
 using System.Xml.Serialization;
 using Tellevex.AdvancedChart.Common.Contracts;
 using Tellevex.Ralrivik.Commons.Composition.Attributes;
-using Tellevex.Ralrivik.Commons.Composition.Contracts;
-using Tellevex.Ralrivik.Commons.Contracts;
-using Tellevex.Ralrivik.Commons.Contracts.Configuration;
 
 namespace Tellevex.AdvancedChart.Services
 {

@@ -6,27 +6,15 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Text;
 using System.Windows;
-using Tellevex.AdvancedChart.Alerts;
 using Tellevex.AdvancedChart.Common;
-using Tellevex.AdvancedChart.Common.Attributes;
 using Tellevex.AdvancedChart.Common.Contracts;
 using Tellevex.AdvancedChart.Common.Enums;
-using Tellevex.AdvancedChart.Common.Helpers;
-using Tellevex.AdvancedChart.Common.Helpers.ChartFileHelpers;
 using Tellevex.AdvancedChart.Common.Models;
 using Tellevex.AdvancedChart.Events;
-using Tellevex.AdvancedChart.Factory;
-using Tellevex.AdvancedChart.Helpers;
 using Tellevex.AdvancedChart.Models;
-using Tellevex.AdvancedChart.OmnitureEvents;
-using Tellevex.AdvancedChart.Processors;
 using Tellevex.AdvancedChart.Properties;
 using Tellevex.AdvancedChart.Subjects;
-using Tellevex.AdvancedChart.Tools;
-using Tellevex.Chart.UI.Shared;
-using Tellevex.DataServices.Recognia;
 using Tellevex.Ralrivik.Commons;
-using Tellevex.Ralrivik.Commons.Account.Interfaces;
 using Tellevex.Ralrivik.Commons.ApplicationFramework;
 using Tellevex.Ralrivik.Commons.Composition;
 using Tellevex.Ralrivik.Commons.Composition.Attributes;
@@ -34,7 +22,6 @@ using Tellevex.Ralrivik.Commons.Extensions;
 using Tellevex.Ralrivik.Commons.Interactivity;
 using Tellevex.Ralrivik.Commons.Interactivity.Commanding;
 using Tellevex.Ralrivik.Commons.Interactivity.InteractionRequest;
-using Tellevex.Ralrivik.Commons.Preferences.Interfaces;
 using Tellevex.Ralrivik.Commons.Recognia.Interfaces;
 using Tellevex.Ralrivik.Commons.Services.Omniture;
 using Tellevex.WealthLab;
@@ -43,7 +30,6 @@ using Tellevex.WealthLab.Chart.Events;
 using Tellevex.WealthLab.Chart.Models;
 using Tellevex.WealthLab.Chart.UserControls;
 using Tellevex.WealthLab.Indicators;
-using Preferences = Tellevex.AdvancedChart.Properties.Preferences;
 
 namespace Tellevex.AdvancedChart.ViewModels
 {
@@ -74,7 +60,7 @@ namespace Tellevex.AdvancedChart.ViewModels
                 if (vm.DialogResult)
                 {
                     IsNoPatternsSelected = vm.IsNothingSelected;
-                    PublishChartChangedEvent(ChartChangeType.TechnicalAnalysisSettings);
+                    PublishChartChangedEvent(ChartChangeType.RecogniaSettingsChanges);
                     // Accepting the dialog opens the analysis pane if closed, so results have a
                     // place to show.
                     if (!IsTechnicalAnalysisOpened)
@@ -124,7 +110,7 @@ namespace Tellevex.AdvancedChart.ViewModels
                 ChartGlyphs.Clear<RecogniaStopGlyph>();
             }
             ChartViewInteractions._regenerateChart.Raise();
-            PublishChartChangedEvent(ChartChangeType.TechnicalAnalysisSettings);
+            PublishChartChangedEvent(ChartChangeType.RecogniaSettingsChanges);
         }
 
         private bool CanShowStops()
@@ -156,7 +142,7 @@ namespace Tellevex.AdvancedChart.ViewModels
                 ChartGlyphs.Clear<RecogniaSupportResistanceGlyph>();
             }
             ChartViewInteractions._regenerateChart.Raise();
-            PublishChartChangedEvent(ChartChangeType.TechnicalAnalysisSettings);
+            PublishChartChangedEvent(ChartChangeType.RecogniaSettingsChanges);
         }
 
         private void ShowNotSupportSupportResistanceMessage()
@@ -457,10 +443,10 @@ namespace Tellevex.AdvancedChart.ViewModels
                 {
                     // Chart-date ranges and zoomed views are re-fitted to the stored start and end
                     // dates; other periods only re-render for the new size.
-                    if (SelectedTimePeriod == TimePeriodType.ChartDates || _zoomOffsets.Count > 0)
+                    if (SelectedTimePeriod == TimePeriodType.Select || _zoomOffsets.Count > 0)
                     {
                         var currentOffset = Offset;
-                        ChartViewInteractions._setBarSpacingForRange.Raise(new SetBarSpacingEventArgs(_chartStartDate, _chartEndDate, reRender: true));
+                        ChartViewInteractions._setBarSpacingForRange.Raise(new SetBarSpacingEventArgs(_chartStartDate, _chartEndDate, true));
                         // SetBarSpacing resets Offset to 0, so the offset captured just before is
                         // written back to keep the same date-range position.
                         Offset = currentOffset;   // Since setting of BarSpacing sets the offset to 0, we need to put back on Date Range basis it was previously
@@ -567,7 +553,7 @@ namespace Tellevex.AdvancedChart.ViewModels
             // Shortcut periods store only the period name; custom date ranges store frequency, bar
             // spacing, offset and start and end dates as ticks, each field followed by "|". For
             // example "Shortcut|OneYear|" where OneYear is a member name.
-            if (SelectedTimePeriod != TimePeriodType.ChartDates)
+            if (SelectedTimePeriod != TimePeriodType.Select)
             {
                 stringBuilder.Append("Shortcut");
                 stringBuilder.Append("|");
@@ -621,10 +607,10 @@ namespace Tellevex.AdvancedChart.ViewModels
             CurrentTimeScale.SetDateSpan(ChartStartDate.Value, ChartEndDate.Value);
             // A manual scroll or padding change turns the period into a custom date range, which
             // the steps after this read.
-            SelectedTimePeriod = TimePeriodType.ChartDates;
+            SelectedTimePeriod = TimePeriodType.Select;
             CaptureDateRange();
             SetPrimaryFrequencies(SelectedTimePeriod, SelectedTimeFrequency, Symbol);
-            PublishChartChangedEvent(ChartChangeType.DateRange);
+            PublishChartChangedEvent(ChartChangeType.TimeScaleChanged);
         }
 
         public void OnChartPaneCountChanged()
@@ -643,15 +629,15 @@ namespace Tellevex.AdvancedChart.ViewModels
             {
                 if (e.Helper is RecogniaEventsHelper)
                 {
-                    PublishChartChangedEvent(ChartChangeType.AddedRecogniaIndicator);
+                    PublishChartChangedEvent(ChartChangeType.IndicatorAdded);
                 }
                 else if (e.Helper is ComparisonIndicatorHelper)
                 {
-                    PublishChartChangedEvent(ChartChangeType.AddedComparisonIndicator);
+                    PublishChartChangedEvent(ChartChangeType.ComparisonAdded);
                 }
                 else
                 {
-                    PublishChartChangedEvent(ChartChangeType.AddedRegularIndicator);
+                    PublishChartChangedEvent(ChartChangeType.IndicatorAdded);
                 }
             }
 

@@ -12,48 +12,26 @@ using Tellevex.AdvancedChart.Common;
 using Tellevex.AdvancedChart.Common.Contracts;
 using Tellevex.AdvancedChart.Common.Enums;
 using Tellevex.AdvancedChart.Events;
-using Tellevex.AdvancedChart.Factories;
-using Tellevex.AdvancedChart.Helpers;
 using Tellevex.AdvancedChart.Models;
 using Tellevex.AdvancedChart.Services;
-using Tellevex.AdvancedChart.Transfers;
-using Tellevex.AdvancedChart.Transfers.Recognia;
-using Tellevex.AdvancedChart.Transfers.SecureQuote;
 using Tellevex.AdvancedChart.Views;
-using Tellevex.AdvancedChart.Views.Controls.Flyouts;
-using Tellevex.AdvancedChart.Views.Controls.RecogniaAutoPatternControl;
-using Tellevex.AdvancedChart.Views.Controls.RecogniaManualPatternControl;
-using Tellevex.AdvancedChart.Views.Controls.SelectIndicatorControl;
-using Tellevex.AdvancedChart.Views.Resources;
-using Tellevex.Chart;
 using Tellevex.WealthLab.Chart.UserControls;
-using Tellevex.Components.Controls;
 using Tellevex.Ralrivik.Commons;
 using Tellevex.Ralrivik.Commons.ApplicationFramework;
 using Tellevex.Ralrivik.Commons.Composition.Attributes;
-using Tellevex.Ralrivik.Commons.Constants;
-using Tellevex.Ralrivik.Commons.DataProvider;
 using Tellevex.Ralrivik.Commons.Extensions;
 using Tellevex.Ralrivik.Commons.Interactivity;
 using Tellevex.Ralrivik.Commons.Interactivity.Commanding;
-using Tellevex.Ralrivik.Commons.Messenger;
-using Tellevex.Ralrivik.Commons.Services.Border;
 using Tellevex.Ralrivik.Commons.Services.Omniture;
 using Tellevex.Ralrivik.Commons.Theming;
-using Tellevex.Ralrivik.Commons.Types;
 using Tellevex.WealthLab;
 using Tellevex.WealthLab.Enums;
 using Tellevex.WealthLab.Exceptions;
 using Tellevex.WealthLab.Indicators;
-using Tellevex.WealthLab.Interactions;
-using Tellevex.WealthLab.Transfers;
 
-using BarOHLCBoundary = Tellevex.AdvancedChart.Common.Models.BarOHLCBoundary;
-using BlueMoon = Tellevex.Ralrivik.Commons.BlueMoon;
 using DateRange = Tellevex.AdvancedChart.Models.DateRange;
 using IAdvancedChartViewModel = Tellevex.AdvancedChart.Common.Contracts.IAdvancedChartViewModel;
-using IElementValueProvider = Tellevex.AdvancedChart.Common.Models.IElementValueProvider;
-using IndicatorDescriptor = Tellevex.WealthLab.Indicators.IndicatorDescriptor;
+using IndicatorDescriptor = Tellevex.WealthLab.Chart.Models.IndicatorDescriptor;
 using Preference = Tellevex.AdvancedChart.Common.Models.Preference;
 using SaveOptions = Tellevex.AdvancedChart.Common.Models.SaveOptions;
 using TimeScale = Tellevex.AdvancedChart.Common.Models.TimeScale;
@@ -124,7 +102,7 @@ namespace Tellevex.AdvancedChart.ViewModels
             if (IsComparisonActive && this.ChartSettings.PricingAxis != Tellevex.WealthLab.Chart.Enums.ScaleModeType.DualAxisComparison)
             {
                 this.ChartSettings.PricingAxis = Tellevex.WealthLab.Chart.Enums.ScaleModeType.DualAxisComparison;
-                PublishChartChangedEvent(ChartChangeType.PricingAxis);
+                PublishChartChangedEvent(ChartChangeType.ChartSettingsChanged);
             }
         }
 
@@ -136,7 +114,7 @@ namespace Tellevex.AdvancedChart.ViewModels
             if (IsComparisonActive && this.ChartSettings.PricingAxis != Tellevex.WealthLab.Chart.Enums.ScaleModeType.Price)
             {
                 this.ChartSettings.PricingAxis = Tellevex.WealthLab.Chart.Enums.ScaleModeType.Price;
-                PublishChartChangedEvent(ChartChangeType.PricingAxis);
+                PublishChartChangedEvent(ChartChangeType.ChartSettingsChanged);
             }
         }
 
@@ -173,14 +151,14 @@ namespace Tellevex.AdvancedChart.ViewModels
                 // the last loaded bar. For example, monthly on 10 Mar gives 31 Mar.
                 var newEndDate = CalculateEndDate(ChartEndDate.Value.Date);
                 CurrentTimeScale.SetDateSpan(ChartStartDate.Value.Date, newEndDate);
-                SelectTimePeriod(TimePeriodType.UserSelectedRange);
+                SelectTimePeriod(TimePeriodType.Select);
                 ChartViewInteractions._setBarSpacingForRange.Raise(new SetBarSpacingEventArgs(ChartStartDate.Value.Date, newEndDate, true));
                 ChartViewInteractions._refreshHistory.Raise();
                 SetChartDisplayDates(this.StartBar, this.EndBar);
                 CaptureDateRange();
                 PositionTrackBallAtStart();
                 SetPrimaryFrequencies(this.SelectedTimePeriod, this.SelectedTimeFrequency, Symbol);
-                PublishChartChangedEvent(ChartChangeType.DisplayDateChanged);
+                PublishChartChangedEvent(ChartChangeType.TimeScaleChanged);
             }
         }
 
@@ -322,7 +300,7 @@ namespace Tellevex.AdvancedChart.ViewModels
             // Mutual funds only accept periods that have a daily-or-coarser primary frequency, or
             // All. Otherwise the current period is reselected to undo the button check and nothing
             // is requested.
-            if (symbol.IsMutualFund() && !TimeScale.IsPrimaryAlternative(period, FrequencyScaleType.Daily) && period != TimePeriodType.All)
+            if (symbol.IsMutualFund() && !TimeScale.IsPrimaryAlternative(period, FrequencyScaleType.Daily) && period != TimePeriodType.Max)
             {
                 SelectTimePeriod(SelectedTimePeriod);
                 return;
@@ -377,7 +355,7 @@ namespace Tellevex.AdvancedChart.ViewModels
             if (symbol.IsMutualFund())
                 return false;
 
-            SelectedTimeFrequency = FrequencyScaleType.Custom;
+            SelectedTimeFrequency = FrequencyScaleType.Customized;
             this.MakeRequest(symbol, SelectedTimePeriod, SelectedTimeFrequency, customFrequency, ChartSettings.ShowExtendedHours);
             return true;
         }
@@ -413,7 +391,7 @@ namespace Tellevex.AdvancedChart.ViewModels
             if (saveOptions.SaveTimeFrequency &&
                 (oldSettings.TimeScale.TimePeriod != newSettings.TimeScale.TimePeriod
                  || oldSettings.TimeScale.FrequencyScale != newSettings.TimeScale.FrequencyScale
-                 || (newSettings.TimeScale.FrequencyScale == FrequencyScaleType.Custom &&
+                 || (newSettings.TimeScale.FrequencyScale == FrequencyScaleType.Customized &&
                      oldSettings.TimeScale.CustomFrequency != newSettings.TimeScale.CustomFrequency)))
             {
                 return true;
@@ -647,7 +625,7 @@ namespace Tellevex.AdvancedChart.ViewModels
                     newEndDate = new DateTime(newEndDate.Year, 1, 1).AddDays(-1);
                     break;
 
-                case FrequencyScaleType.Minute:
+                case FrequencyScaleType.OneMinute:
                 case FrequencyScaleType.FiveMinute:
                 case FrequencyScaleType.TenMinute:
                 case FrequencyScaleType.FifteenMinute:
@@ -834,7 +812,7 @@ namespace Tellevex.AdvancedChart.ViewModels
 
                                         // Only a WealthLabException carries a message meant for
                                         // the user; any other failure shows the generic text.
-                                        string errmsg = e.InnerException is WealthLabException ? e.InnerException.Message : "Failed to retrieve data.";
+                                        string errmsg = e.InnerException is HistoricalDataException ? e.InnerException.Message : "Failed to retrieve data.";
                                         ValidationHandler.ValidateRule("Symbol", errmsg, () => false);
                                         RaisePropertyChanged("Symbol");
                                         ErrorMessage = errmsg;
@@ -902,13 +880,13 @@ namespace Tellevex.AdvancedChart.ViewModels
             DateTime end = CurrentTimeScale.EndDate;
             // Daily and coarser scales drop the time of day from the end date; Custom counts as
             // intraday.
-            if (CurrentTimeScale.FrequencyScale >= FrequencyScaleType.Daily && CurrentTimeScale.FrequencyScale != FrequencyScaleType.Custom)
+            if (CurrentTimeScale.FrequencyScale >= FrequencyScaleType.Daily && CurrentTimeScale.FrequencyScale != FrequencyScaleType.Customized)
             {
                 end = new DateTime(CurrentTimeScale.EndDate.Year, CurrentTimeScale.EndDate.Month,
                                    CurrentTimeScale.EndDate.Day);
             }
             ChartViewInteractions._setBarSpacingForRange.Raise(new SetBarSpacingEventArgs(CurrentTimeScale.StartDate, end, true));
-            if (this.SelectedTimePeriod != TimePeriodType.UserSelectedRange)
+            if (this.SelectedTimePeriod != TimePeriodType.Select)
             {
                 Offset = 0;
             }

@@ -9,18 +9,13 @@ using System.Linq;
 using System.Reactive;
 using System.Windows;
 using System.Windows.Input;
-using Tellevex.AdvancedChart.Commands;
 using Tellevex.AdvancedChart.Common;
-using Tellevex.AdvancedChart.Common.Command;
 using Tellevex.AdvancedChart.Common.Contracts;
 using Tellevex.AdvancedChart.Common.Enums;
 using Tellevex.AdvancedChart.Common.Models;
-using Tellevex.AdvancedChart.Common.ServiceContracts;
-using Tellevex.AdvancedChart.Helpers;
-using Tellevex.AdvancedChart.Interfaces;
-using Tellevex.AdvancedChart.Business;
 using Tellevex.AdvancedChart.Models;
 using Tellevex.AdvancedChart.Subjects;
+using Tellevex.Components;
 using Tellevex.Ralrivik.Commons.Composition;
 using Tellevex.Ralrivik.Commons.Composition.Attributes;
 using Tellevex.Ralrivik.Commons.Extensions;
@@ -31,39 +26,17 @@ using Tellevex.WealthLab.Chart.Enums;
 using Tellevex.WealthLab.Chart.Models;
 using Tellevex.WealthLab.Exceptions;
 using Tellevex.WealthLab.Extensions;
-using Tellevex.WealthLab.Settings;
-using PeriodicityType = Tellevex.WealthLab.Enums.PeriodicityType;
 using Tellevex.WealthLab.Chart.UserControls;
 using Tellevex.WealthLab;
-using Tellevex.WealthLab.Extensions.Indicators;
-using Tellevex.WealthLab.Extensions.Indicators.Enums;
 using Tellevex.AdvancedChart.Enums;
-using Tellevex.AdvancedChart.Common.DataModel;
-using Tellevex.AdvancedChart.Common.ViewModels;
 using Tellevex.Ralrivik.Commons;
-using Tellevex.WealthLab.Chart.UserControls.Utility;
 using ChartMode = Tellevex.WealthLab.Chart.UserControls.ChartMode;
 using Tellevex.Ralrivik.Commons.Recognia.Interfaces;
 using Tellevex.Ralrivik.Commons.Recognia;
-using Tellevex.Ralrivik.Commons.Recognia.Interfaces.DataModel;
-using RecFrequency = Tellevex.Ralrivik.Commons.Recognia.Interfaces.DataModel.Frequency;
 using System.Xml.Linq;
 using Tellevex.Ralrivik.Commons.Reactive;
-using Tellevex.AdvancedChart.Common.DataModel.Interfaces;
-using Tellevex.WealthLab.Attributes;
-using Tellevex.Ralrivik.Commons.Services.Commissions;
-using Tellevex.WealthLab.Components;
-using Tellevex.WealthLab.Extensions.Snapshot;
-using StackableIndicatorHelper = Tellevex.AdvancedChart.Models.StackableIndicatorHelper;
-using Tellevex.Ralrivik.Commons.Enums;
 using Tellevex.Ralrivik.Commons.ValidationHandler;
 using Microsoft.Win32;
-using Tellevex.WealthLab.Core;
-using Tellevex.WealthLab.Chart.UserControls.DataModel;
-using Tellevex.Ralrivik.Commons.Interfaces;
-using Tellevex.Ralrivik.Commons.Services.Scheduling;
-using Tellevex.Ralrivik.Commons.Account;
-using Tellevex.Ralrivik.Commons.Account.Interfaces;
 
 namespace Tellevex.AdvancedChart.ViewModels
 {
@@ -259,7 +232,7 @@ namespace Tellevex.AdvancedChart.ViewModels
                 _isChartSettingsActive = false;
                 if (IsSettingsChanged(oldSettings, ChartSettings))
                 {
-                    PublishChartChangedEvent(ChartChangeType.ChartSettingChanged);
+                    PublishChartChangedEvent(ChartChangeType.ChartSettingsChanged);
                 }
                 return;
             });
@@ -377,7 +350,7 @@ namespace Tellevex.AdvancedChart.ViewModels
             {
                 if (!_isChartSettingsActive)
                 {
-                    PublishChartChangedEvent(ChartChangeType.ChartSettingChanged);
+                    PublishChartChangedEvent(ChartChangeType.ChartSettingsChanged);
                 }
             }
             if (e.PropertyName == "PricingAxis")
@@ -411,7 +384,7 @@ namespace Tellevex.AdvancedChart.ViewModels
                 e.PropertyName == "ShowDividends" ||
                 e.PropertyName == "ShowTaxLots")
             {                
-                this.PublishChartChangedEvent(ChartChangeType.FundamentalDisplayChanged);
+                this.PublishChartChangedEvent(ChartChangeType.ShowEventSettingsChanged);
             }
         }
 
@@ -671,7 +644,7 @@ namespace Tellevex.AdvancedChart.ViewModels
         {
             UpdateDrawings();
             AdvancedChartOptions.IsNormalChecked = true;
-            PublishChartChangedEvent(ChartChangeType.DrawingUpdated);
+            PublishChartChangedEvent(ChartChangeType.DrawingObjectsChanged);
         }
         private void RemovePreviewIndicators()
         {

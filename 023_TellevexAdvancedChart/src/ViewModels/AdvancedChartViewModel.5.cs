@@ -15,22 +15,18 @@ using Tellevex.AdvancedChart.Common.Enums;
 using Tellevex.AdvancedChart.Common.Models;
 using Tellevex.AdvancedChart.Events;
 using Tellevex.AdvancedChart.Models;
-using Tellevex.AdvancedChart.Resources;
 using Tellevex.AdvancedChart.Subjects;
 using Tellevex.AdvancedChart.Views;
 using Tellevex.Ralrivik.Commons;
 using Tellevex.Ralrivik.Commons.Composition.Attributes;
 using Tellevex.Ralrivik.Commons.Extensions;
 using Tellevex.Ralrivik.Commons.Interactivity.InteractionRequest;
-using Tellevex.Ralrivik.Commons.Models.Configuration;
-using Tellevex.Ralrivik.Commons.Preferences.Interfaces;
 using Tellevex.Ralrivik.Commons.Reactive;
 using Tellevex.Ralrivik.Commons.Services;
 using Tellevex.Ralrivik.Commons.Services.Account;
 using Tellevex.Ralrivik.Commons.Services.Omniture;
 using Tellevex.Ralrivik.Commons.Services.Recognia;
 using Tellevex.Ralrivik.Commons.Services.TLA;
-using Tellevex.Ralrivik.Commons.Services.TimeSeries;
 using Tellevex.WealthLab.Chart.Enums;
 using Tellevex.WealthLab.Chart.Models;
 using Tellevex.WealthLab.Chart.UserControls;
@@ -105,7 +101,7 @@ namespace Tellevex.AdvancedChart.ViewModels {
                 oldTimeScale.CustomFrequency != CurrentTimeScale.CustomFrequency ||
                 oldTimeScale.StartDate != CurrentTimeScale.StartDate ||
                 oldTimeScale.EndDate != CurrentTimeScale.EndDate) {
-                PublishChartChangedEvent(ChartChangeType.Time);
+                PublishChartChangedEvent(ChartChangeType.TimeScaleChanged);
             }
 
             // If the chart has not been laid out yet (zero height or width), the bars are cached
@@ -275,7 +271,7 @@ namespace Tellevex.AdvancedChart.ViewModels {
 
         private void UnselectTimePeriods() {
             TimePeriodList.ToList().ForEach(a => a.IsChecked = false);
-            SelectedTimePeriod = TimePeriodType.NotApplicable;
+            SelectedTimePeriod = TimePeriodType.Select;
             RaisePropertyChanged("TimePeriodHeader");
         }
 
@@ -289,7 +285,7 @@ namespace Tellevex.AdvancedChart.ViewModels {
             // Only the frequency is checked. When it is not allowed, both the period and the
             // frequency reset to one year of daily bars.
             if (newSymbol.IsMutualFund() && !CanBeUsedForMutualFund(SelectedTimeFrequency)) {
-                SelectedTimePeriod = TimePeriodType.Year;
+                SelectedTimePeriod = TimePeriodType.OneYear;
                 SelectedTimeFrequency = FrequencyScaleType.Daily;
             }
         }
@@ -299,8 +295,8 @@ namespace Tellevex.AdvancedChart.ViewModels {
         /// ones, is intraday and not allowed for mutual funds.
         /// </summary>
         private static bool CanBeUsedForMutualFund(FrequencyScaleType frequency) {
-            if (frequency < FrequencyScaleType.Daily || frequency == FrequencyScaleType.CustomMinute
-                || frequency == FrequencyScaleType.CustomHour)
+            if (frequency < FrequencyScaleType.Daily || frequency == FrequencyScaleType.Customized
+                || frequency == FrequencyScaleType.Customized)
                 return false;
 
             return true;

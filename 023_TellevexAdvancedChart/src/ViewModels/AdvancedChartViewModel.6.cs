@@ -400,7 +400,7 @@ public partial class AdvancedChartViewModel : ViewModelValidationBase, IAdvanced
 							}
 							break;
 						case RecogniaEventPricePeriod.Real_Time:
-							if (frequency != FrequencyScaleType.Intraday)
+							if (frequency >= FrequencyScaleType.Daily)
 							{
 								Indicators.DeleteIndicator(markup, false);
 							}

@@ -14,30 +14,16 @@ using System.Windows;
 using System.Windows.Threading;
 using Tellevex.AdvancedChart.Common;
 using Tellevex.AdvancedChart.Common.Contracts;
-using Tellevex.AdvancedChart.Common.ManagedExtensionPoints;
-using Tellevex.AdvancedChart.Common.ManagedExtensionPoints.Interfaces;
-using Tellevex.AdvancedChart.ComparisonSeries;
+using Tellevex.AdvancedChart.Common.Enums;
 using Tellevex.AdvancedChart.Enums;
 using Tellevex.AdvancedChart.Events;
 using Tellevex.AdvancedChart.Extensions;
 using Tellevex.AdvancedChart.Models;
-using Tellevex.AdvancedChart.Recognia.Pattern;
 using Tellevex.AdvancedChart.Subjects;
 using Tellevex.Ralrivik.Commons;
-using Tellevex.Ralrivik.Commons.ApplicationFramework.Events;
 using Tellevex.Ralrivik.Commons.Composition.Attributes;
-using Tellevex.Ralrivik.Commons.Enumerations;
-using Tellevex.Ralrivik.Commons.Events;
-using Tellevex.Ralrivik.Commons.Illustrate.Models;
 using Tellevex.Ralrivik.Commons.Interactivity.Commanding;
-using Tellevex.Ralrivik.Commons.Root.ViewModels;
-using Tellevex.Ralrivik.Commons.Subjects;
-using Tellevex.Ralrivik.Commons.Utilities;
 using Tellevex.Ralrivik.Commons.Extensions;
-using Tellevex.Ralrivik.Commons.TLA.Framework.Events;
-using Tellevex.Ralrivik.Commons.Events.EventArgs;
-using Tellevex.Ralrivik.Commons.Security.Enums;
-using Tellevex.Ralrivik.Commons.TLA.Framework.Helpers;
 using Tellevex.WealthLab;
 using Tellevex.WealthLab.Chart;
 using Tellevex.WealthLab.Chart.Enums;
@@ -45,21 +31,11 @@ using Tellevex.WealthLab.Chart.Models;
 using Tellevex.AdvancedChart.Common.Models;
 using Tellevex.AdvancedChart.Common.ExportModels;
 using Tellevex.AdvancedChart.Common.Extensions;
-using Tellevex.Ralrivik.Commons.Enums;
-using Tellevex.AdvancedChart.Models.Adapters;
 using System.ComponentModel;
-using Tellevex.AdvancedChart.ExtensionMethods;
-using Tellevex.Ralrivik.Commons.Root.Enums;
 using System.Diagnostics.CodeAnalysis;
-using Tellevex.AdvancedChart.Common.Events;
-using Tellevex.AdvancedChart.Utilities;
-using Tellevex.Reactive;
 using Tellevex.Ralrivik.Commons.Recognia.Interfaces;
+using Tellevex.WealthLab.Enums;
 using Tellevex.WealthLab.Extensions;
-using Tellevex.Ralrivik.Commons.TLA.Interfaces.Enums;
-using Tellevex.Ralrivik.Commons.TLA.Interfaces;
-using Tellevex.Ralrivik.Commons.Root.Extensions;
-using Tellevex.Ralrivik.Commons.Theming.Interfaces.Extensions;
 
 namespace Tellevex.AdvancedChart.ViewModels
 {
@@ -462,7 +438,7 @@ namespace Tellevex.AdvancedChart.ViewModels
 
             // Scrolling takes the chart off any preset period, so the period is marked as Custom
             // before the new span is applied.
-            SelectedTimePeriod = TimePeriodType.Custom;
+            SelectedTimePeriod = TimePeriodType.Select;
             CurrentTimeScale.SetDateSpan(bars.Date[startRange], bars.Date[endRange]);
             ChartViewInteractions._setBarSpacingForRange.Raise(
                 new SetBarSpacingEventArgs(CurrentTimeScale.StartDate, CurrentTimeScale.EndDate, true));
@@ -530,16 +506,16 @@ namespace Tellevex.AdvancedChart.ViewModels
 
             switch (timeScale.FrequencyScale)
             {
-                case FrequencyScaleType.Scale5Minute:
-                case FrequencyScaleType.Scale10Minute:
+                case FrequencyScaleType.FiveMinute:
+                case FrequencyScaleType.TenMinute:
                     SelectedTimePeriod = TimePeriodType.Today;
                     break;
-                case FrequencyScaleType.Scale15Minute:
-                    SelectedTimePeriod = TimePeriodType.LastTradingDay;
+                case FrequencyScaleType.FifteenMinute:
+                    SelectedTimePeriod = TimePeriodType.OneDay;
                     break;
                 case FrequencyScaleType.Weekly:
                 case FrequencyScaleType.Monthly:
-                    SelectedTimePeriod = TimePeriodType.TwoDays;
+                    SelectedTimePeriod = TimePeriodType.TwoDay;
                     break;
                 default:
                     SelectedTimePeriod = TimePeriodType.Today;

@@ -15,13 +15,10 @@ namespace Tellevex.AdvancedChart.ViewModels
     using AdvancedChart.Common.Models;
     using AdvancedChart.Models;
     using Tellevex.Ralrivik.Commons;
-    using Tellevex.Ralrivik.Commons.Account.Interfaces;
     using Tellevex.Ralrivik.Commons.Composition;
     using Tellevex.Ralrivik.Commons.Composition.Attributes;
     using Tellevex.Ralrivik.Commons.Extensions;
     using Tellevex.Ralrivik.Commons.Interactivity.Commanding;
-    using Tellevex.Ralrivik.Commons.Interfaces;
-    using Tellevex.Ralrivik.Commons.Preferences.Interfaces;
     using Tellevex.Ralrivik.Commons.Reactive;
     using Tellevex.Ralrivik.Commons.Recognia.Interfaces;
     using Tellevex.Ralrivik.Commons.Services;
@@ -29,7 +26,6 @@ namespace Tellevex.AdvancedChart.ViewModels
     using Tellevex.Ralrivik.Commons.Services.Logging;
     using Tellevex.Ralrivik.Commons.Services.Recognia;
     using Tellevex.Ralrivik.Commons.Services.TLA;
-    using Tellevex.Ralrivik.Commons.TLA.Interfaces;
     using Tellevex.WealthLab;
     using Tellevex.WealthLab.Chart.Models;
     using Tellevex.WealthLab.Chart.UserControls;

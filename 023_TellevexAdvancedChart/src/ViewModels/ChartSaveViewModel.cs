@@ -323,7 +323,7 @@ namespace Tellevex.AdvancedChart.ViewModels
             this.ProcessPreferenceForPnFChart(newPreference);
 
             // Returns the entry as stored, which carries the default flag used below.
-            var newSavedViewInfo = this.SavedViewItems.Add(newPreference, true, this.IsDefaultViewChecked, includeViewName: true, includeIsDefault: true);
+            var newSavedViewInfo = this.SavedViewItems.Add(newPreference, true, this.IsDefaultViewChecked);
 
             this.SavePreference(newSavedViewInfo);
         }
@@ -368,7 +368,7 @@ namespace Tellevex.AdvancedChart.ViewModels
             if (savedViewInfo.IsDefault)
             {
                 this.Preferences.DefaultViewName = savedViewInfo.ViewName;
-                this.ChartPreferencesService.Save(this.GetPreferenceRequest(ChartPreferenceType.ChartViewsCollection | ChartPreferenceType.LastUsedViewName | ChartPreferenceType.DefaultViewName));
+                this.ChartPreferencesService.Save(this.GetPreferenceRequest(ChartPreferenceType.ChartViews | ChartPreferenceType.LastUsedViewName | ChartPreferenceType.DefaultViewName));
                 this.PublishPreferenceChangeEvent(savedViewInfo.SavedChartView, savedViewInfo.ViewName, true);
             }
             else
@@ -378,13 +378,13 @@ namespace Tellevex.AdvancedChart.ViewModels
                 if (this.Preferences.DefaultViewName == savedViewInfo.ViewName)
                 {
                     this.Preferences.DefaultViewName = string.Empty;
-                    this.ChartPreferencesService.Save(this.GetPreferenceRequest(ChartPreferenceType.ChartViewsCollection | ChartPreferenceType.LastUsedViewName | ChartPreferenceType.DefaultViewName));
+                    this.ChartPreferencesService.Save(this.GetPreferenceRequest(ChartPreferenceType.ChartViews | ChartPreferenceType.LastUsedViewName | ChartPreferenceType.DefaultViewName));
                     // An empty default name signals that no default view is set.
                     this.PublishPreferenceChangeEvent(savedViewInfo.SavedChartView, string.Empty, true);
                 }
                 else
                 {
-                    this.ChartPreferencesService.Save(this.GetPreferenceRequest(ChartPreferenceType.ChartViewsCollection | ChartPreferenceType.LastUsedViewName));
+                    this.ChartPreferencesService.Save(this.GetPreferenceRequest(ChartPreferenceType.ChartViews | ChartPreferenceType.LastUsedViewName));
                     this.PublishPreferenceChangeEvent(savedViewInfo.SavedChartView, string.Empty, false);
                 }
             }

@@ -3,9 +3,6 @@ namespace Tellevex.AdvancedChart.ViewModels
     using System.Reactive.Concurrency;
     using Tellevex.AdvancedChart.Common.Enums;
     using Tellevex.Ralrivik.Commons;
-    using Tellevex.Ralrivik.Commons.Account.Interfaces;
-    using Tellevex.Ralrivik.Commons.Preferences.Interfaces;
-    using Tellevex.Ralrivik.Commons.TLA.Interfaces;
     using Tellevex.Ralrivik.Commons.Theming;
 
     using RalrivikTheming = Tellevex.Ralrivik.Commons.Theming;
@@ -115,7 +112,7 @@ namespace Tellevex.AdvancedChart.ViewModels
             // on how the field's default value compares with Daily. Setting Frequency does not
             // make IsDailyPrimary true, because the selected interval and the offered choices are
             // stored independently.
-            this.Frequency = TimePeriodType.Daily;
+            this.Frequency = TimePeriodType.ThreeMonth;
         }
 
         /// <summary>

@@ -5,7 +5,6 @@ using System.ComponentModel.Composition;
 using System.Collections.Specialized;
 using System.Linq;
 using Tellevex.AdvancedChart.Common.Models;
-using Tellevex.Components.Layers.Models;
 using Tellevex.Ralrivik.Commons;
 using Tellevex.Ralrivik.Commons.Extensions;
 using Tellevex.Ralrivik.Commons.Interactivity;
