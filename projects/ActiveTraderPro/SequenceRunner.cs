@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject;
 using Tellevex.Kali.Common.Abstractions;
 using Tellevex.Kali.Common.Sequence;
+using Tellevex.Kali.Common.Services;
 using Tellevex.Kali.Common.Util;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
@@ -29,7 +31,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
         /// through UISync and wait for it, so this is called off the UI thread. A false result
         /// (login cancelled or failed, a required upgrade being installed) ends the program.
         /// Otherwise the data services start, each with the settings section named after its
-        /// class, and the shell is shown.
+        /// class, the shell is shown and the end of the start-up sequence is published.
         /// </summary>
         public void Start()
         {
@@ -46,14 +48,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
                 _dataServices.Add(service);
             }
             _showShell();
+            MessagingService<ApplicationStateSubject>.Instance.NotifyObservers(ApplicationStateSubject.StartSequenceEnd);
         }
 
         /// <summary>
         /// Handles a close request of the shell. The layout, which is no exported shutdown item,
         /// confirms first (it offers to save the layout and closes its windows); then the shutdown
         /// sequence confirms and invokes its items. Returns false, leaving everything running,
-        /// when one of them declines; otherwise the data services stop, the container is disposed
-        /// and true lets the shell close.
+        /// when one of them declines; otherwise the data services stop, the application's exit is
+        /// published, the container is disposed and true lets the shell close.
         /// </summary>
         public bool Close(IShutdownSequenceItem layout)
         {
@@ -74,6 +77,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
             {
                 service.FinalizeService();
             }
+            MessagingService<ApplicationStateSubject>.Instance.NotifyObservers(ApplicationStateSubject.ApplicationExit);
             ClassFactory.Dispose();
             return true;
         }

@@ -1,5 +1,6 @@
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
 {
+    using System.Windows;
     using System.Windows.Interactivity;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Collections;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls;
@@ -50,7 +51,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
                 return;
             }
 
-            ILiquidQuoteOrderedItem dragSourceItem = provider.Content.DataContext as ILiquidQuoteOrderedItem;
+            ILiquidQuoteOrderedItem dragSourceItem = (provider.Content as FrameworkElement)?.DataContext as ILiquidQuoteOrderedItem;
             if (dragSourceItem == null)
             {
                 return;
@@ -62,7 +63,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
                 return;
             }
 
-            ILiquidQuoteOrderedItem dropTargetItem = provider2.Content.DataContext as ILiquidQuoteOrderedItem;
+            ILiquidQuoteOrderedItem dropTargetItem = (provider2.Content as FrameworkElement)?.DataContext as ILiquidQuoteOrderedItem;
             if (dropTargetItem == null)
             {
                 return;

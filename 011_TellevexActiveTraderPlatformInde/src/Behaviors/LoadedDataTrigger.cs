@@ -7,7 +7,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
     /// A DataTrigger that checks its binding again once the element has loaded, so a condition that
     /// is already true when the element appears still fires.
     /// </summary>
-    public class LoadedDataTrigger : DataTrigger
+    public class LoadedDataTrigger : global::Microsoft.Expression.Interactivity.Core.DataTrigger
     {
         protected override void OnAttached()
         {

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Common.Interfaces;
 using Tellevex.Kali.Common.PAL;
 using System;
 

@@ -11,7 +11,6 @@ using System.Collections;
 
 using Telerik.Windows.Controls;
 using Telerik.Windows;
-using CommonUI;
 
 #endregion
 

@@ -14,6 +14,7 @@ using Telerik.Windows.Controls.GridView;
 using Telerik.Windows.Controls.Animation;
 using Tellevex.Kali.CommonUI.Util;
 using System.Windows.Data;
+using GalaSoft.MvvmLight.Command;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls {
   public class ATActionMenu : ContentControl {

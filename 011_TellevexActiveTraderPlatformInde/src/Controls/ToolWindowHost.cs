@@ -221,6 +221,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
 
         #region Construction
 
+        static ToolWindowHost()
+        {
+            // The template with the side bars and canvas parts is in Themes/Generic.xaml.
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(ToolWindowHost), new FrameworkPropertyMetadata(typeof(ToolWindowHost)));
+        }
+
         public ToolWindowHost()
         {
             Windows = new List<ATWindow>();

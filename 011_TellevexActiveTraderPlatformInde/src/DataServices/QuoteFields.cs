@@ -5,7 +5,6 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls;
 using Tellevex.Kali.Common.PAL;
-using Tellevex.UI.Common;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 {

@@ -15,5 +15,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject
         /// </summary>
         ShellLayoutSwitchEnd,
 
+        // The names the publishers and subscribers use for the same two events.
+        In = ShellLayoutSwitchStart,
+        Out = ShellLayoutSwitchEnd,
+
     }
 }

@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using Tellevex.ActiveTrader.ATP.Commons.ChromeObjects;
 using Tellevex.ActiveTrader.ATP.Commons.Utilities;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls;
 using Tellevex.Kali.CommonUI.Services;

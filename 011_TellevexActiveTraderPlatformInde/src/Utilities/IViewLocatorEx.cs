@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reactive;
 using System.Windows;
 using System.Windows.Controls;
-using Tellevex.ActiveTrader.ATP.Commons.ChromeObjects;
 using Tellevex.ActiveTrader.ATP.Commons.Utilities;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utilities

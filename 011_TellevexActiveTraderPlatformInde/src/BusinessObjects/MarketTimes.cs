@@ -1,0 +1,44 @@
+namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
+{
+    using System;
+
+    /// <summary>
+    /// The trading session the market is in at a given time of day (MarketTimeHelper.CurrentMarketTime).
+    /// </summary>
+    public enum MarketTimes
+    {
+        PreMarket,
+        Market,
+        AfterMarket,
+        Closed
+    }
+
+    /// <summary>
+    /// What a MarketTimeHelper timer fires for: the open of a session, the end of the session day
+    /// or the change of the calendar day.
+    /// </summary>
+    public enum MarketTimerStates
+    {
+        PreMarket,
+        Market,
+        AfterMarket,
+        EODClosed,
+        Closed,
+        DayChange
+    }
+
+    /// <summary>
+    /// One entry of the market holiday calendar (CalendarService). HolidayType "F" is a full
+    /// holiday, "E" an early close.
+    /// </summary>
+    public class MarketHolidayInfo
+    {
+        public string CountryCode { get; set; }
+
+        public DateTime Date { get; set; }
+
+        public string Description { get; set; }
+
+        public string HolidayType { get; set; }
+    }
+}

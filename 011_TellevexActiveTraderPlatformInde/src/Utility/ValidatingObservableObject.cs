@@ -1,0 +1,57 @@
+namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
+{
+    using System.Collections.Generic;
+    using System.ComponentModel;
+    using System.Linq;
+    using Tellevex.Kali.Common.PAL;
+
+    /// <summary>
+    /// An ObservableObject that keeps one validation message per property and reports them to WPF
+    /// bindings through IDataErrorInfo: SetError records a message, ClearError removes it,
+    /// HasErrors tells whether any remain.
+    /// </summary>
+    public abstract class ValidatingObservableObject : ObservableObject, IDataErrorInfo
+    {
+        private readonly Dictionary<string, string> _errors = new Dictionary<string, string>();
+
+        public bool HasErrors
+        {
+            get { return _errors.Count > 0; }
+        }
+
+        /// <summary>All current messages, one per line.</summary>
+        public string Error
+        {
+            get { return string.Join(System.Environment.NewLine, _errors.Values.ToArray()); }
+        }
+
+        public string this[string propertyName]
+        {
+            get
+            {
+                string error;
+                return propertyName != null && _errors.TryGetValue(propertyName, out error) ? error : null;
+            }
+        }
+
+        protected void SetError(string propertyName, string error)
+        {
+            if (string.IsNullOrEmpty(error))
+            {
+                ClearError(propertyName);
+                return;
+            }
+
+            _errors[propertyName] = error;
+            RaisePropertyChanged("HasErrors");
+        }
+
+        protected void ClearError(string propertyName)
+        {
+            if (_errors.Remove(propertyName))
+            {
+                RaisePropertyChanged("HasErrors");
+            }
+        }
+    }
+}
