@@ -12,7 +12,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
     using Tellevex.Kali.Common.PAL;
     using Tellevex.Kali.Common.Services;
     using Tellevex.Kali.Common.Util;
-    using Tellevex.Kali.CommonUI.Behaviors;
     using Tellevex.Kali.CommonUI.PAL;
     using Tellevex.Kali.CommonUI.Services;
     using Telerik.Windows.Controls;
@@ -2819,7 +2818,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 else
                 {
                     //Alert warning
-                    ATMessageWindow mButtonTypeWindow = new ATMessageWindow("", "This watch list contains the maximum allowed 50 symbols. \nPlease select another watch list.", MessageButtonType.OKOnly, MessageIconType.None);
+                    ATMessageWindow mButtonTypeWindow = new ATMessageWindow("", "This watch list contains the maximum allowed 50 symbols. \nPlease select another watch list.", MessageButtonType.OK, MessageIconType.None);
                     mButtonTypeWindow.ShowDialog();
                 }
             }

@@ -42,10 +42,15 @@ namespace ActivFinancial.ContentPlatform.ContentGatewayApi.ClientCallbacks
 namespace ActivFinancial.ContentPlatform.ContentGatewayApi.Reconnects
 {
     /// <summary>
-    /// Told by the client how a connection attempt ended.
+    /// Told by the client how a connection attempt ended that the caller did not wait for.
     /// </summary>
     public interface IReconnectPolicy
     {
+        /// <summary>
+        /// The attempt succeeded.
+        /// </summary>
+        void OnConnect();
+
         /// <summary>
         /// An attempt failed with errorCode; true asks for further attempts.
         /// </summary>

@@ -24,7 +24,12 @@ namespace ActivFinancial.ContentPlatform.ContentGatewayApi
             RealtimeDOB,
             IncrementalStockTrade,
             IncrementalOptionTrade,
-            IncrementalOptionSalesCondition
+            IncrementalOptionSalesCondition,
+
+            /// <summary>
+            /// A change of a record that is not a trade or depth of book (bid, ask, sizes, ...).
+            /// </summary>
+            RealtimeQuote
         }
     }
 }

@@ -1,10 +1,19 @@
 // Stand-in for an outside library: the ActivFinancial content gateway API and middleware. Here:
 // the client of the content gateway (namespace ActivFinancial.ContentPlatform.ContentGatewayApi).
-// The gateway is a market-data host that is not rebuilt: Connect reports it as unreachable, and
-// every call that needs a connection fails with StatusCode.Failure. Replies that reach the program
-// some other way (a test builds them) are read with the Deserialize helpers as the gateway's would be.
+// The gateway is a market-data host that is not rebuilt; this client is a plain stand-in gateway
+// instead. Connect succeeds when the url names this machine (127.0.0.1, localhost, ::1 or the
+// machine name) and the appSettings key "ActivFinancialGateway.recordsFile" of the program's
+// config names a records file that exists (its form: GatewayRecords.cs); anything else fails as an
+// unreachable gateway would. Requests are answered from that file, each request subscribes to the
+// records it found, and a later change of a field in the file is sent to the subscribers as a
+// record update. All callbacks come on the application's thread.
 using System;
 using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
 using ActivFinancial.Application;
 using ActivFinancial.ContentPlatform.ContentGatewayApi.ClientCallbacks;
 using ActivFinancial.ContentPlatform.ContentGatewayApi.Common;
@@ -16,14 +25,42 @@ namespace ActivFinancial.ContentPlatform.ContentGatewayApi
 {
     public enum ClientState
     {
-        /// <summary>
-        /// No session with a gateway: the only state this client can be in.
-        /// </summary>
-        Disconnected
+        Disconnected,
+        Connected
     }
 
     public class ContentGatewayClient
     {
+        /// <summary>
+        /// The appSettings key naming the records file.
+        /// </summary>
+        public const string RecordsFileSetting = "ActivFinancialGateway.recordsFile";
+
+        /// <summary>
+        /// How often the records file is looked at for changes, in milliseconds.
+        /// </summary>
+        private const int WatchInterval = 200;
+
+        /// <summary>
+        /// The field that carries the last trade price: a change of it is sent as a trade.
+        /// </summary>
+        private const int TradeFieldId = 12;
+
+        /// <summary>
+        /// Table of depth-of-book records: their changes are sent as depth-of-book events.
+        /// </summary>
+        private const int DepthOfBookTable = 57;
+
+        private readonly object _lock = new object();
+        private readonly Dictionary<long, HashSet<string>> _subscriptions = new Dictionary<long, HashSet<string>>();
+        private Dictionary<string, GatewayRecord> _records;
+        private string _recordsFile;
+        private DateTime _recordsStamp;
+        private long _recordsLength;
+        private Timer _watch;
+        private long _lastCookie;
+        private ClientState _state;
+
         public ContentGatewayClient(ActivApplication application)
         {
             if (application == null)
@@ -44,7 +81,7 @@ namespace ActivFinancial.ContentPlatform.ContentGatewayApi
 
         public ClientState State
         {
-            get { return ClientState.Disconnected; }
+            get { return _state; }
         }
 
         /// <summary>
@@ -53,10 +90,9 @@ namespace ActivFinancial.ContentPlatform.ContentGatewayApi
         public string ServiceLocation { get; private set; }
 
         /// <summary>
-        /// Logs on to the gateway at parameters.Url. The gateway cannot be reached from here, so
-        /// the result is always Failure. With a timeout of 0 the caller does not wait for the
-        /// result, so it is also handed to the reconnect policy's OnConnectFailed, on the
-        /// application's thread.
+        /// Logs on to the gateway at parameters.Url ("host:port/service"). With a timeout of 0 the
+        /// caller does not wait for the result, so it is also handed to the reconnect policy
+        /// (OnConnect or OnConnectFailed), on the application's thread.
         /// </summary>
         public StatusCode Connect(ConnectParameters parameters, int timeout)
         {
@@ -66,39 +102,157 @@ namespace ActivFinancial.ContentPlatform.ContentGatewayApi
             }
 
             ServiceLocation = parameters.Url ?? string.Empty;
-            const StatusCode status = StatusCode.Failure;
+            var status = Logon(ServiceLocation);
 
             var policy = ReconnectPolicy;
             if (timeout == 0 && policy != null)
             {
-                Application.Post(() => policy.OnConnectFailed(status));
+                if (status == StatusCode.Success)
+                {
+                    Application.Post(policy.OnConnect);
+                }
+                else
+                {
+                    Application.Post(() => policy.OnConnectFailed(status));
+                }
             }
             return status;
         }
 
+        private StatusCode Logon(string url)
+        {
+            var host = url;
+            var end = host.IndexOfAny(new[] { ':', '/' });
+            if (end >= 0)
+            {
+                host = host.Substring(0, end);
+            }
+
+            var file = ConfigurationManager.AppSettings[RecordsFileSetting];
+            if (!IsThisMachine(host) || string.IsNullOrWhiteSpace(file) || !File.Exists(file))
+            {
+                return StatusCode.Failure;
+            }
+
+            lock (_lock)
+            {
+                try
+                {
+                    ReadRecords(file);
+                }
+                catch (Exception)
+                {
+                    return StatusCode.Failure;
+                }
+                _recordsFile = file;
+                _state = ClientState.Connected;
+                if (_watch == null)
+                {
+                    _watch = new Timer(OnWatch, null, WatchInterval, WatchInterval);
+                }
+            }
+            return StatusCode.Success;
+        }
+
+        private static bool IsThisMachine(string host)
+        {
+            IPAddress address;
+            return string.Equals(host, "localhost", StringComparison.OrdinalIgnoreCase)
+                || string.Equals(host, Environment.MachineName, StringComparison.OrdinalIgnoreCase)
+                || (IPAddress.TryParse(host, out address) && IPAddress.IsLoopback(address));
+        }
+
+        private void ReadRecords(string file)
+        {
+            var info = new FileInfo(file);
+            _recordsStamp = info.LastWriteTimeUtc;
+            _recordsLength = info.Length;
+            _records = GatewayRecords.Load(file);
+        }
+
         public StatusCode Disconnect()
         {
-            return StatusCode.Failure;
+            lock (_lock)
+            {
+                if (_state != ClientState.Connected)
+                {
+                    return StatusCode.Failure;
+                }
+                _state = ClientState.Disconnected;
+                _subscriptions.Clear();
+                if (_watch != null)
+                {
+                    _watch.Dispose();
+                    _watch = null;
+                }
+            }
+            return StatusCode.Success;
         }
 
+        /// <summary>
+        /// Tells of the gateway: this machine's name. The stand-in sends every change at once, so
+        /// it offers no conflation intervals.
+        /// </summary>
         public StatusCode GetContentGatewayInfo(ContentGatewayInfo contentGatewayInfo)
         {
-            return StatusCode.Failure;
+            if (contentGatewayInfo == null || _state != ClientState.Connected)
+            {
+                return StatusCode.Failure;
+            }
+            contentGatewayInfo.SystemInfo.ComputerName = Environment.MachineName;
+            return StatusCode.Success;
         }
 
+        /// <summary>
+        /// Ends the subscription of the symbols given (with the records related to them) under the
+        /// cookie.
+        /// </summary>
         public StatusCode Unsubscribe(long subscriptionCookie, IList<SymbolId> symbolIdList)
         {
-            return StatusCode.Failure;
+            lock (_lock)
+            {
+                HashSet<string> keys;
+                if (_state != ClientState.Connected || !_subscriptions.TryGetValue(subscriptionCookie, out keys))
+                {
+                    return StatusCode.Failure;
+                }
+                foreach (var symbolId in symbolIdList ?? new List<SymbolId>())
+                {
+                    var symbol = symbolId.Symbol;
+                    keys.RemoveWhere(key => string.Equals(key, symbol, StringComparison.OrdinalIgnoreCase)
+                        || key.StartsWith(symbol + "@", StringComparison.OrdinalIgnoreCase));
+                }
+                if (keys.Count == 0)
+                {
+                    _subscriptions.Remove(subscriptionCookie);
+                }
+            }
+            return StatusCode.Success;
         }
 
         public StatusCode UnsubscribeAll()
         {
-            return StatusCode.Failure;
+            lock (_lock)
+            {
+                if (_state != ClientState.Connected)
+                {
+                    return StatusCode.Failure;
+                }
+                _subscriptions.Clear();
+            }
+            return StatusCode.Success;
         }
 
+        /// <summary>
+        /// Accepted for a live subscription; the stand-in sends every change at once whatever the
+        /// interval.
+        /// </summary>
         public StatusCode UpdateSubscriptionConflationParameters(long subscriptionCookie, ConflationParameters conflationParameters)
         {
-            return StatusCode.Failure;
+            lock (_lock)
+            {
+                return _state == ClientState.Connected && _subscriptions.ContainsKey(subscriptionCookie) ? StatusCode.Success : StatusCode.Failure;
+            }
         }
 
         /// <summary>
@@ -110,16 +264,151 @@ namespace ActivFinancial.ContentPlatform.ContentGatewayApi
         }
 
         /// <summary>
+        /// Answers a request from the records: for each symbol and request block, the record
+        /// reached through the block's relationship (the symbol itself for 0, else "symbol@id"),
+        /// with the fields the block lists, or a block with a Failure status when the file has no
+        /// such record. The request subscribes to the records found under a new cookie. The reply
+        /// comes as one complete message.
+        /// </summary>
+        private StatusCode Answer(RequestId requestId, IEnumerable<SymbolId> symbolIds, IEnumerable<RequestBlock> requestBlocks,
+            RealtimeResponseParameters response, Action<RealtimeResponsesCallbackAdapter, HeapMessage> deliver)
+        {
+            lock (_lock)
+            {
+                if (_state != ClientState.Connected)
+                {
+                    return StatusCode.Failure;
+                }
+
+                var cookie = ++_lastCookie;
+                var found = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                response.SubscriptionCookie = cookie;
+                foreach (var symbolId in symbolIds)
+                {
+                    foreach (var requestBlock in requestBlocks)
+                    {
+                        var key = requestBlock.RelationshipId == 0 ? symbolId.Symbol : symbolId.Symbol + "@" + requestBlock.RelationshipId;
+                        var block = new ResponseBlock
+                        {
+                            RelationshipId = requestBlock.RelationshipId,
+                            RequestedKey = new SymbolId(symbolId.Symbol),
+                            ResponseKey = new SymbolId(key),
+                            Status = StatusCode.Failure
+                        };
+                        GatewayRecord record;
+                        if (_records.TryGetValue(key, out record))
+                        {
+                            block.ResponseKey.TableNumber = record.TableNumber;
+                            block.FieldData = GatewayRecords.ToFieldData(record, requestBlock.FieldIdList);
+                            block.Status = StatusCode.Success;
+                            found.Add(key);
+                        }
+                        response.ResponseBlockList.Add(block);
+                    }
+                }
+                if (found.Count > 0)
+                {
+                    _subscriptions.Add(cookie, found);
+                }
+            }
+
+            var message = new HeapMessage(requestId, StatusCode.Success, true, response);
+            Application.Post(() =>
+            {
+                var callback = RealtimeResponsesCallback;
+                if (callback != null)
+                {
+                    deliver(callback, message);
+                }
+            });
+            return StatusCode.Success;
+        }
+
+        /// <summary>
+        /// Looks whether the records file changed and sends each subscribed record's changed or
+        /// added fields as one update. A file that cannot be read (being written) is read again at
+        /// the next look.
+        /// </summary>
+        private void OnWatch(object state)
+        {
+            var updates = new List<RecordUpdate>();
+            lock (_lock)
+            {
+                if (_state != ClientState.Connected)
+                {
+                    return;
+                }
+                var old = _records;
+                try
+                {
+                    var info = new FileInfo(_recordsFile);
+                    if (!info.Exists || (info.LastWriteTimeUtc == _recordsStamp && info.Length == _recordsLength))
+                    {
+                        return;
+                    }
+                    ReadRecords(_recordsFile);
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+
+                var subscribed = new HashSet<string>(_subscriptions.Values.SelectMany(keys => keys), StringComparer.OrdinalIgnoreCase);
+                foreach (var entry in _records.Where(entry => subscribed.Contains(entry.Key)))
+                {
+                    GatewayRecord before;
+                    old.TryGetValue(entry.Key, out before);
+                    var record = entry.Value;
+                    Func<int, bool> changed = fieldId =>
+                    {
+                        string written;
+                        return before == null || !before.Written.TryGetValue(fieldId, out written) || written != record.Written[fieldId];
+                    };
+                    var fieldData = GatewayRecords.ToFieldData(record, null, changed);
+                    if (record.FieldIds.Any(changed))
+                    {
+                        updates.Add(new RecordUpdate
+                        {
+                            SymbolId = new SymbolId(entry.Key) { TableNumber = record.TableNumber },
+                            EventType = record.TableNumber == DepthOfBookTable ? Consts.EventTypeEnum.RealtimeDOB
+                                : changed(TradeFieldId) && record.Values.ContainsKey(TradeFieldId) ? Consts.EventTypeEnum.RealtimeStockTrade
+                                : Consts.EventTypeEnum.RealtimeQuote,
+                            FieldData = fieldData
+                        });
+                    }
+                }
+            }
+
+            foreach (var update in updates)
+            {
+                var message = new HeapMessage(null, StatusCode.Success, true, update);
+                Application.Post(() =>
+                {
+                    var callback = RealtimeResponsesCallback;
+                    if (callback != null)
+                    {
+                        callback.OnRecordUpdate(message);
+                    }
+                });
+            }
+        }
+
+        /// <summary>
         /// Requests for one symbol.
         /// </summary>
         public static class Equal
         {
             /// <summary>
-            /// Sends a request; it needs a connected client, so here it fails.
+            /// Sends a request; the reply comes to OnGetEqualResponse. Fails when not connected.
             /// </summary>
             public static StatusCode PostRequest(ContentGatewayClient client, RequestId requestId, GetEqual.RequestParameters requestParameters)
             {
-                return StatusCode.Failure;
+                if (client == null || requestParameters == null)
+                {
+                    return StatusCode.Failure;
+                }
+                return client.Answer(requestId, new[] { requestParameters.SymbolId }, requestParameters.RequestBlockList,
+                    new GetEqual.ResponseParameters(), (callback, message) => callback.OnGetEqualResponse(message));
             }
 
             /// <summary>
@@ -137,9 +426,18 @@ namespace ActivFinancial.ContentPlatform.ContentGatewayApi
         /// </summary>
         public static class MultipleEqual
         {
+            /// <summary>
+            /// Sends a request; the reply comes to OnGetMultipleEqualResponse. Fails when not
+            /// connected.
+            /// </summary>
             public static StatusCode PostRequest(ContentGatewayClient client, RequestId requestId, GetMultipleEqual.RequestParameters requestParameters)
             {
-                return StatusCode.Failure;
+                if (client == null || requestParameters == null)
+                {
+                    return StatusCode.Failure;
+                }
+                return client.Answer(requestId, requestParameters.SymbolIdList, requestParameters.RequestBlockList,
+                    new GetMultipleEqual.ResponseParameters(), (callback, message) => callback.OnGetMultipleEqualResponse(message));
             }
 
             public static StatusCode Deserialize(ContentGatewayClient client, HeapMessage message, GetMultipleEqual.ResponseParameters responseParameters)
@@ -231,7 +529,7 @@ namespace ActivFinancial.ContentPlatform.ContentGatewayApi
             MiddlewareVersion = string.Empty;
         }
 
-        public string ComputerName { get; private set; }
+        public string ComputerName { get; internal set; }
 
         public string SystemName { get; private set; }
 

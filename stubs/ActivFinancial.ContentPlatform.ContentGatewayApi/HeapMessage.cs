@@ -1,7 +1,7 @@
 // Stand-in for an outside library: the ActivFinancial content gateway API and middleware. Here:
 // the message in which the gateway delivers a reply or an update (namespace
-// ActivFinancial.Middleware.System). The gateway host is not rebuilt, so a message is built by
-// whoever has a reply to deliver and read with the Deserialize helpers of the client.
+// ActivFinancial.Middleware.System). The stand-in client builds it for each reply and update; it
+// is read with the Deserialize helpers of the client.
 using ActivFinancial.ContentPlatform.ContentGatewayApi.Common;
 using ActivFinancial.Middleware;
 

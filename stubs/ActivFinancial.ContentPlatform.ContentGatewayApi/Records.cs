@@ -59,7 +59,7 @@ namespace ActivFinancial.ContentPlatform.ContentGatewayApi.Common
 
     /// <summary>
     /// What to fetch for each symbol of a request: the records related by RelationshipId (0 is the
-    /// record itself), and either the fields listed in FieldIdList or, with the Full flag, all.
+    /// record itself), and the fields listed in FieldIdList, or all when the list is empty.
     /// </summary>
     public class RequestBlock
     {

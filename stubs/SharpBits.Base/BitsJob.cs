@@ -1,17 +1,26 @@
 // Stand-in for an outside library: SharpBits.Base (see BitsManager.cs).
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Threading;
 
 namespace SharpBits.Base
 {
     /// <summary>
-    /// One transfer job: its files, state, priority and progress.
+    /// One transfer job: its files, state, priority and progress. Resume downloads the files one
+    /// after the other on a background thread, over HTTP, from the remote name into the local name;
+    /// the job then reaches Transferred and the manager reports it, or, on any failure, Error and
+    /// the manager reports the error.
     /// </summary>
     public class BitsJob
     {
+        private const int BufferSize = 8192;
+
         private readonly BitsManager _manager;
         private readonly List<KeyValuePair<string, string>> _files = new List<KeyValuePair<string, string>>();
         private readonly JobProgress _progress = new JobProgress();
+        private volatile JobState _state;
 
         internal BitsJob(BitsManager manager, string displayName, JobType jobType)
         {
@@ -19,14 +28,17 @@ namespace SharpBits.Base
             DisplayName = displayName;
             JobId = Guid.NewGuid();
             // A new job waits in Suspended until Resume is called.
-            State = JobState.Suspended;
+            _state = JobState.Suspended;
         }
 
         public Guid JobId { get; private set; }
 
         public string DisplayName { get; private set; }
 
-        public JobState State { get; private set; }
+        public JobState State
+        {
+            get { return _state; }
+        }
 
         public JobPriority Priority { get; set; }
 
@@ -36,11 +48,16 @@ namespace SharpBits.Base
         }
 
         /// <summary>
+        /// The failure that put the job into Error, if any.
+        /// </summary>
+        public Exception Error { get; private set; }
+
+        /// <summary>
         /// Adds a file to download from remoteName into localName.
         /// </summary>
         public void AddFile(string remoteName, string localName)
         {
-            if (State != JobState.Suspended)
+            if (_state != JobState.Suspended)
             {
                 throw new InvalidOperationException("Files can only be added to a suspended job.");
             }
@@ -48,17 +65,21 @@ namespace SharpBits.Base
         }
 
         /// <summary>
-        /// Starts the transfer. There is no transfer service here, so the job goes to Error and the
-        /// manager reports it; no byte is moved.
+        /// Starts the transfer of a suspended job in the background; a job already under way is left
+        /// as it is.
         /// </summary>
         public void Resume()
         {
-            if (State == JobState.Canceled)
+            if (_state == JobState.Canceled)
             {
                 throw new InvalidOperationException("The job is no longer active.");
             }
-            State = JobState.Error;
-            _manager.NotifyJobError(this);
+            if (_state != JobState.Suspended)
+            {
+                return;
+            }
+            _state = JobState.Transferring;
+            new Thread(Transfer) { IsBackground = true, Name = "BITS " + DisplayName }.Start();
         }
 
         /// <summary>
@@ -67,7 +88,7 @@ namespace SharpBits.Base
         /// </summary>
         public void Complete()
         {
-            if (State != JobState.Transferred)
+            if (_state != JobState.Transferred)
             {
                 throw new InvalidOperationException("Only a transferred job can be completed.");
             }
@@ -75,23 +96,93 @@ namespace SharpBits.Base
         }
 
         /// <summary>
-        /// Ends the job without handing over its files and removes it from the manager.
+        /// Ends the job without handing over its files: a file not fully transferred is deleted, and
+        /// the job leaves the manager.
         /// </summary>
         public void Cancel()
         {
-            State = JobState.Canceled;
+            JobState previous = _state;
+            _state = JobState.Canceled;
+            if (previous != JobState.Transferred)
+            {
+                foreach (var file in _files)
+                {
+                    try
+                    {
+                        File.Delete(file.Value);
+                    }
+                    catch (IOException)
+                    {
+                    }
+                    catch (UnauthorizedAccessException)
+                    {
+                    }
+                }
+            }
             _manager.Remove(this);
+        }
+
+        private void Transfer()
+        {
+            try
+            {
+                foreach (var file in _files)
+                {
+                    Download(file.Key, file.Value);
+                    if (_state == JobState.Canceled)
+                    {
+                        return;
+                    }
+                }
+                _state = JobState.Transferred;
+                _manager.NotifyJobTransferred(this);
+            }
+            catch (Exception ex)
+            {
+                if (_state == JobState.Canceled)
+                {
+                    return;
+                }
+                Error = ex;
+                _state = JobState.Error;
+                _manager.NotifyJobError(this);
+            }
+        }
+
+        private void Download(string remoteName, string localName)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(remoteName);
+            using (var response = (HttpWebResponse)request.GetResponse())
+            using (Stream input = response.GetResponseStream())
+            using (var output = new FileStream(localName, FileMode.Create, FileAccess.Write))
+            {
+                if (response.ContentLength > 0)
+                {
+                    _progress.BytesTotal += (ulong)response.ContentLength;
+                }
+                var buffer = new byte[BufferSize];
+                int read;
+                while ((read = input.Read(buffer, 0, buffer.Length)) > 0)
+                {
+                    if (_state == JobState.Canceled)
+                    {
+                        return;
+                    }
+                    output.Write(buffer, 0, read);
+                    _progress.BytesTransferred += (ulong)read;
+                }
+            }
         }
     }
 
     /// <summary>
-    /// Byte counts of a job; they stay 0 here, as no byte is moved.
+    /// Byte counts of a job: the sizes the server announced and the bytes written so far.
     /// </summary>
     public class JobProgress
     {
-        public ulong BytesTotal { get; private set; }
+        public ulong BytesTotal { get; internal set; }
 
-        public ulong BytesTransferred { get; private set; }
+        public ulong BytesTransferred { get; internal set; }
     }
 
     /// <summary>

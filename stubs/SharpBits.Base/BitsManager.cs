@@ -1,7 +1,7 @@
 // Stand-in for an outside library: SharpBits.Base, the .NET wrapper of the Windows Background
 // Intelligent Transfer Service (BITS). BITS is a Windows service that is not rebuilt here: jobs are
-// kept and managed as the wrapper does, but a job that is resumed goes to the Error state and is
-// reported through OnJobError instead of transferring anything.
+// kept and managed as the wrapper does, and a resumed job downloads its files itself over HTTP on a
+// background thread (BitsJob.cs), reporting the end through OnJobTransferred or OnJobError.
 using System;
 
 namespace SharpBits.Base
@@ -13,12 +13,11 @@ namespace SharpBits.Base
     {
         private readonly BitsJobs _jobs = new BitsJobs();
 
-        // Without the service no job ever transfers and the interface never reports, so these
-        // two are never raised.
         public event EventHandler<NotificationEventArgs> OnJobTransferred;
 
         public event EventHandler<ErrorNotificationEventArgs> OnJobError;
 
+        // There is no COM interface to fail here, so this one is never raised.
         public event EventHandler<BitsInterfaceNotificationEventArgs> OnInterfaceError;
 
         /// <summary>
@@ -53,6 +52,15 @@ namespace SharpBits.Base
             lock (_jobs)
             {
                 _jobs.Remove(job.JobId);
+            }
+        }
+
+        internal void NotifyJobTransferred(BitsJob job)
+        {
+            var handler = OnJobTransferred;
+            if (handler != null)
+            {
+                handler(this, new NotificationEventArgs(job));
             }
         }
 

@@ -28,6 +28,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         /// <summary>
         /// Placed last, so adding values before it would shift the underlying numbers.
         /// </summary>
-        ExcludeNB
+        ExcludeNB,
+        // The name callers use for the member above: the option-enabled accounts.
+        Options = OptionTradable
 	}
 }

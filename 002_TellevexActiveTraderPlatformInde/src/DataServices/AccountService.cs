@@ -14,7 +14,6 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.Common.Extensions;
 using Tellevex.Kali.Common.Services;
 using Tellevex.Kali.Common.Util;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject;
@@ -326,7 +325,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             XElement xEntitlement = xmlData.Descendants(PersonNamespace + EntitlementInfoTag).SingleOrDefault();
             // The product id chooses which element supplies IsActiveTrader: ATP for the ATP
             // product, SOLVENOR for any other.
-            string activeTraderEntitlementElemName = SessionModelData.Value.ProductId == ProductId.ATP ? AtpEntitlementTag : SolvenorEntitlementTag;
+            string activeTraderEntitlementElemName = SessionModelData.Value.ProductId == ProductId.ActiveTrader ? AtpEntitlementTag : SolvenorEntitlementTag;
             XElement activeTraderEntitlement = xEntitlement.Element(PersonNamespace + activeTraderEntitlementElemName);
             bool boolAtpEntitle;
             if (activeTraderEntitlement != null)

@@ -1,7 +1,6 @@
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.Common.Totem;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;

@@ -9,7 +9,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects {
         Account,
         Education,
         System,
-        Unknown
+        Unknown,
+        // The names callers use for the members above.
+        None = Unknown,
+        Advice = Education,
+        EducationMessages = Education
     }
 
     public enum AlertOrderStatus {
@@ -26,7 +30,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects {
         SettlementPending,
         ExecutionPending,
         OrderHasExpired,
-        OrderNearingExpiration
+        OrderNearingExpiration,
+        // The name callers use for the member above.
+        Pending = ExecutionPending
     }
 
     public enum AlertTypes {
@@ -38,7 +44,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects {
         ACCOUNT_ALERT,
         EDUCATION_ALERT,
         SYSTEM_ALERT,
-        UNKNOWN_ALERT
+        UNKNOWN_ALERT,
+        // The names callers use for the members above.
+        Trade = TRADE_ALERT,
+        PresentOrder = OPEN_ORDER_ALERT
     }
 
     /// <summary>
@@ -52,7 +61,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects {
         FiftyTwoWeekHighLow,
         TwentyDayMovingAverage,
         FiftyDayMovingAverage,
-        TwoHundredDayMovingAverage
+        TwoHundredDayMovingAverage,
+        BuyPriceTrigger,
+        SellPriceTrigger,
+        // The names callers use for the members above: the price rises above or falls below.
+        GreaterThanOrEqualTo = GreaterThan,
+        LessThanOrEqualTo = LessThan
     }
 }
 
@@ -71,7 +85,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Interfaces {
         ReturnStatus Connect(ConnectionCredential credential);
         ReturnStatus Disconnect();
         ReturnStatus Reconnect();
-        StreamingState StreamingConnectionState { get; }
+        DataServices.StreamingState StreamingConnectionState { get; }
         bool IsConnected();
     }
 

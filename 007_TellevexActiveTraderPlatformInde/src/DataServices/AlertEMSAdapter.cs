@@ -13,10 +13,7 @@ using System.Diagnostics;
 using System.Text;
 using Microsoft.Win32;
 
-using Commons.Configuration;
-using Tellevex.Kali.Collections;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.Common.ServiceFactory;
 using Tellevex.Kali.Common.Services;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
@@ -40,7 +37,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             // The timer is created disarmed, with both due time and period set to Infinite. Only
             // InitiateReconnect starts it.
             _reconnectTimer = new Timer(new TimerCallback(ReconnectTimerCallback), null, Timeout.Infinite, Timeout.Infinite);
-            ConnectionStateSubject = new ConnectionStateSubject { Source = MessageSubject.ConnectionSource.AlertsService, State = Kali.Common.Abstractions.ConnectionState.Disconnected };
+            ConnectionStateSubject = new ConnectionStateSubject { Source = MessageSubject.ConnectionSource.Alerts, State = Kali.Common.Abstractions.ConnectionState.Disconnected };
         }
 
         #region Autowired Properties / Fields

@@ -11,7 +11,6 @@ using System.Threading;
 using System.Xml.Linq;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commons;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Interfaces;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject;
@@ -21,7 +20,6 @@ using Tellevex.ActiveTrader.WPF.ATP.Commons.Utilities;
 using Tellevex.Kali.Common.Abstractions;
 using Tellevex.Kali.Common.Services;
 using Tellevex.Kali.Common.Util;
-using Logger;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 {
@@ -242,8 +240,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 Update(_endpoints["SetAlertEndpoint"],
                     request,
                     httpMessageMap,
-                    GetShuntedAction(ProcessSetAlertConfirmationAsync),
-                    GetShuntedAction(HandleSetAlertConfirmationExceptionAsync));
+                    GetShuntedAction<SetAlertRequest, ResponseWrapper<AlertSubscriptionConfirmation>>(ProcessSetAlertConfirmationAsync),
+                    GetShuntedAction<SetAlertRequest, ResponseWrapper<AlertSubscriptionConfirmation>>(HandleSetAlertConfirmationExceptionAsync));
             }
         }
 
@@ -275,8 +273,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     Update(_endpoints["GetAlertDestinationsEndpoint"],
                         request,
                         httpMessageMap,
-                        GetShuntedAction(ProcessGetAlertDestinationsAsync),
-                        GetShuntedAction(HandleGetAlertDestinationsExceptionAsync));
+                        GetShuntedAction<object, ResponseWrapper<List<AlertDestination>>>(ProcessGetAlertDestinationsAsync),
+                        GetShuntedAction<object, ResponseWrapper<List<AlertDestination>>>(HandleGetAlertDestinationsExceptionAsync));
                 }
                 else
                 {
@@ -312,8 +310,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             Update(_endpoints["HistoricalAlertEndpoint"],
                 request,
                 httpMessageMap,
-                GetShuntedAction(ProcessHistoricalAlertsAsync),
-                GetShuntedAction(HandleHistoricalAlertsExceptionAsync));
+                GetShuntedAction<HistoricalAlertRequest, ResponseWrapper<bool>>(ProcessHistoricalAlertsAsync),
+                GetShuntedAction<HistoricalAlertRequest, ResponseWrapper<bool>>(HandleHistoricalAlertsExceptionAsync));
         }
 
         /// <summary>
@@ -343,8 +341,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             Update(_endpoints["GetEdbPassthroEndpoint"],
                 request,
                 httpMessageMap,
-                GetShuntedAction(ProcessGetEDBAlertsAsync),
-                GetShuntedAction(HandleGetEDBAlertsExceptionAsync));
+                GetShuntedAction<string, ResponseWrapper<bool>>(ProcessGetEDBAlertsAsync),
+                GetShuntedAction<string, ResponseWrapper<bool>>(HandleGetEDBAlertsExceptionAsync));
         }
 
         public void Execute(Request<object, ResponseWrapper<ReadOnlyObservableCollection<PriceTrigger>>> request)
@@ -373,8 +371,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     Update(_endpoints[TriggersEndpoint],
                         request,
                         httpMessageMap,
-                        GetShuntedAction(GetTriggersResponseAsync),
-                        GetShuntedAction(HandleGetPriceTriggersExceptionAsync));
+                        GetShuntedAction<object, ResponseWrapper<ReadOnlyObservableCollection<PriceTrigger>>>(GetTriggersResponseAsync),
+                        GetShuntedAction<object, ResponseWrapper<ReadOnlyObservableCollection<PriceTrigger>>>(HandleGetPriceTriggersExceptionAsync));
                 }
                 else
                 {
@@ -413,8 +411,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 Update(_endpoints[TriggersEndpoint],
                     request,
                     httpMessageMap,
-                    GetShuntedAction(DeletePriceTriggersResponseAsync),
-                    GetShuntedAction(HandleDeletePriceTriggersExceptionAsync));
+                    GetShuntedAction<List<string>, ResponseWrapper<bool>>(DeletePriceTriggersResponseAsync),
+                    GetShuntedAction<List<string>, ResponseWrapper<bool>>(HandleDeletePriceTriggersExceptionAsync));
             }
         }
         #endregion
@@ -1185,7 +1183,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     // New alerts are inserted at index 0, so the collection stays newest first.
                     // Partial-execution info for trade alerts is updated after the insert.
                     _alertCollection.Insert(0, alert);
-                    if (alert.DisplayCategory == AlertCategoryType.TRADE)
+                    if (alert.DisplayCategory == AlertDisplayCategories.Trade)
                     {
                         AlertParser.UpdatePartialExecutionInfo(alert, _alertCollection);
                     }
@@ -1201,9 +1199,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             // Every source starts as Arbitrating. A first Dead event therefore announces
             // "unavailable", while a first Live event announces nothing, because "available" is
             // reported only after a Dead state.
-            _connectionInfo.Add(MessageSubject.ConnectionSource.Alert, ConnectionState.Arbitrating);
+            _connectionInfo.Add(MessageSubject.ConnectionSource.Alerts, ConnectionState.Arbitrating);
             _connectionInfo.Add(MessageSubject.ConnectionSource.News, ConnectionState.Arbitrating);
-            _connectionInfo.Add(MessageSubject.ConnectionSource.Quote, ConnectionState.Arbitrating);
+            _connectionInfo.Add(MessageSubject.ConnectionSource.Quotes, ConnectionState.Arbitrating);
 
             MessagingService<ConnectionStateSubject>.Instance.Subscribe(subject =>
            {
@@ -1215,29 +1213,29 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                {
                    switch (subject.Source)
                    {
-                       case MessageSubject.ConnectionSource.Quote:
-                           if (subject.State == ConnectionState.Live && _connectionInfo[MessageSubject.ConnectionSource.Quote] == ConnectionState.Dead)
+                       case MessageSubject.ConnectionSource.Quotes:
+                           if (subject.State == ConnectionState.Live && _connectionInfo[MessageSubject.ConnectionSource.Quotes] == ConnectionState.Dead)
                            {
                                message = "Streaming Quotes are available";
                            }
-                           else if (subject.State == ConnectionState.Dead && _connectionInfo[MessageSubject.ConnectionSource.Quote] != ConnectionState.Dead)
+                           else if (subject.State == ConnectionState.Dead && _connectionInfo[MessageSubject.ConnectionSource.Quotes] != ConnectionState.Dead)
                            {
                                message = "Streaming Quotes are unavailable";
                            }
                            // The stored state is updated on every event, so a repeated Dead
                            // produces only one "unavailable" notice.
-                           _connectionInfo[MessageSubject.ConnectionSource.Quote] = subject.State;
+                           _connectionInfo[MessageSubject.ConnectionSource.Quotes] = subject.State;
                            break;
-                       case MessageSubject.ConnectionSource.Alert:
-                           if (subject.State == ConnectionState.Live && _connectionInfo[MessageSubject.ConnectionSource.Alert] == ConnectionState.Dead)
+                       case MessageSubject.ConnectionSource.Alerts:
+                           if (subject.State == ConnectionState.Live && _connectionInfo[MessageSubject.ConnectionSource.Alerts] == ConnectionState.Dead)
                            {
                                message = "Streaming Alerts are available";
                            }
-                           else if (subject.State == ConnectionState.Dead && _connectionInfo[MessageSubject.ConnectionSource.Alert] != ConnectionState.Dead)
+                           else if (subject.State == ConnectionState.Dead && _connectionInfo[MessageSubject.ConnectionSource.Alerts] != ConnectionState.Dead)
                            {
                                message = "Streaming Alerts are unavailable";
                            }
-                           _connectionInfo[MessageSubject.ConnectionSource.Alert] = subject.State;
+                           _connectionInfo[MessageSubject.ConnectionSource.Alerts] = subject.State;
                            break;
                        case MessageSubject.ConnectionSource.News:
                            if (subject.State == ConnectionState.Live && _connectionInfo[MessageSubject.ConnectionSource.News] == ConnectionState.Dead)
@@ -1352,7 +1350,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             {
                 // Failing to set up the streaming adapter is reported as a dead Alert connection,
                 // which also drives the "unavailable" notice above.
-                var message = new ConnectionStateSubject() { State = ConnectionState.Dead, Source = MessageSubject.ConnectionSource.Alert };
+                var message = new ConnectionStateSubject() { State = ConnectionState.Dead, Source = MessageSubject.ConnectionSource.Alerts };
                 MessagingService<ConnectionStateSubject>.Instance.NotifyObservers(message);
                 _logger.Error(MethodBase.GetCurrentMethod(), e);
             }

@@ -91,7 +91,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
                             // Runs after the insert, so the partial execution lookup also sees the
                             // new alert.
-                            if (alert.DisplayCategory == DataIndicatorType.ORDER_STATUS)
+                            if (alert.DisplayCategory == AlertDisplayCategories.Trade)
                             {
                                 //Query alert collection to see if the alert is partially executed
                                 AlertParser.UpdatePartialExecutionInfo(alert, _alertCollection);

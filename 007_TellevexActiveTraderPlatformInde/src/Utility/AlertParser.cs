@@ -1623,7 +1623,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
         {
             // check partial execution alerts for the same order
             var alerts = (from a in alertCollection
-                          where a.DisplayCategory == AlertDisplayCategory.ORDER_UPDATE && a.AccountNumber.Equals(alert.AccountNumber) && (a.OrderAlertData.OrderNumber.Equals(alert.OrderAlertData.OrderNumber))
+                          where a.DisplayCategory == AlertDisplayCategories.Trade && a.AccountNumber.Equals(alert.AccountNumber) && (a.OrderAlertData.OrderNumber.Equals(alert.OrderAlertData.OrderNumber))
                           orderby a.OrderAlertData.ExecutionSequenceNumber descending
                           select a).ToList();
 

@@ -12,7 +12,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions
     {
         ToolProperties ToolLayoutProperties { get; set; }
 
-        ViewAction NeedViewAction { get; set; }
+        ViewAction NeedViewAction { get; }
 
         List<Context> LocalContext { get; set; }
 
@@ -23,6 +23,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions
 
         /// <summary>Called before the layout that holds the tool is saved.</summary>
         void SavingToolInLayout();
+
+        void ActivatePane();
+
+        bool CanDeactivate();
     }
 
     /// <summary>
@@ -34,6 +38,28 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions
         Close,
         ExportCsv,
         ExportExcel,
-        Print
+        Print,
+        Clear,
+        Destroy,
+        ExportPDF,
+        ExportToHTML,
+        ExportToXML,
+        LoadAndSort,
+        DeactivateView,
+        Loaded,
+        CloseCTSMenu,
+        ClosePositionsView,
+        ViewRequestingToModalClose,
+        // The names callers use for the members above.
+        Closed = Close,
+        CloseView = Close,
+        ExportForPrint = Print,
+        ExportForExcel = ExportExcel,
+        ExportXls = ExportExcel,
+        ExcelExport = ExportExcel,
+        ExportToExcel = ExportExcel,
+        Export = ExportCsv,
+        ExportToPdf = ExportPDF,
+        PrintFromHost = Print
     }
 }

@@ -7,7 +7,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
     public class HardToBorrow : ObservableObject
     {
         // member data
-        private int _shortableShareQuantity;
+        private long _shortableShareQuantity;
         private double _estAnnualInterestRate;
         private double _estDailyFinancingCost;
         private double _previewConfirmAvailability;
@@ -45,7 +45,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         /// <summary>
         /// Quantity of shortable shares for the security.
         /// </summary>
-        public int ShortableShareQuantity
+        public long ShortableShareQuantity
         {
             get
             {

@@ -10,7 +10,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         PreMarket,
         Market,
         AfterMarket,
-        Closed
+        Closed,
+        // The names callers use for the members above.
+        PRE_MARKET = PreMarket,
+        INTRA_DAY = Market,
+        POST_MARKET = AfterMarket,
+        MarketClosed = Closed
     }
 
     /// <summary>

@@ -8,7 +8,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         ActiveTrader,
         Solvenor,
         WebBased,
-        OLTX
+        OLTX,
+        // The names callers use for the members above.
+        atp = ActiveTrader,
+        Atp = ActiveTrader,
+        solvenor = OLTX
     }
 
     /// <summary>

@@ -28,7 +28,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
         OK,
         OkCancel,
         YesNo,
-        SaveCancel
+        SaveCancel,
+        CLOSE,
+        // The names callers use for the members above.
+        Ok = OK,
+        Yes = YesNo
     }
 
     /// <summary>
@@ -39,6 +43,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
         None,
         Information,
         Warning,
-        Error
+        Error,
+        // The names callers use for the members above.
+        NoIcon = None,
+        INFORMATION = Information,
+        Info = Information,
+        Exclamation = Warning,
+        Critical = Error
     }
 }

@@ -28,6 +28,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         protected bool PresetUsage { get; private set; }
 
         /// <summary>
+        /// The stored preferences of a category, whose changes the subclasses follow.
+        /// </summary>
+        protected BusinessObjects.PreferenceData this[PreferenceType type]
+        {
+            get { return _preferenceDataStore[type]; }
+        }
+
+        /// <summary>
         /// The stored value of a key in a category; null when it was never set.
         /// </summary>
         protected object this[PreferenceType type, string key]

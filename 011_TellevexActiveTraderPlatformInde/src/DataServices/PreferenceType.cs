@@ -37,6 +37,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         Local,
         Global,
         protect,
-        base_default
+        base_default,
+        Session
     }
 }

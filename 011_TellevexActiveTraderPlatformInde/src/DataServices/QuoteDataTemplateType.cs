@@ -63,5 +63,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         HV60,
         IntrinsicValue,
         TimeValue,
+        ContractSize,
+        Ask,
     }
 }

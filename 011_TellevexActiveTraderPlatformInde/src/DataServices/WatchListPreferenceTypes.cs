@@ -58,5 +58,35 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         [EnumMember]
         AccountGroups = 7,
 
+        [EnumMember]
+        TaxLot = 8,
+
+        [EnumMember]
+        PositionEC = 9,
+
+        [EnumMember]
+        Balances = 10,
+
+        [EnumMember]
+        ATS = 11,
+
+        // The names callers use for the members above; without [EnumMember] the data contract
+        // still writes the declared names.
+        BrowserDefault = Default,
+        AllAccountsAllWatchlists = Default,
+        AllWatchlists = DefaultCustom,
+        Account = Position,
+        Accounts = Position,
+        AccountWatchList = Position,
+        AllAccounts = AllPositions,
+        AllAccountsWatchList = AllPositions,
+        AccountGroup = AccountGroups,
+        AccountGroupWatchList = AccountGroups,
+        Watchlist = Custom,
+        WatchList = Custom,
+        CustomWatchList = Custom,
+        PredefinedWatchList = Predefined,
+        PredefinedWatchlist = Predefined,
+
     }
 }

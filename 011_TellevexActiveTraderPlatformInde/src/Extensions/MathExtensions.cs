@@ -13,6 +13,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions
             return Math.Round(value, digits, mode == MidpointRounding.AwayFromZero ? System.MidpointRounding.AwayFromZero : System.MidpointRounding.ToEven);
         }
 
+        public static decimal Round(this decimal value, int digits, MidpointRounding mode)
+        {
+            return Math.Round(value, digits, mode == MidpointRounding.AwayFromZero ? System.MidpointRounding.AwayFromZero : System.MidpointRounding.ToEven);
+        }
+
         /// <summary>
         /// The value limited to the range [min, max].
         /// </summary>

@@ -80,6 +80,16 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions
             return null;
         }
 
+        /// <summary>The first visual descendant of type T (breadth first), or null.</summary>
+        public static T FindVisualDecendant<T>(this DependencyObject element) where T : DependencyObject
+        {
+            foreach (T found in element.GetChildObjects<T>())
+            {
+                return found;
+            }
+            return null;
+        }
+
         /// <summary>
         /// All visual descendants of the element that are FrameworkElements (the elements whose
         /// attached behaviours a reused cell clears).
@@ -107,6 +117,35 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions
                         result.Add(frameworkElement);
                     }
                     pending.Push(child);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>All visual descendants of type T, parents before their children (breadth first).</summary>
+        public static IEnumerable<T> GetChildObjects<T>(this DependencyObject element) where T : DependencyObject
+        {
+            var result = new List<T>();
+            if (element == null)
+            {
+                return result;
+            }
+
+            var pending = new Queue<DependencyObject>();
+            pending.Enqueue(element);
+            while (pending.Count > 0)
+            {
+                DependencyObject current = pending.Dequeue();
+                int count = VisualTreeHelper.GetChildrenCount(current);
+                for (int i = 0; i < count; i++)
+                {
+                    DependencyObject child = VisualTreeHelper.GetChild(current, i);
+                    T found = child as T;
+                    if (found != null)
+                    {
+                        result.Add(found);
+                    }
+                    pending.Enqueue(child);
                 }
             }
             return result;

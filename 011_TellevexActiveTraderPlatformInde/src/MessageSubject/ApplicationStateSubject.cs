@@ -56,5 +56,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject
         Invalid = LoginRequired,
         sessionInitializationCompleteMsg = UserSessionInitialized,
         Reset = UserSessionFinalized,
+        ShutdownCompleted = CloseSequenceEnd,
     }
 }

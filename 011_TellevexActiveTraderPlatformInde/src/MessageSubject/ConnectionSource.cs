@@ -14,6 +14,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject
         /// </summary>
         Quotes,
         Alerts,
-        News
+        News,
+        // The names callers use for the members above: Orchestra, ACTIVTrader, Activ and
+        // QuoteServer are the Activ quote connection.
+        Orchestra = Quotes,
+        ACTIVTrader = Quotes,
+        Activ = Quotes,
+        QuoteServer = Quotes,
+        Alert = Alerts
     }
 }

@@ -29,6 +29,40 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject
         /// This description uses a space, unlike the underscores in the others.
         /// </summary>
         [Description("Tab Navigation")]
-        TabNavigation
+        TabNavigation,
+
+        Link,
+
+        LinkClicked,
+
+        ToolPlatform,
+
+        UpdateDirectedTradeToggle,
+
+        ClickOf,
+
+        LinkOf,
+
+        OnClick,
+
+        Open,
+
+        Delete,
+
+        AnalyticsDataAndDashboard,
+
+        event18,
+
+        LinkTracking,
+
+        Action,
+
+        // The names callers use for the members above; each carries its member's description,
+        // which is the text reported whichever name ToString gives.
+        [Description("Article_Click")]
+        Click = ArticleClicked,
+
+        [Description("Tab Navigation")]
+        TabChange = TabNavigation
     }
 }

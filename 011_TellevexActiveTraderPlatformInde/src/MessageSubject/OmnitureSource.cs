@@ -80,6 +80,48 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject
         /// The tab navigation
         /// </summary>
         [Description("tab_navigation")]
-        TabNavigation
+        TabNavigation,
+
+        EventList,
+
+        RegBid,
+
+        TELLEVEXTrader,
+
+        Toggle,
+
+        Positions,
+
+        Statement,
+
+        WatchList,
+
+        PLCalcView,
+
+        StandaloneTickets,
+
+        OptionsAnalyticsPage_ou_MLOTradeManagerView_tr_BWrt_linkPage,
+
+        InlineHTMLLink,
+
+        // The names callers use for the members above; each carries its member's description,
+        // which is the text reported whichever name ToString gives.
+        [Description("News")]
+        Text = News,
+
+        [Description("Transaction_Filter")]
+        Filter = TransactionFilter,
+
+        [Description("Date_Filter")]
+        DateRangeFilter = DateFilter,
+
+        [Description("Symbol_Filter")]
+        Symbol = SymbolFilter,
+
+        [Description("context_menu")]
+        ContextMenu = ActionMenu,
+
+        [Description("context_menu_grid")]
+        Grid = ActionMenuFromGrid
     }
 }

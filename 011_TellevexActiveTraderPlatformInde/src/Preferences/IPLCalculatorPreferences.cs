@@ -36,5 +36,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences
         /// <param name="key">Value of key.</param>
         /// <param name="simulatedPosition">position to be added.</param>
         void UpdateSimulatedPositionsPreferences(string key, List<Context> simulatedPosition);
+
+        /// <summary>
+        /// Saves the preferences kept under the given type.
+        /// </summary>
+        void UpdatePreference(DataServices.PreferenceType type);
     }
 }

@@ -8,6 +8,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utilities
         Realtime,
         High,
         Medium,
-        Low
+        Low,
+        // The name callers use for the member above.
+        Normal = Medium
     }
 }

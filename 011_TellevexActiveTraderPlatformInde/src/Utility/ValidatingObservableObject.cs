@@ -14,6 +14,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
     {
         private readonly Dictionary<string, string> _errors = new Dictionary<string, string>();
 
+        /// <summary>
+        /// Set by view models whose messages come only from SetError/ClearError, which is the
+        /// only way this class records them.
+        /// </summary>
+        protected bool UseExplicitValidation { get; set; }
+
         public bool HasErrors
         {
             get { return _errors.Count > 0; }

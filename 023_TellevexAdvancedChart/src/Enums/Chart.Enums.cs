@@ -23,7 +23,10 @@ namespace Tellevex.AdvancedChart.Enums
         RestoreDefault, 
         ExportToCsv,
         ExportToExcel,
-        Print
+        Print,
+        SaveAsImage,
+        // The name callers use for the member above: the chart settings item.
+        ChartStyle = Settings
     }
 
     /// <summary>

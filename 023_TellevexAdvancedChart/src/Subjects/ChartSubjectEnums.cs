@@ -84,6 +84,10 @@ namespace Tellevex.AdvancedChart.Subjects
         /// <summary>
         /// The save as image menu.
         /// </summary>
-        SaveAsImageMenu
+        SaveAsImageMenu,
+
+        // The names callers use for the members above.
+        Draw = DrawMenu,
+        Indicator = IndicatorsMenu
     }
 }

@@ -6,6 +6,8 @@ namespace Tellevex.AdvancedChart.Common.Enums
     public enum ExportFileType
     {
         CSV,
-        Excel
+        Excel,
+        // The name callers use for the member above.
+        XLS = Excel
     }
 }

@@ -23,6 +23,9 @@ namespace Tellevex.AdvancedChart.Common.Enums
         [EnumDescription("QUARTERLY")] Quarterly,
         [EnumDescription("YEARLY")] Yearly,
         [EnumDescription("Custom Frequency")] Customized,
-        [EnumDescription("Not Available")] NotAvailable
+        [EnumDescription("Not Available")] NotAvailable,
+        // The names callers use for the members above.
+        Minute = OneMinute,
+        HalfHour = ThirtyMinute
     }
 }

@@ -22,6 +22,8 @@ namespace Tellevex.AdvancedChart.Common.Enums
         [EnumDescription("5Y")] FiveYear,
         [EnumDescription("10Y")] TenYear,
         [EnumDescription("MAX")] Max,
-        [EnumDescription("Select")] Select
+        [EnumDescription("Select")] Select,
+        // The name callers use for the member above.
+        YTD = YearToDate
     }
 }

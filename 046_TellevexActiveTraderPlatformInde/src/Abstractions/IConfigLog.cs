@@ -69,7 +69,31 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions
 		/// <summary>
 		/// Mask bit used for News tracking
 		/// </summary>
-		NEWSDETAIL = 1 << 11
+		NEWSDETAIL = 1 << 11,
+
+		DATA_EXCHANGE = 1 << 12,
+
+		DATALOG = 1 << 13,
+
+		Alerts = 1 << 14,
+
+		DataServicesRequests = 1 << 15,
+
+		History = 1 << 16,
+
+		PriceServer = 1 << 17,
+
+		CONTENT_SERVICES = 1 << 18,
+
+		None = 0,
+
+		// The names callers use for the masks above.
+		Debug = DEBUG,
+		TimingInfo = PERFORMANCE,
+		MiddlewareApiCallbackDataSummary = SUMMARY,
+		MiddlewareApiCallbackDataDetail = DETAIL,
+		LogMask12 = DATA_EXCHANGE,
+		DataServices = DataServicesRequests
 	}
 
     /// <summary>

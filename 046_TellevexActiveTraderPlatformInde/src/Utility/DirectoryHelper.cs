@@ -5,7 +5,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
     using System.Security.AccessControl;
     using System.Security.Principal;
     using Tellevex.Kali.Common.Util;
-    using Microsoft.Win32;
+    using global::Microsoft.Win32;
 
     /// <summary>
     /// Directory Helper

@@ -216,11 +216,17 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 	        }
 
 	        var type = typeof (TraceMasks);
-	        foreach (TraceMasks mask in Enum.GetValues(type))
+	        foreach (var field in type.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
 	        {
-				// One checkbox per enum member, in declaration order. Null masks leave every box
+				// One checkbox per mask, in declaration order, under its declared name; the names
+				// callers use for a mask declared above get none. Null masks leave every box
 				// unchecked.
-				LogFlags.Add(new LogFlag(mask.ToString(), _configLog.Masks.HasValue && _configLog.Masks.Value.HasFlag(mask)));
+				var mask = (TraceMasks)field.GetValue(null);
+				if (LogFlags.Any(flag => (TraceMasks)Enum.Parse(type, flag.LogType) == mask))
+				{
+					continue;
+				}
+				LogFlags.Add(new LogFlag(field.Name, _configLog.Masks.HasValue && _configLog.Masks.Value.HasFlag(mask)));
 			}
             DirectoryName = _configLog.Location;
             IsDbWindowEnabled = _configLog.IsDebugWindowEnabled;

@@ -9,7 +9,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
     {
         NewsTopic = 0,
         SectorTopic = 1,
-        Provider = 2
+        Provider = 2,
+        // The names callers use for the members above.
+        NewsType = NewsTopic,
+        PredefinedTopics = NewsTopic,
+        Sector = SectorTopic,
+        Sectors = SectorTopic
     }
 
     public enum  NewsBandType : int
@@ -21,7 +26,18 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         Positions = 4,
         OpenOrders = 5,
         QuickSearch = 6,
-        AccountGroup = 7
+        AccountGroup = 7,
+        Web = 8,
+        GeneralKeyWord = 9,
+        // The names callers use for the members above.
+        None = BlankBand,
+        All = AdvancedSearch,
+        Search = AdvancedSearch,
+        NewSearch = AdvancedSearch,
+        Position = Positions,
+        OpenOrder = OpenOrders,
+        Watchlist = WatchList,
+        Predefined = QuickSearch
 
 
 
@@ -44,7 +60,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
     {
         Streaming = 0,
         StreamingAndHistoric,
-        Historic
+        Historic,
+        // The name callers use for the member above.
+        OnceWithDelta = StreamingAndHistoric
     }
     
 
@@ -55,6 +73,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         /// </summary>
         UserDefined = 0,
         Default,
-        Single
+        Single,
+        // The name callers use for the member above.
+        PreferenceFile = UserDefined
     }
 }

@@ -10,7 +10,6 @@ using System.Xml.Linq;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.Common.Rx;
 using Tellevex.Kali.Common.Services;
 using Tellevex.Kali.Common.Util;
 using System.ComponentModel;
@@ -467,7 +466,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             MostRecentPrice = @t.t.t.position.GetElemValue(CdmPositionNamespace + mostRecentPriceTag, Convert.ToDouble),
                             IsQuotable = @t.t.t.position.GetElemValue(CdmPositionNamespace + quoteableTag, Convert.ToBoolean),
                             GainLoss = @t.t.t.position.GetElemValue(CdmPositionNamespace + gainLossTag, ConvertToNullableDouble),
-                            GainLossPercentage = @t.t.t.position.GetElemValue(CdmPositionNamespace + gainLossTag, ConvertToNullableDouble),
+                            GainLossPercentage = @t.t.t.position.GetElemValue(CdmPositionNamespace + gainLossPercentageTag, ConvertToNullableDouble),
                             AssetId = @t.t.t.position.GetElemValue(CdmPositionNamespace + tlaAssetIdTag),
                             PositionTypeCode = @t.t.t.position.GetElemValue(CdmPositionNamespace + positionTypeCodeTag),
                             IsHTBPosition = @t.t.t.position.GetElemValue(AtPositionNamespace + htbPositionTag, Convert.ToBoolean)
@@ -607,7 +606,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                                     MostRecentPrice = @t.t.t.position.GetElemValue(AtPositionNamespace + mostRecentPriceTag, 0.0, Convert.ToDouble),
                                     IsQuotable = @t.t.t.position.GetElemValue(AtPositionNamespace + quoteableTag, Convert.ToBoolean),
                                     GainLoss = @t.t.t.position.GetElemValue(AtPositionNamespace + gainLossTag, ConvertToNullableDouble),
-                                    GainLossPercentage = @t.t.t.position.GetElemValue(AtPositionNamespace + gainLossTag, ConvertToNullableDouble),
+                                    GainLossPercentage = @t.t.t.position.GetElemValue(AtPositionNamespace + gainLossPercentageTag, ConvertToNullableDouble),
                                     AssetId = @t.t.t.position.GetElemValue(AtPositionNamespace + tlaAssetIdTag),
                                     PositionTypeCode = @t.t.t.position.GetElemValue(AtPositionNamespace + positionTypeCodeTag),
                                     IsHTBPosition = @t.t.t.position.GetElemValue(AtPositionNamespace + htbPositionTag, Convert.ToBoolean)

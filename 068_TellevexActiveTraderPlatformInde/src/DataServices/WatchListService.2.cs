@@ -6,19 +6,13 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive.Concurrency;
-using Tellevex.ActiveTrader.Services;
 using Tellevex.ActiveTrader;
 using Tellevex.Kali.Common;
 using Tellevex.ActiveTrader.PlatformIndependent;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.Common.BusinessObjects;
 using Tellevex.Kali.Common.Services;
-using Tellevex.Kali.Common.Session;
-using Tellevex.Kali.Common.Extensions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Constants; 
-using Tellevex.Kali.Common.Threading;
-using Tellevex.Kali.Common.Diagnostics;
 
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices {
@@ -28,7 +22,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices {
     public enum WatchListOperationType {
         Add,
         Edit,
-        Delete
+        Delete,
+        // The name callers use for the member above.
+        Update = Edit
     };
 
     /// <summary>

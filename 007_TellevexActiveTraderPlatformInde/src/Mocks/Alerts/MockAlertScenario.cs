@@ -16,7 +16,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Mocks.Alerts
         /// <summary>
         /// Relative pack path; the file name of the alert is appended to it.
         /// </summary>
-        private const string XmlURL = "AlertsService;component/Mocks/Scenarios/Data/";
+        private const string XmlURL = "/Tellevex.ActiveTrader.Core;component/Mocks/Scenarios/Data/";
         /// <summary>
         /// The adapter that sends the alert.
         /// </summary>
@@ -61,7 +61,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Mocks.Alerts
                                                 "ERROR",
                                                 "Error processing alert",
                                                 MessageButtonType.OK,
-                                                MessageIconType.ERROR);
+                                                MessageIconType.Error);
                                             messageWindow.ShowDialog();
                                         });
                                 }

@@ -13,6 +13,11 @@ namespace Tellevex.AdvancedChart.Common.Enums
         /// <summary>
         /// Menu click.
         /// </summary>
-        MenuClick
+        MenuClick,
+
+        // The names callers use for the members above: opening the draw or indicators menu, and
+        // clicking a menu item.
+        Draw = MenuOpen,
+        MenuItem = MenuClick
     }
 }

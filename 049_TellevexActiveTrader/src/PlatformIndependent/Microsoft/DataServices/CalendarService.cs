@@ -5,7 +5,6 @@ using System.Xml.Linq;
 using System.Xml.XPath;
 using System.ComponentModel.Composition;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.Services.Extensions;
 using Tellevex.Kali.Common.Services;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
@@ -13,7 +12,6 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject;
 using System.Reflection;
 
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
-using Tellevex.Kali.Services.Communication.ASyncIPC;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 {

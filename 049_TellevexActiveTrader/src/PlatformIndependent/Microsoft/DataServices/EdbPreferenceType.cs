@@ -6,5 +6,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
     public enum EdbPreferenceType
     {
         CustomScan = 0,
+        // The name callers use for the member above.
+        CustomStrategies = CustomScan,
     }
 }

@@ -5,15 +5,12 @@ using System.ComponentModel.Composition;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.MauiBaseballCardResponse;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.Services.Extensions;
 
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
 using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Tellevex.Kali.Services.Communication.ASyncIPC;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 {

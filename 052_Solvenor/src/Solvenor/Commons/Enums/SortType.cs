@@ -13,6 +13,9 @@ namespace Solvenor.Commons.Enums
         /// <summary>
         /// None is 2, not 0, so a default SortType is SortAscending.
         /// </summary>
-        None
+        None,
+        // The names callers use for the members above.
+        Ascending = SortAscending,
+        Descending = SortDescending
     }
 }

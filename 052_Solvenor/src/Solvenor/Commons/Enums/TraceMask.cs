@@ -10,5 +10,9 @@ namespace Solvenor.Commons.Enums
         Warn,
         Error,
         Fatal,
+        // The names callers use for the members above.
+        Information = Info,
+        Warning = Warn,
+        FatalError = Fatal,
     }
 }

@@ -11,7 +11,6 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.Common.Abstractions.Extensions;
 using MvvmFoundation.Wpf;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices.Serializer;
 using System.IO;

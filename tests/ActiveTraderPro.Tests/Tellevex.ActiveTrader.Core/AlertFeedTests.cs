@@ -1,0 +1,148 @@
+using System;
+using System.ComponentModel.Composition;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel.Composition.Hosting;
+using System.Linq;
+using System.Threading;
+using ActiveTraderPro.Tests.Ems;
+using ActiveTraderPro.Tests.Kali;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Interfaces;
+using Tellevex.Kali.Common.Abstractions;
+using TIBCO.EMS;
+using Xunit;
+
+namespace ActiveTraderPro.Tests.Core
+{
+    /// <summary>
+    /// The real-time alert feed: the adapter signs up over HTTP, connects to the EMS server the
+    /// login reply names (a local one) and hands each text message through the queue and the
+    /// parser to the alert collection.
+    /// </summary>
+    [Collection("Kali class factory")]
+    public class AlertFeedTests
+    {
+        /// <summary>The alert preferences the adapter keeps the per-computer EMS ids in.</summary>
+        private class Preferences : IAlertPreferences
+        {
+            public Dictionary<string, string> EMSUserIdList { get; set; } = new Dictionary<string, string>();
+            public bool IsTradeSortBySymbolSelected { get; set; }
+            public bool IsPriceSortBySymbolSelected { get; set; }
+            public AlertNotificationPreferenceData PriceAlertSettings { get; set; }
+            public AlertNotificationPreferenceData TradeAlertSettings { get; set; }
+            public AlertNotificationPreferenceData AccountAlertSettings { get; set; }
+            public AlertNotificationPreferenceData NewsAlertSettings { get; set; }
+            public AlertNotificationPreferenceData EducationAlertSettings { get; set; }
+            public AlertNotificationPreferenceData SystemAlertSettings { get; set; }
+            public List<AlertDestinationData> AlertDestinations { get; set; }
+        }
+
+        private const string Ornxp =
+            "<ALERT><MSG_HDR><MSG_ID>{1}</MSG_ID><MSG_TYPE>ORNXP</MSG_TYPE>" +
+            "<ALERT_PUBLISHER_TMST>2025-07-03-10.15.00.000001</ALERT_PUBLISHER_TMST><SYSTEM_FLAG>3</SYSTEM_FLAG></MSG_HDR>" +
+            "<DISPLAY_DETAIL><DISPLAY_SYMBOL>aapl</DISPLAY_SYMBOL><DISPLAY_TYPE_DESC>Order nearing expiration</DISPLAY_TYPE_DESC>" +
+            "<DISPLAY_DATA>Your GTC order expires soon.</DISPLAY_DATA></DISPLAY_DETAIL>" +
+            "<MSG_DETAIL><ACCOUNT_NUM>X10000001</ACCOUNT_NUM><ORDER_NUM>{0}</ORDER_NUM><ORDER_STATUS>4</ORDER_STATUS></MSG_DETAIL></ALERT>";
+
+        private static ITibcoStreamer StartAdapter(CoreServiceSetup setup, FakeEmsServer ems, LocalServer http,
+            ObservableCollection<Alert> alerts, SessionModel session)
+        {
+            setup.Set("AlertEMSAdapter", "endpoints", "UserAgreementEndpoint,AlertAccountsEndpoint,EMSLoginEndpoint", "targetEndpoint", "127.0.0.1");
+            foreach (var name in new[] { "UserAgreementEndpoint", "AlertAccountsEndpoint", "EMSLoginEndpoint" })
+                setup.Set(name, "url", http.BaseUrl + name.ToLowerInvariant(), "method", "POST",
+                    "template", "ACCOUNTS=@ACCOUNTS@&GUIDVAL=@GUIDVAL@", "responseFilters", "CoreXmlBinding");
+            setup.Container.ComposeExportedValue(session);
+            setup.Container.ComposeExportedValue<IAlertPreferences>(new Preferences());
+            LogServiceTests.ConfigureNLog();
+            var log = new LogService();
+            setup.Container.ComposeExportedValue<IConfigLog>(log);
+
+            var adapter = setup.Container.GetExportedValue<ITibcoStreamer>();
+            var accounts = new ReadOnlyObservableCollection<Account>(new ObservableCollection<Account> { new Account { Number = "X10000001" } });
+            adapter.Initialize(alerts, accounts);
+            for (int i = 0; i < 200 && !adapter.IsConnected(); i++)
+                Thread.Sleep(50);
+            Assert.True(adapter.IsConnected(), "the adapter never connected");
+            return adapter;
+        }
+
+        private static TextMessage AlertMessage(string text, DateTime? originalTime)
+        {
+            var message = new TextMessage(null, text);
+            message.SetIntProperty("JMS_FENS_DIS_FLAG", 3);
+            if (originalTime.HasValue)
+                message.SetStringProperty("JMS_FENS_ORIGINAL_TMSP", originalTime.Value.ToString("yyyy-MM-dd-HH.mm.ss.ffffff"));
+            message.Timestamp = 1368523815123L;
+            return message;
+        }
+
+        private static void WithFeed(Action<FakeEmsServer, LinesLog, DateTime> test)
+        {
+            using (var ems = new FakeEmsServer())
+            using (var http = new LocalServer(call => new LocalServer.Answer
+            {
+                Body = call.Path.EndsWith("emsloginendpoint")
+                    ? "<RTM_ACTIVATE_SUBSCRIPTION_RESPONSE><RTM_ACTIVATION_STATUS>A</RTM_ACTIVATION_STATUS><RTM_USERID>user1</RTM_USERID>" +
+                      "<RTM_PASSWORD>secret</RTM_PASSWORD><RTM_SERVER_URL>" + ems.Url + "</RTM_SERVER_URL>" +
+                      "<RTM_DESTINATION>Q.ALERT.TEST</RTM_DESTINATION></RTM_ACTIVATE_SUBSCRIPTION_RESPONSE>"
+                    : "<RESPONSE><RESULT ERROR_CODE='0'/></RESPONSE>"
+            }))
+            {
+                var setup = new CoreServiceSetup(Type.GetType("Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices.AlertEMSAdapter, Tellevex.ActiveTrader.Core"));
+                var start = DateTime.Now;
+                var session = new SessionModel(setup.Configuration) { ConfigTime = start };
+                var alerts = new ObservableCollection<Alert>();
+                var adapter = StartAdapter(setup, ems, http, alerts, session);
+                try
+                {
+                    Assert.Equal("Q.ALERT.TEST", ems.WaitFor(21).GetStringProperty("dest"));
+                    Assert.Contains(http.Calls, c => c.Path.EndsWith("alertaccountsendpoint") && c.Body.Contains("ACCOUNTS=X10000001"));
+                    test(ems, setup.Log, start);
+                }
+                finally
+                {
+                    adapter.FinalizeService();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The queue logs each alert the parser made of a message ("FENS alert: id"); putting it
+        /// into the alert collection goes through the UI thread (UISync), which Mono's WindowsBase
+        /// cannot provide, so the parsed alert is seen in the log.
+        /// </summary>
+        private static void WaitForParsedAlert(LinesLog log, string messageId)
+        {
+            for (int i = 0; i < 200 && !log.Has("FENS alert: " + messageId); i++)
+                Thread.Sleep(50);
+            Assert.True(log.Has("FENS alert: " + messageId), "the alert was not parsed");
+        }
+
+        [Fact]
+        public void AnOrderNearingExpirationMessageBecomesOneParsedAlert()
+        {
+            WithFeed((ems, log, start) =>
+            {
+                ems.Push(AlertMessage(string.Format(Ornxp, "O100", "ID1"), start.AddMinutes(1)), 9);
+
+                WaitForParsedAlert(log, "ID1");
+            });
+        }
+
+        [Fact]
+        public void AnAlertFromBeforeTheStartOfTheDayIsDropped()
+        {
+            WithFeed((ems, log, start) =>
+            {
+                ems.Push(AlertMessage(string.Format(Ornxp, "OLD", "ID2"), start.Date.AddDays(-1)), 9);
+                ems.Push(AlertMessage(string.Format(Ornxp, "NEW", "ID3"), start.AddMinutes(1)), 10);
+
+                WaitForParsedAlert(log, "ID3");
+                Assert.False(log.Has("FENS alert: ID2"));
+            });
+        }
+    }
+}
