@@ -29,7 +29,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         /// Placed last, so adding values before it would shift the underlying numbers.
         /// </summary>
         ExcludeNB,
-        // The name callers use for the member above: the option-enabled accounts.
-        Options = OptionTradable
+        // The names callers use for the members above: the option-enabled accounts, and the
+        // tradable accounts of a ticket.
+        Options = OptionTradable,
+        ActiveTrader = Tradable,
+        GetAccountList = Tradable,
+        Conditional = Tradable
 	}
 }

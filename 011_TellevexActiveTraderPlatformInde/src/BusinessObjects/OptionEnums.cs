@@ -125,6 +125,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         CalendarSpread = Calendar,
         CalendarSpreads = Calendar,
         HorizontalSpread = Calendar,
+        CalendarHorizontal = Calendar,
         Combination = Combo,
         VerticalSpread = Vertical,
         PutCall = CallsAndPuts,

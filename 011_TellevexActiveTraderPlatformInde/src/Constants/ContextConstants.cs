@@ -119,6 +119,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Constants
 
         // Generic reference to name of composition (class)
         public const string CompositionName = "ContractName";
+        public const string ContractName = CompositionName;
 
         // options view
         public const string Strategy = "Strategy";

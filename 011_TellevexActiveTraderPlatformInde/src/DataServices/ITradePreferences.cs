@@ -7,7 +7,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
     /// force, condition, quantity and preset limits for stocks and options, the default ticket
     /// ("D" directed, "M" multi-trade, else the plain ticket) and the confirmations to skip.
     /// </summary>
-    public interface ITradePreferences
+    public interface ITradePreferences : System.ComponentModel.INotifyPropertyChanged
     {
         bool SkipSLOPreview { get; set; }
 

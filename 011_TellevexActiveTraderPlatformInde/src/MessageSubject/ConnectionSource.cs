@@ -15,9 +15,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject
         Quotes,
         Alerts,
         News,
-        // The names callers use for the members above: Orchestra, ACTIVTrader, Activ and
-        // QuoteServer are the Activ quote connection.
+        // The names callers use for the members above: Orchestra, ACTIVTrader, Activ,
+        // QuoteServer and Streaming are the Activ quote connection.
         Orchestra = Quotes,
+        Streaming = Quotes,
         ACTIVTrader = Quotes,
         Activ = Quotes,
         QuoteServer = Quotes,

@@ -4,6 +4,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
     using System.ComponentModel;
     using System.Linq;
     using Tellevex.Kali.Common.PAL;
+    using Tellevex.Kali.Common.Util;
 
     /// <summary>
     /// An ObservableObject that keeps one validation message per property and reports them to WPF
@@ -58,6 +59,45 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
             {
                 RaisePropertyChanged("HasErrors");
             }
+        }
+
+        /// <summary>
+        /// Removes every message and raises each property that had one, so its binding shows it
+        /// cleared.
+        /// </summary>
+        public void ClearAllErrors()
+        {
+            if (_errors.Count == 0)
+            {
+                return;
+            }
+
+            string[] propertyNames = _errors.Keys.ToArray();
+            _errors.Clear();
+            foreach (string propertyName in propertyNames)
+            {
+                RaisePropertyChanged(propertyName);
+            }
+            RaisePropertyChanged("HasErrors");
+        }
+
+        /// <summary>
+        /// Re-raises each property that has a message, so its IDataErrorInfo binding reads it again.
+        /// </summary>
+        public void Validate()
+        {
+            foreach (string propertyName in _errors.Keys.ToArray())
+            {
+                RaisePropertyChanged(propertyName);
+            }
+        }
+
+        /// <summary>
+        /// Raises PropertyChanged for the property later, on the UI thread.
+        /// </summary>
+        public void PostPropertyChanged(string propertyName)
+        {
+            UISync.Post(() => RaisePropertyChanged(propertyName));
         }
     }
 }

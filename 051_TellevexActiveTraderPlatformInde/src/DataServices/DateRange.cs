@@ -50,5 +50,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             ToDate = toDate.Date.AddDays(1).AddSeconds(-1);
             RangeType = DateRangeType.Range;
         }
+
+        /// <summary>
+        /// The given number of whole days back from today, up to the end of today; 0 is today.
+        /// </summary>
+        public void SetPastXDays(int days)
+        {
+            SetRange(DateTime.Today.AddDays(-days), DateTime.Today);
+        }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.ObjectModel;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
 using Tellevex.Kali.Common.PAL;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
@@ -8,7 +10,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
     /// expiration, strike, call/put), its account type, the quantity held and its basis. Two legs
     /// are equal when they name the same contract in the same account type with the same quantity.
     /// </summary>
-    public class StrategyLeg : ObservableObject
+    public class StrategyLeg : ValidatingObservableObject
     {
         private string _symbol;
         private DateTime? _expirationDate;
@@ -16,7 +18,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         private string _accountType;
         private string _callPutIndicator;
         private long _quantity;
-        private double _evalPrice;
+        private double? _evalPrice;
         private bool _positionNIGO;
         private string _cbaMatchCode;
         private int _legIndex;
@@ -58,7 +60,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             set { if (_quantity != value) { _quantity = value; RaisePropertyChanged("Quantity"); } }
         }
 
-        public double EvalPrice
+        public double? EvalPrice
         {
             get { return _evalPrice; }
             set { if (_evalPrice != value) { _evalPrice = value; RaisePropertyChanged("EvalPrice"); } }
@@ -115,6 +117,104 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             CbaMatchCode = other.CbaMatchCode;
             LegIndex = other.LegIndex;
             SelectedAction = other.SelectedAction;
+        }
+
+        private bool _isSimulated;
+        private bool _isCallPutEnabled = true;
+        private bool _isActionEnabled = true;
+        private double _contractMultiplier;
+
+        /// <summary>The eval price, or NaN when the leg has none.</summary>
+        public double DisplayEvalPrice
+        {
+            get { return EvalPrice ?? double.NaN; }
+        }
+
+        /// <summary>The basis the position reported (its eval price); NaN for a simulated leg or a leg without one.</summary>
+        public double DisplayBasis
+        {
+            get { return IsSimulated ? double.NaN : EvalPrice ?? double.NaN; }
+        }
+
+        public bool IsSimulated
+        {
+            get { return _isSimulated; }
+            set { if (_isSimulated != value) { _isSimulated = value; RaisePropertyChanged("IsSimulated"); } }
+        }
+
+        /// <summary>A stock leg: it names no call or put.</summary>
+        public bool IsEquityLeg
+        {
+            get { return string.IsNullOrEmpty(CallPutIndicator); }
+        }
+
+        public bool IsCallPutEnabled
+        {
+            get { return _isCallPutEnabled; }
+            set { if (_isCallPutEnabled != value) { _isCallPutEnabled = value; RaisePropertyChanged("IsCallPutEnabled"); } }
+        }
+
+        public bool IsActionEnabled
+        {
+            get { return _isActionEnabled; }
+            set { if (_isActionEnabled != value) { _isActionEnabled = value; RaisePropertyChanged("IsActionEnabled"); } }
+        }
+
+        public double ContractMultiplier
+        {
+            get { return _contractMultiplier; }
+            set { if (_contractMultiplier != value) { _contractMultiplier = value; RaisePropertyChanged("ContractMultiplier"); } }
+        }
+
+        /// <summary>The strikes offered for the leg's expiration.</summary>
+        public ObservableCollection<string> AvailableStrikes { get; } = new ObservableCollection<string>();
+
+        /// <summary>Run when the quantity changes; false leaves the error it set on the leg.</summary>
+        public Func<StrategyLeg, bool> ValidateQuantity { get; set; }
+
+        public new void SetError(string propertyName, string error)
+        {
+            base.SetError(propertyName, error);
+        }
+
+        public new void ClearError(string propertyName)
+        {
+            base.ClearError(propertyName);
+        }
+
+        /// <summary>Checks that the simulated leg is filled in: action, quantity, and for an option its expiration, strike and call/put.</summary>
+        public bool ValidateFields()
+        {
+            bool valid = true;
+            valid &= Check("SelectedAction", !string.IsNullOrEmpty(SelectedAction), "Select an action");
+            valid &= Check("Quantity", Quantity != 0, "Enter a quantity");
+            if (valid && ValidateQuantity != null && !ValidateQuantity(this))
+            {
+                valid = false;
+            }
+            if (!IsEquityLeg)
+            {
+                valid &= Check("ExpirationDate", ExpirationDate.HasValue, "Select an expiration date");
+                valid &= Check("Strike", !string.IsNullOrEmpty(Strike), "Select a strike");
+            }
+            return valid;
+        }
+
+        private bool Check(string propertyName, bool ok, string error)
+        {
+            if (ok) { ClearError(propertyName); } else { SetError(propertyName, error); }
+            return ok;
+        }
+
+        /// <summary>Empties what the user entered for a simulated leg.</summary>
+        public void ClearFields()
+        {
+            SelectedAction = null;
+            Quantity = 0;
+            EvalPrice = null;
+            ExpirationDate = null;
+            Strike = null;
+            AvailableStrikes.Clear();
         }
 
         public override bool Equals(object obj)

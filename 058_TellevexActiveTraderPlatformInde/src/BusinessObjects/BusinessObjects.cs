@@ -19,7 +19,20 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
          UnlimitedGain,
          UnlimitedLoss,
          SubstantialGain,
-         SubstantialLoss
+         SubstantialLoss,
+         AboveYValue,
+         AboveYValueLinear,
+         BelowYValue,
+         BelowYValueLinear,
+         // The names callers use for the members above.
+         Value = Fixed,
+         Unlimited = UnlimitedGain,
+         Positive = SubstantialGain,
+         Substantial = SubstantialGain,
+         Negative = SubstantialLoss,
+         NegativeLoss = SubstantialLoss,
+         NegativeUnlimited = UnlimitedLoss,
+         PositiveLoss = UnlimitedLoss
     } 
 
     //Analytics Chart Series
@@ -31,7 +44,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         /// </summary>
         Date = 0,
         Symbol = 1,
-        Strategy = 2
+        Strategy = 2,
+        Weekly = 3
     }
 
     //Analytics Charts
@@ -46,7 +60,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         Gamma=2, 
         Vega=3,
         Theta=4,
-        Rho=5
+        Rho=5,
+        PriceVsProbability=6,
+        TabularReport=7,
+        // The names callers use for the members above.
+        PL=TheoPL,
+        Pl=TheoPL,
+        PLChart=TheoPL,
+        ProfitLoss=TheoPL
     }
 
 
@@ -57,7 +78,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         ProbProfit = 1,
         TheoPL = 2,
         Greeks = 3,
-        IV=4      
+        IV=4,
+        InputDefined = 5,
+        EvaluationDefined = 6,
+        VolatilityDefined = 7,
+        ProbabilityDefined = 8,
+        TodayDefined = 9
     }
 
     public enum MarketBreadthIndicator

@@ -5,8 +5,6 @@ using System.Text;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Threading;
-using ContextMenu;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.LiveVol;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 {

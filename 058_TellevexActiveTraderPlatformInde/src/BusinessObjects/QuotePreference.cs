@@ -334,7 +334,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             QuoteFieldOrder.AddIfMissing(
                 EquityFields,
                 new QuoteField() { DataTemplateID = QuoteDataTemplateType.VWap, IsVisible = false },
-                new QuoteFieldOrder(QuoteDataTemplateType.TenDayVol, QuoteFieldOrder.FieldOrder.Before));
+                new QuoteFieldOrder(QuoteDataTemplateType.TenDayVol, QuoteFieldOrder.FieldOrder.BeforeRelativeField));
 
             // These calls run whether the list came from defaults or from saved settings. In this
             // way, settings saved before these fields existed still gain them, hidden, and next to
@@ -350,7 +350,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                             new QuoteField() { DataTemplateID = QuoteDataTemplateType.HV30,         IsVisible = false},
                             new QuoteField() { DataTemplateID = QuoteDataTemplateType.HV60,         IsVisible = false}
                         },
-                        new QuoteFieldOrder(QuoteDataTemplateType.PrimaryExch, QuoteFieldOrder.FieldOrder.Before));
+                        new QuoteFieldOrder(QuoteDataTemplateType.PrimaryExch, QuoteFieldOrder.FieldOrder.BeforeRelativeField));
 
             //ensure that field exists
             //this function only sets values if the specified TemplateID doesn't exist
@@ -363,7 +363,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                             new QuoteField() { DataTemplateID = QuoteDataTemplateType.SubIndustry, IsVisible = false},
                             new QuoteField() { DataTemplateID = QuoteDataTemplateType.LocalDiv,  IsVisible = false}
                         },
-                        new QuoteFieldOrder(QuoteDataTemplateType.ShortableShare, QuoteFieldOrder.FieldOrder.After));
+                        new QuoteFieldOrder(QuoteDataTemplateType.ShortableShare, QuoteFieldOrder.FieldOrder.AfterRelativeField));
 
             // International equity gets the same defaults as equity, minus UPCRestricted and
             // ShortableShare. For that reason the sector and LocalDiv block is not added to this
@@ -402,7 +402,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             QuoteFieldOrder.AddIfMissing(
                 IntlEquityFields,
                 new QuoteField() { DataTemplateID = QuoteDataTemplateType.VWap, IsVisible = false },
-                new QuoteFieldOrder(QuoteDataTemplateType.TenDayVol, QuoteFieldOrder.FieldOrder.Before));
+                new QuoteFieldOrder(QuoteDataTemplateType.TenDayVol, QuoteFieldOrder.FieldOrder.BeforeRelativeField));
 
             // This must come after the VWap insertion above, because both use neighbours in the
             // same list and the order of insertions decides the final positions.
@@ -417,7 +417,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                             new QuoteField() { DataTemplateID = QuoteDataTemplateType.HV30,         IsVisible = false},
                             new QuoteField() { DataTemplateID = QuoteDataTemplateType.HV60,         IsVisible = false}
                         },
-                        new QuoteFieldOrder(QuoteDataTemplateType.PrimaryExch, QuoteFieldOrder.FieldOrder.Before));
+                        new QuoteFieldOrder(QuoteDataTemplateType.PrimaryExch, QuoteFieldOrder.FieldOrder.BeforeRelativeField));
 
             // Index and option lists get no sector or IV/HV additions. Their defaults are used
             // only when nothing was saved.
@@ -459,7 +459,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             QuoteFieldOrder.AddIfMissing(
                 OptionFields,
                 new QuoteField() { DataTemplateID = QuoteDataTemplateType.VWap, IsVisible = false },
-                new QuoteFieldOrder(QuoteDataTemplateType.LastTradeExch, QuoteFieldOrder.FieldOrder.Before));
+                new QuoteFieldOrder(QuoteDataTemplateType.LastTradeExch, QuoteFieldOrder.FieldOrder.BeforeRelativeField));
 
             // IntrinsicValue and TimeValue are anchored after IV, so they follow the last default
             // option field.
@@ -469,7 +469,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                             new QuoteField() { DataTemplateID = QuoteDataTemplateType.IntrinsicValue,   IsVisible = false},
                             new QuoteField() { DataTemplateID = QuoteDataTemplateType.TimeValue,        IsVisible = false}
                         },
-                        new QuoteFieldOrder(QuoteDataTemplateType.IV, QuoteFieldOrder.FieldOrder.After));
+                        new QuoteFieldOrder(QuoteDataTemplateType.IV, QuoteFieldOrder.FieldOrder.AfterRelativeField));
 
             // Mutual fund and money market lists have no upgrade step. A saved list is used
             // exactly as stored.

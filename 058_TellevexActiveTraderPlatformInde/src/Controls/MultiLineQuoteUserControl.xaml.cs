@@ -3,15 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
-using Tellevex.ActiveTrader.Logger;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls.ContextMenu;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Dispatcher;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Enums;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Navigation;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Quotes.common;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels.AO_Services.AO_Services_Conditional;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Wrappers;
 using Telerik.Windows.Controls;
 using ChangeState = Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.ChangeState;
 

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using MsdnMag.BindingHelpers;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views;
 

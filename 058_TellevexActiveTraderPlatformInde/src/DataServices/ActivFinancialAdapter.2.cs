@@ -11,8 +11,6 @@ using ActivFinancial.Middleware;
 using ActivFinancial.Middleware.System;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices.DataModel.Mapper;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Datasets;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
 using ConflationParameters = ActivFinancial.ContentPlatform.ContentGatewayApi.ConflationParameters;
 using GetEqualRequestParameters = ActivFinancial.ContentPlatform.ContentGatewayApi.GetEqual.RequestParameters;
@@ -29,7 +27,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         /// </summary>
         /// <param name="symbol">Symbol to be subscribed.</param>
         /// <param name="conflation">Conflation level.</param>
-        public void StartStreaming(string symbol, ConflationLevel conflation, bool isStreaming, int conflationInterval = 0, SnapMap snapMap = null)
+        public void StartStreaming(string symbol, ConflationLevel conflation, bool isStreaming = true, int conflationInterval = 0, SnapMap snapMap = null)
         {
             if (IsConnected)
             {
@@ -92,7 +90,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         /// </summary>
         /// <param name="symbolList">List of symbols to be subscribed.</param>
         /// <param name="conflation">Conflation level.</param>
-        public void StartStreaming(List<string> symbolList, ConflationLevel conflation, bool isStreaming, int conflationInterval = 0, SnapMap snapMap = null)
+        public void StartStreaming(List<string> symbolList, ConflationLevel conflation, bool isStreaming = true, int conflationInterval = 0, SnapMap snapMap = null)
         {
             if (IsConnected)
             {

@@ -3,24 +3,17 @@ using System.Collections.Generic;
 using ActivFinancial.ContentPlatform.ContentGatewayApi;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
-using GlobalResources;
 using System.Linq;
 using ActivFinancial.ContentPlatform.ContentGatewayApi.Common;
 using ActivFinancial.Middleware;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices.FeedHandler;
-using ActivFinancial.ContentPlatform.ContentGatewayApi.FeedHandler;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ApplicationResources;
 using System.Reflection;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Generics;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels;
 using Tellevex.Kali;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices.Patterns;
 using System.Reactive.Subjects;
 using System.Reactive.Linq;
 using System.Diagnostics;
-using PP.Client.StockDataServices.Financial.ActivFinancial.Helpers;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 {

@@ -6,24 +6,14 @@ using System.Text;
 using ActivFinancial.ContentPlatform.ContentGatewayApi;
 using ActivFinancial.ContentPlatform.ContentGatewayApi.ClientCallbacks;
 using ActivFinancial.ContentPlatform.ContentGatewayApi.Common;
-using ActivFinancial.ContentPlatform.ContentGatewayApi.FieldPackets;
 using ActivFinancial.Middleware;
 using ActivFinancial.Middleware.FieldTypes;
-using ActivFinancial.Middleware.Security;
 using ActivFinancial.Middleware.System;
-using Tellevex.ActiveTrader.Constants;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions.Adapters;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Interfaces;
-using Tellevex.Middleware.FieldTypes;
-using Tellevex.UICommon.Currency;
 using Tellevex.Kali.Common.Util;
-using Tellevex.Kali.Common.Logger.Api;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.SnapTrade;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Constants;
-using Tellevex.ActiveTrader.Infrastructure.Extensions;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Interfaces.ContractSpecifics;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 {

@@ -7,7 +7,7 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 
 using ActivFinancial.ContentPlatform.ContentGatewayApi.ClientCallbacks;
-using ActivFinancial.ContentPlatform.ContentGatewayApi.Common.FieldListValidator;
+using static ActivFinancial.ContentPlatform.ContentGatewayApi.Common.FieldListValidator;
 
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
@@ -549,7 +549,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         GetActivFieldValue(field, out expirationValue);
                         if (expirationValue == 0)
                         {
-                            quote.Security.OptionExpirationType = ExpirationType.Standard;
+                            quote.Security.OptionExpirationType = ExpirationType.Regular;
                         }
                         else if (expirationValue >= 1 && expirationValue <= 5)
                         {

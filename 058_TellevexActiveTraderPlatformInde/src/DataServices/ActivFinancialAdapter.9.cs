@@ -275,6 +275,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         
         internal enum AdapterCacheState
         {
+            None,
             TypeIdentified,
             SnapshotComplete,
             Unknown

@@ -3,16 +3,13 @@ using System.Timers;
 using System.Reflection;
 using System.Threading;
 using System.Diagnostics;
-using Activ.Networking;
 using ActivFinancial.ContentPlatform.ContentGatewayApi;
 using ActivFinancial.ContentPlatform.ContentGatewayApi.Common;
 using ActivFinancial.ContentPlatform.ContentGatewayApi.Reconnects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.Common.Serialization;
 using Tellevex.Kali.Common.Services;
-using Tellevex.Kali.Common.Timers;
 using Tellevex.Kali.Common.Util;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
 
@@ -106,9 +103,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             internal ActivCustomReconnectPolicy(ActivFinancialAdapter afAdapter)
             {
                 _afAdapter = afAdapter;
-                // The subject starts as Connected. OnBreak flips it to Disconnected on the same
-                // instance that observers receive.
-                ConnectionStateSubject = new ConnectionStateSubject { Source = Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject.ConnectionSource.EntireStreamingServiceConnection, State = Tellevex.Kali.Common.Abstractions.ConnectionState.Connected };
+                // The subject starts as Disconnected, so the adapter's Connect logs on; OnConnect and
+                // OnBreak change the state of the same instance that observers receive.
+                ConnectionStateSubject = new ConnectionStateSubject { Source = Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject.ConnectionSource.Quotes, State = Tellevex.Kali.Common.Abstractions.ConnectionState.Disconnected };
                 _sessionModel = ClassFactory.CreateInstance<SessionModel>() as SessionModel;
             }
             #endregion

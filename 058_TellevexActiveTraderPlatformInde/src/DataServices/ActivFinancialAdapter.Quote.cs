@@ -3,8 +3,6 @@ using System.Linq;
 using ActivFinancial.ContentPlatform.ContentGatewayApi.ClientCallbacks;
 using ActivFinancial.ContentPlatform.ContentGatewayApi.Common;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
-using Tellevex.ActiveTrader.PlatformIndependent.SecurityService.IDC;
-using Tellevex.ActiveTrader.PlatformIndependent.Utilities.Security.Interfaces;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 {

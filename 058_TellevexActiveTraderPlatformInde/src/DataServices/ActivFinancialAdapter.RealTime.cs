@@ -10,7 +10,6 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using ActivFinancial.Middleware.FieldTypes;
 using System.Globalization;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
-using Tellevex.Kali.Common.Enum;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 {

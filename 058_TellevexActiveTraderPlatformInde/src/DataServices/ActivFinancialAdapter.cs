@@ -4,13 +4,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
     using ActivFinancial.ContentPlatform.ContentGatewayApi;
     using ActivFinancial.ContentPlatform.ContentGatewayApi.ClientCallbacks;
     using ActivFinancial.ContentPlatform.ContentGatewayApi.Common;
-    using ActivFinancial.ContentPlatform.ContentGatewayApi.Control;
     using ActivFinancial.ContentPlatform.ContentGatewayApi.Reconnects;
-    using ActivFinancial.ContentPlatform.Sdk.Data.Exceptions;
-    using ActivFinancial.ContentPlatform.Sdk.Data.Messages.Filter;
-    using ActivFinancial.ContentPlatform.Sdk.Data.Messages.OptionChain;
-    using ActivFinancial.ContentPlatform.Sdk.Data.Messages.Snap;
-    using ActivFinancial.ContentPlatform.Sdk.Data.Representations;
     using ActivFinancial.Middleware;
     using ActivFinancial.Middleware.Application;
     using ActivFinancial.Middleware.System;
@@ -530,7 +524,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
                     // Observers are told of the disconnect explicitly, since the reconnect policy
                     // that normally reports state changes has already been detached.
-                    var connectionStateSubject = new ConnectionStateSubject { Source = ConnectionSource.Stream, State = Kali.Common.Abstractions.ConnectionState.Disconnected };
+                    var connectionStateSubject = new ConnectionStateSubject { Source = ConnectionSource.Quotes, State = Kali.Common.Abstractions.ConnectionState.Disconnected };
                     MessagingService<ConnectionStateSubject>.Instance.NotifyObservers(connectionStateSubject);
                 }
 

@@ -5,9 +5,7 @@ using System.Xml.Linq;
 using System.Reflection;
 
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Configuration;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Logging;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
 
 using Tellevex.Kali.Common.Abstractions;

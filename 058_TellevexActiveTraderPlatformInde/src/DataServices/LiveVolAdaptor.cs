@@ -99,11 +99,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices {
 
             OptionStatistics options = _optionStatisticsParser.ParseResponse(asyncContext.Context.XmlData);
             if (options != null) {
-                response.Status = ResponseStatusCode.Ok;
+                response.Status = ResponseStatusCode.Success;
                 response.Response = options;
             }
             else {
-                response.Status = ResponseStatusCode.Exception;
+                response.Status = ResponseStatusCode.Error;
                 response.ErrorMessage = "Unable to parse response.";
             }
 
@@ -117,7 +117,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices {
             // The caller gets a generic message only; the underlying HTTP failure is not passed
             // on.
             ResponseWrapper<OptionStatistics> exceptionResponse = new ResponseWrapper<OptionStatistics>(null) {
-                Status = ResponseStatusCode.Exception,
+                Status = ResponseStatusCode.Error,
                 ErrorMessage = "Error in Options Statistics response."
             };
 
@@ -167,11 +167,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices {
 
             List<FilterQuoteItem> options = _filterOptionsParser.ParseResponse(asyncContext.Context.XmlData);
             if (options != null) {
-                response.Status = ResponseStatusCode.Ok;
+                response.Status = ResponseStatusCode.Success;
                 response.Response = options;
             }
             else {
-                response.Status = ResponseStatusCode.Exception;
+                response.Status = ResponseStatusCode.Error;
                 response.ErrorMessage = "Unable to parse response.";
             }
 
@@ -184,7 +184,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices {
             // Handles errors from the saved-scan call only. Preview scan failures go to
             // HandlePreviewScanExceptionResponse.
             ResponseWrapper<List<FilterQuoteItem>> exceptionResponse = new ResponseWrapper<List<FilterQuoteItem>>(null) {
-                Status = ResponseStatusCode.Exception,
+                Status = ResponseStatusCode.Error,
                 ErrorMessage = "Error in Filter Options response."
             };
 
@@ -198,7 +198,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices {
         protected void HandlePreviewScanExceptionResponse(
             HttpServiceContext<FilterRequest, ResponseWrapper<List<FilterQuoteItem>>> asyncContext) {
             ResponseWrapper<List<FilterQuoteItem>> exceptionResponse = new ResponseWrapper<List<FilterQuoteItem>>(null) {
-                Status = ResponseStatusCode.Exception,
+                Status = ResponseStatusCode.Error,
                 ErrorMessage = "Error in Preview Scan response."
             };
 

@@ -10,6 +10,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         /// </summary>
         Inflight = 0,
         Success,
-        Failure
+        Failure,
+        // The names callers use for the members above.
+        Loaded = Success,
+        NotAvailable = Failure
     }
 }

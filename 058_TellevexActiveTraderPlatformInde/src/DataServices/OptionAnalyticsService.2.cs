@@ -384,7 +384,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         // The timestamp is set on success and on failure, so it marks the last
                         // attempt, not the last good data.
                         cachItem.OptionFiltersContainer.TimeStamp = _sessionModel.Value.DratefenTime.Value;
-                        if (response.Result.Status == ResponseStatusCode.NoError)
+                        if (response.Result.Status == ResponseStatusCode.Success)
                         {
                             cachItem.OptionFiltersContainer.State = LiveVolCacheItemState.Success;
                             cachItem.OptionFiltersContainer.OptionFilterItems = response.Result.Response;
@@ -425,7 +425,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     if (_optionsStatsCacheCollection.TryGetValue(responseSymbol, out cachItem))
                     {
                         cachItem.OptionStatisticsContainer.TimeStamp = _sessionModel.Value.DratefenTime.Value;
-                        if (response.Result.Status == ResponseStatusCode.NoError)
+                        if (response.Result.Status == ResponseStatusCode.Success)
                         {
                             cachItem.OptionStatisticsContainer.State = LiveVolCacheItemState.Success;
                             cachItem.OptionStatisticsContainer.Statistics = response.Result.Response;

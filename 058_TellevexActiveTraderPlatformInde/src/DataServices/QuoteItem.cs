@@ -33,6 +33,16 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         /// </summary>
         public string Symbol { get; set; }
 
+        /// <summary>
+        /// The place of this quote in a numbered (chunked) request.
+        /// </summary>
+        public int Seq { get; set; }
+
+        /// <summary>
+        /// The ledger code a request marks the quotes at the ends of its batch with.
+        /// </summary>
+        public string LecLedger { get; set; }
+
         public BusinessObjects.Quote Quote //used for quotes
         {
             get

@@ -1,6 +1,3 @@
-using Activ.ContentGatewayApi.ActivQUOTE;
-using Activ.Middleware.Contracts.Messages.Futures;
-using Activ.Middleware.Contracts.Messages.Futures.Contents;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
@@ -1207,7 +1204,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     responseWrapper.Response = new ReadOnlyObservableCollection<FilterQuoteItem>(cacheItem.FilterItems);
                     if (cacheItem.IsValidSymbol)
                     {
-                        responseWrapper.Status = ResponseStatusCode.Ok;
+                        responseWrapper.Status = ResponseStatusCode.Success;
                     }
                     else
                     {
@@ -1576,7 +1573,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
             MessagingService<ConnectionStateSubject>.Instance.Subscribe(subject =>
                                                                         {
-                                                                            if (subject.Source == ConnectionSource.Fd1com)
+                                                                            if (subject.Source == ConnectionSource.Quotes)
                                                                             {
                                                                                 if (ConnectionState.Connect == subject.State)
                                                                                 {
@@ -2176,7 +2173,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             responseWrapper.Response = new ReadOnlyObservableCollection<FilterQuoteItem>(_filterCacheCollection[symb].FilterItems);
             if (_filterCacheCollection[symb].IsValidSymbol)
             {
-                responseWrapper.Status = ResponseStatusCode.Ok;
+                responseWrapper.Status = ResponseStatusCode.Success;
             }
             else
             {
@@ -2404,7 +2401,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     res =>
                     {
                         // Ignores responses for other symbols and non-Ok statuses.
-                        if (res.Params.Symbol == symbol && res.Result.Status == ResponseStatusCode.Ok)
+                        if (res.Params.Symbol == symbol && res.Result.Status == ResponseStatusCode.Success)
                         {
                             securityCacheItem.InitializeLiveVolContainer(res.Result.Response);
                         }

@@ -15,12 +15,28 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         /// Only Inflight has an explicit value; the rest follow in declared order, so inserting a
         /// member renumbers those after it.
         /// </summary>
-        Inflight = 0, StreamingSnapshot, Snapshot, Streaming, Unsubscribed
+        Inflight = 0, StreamingSnapshot, Snapshot, Streaming, Unsubscribed,
+
+        /// <summary>
+        /// The name QuoteService reads the pending (Inflight) state under.
+        /// </summary>
+        NoSpecification = Inflight
     }
 
     public enum ConflationLevel
     {
-        None, Normal, OptionChain
+        None, Normal, OptionChain, HighFrequency, Batch, Loaded,
+
+        /// <summary>
+        /// The name QuoteService reads the unconflated level (None) under.
+        /// </summary>
+        NoSpecification = None,
+        // The names callers use for the members above: real-time is the unconflated level, and
+        // Level1 and Quote the normal quote level.
+        Realtime = None,
+        Unconflated = None,
+        Level1 = Normal,
+        Quote = Normal
     }
     
     /// <summary>

@@ -3,9 +3,6 @@ using ActivFinancial.ContentPlatform.ContentGatewayApi.ClientCallbacks;
 using ActivFinancial.ContentPlatform.ContentGatewayApi.Common;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices.Models;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Diagnostics;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Util;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 {

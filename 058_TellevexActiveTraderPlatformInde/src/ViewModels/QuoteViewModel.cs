@@ -109,11 +109,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 // fire several times.
                 if (_currentQuoteFields != null && _currentQuoteFields.Count > 0)
                 {
-                    foreach (QuoteField field in _currentQuoteFields)
+                    foreach (QuoteField @field in _currentQuoteFields)
                     {
-                        if (field != null)
+                        if (@field != null)
                         {
-                            field.PropertyChanged -= OnQuoteFieldPropertyChanged;
+                            @field.PropertyChanged -= OnQuoteFieldPropertyChanged;
                         }
                     }
                 }
@@ -122,11 +122,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
                 if (_currentQuoteFields != null && _currentQuoteFields.Count > 0)
                 {
-                    foreach (QuoteField field in _currentQuoteFields)
+                    foreach (QuoteField @field in _currentQuoteFields)
                     {
-                        if (field != null)
+                        if (@field != null)
                         {
-                            field.PropertyChanged += OnQuoteFieldPropertyChanged;
+                            @field.PropertyChanged += OnQuoteFieldPropertyChanged;
                         }
                     }
                 }
@@ -142,7 +142,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             get
             {
                 return QuoteFields != null
-                    ? QuoteFields.Any(field => field.IsVisible && field.IsLiveVolField())
+                    ? QuoteFields.Any(@field => @field.IsVisible && @field.IsLiveVolField())
                     : false;
             }
         }
@@ -195,7 +195,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
         public bool CanFloat
         {
-            get { return SessionModelData != null && SessionModelData.ProductId == ProductId.Active; }
+            get { return SessionModelData != null && SessionModelData.ProductId == ProductId.ActiveTrader; }
         }
 
         public ReadOnlyObservableCollection<NewsHeadLine> NewsHeadlines
@@ -254,23 +254,23 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             get
             {
                 return _addFieldCommand ??
-                       (_addFieldCommand = new RelayCommand<QuoteField>(field =>
+                       (_addFieldCommand = new RelayCommand<QuoteField>(@field =>
                        {
                            // The visibility and order change is posted through UISync rather than
                            // run inline.
                            UISync.Post(delegate
                                            {
-                                               field.IsVisible = true;
+                                               @field.IsVisible = true;
                                                if (SelectedField != null)
                                                {
                                                    // A newly shown field is moved to the selected
                                                    // field's position. Without a selection it goes to
                                                    // the end.
-                                                   QuoteFields.MoveItem(field.Position, SelectedField.Position);
+                                                   QuoteFields.MoveItem(@field.Position, SelectedField.Position);
                                                }
                                                else
                                                {
-                                                   QuoteFields.MoveItemToEnd(field);
+                                                   QuoteFields.MoveItemToEnd(@field);
                                                }
 
                                                // Refresh after changing visibility and order so the
@@ -425,14 +425,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 _newsRequest = new NewsRequest()
                                    {
                                        SymbolList = new List<string>() { Quote.FpsSymbol },
-                                       SearchType = NewsBandType.Headline,
+                                       SearchType = NewsBandType.SimpleSearch,
                                        SearchKey = Guid.NewGuid().ToString(),
                                        DateRange = dateRange,
                                        IsForceUpdate = true,
-                                       SubscribeType = SubscribeType.DataAndNotification,
+                                       SubscribeType = SubscribeType.StreamingAndHistoric,
                                        NewsTypes = null,
-                                       PriorityType = PriorityType.Direct,
-                                       NewsHeadLineCountSource = HeadLineCountSource.Cfg
+                                       PriorityType = PriorityType.Realtime,
+                                       NewsHeadLineCountSource = HeadLineCountSource.Default
                                    };
 
                 NewsService.Subscribe(new Request<NewsRequest, ResponseWrapper<ReadOnlyObservableCollection<NewsHeadLine>>>(_newsRequest,
@@ -442,7 +442,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     // detaches it before clearing, so the view model does not keep listening to a
                     // stale collection.
                     NewsHeadlines = response.Result.Response;
-                    NewsHeadlines.CollectionChanged += OnNewsHeadlinesCollectionChanged;
+                    ((INotifyCollectionChanged)NewsHeadlines).CollectionChanged += OnNewsHeadlinesCollectionChanged;
                 }));
             }
         }
@@ -459,7 +459,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             {
                 // Detach before setting to null, because once the field is null the old collection
                 // can no longer be reached.
-                NewsHeadlines.CollectionChanged -= OnNewsHeadlinesCollectionChanged;
+                ((INotifyCollectionChanged)NewsHeadlines).CollectionChanged -= OnNewsHeadlinesCollectionChanged;
                 NewsHeadlines = null;
             }
 

@@ -26,46 +26,46 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Quotes.ViewModels
             dataTemplateMap.Add(QuoteDataTemplateType.Close, "CloseDataTemplate");
             // The enum names and the keys differ for several entries, so a template renamed in
             // XAML must be renamed here too.
-            dataTemplateMap.Add(QuoteDataTemplateType.TwoWeekHigh, "52WkHighDataTemplate");
-            dataTemplateMap.Add(QuoteDataTemplateType.TwoWeekLow, "52WkLowDataTemplate");
+            dataTemplateMap.Add(QuoteDataTemplateType.FiftTwoWkHi, "52WkHighDataTemplate");
+            dataTemplateMap.Add(QuoteDataTemplateType.FiftyTwoWkLo, "52WkLowDataTemplate");
             dataTemplateMap.Add(QuoteDataTemplateType.TenDayVol, "10DayVolDataTemplate");
-            dataTemplateMap.Add(QuoteDataTemplateType.NinetyDayVol, "90DayVolDataTemplate");
-            dataTemplateMap.Add(QuoteDataTemplateType.PrimaryExchange, "PrimaryExchDataTemplate");
+            dataTemplateMap.Add(QuoteDataTemplateType.NintyDayVol, "90DayVolDataTemplate");
+            dataTemplateMap.Add(QuoteDataTemplateType.PrimaryExch, "PrimaryExchDataTemplate");
             dataTemplateMap.Add(QuoteDataTemplateType.LastTradeExch, "LastTradeExchDataTemplate");
             dataTemplateMap.Add(QuoteDataTemplateType.BidExch, "BidExchDataTemplate");
             dataTemplateMap.Add(QuoteDataTemplateType.AskExch, "AskExchDataTemplate");
-            dataTemplateMap.Add(QuoteDataTemplateType.BlockTrade, "BlockTradeDataTemplate");
+            dataTemplateMap.Add(QuoteDataTemplateType.BlockTrades, "BlockTradeDataTemplate");
             dataTemplateMap.Add(QuoteDataTemplateType.Condition, "ConditionDataTemplate");
             dataTemplateMap.Add(QuoteDataTemplateType.PERatio, "PERatioDataTemplate");
             dataTemplateMap.Add(QuoteDataTemplateType.EPS, "EPSDataTemplate");
-            dataTemplateMap.Add(QuoteDataTemplateType.DividendYield, "DivYieldDataTemplate");
+            dataTemplateMap.Add(QuoteDataTemplateType.DivAndYield, "DivYieldDataTemplate");
             // Div maps to the dividend date template while CashDividend below maps to
             // "DivDataTemplate"; the keys are not derived from enum names.
-            dataTemplateMap.Add(QuoteDataTemplateType.Div, "DivDateDataTemplate");
-            dataTemplateMap.Add(QuoteDataTemplateType.ExDividend, "ExDivDateDataTemplate");
+            dataTemplateMap.Add(QuoteDataTemplateType.DivDate, "DivDateDataTemplate");
+            dataTemplateMap.Add(QuoteDataTemplateType.ExDivDate, "ExDivDateDataTemplate");
             dataTemplateMap.Add(QuoteDataTemplateType.SplitFactor, "SplitFactorDataTemplate");
-            dataTemplateMap.Add(QuoteDataTemplateType.UPC, "UPCDataTemplate");
-            dataTemplateMap.Add(QuoteDataTemplateType.Shortable, "ShortableDataTemplate");
+            dataTemplateMap.Add(QuoteDataTemplateType.UPCRestricted, "UPCDataTemplate");
+            dataTemplateMap.Add(QuoteDataTemplateType.ShortableShare, "ShortableDataTemplate");
             dataTemplateMap.Add(QuoteDataTemplateType.News, "NewsDataTemplate");
-            dataTemplateMap.Add(QuoteDataTemplateType.ContractHigh, "ContractHiDataTemplate");
-            dataTemplateMap.Add(QuoteDataTemplateType.ContractLow, "ContractLowDataTemplate");
+            dataTemplateMap.Add(QuoteDataTemplateType.ContractHi, "ContractHiDataTemplate");
+            dataTemplateMap.Add(QuoteDataTemplateType.ContractLo, "ContractLowDataTemplate");
             dataTemplateMap.Add(QuoteDataTemplateType.ContractSize, "ContractDataTemplate");
             dataTemplateMap.Add(QuoteDataTemplateType.Delta, "DeltaDataTemplate");
             dataTemplateMap.Add(QuoteDataTemplateType.Gamma, "GammaDataTemplate");
             dataTemplateMap.Add(QuoteDataTemplateType.Theta, "ThetaDataTemplate");
             dataTemplateMap.Add(QuoteDataTemplateType.Vega, "VegaDataTemplate");
             dataTemplateMap.Add(QuoteDataTemplateType.Rho, "RhoDataTemplate");
-            dataTemplateMap.Add(QuoteDataTemplateType.Volatility, "ImpVolDataTemplate");
-            dataTemplateMap.Add(QuoteDataTemplateType.NAV, "PrevNavDataTemplate");
-            dataTemplateMap.Add(QuoteDataTemplateType.CashDividend, "DivDataTemplate");
+            dataTemplateMap.Add(QuoteDataTemplateType.IV, "ImpVolDataTemplate");
+            dataTemplateMap.Add(QuoteDataTemplateType.PrevNav, "PrevNavDataTemplate");
+            dataTemplateMap.Add(QuoteDataTemplateType.Dividend, "DivDataTemplate");
             dataTemplateMap.Add(QuoteDataTemplateType.Load, "LoadDataTemplate");
             dataTemplateMap.Add(QuoteDataTemplateType.Prospectus, "ProspectusDataTemplate");
             dataTemplateMap.Add(QuoteDataTemplateType.Ask, "OfferPriceDataTemplate");
-            dataTemplateMap.Add(QuoteDataTemplateType.OpenInterest, "OpenInterestDataTemplate");
-            dataTemplateMap.Add(QuoteDataTemplateType.SevenDayYield, "7DayYieldDataTemplate");
+            dataTemplateMap.Add(QuoteDataTemplateType.OpenInt, "OpenInterestDataTemplate");
+            dataTemplateMap.Add(QuoteDataTemplateType.Yield7Day, "7DayYieldDataTemplate");
             // From here the keys end in "Template" rather than "DataTemplate"; XAML resources must
             // use exactly these names.
-            dataTemplateMap.Add(QuoteDataTemplateType.VWAP, "VWAPTemplate");
+            dataTemplateMap.Add(QuoteDataTemplateType.VWap, "VWAPTemplate");
             dataTemplateMap.Add(QuoteDataTemplateType.Sector, "SectorTemplate");
             dataTemplateMap.Add(QuoteDataTemplateType.IndustryGroup, "IndustryGroupTemplate");
             dataTemplateMap.Add(QuoteDataTemplateType.Industry, "IndustryTemplate");
