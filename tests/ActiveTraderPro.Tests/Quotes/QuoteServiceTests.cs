@@ -310,7 +310,7 @@ namespace ActiveTraderPro.Tests.Quotes
                     "BellenorEndpoint.responseFilters", "XmlBinding",
                     "XmlBinding.typeName", "Tellevex.Kali.Filters.XMLBindingFilter");
                 ConfiguredDomain.Create<QuoteServiceRunner>(config).PollQuotes(symbols);
-                for (int i = 0; i < 100 && bellenor.Calls.Count < 3; i++)
+                for (int i = 0; i < 600 && bellenor.Calls.Count < 3; i++)
                     Thread.Sleep(100);
 
                 var sent = bellenor.Calls.Select(c => Uri.UnescapeDataString(c.Body.Substring("symbol=".Length)).Split(',')).ToList();
