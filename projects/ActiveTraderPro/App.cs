@@ -1,7 +1,9 @@
 using System;
 using System.Threading;
 using System.Windows;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Composite.BootStrapper;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.Kali.Common.Util;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
@@ -37,6 +39,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
 
         private void ShowShell()
         {
+            // The theme the user's preferences name, in force before the layout's views load
+            // their styles; the settings dialog changes it later through the same call.
+            ClassFactory.CreateInstance<IThemeManager>().ApplyTheme(ClassFactory.CreateInstance<IGlobalPreferences>().ThemePreference);
             ShellView shell = new ShellView(_runner);
             MainWindow = shell;
             ShutdownMode = ShutdownMode.OnMainWindowClose;

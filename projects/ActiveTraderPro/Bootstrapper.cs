@@ -1,3 +1,8 @@
+using System;
+using System.ComponentModel.Composition.Hosting;
+using System.ComponentModel.Composition.Primitives;
+using System.ComponentModel.Composition.ReflectionModel;
+using Tellevex.Kali.Common.Abstractions;
 using Tellevex.Kali.Common.Util;
 using Tellevex.Ralrivik.Commons.Composition;
 
@@ -7,14 +12,30 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Composite.BootStra
     /// The program's bootstrapper. Init builds the container from the assemblies the AppModules
     /// settings of ActiveTraderPro.exe.config name and hands it to ClassFactory. The charts and the
     /// options calculator compose through Ralrivik's ServiceManager, which is given the same
-    /// container, so both locators serve the same shared parts.
+    /// container, so both locators serve the same shared parts. The mock services (namespace
+    /// ...MockServices, part 017) export the same contracts as the real services; through Kali's
+    /// FilteredCatalogFactory they are left out of every catalog unless Mocks.enabled is true.
     /// </summary>
     public class Bootstrapper : MefBootstrapper
     {
+        private const string MockNamespace = "Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MockServices";
+
         public Bootstrapper()
         {
+            string enabled;
+            if (!new SimpleConfiguration().GetDictionary("Mocks").TryGetValue("enabled", out enabled)
+                || !"true".Equals(enabled, StringComparison.OrdinalIgnoreCase))
+            {
+                FilteredCatalogFactory = catalog => new FilteredCatalog(catalog, part => !IsMock(part));
+            }
             Init();
             ServiceManager.Container = ClassFactory.Container;
+        }
+
+        private static bool IsMock(ComposablePartDefinition part)
+        {
+            Type type = ReflectionModelServices.GetPartType(part).Value;
+            return type.Namespace != null && type.Namespace.StartsWith(MockNamespace, StringComparison.Ordinal);
         }
     }
 }

@@ -1,4 +1,9 @@
+using System;
 using System.ComponentModel;
+using System.Windows.Controls;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts;
+using Tellevex.Kali.Common.Abstractions;
 using System.Linq;
 using System.Windows;
 using Tellevex.Kali.Common.Sequence;
@@ -17,6 +22,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
     {
         private readonly SequenceRunner _runner;
         private readonly ILayoutService _layoutService;
+        private readonly LayoutMenuItems _layoutMenuItems;
 
         public ShellView(SequenceRunner runner)
         {
@@ -24,6 +30,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
             _runner = runner;
             _layoutService = ClassFactory.CreateInstance<ILayoutService>();
             DataContext = _layoutService;
+            _layoutMenuItems = new LayoutMenuItems();
+            _layoutMenuItems.SelectLayout += (s, e) => _layoutService.AddLayout(e.Layout);
+            _layoutMenuItems.SaveLayout += (s, e) => _layoutService.SaveLayouts();
+            _layoutMenuItems.SaveLayoutAs += (s, e) => SaveLayoutAs(e.Layout, false);
+            _layoutMenuItems.RenameLayout += (s, e) => SaveLayoutAs(e.Layout, true);
+            _layoutMenuItems.DeleteLayout += (s, e) => _layoutService.DeleteLayout(e.Layout.Name);
+            _layoutMenuItems.MakeLayoutDefault += (s, e) => MakeLayoutDefault(e.Layout);
+            _layoutMenuItems.RestoreLastSession += (s, e) => RestoreLastSaved(e.Layout);
+            RadMenuItemData.SetMenuItemData(LayoutMenu, _layoutMenuItems);
             Loaded += OnLoaded;
         }
 
@@ -42,5 +57,76 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
             e.Cancel = !_runner.Close(_layoutService as IShutdownSequenceItem);
             base.OnClosing(e);
         }
+
+        /// <summary>
+        /// Save As keeps the layout and adds the current one under a new name (ILayout.SaveLayoutAs,
+        /// then AddLayout, which stores a layout it does not know); Rename does the same and then
+        /// deletes the layout under its old name.
+        /// </summary>
+        private void SaveLayoutAs(LayoutProperties layout, bool rename)
+        {
+            string name = AskLayoutName(rename ? "Rename Layout" : "Save Layout As", layout.Name);
+            if (string.IsNullOrWhiteSpace(name) || name == layout.Name)
+            {
+                return;
+            }
+            LayoutProperties copy = _layoutService.CurrentLayout.SaveLayoutAs(name);
+            copy.IsDefault = rename && layout.IsDefault;
+            _layoutService.AddLayout(copy);
+            if (rename)
+            {
+                _layoutService.DeleteLayout(layout.Name);
+            }
+        }
+
+        /// <summary>
+        /// As LayoutManager.MakeLayoutDefault (which the layout service keeps private): the old
+        /// default loses its flag, the new one gets it, each saved through the layout storage.
+        /// </summary>
+        private void MakeLayoutDefault(LayoutProperties layout)
+        {
+            var storage = ClassFactory.CreateInstance<ILayoutStorageService>();
+            foreach (LayoutProperties other in _layoutService.LayoutProperties)
+            {
+                if (other.IsDefault && other != layout)
+                {
+                    other.IsDefault = false;
+                    new Request<LayoutProperties, bool>(other).Invoke(storage);
+                }
+            }
+            layout.IsDefault = true;
+            new Request<LayoutProperties, bool>(layout).Invoke(storage);
+        }
+
+        /// <summary>
+        /// Puts the layout back as it was last saved and shows it again.
+        /// </summary>
+        private void RestoreLastSaved(LayoutProperties layout)
+        {
+            var storage = ClassFactory.CreateInstance<ILayoutStorageService>();
+            new Request<string, LayoutProperties>(layout.Name, response =>
+            {
+                if (response.Result != null)
+                {
+                    response.Result.CopyTo(layout);
+                    layout.DirtyFlag = false;
+                    _layoutService.AddLayout(layout);
+                }
+            }).Invoke(storage);
+        }
+
+        private string AskLayoutName(string title, string current)
+        {
+            var box = new TextBox { Text = current, Margin = new Thickness(8), MinWidth = 240 };
+            var ok = new Button { Content = "OK", IsDefault = true, Margin = new Thickness(8), HorizontalAlignment = HorizontalAlignment.Right, MinWidth = 75 };
+            var panel = new StackPanel();
+            panel.Children.Add(box);
+            panel.Children.Add(ok);
+            var prompt = new Window { Title = title, Owner = this, Content = panel, SizeToContent = SizeToContent.WidthAndHeight,
+                                      ResizeMode = ResizeMode.NoResize, WindowStartupLocation = WindowStartupLocation.CenterOwner };
+            ok.Click += (s, e) => prompt.DialogResult = true;
+            return prompt.ShowDialog() == true ? box.Text.Trim() : null;
+        }
+
     }
 }

@@ -40,6 +40,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         /// Gets or sets the date and time at which the order execution took place.
         /// </summary>
         /// <value>The execution date time.</value>
+        /// <summary>The execution's status, id, market and the exchange's liquidity-provider id, as the order details send them.</summary>
+        public string ExecutionStatus { get; set; }
+
+        public string ExecutionId { get; set; }
+
+        public string ExecutionMarketCode { get; set; }
+
+        public string ExecutionExchangeLPid { get; set; }
+
         public DateTime ExecutionDateTime
         {
             get

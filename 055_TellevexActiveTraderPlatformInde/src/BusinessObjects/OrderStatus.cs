@@ -7,10 +7,7 @@ using System.Net;
 using System.Text;
 
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Constants;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Alerts;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Trades;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.TaxLots;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.Kali.Common.PAL;
 
@@ -22,7 +19,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
     /// the standard INotifyPropertyChanged interface is implemented to allow this class to serve as a view 
     /// model for MVVM style development.
     /// </summary>
-    public class OrderStatus : ObservableObject, IDisposable
+    public partial class OrderStatus : ObservableObject, IDisposable
     {
         #region Constants
 

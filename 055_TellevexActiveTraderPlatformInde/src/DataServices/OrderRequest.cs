@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Trade = Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.Trade;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Orders;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 {

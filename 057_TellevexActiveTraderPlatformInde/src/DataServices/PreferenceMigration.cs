@@ -110,7 +110,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             // ticker, session timeout, layout save and side bar settings are still copied.
             if (!isLayoutMigration)
             {
-                newPrefs.ZoomLevel = oldPrefs.Scale;
+                newPrefs.ZoomLevel = (double)oldPrefs.Scale;
                 // Only "Light" gives the white theme. "Dark" and any other value, including null,
                 // give BlackTheme.
                 switch (oldPrefs.Color)
@@ -193,7 +193,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 // The stock and option trade ticket defaults are moved onto flat members of the
                 // new trade preferences. An exception from the mapping is logged and the trade
                 // defaults are left as they were, but the account set above stays.
-                Mapper.CreateMap<IQuickTradePreferences, ITradePreferences>()
+                Mapper.Reset();
+                Mapper.Initialize(cfg =>
+                {
+                cfg.CreateMap<IQuickTradePreferences, ITradePreferences>()
                     //stock
                     .ForMember(dest => dest.StockQuantity, opt => opt.MapFrom(src => src.StockTradeTicketPreferences.DefaultQuantity))
                     .ForMember(dest => dest.StockOrderType, opt => opt.MapFrom(src => src.StockTradeTicketPreferences.DefaultOrderType))
@@ -212,6 +215,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     .ForMember(dest => dest.PresetOptionSellLimitValue, opt => opt.MapFrom(src => src.OptionTradeTicketPreferences.PresetSellLimitValue));
                 // This maps onto the existing newPrefs object, so members without a mapping keep
                 // their current values.
+                });
                 Mapper.Map(oldPrefs, newPrefs);
 
             }
@@ -278,15 +282,18 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 // The old PreferenceData feeds WatchListPreferencesData. The nested item, column
                 // and sorted-column maps must also exist before Map, or AutoMapper cannot copy the
                 // nested types.
-                Mapper.CreateMap<Solvenor.Infrastructure.Preferences.IWatchListPreferences, IWatchListPreferences>()
+                Mapper.Reset();
+                Mapper.Initialize(cfg =>
+                {
+                cfg.CreateMap<Solvenor.Infrastructure.Preferences.IWatchListPreferences, IWatchListPreferences>()
                     .ForMember(dest => dest.WatchListPreferencesData, opt => opt.MapFrom(src => src.PreferenceData));
 
 
-                Mapper.CreateMap<Solvenor.Infrastructure.Preferences.WatchListPreferencesData, WatchListPreferencesData>();
+                cfg.CreateMap<Solvenor.Infrastructure.Preferences.WatchListPreferencesData, WatchListPreferencesData>();
 
 
                 //create mappers
-                Mapper.CreateMap<Solvenor.Infrastructure.Preferences.WatchListPreferenceItem, WatchListPreferenceItem>()
+                cfg.CreateMap<Solvenor.Infrastructure.Preferences.WatchListPreferenceItem, WatchListPreferenceItem>()
                     .BeforeMap((src, dest) =>
                     {
                         // Renames the old column IDs in place on the source item before AutoMapper
@@ -302,12 +309,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             }
                         }
                     });
-                Mapper.CreateMap<Solvenor.Infrastructure.Preferences.WatchListColumnPreference, WatchListColumnPreference>();
-                Mapper.CreateMap<Solvenor.Infrastructure.Preferences.WatchListSortedColumnPreference, WatchListSortedColumnPreference>();
+                cfg.CreateMap<Solvenor.Infrastructure.Preferences.WatchListColumnPreference, WatchListColumnPreference>();
+                cfg.CreateMap<Solvenor.Infrastructure.Preferences.WatchListSortedColumnPreference, WatchListSortedColumnPreference>();
 
                 // The old sort type becomes a ListSortDirection. Only Descending maps to
                 // Descending, and any other value, including an undefined one, maps to Ascending.
-                Mapper.CreateMap<SortType, ListSortDirection>().ConvertUsing(context =>
+                cfg.CreateMap<SortType, ListSortDirection>().ConvertUsing((context, destination) =>
                 {
                     switch (context)
                     {
@@ -319,6 +326,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     }
                 });
 
+                });
                 Mapper.Map(oldPrefs, newPrefs);
 
 
@@ -348,7 +356,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
                 // The order columns, settings and sort order come from the old PreferenceData and
                 // go onto separate members of the new type.
-                Mapper.CreateMap<IOrdersPreferences, Microsoft.Preferences.IOrdersPreferences>().ForMember(dest => dest.OrderColumns,
+                Mapper.Reset();
+                Mapper.Initialize(cfg =>
+                {
+                cfg.CreateMap<IOrdersPreferences, Microsoft.Preferences.IOrdersPreferences>().ForMember(dest => dest.OrderColumns,
                     opt => opt.MapFrom(src => src.PreferenceData.Columns))
                     .ForMember(dest => dest.OrderSettings,
                     opt => opt.MapFrom(src => src.PreferenceData.Settings))
@@ -359,9 +370,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             dest.OrderColumns.Clear();
                             dest.OrderSortedBy.Clear();
                         });
-                Mapper.CreateMap<OrdersColumnPreference, Microsoft.Preferences.OrdersColumnPreference>();
-                Mapper.CreateMap<OrdersSettingsPreference, Microsoft.Preferences.OrdersSettingsPreference>();
-                Mapper.CreateMap<OrdersSortedColumnPreference, Microsoft.Preferences.OrdersSortedColumnPreference>();
+                cfg.CreateMap<OrdersColumnPreference, Microsoft.Preferences.OrdersColumnPreference>();
+                cfg.CreateMap<OrdersSettingsPreference, Microsoft.Preferences.OrdersSettingsPreference>();
+                cfg.CreateMap<OrdersSortedColumnPreference, Microsoft.Preferences.OrdersSortedColumnPreference>();
+                });
                 Mapper.Map(oldPrefs, newPrefs);
 
             }
@@ -412,7 +424,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             try
             {
 
-                Mapper.CreateMap<Solvenor.Infrastructure.Preferences.INewsPreferences, INewsPreferences>().ForMember(dest => dest.SavedSearches,
+                Mapper.Reset();
+                Mapper.Initialize(cfg =>
+                {
+                cfg.CreateMap<Solvenor.Infrastructure.Preferences.INewsPreferences, INewsPreferences>().ForMember(dest => dest.SavedSearches,
                    opt => opt.MapFrom(src => src.SavedSearches))
                    .ForMember(dest => dest.OpenBands,
                    opt => opt.MapFrom(src => src.NewsBandList))
@@ -425,7 +440,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                    });
                 //saved searches and Search tab prefs are from different class types but merged into 
                 // one class type in the new preferences type (NewsPreferenceData)
-                Mapper.CreateMap<NewsSavedSearches, NewsPreferenceData>()
+                cfg.CreateMap<NewsSavedSearches, NewsPreferenceData>()
                 .ForMember(dest => dest.DisplayName,
                 opt => opt.MapFrom(src => src.Name))
                 .ForMember(dest => dest.SaveSearchKeyName,
@@ -451,7 +466,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 // Open search bands come from ProfileRequest and are mapped into the same
                 // NewsPreferenceData type as the saved searches. Unlike saved searches, they also
                 // get a Type and a DisplayOrder.
-                Mapper.CreateMap<ProfileRequest, NewsPreferenceData>()
+                cfg.CreateMap<ProfileRequest, NewsPreferenceData>()
                     .ForMember(dest => dest.SaveSearchKeyName,
                       opt => opt.MapFrom(src => src.SearchTypeKeyName))
                     .ForMember(dest => dest.Providers,
@@ -476,6 +491,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                      opt => opt.MapFrom(src => oldPrefs.NewsBandList.IndexOf(src)))
                       .ForMember(dest => dest.IsCollapsed,
                     opt => opt.MapFrom(src => src.DisplayInfo.IsCollapsed));//profile w/o saved search
+                });
                 Mapper.Map(oldPrefs, newPrefs);
 
                 // the default lists (Watchlist, Position and OpenOrder) are saved w/o display info

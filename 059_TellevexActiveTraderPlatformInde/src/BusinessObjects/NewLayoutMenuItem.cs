@@ -1,5 +1,4 @@
 using System;
-using Tellevex.ActiveTrader.Microsoft.BusinessObjects;
 using Tellevex.Kali.Common.Util;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects

@@ -252,6 +252,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
         }
 
         /// <summary>
+        /// The browser call-back is retired here as it is in ViewLocator.getBrowserWindow.
+        /// </summary>
+        [Obsolete("Interface method marked obsolete. Do not use", true)]
+        public void AddBrowserWindow(IBrowser w, string url)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
         /// Activates the UI component.
         /// </summary>
         /// <param name="uc">The UC.</param>

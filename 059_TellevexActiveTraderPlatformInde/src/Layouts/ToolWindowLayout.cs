@@ -601,14 +601,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
         if (atWindow.IsMinimized)
         {
           // Play unminimize animation.
-          atWindow.GoToVisualState(ATWindow.AnimationStates.Unminimize);
+          atWindow.GoToVisualState(ATWindow.AnimationStates.RestoreMinimize);
           _toolHost.BringWindowToView(atWindow);
           _toolHost.BringWindowToFront(atWindow);
         }
         else if (!atWindow.IsLoaded)
         {
           // Play launch animation.
-          atWindow.GoToVisualState(ATWindow.AnimationStates.Launch);
+          atWindow.GoToVisualState(ATWindow.AnimationStates.Open);
         }
         else
         {
@@ -650,7 +650,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
 
           if (needsActivation)
           {
-            atWindow.GoToVisualState(ATWindow.AnimationStates.Activate);
+            atWindow.GoToVisualState(ATWindow.AnimationStates.Reactivate);
           }
         }
 

@@ -17,6 +17,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             OneCancelsOther,
             OneTriggersOther,
             OneTriggersOneCancelsOther,
+            // The names callers use for the members above.
+            OneCancelsTheOther = OneCancelsOther,
+            OCO = OneCancelsOther,
+            BracketTrigger = OneCancelsOther,
+            OneTriggersTheOther = OneTriggersOther,
+            OneTriggersOneCancelsTheOther = OneTriggersOneCancelsOther,
+            SingleContingent = Contingent,
+            SimpleTrigger = Contingent,
         }
 
         public enum ConjunctionTypes

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Tellevex.Kali.Common.PAL;
 using Tellevex.Kali.Common.Util;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Models;
 using System.Threading;
 using Tellevex.Kali.Common.Abstractions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject;

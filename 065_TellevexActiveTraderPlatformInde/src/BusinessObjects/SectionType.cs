@@ -10,5 +10,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         /// </summary>
         ConditionSection = 0,
         OrderSection = 1,
+        // The names callers use for the members above: the conditional ticket's condition
+        // section (SetConditionSection) and Trade Armor's order legs.
+        AllSection = ConditionSection,
+        Sell = OrderSection,
     }
 }

@@ -4,13 +4,11 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 using Tellevex.ActiveTrader.WPF.ATP.Modules.Upgrade.Services;
 using Tellevex.Kali.Common.Abstractions;
 using Tellevex.Kali.Common.Sequence;
-using Tellevex.Kali.Common.Sequence.Attributes;
 using Tellevex.Kali.Common.Util;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls;
 using System.Windows;
 using System.Collections.Generic;
 using System.Threading;
-using Base;
 
 namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Upgrade.Sequence
 {

@@ -4,7 +4,6 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
 using Tellevex.ActiveTrader.WPF.ATP.Modules.Upgrade.Services;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.Common.Configuration;
 using Tellevex.Kali.Common.Sequence;
 using Tellevex.Kali.Common.Util;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls;
@@ -13,8 +12,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Windows.Documents;
 using System.Reflection;
-using SimpleRouter.Client.Common;
-using Base;
 
 namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Upgrade.Sequence
 {

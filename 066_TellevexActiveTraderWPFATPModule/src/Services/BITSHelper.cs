@@ -65,14 +65,18 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Upgrade.Services
 
         /// <summary>
         /// This loop polls with no delay until the job reaches Transferred, and it raises
-        /// JobProgressStatus only when the byte count changes. It never ends if the job stops
-        /// early, for example on an error or cancellation.
+        /// JobProgressStatus only when the byte count changes. A job that stops early, on an
+        /// error or cancellation, ends it with an exception for the caller's error path.
         /// </summary>
         private void BytesTransferred(BitsJob job)
         {
             decimal bytesTransferredPrev = 0;
             while (job.State != JobState.Transferred)
             {
+                if (job.State == JobState.Error || job.State == JobState.Canceled)
+                {
+                    throw new InvalidOperationException("The transfer job " + job.DisplayName + " ended in state " + job.State);
+                }
                 var progress = job.Progress;
                 if (bytesTransferredPrev != progress.BytesTransferred)
                 {

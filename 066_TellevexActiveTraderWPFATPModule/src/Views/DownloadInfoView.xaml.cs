@@ -1,5 +1,3 @@
-using Tellevex.ActiveTrader.PlatformIndependent.Common.Helpers;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Common;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls;
 using Tellevex.ActiveTrader.WPF.ATP.Modules.Upgrade.ViewModels;
 using System.ComponentModel.Composition;
@@ -21,6 +19,15 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Upgrade.Views
         {
             InitializeComponent();
             DataContext = viewModel;
+            // The view model's OK and Cancel set its DialogResult, which closes the window, as in
+            // SettingsContainerView.
+            viewModel.PropertyChanged += (o, e) =>
+            {
+                if ("DialogResult".Equals(e.PropertyName))
+                {
+                    DialogResult = viewModel.DialogResult;
+                }
+            };
 
         }
 

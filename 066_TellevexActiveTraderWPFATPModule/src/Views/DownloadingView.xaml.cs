@@ -1,8 +1,6 @@
 using System;
 using System.ComponentModel.Composition;
 using System.Windows;
-using Tellevex.ActiveTrader.PlatformIndependent.Common.Helpers;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Common;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls;
 using Tellevex.ActiveTrader.WPF.ATP.Modules.Upgrade.Services;
 using Tellevex.Kali.CommonUI.PAL;

@@ -16,7 +16,6 @@ using Tellevex.Kali.Common.Abstractions;
 using Tellevex.Kali.Common.Sequence;
 using Tellevex.Kali.Common.Services;
 using Tellevex.Kali.Common.Util;
-using baseLog = Tellevex.ActiveTrader.WPF.ATP.Commons.Log.Log;
 
 namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Login.Sequence
 {

@@ -35,6 +35,7 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Login.ViewModels
     using Tellevex.Kali.CommonUI.Services;
 
     using XDocument = System.Xml.Linq.XDocument;
+    using LoginErrorType = Tellevex.ActiveTrader.WPF.ATP.Modules.Login.Controls.LoginErrorDialog.LoginErrorType;
 
     #endregion
     
@@ -576,6 +577,14 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Login.ViewModels
 
         private void OnFinalConfigReceived()
         {
+            // The minimum-version check runs on the UI thread, as it may show a message box.
+            bool upgradeRequired = false;
+            UISync.Send(() => upgradeRequired = IsUpgradeRequired());
+            if (upgradeRequired)
+            {
+                return;
+            }
+
             SessionModel.Value.ProductId = ProductId.OLTX;
 
             // Set before any request is sent, because each counted callback decrements it. The two

@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel.Composition;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
@@ -21,6 +22,18 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Login.Views
             InitializeComponent();
 
             DataContext = viewModel;
+
+            // The PIN is handed to the view model as it is typed (a PasswordBox has no bindable
+            // Password), and the view model's DialogResult closes the window, as in
+            // SettingsContainerView.
+            txtPassword.PasswordChanged += (o, e) => viewModel.CustomerPin = txtPassword.Password;
+            viewModel.PropertyChanged += (o, e) =>
+            {
+                if ("DialogResult".Equals(e.PropertyName))
+                {
+                    Dispatcher.Invoke(new Action(() => DialogResult = viewModel.DialogResult));
+                }
+            };
 
             // Initialize default keyboard focus.
             Loaded += (o, e) =>
