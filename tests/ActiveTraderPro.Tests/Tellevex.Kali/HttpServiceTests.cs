@@ -72,6 +72,10 @@ namespace ActiveTraderPro.Tests.Kali
                 typeof(XMLBindingFilter), typeof(CacheFilter), typeof(SimpleCache)));
             container.ComposeExportedValue<ILog>(_log);
             ClassFactory.Container = container;
+            // The cookie filter keeps one cookie store for the process; start without the
+            // cookies that other tests' logins on 127.0.0.1 left in it.
+            typeof(CookieFilter).GetField("_cookieCache", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                .SetValue(null, new CookieContainer());
         }
 
         private void Configure(LocalServer server)
