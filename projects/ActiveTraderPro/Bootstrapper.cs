@@ -5,6 +5,7 @@ using System.ComponentModel.Composition.ReflectionModel;
 using Tellevex.Kali.Common.Abstractions;
 using Tellevex.Kali.Common.Util;
 using Tellevex.Ralrivik.Commons.Composition;
+using Tellevex.Ralrivik.Commons.Services.Preferences;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Composite.BootStrapper
 {
@@ -15,6 +16,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Composite.BootStra
     /// container, so both locators serve the same shared parts. The mock services (namespace
     /// ...MockServices, part 017) export the same contracts as the real services; through Kali's
     /// FilteredCatalogFactory they are left out of every catalog unless Mocks.enabled is true.
+    /// The charts save their preferences through the program's own IPreferenceService (part 010,
+    /// over the platform's preferences), so Ralrivik's stand-alone EdbPreferenceService, which
+    /// exports the same contract, is left out too.
     /// </summary>
     public class Bootstrapper : MefBootstrapper
     {
@@ -23,11 +27,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Composite.BootStra
         public Bootstrapper()
         {
             string enabled;
-            if (!new SimpleConfiguration().GetDictionary("Mocks").TryGetValue("enabled", out enabled)
-                || !"true".Equals(enabled, StringComparison.OrdinalIgnoreCase))
-            {
-                FilteredCatalogFactory = catalog => new FilteredCatalog(catalog, part => !IsMock(part));
-            }
+            bool mocks = new SimpleConfiguration().GetDictionary("Mocks").TryGetValue("enabled", out enabled)
+                && "true".Equals(enabled, StringComparison.OrdinalIgnoreCase);
+            FilteredCatalogFactory = catalog => new FilteredCatalog(catalog,
+                part => (mocks || !IsMock(part)) && ReflectionModelServices.GetPartType(part).Value != typeof(EdbPreferenceService));
             Init();
             ServiceManager.Container = ClassFactory.Container;
         }

@@ -2,7 +2,6 @@ using System;
 
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 
-using Tellevex.Kali.WatchListServices;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 {

@@ -6,7 +6,6 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commands;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.WatchListServices;
 
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects

@@ -34,6 +34,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         Options = OptionTradable,
         ActiveTrader = Tradable,
         GetAccountList = Tradable,
+        Equity = Tradable,
         Conditional = Tradable
 	}
 }

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Globalization;
 using Key = System.Windows.Input.Key;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls

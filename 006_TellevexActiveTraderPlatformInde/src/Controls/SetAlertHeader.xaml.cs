@@ -3,11 +3,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using Tellevex.ActiveTrader.Alerts.Helper;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Configuration;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Globalization;
 using Telerik.Windows.Controls;
 using Key = System.Windows.Input.Key;
 

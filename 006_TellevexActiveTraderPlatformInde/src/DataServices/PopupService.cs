@@ -12,7 +12,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
     using System.Threading;
     using System.Windows.Input;
     using Commands;
-    using Commons.Util;
     using global::Microsoft.Win32;
     using global::System.Windows;
     using Infragistics.Win;

@@ -963,7 +963,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 case AlertDisplayCategories.Account:
                 case AlertDisplayCategories.Advice:
                 case AlertDisplayCategories.System:
-                case AlertDisplayCategories.EducationMessages:
                     base.ContextViewModel.BaseContext.Symbol = string.Empty;
                     base.ContextViewModel.BaseContext["SecurityType"] = string.Empty;
                     break;

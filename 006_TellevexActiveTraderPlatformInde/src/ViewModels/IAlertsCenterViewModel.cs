@@ -1,4 +1,6 @@
+using System.ComponentModel;
 using System.Windows.Data;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 using System.Windows.Input;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
@@ -7,7 +9,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
     /// Contract for the alert centre, which splits alerts into trade, price, account, education and
     /// system tabs, each shown through its own collection view.
     /// </summary>
-    public interface IAlertsCenterViewModel
+    public interface IAlertsCenterViewModel : IViewModel, INotifyPropertyChanged
     {
         ICommand PriceAlertClickActionCommand { get; }
         ICommand AccountAlertClickActionCommand { get; }

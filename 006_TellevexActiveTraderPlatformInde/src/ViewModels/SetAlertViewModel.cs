@@ -920,7 +920,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             // the list fetched in ActivatePane.
             SetupPriceAlertDestinations();
             Request<SetAlertRequest, ResponseWrapper<AlertSubscriptionConfirmation>> request = new Request<SetAlertRequest, ResponseWrapper<AlertSubscriptionConfirmation>>(settingRequest, OnSetAlertComplete);
-            request(_alertService);
+            request.Invoke(_alertService);
         }
 
         private void OnSetAlertComplete(Response<SetAlertRequest, ResponseWrapper<AlertSubscriptionConfirmation>> response)
@@ -1218,7 +1218,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             // The destination fetch is asynchronous; an alert sent before it completes sees an
             // empty destination list.
             Request<object, ResponseWrapper<List<AlertDestination>>> request = new Request<object, ResponseWrapper<List<AlertDestination>>>(null, OnGetAlertDestinationComplete);
-            request(_alertService);
+            request.Invoke(_alertService);
             base.ActivatePane();
             // Runs after base.ActivatePane so the restored values are not overwritten by base
             // setup.

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Interactivity;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Events;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels;
 using Tellevex.Kali.Common.Extensions;
 using Tellevex.Kali.Common.Util;

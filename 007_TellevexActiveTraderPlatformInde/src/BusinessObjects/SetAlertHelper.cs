@@ -62,7 +62,18 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             TwoHundredDayMovingAvg,
             PercentGreaterThanValue,
             PercentLessThanValue,
-            FiftyTwoWeekHighLow
+            FiftyTwoWeekHighLow,
+
+            // names callers use
+            RISES_ABOVE = GreaterThanValue,
+            FALLS_BELOW = LessThanValue,
+            BEFORE_PRICE_INCREASE = PercentGreaterThanValue,
+            BEFORE_PRICE_DECREASE = PercentLessThanValue,
+            AVERAGE_FIFTY_DAY_CROSSES = FiftyDayMovingAvg,
+            AVERAGE_TWENTY_DAY_CROSSES = TwentyDayMovingAvg,
+            AVERAGE_TWO_HUNDRED_DAY_CROSSES = TwoHundredDayMovingAvg,
+
+            PROVIDE_NEWS_ALERT = FiftyTwoWeekHighLow + 1
         }
 
         public enum AlertConstants
@@ -70,7 +81,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             PriceMovement,
             PercentageChangeSinceClose,
             ExponentialMovingAvg,
-            FiftyTwoWkHiLow
+            FiftyTwoWkHiLow,
+
+            // names callers use
+            PRICE_MOVEMENT = PriceMovement,
+            PERCENTAGE_CHANGE_SINCE_CLOSE = PercentageChangeSinceClose,
+            EXPONENTIAL_MOVING_AVG_CODE = ExponentialMovingAvg,
+
+            PROVIDE_NEWS_ALERT = FiftyTwoWkHiLow + 1
         }
 
         public class AlertConstant

@@ -1,7 +1,6 @@
 using System;
 using Tellevex.Kali.Common.PAL;
 using System.Collections.ObjectModel;
-using Tellevex.ActiveTrader.PlatformIndependent.Shared;
 using System.ComponentModel;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects

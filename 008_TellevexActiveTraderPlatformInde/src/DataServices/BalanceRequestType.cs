@@ -1,8 +1,6 @@
 using System.Windows;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.CommonServices;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 {
@@ -14,6 +12,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
     {
         Balances,
         MarginCall,
-        MultiMarginCall
+        MultiMarginCall,
+        // The names callers use for a plain balance request: the service answers each of them
+        // with the account's full balances.
+        Cash = Balances,
+        GetById = Balances,
+        Balance = Balances,
+        Load = Balances,
+        MarginAndAvailableEquityOnly = Balances
     }
 }

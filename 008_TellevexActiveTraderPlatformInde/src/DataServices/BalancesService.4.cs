@@ -7,7 +7,6 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
 using System.Xml.Linq;
 
-using Tellevex.Kali.AlertsService;
 using Tellevex.Kali.Common.Abstractions;
 
 

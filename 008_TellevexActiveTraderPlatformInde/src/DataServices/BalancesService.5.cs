@@ -7,7 +7,6 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.Common.Configuration;
 using Tellevex.Kali.Common.Util;
 using System.Collections.Concurrent;
 

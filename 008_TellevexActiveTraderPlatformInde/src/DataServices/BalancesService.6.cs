@@ -3,12 +3,8 @@ using System.ComponentModel.Composition;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Constants;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Constants.HttpConstants;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.HttpRequests;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.UtilityServices;
-using Tellevex.ClientUtilities;
 using Tellevex.Kali.Common.Abstractions;
 using Tellevex.Kali.Common.Services;
 

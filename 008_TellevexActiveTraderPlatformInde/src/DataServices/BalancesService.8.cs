@@ -2,12 +2,9 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Xml.Linq;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions.Services;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Services;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
-using Tellevex.Kali.Common.Logging;
 using System.Collections.Concurrent;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices

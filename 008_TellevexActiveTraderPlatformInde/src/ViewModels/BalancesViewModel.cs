@@ -9,7 +9,6 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.Common.Abstractions.PALInterfaces;
 using Tellevex.Kali.Common.PAL;
 using Tellevex.Kali.CommonUI.PAL;
 using Tellevex.Kali.CommonUI.Services;

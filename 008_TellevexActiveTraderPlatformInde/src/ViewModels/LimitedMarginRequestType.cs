@@ -13,6 +13,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         HasRestrictionHasNoCalls = 4,
         NoRestrictionHasMinEquityandDayTradeCall = 5,
         HasRestrictionHasMinEquityandDayTradeCall = 6,
-        Unknown = 7
+        Unknown = 7,
+        // The day-trade call cases BalancesViewModel tells apart by day-trade buying power.
+        HasNegativeDayTradeBP = 8,
+        HasCallsButHasAvailableBP = 9,
+        HasCallsButNoAvailableBP = 10,
+        HasRestrictionHasCallsButHasAvailableBP = 11,
+        HasRestrictionHasCallsButNoAvailableBP = 12,
+        // The name BalancesViewModel uses for the member above.
+        NoRestrictionHasNoCalls = NoRestrictionNoCalls
     }
 }

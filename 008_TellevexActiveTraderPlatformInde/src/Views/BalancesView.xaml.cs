@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.CommonServices;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
 {

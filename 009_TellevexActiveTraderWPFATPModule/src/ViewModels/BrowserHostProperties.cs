@@ -1,10 +1,7 @@
 using System;
 using System.ComponentModel.Composition;
-using Tellevex.ActiveTrader.WPF.Properties;
-using Tellevex.Kali.CommonUI.Services.StateManagers;
 using System.Windows;
 using Tellevex.Kali.CommonUI.Services;
-using Tellevex.ActiveTrader.WPF.ATP.Modules.Shared;
 
 namespace Tellevex.ActiveTrader.WPF.ATP.Modules.BrowserHost.ViewModels
 {

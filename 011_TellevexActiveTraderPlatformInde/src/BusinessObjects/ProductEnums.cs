@@ -12,6 +12,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         // The names callers use for the members above.
         atp = ActiveTrader,
         Atp = ActiveTrader,
+        Pro = ActiveTrader,
         solvenor = OLTX
     }
 

@@ -35,6 +35,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         Succeeded = Success,
         SuccessResponse = Success,
         SuccessDataReady = Success,
+        Filtered = Success,
         F = Failure,
         FAILURE = Failure,
         Fail = Failure,
@@ -45,6 +46,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         Exception = Error,
         EXCEPTION = Error,
         INTERNAL_ERROR = Error,
+        Fault = Error,
         InternalServerError = Error,
         SystemError = Error,
         APPLICATION_ERROR = Error,
@@ -57,6 +59,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         Cache = Cached,
         CACHED = Cached,
         SuccessDataCached = Cached,
+        CachedSuccess = Cached,
         Cancelled = Canceled,
         ResponseCanceled = Canceled,
         OKWithWarning = PartialSuccess,
@@ -64,6 +67,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         PARTIAL_SUCCESS = PartialSuccess,
         SuccessfulWithWarnings = PartialSuccess,
         NoDataFound = NoData,
+        NotFound = NoData,
         None = NoData
     }
 }

@@ -10,8 +10,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MockServices.Servi
     {
         public void Execute(Request<LoginRequest, LoginStatus> request)
         {
-            // Every login request completes as Valid, whatever credentials the request carries.
-            request.InvokeComplete(LoginStatus.Valid);
+            // Every login request completes as Success, whatever credentials the request carries.
+            request.InvokeComplete(LoginStatus.Success);
         }
     }
 }

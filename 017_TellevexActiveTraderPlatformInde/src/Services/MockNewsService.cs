@@ -6,7 +6,6 @@ using System.Threading;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.Common.Enums;
 using Tellevex.Kali.Common.Util;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MockServices.Services
@@ -132,6 +131,39 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MockServices.Servi
                 });
             });
 
+        }
+
+        /// <summary>
+        /// Headlines for a search text: the same canned headlines as a one-symbol subscription.
+        /// </summary>
+        public void Execute(Request<string, ResponseWrapper<ReadOnlyObservableCollection<NewsHeadLine>>> request)
+        {
+            var headlines = new ObservableCollection<NewsHeadLine>
+            {
+                new NewsHeadLine { StoryId = Guid.NewGuid().ToString(), Provider = Guid.NewGuid().ToString(), StoryDate = DateTime.Now, SymbolList = request.RequestParams, Text = Guid.NewGuid().ToString() }
+            };
+            request.InvokeComplete(new ResponseWrapper<ReadOnlyObservableCollection<NewsHeadLine>>
+            {
+                Response = new ReadOnlyObservableCollection<NewsHeadLine>(headlines),
+                Status = ResponseStatusCode.Success
+            });
+        }
+
+        /// <summary>
+        /// Every story answers with a canned body under the asked story id.
+        /// </summary>
+        public void Execute(Request<NewsStoryRequest, ResponseWrapper<NewsStory>> request)
+        {
+            request.InvokeComplete(new ResponseWrapper<NewsStory>
+            {
+                Response = new NewsStory { StoryID = request.RequestParams.StoryID, StoryContext = Guid.NewGuid().ToString() },
+                Status = ResponseStatusCode.Success
+            });
+        }
+
+        public void Execute(Request<MarkStoryRequest, ResponseWrapper<bool>> request)
+        {
+            request.InvokeComplete(new ResponseWrapper<bool> { Response = true, Status = ResponseStatusCode.Success });
         }
 
         public void Unsubscribe(Request<NewsRequest, ResponseWrapper<ReadOnlyObservableCollection<NewsHeadLine>>> request)

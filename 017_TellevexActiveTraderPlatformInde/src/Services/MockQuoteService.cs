@@ -7,7 +7,6 @@ using System.Linq;
 using System.Threading;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.CustomEventArgs;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels;
 using Tellevex.Kali.Common.Abstractions;
@@ -173,7 +172,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MockServices.Servi
         /// Builds 10 expirations (today plus i months plus one day) times 21 strikes from 20 to 40,
         /// with a call and a put each: 420 legs, none adjusted.
         /// </summary>
-        public void Subscribe(Request<string, List<OptionLeg>> request)
+        public void Subscribe(Request<OptionChainRequest, List<OptionLeg>> request)
         {
             List<OptionLeg> optionLegs = new List<OptionLeg>();
             for (int i = 0; i < 10; i++)
@@ -182,14 +181,21 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MockServices.Servi
                 for (int j = 0; j < 21; j++)
                 {
                     double strike = 20 + j;
-                    optionLegs.Add(GetLeg(request.RequestParams, expiration, strike, false, true));
-                    optionLegs.Add(GetLeg(request.RequestParams, expiration, strike, false, false));
+                    optionLegs.Add(GetLeg(request.RequestParams.RequestSymbol, expiration, strike, false, true));
+                    optionLegs.Add(GetLeg(request.RequestParams.RequestSymbol, expiration, strike, false, false));
                 }
             }
             request.InvokeComplete(optionLegs);
         }
 
-        public void Unsubscribe(Request<string, List<OptionLeg>> request)
+        public void Unsubscribe(Request<OptionChainRequest, List<OptionLeg>> request)
+        {
+        }
+
+        /// <summary>
+        /// The mock serves no LiveVol data, so no tool's need for it changes anything.
+        /// </summary>
+        public void SetLiveVolDataRequired(string toolName, string symbol, bool required)
         {
         }
 

@@ -20,7 +20,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
     /// <summary>
     /// AccountSnapshotViewModel interface
     /// </summary>
-    public interface IAccountSnapshotViewModel : IViewModel, IActivate
+    public partial interface IAccountSnapshotViewModel : IViewModel, IActivate
     {
     }
 

@@ -5,7 +5,7 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.Kali.Common.Abstractions;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels {
-	public interface IAccountSnapshotViewModel : IViewModel, IActivate {
+	public partial interface IAccountSnapshotViewModel : IViewModel, IActivate {
 		ReadOnlyObservableCollection<OrderStatus> Orders { get; set; }
 		int TodaysTradesCount { get; set; }
 		int OpenOrdersCount { get; set; }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Interactivity;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.CustomScan;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels;
 using Telerik.Windows.Controls;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.ComponentModel.Composition;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Attributes;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Constants;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;

@@ -22,7 +22,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views;
     using Tellevex.Kali.Common.Abstractions;
     using Tellevex.Kali.Common.PAL;
-    using Tellevex.Kali.Common.Policy.Loading;
     using Tellevex.Kali.Common.Services;
     using Tellevex.Kali.Common.Util;
     using Tellevex.Kali.CommonUI.PAL;
@@ -557,7 +556,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
                 // The change is posted rather than raised at once, so a rejected action entry is
                 // read back as the previous selection once the binding update is finished.
-                this.PostPropertyChanged(SelectedSeconaryFilterPropertyChangedEventArgs);
+                UISync.Post(() => this.RaisePropertyChanged(SelectedSeconaryFilterPropertyChangedEventArgs));
             }
         }
 

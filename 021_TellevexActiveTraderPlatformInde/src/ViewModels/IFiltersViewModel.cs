@@ -1,6 +1,7 @@
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 {
     using System.Collections.ObjectModel;
+    using System.ComponentModel;
 
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
     using Tellevex.Kali.Common.Abstractions;
@@ -8,7 +9,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
     /// <summary>
     ///     IFiltersViewModel
     /// </summary>
-    public interface IFiltersViewModel : IViewModel, IActivate
+    public interface IFiltersViewModel : IViewModel, IActivate, INotifyPropertyChanged
     {
         /// <summary>
         ///     Gets or sets ActiveItem.

@@ -6,7 +6,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
     /// <summary>
     /// Contract the positions view binds to: rows, totals and the sell-all command.
     /// </summary>
-    public interface IFindPosInAccountsViewModel
+    public partial interface IFindPosInAccountsViewModel
     {
         ICommand SellAllSharesCommand { get; }
 

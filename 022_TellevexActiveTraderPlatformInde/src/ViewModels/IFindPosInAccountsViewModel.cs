@@ -1,3 +1,4 @@
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 using Tellevex.Kali.CommonUI.PAL;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
@@ -5,8 +6,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
     /// <summary>
     /// Contract under which the find-positions view model is exported and imported through MEF.
     /// </summary>
-    public interface IFindPosInAccountsViewModel : IViewModel
+    public partial interface IFindPosInAccountsViewModel : IViewModel
     {
-        IContextViewModel ContextViewModel { get; set; }
     }
 }

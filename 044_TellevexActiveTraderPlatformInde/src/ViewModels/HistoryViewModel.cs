@@ -16,7 +16,6 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commands;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Command;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Modules;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences;
 using Tellevex.Kali.Common.Abstractions;
@@ -25,7 +24,6 @@ using Tellevex.Kali.Common.Util;
 using Tellevex.Kali.CommonUI.PAL;
 using Tellevex.Kali.CommonUI.Services;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataContracts.DataContractPreferences;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 {

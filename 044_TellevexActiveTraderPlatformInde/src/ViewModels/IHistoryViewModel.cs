@@ -9,7 +9,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
     /// <summary>
     /// Contract the history view binds to and reads when building export headers.
     /// </summary>
-    public interface IHistoryViewModel : IViewModel, IActivate
+    public interface IHistoryViewModel : IViewModel, IActivate, System.ComponentModel.INotifyPropertyChanged
     {
         /// <summary>
         /// Set from the view's root grid on every size change.

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using Tellevex.ActiveTrader.WPF.ATP.Modules.MarketBar;
 using Tellevex.Kali.Common.Abstractions;
 using Tellevex.Kali.Common.Util;
 using Microsoft.Win32;

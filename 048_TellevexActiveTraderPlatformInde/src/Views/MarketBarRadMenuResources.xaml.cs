@@ -1,10 +1,6 @@
 using System.Windows;
 using System.Windows.Interactivity;
 using Telerik.Windows.Controls;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ContextMenuPlugIn;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Common;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commons;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Quotes;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences;
 using System.ComponentModel.Composition;
 

@@ -5,7 +5,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
     using Tellevex.Kali.Common.Abstractions;
     using Tellevex.Kali.Common.Util;
-    using Tellevex.Kali.Common.Util.TemplateEngine;
     using System.Reflection;
     using System.Text;
     using System.ComponentModel.Composition;

@@ -478,7 +478,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
         /// <param name="wordDelimeters">Word delimiters.</param>
         /// <param name="comparison">The comparison type.</param>
         /// <returns>A new string which has all occurrences of the specified word replaced with the new value.</returns>
-        public static string ReplaceWord(string str, string oldValue, string newValue, char[] wordDelimeters, StringComparison comparison)
+        public static string ReplaceWord(this string str, string oldValue, string newValue, char[] wordDelimeters, StringComparison comparison)
         {
             StringBuilder sbNew = new StringBuilder();
 

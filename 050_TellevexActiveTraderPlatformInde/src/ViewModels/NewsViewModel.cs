@@ -17,7 +17,6 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
 using Tellevex.Kali.Common.Abstractions;
 using Tellevex.Kali.Common.PAL;
-using Tellevex.Kali.Common.PAL.Commands;
 using Tellevex.Kali.Common.Services;
 using Tellevex.Kali.Common.Util;
 using Tellevex.Kali.CommonUI.PAL;
@@ -692,7 +691,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                             Providers, this._newsTypeList, this.SectorTypes, NewsPreferences.Value.ProvidersInPreferences);
                     break;
                 case NewsBandType.None:
-                case NewsBandType.NewSearch:
                 case NewsBandType.Search:
                     newsBand = new NewsBand(searchText, searchText, false,
                                             type, displayOrder, saveSearchKeyName, preferenceData,
@@ -1710,7 +1708,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     wlist.PropertyChanged -= OnWatchlistPropertyChanged;
                 }
 
-                CustomWatchList.CollectionChanged -= OnCustomWatchListCollectionChanged;
+                ((INotifyCollectionChanged)CustomWatchList).CollectionChanged -= OnCustomWatchListCollectionChanged;
             }
 
             ToolLayoutProperties.PropertyChanged -= OnToolLayoutPropertyChanged;
@@ -1837,7 +1835,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     wlist.PropertyChanged -= OnWatchlistPropertyChanged;
                 }
 
-                CustomWatchList.CollectionChanged -= OnCustomWatchListCollectionChanged;
+                ((INotifyCollectionChanged)CustomWatchList).CollectionChanged -= OnCustomWatchListCollectionChanged;
             }
             // Handlers on the old lists were removed above before the new lists are taken, so a
             // refreshed list does not leave stale handlers behind.
@@ -1878,7 +1876,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     }
                 }
 
-                CustomWatchList.CollectionChanged += OnCustomWatchListCollectionChanged;
+                ((INotifyCollectionChanged)CustomWatchList).CollectionChanged += OnCustomWatchListCollectionChanged;
             }
             CreateDefaultBands(NewsBandType.Watchlist);
         }

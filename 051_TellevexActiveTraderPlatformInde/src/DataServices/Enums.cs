@@ -37,6 +37,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         Position = Positions,
         OpenOrder = OpenOrders,
         Watchlist = WatchList,
+        Symbol = WatchList,
         Predefined = QuickSearch
 
 
@@ -61,8 +62,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         Streaming = 0,
         StreamingAndHistoric,
         Historic,
-        // The name callers use for the member above.
-        OnceWithDelta = StreamingAndHistoric
+        // The names callers use for the member above.
+        OnceWithDelta = StreamingAndHistoric,
+        NewsOnly = StreamingAndHistoric
     }
     
 

@@ -13,7 +13,6 @@ using Tellevex.Kali.Common.Util;
 using Tellevex.Kali.Common.Abstractions;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
-using Tellevex.OptionsCalculator.Common.Data;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls;
 

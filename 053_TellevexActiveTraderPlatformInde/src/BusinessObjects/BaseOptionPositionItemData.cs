@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using Tellevex.Kali.Common.PAL;
-using Tellevex.Ralrivik.Commons.Quotes;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 {

@@ -1,4 +1,3 @@
-using Tellevex.Kali.Common.UI.Fonts;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 {
@@ -35,6 +34,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
     public enum IVKeys
     {
         IVValue,
-        IVPercentChange
+        IVPercentChange,
+        // The names callers use for the members above.
+        IV = IVValue,
+        ImpliedVolatility = IVValue
     }
 }

@@ -85,7 +85,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                 List<RadGridView> grids = row.ChildrenOfType<RadGridView>().ToList();
                 grids.ForEach(grid =>
                 {
-                    foreach (GridViewColumn column in grid.Columns)
+                    foreach (Telerik.Windows.Controls.GridViewColumn column in grid.Columns)
                     {
                         if (column.DisplayIndex == columnDisplayIndex)
                         {
@@ -309,8 +309,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                 // Child columns are paired with parent columns by their position in the Columns
                 // collection, not by display index. The child grid needs at least as many columns
                 // as the parent.
-                GridViewColumn childColumn = _childGrid.Columns[i];
-                GridViewColumn column = parentColumn[i];
+                Telerik.Windows.Controls.GridViewColumn childColumn = _childGrid.Columns[i];
+                Telerik.Windows.Controls.GridViewColumn column = parentColumn[i];
                 childColumn.IsVisible = column.IsVisible;
 
                 // An Auto width has no fixed value to copy, so the width the parent column was

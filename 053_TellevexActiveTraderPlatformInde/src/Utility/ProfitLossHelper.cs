@@ -21,7 +21,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
             Roll,
             Spread,
             Straddle,
-            Stock
+            Stock,
+            Unpaired,
+            // The name callers use for the single-leg (calls and puts) strategy.
+            SingleLegStrategy = CallsAndPuts
         }
 
 

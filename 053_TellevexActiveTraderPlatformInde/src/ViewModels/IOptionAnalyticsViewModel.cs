@@ -64,5 +64,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         /// The biggest-trades view listens to the view model only while this is 1.
         /// </summary>
         int SelectedTabIndex { get; set; }
+
+        /// <summary>What the view model asks its views to do (the positions grid closes on Close).</summary>
+        ViewAction NeedViewAction { get; }
     }
 }

@@ -1,6 +1,5 @@
 using Tellevex.Kali.Common.PAL;
 using System.ComponentModel.Composition;
-using Tellevex.RALRIVIK.Preferences;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels

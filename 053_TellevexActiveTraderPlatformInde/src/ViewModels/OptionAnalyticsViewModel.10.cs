@@ -1,14 +1,11 @@
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.PLCalc;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.Common.Abstractions.CommonUI;
 using Tellevex.OptionsCalculator.BusinessLogic.Models;
 using Tellevex.OptionsCalculator.BusinessLogic.ViewModels;
 using Tellevex.Ralrivik.Commons.Composition;
-using Tellevex.Ralrivik.Commons.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

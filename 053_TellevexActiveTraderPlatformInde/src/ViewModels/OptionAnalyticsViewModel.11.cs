@@ -12,21 +12,15 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using Tellevex.ActiveTrader.Api.Microsoft.BusinessObjects;
-using Tellevex.ActiveTrader.Api.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Infragistics;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.Common.Controls.QuoteControl;
 using Tellevex.Kali.Common.Util;
 using Tellevex.OptionsCalculator.BusinessLogic.ViewModels;
-using Tellevex.Ralrivik.Commons.Composition.Services;
-using Tellevex.Ralrivik.Commons.Interactivity.ViewWindowComponent.QuotePanel;
 using DalbeBex.Calculator.DomainEntities;
 using DalbeBex.Calculator.DomainEntities.Contracts;
 using Telerik.Windows.Controls;
@@ -381,7 +375,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                         }
                     }
 
-                    _simPosViewModel.ActivatePane();
+                    ((Abstractions.IViewModel)_simPosViewModel).ActivatePane();
                 }
 
                 ATWindow parentWindow = null;

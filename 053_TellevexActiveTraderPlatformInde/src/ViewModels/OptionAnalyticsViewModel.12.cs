@@ -5,13 +5,10 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commons.Composition;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commons.Interactivity;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Interfaces;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility.Calculations;
 
 using Tellevex.Kali.Common.Abstractions;
 

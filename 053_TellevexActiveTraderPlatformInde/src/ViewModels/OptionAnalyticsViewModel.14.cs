@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Data;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences.OAPositionsColumnNames;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences;
 using System.Windows;
 using System.Collections;
 using System.ComponentModel.Composition;
+using static Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences.OAPositionsColumnNames;
 
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels

@@ -12,19 +12,12 @@ using System.Collections.Specialized;
 
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Interfaces;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
-using Tellevex.Kali.Common.Base;
-using Tellevex.Kali.Common.Enums;
 using Tellevex.Kali.Common.PAL;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Globals;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Messages;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
-using Tellevex.ExceptionManager.Exceptions;
 using LqPointCalcEngine = DalbeBex.Calculator.OptionCalculator;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Ralrivik.Commons.PAL.Extensions;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Enums;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 {

@@ -6,44 +6,14 @@ using System.Security.AccessControl;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interactivity;
-using Tellevex.ActiveTrader.Quotes;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.CompareOption;
-using Tellevex.ActiveTrader.OptionsPlayer.BusinessObjects;
-using Tellevex.ActiveTrader.UI.Commands;
-using Tellevex.ActiveTrader.UI.Controls;
-using Tellevex.ActiveTrader.UI.ViewModels;
-using Tellevex.ActiveTrader.UI.Views;
-using Tellevex.OCEngine;
-using Kali.Options.BusinessLogic;
-using Tellevex.ActiveTrader.UI.ContextMenu;
 using Telerik.Windows.Controls;
-using Tellevex.Kali.Common.Enums;
-using Tellevex.Kali.Common.Extensions;
 using Tellevex.Kali.Common.PAL;
 using Telerik.Windows.Data;
 using Telerik.Windows.Controls.GridView;
-using Tellevex.ActiveTrader.CommonUI;
-using Tellevex.ActiveTrader.Positions.BusinessObjects;
-using Tellevex.ActiveTrader.Commons.Interfaces.Model;
-using Tellevex.Ralrivik.Commons.Interfaces;
 using System.ComponentModel.Composition;
-using Tellevex.ActiveTrader.Microsoft.Utilities;
-using Tellevex.ActiveTrader.OptionsCalculator;
-using Tellevex.ActiveTrader.UI.Interfaces;
-using ActiveTrader.Fundserv.PlatformIndependent.Microsoft.Utilities;
-using Tellevex.ActiveTrader.UI.Services;
 using System.Windows.Media.Animation;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.PLGraph;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.StrategyRecommendation;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.LayoutManagement;
-using Tellevex.Kali.BusinessLogic.Interfaces.ViewModel.OptionChain;
-using Tellevex.Kali.BusinessLogic.Interfaces.ViewModels.QuoteLookup;
-using Tellevex.Kali.BusinessLogic.ViewModel.OptionChain;
-using DalbeBexCalc = Tellevex.ActiveTrader.PlatformIndependent.Microsoft.OptionCalculation.DalbeBex;
-using Tellevex.ActiveTrader.DataSource.MSC.Caching.UnderlyingSymbolChange;
 
-using Tellevex.ActiveTrader.UI.Constants;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 {
@@ -400,7 +370,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 deactivatedAccount != null &&
                 ContextViewModel.Positions.ContainsKey(deactivatedAccount.Number))
             {
-                ContextViewModel.Positions[deactivatedAccount.Number].CollectionChanged -=
+                ((System.Collections.Specialized.INotifyCollectionChanged)ContextViewModel.Positions[deactivatedAccount.Number]).CollectionChanged -=
                     OnAccountPositionsCollectionChanged;
                 // Every position of the account had a property handler, so each one is detached
                 // individually in addition to the collection handler.

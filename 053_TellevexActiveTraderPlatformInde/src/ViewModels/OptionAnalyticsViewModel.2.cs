@@ -8,19 +8,11 @@ using System.Linq;
 using System.Windows.Input;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Collections;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ComponentModel;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls.ZoomRangeSelector;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls.ZoomRangeSelector.Plugins;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commands;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls.ZoomRangeSelector;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Exceptions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Plugins.Quote;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Positions.ServiceInterfaces;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences.OAPositionsColumnNames;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Quotes.ServiceInterfaces.ChainItems;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Study;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utilities;
 
 using Tellevex.Kali.Common;
@@ -28,14 +20,12 @@ using Tellevex.Kali.Common.Abstractions;
 using Tellevex.Kali.Common.PAL;
 using Tellevex.Kali.Common.Services;
 
-using Tellevex.OptionsCalculator.BusinessLogic.Entities;
 using Tellevex.OptionsCalculator.BusinessLogic.ViewModels;
 using Tellevex.Ralrivik.Commons.Composition;
 using Tellevex.Kali.CommonUI.PAL;
-using Tellevex.Ralrivik.Commons.Interfaces;
 using OptionsCalculatorAtpViewModel = Tellevex.OptionsCalculator.BusinessLogic.ViewModels.OptionsCalculatorAtpViewModel;
 using ObservableObject = Tellevex.Ralrivik.Commons.ObservableObject;
-using ObservableObjectPropertyChangedEventHandler =Tellevex.Ralrivik.Commons.PropertyChangedEventHandler;
+using static Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences.OAPositionsColumnNames;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 {

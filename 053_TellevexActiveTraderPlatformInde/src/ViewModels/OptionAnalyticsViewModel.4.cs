@@ -3,16 +3,13 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel.Composition;
 using System.Linq;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels.PositionsHelper;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.UI.Converters.OptionPositions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
 using Tellevex.Kali.Common.PAL;
 using Tellevex.Kali.Common.Util;
 using Telerik.Windows.Data;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.UI.Interfaces.ViewModels.Grids;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 {
@@ -718,7 +715,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                         ( ContextViewModel.Positions != null ) &&
                         ( ContextViewModel.Positions.ContainsKey( _selectedAccount.Number ) ) )
                     {
-                        ContextViewModel.Positions[ _selectedAccount.Number ].CollectionChanged -=
+                        ((System.Collections.Specialized.INotifyCollectionChanged)ContextViewModel.Positions[ _selectedAccount.Number ]).CollectionChanged -=
                             OnAccountPositionsCollectionChanged;
 
                         foreach( var position in ContextViewModel.Positions[ _selectedAccount.Number ] )

@@ -8,11 +8,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels {
     using System.Windows.Input;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
-    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices.OptionAnalytics;
-    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices.OptionAnalytics.DataOptionAnalytics;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
-    using Tellevex.Kali.Abstractions;
     using Tellevex.Kali.Common.Abstractions;
     using Tellevex.Kali.CommonUI.PAL;
 

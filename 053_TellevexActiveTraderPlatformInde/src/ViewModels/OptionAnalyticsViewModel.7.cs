@@ -31,7 +31,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     // would go past SimulatedPositionLimit adds nothing at all, rather than adding
                     // part of it.
                     int result = items.Count() + num;
-                    if (result > this.SimulatedPositionLimit)
+                    if (result > SimulatedPositionLimit)
                     {
                         // Show error dialog and exit
                         ShowErrorMessageWindow();

@@ -11,23 +11,13 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views.Base.Base;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views.OAControls;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views.UserControls;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.Common.Pal.Enums;
-using Tellevex.Kali.Common.Utility;
-using Tellevex.Kali.Common.Utility.Commands;
-using Tellevex.Kali.Common.Utility.CustomAttributes;
-using Tellevex.Kali.Common.Utility.ExtensionMethods;
-using Tellevex.Kali.Common.Utility.Validation;
 using Telerik.Windows.Controls;
 
 #endregion
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 {
-    using Tellevex.Kali.Common.SystemAdapters;
     /// <summary>
     ///   View Model for the Option Analytics
     /// </summary>

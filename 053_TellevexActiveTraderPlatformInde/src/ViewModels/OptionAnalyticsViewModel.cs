@@ -13,19 +13,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls.ZoomRangeSelector;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Converters;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
-    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Environment;
-    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Helpers;
-    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Interactions;
-    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageTracing;
-    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Orders;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences;
-    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Quotes;
-    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Services;
-    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Subscription;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utilities;
-    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels.Charting;
-    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels.EnhancedOptionChain;
-    using Infragistics.Windows.Charts;
     using Telerik.Windows.Controls;
     using Telerik.Windows.Controls.GridView;
     using Tellevex.OptionsCalculator.Common;
@@ -323,7 +312,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         /// Null means no absolute IV value has been entered, as distinct from a value of zero.
         /// </summary>
         private double? _ivValue;
-        private ZoomRangeSelector.ZoomRangeSelection _zoomRange;
+        private ZoomRangeSelection _zoomRange;
         private ISimulatedPositionViewModel _simPosViewModel;
     }
 }

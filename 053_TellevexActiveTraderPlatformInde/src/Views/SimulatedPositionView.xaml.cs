@@ -30,7 +30,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
             {
                 // Stock uses the templates set in XAML; every other strategy switches the leg list
                 // to the option leg templates.
-                if (viewModel.SelectedStrategy.Key != PLSimulatedStrategy.Stock)
+                if (viewModel.SelectedStrategy.Key != Utility.ProfitLossHelper.StrategyType.Stock)
                 {
                     //SelectedStrategy Stock template has been defined under xaml or else we can apply stock template from viewmodel.
                     itcLegs.ItemTemplate = Resources["LegTemplate"] as DataTemplate;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.Quotes;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 {

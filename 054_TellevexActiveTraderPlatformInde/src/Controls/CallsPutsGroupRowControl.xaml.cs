@@ -245,7 +245,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                     // Setting a fixed width and then Auto again makes the grid measure the strike
                     // column anew for the new strategy. This cast throws if the strike column was
                     // not found when the control loaded.
-                    var strikeCol = (GridViewColumn)_parentGridStrikeColumn;
+                    var strikeCol = (Telerik.Windows.Controls.GridViewColumn)_parentGridStrikeColumn;
                     if (strikeCol.Width.IsAuto)
                     {
                         strikeCol.Width = _defStrikeWidth;
@@ -304,7 +304,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
 
             if (_parentGrid != null)
             {
-                _parentGrid.Columns.OrderBy(c => c.DisplayIndex).Cast<GridViewColumn>().ToList().ForEach(column =>
+                _parentGrid.Columns.OrderBy(c => c.DisplayIndex).Cast<Telerik.Windows.Controls.GridViewColumn>().ToList().ForEach(column =>
                 {
                     if (column.IsVisible)
                     {

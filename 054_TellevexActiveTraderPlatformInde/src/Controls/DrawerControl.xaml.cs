@@ -9,14 +9,8 @@ using System.Windows.Controls;
 using System.Linq;
 using System.Globalization;
 using System.Windows.Data;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Base.BaseClasses;
-using Tellevex.ActiveTrader.Preferences;
-using Tellevex.ActiveTrader.Preferences.Configuration;
-using Tellevex.ActiveTrader.Preferences.Related;
-using Resources = OptionChain.Properties.Resources;	
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
 {
-    using Base.Controls;
     
     public partial class DrawerControl : UserControl, IDisposable
     {

@@ -4,12 +4,6 @@ using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using System.Diagnostics.CodeAnalysis;
 
-using Tellevex.ActiveTrader.PlatformIndependent.Commons;
-using Tellevex.ActiveTrader.PlatformIndependent.Commons.Constants;
-using Tellevex.ActiveTrader.PlatformIndependent.Quotes.Classes;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commons.Exceptions;
-using Tellevex.ActiveTrader.PlatformIndependent.OptionChain.Classes;
-using Tellevex.ActiveTrader.View.Themes;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
 {

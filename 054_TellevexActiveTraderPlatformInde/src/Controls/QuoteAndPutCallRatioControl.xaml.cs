@@ -6,11 +6,7 @@ using System.ComponentModel.Composition;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Controls.Primitives;
 
-using Tellevex.ActiveTrader.PlatformIndependent.Commons;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Quotes.Classes;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls;
-using Tellevex.ActiveTrader.PlatformIndependent.Quotes.Classes;
-using Tellevex.ActiveTrader.PlatformIndependent.Commons.Constants;
 using Telerik.Windows.Controls;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls

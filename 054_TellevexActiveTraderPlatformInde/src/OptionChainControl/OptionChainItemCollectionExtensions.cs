@@ -3,7 +3,7 @@ using System.Linq;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
 
-namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.OptionChainControl
+namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions
 {
     public static class OptionChainItemCollectionExtensions
     {

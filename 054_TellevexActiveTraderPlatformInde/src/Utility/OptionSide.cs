@@ -7,7 +7,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
     {
         Neither = 0,
         Primary = 1,
-        Secondary = 2
+        Secondary = 2,
+        // The name callers use for the member above.
+        None = Neither
     }
 
     /// <summary>

@@ -10,7 +10,6 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
 using Tellevex.Kali.Common.Abstractions;
 
-using global::Commons;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 {
@@ -264,7 +263,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             // Have to do this check here, because sometimes the root item could be null
             if (StrategyFilters.RootItem != null)
             {
-                foreach (var optionStrategy in StrategyFilters.RootItem.Items)
+                foreach (var optionStrategy in StrategyFilters.RootItem.Items.OfType<StrategyFilterMenuItem>())
                 {
                     if (prevMenuStrategy == optionStrategy.MenuOptionStrategy)
                     {
@@ -316,7 +315,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 }
                 else if (OptionTypesFilters.RootItem.Items.Count > 1)
                 {
-                    foreach (var optionType in OptionTypesFilters.RootItem.Items)
+                    foreach (var optionType in OptionTypesFilters.RootItem.Items.OfType<OptionTypeMenuItem>())
                     {
                         if (currentOptionType == optionType.MenuOptionTypes)
                         {

@@ -4,13 +4,10 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
-using Tellevex.ActiveTrader.Common.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
-using Tellevex.Commons.Tools;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.Common.Extensions;
 using Tellevex.Kali.Common.Util;
 
 
@@ -64,31 +61,30 @@ public partial class OptionChainViewModel : BaseQuoteViewModel, IOptionChainView
         chunkJob = (chunk, chunkCounter, combined) =>
         {
             var request = new QuoteRequest {SymbolList = chunk.ToList(), IsStreaming = true, Conflation = ConflationLevel.Quote, IsOptionChainRequest = true};
-            QuoteService.Subscribe(request, response =>
+            QuoteService.Subscribe(new Request<QuoteRequest, List<QuoteItem>>(request, response =>
             {
-                if (!response.Action.Contains(Constants.SERVICE_ACTION_SUBSCRIBE) 
-                    || response.Result.Response == null 
-                    || response.Result.Response.Count == 0
+                if (response.Result == null 
+                    || response.Result.Count == 0
                     || response.Params is not QuoteRequest quoteRequest 
                     || quoteRequest.SymbolList.Count == 0)
                     return;
 
-                var firstIndex = response.Result.Response.Min(x => ObjectFactory<ISequenceUtility>.Instance.GetSeqNum(x.Security.Symbol));
-                var lastIndex = response.Result.Response.Max(x => ObjectFactory<ISequenceUtility>.Instance.GetSeqNum(x.Security.Symbol));
+                var firstIndex = response.Result.Min(x => ObjectFactory<ISequenceUtility>.Instance.GetSeqNum(x.Symbol));
+                var lastIndex = response.Result.Max(x => ObjectFactory<ISequenceUtility>.Instance.GetSeqNum(x.Symbol));
                 // Symbols the feed returned nothing for still get a placeholder QuoteItem with
                 // only symbol and sequence number, so every leg finds an entry in the combined
                 // list.
                 var missingSymbols =
-                    quoteRequest.SymbolList.Where(x => !response.Result.Response.Select(y => y.Security.Symbol).Contains(x))
-                        .Select(z => new QuoteItem {Security = new BusinessObjects.Security {Symbol = z}, Seq = ObjectFactory<ISequenceUtility>.Instance.GetSeqNum(z)})
+                    quoteRequest.SymbolList.Where(x => !response.Result.Select(y => y.Symbol).Contains(x))
+                        .Select(z => new QuoteItem(z) {Seq = ObjectFactory<ISequenceUtility>.Instance.GetSeqNum(z)})
                         .ToList();
 
                 foreach (var missingSymbol in missingSymbols)
                 {
-                    response.Result.Response.Add(missingSymbol);
+                    response.Result.Add(missingSymbol);
                 }
 
-                foreach (var quote in response.Result.Response)
+                foreach (var quote in response.Result)
                 {
                     // Quotes within FEED_LIMIT sequence numbers of either end of the batch get the
                     // LEC ledger; a single-symbol batch never does. For example, with sequence
@@ -97,7 +93,7 @@ public partial class OptionChainViewModel : BaseQuoteViewModel, IOptionChainView
                     quote.LecLedger = quoteRequest.SymbolList.Count > 1 && ((quote.Seq - Constants.FEED_LIMIT) <= firstIndex || (quote.Seq + Constants.FEED_LIMIT >= lastIndex)) ? ConfigurationSettings.Current.QuoteLEC : string.Empty;
                 }
 
-                combined.AddRange(response.Result.Response);
+                combined.AddRange(response.Result);
                 chunkCounter++;
                 // Each chunk is requested only from the previous chunk's callback, so batches go
                 // out one at a time. The counter was just incremented from zero or more, so it is
@@ -111,8 +107,7 @@ public partial class OptionChainViewModel : BaseQuoteViewModel, IOptionChainView
 
                 // Legs are updated and the display rebuilt only once, after the last chunk arrives
                 // or the chain is cancelled, using quotes combined across all chunks.
-                _optionLegs.Values.Where(o => o.Security != null)
-                    .ForEach(x => mylvwPCfeedValues.UpdateLegWithQuote(x.Security.Symbol, x, combined));
+                combined.UpdateOptionLegQuotes(_optionLegs);
                 // Only the symbols of the final chunk's request are added here, and this list is
                 // what StopOptionLegQuoteStreaming unsubscribes.
                 _streamingSymbolList.AddRange(quoteRequest.SymbolList);
@@ -126,7 +121,7 @@ public partial class OptionChainViewModel : BaseQuoteViewModel, IOptionChainView
                 {
                     _optionChainDisplay.CalculateHistogram(_currentStrategy);
                 }
-            });
+            }));
         };
         //the symbols are requested in chunks because of data collector limitations
         _requestInFlight = true;

@@ -10,15 +10,12 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences.OptionChainColumnNames;
+using static Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences.OptionChainColumnNames;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utilities;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utilities.ColumnNameConverter;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.Common.CommonService;
 using Tellevex.Kali.Common.PAL;
 using Tellevex.Kali.CommonUI.PAL;
 using Tellevex.Kali.CommonUI.Services;
-using Tellevex.Quote.BusinessObjects;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 {

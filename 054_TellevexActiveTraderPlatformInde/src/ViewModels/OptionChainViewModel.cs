@@ -9,10 +9,7 @@ using System.Windows.Input;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.Common.Preferences;
 
-using Microsoft.Practices.Composite;
-using Microsoft.Practices.Composite.Events;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 {

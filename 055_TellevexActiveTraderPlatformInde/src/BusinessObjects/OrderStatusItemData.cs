@@ -9,7 +9,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Constants;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
-    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DesignTime;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Interfaces;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel;

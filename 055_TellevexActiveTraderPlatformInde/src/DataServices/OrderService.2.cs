@@ -9,10 +9,8 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.Common.Abstractions.Interfaces;
 using Tellevex.Kali.Common.Extensions;
 using Tellevex.Kali.Common.Util;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Util;
 
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices

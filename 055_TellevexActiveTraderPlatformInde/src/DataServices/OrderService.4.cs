@@ -9,7 +9,6 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
 using Tellevex.Kali.Common.Abstractions;
 using Tellevex.Kali.Common.Util;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
-using Tellevex.KaliWebQueryModel;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 {
@@ -118,7 +117,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                                 OrderDateTime = GetDateTime(OrderDtTime, DateTimePattern).HasValue ? GetDateTime(OrderDtTime, DateTimePattern).Value : DateTime.Now,
                                 OrderStatusDescription = order.GetElemValue(OrderStatusNamespace + OrderDescriptionTag),
                                 OrderNumber = order.GetElemValue(OrderStatusNamespace + OrderNumberTag),
-                                VALDEZAOrderNum = order.GetElemValue(OrderStatusNamespace + VALDEZAOrderNumTag),
+                                FBSIOrderNum = order.GetElemValue(OrderStatusNamespace + FBSIOrderNumTag),
                                 ConditionalTradeType = GetConditionalTradeType(IsContingent, IsMultiContingent, IsOCO, IsOTO, IsOTOCO),
                                 SecurityType = GetSecurityType(IsMFOrder, IsOptionOrder, IsCurrencyExchange, IsInternationalOrder, IsFixedIncome),
                                 PortfolioReviewIndicator = order.GetElemValue(OrderStatusNamespace + PortfolioReviewIndicatorTag),
@@ -200,11 +199,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                                                                                            // value shorter than 10 characters throws, and so
                                                                                            // does a time value shorter than 19. Executions are
                                                                                            // sorted by this timestamp.
-                                                                                           ExecutionDateTime = GetDateTime(ExecutionDateTime),
+                                                                                           ExecutionDateTime = GetDateTime(ExecutionDateTime, DateTimePattern).GetValueOrDefault(),
                                                                                            ExecutionStatus = orderExecution.Element(ExecStatusTag) != null ? orderExecution.GetElemValue(ExecStatusTag) : string.Empty,
                                                                                            ExecutionId = orderExecution.Element(ExecIDTag) != null ? orderExecution.GetElemValue(ExecIDTag) : string.Empty,
-                                                                                           ExecutionQuantity = orderExecution.Element(ExecQuantityTag) != null ? orderExecution.GetElemValue(ExecQuantityTag, Convert.ToDouble) : 0.0d,
-                                                                                           ExecutionPrice = orderExecution.Element(ExecPriceTag) != null ? orderExecution.GetElemValue(ExecPriceTag, Convert.ToDouble) : 0.0d,
+                                                                                           Quantity = orderExecution.Element(ExecSharesTag) != null ? orderExecution.GetElemValue(ExecSharesTag, Convert.ToDouble) : 0.0d,
+                                                                                           Price = orderExecution.Element(PriceTag) != null ? orderExecution.GetElemValue(PriceTag, Convert.ToDouble) : 0.0d,
                                                                                            ExecutionMarketCode = orderExecution.Element(ExecMarketCodeTag) != null ? orderExecution.GetElemValue(ExecMarketCodeTag) : string.Empty,
                                                                                            ExecutionExchangeLPid = orderExecution.Element(ExecLPIDTag) != null ? orderExecution.GetElemValue(ExecLPIDTag) : string.Empty
                                                                                        }).OrderBy(item => item.ExecutionDateTime))
@@ -347,17 +346,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     {
                         orderListDelegate = delegate()
                                                 {
-                                                    // The wrapper receives the list captured at post
-                                                    // time. Failure is decided by ResponseWrapper, and
-                                                    // only its message is replaced with the default
-                                                    // error text.
-                                                    var response = new ResponseWrapper<ReadOnlyObservableCollection<OrderStatus>>(orderList);
-                                                    if (!response.IsSuccessful)
-                                                    {
-                                                        response.ErrorInformation.Message = Literals.ErrorMessageDefault;
-                                                    }
-
-                                                    Callback(response);
+                                                    // The merged list goes into the cache on the UI
+                                                    // thread, where the grid reads it.
+                                                    Callback(requestType, orderList, accountNumber);
                                                 };
                     }
 
@@ -377,17 +368,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         // is invoked only when orders exist.
                         currencyExchangeDelegate = delegate()
                                                        {
-                                                           var response = new ResponseWrapper<ReadOnlyObservableCollection<OrderStatus>>(orderList);
-
                                                            if (orderList.Count() > 0)
                                                            {
-                                                               _logger.DebugFormat("OrderService : response.Content.Count = [{0}]", response.Content.Count);
-                                                               if (!response.IsSuccessful)
-                                                               {
-                                                                   response.ErrorInformation.Message = Literals.ErrorMessageDefault;
-                                                               }
-
-                                                               Callback(response);
+                                                               _logger.Debug(string.Format("OrderService : currency exchange orders = [{0}]", orderList.Count()));
+                                                               Callback(requestType, orderList, accountNumber);
                                                            }
                                                        };
                     }

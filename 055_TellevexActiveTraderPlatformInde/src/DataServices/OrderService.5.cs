@@ -1,18 +1,12 @@
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.ConditionalTrade;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.MFO;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.Trade;
+using static Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.ConditionalTrade;
+using TradeOperationType = Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.Trade.TradeOperationType;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Constants;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataService.Response;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Properties;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.Common.Abstractions.Request;
-using Tellevex.Kali.Common.Abstractions.Response;
 using Tellevex.Kali.Common.Extensions;
 using Tellevex.Kali.Common.Util;
-using Tellevex.Kali.Common.Util.Fix;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -437,7 +431,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 if (orderStatus == null && orderStatusByAutofx == null)
                 {
                     Logger.Info(MethodBase.GetCurrentMethod(), "Calling RequestOrder to make order details call");
-                    RequestOrder(alert.AccountNumber, alert.OrderAlertData.OrderNumber, alert.OrderAlertData.VALDEZAOrderNumber, null, false);
+                    RequestOrder(alert.AccountNumber, alert.OrderAlertData.OrderNumber, alert.OrderAlertData.FBSIOrderNumber, null, false);
                     return;
                 }
                 else
@@ -497,7 +491,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 if (orderByLinkedOrder == null)
                 {
                     // we don't have even a parent one - do order details request
-                    RequestOrder(alert.AccountNumber, alert.OrderAlertData.OrderNumber, alert.OrderAlertData.VALDEZAOrderNumber, new Action<OrderStatus>(order =>
+                    RequestOrder(alert.AccountNumber, alert.OrderAlertData.OrderNumber, alert.OrderAlertData.FBSIOrderNumber, new Action<OrderStatus>(order =>
                     {
                         // The callback decides on the fetched order whether the alert concerns its
                         // linked order or the order itself.
@@ -589,7 +583,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                                 else
                                 {
                                     // call order details
-                                    RequestOrder(alert.AccountNumber, alert.OrderAlertData.OrderNumber, alert.OrderAlertData.VALDEZAOrderNumber, null, false);
+                                    RequestOrder(alert.AccountNumber, alert.OrderAlertData.OrderNumber, alert.OrderAlertData.FBSIOrderNumber, null, false);
                                 }
                             }
                         }
@@ -612,7 +606,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 var isComplexOption = orderStatus != null && orderStatus.IsComplexOption;
                 // Execution data is marked stale so the details response reloads it.
                 orderStatus.ExecutionsDownloaded = false;
-                RequestOrder(alert.AccountNumber, alert.OrderAlertData.OrderNumber, alert.OrderAlertData.VALDEZAOrderNumber, null, isComplexOption);
+                RequestOrder(alert.AccountNumber, alert.OrderAlertData.OrderNumber, alert.OrderAlertData.FBSIOrderNumber, null, isComplexOption);
             }
         }
     }

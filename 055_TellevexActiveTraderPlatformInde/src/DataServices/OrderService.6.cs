@@ -54,7 +54,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             // number; a repeat request made while one is still in flight omits it.
             if (!string.IsNullOrEmpty(valdezaOrderNumber) && !_requestsOutOrderNumList.Contains(orderNumber))
             {
-                request.VALDEZAOrderNumber = valdezaOrderNumber;
+                request.FBSIOrderNumber = valdezaOrderNumber;
             }
 
             // Marks this order number as in flight so that later calls can see a request is

@@ -1,4 +1,3 @@
-using Tellevex.ActiveTrader.BusinessObjects;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -14,7 +13,6 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject;
 using Tellevex.Kali.Common.Abstractions;
 using Tellevex.Kali.Common.Services;
-using Tellevex.Kali.Common.ServiceManager;
 using Telerik.Windows.Data;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
@@ -133,6 +131,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 		private const string PriceTag = "price";
 		private const string ExecSharesTag = "execShares";
 		private const string ExecTotalTag = "execGrossAmount";
+		private const string ExecStatusTag = "execStatus";
+		private const string ExecIDTag = "execId";
+		private const string ExecMarketCodeTag = "execMarketCode";
+		private const string ExecLPIDTag = "execLPID";
 		private const string ValueTag = "value";
 		/// <summary>
 		/// Attribute that holds the execution's index within the executions element.

@@ -12,17 +12,9 @@ using System.Collections.Specialized;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Configuration;
 
-using Tellevex.Shell.PAL;
-using Tellevex.Shell.Workspaces;
-using Tellevex.Shell.Workspaces.WorkspaceMetadata;
 
-using Easy2.Tw.MarketData.Quotes;
-using Easy2.Tw.MarketData.Quotes.BusinessObjects;
 
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Event;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.View;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Performance;
 using Tellevex.Kali.CommonUI.Services;
 using Tellevex.Kali.Common.Abstractions;
@@ -152,12 +144,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
             {
                 if (_orderStatusColl != null)
                 {
-                    _orderStatusColl.CollectionChanged -= OnOrderStatusViewModelCollectionChanged;
+                    ((System.Collections.Specialized.INotifyCollectionChanged)_orderStatusColl).CollectionChanged -= OnOrderStatusViewModelCollectionChanged;
                 }
                 _orderStatusColl = orderStatusColl;
                 if (_orderStatusColl != null)
                 {
-                    _orderStatusColl.CollectionChanged += OnOrderStatusViewModelCollectionChanged;
+                    ((System.Collections.Specialized.INotifyCollectionChanged)_orderStatusColl).CollectionChanged += OnOrderStatusViewModelCollectionChanged;
                 }
             }
         }
@@ -432,7 +424,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
             set;
         }
 
-        bool IViewModel.IsBusy
+        public bool IsBusy
         {
             get;
             set;
@@ -459,7 +451,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
         public ViewAction NeedViewAction
         {
             get { return this._needViewAction; }
-            protected set 
+            protected set
             { 
                 this._needViewAction = value;
                 RaisePropertyChanged("NeedViewAction");

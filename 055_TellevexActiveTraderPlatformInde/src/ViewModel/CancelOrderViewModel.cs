@@ -9,8 +9,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
     using System.Windows.Input;
 
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
-    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.Trade;
-    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Composite.BootStrapper;
+    using TradeOperationType = Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.Trade.TradeOperationType;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls;
 

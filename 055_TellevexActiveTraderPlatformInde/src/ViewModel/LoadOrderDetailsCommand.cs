@@ -76,7 +76,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
                 OrderRequestType = RequestType.OrderDetails,
                 AccountNumber = orderStatus.AccountNumber,
                 OrderNumber = orderStatus.OrderNumber,
-                VALDEZAOrderNumber = orderStatus.VALDEZAOrderNum,
+                FBSIOrderNumber = orderStatus.FBSIOrderNum,
                 NeedExecution = true,
                 Payload = orderStatusItemData
             };
@@ -128,8 +128,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
                     IsMutualFund = orderStatusItemData.OrderStatusData.IsMutualFund,
                     IsEquity = orderStatusItemData.OrderStatusData.IsEquity || orderStatusItemData.OrderStatusData.IsInternational,
                     IsOption = orderStatusItemData.OrderStatusData.IsOption,
-                    VALDEZACusipId = orderStatusItemData.OrderStatusData.Security.Cusip,
-                    VALDEZAOrderNumber = orderStatusItemData.OrderStatusData.VALDEZAOrderNum,
+                    FBSICusipId = orderStatusItemData.OrderStatusData.Security.Cusip,
+                    FBSIOrderNumber = orderStatusItemData.OrderStatusData.FBSIOrderNum,
                     BrokerageAccountType = orderStatusItemData.OrderStatusData.BrokerageAccountType,
                     SecId = orderStatusItemData.OrderStatusData.Symbol,
                     Payload = orderStatusItemData

@@ -1,15 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using BusinessFramework.Shared.BusinessObjects.Types;
-using BusinessFramework.Shared.BusinessObjects.TypeUtils;
-using Tellevex.ActiveTrader.Microsoft.Trades.Service.Response;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.CommonUI.ViewModel;
-using Tellevex.Presentation.Common.Microsoft.ViewController;
-using Tellevex.Presentation.Common.Microsoft.Commons;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.TaxLots;
-using Tellevex.ActiveTrader.PlatformIndependent.Common.Microsoft.Commons;
-using Tellevex.Trader.Microsoft.UIComponents.RetailEquity.Role;
 using Microsoft.Windows;
 using Telerik.Windows.Controls;
 

@@ -5,7 +5,6 @@ using System.ComponentModel.Composition.Hosting;
 using System.Diagnostics;
 using System.Windows.Input;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Composite.BootStrapper;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.Kali.Common.Abstractions;
 using Tellevex.Kali.Common.PAL;

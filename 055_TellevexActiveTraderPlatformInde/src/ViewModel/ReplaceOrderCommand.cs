@@ -233,7 +233,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
                             OrderRequestType =  RequestType.OrderDetails,
                             AccountNumber = orderStatusItemData.OrderStatusData.AccountNumber,
                             OrderNumber = orderStatusItemData.OrderStatusData.OrderNumber,
-                            VALDEZAOrderNumber = orderStatusItemData.OrderStatusData.VALDEZAOrderNum,
+                            FBSIOrderNumber = orderStatusItemData.OrderStatusData.FBSIOrderNum,
                             NeedExecution = true,
                             Payload = orderStatusItemData
                         };
@@ -275,7 +275,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
             var tradeControl = ViewLocator.Value.CreateView(tradeViewName, _tradeContext);
             if (tradeControl != null)
             {
-                var win = ClassFactory.CreateInstance<ATModalWindow>("ATModalWindowWithView");
+                var win = (ATModalWindowWithView)ClassFactory.CreateInstance<ATModalWindow>("ATModalWindowWithView");
                 // Header and sizing come from the view's registered control properties. Without a
                 // match, the window shows the ticket with neither.
                 IControlProperties controlProperties = ContextViewModel.Value.ControlProperties.FirstOrDefault(a => a.Value.ContractName == tradeViewName)?.Value;

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel.Composition;
 using System.Windows;
 using System.Windows.Input;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Adorners;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commands;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences;
 using Tellevex.Kali.Common.Util;

@@ -8,6 +8,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         /// <summary>
         /// Fallback when an asset fits no known category; outside the 11–12 range.
         /// </summary>
-        AssetCategoryUnKnown = -1
+        AssetCategoryUnKnown = -1,
+
+        // The names callers use for the members above.
+        Currency = AssetCategoryCurrency,
+        International = AssetCategoryInternational
     }
 }

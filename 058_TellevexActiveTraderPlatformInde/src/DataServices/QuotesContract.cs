@@ -20,7 +20,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         /// <summary>
         /// The name QuoteService reads the pending (Inflight) state under.
         /// </summary>
-        NoSpecification = Inflight
+        NoSpecification = Inflight,
+
+        // The names callers use: a cached quote that is ready (snapshot in, streaming) and one
+        // being updated by the stream.
+        Ready = StreamingSnapshot,
+        Updating = Streaming
     }
 
     public enum ConflationLevel
@@ -35,6 +40,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         // Level1 and Quote the normal quote level.
         Realtime = None,
         Unconflated = None,
+        Real = None,
+        UltraFast = None,
         Level1 = Normal,
         Quote = Normal
     }

@@ -14,5 +14,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         /// If you are requesting the TradableTaxlots quantity
         /// </summary>
         TradableLots = 1,
+
+        // The names callers use for the members above.
+        Taxlots = OpenLots,
+        BestPricing = TradableLots,
     }
 }

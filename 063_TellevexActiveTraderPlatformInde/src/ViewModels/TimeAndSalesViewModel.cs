@@ -419,9 +419,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     new RelayCommand<object>(obj =>
                         {
                             // Paging is allowed only when no page request is pending, a response
-                            // is loaded and its ItemStatus is not Unchanged; _isRequestInFlight is
+                            // is loaded and its ItemStatus is not Completed (unchanged since the load); _isRequestInFlight is
                             // cleared only in OnHistoricalTimeAndSalesReceived.
-                            if (!_isRequestInFlight && TimeAndSalesResponseData != null && TimeAndSalesResponseData.ItemStatus != ItemStatus.Unchanged)
+                            if (!_isRequestInFlight && TimeAndSalesResponseData != null && TimeAndSalesResponseData.ItemStatus != TimeAndSalesCacheItemStatus.Completed)
                             {
                                 _isRequestInFlight = true;
                                 GetNextTimeAndSalesData();

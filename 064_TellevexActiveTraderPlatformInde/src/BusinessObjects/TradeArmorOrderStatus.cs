@@ -8,14 +8,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 	using System.Text;
 
 	using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
-	using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Enums;
 	using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
-	using Tellevex.Kali.Common.Logging;
 	using Tellevex.Kali.Common.Services;
 
-	using MarketData = Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Quotes.MarketData;
-	using ActiveTradeArmor = Tellevex.ActiveTrader.PlatformIndependent.Microsoft.TradeArmor.ActiveTradeArmor;
-	using Common = Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Common;
 
 	/// <summary>
 	/// Wraps an OrderStatus for the price slider, re-raising price changes from the live quote and
@@ -104,6 +99,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 			get { return _orderStatus.OrderNumber; }
 		}
 
+		public string RevisionNumber
+		{
+			get { return _orderStatus.RevisionNumber; }
+		}
+
 		public string Status
 		{
 			get { return _orderStatus.Status; }
@@ -150,6 +150,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 						return 0;
 				}
 			}
+			// The tracked price of a trailing order, as UpdateTrailingPrice sets it.
+			set
+			{
+				_price = value;
+				RaisePropertyChanged(PriceEventArgs);
+			}
 		}
 
 
@@ -183,6 +189,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 		public override string Key
 		{
 			get { return string.Format(KeyFormat, OrderNumber); }
+			// An order's key follows from its order number.
+			set { }
 		}
 
 		public override bool CanReplace

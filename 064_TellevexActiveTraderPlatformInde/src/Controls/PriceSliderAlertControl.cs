@@ -24,7 +24,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
     [TemplateVisualState(Name = FallsBelowState, GroupName = PriceTriggerOperatorStatesGroupName)]
     [TemplateVisualState(Name = ShowCancelState, GroupName = CancelStatesGroupName)]
     [TemplateVisualState(Name = HideCancelState, GroupName = CancelStatesGroupName)]
-    public class PriceSliderAlertControl : Control, IPriceSliderPositionControl
+    public class PriceSliderAlertControl : Control, IPriceSliderPositionControl, IPriceSliderPosition
     {
         /// <summary>
         /// These names must match the visual state names in the control template exactly. If one is

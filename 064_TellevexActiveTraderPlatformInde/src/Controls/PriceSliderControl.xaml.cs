@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Linq;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Interfaces;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Internals;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utilities;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels;
 using System;

@@ -26,7 +26,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
 	[TemplateVisualState(Name = PriceSliderOrderControl.ClusteredState, GroupName = PriceSliderOrderControl.OrderStatesGroupName)]
 	[TemplateVisualState(Name = PriceSliderOrderControl.ShowCancelState, GroupName = PriceSliderOrderControl.CancelStatesGroupName)]
 	[TemplateVisualState(Name = PriceSliderOrderControl.HideCancelState, GroupName = PriceSliderOrderControl.CancelStatesGroupName)]
-	public class PriceSliderOrderControl : System.Windows.Controls.Control, IPriceSliderPositionControl
+	public class PriceSliderOrderControl : System.Windows.Controls.Control, IPriceSliderPositionControl, IPriceSliderPosition
 	{
 		// These names must match the x:Name values and VisualState names in the control template.
 		// A mismatch fails silently, because GetTemplateChild returns null and GoToState returns

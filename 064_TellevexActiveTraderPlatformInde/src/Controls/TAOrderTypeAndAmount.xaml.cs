@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Tellevex.ActiveTrader.TradeArmor.Logic;
-using Tellevex.ActiveTrader.TradeArmor.Presentation;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
 {

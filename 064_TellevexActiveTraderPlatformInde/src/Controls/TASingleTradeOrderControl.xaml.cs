@@ -1,13 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using Tellevex.ActiveTrader.Environment;
-using Tellevex.ActiveTrader.Environment.Licensing;
-using Tellevex.ActiveTrader.Environment.Presentation;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Presentation;
-using Tellevex.ActiveTrader.TradeArmor.Domain;
-using Tellevex.ActiveTrader.TradeArmor.Logic;
-using Tellevex.ActiveTrader.TradeArmor.Presentation;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
 {

@@ -4,12 +4,6 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Interfaces;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Model;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Classes;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commons;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commons.Interfaces;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Modules;
-using StockTrader.Infrastructure;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
 {

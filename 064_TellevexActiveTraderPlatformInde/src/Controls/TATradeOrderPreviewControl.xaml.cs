@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commons;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
 {

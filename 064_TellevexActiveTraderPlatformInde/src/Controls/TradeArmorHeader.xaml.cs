@@ -4,8 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Telerik.Windows.Controls;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commons;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Classes;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls

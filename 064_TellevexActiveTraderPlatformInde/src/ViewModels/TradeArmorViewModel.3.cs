@@ -8,14 +8,8 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Tellevex.ActiveTrader.PlatformIndependent.DAL.Interface.Workers.Trade.Ticket;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.Accounts;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.Trigger;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.UserPreferences;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices.SLWrappers;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices.SLWrappers.Interface;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel;
@@ -305,11 +299,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             }
             if (Orders != null)
             {
-                Orders.CollectionChanged -= OnOrdersCollectionChanged;
+                ((System.Collections.Specialized.INotifyCollectionChanged)Orders).CollectionChanged -= OnOrdersCollectionChanged;
             }
             if (PriceTriggers != null)
             {
-                PriceTriggers.CollectionChanged -= OnPriceTriggersCollectionChanged;
+                ((System.Collections.Specialized.INotifyCollectionChanged)PriceTriggers).CollectionChanged -= OnPriceTriggersCollectionChanged;
             }
             if (_tradeItem != null)
             {

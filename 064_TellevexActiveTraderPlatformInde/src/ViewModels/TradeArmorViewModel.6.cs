@@ -13,13 +13,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Constants;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
-    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels.Trading;
     using Tellevex.AdvancedChart.Common.Contracts;
     using Tellevex.AdvancedChart.Common.Enums;
     using Tellevex.AdvancedChart.Common.Models;
-    using Tellevex.Common;
-    using Tellevex.Common.PAL.CommandWrapper;
-    using Tellevex.Common.PAL.Messaging;
     using Tellevex.Kali.Common.Abstractions;
     using Tellevex.Kali.Common.PAL;
     using Tellevex.WealthLab.Chart.Enums;
@@ -108,7 +104,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             {
                 // A handler is attached to each new collection received; the previous collection's
                 // handler is not detached here.
-                Orders.CollectionChanged += OnOrdersCollectionChanged;
+                ((System.Collections.Specialized.INotifyCollectionChanged)Orders).CollectionChanged += OnOrdersCollectionChanged;
             }
         }
         #endregion

@@ -194,7 +194,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             {
                 UpdateTradeStateAndOperation();
                 var request = new Request<Trade, ResponseWrapper<Trade>>(_tradeItem, OnVerifyConfirmTradeRequestComplete);
-                request(TradeService);
+                request.Invoke(TradeService);
             }
         }
 
@@ -312,7 +312,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
         private void LaunchTrade(double? price, Trade.Actions? action, Trade.OrderTypes? orderType)
         {
-            if (this.ValidateQuote(this.QuoteItem))
+            if (ValidateQuote(this.QuoteItem))
             {
                 // Any replace still in progress is undone before a fresh trade takes over the
                 // container.
@@ -410,7 +410,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 AccountNumber = order.AccountNumber
             };
             var request = new Request<OrderRequest, ResponseWrapper<bool>>(urequest, TrailingPriceReceived);
-            request(OrderService);
+            request.Invoke(OrderService);
         }
 
         private void TrailingPriceReceived(Response<OrderRequest, ResponseWrapper<bool>> response)

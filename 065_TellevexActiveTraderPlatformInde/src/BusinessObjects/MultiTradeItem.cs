@@ -10,7 +10,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
     using Tellevex.Kali.Common.PAL;
     using Tellevex.Kali.Common.Util;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
-    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Models;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels;
     using Telerik.Windows.Controls.Navigation;

@@ -6,8 +6,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
     using System.Windows;
     using System.Windows.Controls;
 
-    using Tellevex.ActiveTrader.PlatformIndependent.Controls;
-    using Tellevex.Android.Gui.Controls;
     using Tellevex.Kali.Common.Util;
 
     /// <summary>

@@ -4,17 +4,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
     using System.Windows;
     using System.Windows.Controls;
 
-    using Tellevex.ActiveTrader.PlatformIndependent.Arranger;
-    using Tellevex.ActiveTrader.PlatformIndependent.Balances;
-    using Tellevex.ActiveTrader.PlatformIndependent.Clocks;
-    using Tellevex.ActiveTrader.PlatformIndependent.Controls;
-    using Tellevex.ActiveTrader.PlatformIndependent.Quotes;
-    using Tellevex.ActiveTrader.PlatformIndependent.Trades.DirectedTrade;
-    using Tellevex.ActiveTrader.PlatformIndependent.Trades.DirectedTrade.CCMEventAnnouncements;
-    using Tellevex.ActiveTrader.PlatformIndependent.Trades.DirectedTrade.Commands;
-    using Tellevex.ActiveTrader.PlatformIndependent.Trades.DirectedTrade.Properties;
-    using Tellevex.ActiveTrader.PlatformIndependent.Trades.Order;
-    using Tellevex.ActiveTrader.PlatformIndependent.Utilities;
 
     using Telerik.Windows.Controls;
 

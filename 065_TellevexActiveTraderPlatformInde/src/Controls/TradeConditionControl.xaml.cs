@@ -3,15 +3,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
     using System.ComponentModel.Composition;
     using System.Windows;
     using System.Windows.Controls;
-    using Tellevex.ActiveTrader.PlatformIndependent.Shared.Interfaces;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
-    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.Information;
-    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.Trade;
-    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Framework;
-    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Framework.Automation;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utilities;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels;
-    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.Accounts;
     using Telerik.Windows.Controls;
 
     /// <summary>

@@ -4,14 +4,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
     using System.Windows.Controls;
 
     using Tellevex.ActiveTrader.PlatformIndependent;
-    using Tellevex.ActiveTrader.PlatformIndependent.Controls;
-    using Tellevex.ActiveTrader.PlatformIndependent.DockableElements;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls;
-    using Tellevex.ActiveTrader.PlatformIndependent.Quotes;
-    using Tellevex.ActiveTrader.PlatformIndependent.Trades;
-    using Tellevex.ActiveTrader.PlatformIndependent.Trades.Conditional;
-    using Tellevex.ActiveTrader.PlatformIndependent.Trades.Order;
-    using Tellevex.ActiveTrader.PlatformIndependent.Utilities;
 
     public partial class ConditionPreviewControl : UserControl
     {

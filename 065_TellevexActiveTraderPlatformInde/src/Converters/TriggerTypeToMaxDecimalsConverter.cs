@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.TradeCondition;
+using static Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.TradeCondition;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Converters
 {

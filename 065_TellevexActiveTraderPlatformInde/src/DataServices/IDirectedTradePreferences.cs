@@ -3,7 +3,6 @@
 using System.Collections.Generic;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences;
 using System.Collections.ObjectModel;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Common.Utility.Preferences;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 
 #endregion // Using Directives
@@ -15,7 +14,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
     /// flags, presets, toggles and depth of book column layout, kept separately for stocks and
     /// options.
     /// </summary>
-    public interface IDirectedTradePreferences
+    public interface IDirectedTradePreferences : System.ComponentModel.INotifyPropertyChanged
 	{
 		/// <summary>Gets or sets the book color scheme.</summary>
 		string BookColorScheme { get; set; }

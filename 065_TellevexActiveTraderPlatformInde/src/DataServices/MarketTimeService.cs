@@ -19,7 +19,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
     [Export(typeof(IMarketTimeService))]
     [Export(typeof(IInitializeDataService))]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    public class MarketTimeService : BaseHttpService, IMarketTimeService
+    public class MarketTimeService : BaseHttpService, IMarketTimeService, IInitializeDataService
     {
         /// <summary>
         /// Single-session request template; both {0} placeholders take the same value, so

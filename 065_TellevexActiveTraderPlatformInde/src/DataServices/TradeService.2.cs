@@ -105,7 +105,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         conditionalTrade.OrderList[0].TradeItem.NetProceeds = orders[0].DollarValues.NetProceeds;
                         conditionalTrade.OrderList[0].TradeItem.EstimatedCommission = orders[0].DollarValues.EstimatedCommission;
 						conditionalTrade.OrderList[0].TradeItem.StatusMessage = orders[0].DataError;
-						conditionalTrade.OrderList[0].TradeItem.TradeRequestStatus = orders[0].Status;
+						conditionalTrade.OrderList[0].TradeItem.TradeRequestStatus = orders[0].ErrorSeverity;
                         // "V" maps to Verify and "A" maps to Confirm; any other code, including an
                         // empty one, falls back to AssignTradeState.
                         if ("V".Equals(orders[0].TradeState))
@@ -131,7 +131,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             conditionalTrade.OrderList[1].TradeItem.NetProceeds = orders[1].DollarValues.NetProceeds;
                             conditionalTrade.OrderList[1].TradeItem.EstimatedCommission = orders[1].DollarValues.EstimatedCommission;
 							conditionalTrade.OrderList[1].TradeItem.StatusMessage = orders[1].DataError;
-							conditionalTrade.OrderList[1].TradeItem.TradeRequestStatus = orders[1].Status;
+							conditionalTrade.OrderList[1].TradeItem.TradeRequestStatus = orders[1].ErrorSeverity;
                             if ("V".Equals(orders[1].TradeState))
                             {
                                 conditionalTrade.OrderList[1].TradeItem.TradeState = Trade.TradeOperationType.Verify;
@@ -155,7 +155,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             conditionalTrade.OrderList[2].TradeItem.NetProceeds = orders[2].DollarValues.NetProceeds;
                             conditionalTrade.OrderList[2].TradeItem.EstimatedCommission = orders[2].DollarValues.EstimatedCommission;
 							conditionalTrade.OrderList[2].TradeItem.StatusMessage = orders[2].DataError;
-							conditionalTrade.OrderList[2].TradeItem.TradeRequestStatus = orders[2].Status;
+							conditionalTrade.OrderList[2].TradeItem.TradeRequestStatus = orders[2].ErrorSeverity;
                             if ("V".Equals(orders[2].TradeState))
                             {
                                 conditionalTrade.OrderList[2].TradeItem.TradeState = Trade.TradeOperationType.Verify;

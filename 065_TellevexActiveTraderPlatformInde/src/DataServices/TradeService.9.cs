@@ -7,24 +7,8 @@ using System.Text;
 using System.Xml.Linq;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Dratefen.SecurityService.WebServices.QT51ServiceOrder;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Dratefen.SecurityService.WebServices.QT51ServiceOrderAllLists;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Dratefen.SecurityService.WebServices.QT53ServiceOrderSnapShot;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Dratefen.SecurityService.WebServices.QT53ServiceOrderSnapShotAllLists;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Dratefen.SecurityService.WebServices.QT55ServiceEquityOrderPreview;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Dratefen.SecurityService.WebServices.QT55ServiceEquityOrderPreviewAllLists;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Dratefen.SecurityService.WebServices.QT63ServiceEquityOrderSubmit;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Dratefen.SecurityService.WebServices.QT76Service;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Dratefen.SecurityService.WebServices.QT76ServiceAllLists;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Dratefen.SecurityService.WebServices.QT81Service;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Dratefen.SecurityService.WebServices.QT81ServiceAllLists;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Dratefen.SecurityService.WebServices.QT89ServiceOrderStatus;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Dratefen.SecurityService.WebServices.QT89ServiceOrderStatusAllLists;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Dratefen.SecurityService.WebServices.QT90ServicePositionManagement;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Dratefen.SecurityService.WebServices.QT90ServicePositionManagementAllLists;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject;
 using Tellevex.Kali.Common.Services;
-using Tellevex.RT.Foundation.Util;
 using MessageService = Tellevex.Kali.Common.Services.MessagingService<Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject.InternalTradeAlertSubject>;
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 {

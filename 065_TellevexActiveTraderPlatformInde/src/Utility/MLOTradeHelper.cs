@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.Trade;
+using TradeActionItem = Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.Trade.TradeActionItem;
 using Tellevex.Kali.Common.Abstractions;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility

@@ -3,7 +3,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
     #region Using Directives
 
     using System.Windows.Input;
-    using Tellevex.Kali.Framework;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 
     #endregion

@@ -3,7 +3,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
     #region Using
 
     using System.Windows.Input;
-    using Tellevex.Kali.Framework;
 
     #endregion
 

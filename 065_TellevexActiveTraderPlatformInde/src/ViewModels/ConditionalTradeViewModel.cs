@@ -388,7 +388,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 			{
 				Request<AccountFilterRequest, ResponseWrapper<ICollectionView>> request = new Request<AccountFilterRequest, ResponseWrapper<ICollectionView>>(AccountFilterRequest.Conditional,
 					OnFilteredAccountsRequestComplete);
-				request(_accountService);
+				request.Invoke(_accountService);
 			}
 		}
 		/// <summary>
@@ -454,7 +454,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 			// Only margin and available equity are requested for this screen.
 			request.Operation = BalanceRequestType.MarginAndAvailableEquityOnly;
 			Request<BalanceRequest, ResponseWrapper<AccountBalances>> balanceRequest = new Request<BalanceRequest, ResponseWrapper<AccountBalances>>(request, OnBalanceRequestComplete);
-			balanceRequest(_balanceService);
+			balanceRequest.Invoke(_balanceService);
 		}
 
 		#endregion Balances

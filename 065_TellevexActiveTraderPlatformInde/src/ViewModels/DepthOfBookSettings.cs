@@ -1,5 +1,4 @@
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.Trade;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels

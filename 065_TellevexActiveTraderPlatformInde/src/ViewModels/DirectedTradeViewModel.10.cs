@@ -7,9 +7,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
     using System.Linq;
     using BusinessObjects;
     using DataServices;
-    using DataServices.ObjectsPool;
-    using Kali.CommonUI.UIUtility;
-    using Util;
 
     /// <summary>
     /// Handles interaction with the Directed Trade view

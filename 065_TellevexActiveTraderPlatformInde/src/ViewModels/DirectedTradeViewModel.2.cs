@@ -13,9 +13,7 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.Common.Collections;
 using Tellevex.Kali.Common.PAL;
-using Tellevex.Kali.Common.Resources;
 using Tellevex.Kali.Common.Services;
 using Tellevex.Kali.Common.Util;
 using Tellevex.Kali.CommonUI.PAL;
@@ -299,7 +297,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         private void LoadAccounts()
         {
             Request<AccountFilterRequest, ResponseWrapper<ICollectionView>> request = new Request<AccountFilterRequest, ResponseWrapper<ICollectionView>>(AccountFilterRequest.ActiveTrader, OnFilteredAccountsRequestComplete);
-            request(_accountService);
+            request.Invoke(_accountService);
         }
 
         private void OnFilteredAccountsRequestComplete(Response<AccountFilterRequest, ResponseWrapper<ICollectionView>> response)
@@ -381,7 +379,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 }
 
 				var request = new Request<BalanceRequest, ResponseWrapper<AccountBalances>>(new BalanceRequest() { Account = selectedAccount, Operation = BalanceRequestType.Load }, OnBalanceRequestComplete);
-				request(_balanceService);
+				request.Invoke(_balanceService);
             }
         }
 
@@ -439,7 +437,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     _marketDataRequest = new MarketplaceDataRequest() { AccountNumber = SelectedAccount.Number, Symbol = DisplaySymbol };
 
                     var request = new Request<MarketplaceDataRequest, ResponseWrapper<List<MarketplaceData>>>(_marketDataRequest, OnMarketPlaceDataReceived);
-                    request(TradeService);
+                    request.Invoke(TradeService);
                 }
             }
         }

@@ -1,24 +1,17 @@
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Constants;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Infrastructure;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Models;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Registry;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
-using Tellevex.ActiveTrader.Services.Microsoft.Constants;
 using Tellevex.Kali.Common.Abstractions;
 using Tellevex.Kali.Common.PAL;
-using Tellevex.Kali.Common.Service;
 using Tellevex.Kali.Common.Util;
-using Tellevex.Kali.Common.Util.Commands;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.Composition;
 using System.Linq;
 using System.Windows;
-using Tellevex.Kali.Common.Resources;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels.Quotes;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 {

@@ -2,9 +2,7 @@ using System.ComponentModel.Composition;
 using System.Windows.Input;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.Common.Logging;
 using Tellevex.Kali.Common.PAL;
-using Tellevex.Kali.Common.Sdm;
 using Tellevex.Kali.Common.Util;
 using System;
 using System.Collections.Generic;
@@ -13,15 +11,7 @@ using System.ComponentModel;
 using System.Linq;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Models;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Models.PilotLog;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.OptionChainDataService;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Services;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Util;
 using System.Globalization;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels.Commands;
-using ContextMenu.ViewModel;
-using ContextMenu = Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.ContextMenu;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 {

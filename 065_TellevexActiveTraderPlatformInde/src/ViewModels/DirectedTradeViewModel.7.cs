@@ -6,10 +6,6 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.Common.Abstractions.CommonContracts;
-using Tellevex.Kali.Common.Abstractions.Notifications;
-using Tellevex.Kali.Common.Abstractions.NotificationsContracts;
-using Tellevex.Kali.Common.Abstractions.Utilities.Logging;
 using Tellevex.Kali.Common.PAL;
 using Tellevex.Kali.Common.Services;
 using Trade = Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.Trade;
@@ -100,7 +96,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 					Trade.TIFItem tifItem = Trade.AllTIFList.FirstOrDefault(tif => tif.Code == _tradePreferences.OptionTIF);
 					// When no item matches the option TIF preference, the day code "D" is used
 					// instead; this fallback applies to options only.
-					if (tifItem.Key == TIFKey.None)
+					if (tifItem.Key == Trade.TIFs.None)
 					{
 						tifItem = Trade.AllTIFList.FirstOrDefault(tif => tif.Code == "D");
 					}

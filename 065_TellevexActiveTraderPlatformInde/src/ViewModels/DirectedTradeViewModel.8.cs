@@ -2,14 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Common;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Services.Preferences;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Servicing.Common;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls.Quotes.Views;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Events;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Interfaces;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Management;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Input;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Services.Logging;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views;
 using System.Collections.ObjectModel;
@@ -12,12 +11,8 @@ using System.Windows;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
 using System.ComponentModel;
 using Telerik.Windows.Controls;
-using Tellevex.Kali.Common.Enums;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Services;
 using Tellevex.Kali.CommonUI.PAL;
 using System.ComponentModel.Composition;
-using Tellevex.Kali.CommonUI.Valid.Util;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataManagers;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 {

@@ -9,16 +9,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
-    using Tellevex.PartnerTrader.Microsoft.Resources;
-    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility.Extensions;
-    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility.Helpers;
     using Tellevex.Kali.Common.Abstractions;
-    using Tellevex.Kali.Common.Request;
-    using Kali.Common.Extensions;
-    using Kali.Common.Helper;
-    using Kali.Common.Interfaces;
-    using Kali.Common.Mvvm;
-    using Kali.Common.Utlities;
     #endregion
 
     public partial class MLOTradeViewModel : BaseQuoteViewModel, IMLOTradeViewModel

@@ -12,18 +12,9 @@ using System.Text;
 using System.Threading;
 
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Configuration;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Constants;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Logic;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.PubSubEvents;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utils.Logging;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views.Utility;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.WPF.Framework.PresentationModel;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.WPF.Framework.PubSubEvents;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.WPF.Framework.Utilities;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.WPF.Framework.ViewModels;
 
 using Telerik.Windows.Controls;
 

@@ -1,32 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.Trade;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.Common.Trade;
-using Tellevex.Kali.Common.Quote;
-using Tellevex.Kali.Common.Services.Trade;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility.Constants;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.OEC.BusinessObjects.Quote;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.TradeServices;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.Positions;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.OEC.Constants;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices.StreamingData.VLayer;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Comm.Common;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices.Symbols;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility.Interface;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices.Data;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.Preferences.Layout;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Interfaces;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.Quote;
 using System.Windows.Threading;
 using System.Text.RegularExpressions;
 using System.ComponentModel;
 using System.ComponentModel.Composition;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Models;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 {
@@ -79,7 +62,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
         void PopulateActionsByStrategy()
         {
-            TradeActionItem tradeActionItem;
+            Trade.TradeActionItem tradeActionItem;
             foreach(MLOTradeLeg leg in TradeLegs)
             {
                 // The selected action is held before TradeActions is replaced, since swapping the
@@ -94,7 +77,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     {
                         // The stock leg of a buy-write draws from the full list with plain buy and
                         // sell codes, not the option open/close codes.
-                        leg.TradeActions = TradeActionItem.AllActionList.Where(c => (c.Code == "B" || c.Code == "S")).ToList();                        
+                        leg.TradeActions = Trade.AllActionList.Where(c => (c.Code == "B" || c.Code == "S")).ToList();                        
                     }
                     else
                     {

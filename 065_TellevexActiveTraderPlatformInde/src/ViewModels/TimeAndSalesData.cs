@@ -6,7 +6,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
     using System.Collections.Specialized;
     using System.Linq;
     using BusinessObjects;
-    using Kali.CommonUI.UIUtility;
     using Kali.Common.PAL;
     using Kali.Common.Util;
 

@@ -550,7 +550,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
         private void DownloadSOPAgreement()
         {
-            var request = new Request<object, ResponseWrapper<string>>(result: null, callBack: r =>
+            var request = new Request<object, ResponseWrapper<string>>(requestParams: null, callback: r =>
                 {
                     SOPAgreement = r.Result.Response;
                     // Raw line breaks are removed first, so only the paragraph markers produce

@@ -1,3 +1,4 @@
+using static Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.Trade;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -6,14 +7,10 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.Windows.Controls;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.Trade;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Infrastructure;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Models.Interface;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels.Modals;
 using Tellevex.Kali.Common.Abstractions;
 using Tellevex.Kali.Common.PAL;
 using Tellevex.Kali.Common.Util;
@@ -812,7 +809,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
                             // The condition is reset to None here; the preference defaults further
                             // down may replace it.
-                            TradeItem.Condition = Conditions.AllConditionList.FirstOrDefault(t => t.Key == Conditions.None);
+                            TradeItem.Condition = Trade.AllConditionList.FirstOrDefault(t => t.Key == Conditions.None);
                             GetTradeCategoryType();
                             GetTradeQuantityType();
                             RaisePropertyChanged("CanSkipPreview");
@@ -842,9 +839,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                     // The option TIF, condition and order type are always
                                     // replaced; when no entry matches the preference,
                                     // FirstOrDefault sets them to null.
-                                    this.TradeItem.TIF = Conditions.AllTIFList.Where(o => o.Code.ToString().Equals(this._tradePreference.OptionTIF)).FirstOrDefault();
-                                    this.TradeItem.Condition = Conditions.AllConditionList.Where(o => o.Code.ToString().Equals(this._tradePreference.OptionCondition)).FirstOrDefault();
-                                    this.TradeItem.OrderType = Conditions.AllOrderTypeList.Where(orderType => orderType.Description.Equals(this._tradePreference.OptionOrderType)).FirstOrDefault();
+                                    this.TradeItem.TIF = Trade.AllTIFList.Where(o => o.Code.ToString().Equals(this._tradePreference.OptionTIF)).FirstOrDefault();
+                                    this.TradeItem.Condition = Trade.AllConditionList.Where(o => o.Code.ToString().Equals(this._tradePreference.OptionCondition)).FirstOrDefault();
+                                    this.TradeItem.OrderType = Trade.AllOrderTypeList.Where(orderType => orderType.Description.Equals(this._tradePreference.OptionOrderType)).FirstOrDefault();
                                 }
                                 else
                                 {
@@ -857,13 +854,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                     // the current TIF unchanged.
                                     if (!string.IsNullOrWhiteSpace(_tradePreference.StockTIF))
                                     {
-                                        this.TradeItem.TIF = Conditions.AllTIFList.FirstOrDefault(o => o.Code.ToString().Equals(this._tradePreference.StockTIF));
+                                        this.TradeItem.TIF = Trade.AllTIFList.FirstOrDefault(o => o.Code.ToString().Equals(this._tradePreference.StockTIF));
                                     }
 
                                     // Stock conditions are matched on Code directly, while option
                                     // conditions are matched on Code.ToString() against a string.
-                                    this.TradeItem.Condition = Conditions.AllConditionList.FirstOrDefault(o => o.Code == this._tradePreference.StockCondition);
-                                    this.TradeItem.OrderType = Conditions.AllOrderTypeList.Where(orderType => orderType.Description.Equals(this._tradePreference.StockOrderType)).FirstOrDefault();
+                                    this.TradeItem.Condition = Trade.AllConditionList.FirstOrDefault(o => o.Code == this._tradePreference.StockCondition);
+                                    this.TradeItem.OrderType = Trade.AllOrderTypeList.Where(orderType => orderType.Description.Equals(this._tradePreference.StockOrderType)).FirstOrDefault();
 
                                     // A stock TIF preference of "U" also applies the preference's
                                     // GTC expiry values.

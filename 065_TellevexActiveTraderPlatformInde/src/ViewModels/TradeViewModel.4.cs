@@ -11,15 +11,10 @@ using System.Windows.Controls;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls;
 using System.Windows;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.Common.Util.Attributes;
 using Tellevex.Kali.Common.Util;
-using Tellevex.Kali.Common.Enumerations;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
-using Tellevex.Kali.Common.Helpers;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ValidationResultFilters;
 using Telerik.Windows.Controls;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ExceptionHandlers;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 {

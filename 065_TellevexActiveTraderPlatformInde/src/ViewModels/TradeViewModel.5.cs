@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows.Controls;
 using System.Linq;
 
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.CommonUI;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using System.Windows;
 

@@ -8,15 +8,10 @@ using System.Reflection;
 using System.Windows;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commands;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Contracts;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices.Messages;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Framework;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Properties;
 using Tellevex.Kali.Common.Abstractions;
-using Tellevex.Kali.Common.Logging;
 using Tellevex.Kali.Common.PAL;
 using Tellevex.Kali.Common.Util;
 

@@ -7,18 +7,13 @@ using System.Windows.Input;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commands;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataProvider;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Properties;
 using Tellevex.Kali.Common.Abstractions;
 using Tellevex.Kali.Common.Util;
 using System.Windows.Controls.Primitives;
 using System.Windows;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Helpers;
 using Tellevex.Kali.Common.PAL;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions.ViewModels;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commands.Sorting;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 {

@@ -249,16 +249,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
         #endregion
 
-        /// <summary>
-        /// Gets or sets the TaxLots.
-        /// </summary>
-        public ReadOnlyObservableCollection<TaxLot> TaxLots { get; set; }
-
-        /// <summary>
-        /// Gets or sets a flag to indicate that tax lots are loaded
-        /// </summary>
-        public bool IsTaxLotsLoaded { get; set; }
-
         /// <inheritdoc />
         /// <summary>
         /// Gets or sets the symbol.
@@ -817,69 +807,5 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             }
         }
 
-        /// <inheritdoc />
-        /// <summary>
-        /// Gets or sets HardToBorrowService
-        /// </summary>
-        public IHardToBorrowService HardToBorrowService { get; set; }
-
-        /// <summary>
-        /// Gets ShareValue
-        /// </summary>
-        private decimal ShareValue
-        {
-            get
-            {
-                // With no balances or no money section, this falls back to 0, which is shown as
-                // "$0".
-                return (this.Balances != null) && (this.Balances.Money != null)
-                            ? this.Balances.Money.MutualFundsAvailableToTrade
-                            : 0;
-            }
-        }
-
-        /// <summary>
-        /// Gets a value indicating whether IsMutualFund
-        /// </summary>
-        private bool IsMutualFund 
-        {
-            get
-            {
-               // Fund handling is driven by the quote's security type, so it is false until a
-               // quote has arrived.
-               return this.Quote != null && this.Quote.SecurityType == "MF";
-            }
-        }
-
-        /// <summary>
-        /// Gets TaxLotsSortingCommand
-        /// </summary>
-        public ICommand TaxLotsSortingCommand
-        {
-            get
-            {
-                return this._taxLotsSortingCommand;
-            }
-        }
-
-        /// <summary>
-        /// Gets TaxLotsLoadedCommand
-        /// </summary>
-        public ICommand TaxLotsLoadedCommand
-        {
-            get
-            {
-                return this._taxLotsLoadedCommand;
-            }
-        }
-
-        #region Preview Field Height
-
-        /// <summary>
-        /// Gets or sets PreviewFieldHeight
-        /// </summary>
-        public double PreviewFieldHeight { get; set; }
-
-        #endregion
     }
 }

@@ -1,3 +1,4 @@
+using static Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.Trade;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -5,7 +6,6 @@ using System.Windows.Media.Animation;
 using System.ComponentModel.Composition;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commands;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.Trade;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views {
     /// <summary>

@@ -84,7 +84,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
                         var row = cell.ParentRow;
 
                         var index = row.GridViewDataControl.Items.IndexOf(row.DataContext);
-                        if (index < row.GridViewDataControl.Items.ItemCount - 1)
+                        if (index < row.GridViewDataControl.Items.Count - 1)
                         {
                             MoveAndEdit(RadGridViewCommands.MoveDown, gridViewDataControl);
                         }

@@ -6,7 +6,6 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commands;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
 using Tellevex.Kali.Common;
-using Tellevex.Kali.Security.SecurityServices.Core.Messages;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 {
@@ -230,7 +229,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
           // The sign factor Quantity / |Quantity| makes the basis negative for a short position. A
           // quantity of -200 with a cost basis of 5000 gives -5000. A quantity of zero gives 0/0 =
           // NaN, so Basis comes back as NaN rather than null.
-          return AccountPosition.PositionCostBasis * (Quantity / Math.Abs(Quantity));
+          return (double)AccountPosition.PositionCostBasis * (Quantity / Math.Abs(Quantity));
         }
 
         return null;
@@ -248,7 +247,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         {
           // Math.Sign keeps the sign of the quantity, so -200 shares with an unadjusted basis of
           // 4800 gives -4800. Unlike Basis, a quantity of zero gives a basis of 0 here, not NaN.
-          return AccountPosition.PositionUnadjustedCostBasis * Math.Sign(Quantity);
+          return (double)AccountPosition.PositionUnadjustedCostBasis * Math.Sign(Quantity);
         }
 
         return null;
@@ -276,7 +275,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
        
           // The same sign rule applies as in Basis. A zero quantity gives NaN. PositionNIGO and
           // core positions return null just above, which mirrors IsCostBasisEligible.
-          result = AccountPosition.USDCostBasis * (Quantity / Math.Abs(Quantity));
+          result = (double)AccountPosition.USDCostBasis * (Quantity / Math.Abs(Quantity));
         }
 
         return result;
@@ -297,7 +296,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 
         if (IsCostBasisEligible)
         {
-          result = AccountPosition.USDUnadjustedCostBasis * Math.Sign(Quantity);
+          result = (double)AccountPosition.USDUnadjustedCostBasis * Math.Sign(Quantity);
         }
 
         return result;
@@ -454,7 +453,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
           return 0;
         }
 
-        return AccountPosition.Quantity;
+        return (double)AccountPosition.Quantity;
       }
       set
       {
@@ -487,7 +486,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         if (AccountPosition != null && ((AccountPosition.IsFixedIncome != null && (bool)AccountPosition.IsFixedIncome) ||
             (IsInternational && !AccountPosition.HasIntradayActivity)))
         {
-          return AccountPosition.MarketValue;
+          return (double)AccountPosition.MarketValue;
         }
 
         return base.MarketValue;
@@ -505,7 +504,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
           {
             // During intraday activity the most recent value stored on the position takes the
             // place of any quote calculation.
-            marketValue = AccountPosition.MostRecentValue;
+            marketValue = (double)AccountPosition.MostRecentValue;
           }
           else
           {
@@ -515,11 +514,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
               {
                 // Currency rows are valued at the USD bid price, and international rows at the USD
                 // last price. Any other row stays at 0.
-                marketValue = AccountPosition.Quantity * QuoteItem.Quote.USDQuote.BidPrice;
+                marketValue = (double)AccountPosition.Quantity * QuoteItem.Quote.USDQuote.BidPrice;
               }
               else if (IsInternational)
               {
-                marketValue = AccountPosition.Quantity * QuoteItem.Quote.USDQuote.LastPrice;
+                marketValue = (double)AccountPosition.Quantity * QuoteItem.Quote.USDQuote.LastPrice;
               }
             }
           }
@@ -538,12 +537,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
           // If international security or currency then pull the close value directly from the Position BO
           if (IsCurrencyOrInternational)
           {
-            return AccountPosition.CloseValue;
+            return (double)AccountPosition.CloseValue;
           }
 
           if (AccountPosition.IsFixedIncome != null && (bool)AccountPosition.IsFixedIncome)
           {
-            return AccountPosition.MarketValue;
+            return (double)AccountPosition.MarketValue;
           }
 
           if (QuoteItem != null && QuoteItem.Quote != null)
@@ -569,18 +568,18 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
           {
             // A currency row with no intraday activity uses the position's market value as its USD
             // close value.
-            closeValue = AccountPosition.MarketValue;
+            closeValue = (double)AccountPosition.MarketValue;
           }
           else if (QuoteItem != null && QuoteItem.Quote != null && QuoteItem.Quote.USDQuote != null)
           {
             if(IsCurrency)
             {
-              closeValue = AccountPosition.CloseQuantity * QuoteItem.Quote.USDQuote.BidPrice;
+              closeValue = (double)AccountPosition.CloseQuantity * QuoteItem.Quote.USDQuote.BidPrice;
             }
             else if(IsInternational)
             {
               // Close value = close qty * Close price
-              closeValue = AccountPosition.CloseQuantity * QuoteItem.Quote.USDQuote.ClosePrice;
+              closeValue = (double)AccountPosition.CloseQuantity * QuoteItem.Quote.USDQuote.ClosePrice;
             }
           }
         }
@@ -1178,7 +1177,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
           return 0;
         }
 
-        return AccountPosition.AverageCostPerShare;
+        return (double)AccountPosition.AverageCostPerShare;
       }
     }
 
@@ -1192,7 +1191,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 
         if (AccountPosition != null)
         {
-          result = AccountPosition.USDCostPerShare;
+          result = (double)AccountPosition.USDCostPerShare;
         }
 
         return result;
@@ -1502,7 +1501,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
           return 0;
         }
 
-        return (AccountPosition.CloseQuantity);
+        return ((double)AccountPosition.CloseQuantity);
       }
     }
 

@@ -8,9 +8,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 
 	using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 	using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
-	using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility.EntityMapping;
 	using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels;
-	using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Common.ServiceMediation;
 
 	/// <summary>The base view model for all lists.</summary>
 	public abstract class BaseWatchListItemData : ValidatingObservableObject

@@ -6,14 +6,9 @@ using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels.Account;
-using Tellevex.Kali.Common.Collections;
 using Tellevex.Kali.Common.PAL;
-using Tellevex.Kali.Common.Services.PersonalizationServices;
-using Tellevex.Kali.Common.Services.PersonalizationServices.DataModel;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions
 {
@@ -143,7 +138,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions
         /// </summary>
         /// <param name="currentPosition">the position</param>
         /// <param name="item">the watch list item</param>
-        public static void DefaultQuoteFields(Position currentPosition, AccountWatchListItemData item)
+        public static void DefaultQuoteFields(this Position currentPosition, AccountWatchListItemData item)
         {
            // The symbol and description come from the position itself because there is no quote
            // service data to take them from.

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Types;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions

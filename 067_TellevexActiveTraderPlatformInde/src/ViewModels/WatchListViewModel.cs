@@ -25,7 +25,8 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Converters;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences.WatchListColumnNames;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences;
+using static Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences.WatchListColumnNames;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utilities;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel;
@@ -34,6 +35,7 @@ using Tellevex.Kali.Common.PAL;
 using Tellevex.Kali.Common.Services;
 using Tellevex.Kali.Common.Util;
 using Tellevex.Kali.CommonUI.Services;
+using Tellevex.Kali.CommonUI.PAL;
 using Telerik.Windows.Controls;
 using ILog = Tellevex.Kali.Common.Abstractions.ILog;
 
@@ -1109,7 +1111,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             if (_customWatchLists != null)
             {
                 // remove the event handler on the list of WatchListsm not the items within
-                _customWatchLists.CollectionChanged -= OnCustomWatchListsCollectionChanged;
+                ((INotifyCollectionChanged)_customWatchLists).CollectionChanged -= OnCustomWatchListsCollectionChanged;
             }
 
             ContextViewModel.PropertyChanged -= OnContextViewModelPropertyChanged;
@@ -1143,7 +1145,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
             if (_newsHeadlines != null)
             {
-                _newsHeadlines.CollectionChanged -= OnWatchListNewsCollectionChanged;
+                ((INotifyCollectionChanged)_newsHeadlines).CollectionChanged -= OnWatchListNewsCollectionChanged;
             }
 
             if (_positionSubscription != null)
@@ -2222,7 +2224,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             if (_customWatchLists != null)
             {
                 // first unsubscribe from the collection changed
-                _customWatchLists.CollectionChanged -= OnCustomWatchListsCollectionChanged;
+                ((INotifyCollectionChanged)_customWatchLists).CollectionChanged -= OnCustomWatchListsCollectionChanged;
             }
             
             // The service's collection is kept live, so additions and deletions update
@@ -2230,7 +2232,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             _customWatchLists = response.Result.Response;
 
             // subscribe to collection changed
-            _customWatchLists.CollectionChanged +=OnCustomWatchListsCollectionChanged;
+            ((INotifyCollectionChanged)_customWatchLists).CollectionChanged +=OnCustomWatchListsCollectionChanged;
 
             // Update the can add new WatchList bool
             CanAddNewWatchList = _customWatchLists != null ? _customWatchLists.Count < MaximumWatchListCount : false;
@@ -2567,7 +2569,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             // current collection feeds headlines to rows.
             if (_newsHeadlines != null)
             {
-                _newsHeadlines.CollectionChanged -= OnWatchListNewsCollectionChanged;
+                ((INotifyCollectionChanged)_newsHeadlines).CollectionChanged -= OnWatchListNewsCollectionChanged;
             }
             
             _newsHeadlines = response.Result.Response;
@@ -2577,7 +2579,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
             // Attached after the initial population; headlines added later go through
             // OnWatchListNewsCollectionChanged.
-            _newsHeadlines.CollectionChanged += OnWatchListNewsCollectionChanged;
+            ((INotifyCollectionChanged)_newsHeadlines).CollectionChanged += OnWatchListNewsCollectionChanged;
         }
 
         /// <summary>

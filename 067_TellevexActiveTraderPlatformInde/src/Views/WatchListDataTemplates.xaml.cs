@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Properties;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
 using Telerik.Windows.Controls;
 

@@ -22,7 +22,6 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
 using Telerik.Windows.Data;
 
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Properties;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utilities;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views;

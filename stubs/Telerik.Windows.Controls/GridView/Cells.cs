@@ -55,7 +55,7 @@ namespace Telerik.Windows.Controls.GridView
     /// DataMemberBinding. In edit mode its content is a GridViewEditorPresenter holding the editor: the
     /// column's CellEditTemplate, or a text box on the bound property. Enter commits, Escape cancels.
     /// </summary>
-    public class GridViewCell : GridViewCellBase
+    public partial class GridViewCell : GridViewCellBase
     {
         private FrameworkElement _editor;
 
@@ -65,7 +65,7 @@ namespace Telerik.Windows.Controls.GridView
             get { return Column as GridViewDataColumn; }
         }
 
-        internal bool IsInEditMode
+        public bool IsInEditMode
         {
             get { return _editor != null; }
         }

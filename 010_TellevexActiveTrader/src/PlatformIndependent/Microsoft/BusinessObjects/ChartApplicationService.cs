@@ -21,7 +21,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         #region Private Properties
         bool _infoLoaded; 
         IUserInfo _info;
-        IAccountService _accountService;
+        DataServices.IAccountService _accountService;
         ILog _logger;
         UserConfigurationModel _userConfig;
         IDisposable _showHtmlPopupSubscription;
@@ -35,7 +35,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
  
         #region Constructor
         [System.ComponentModel.Composition.ImportingConstructor]
-        public ChartApplicationService(IUserInfo userInfo, IAccountService accountService, ILog logger, UserConfigurationModel userConfig,
+        public ChartApplicationService(IUserInfo userInfo, DataServices.IAccountService accountService, ILog logger, UserConfigurationModel userConfig,
             ISubjectSubscriptionService subjectSubscriptionService)
         {
             _logger = logger;

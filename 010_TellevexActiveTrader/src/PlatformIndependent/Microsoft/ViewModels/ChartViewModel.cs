@@ -24,7 +24,6 @@ using Tellevex.Ralrivik.Commons.Reactive;
 using Tellevex.Kali.Common.Util;
 using Tellevex.Kali.CommonUI.PAL;
 using Tellevex.Kali.CommonUI.Services;
-using Tellevex.Kali.CommonUI.Views;
 using Tellevex.Kali.Common.Abstractions;
 using Tellevex.Kali.Common.Services;
 

@@ -1,13 +1,12 @@
-using Tellevex.TalbeBex.PlatformIndependent.Microsoft.Extensions;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
 using Tellevex.Kali.Common.PAL;
 using System;
 using System.ComponentModel;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Tellevex.TalbeBex.GuiUtilities;
 
-namespace Tellevex.TalbeBex.PlatformIndependent.Microsoft.BusinessObjects
+namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 {
     public class OptionChainItemSideData : ObservableObject, IDisposable
     {

@@ -6,7 +6,6 @@ using System.Reflection;
 
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices.TradeExecution;
 using Tellevex.Kali.Common.Abstractions;
 
 namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Trades.Services

@@ -1,0 +1,11 @@
+namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
+{
+    /// <summary>
+    /// Cancels an order: preview, then confirm.
+    /// </summary>
+    public interface ICancelOrderViewModel
+    {
+        /// <summary>Cancels the given orders (an OrderStatus or a list of them): preview, then confirm.</summary>
+        void CancelOrders(object obj);
+    }
+}

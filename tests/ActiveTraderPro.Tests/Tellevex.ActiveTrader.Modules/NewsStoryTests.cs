@@ -1,0 +1,44 @@
+using System.Xml.Linq;
+using ActiveTraderPro.Tests.Core;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
+using Xunit;
+
+namespace ActiveTraderPro.Tests.Modules.News
+{
+    public class NewsStoryTests
+    {
+        private const string Story =
+            "<document xmlns:meta='http://www.xmlnews.org/namespaces/meta#'>" +
+            "<meta:Resource><meta:providerName>Dow Jones</meta:providerName>" +
+            "<meta:publicationTime>2026-12-14T09:30:00</meta:publicationTime>" +
+            "<meta:copyright>(c) 2026 Dow Jones</meta:copyright></meta:Resource>" +
+            "<nitf><head><title>IBM beats estimates</title></head>" +
+            "<body><body.head><hedline>IBM results top forecasts</hedline></body.head>" +
+            "<body.content><p>Shares of <org value='N:IBM.N'>IBM</org> rose.</p></body.content></body></nitf>" +
+            "</document>";
+
+        [Fact]
+        public void StoryIsFilledIntoTheModulesTemplate()
+        {
+            // The parser reads its paths from the NewsStory section and its template from the
+            // module's embedded NewsParser.html.
+            var setup = new CoreServiceSetup();
+            setup.Set("NewsStory", "csspath", "http://127.0.0.1/css", "imagepath", "http://127.0.0.1/img",
+                "thirdpartylegal", "http://127.0.0.1/legal");
+            var parser = new NewsStoryParser();
+
+            XDocument doc = parser.ParseXML(Story);
+            string html = parser.CreateHtml(doc, null, "bright");
+
+            Assert.Equal(new[] { "IBM" }, parser.Symbols);
+            Assert.Equal("IBM beats estimates", parser.StoryTitle);
+            Assert.Contains("<title>IBM beats estimates</title>", html);
+            Assert.Contains("IBM results top forecasts", html);
+            Assert.Contains("Shares of", html);
+            Assert.Contains("http://127.0.0.1/css/brightStyle.css", html);
+            Assert.Contains("http://127.0.0.1/legal", html);
+            Assert.Contains("(c) 2026 Dow Jones", html);
+            Assert.DoesNotContain("($", html);
+        }
+    }
+}
