@@ -228,7 +228,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 }
 
                 var alert = subject.State as Alert;
-                if (alert == null || alert.DisplayCategory == AlertDisplayCategories.None)
+                if (alert == null || alert.DisplayCategory == AlertDisplayCategories.Unknown)
                 {
                     return;
                 }
@@ -247,7 +247,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 }
 
                 var alert = subject.State as Alert;
-                if (alert == null || alert.DisplayCategory == AlertDisplayCategories.None)
+                if (alert == null || alert.DisplayCategory == AlertDisplayCategories.Unknown)
                 {
                     return;
                 }
@@ -264,7 +264,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 }
 
                 var alert = subject.State as Alert;
-                if (alert == null || alert.DisplayCategory == AlertDisplayCategories.None)
+                if (alert == null || alert.DisplayCategory == AlertDisplayCategories.Unknown)
                 {
                     return;
                 }
@@ -283,7 +283,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 this.Logger.Value.Debug("PopupService: Education alert received");
 
                 var alert = subject.State as Alert;
-                if (alert == null || alert.DisplayCategory == AlertDisplayCategories.None)
+                if (alert == null || alert.DisplayCategory == AlertDisplayCategories.Unknown)
                 {
                     return;
                 }
@@ -337,7 +337,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 }
 
                 var alert = subject.State as Alert;
-                if (alert == null || alert.DisplayCategory == AlertDisplayCategories.None)
+                if (alert == null || alert.DisplayCategory == AlertDisplayCategories.Unknown)
                 {
                     return;
                 }
@@ -605,9 +605,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         break;
                     }
                     case AlertDisplayCategories.Education:
-                    // None arrives here only through unknown alerts, because the other
+                    // Unknown arrives here only through unknown alerts, because the other
                     // subscriptions drop it.
-                    case AlertDisplayCategories.None:
+                    case AlertDisplayCategories.Unknown:
                     {
                         selectedTabId = EducationTabId;
                         break;

@@ -71,7 +71,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         {
             // Reads the imported SessionModelData, so this must not be evaluated before
             // composition finishes.
-            get { return SessionModelData.ProductId == ProductId.Atp; }
+            get { return SessionModelData.ProductId == ProductId.ActiveTrader; }
         }
 
         public AlertSettings PriceAlertSettings { get; set; }

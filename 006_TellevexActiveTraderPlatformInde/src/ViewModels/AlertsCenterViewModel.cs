@@ -551,7 +551,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                 // The education tab passes Advice, so only Advice alerts are
                                 // marked read here. EducationMessages alerts shown on this tab
                                 // keep IsNew set.
-                                this.UpdateAlertCollection(AlertDisplayCategories.Advice);
+                                this.UpdateAlertCollection(AlertDisplayCategories.Education);
 
                                 break;
                             case SystemTabId:
@@ -860,8 +860,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             {
                 // EducationMessages alerts appear here unless their SystemFlag is
                 // Alert.DisplayAlertDataOnly. Advice alerts appear regardless of that flag.
-                e.Accepted = alert.DisplayCategory == AlertDisplayCategories.Advice
-                    || (alert.DisplayCategory == AlertDisplayCategories.EducationMessages && alert.SystemFlag != Alert.DisplayAlertDataOnly);
+                e.Accepted = alert.DisplayCategory == AlertDisplayCategories.Education
+                    || (alert.DisplayCategory == AlertDisplayCategories.Education && alert.SystemFlag != Alert.DisplayAlertDataOnly);
             }
 
             if (e.Accepted && alert.IsNew && this.SelectedTabIndex != EducationTabId)
@@ -961,7 +961,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     this.SetSelectedAlertContext(this.SelectedPriceAlert);
                     break;
                 case AlertDisplayCategories.Account:
-                case AlertDisplayCategories.Advice:
+                case AlertDisplayCategories.Education:
                 case AlertDisplayCategories.System:
                     base.ContextViewModel.BaseContext.Symbol = string.Empty;
                     base.ContextViewModel.BaseContext["SecurityType"] = string.Empty;

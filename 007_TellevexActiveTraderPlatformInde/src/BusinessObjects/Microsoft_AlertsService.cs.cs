@@ -9,11 +9,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects {
         Account,
         Education,
         System,
-        Unknown,
-        // The names callers use for the members above.
-        None = Unknown,
-        Advice = Education,
-        EducationMessages = Education
+        Unknown
     }
 
     public enum AlertOrderStatus {

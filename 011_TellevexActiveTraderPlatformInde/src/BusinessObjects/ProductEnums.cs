@@ -8,12 +8,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         ActiveTrader,
         Solvenor,
         WebBased,
-        OLTX,
-        // The names callers use for the members above.
-        atp = ActiveTrader,
-        Atp = ActiveTrader,
-        Pro = ActiveTrader,
-        solvenor = OLTX
+        OLTX
     }
 
     /// <summary>

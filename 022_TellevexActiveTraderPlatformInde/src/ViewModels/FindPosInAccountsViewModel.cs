@@ -665,7 +665,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             get
             {
                 // Floating is allowed only in a Pro product session.
-                return SessionModelData != null && SessionModelData.ProductId == ProductId.Pro;
+                return SessionModelData != null && SessionModelData.ProductId == ProductId.ActiveTrader;
             }
         }
 

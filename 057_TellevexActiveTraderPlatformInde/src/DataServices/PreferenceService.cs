@@ -263,9 +263,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             if (preference.Key == PreferenceType.ATB ||
                                 preference.Key == PreferenceType.OASIMULATEDPOS ||
                                 (preference.Key == PreferenceType.ATPWEB &&
-                                   SessionModelData.ProductId == ProductId.solvenor) ||
+                                   SessionModelData.ProductId == ProductId.OLTX) ||
                                 (preference.Key == PreferenceType.ATP &&
-                                    SessionModelData.ProductId == ProductId.atp))
+                                    SessionModelData.ProductId == ProductId.ActiveTrader))
                             {
                                 preferencesToUpdate.Append("<PREFERENCES_ITEM><PREFERENCE_NM_CD>");
                                 preferencesToUpdate.Append(preference.Key);
@@ -440,7 +440,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     }
                     // The version is taken from the product-specific preference, and ATB's version
                     // is passed as the first argument.
-                    var preferenceToMigrate = (SessionModelData.ProductId == ProductId.atp) ? PreferenceType.ATP : PreferenceType.ATPWEB;
+                    var preferenceToMigrate = (SessionModelData.ProductId == ProductId.ActiveTrader) ? PreferenceType.ATP : PreferenceType.ATPWEB;
 
                     var fromPreferenceVersion = _preferenceDataStore[preferenceToMigrate].version;
                     var toPreferenceVersion = _preferenceDataStore[PreferenceType.ATB].version;
