@@ -1,0 +1,111 @@
+using System;
+using System.Linq;
+using System.Threading;
+using ActiveTraderPro.Tests.Core;
+using ActiveTraderPro.Tests.Kali;
+using ActiveTraderPro.Tests.Quotes;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
+using Tellevex.Kali.Common.Abstractions;
+using Xunit;
+
+namespace ActiveTraderPro.Tests.Modules.Accounts
+{
+    /// <summary>
+    /// The balances (008) and history (044) services of one account against the back office's
+    /// passthrough endpoint, answered by a server on 127.0.0.1.
+    /// </summary>
+    [Collection("Kali class factory")]
+    public class BalancesAndHistoryTests
+    {
+        private static R Call<P, R>(IService<P, R> service, P parameters)
+        {
+            R result = default(R);
+            var done = new ManualResetEvent(false);
+            new Request<P, R>(parameters, r => { result = r.Result; done.Set(); }).Invoke(service);
+            Assert.True(done.WaitOne(20000), "the request never completed");
+            return result;
+        }
+
+        private static CoreServiceSetup Setup(string service, LocalServer server)
+        {
+            // the history service's trace log takes the trace settings from the class factory
+            var setup = new CoreServiceSetup(typeof(QuoteTestConfigLog));
+            setup.Set(service, "endpoints", "MauiPassthroughEndpoint");
+            setup.Set("MauiPassthroughEndpoint", "url", server.BaseUrl + "maui", "method", "POST",
+                "template", "REQUEST_XML=@REQUEST_XML@", "responseFilters", "CoreXmlBinding");
+            return setup;
+        }
+
+        [Fact]
+        public void TheBalancesOfOneAccountComeFromItsBrokerageBalanceReply()
+        {
+            const string reply =
+                "<PSL36XR_RESPONSE><PSL_RESPONSE><PSL_STATUS>1</PSL_STATUS></PSL_RESPONSE>" +
+                "<NIGHTLY_CYCLE_TIMES><FBSI_CYCLE_DATE>20250630</FBSI_CYCLE_DATE><FBSI_CYCLE_TIME>183000</FBSI_CYCLE_TIME></NIGHTLY_CYCLE_TIMES>" +
+                "<BROKERAGE_BALANCE><NET_WORTH_SIGNED>12345.67</NET_WORTH_SIGNED><EOD_CASH_AVAIL_PURCH_SEC>500.25</EOD_CASH_AVAIL_PURCH_SEC>" +
+                "<CASH_MKT_VALUE>2000</CASH_MKT_VALUE></BROKERAGE_BALANCE></PSL36XR_RESPONSE>";
+            using (var server = new LocalServer(call => new LocalServer.Answer { Body = reply }))
+            {
+                var setup = Setup("BalancesService", server);
+                var service = new BalancesService(setup.Configuration, setup.Log, new UserConfigurationModel())
+                {
+                    SessionModelData = new Lazy<SessionModel>(() => new SessionModel(setup.Configuration))
+                };
+                var account = new Account { Number = "X12345678", Indicators = new AccountIndicators() };
+
+                var result = Call<BalanceRequest, ResponseWrapper<AccountBalances>>(service,
+                    new BalanceRequest { Operation = BalanceRequestType.Balances, Account = account });
+
+                Assert.Equal(ResponseStatusCode.Success, result.Status);
+                Assert.Equal("X12345678", result.Response.AccountNumber);
+                Assert.Equal(12345.67m, result.Response.TotalAccountValue);
+                Assert.Equal(2000m, result.Response.CashMarketValue);
+                Assert.Equal(500.25m, result.Response.PriorBalances.ForCashTrades);
+                string request = Uri.UnescapeDataString(server.Calls.Single().Body);
+                Assert.Contains("<ACCT_NUM SUBSCR='[0]'>X12345678</ACCT_NUM>", request);
+                Assert.Contains("<SHADOW_IND>Y</SHADOW_IND><CLOSE_IND>Y</CLOSE_IND><REALTIME_IND>Y</REALTIME_IND>", request);
+            }
+        }
+
+        /// <summary>
+        /// The service does not sort: it asks for the account's range and hands the caller the
+        /// cache entry at once, which its reply completes. (Records are added to it on the UI
+        /// thread (UISync), which Mono cannot provide, so a "no records" reply is used.)
+        /// </summary>
+        [Fact]
+        public void HistoryForAnAccountAsksForItsRangeAndCompletesTheEntryTheCallerHolds()
+        {
+            const string reply =
+                "<PSL04XD_RESPONSE><PSL_RESPONSE><PSL_STATUS>1</PSL_STATUS></PSL_RESPONSE>" +
+                "<STATUS><ERROR_CODE>009725</ERROR_CODE></STATUS></PSL04XD_RESPONSE>";
+            using (var server = new LocalServer(call => new LocalServer.Answer { Body = reply }))
+            {
+                var setup = Setup("HistoryService", server);
+                var session = new SessionModel(setup.Configuration) { ConfigTime = new DateTime(2025, 7, 1, 9, 0, 0) };
+                var service = new HistoryService(setup.Configuration, setup.Log, new Lazy<SessionModel>(() => session))
+                {
+                    ConfigLog = new QuoteTestConfigLog()
+                };
+
+                var result = Call<HistoryRequest, ResponseWrapper<HistoryResponse>>(service, new HistoryRequest
+                {
+                    AccountNumber = "X12345678", AccountName = "Brokerage",
+                    FromDate = new DateTime(2025, 6, 1), ToDate = new DateTime(2025, 6, 30)
+                });
+
+                Assert.Equal(ResponseStatusCode.Ok, result.Status);
+                Assert.Null(result.Response.IntradayData);
+                var entry = result.Response.HistoricalData;
+                for (int i = 0; i < 200 && entry.ItemStatus != HistoryCacheItemStatus.Completed; i++)
+                    Thread.Sleep(50);
+                Assert.Equal(HistoryCacheItemStatus.Completed, entry.ItemStatus);
+                Assert.Empty(entry.Items);
+                string request = Uri.UnescapeDataString(server.Calls.Single().Body);
+                Assert.Contains("<ACCT_NUM SUBSCR='[0]'>X12345678</ACCT_NUM>", request);
+                Assert.Contains("<FROM_DATE>20250601</FROM_DATE>", request);
+                Assert.Contains("<TO_DATE>20250630</TO_DATE>", request);
+            }
+        }
+    }
+}
