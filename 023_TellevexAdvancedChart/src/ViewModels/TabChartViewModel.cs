@@ -3,13 +3,16 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
+using System.Reactive.Linq;
 using Tellevex.AdvancedChart.Behaviors;
 using Tellevex.AdvancedChart.Common.Contracts;
 using Tellevex.AdvancedChart.Common.Enums;
 using Tellevex.AdvancedChart.Common.Models;
 using Tellevex.AdvancedChart.Models;
+using Tellevex.AdvancedChart.Subjects;
 using Tellevex.Ralrivik.Commons;
 using Tellevex.Ralrivik.Commons.Composition;
+using Tellevex.Ralrivik.Commons.Reactive;
 
 namespace Tellevex.AdvancedChart.ViewModels
 {
@@ -28,10 +31,42 @@ namespace Tellevex.AdvancedChart.ViewModels
         private ChartPreferences _preferences = new ChartPreferences();
         private bool _hideTabForOneTab;
         private int _maxTabs = 10;
+        private ISubjectSubscriptionService _subjectSubscriptionService;
 
         public TabChartViewModel()
         {
             _currentView = new ChartPreference();
+        }
+
+        /// <summary>
+        /// The charts of the tabs publish their changes and user actions for themselves; they are
+        /// handed on as this tab chart's, which is what the tool hosting it follows.
+        /// </summary>
+        [Import(typeof(ISubjectSubscriptionService))]
+        public ISubjectSubscriptionService SubjectSubscriptionService
+        {
+            get { return _subjectSubscriptionService; }
+            set
+            {
+                _subjectSubscriptionService = value;
+                value.GetEvent<AdvancedChartChangedSubject>()
+                    .Where(change => _tabs.Contains(change.AdvancedChartViewModel as AdvancedChartViewModel))
+                    .Subscribe(change => value.Publish(new ChartChangedSubject
+                    {
+                        ChangeType = change.ChangeType,
+                        TabChartViewModel = this,
+                        AdvancedChartViewModel = change.AdvancedChartViewModel
+                    }));
+                value.GetEvent<AdvancedChartUserActionSubject>()
+                    .Where(action => _tabs.Contains(action.AdvancedChartViewModel as AdvancedChartViewModel))
+                    .Subscribe(action => value.Publish(new UserActionSubject
+                    {
+                        TabChartViewModel = this,
+                        ActionType = action.ActionType,
+                        MenuType = action.MenuType,
+                        MenuItemType = action.MenuItemType
+                    }));
+            }
         }
 
         /// <summary>
