@@ -99,7 +99,11 @@ namespace ActiveTraderPro.Tests.Core
                 try
                 {
                     Assert.Equal("Q.ALERT.TEST", ems.WaitFor(21).GetStringProperty("dest"));
-                    Assert.Contains(http.Calls, c => c.Path.EndsWith("alertaccountsendpoint") && c.Body.Contains("ACCOUNTS=X10000001"));
+                    // The adapter sends its three requests at once; the accounts call may come last.
+                    Func<bool> accountsSent = () => http.Calls.ToArray().Any(c => c.Path.EndsWith("alertaccountsendpoint") && c.Body.Contains("ACCOUNTS=X10000001"));
+                    for (int i = 0; i < 200 && !accountsSent(); i++)
+                        Thread.Sleep(50);
+                    Assert.True(accountsSent(), "the alert accounts were not registered");
                     test(ems, setup.Log, start);
                 }
                 finally
