@@ -102,6 +102,9 @@ namespace ActiveTraderPro.Tests.Kali
                 lock (Calls) Calls.Add(call);
                 Answer answer = _handler(call);
                 context.Response.StatusCode = answer.Status;
+                // One connection a call: under Mono a kept-alive connection can leave a later
+                // request of the same client unanswered.
+                context.Response.KeepAlive = false;
                 foreach (string cookie in answer.SetCookies)
                     context.Response.Headers.Add("Set-Cookie", cookie);
                 byte[] body = Encoding.UTF8.GetBytes(answer.Body);
