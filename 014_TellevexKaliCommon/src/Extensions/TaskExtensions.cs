@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Threading.Tasks;
 using Tellevex.Kali.Common.Abstractions;
 
@@ -10,16 +11,24 @@ namespace Tellevex.Kali.Common.Extensions
     public static class TaskExtensions
     {
         /// <summary>
-        /// Observes a fire-and-forget task: an exception that ends it is written to the log
-        /// instead of being left unobserved. The task itself is handed back.
+        /// Observes a fire-and-forget task: an exception that ends it is written to the log (to the
+        /// trace where the caller has no log) instead of being left unobserved. The task itself is
+        /// handed back.
         /// </summary>
-        public static Task ProcessExceptions(this Task task, ILog logger)
+        public static Task ProcessExceptions(this Task task, ILog logger = null)
         {
             task.ContinueWith(t =>
             {
                 foreach (var ex in t.Exception.Flatten().InnerExceptions)
                 {
-                    logger.Error("Unhandled exception in a background task", ex);
+                    if (logger != null)
+                    {
+                        logger.Error("Unhandled exception in a background task", ex);
+                    }
+                    else
+                    {
+                        Trace.TraceError("Unhandled exception in a background task: {0}", ex);
+                    }
                 }
             }, TaskContinuationOptions.OnlyOnFaulted);
             return task;

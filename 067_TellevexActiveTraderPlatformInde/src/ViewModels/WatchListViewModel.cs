@@ -31,6 +31,7 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utilities;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel;
 using Tellevex.Kali.Common.Abstractions;
+using Tellevex.Kali.Common.Extensions;
 using Tellevex.Kali.Common.PAL;
 using Tellevex.Kali.Common.Services;
 using Tellevex.Kali.Common.Util;
