@@ -2,6 +2,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 {
     using Tellevex.ActiveTrader.ATP.Commons.Utilities;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft;
+    using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commands;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls;
@@ -2476,6 +2477,17 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         /// <param name="endpoint">setting tool name</param>
         private void LaunchOptionSettings(string endpoint)
         {
+            // The settings dialog opens on the pane named, as the Set Alert and watch list tools
+            // open it.
+            ATModalWindow settingsWindow = ClassFactory.CreateInstance<ATModalWindow>("SettingsContainerView");
+            if (settingsWindow.DataContext is IViewModel)
+            {
+                Context settingsContext = new Context();
+                settingsContext["ViewName"] = endpoint;
+                ((IViewModel)settingsWindow.DataContext).LocalContext = new List<Context> { settingsContext };
+                ((IViewModel)settingsWindow.DataContext).ActivatePane();
+            }
+            settingsWindow.ShowDialog();
         }
         #endregion // Private Methods
 

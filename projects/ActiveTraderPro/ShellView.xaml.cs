@@ -38,7 +38,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
             _layoutMenuItems.DeleteLayout += (s, e) => _layoutService.DeleteLayout(e.Layout.Name);
             _layoutMenuItems.MakeLayoutDefault += (s, e) => MakeLayoutDefault(e.Layout);
             _layoutMenuItems.RestoreLastSession += (s, e) => RestoreLastSaved(e.Layout);
+            _layoutMenuItems.CreateNewLayout += (s, e) => NewLayout();
             RadMenuItemData.SetMenuItemData(LayoutMenu, _layoutMenuItems);
+            RadMenuItemData.SetMenuItemData(ToolsMenu, new ToolsMenuItems());
             Loaded += OnLoaded;
         }
 
@@ -76,6 +78,18 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
             if (rename)
             {
                 _layoutService.DeleteLayout(layout.Name);
+            }
+        }
+
+        /// <summary>
+        /// A new layout is an empty one under the name given; AddLayout stores it and shows it.
+        /// </summary>
+        private void NewLayout()
+        {
+            string name = AskLayoutName("New Layout", string.Empty);
+            if (!string.IsNullOrWhiteSpace(name))
+            {
+                _layoutService.AddLayout(new LayoutProperties { Name = name, IsCustom = true });
             }
         }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -11,13 +12,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
     /// </summary>
     public static class RadMenuItemData
     {
-        private const string DictionaryName = "Solvenor.Commons;component/ToolContainer/MenuItemDataDictionary.xaml";
+        private const string DictionaryName = "CommonUI;component/ToolContainer/MenuItemDataDictionary.xaml";
 
         public const string DefaultDataTemplateKey = "defaultMenuItemTemplate";
         public const string MenuItemBindingsKey = "menuItemContainerBindings";
 
         /// <summary>
-        /// Binds with no template dictionary; the overload below never reads that argument.
+        /// Binds with the templates of MenuItemDataDictionary.xaml.
         /// </summary>
         public static void SetMenuItemData(RadMenu radMenu, MenuItemDataCollection menuItems)
         {
@@ -29,6 +30,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         /// </summary>
         public static void SetMenuItemData(RadMenu radMenu, MenuItemDataCollection menuItems, ResourceDictionary menuItemTemplates)
         {
+            // Each item shows its text and its child items; the containers follow the items' state.
+            if (menuItemTemplates == null)
+            {
+                menuItemTemplates = new ResourceDictionary { Source = new Uri("/" + DictionaryName, UriKind.Relative) };
+            }
+            radMenu.ItemTemplate = (DataTemplate)menuItemTemplates[DefaultDataTemplateKey];
+            radMenu.ItemContainerStyle = (Style)menuItemTemplates[MenuItemBindingsKey];
+
             // Set the DataContext, also do a data binding to ItemsSource of the RadMenu
             radMenu.DataContext = menuItems;
 
