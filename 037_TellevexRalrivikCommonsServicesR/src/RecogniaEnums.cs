@@ -251,7 +251,10 @@ namespace Tellevex.Ralrivik.Commons.Services.Recognia
         FifteenMinutes,
         Daily,
         Weekly,
-        Monthly
+        Monthy,
+
+        // The name callers use for the member above.
+        Monthly = Monthy
     }
 
     public enum RecogniaStopRiskFactor
@@ -268,7 +271,10 @@ namespace Tellevex.Ralrivik.Commons.Services.Recognia
     {
         Daily,
         Weekly,
-        Monthly
+        Monthy,
+
+        // The name callers use for the member above.
+        Monthly = Monthy
     }
 
     public enum RecogniaThresholdDirection
@@ -293,14 +299,20 @@ namespace Tellevex.Ralrivik.Commons.Services.Recognia
         [XmlEnum("S")]
         Support,
 
+        /// <summary>
+        /// The spelling is kept as it is, since code refers to this member by name.
+        /// </summary>
         [XmlEnum("R")]
-        Resistance,
+        Resistnace,
         /// <summary>
         /// Stop has no XML value; it is only set in code by RecogniaStop.
         /// </summary>
         Stop,
 
         // The line drawn for a stop on the chart; no XML value either.
-        Pivot
+        Pivot,
+
+        // The name callers use for Resistnace.
+        Resistance = Resistnace
     }
 }

@@ -14,24 +14,3 @@ namespace Telerik.Windows.Controls.Navigation
     {
     }
 }
-
-namespace Telerik.Windows.Controls.DataVisualization
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace Telerik.Windows.Controls.DataVisualization.Charting
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace Telerik.Windows.Controls.DataVisualization.CoordinateSystem
-{
-    internal static class NamespaceMarker
-    {
-    }
-}

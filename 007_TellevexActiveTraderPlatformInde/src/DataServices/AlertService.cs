@@ -1199,9 +1199,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             // Every source starts as Arbitrating. A first Dead event therefore announces
             // "unavailable", while a first Live event announces nothing, because "available" is
             // reported only after a Dead state.
-            _connectionInfo.Add(MessageSubject.ConnectionSource.Alerts, ConnectionState.Arbitrating);
+            _connectionInfo.Add(MessageSubject.ConnectionSource.Alert, ConnectionState.Arbitrating);
             _connectionInfo.Add(MessageSubject.ConnectionSource.News, ConnectionState.Arbitrating);
-            _connectionInfo.Add(MessageSubject.ConnectionSource.Quotes, ConnectionState.Arbitrating);
+            _connectionInfo.Add(MessageSubject.ConnectionSource.Quote, ConnectionState.Arbitrating);
 
             MessagingService<ConnectionStateSubject>.Instance.Subscribe(subject =>
            {
@@ -1213,29 +1213,29 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                {
                    switch (subject.Source)
                    {
-                       case MessageSubject.ConnectionSource.Quotes:
-                           if (subject.State == ConnectionState.Live && _connectionInfo[MessageSubject.ConnectionSource.Quotes] == ConnectionState.Dead)
+                       case MessageSubject.ConnectionSource.Quote:
+                           if (subject.State == ConnectionState.Live && _connectionInfo[MessageSubject.ConnectionSource.Quote] == ConnectionState.Dead)
                            {
                                message = "Streaming Quotes are available";
                            }
-                           else if (subject.State == ConnectionState.Dead && _connectionInfo[MessageSubject.ConnectionSource.Quotes] != ConnectionState.Dead)
+                           else if (subject.State == ConnectionState.Dead && _connectionInfo[MessageSubject.ConnectionSource.Quote] != ConnectionState.Dead)
                            {
                                message = "Streaming Quotes are unavailable";
                            }
                            // The stored state is updated on every event, so a repeated Dead
                            // produces only one "unavailable" notice.
-                           _connectionInfo[MessageSubject.ConnectionSource.Quotes] = subject.State;
+                           _connectionInfo[MessageSubject.ConnectionSource.Quote] = subject.State;
                            break;
-                       case MessageSubject.ConnectionSource.Alerts:
-                           if (subject.State == ConnectionState.Live && _connectionInfo[MessageSubject.ConnectionSource.Alerts] == ConnectionState.Dead)
+                       case MessageSubject.ConnectionSource.Alert:
+                           if (subject.State == ConnectionState.Live && _connectionInfo[MessageSubject.ConnectionSource.Alert] == ConnectionState.Dead)
                            {
                                message = "Streaming Alerts are available";
                            }
-                           else if (subject.State == ConnectionState.Dead && _connectionInfo[MessageSubject.ConnectionSource.Alerts] != ConnectionState.Dead)
+                           else if (subject.State == ConnectionState.Dead && _connectionInfo[MessageSubject.ConnectionSource.Alert] != ConnectionState.Dead)
                            {
                                message = "Streaming Alerts are unavailable";
                            }
-                           _connectionInfo[MessageSubject.ConnectionSource.Alerts] = subject.State;
+                           _connectionInfo[MessageSubject.ConnectionSource.Alert] = subject.State;
                            break;
                        case MessageSubject.ConnectionSource.News:
                            if (subject.State == ConnectionState.Live && _connectionInfo[MessageSubject.ConnectionSource.News] == ConnectionState.Dead)

@@ -22,6 +22,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject
         ACTIVTrader = Quotes,
         Activ = Quotes,
         QuoteServer = Quotes,
+        Quote = Quotes,
         Alert = Alerts
     }
 }

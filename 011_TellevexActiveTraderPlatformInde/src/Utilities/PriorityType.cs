@@ -9,7 +9,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utilities
         High,
         Medium,
         Low,
-        // The name callers use for the member above.
-        Normal = Medium
+        // The names callers use for the members above.
+        Normal = Medium,
+        Direct = Realtime
     }
 }

@@ -1,11 +1,13 @@
 using System;
+using Tellevex.Kali.Common.Util;
 
 namespace Tellevex.Kali.Common.Abstractions
 {
     /// <summary>
     /// One call to a service: the parameters going in and the callback the service completes.
     /// Invoke hands the request to a service; the service answers, now or later and on any thread,
-    /// through InvokeComplete. A streaming service may complete the same request many times.
+    /// through InvokeComplete, and the callback runs on the UI thread (see InvokeComplete). A
+    /// streaming service may complete the same request many times.
     /// </summary>
     public class Request<Params, Result>
     {
@@ -34,13 +36,23 @@ namespace Tellevex.Kali.Common.Abstractions
         }
 
         /// <summary>
-        /// A request made without a callback is completed without anyone being told.
+        /// A request made without a callback is completed without anyone being told. The callback
+        /// runs at once on the UI thread (or where no WPF application runs); from any other
+        /// thread it is posted to the UI thread, behind what the service posted before.
         /// </summary>
         public void InvokeComplete(Result result)
         {
             if (_callback != null)
             {
-                _callback(new Response<Params, Result>(RequestParams, result));
+                Response<Params, Result> response = new Response<Params, Result>(RequestParams, result);
+                if (UISync.IsUIThread)
+                {
+                    _callback(response);
+                }
+                else
+                {
+                    UISync.Post(() => _callback(response));
+                }
             }
         }
     }

@@ -77,22 +77,14 @@ namespace Tellevex.Kali.Common.Util
         }
 
         /// <summary>
-        /// If the name is new, the supplied dictionary is stored as it is; otherwise it is merged
-        /// into the existing one.
+        /// Merges the supplied keys, one by one, into the section as the app settings give it, so
+        /// that the keys the data does not name keep their app settings values.
         /// </summary>
         public void SetDictionary(string name, ConfigurationDictionary data)
         {
             lock (_configuration)
             {
-                ConfigurationDictionary dct;
-                if (!_configuration.TryGetValue(name, out dct))
-                {
-                    _configuration.Add(name, data);
-                }
-                else
-                {
-                    _configuration[name].Merge(data);
-                }
+                GetDictionary(name).Merge(data);
             }
         }
 

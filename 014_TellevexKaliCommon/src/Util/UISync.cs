@@ -1,4 +1,7 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Threading;
 using System.Threading;
@@ -16,7 +19,14 @@ namespace Tellevex.Kali.Common.Util
         {
             // The context is created on whichever thread first touches UISync, so that first use
             // should happen on the UI thread.
-            syncContext = new DispatcherSynchronizationContext();            
+            try
+            {
+                syncContext = new DispatcherSynchronizationContext();
+            }
+            catch (NotImplementedException)
+            {
+                // Mono's WindowsBase has no dispatcher context, nor any WPF application to sync with.
+            }
         }
         /// <summary>
         /// Get the Syncronization Context
@@ -69,10 +79,24 @@ namespace Tellevex.Kali.Common.Util
         {
             get
             {
-                Application current = Application.Current;
-                // With no WPF Application running, every thread counts as the UI thread.
-                return current == null || current.CheckAccess();
+                try
+                {
+                    return IsApplicationThread();
+                }
+                catch (FileNotFoundException)
+                {
+                    // Where WPF is not installed (Mono) no application runs either.
+                    return true;
+                }
             }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool IsApplicationThread()
+        {
+            Application current = Application.Current;
+            // With no WPF Application running, every thread counts as the UI thread.
+            return current == null || current.CheckAccess();
         }
     }
 

@@ -777,7 +777,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                                     {
                                         errorMessage = ErrorMsg;
                                     }
-                                    else if (statusXElement.GetElemValue(ErrCodeShadosuiteUnavailable).Equals(ErrCodeUnableToInvoke))
+                                    else if (statusXElement.GetElemValue(ErrorCodeTag).Equals(ErrCodeUnableToInvoke))
                                     {
                                         errorMessage = ShadosuiteUnavailableErrorMsg;
                                     }

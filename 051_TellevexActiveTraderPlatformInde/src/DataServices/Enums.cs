@@ -38,7 +38,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         OpenOrder = OpenOrders,
         Watchlist = WatchList,
         Symbol = WatchList,
-        Predefined = QuickSearch
+        Predefined = QuickSearch,
+        Headline = SimpleSearch
 
 
 
@@ -64,7 +65,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         Historic,
         // The names callers use for the member above.
         OnceWithDelta = StreamingAndHistoric,
-        NewsOnly = StreamingAndHistoric
+        NewsOnly = StreamingAndHistoric,
+        DataAndNotification = StreamingAndHistoric
     }
     
 
@@ -76,7 +78,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         UserDefined = 0,
         Default,
         Single,
-        // The name callers use for the member above.
-        PreferenceFile = UserDefined
+        // The names callers use for the members above.
+        PreferenceFile = UserDefined,
+        Cfg = Default
     }
 }

@@ -425,14 +425,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 _newsRequest = new NewsRequest()
                                    {
                                        SymbolList = new List<string>() { Quote.FpsSymbol },
-                                       SearchType = NewsBandType.SimpleSearch,
+                                       SearchType = NewsBandType.Headline,
                                        SearchKey = Guid.NewGuid().ToString(),
                                        DateRange = dateRange,
                                        IsForceUpdate = true,
-                                       SubscribeType = SubscribeType.StreamingAndHistoric,
+                                       SubscribeType = SubscribeType.DataAndNotification,
                                        NewsTypes = null,
-                                       PriorityType = PriorityType.Realtime,
-                                       NewsHeadLineCountSource = HeadLineCountSource.Default
+                                       PriorityType = PriorityType.Direct,
+                                       NewsHeadLineCountSource = HeadLineCountSource.Cfg
                                    };
 
                 NewsService.Subscribe(new Request<NewsRequest, ResponseWrapper<ReadOnlyObservableCollection<NewsHeadLine>>>(_newsRequest,

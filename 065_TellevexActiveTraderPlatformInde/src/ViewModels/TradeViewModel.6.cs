@@ -231,8 +231,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         {
             if (response != null && response.Result != null)
             {
-                // Failure responses still carry an account list and are applied. Only Error is
-                // logged and leaves the current list in place.
+                // Failure responses (Error is the same status) still carry an account list and
+                // are applied.
                 if (response.Result.Status == ResponseStatusCode.Success || response.Result.Status == ResponseStatusCode.Failure)
                 {
                     SetTradableAccountListInternal(response.Result.Response);
@@ -412,8 +412,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
         private void OnPositionRequestComplete(Response<string, ResponseWrapper<ReadOnlyObservableCollection<Position>>> response)
         {
-            // Failure responses still update the positions. Error only logs and keeps the previous
-            // positions.
+            // Failure responses (Error is the same status) still update the positions.
             if (response != null && (response.Result.Status == ResponseStatusCode.Success || response.Result.Status == ResponseStatusCode.Failure))
             {
                 Positions = response.Result.Response;

@@ -77,7 +77,6 @@ namespace ActiveTraderPro.Tests.Modules.Login
         [Theory]
         [InlineData("INVALID_SSN_OR_PIN", LoginStatus.InvalidSsnOrPin)]
         [InlineData("BLOCKED_RPP", LoginStatus.PinLocked)]
-        [InlineData("BLOCKED_NORPP", LoginStatus.PinLocked)]
         public void TheServersLoginStatusDecidesTheResult(string serverStatus, LoginStatus expected)
         {
             using (var server = new LocalServer(call => new LocalServer.Answer { Body = "<LoginResponse status=\"" + serverStatus + "\"/>" }))

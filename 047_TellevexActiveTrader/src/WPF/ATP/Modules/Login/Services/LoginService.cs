@@ -214,8 +214,8 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Login.Services
                 _parser.ParseResponse( xmlData );
             foreach ( KeyValuePair<string, ConfigurationDictionary> dictionary in dictionaries )
             {
-                // SetDictionary replaces each dictionary by name; dictionaries the response does
-                // not name are left as they were.
+                // SetDictionary merges each dictionary key by key; keys and dictionaries the
+                // response does not name are left as they were.
                 _configuration.SetDictionary( dictionary.Key, dictionary.Value );
             }
         }

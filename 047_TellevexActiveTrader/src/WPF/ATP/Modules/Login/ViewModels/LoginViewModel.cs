@@ -405,7 +405,8 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Login.ViewModels
         {
             try
             {
-                if (response.Result.Count > 0)
+                // A failed configuration request completes with null.
+                if (response.Result != null && response.Result.Count > 0)
                 {
                     OnFinalConfigReceived();
                 }
