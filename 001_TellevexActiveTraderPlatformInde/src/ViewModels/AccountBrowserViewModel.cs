@@ -51,6 +51,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             _watchListService = watchListService;
             ContextViewModel = contextViewModel;
             LocalContext = new List<Context> { new Context() };
+            ToolLayoutProperties = new ToolProperties();
 
             _viewList = new List<ViewsData>
             {

@@ -286,9 +286,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             get { return IsMSLAIndicator || IsOptionAgree; }
         }
 
+        // Shown only when the intraday uncollected balance is non-zero, positive or negative.
         public bool IsUnCollectedBalanceVisible
         {
-            // Shown only when the intraday uncollected balance is non-zero, positive or negative.
             get { return Balances != null && Balances.IntraUnCollectedBalance != 0M; }
         }
 
@@ -402,9 +402,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 {
                     IsBusy = false;
 
-                    // A null response marks a data error but leaves the earlier Balances on
-                    // screen.
-                    if (result.Result.Response != null)
+                    // A null response, or a failed reply (which hands back the cached object
+                    // unparsed), marks a data error but leaves the earlier Balances on screen.
+                    if (result.Result.Response != null && result.Result.Status != ResponseStatusCode.Failure)
                     {
                         Balances = result.Result.Response;
                         ShowDataError = false;

@@ -521,14 +521,16 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         }
 
         /// <summary>
-        /// Success and Filtered both carry a usable positions collection.
+        /// Success, Filtered and Cached (the account's positions already loaded) carry a usable
+        /// positions collection.
         /// </summary>
         private void OnPositionRequestComplete(Response<string, ResponseWrapper<ReadOnlyObservableCollection<Position>>> response)
         {
             try
             {
                 if (response.Result.Status == ResponseStatusCode.Success ||
-                    response.Result.Status == ResponseStatusCode.Filtered)
+                    response.Result.Status == ResponseStatusCode.Filtered ||
+                    response.Result.Status == ResponseStatusCode.Cached)
                 {
                     Positions = response.Result.Response;
                 }

@@ -22,5 +22,22 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
             // The grid, totals and Close All button bind their paths against this view model.
             DataContext = _viewModel;
         }
+
+        /// <summary>
+        /// Keeps the view model's selection in step with the grid's rows, from which the trade
+        /// context of the context menu is built.
+        /// </summary>
+        private void OnPositionsSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            foreach (var item in e.RemovedItems)
+            {
+                _viewModel.SelectedPosItems.Remove(item);
+            }
+
+            foreach (var item in e.AddedItems)
+            {
+                _viewModel.SelectedPosItems.Add(item);
+            }
+        }
     }
 }
