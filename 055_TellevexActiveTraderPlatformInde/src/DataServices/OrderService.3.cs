@@ -104,7 +104,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                                                    AccountNumber = b.orderRecord.GetElemValue(AccountNumTag),
                                                    ResponseIndicator = b.orderRecord.GetElemValue(ResponseIndTag),
                                                    DataError = b.statusElement != null ? b.statusElement.GetElemValue(TransErrorTextTag) : string.Empty,
-                                                   Status = string.IsNullOrEmpty(b.errorSeverity) ? ResponseStatusCode.SUCCESS : b.errorSeverity == "E" ? ResponseStatusCode.ERROR : ResponseStatusCode.UNKNOWN
+                                                   Status = string.IsNullOrEmpty(b.errorSeverity) ? ResponseStatusCode.S : b.errorSeverity == "E" ? ResponseStatusCode.F : ResponseStatusCode.W
                                                };
                     var orders = cachedOrders.ToList();
                     if (orders != null && orders.Count > 0)
@@ -124,9 +124,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                                                     order.CancelOrderStatus = orders[i].Status;
                                                     // A record counts as cancelled only when the
                                                     // response indicator is "A" and its severity was not
-                                                    // "E". An UNKNOWN severity still lets the cancelled
-                                                    // status be applied.
-                                                    if (orders[i].ResponseIndicator.Equals("A") && order.CancelOrderStatus != ResponseStatusCode.ERROR)
+                                                    // "E". A warning still lets the cancelled status be
+                                                    // applied.
+                                                    if (orders[i].ResponseIndicator.Equals("A") && order.CancelOrderStatus != ResponseStatusCode.F)
                                                     {
                                                         UpdateCancelledOrderStatus(order);
                                                     }

@@ -379,6 +379,16 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
             }
         }
 
+        /// <summary>
+        /// Whether verified cancelled orders are shown: every filter but NoCancelled shows them;
+        /// showing them sets AllOrders, hiding them NoCancelled.
+        /// </summary>
+        public bool ShowHideVerfiedCanceledOrders
+        {
+            get { return StatusFilter != OrderStatusFilter.NoCancelled; }
+            set { StatusFilter = value ? OrderStatusFilter.AllOrders : OrderStatusFilter.NoCancelled; }
+        }
+
         public OrderStatusItemData CurrentOrderStatusItemData
         {
             get

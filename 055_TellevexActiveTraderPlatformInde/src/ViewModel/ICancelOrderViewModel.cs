@@ -5,7 +5,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
     /// </summary>
     public interface ICancelOrderViewModel
     {
-        /// <summary>Cancels the given orders (an OrderStatus or a list of them): preview, then confirm.</summary>
+        /// <summary>Cancels the given orders (a list of OrderStatusItemData): preview, then confirm.</summary>
         void CancelOrders(object obj);
     }
 }

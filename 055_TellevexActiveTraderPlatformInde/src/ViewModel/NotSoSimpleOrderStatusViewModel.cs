@@ -1,13 +1,76 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel.Composition;
+using System.Windows.Input;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
+using Tellevex.Kali.Common.Abstractions;
+using Tellevex.Kali.CommonUI.PAL;
 using Microsoft.Windows;
 using Telerik.Windows.Controls;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
 {
+    /// <summary>
+    /// The Orders tool's view model: one shared instance (the tool opens once), filled with the
+    /// accounts and then every account's orders, its commands those the container exports.
+    /// </summary>
+    [Export(typeof(IOrderStatusViewModel))]
+    [PartCreationPolicy(CreationPolicy.Shared)]
     public partial class NotSoSimpleOrderStatusViewModel : BaseOrderStatusViewModel
     {
+        private readonly IOrderService _orderService;
+
+        [ImportingConstructor]
+        public NotSoSimpleOrderStatusViewModel(IOrderService orderService, IAccountService accountService,
+            Lazy<ICancelOrderViewModel> cancelOrderViewModel, ILoadOrderColumnsCommand loadColumnsCommand,
+            ILoadOrderDetailsCommand loadDetailsCommand, IShowHideColumnsCommand showHideColumnsCommand,
+            ISaveOrderPreferencesCommand savePreferencesCommand, IOrderStatusSortingCommand orderStatusSortingCommand,
+            IRowDetailsVisibilityChangedCommand rowDetailsVisibilityChangedCommand, IReplaceOrderCommand replaceOrderCommand)
+        {
+            _orderService = orderService;
+            LoadColumnsCommand = loadColumnsCommand;
+            LoadDetailsCommand = loadDetailsCommand;
+            ShowHideColumnsCommand = showHideColumnsCommand;
+            SavePreferencesCommand = savePreferencesCommand;
+            OrderStatusSortingCommand = orderStatusSortingCommand;
+            RowDetailsVisibilityChangedCommand = rowDetailsVisibilityChangedCommand;
+            ReplaceOrderCommand = replaceOrderCommand;
+            // The order of the row goes to the cancel flow, preview first.
+            CancelOrderCommand = new RelayCommand<OrderStatusItemData>(item => cancelOrderViewModel.Value.CancelOrders(new List<OrderStatusItemData> { item }),
+                item => item != null && item.DisplayCancel);
+
+            IsBusyLoadingOrders = true;
+            new Request<object, ResponseWrapper<ReadOnlyObservableCollection<Account>>>(null, OnAccountsComplete).Invoke(accountService);
+        }
+
+        public ICommand CancelOrderCommand { get; private set; }
+
+        /// <summary>
+        /// The accounts come first, so that every order item finds its account; then the orders of
+        /// all accounts.
+        /// </summary>
+        private void OnAccountsComplete(Response<object, ResponseWrapper<ReadOnlyObservableCollection<Account>>> response)
+        {
+            if (response.Result.Response != null)
+            {
+                SetAccountCollection(response.Result.Response);
+            }
+
+            var request = new OrderRequest { AccountNumber = string.Empty, OrderRequestType = RequestType.OrderStatus };
+            new Request<OrderRequest, ResponseWrapper<ReadOnlyObservableCollection<OrderStatus>>>(request, OnOrdersComplete).Invoke(_orderService);
+        }
+
+        private void OnOrdersComplete(Response<OrderRequest, ResponseWrapper<ReadOnlyObservableCollection<OrderStatus>>> response)
+        {
+            if (response.Result.Response != null)
+            {
+                SetOrderStatusCollection(response.Result.Response);
+            }
+
+            InitializeOrderStatusItemData();
+        }
 
         # region Private Members
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
+using System.ComponentModel.Composition;
 using System.Text.RegularExpressions;
 using System.Text;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
@@ -17,8 +18,11 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel;
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
 {
     /// <summary>
-    /// Interaction logic for OrderStatusViewControl.xaml
+    /// Interaction logic for OrderStatusViewControl.xaml: the Orders tool (OrderStatusControlProperties'
+    /// contract), on the view model its XAML takes from OrderStatusViewModelLocator.
     /// </summary>
+    [PartCreationPolicy(CreationPolicy.NonShared)]
+    [Export("OrderStatusView", typeof(UserControl))]
     public partial class OrderStatusViewControl : UserControl
     {
         private IExportManager _exportManager;

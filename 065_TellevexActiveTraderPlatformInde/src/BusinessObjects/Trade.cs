@@ -57,8 +57,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             Sell,
             RFEJ,
             IPRV,
-            WPRV,
-            SDLD
+            WPRV = Buy, // a cancel's confirm, as the order service reads it
+            SDLD = Sell // a cancel's preview
         }
 
         public enum Actions
