@@ -68,10 +68,18 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         }
 
         /// <summary>
-        /// Maps each marketplace summary element to one MarketplaceData. Every time field is parsed
-        /// exactly as "Hmmss", so "93000" reads as 9:30:00 on today's date. An empty or malformed
-        /// time, or a display quantity that is not a number, throws a FormatException during
-        /// ToList.
+        /// A route time without its leading zero ("93000") gets it back before it is read.
+        /// </summary>
+        private static DateTime ParseRouteTime(string time)
+        {
+            return DateTime.ParseExact(time.Length == 5 ? "0" + time : time, "HHmmss", DateTimeFormatInfo.InvariantInfo);
+        }
+
+        /// <summary>
+        /// Maps each marketplace summary element to one MarketplaceData. Every time field is read
+        /// as hours, minutes and seconds, so "93000" reads as 9:30:00 on today's date. An empty or
+        /// malformed time, or a display quantity that is not a number, throws a FormatException
+        /// during ToList.
         /// </summary>
         private List<MarketplaceData> BindToMarketData(XDocument xmlData)
         {
@@ -92,16 +100,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             MinDisplayQty = Convert.ToDouble(data.GetElemValue(DisplayQtyMinTag)),
                             MarketplaceFullName = data.GetElemValue(MarketplaceNameTag),
                             OpenTime =
-                                DateTime.ParseExact(data.GetElemValue(OpenTimeTag), "Hmmss", DateTimeFormatInfo.InvariantInfo),
+                                ParseRouteTime(data.GetElemValue(OpenTimeTag)),
                             CloseTime =
-                                DateTime.ParseExact(data.GetElemValue(CloseTimeTag), "Hmmss", DateTimeFormatInfo.InvariantInfo),
+                                ParseRouteTime(data.GetElemValue(CloseTimeTag)),
                             CanSellShort = "Y".Equals(data.GetElemValue(ShortSellTag)),
                             SellShortOpen =
-                                DateTime.ParseExact(
-                                    data.GetElemValue(ShortSellOpenTag), "Hmmss", DateTimeFormatInfo.InvariantInfo),
+                                ParseRouteTime(data.GetElemValue(ShortSellOpenTag)),
                             SellShortClose =
-                                DateTime.ParseExact(
-                                    data.GetElemValue(ShortSellCloseTag), "Hmmss", DateTimeFormatInfo.InvariantInfo),
+                                ParseRouteTime(data.GetElemValue(ShortSellCloseTag)),
 
                             IsPeggedAccepted = "Y".Equals(data.GetElemValue(PeggedAcceptedTag)),
                             IsDiscretionaryAccepted = "Y".Equals(data.GetElemValue(DiscretionTag)),
@@ -112,13 +118,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             CanCancelReplace = "Y".Equals(data.GetElemValue(CancelReplaceTag)),
                             IsHidden = "Y".Equals(data.GetElemValue(HiddenIndTag)),
                             MarketOrdersOpen =
-                                DateTime.ParseExact(data.GetElemValue(MktOrderOpenTag), "Hmmss", DateTimeFormatInfo.InvariantInfo),
+                                ParseRouteTime(data.GetElemValue(MktOrderOpenTag)),
                             MarketOrdersClose = 
-                                DateTime.ParseExact(data.GetElemValue(MktOrderCloseTag), "Hmmss", DateTimeFormatInfo.InvariantInfo),
+                                ParseRouteTime(data.GetElemValue(MktOrderCloseTag)),
                             MarketOrdersAcceptedTo=
-                                DateTime.ParseExact(data.GetElemValue(MktOrderAcceptedToTag), "Hmmss", DateTimeFormatInfo.InvariantInfo),
+                                ParseRouteTime(data.GetElemValue(MktOrderAcceptedToTag)),
                             MarketOrdersAcceptedFrom = 
-                                DateTime.ParseExact(data.GetElemValue(MktOrderAcceptedFromTag), "Hmmss", DateTimeFormatInfo.InvariantInfo),
+                                ParseRouteTime(data.GetElemValue(MktOrderAcceptedFromTag)),
 
                                 //extended hours
 
@@ -277,10 +283,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     var gtcdate = requestTrade.GtcExpirationDate.GetValueOrDefault() +
                                   requestTrade.GtcExpirationTime.GetValueOrDefault().TimeOfDay;
                     // When that moment is earlier than the session time, the order is sent as "G"
-                    // with an expiration date, and otherwise as a day order. With no expiration
-                    // date at all, the sum stays at DateTime.MinValue and this branch is always
-                    // taken.
-                    if (gtcdate < SessionModelData.Value.DratefenTime)
+                    // with an expiration date, and otherwise as a day order. An order with no
+                    // expiration date is a day order.
+                    if (requestTrade.GtcExpirationDate.HasValue && gtcdate < SessionModelData.Value.DratefenTime)
                     {
                         arguments.Add(TIFParam, "G");
                         // The date is formatted "MM/dd/yyyy" with the current culture. In a
