@@ -32,31 +32,33 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         public enum TradeOperationType
         {
             None,
-            Default,
             New,
             Edit,
             Verify,
-            Preview,
             Confirm,
-            Submit,
-            Send,
-            Modify,
-            Reset,
             RequestInFlight,
-            ReplacedRequest,
             PreTrade,
             Trade,
             TradeNew,
             TradeOpen,
             TradeCancel,
             Operation,
-            EditOperation,
-            VerifyOperation,
-            ConfirmOperation,
             Buy,
             Sell,
             RFEJ,
             IPRV,
+            // The names the tickets and Trade Armor use for the states above: a previewed order
+            // waits for its confirm, a changed one goes back to edit, a sent one is in flight.
+            Default = Verify,
+            Preview = Verify,
+            ReplacedRequest = Verify,
+            VerifyOperation = Verify,
+            Reset = Edit,
+            Modify = Edit,
+            EditOperation = Edit,
+            Submit = Confirm,
+            ConfirmOperation = Confirm,
+            Send = RequestInFlight,
             WPRV = Buy, // a cancel's confirm, as the order service reads it
             SDLD = Sell // a cancel's preview
         }
