@@ -1,14 +1,15 @@
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 {
     /// <summary>
-    /// The product the session is logged in to (SessionModel.ProductId).
+    /// The product the session is logged in to (SessionModel.ProductId). OLTX, which the login
+    /// sets, is this program: the ATP product, whose entitlement and preferences are its own.
     /// </summary>
     public enum ProductId
     {
         ActiveTrader,
         Solvenor,
         WebBased,
-        OLTX
+        OLTX = ActiveTrader
     }
 
     /// <summary>

@@ -194,7 +194,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 // request, with an empty list.
                 for (int i = 0; i < request.RequestParams.Length; i++)
                 {
-                    preferenceNames.AppendFormat(PREFERENCE_TEMPLATE, request.RequestParams[i], PREFERENCE_VERSION);
+                    preferenceNames.AppendFormat(PREFERENCE_TEMPLATE, NameOf(request.RequestParams[i]), PREFERENCE_VERSION);
                 }
 
                 values.Add("REQUEST_XML", string.Format(GET_PREF_REQUEST_TEMPLATE, preferenceNames));
@@ -257,18 +257,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     {
                         if (_preferenceDataStore[preference.Key].DirtyFlag)
                         {
-                            // ATB and OASIMULATEDPOS are always saved. ATPWEB is saved only for
-                            // the solvenor product, and ATP only for the atp product. A dirty
-                            // preference for the other product stays dirty and is not sent.
-                            if (preference.Key == PreferenceType.ATB ||
-                                preference.Key == PreferenceType.OASIMULATEDPOS ||
-                                (preference.Key == PreferenceType.ATPWEB &&
-                                   SessionModelData.ProductId == ProductId.OLTX) ||
-                                (preference.Key == PreferenceType.ATP &&
-                                    SessionModelData.ProductId == ProductId.ActiveTrader))
+                            if (IsSaved(preference.Key))
                             {
                                 preferencesToUpdate.Append("<PREFERENCES_ITEM><PREFERENCE_NM_CD>");
-                                preferencesToUpdate.Append(preference.Key);
+                                preferencesToUpdate.Append(NameOf(preference.Key));
                                 preferencesToUpdate.Append("</PREFERENCE_NM_CD><PREFERENCE_VERSION>");
                                 preferencesToUpdate.Append(PREFERENCE_VERSION);
                                 preferencesToUpdate.Append("</PREFERENCE_VERSION><PREFERENCE_VAL_TXT><![CDATA[");
@@ -340,7 +332,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
                     // Only the first requested type is checked. Saved tickets and orders skip row
                     // parsing, and the raw document is returned as the response.
-                    if (requestParams.Length > 0 && (requestParams[0] == PreferenceType.SavedTickets || requestParams[0] == PreferenceType.SavedOrders))
+                    // So does All, whose document the login migrates the old preferences from.
+                    if (requestParams.Length > 0 && (requestParams[0] == PreferenceType.SavedTickets || requestParams[0] == PreferenceType.SavedOrders ||
+                                                     requestParams[0] == PreferenceType.All))
                     {
                         ret.Response = xmlData;
                         ret.Status = ResponseStatusCode.Successful;
@@ -370,10 +364,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             {
                                 PreferenceData preferenceData = null;
 
-                                // The server sends "ActiveTrader" for ATB. Any other name is
-                                // ignored.
+                                // ATB is saved under its name; the server may also send it as
+                                // "ActiveTrader". Any other name is ignored.
                                 switch (strName)
                                 {
+                                    case "ATB":
                                     case "ActiveTrader":
                                         preferenceData = _preferenceDataStore[PreferenceType.ATB];
                                         break;
@@ -499,11 +494,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         protected void ProcessUpdatePreferencesAsync(HttpServiceContext<object, ResponseWrapper<bool>> asyncContext)
         {
             _logger.Info(MethodBase.GetCurrentMethod(), "Updated Preferences");
-            // All dirty flags are cleared, including ones for preferences that the filter excluded
-            // from the request, so those are not retried.
+            // Only the flags of the preferences the request sent are cleared.
             foreach (var storedValue in _preferenceDataStore)
             {
-                if (_preferenceDataStore[storedValue.Key].DirtyFlag)
+                if (_preferenceDataStore[storedValue.Key].DirtyFlag && IsSaved(storedValue.Key))
                 {
                     _preferenceDataStore[storedValue.Key].DirtyFlag = false;
                 }
@@ -521,6 +515,37 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             {
                 Status = ResponseStatusCode.Error
             });
+        }
+
+        /// <summary>
+        /// ATB and OASIMULATEDPOS are always saved. ATPWEB is saved only for the solvenor product,
+        /// and ATP only for the atp product. A dirty preference for the other product stays dirty
+        /// and is not sent.
+        /// </summary>
+        private bool IsSaved(PreferenceType type)
+        {
+            return type == PreferenceType.ATB ||
+                   type == PreferenceType.OASIMULATEDPOS ||
+                   (type == PreferenceType.ATPWEB &&
+                      SessionModelData.ProductId == ProductId.Solvenor) ||
+                   (type == PreferenceType.ATP &&
+                       SessionModelData.ProductId == ProductId.ActiveTrader);
+        }
+
+        /// <summary>
+        /// The name a type is asked for and saved under. A profile has several names in the enum
+        /// (its categories), of which ToString may give any, so its own is written here.
+        /// </summary>
+        private static string NameOf(PreferenceType type)
+        {
+            switch (type)
+            {
+                case PreferenceType.ATB: return "ATB";
+                case PreferenceType.ATP: return "ATP";
+                case PreferenceType.ATPWEB: return "ATPWEB";
+                case PreferenceType.OASIMULATEDPOS: return "OASIMULATEDPOS";
+                default: return type.ToString();
+            }
         }
 
         /// <summary>

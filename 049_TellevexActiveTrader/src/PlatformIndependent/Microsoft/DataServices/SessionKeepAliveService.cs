@@ -265,9 +265,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
         }
 
+        /// <summary>
+        /// The answer carries fresh cookies: their time moves on, which schedules the next
+        /// keep-alive.
+        /// </summary>
         protected void ProcessKeepAliveRequestAsync(HttpServiceContext<object, ResponseWrapper<object>> asyncContext)
         {
             _logger.Info(MethodBase.GetCurrentMethod(), "Session Extended");
+            SessionData.UpdateCookieTime();
         }
 
         protected void HandleKeepAliveRequestExceptionAsync(

@@ -1116,7 +1116,16 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Login.ViewModels
                     IsRelogin = false;
                     using (var isolatedStorageHelper = new IsolatedStorageHelper("DRATEFENATPRO", true))
                     {
-                        var customerId = isolatedStorageHelper.Read();
+                        IList<string> customerId = null;
+                        try
+                        {
+                            customerId = isolatedStorageHelper.Read();
+                        }
+                        catch (Exception e) when (e is FormatException || e is System.Security.Cryptography.CryptographicException)
+                        {
+                            // A line that does not decrypt counts as no remembered username.
+                            Logger.Value.Warn(MethodBase.GetCurrentMethod(), "The remembered username cannot be read", e);
+                        }
                         // Only exactly one stored entry is taken as the remembered username.
                         if ((customerId != null) && (customerId.Count == 1))
                         {

@@ -17,13 +17,12 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Commons.Extensions
         private static List<Window> parentWindows;
 
         /// <summary>
-        /// Runs on first use of the class and needs Application.Current. Whatever MainWindow is at
-        /// that moment stays at the bottom of the stack.
+        /// The stack starts empty: below the modal tools stands whatever MainWindow is when a
+        /// window is shown (the shell, once it is up).
         /// </summary>
         static WindowExtensions() 
         {
             parentWindows = new List<Window>();
-            parentWindows.Add(Application.Current.MainWindow);
         }
 
         /// <summary>
@@ -57,9 +56,10 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Commons.Extensions
                 }
 
                 // Owner is a part of the window that I want i.e. window.Owner = windows parent
-                if (window.Owner == null)
+                // Taken before this window is pushed. The first window the application creates
+                // (the login, before the shell) is itself the MainWindow, and gets no owner.
+                if (window.Owner == null && MainWindow(window) != window)
                 {
-                    // Taken before this window is pushed, so a window never becomes its own owner.
                     window.Owner = MainWindow(window);
                 }
 
