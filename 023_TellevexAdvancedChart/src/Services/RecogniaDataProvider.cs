@@ -219,8 +219,10 @@ namespace Tellevex.AdvancedChart.Services
 
             Task.Factory.StartNew(() =>
             {
-                // ALL is excluded so that each horizon is requested only once.
-                var tradingHorizons = EnumHelper.GetValues(typeof(RecogniaEventTradingHorizon)).Cast<RecogniaEventTradingHorizon>().Where(horizon => horizon != RecogniaEventTradingHorizon.ALL).ToList();
+                // ALL is excluded so that each horizon is requested only once, and None is no
+                // horizon the service knows.
+                var tradingHorizons = EnumHelper.GetValues(typeof(RecogniaEventTradingHorizon)).Cast<RecogniaEventTradingHorizon>()
+                    .Where(horizon => horizon != RecogniaEventTradingHorizon.ALL && horizon != RecogniaEventTradingHorizon.None).ToList();
                 var results = new List<RecogniaSupportResistance>();
                 var tasks = new List<Task<bool>>();
 
@@ -235,11 +237,13 @@ namespace Tellevex.AdvancedChart.Services
                         GetSupportResistanceRequest(symbol, exchange, tradingHorizon, pricePeriod),
                         supportResistances =>
                         {
-                            // The result is set before AddRange, so WaitAll can return before this
-                            // horizon's levels are added. results is a plain List that several
-                            // replies may append to at once.
+                            // The levels are added before the result is set, so WaitAll returns
+                            // only once every horizon's levels are in; replies may arrive at once.
+                            lock (results)
+                            {
+                                results.AddRange(supportResistances);
+                            }
                             tcs.SetResult(true);
-                            results.AddRange(supportResistances);
                         },
                         error =>
                         {
@@ -302,10 +306,6 @@ namespace Tellevex.AdvancedChart.Services
                         GetStopsRequest(symbol, exchange, pricePeriod, riskFactor),
                         stops =>
                         {
-                            // The result is set before the stop is added, so WaitAll can return
-                            // before result holds this risk factor's stop.
-                            tcs.SetResult(true);
-
                             // Sort from the least date to the latest date
                             stops.Sort((RecogniaStop stop1, RecogniaStop stop2) =>
                             {
@@ -318,8 +318,14 @@ namespace Tellevex.AdvancedChart.Services
                             // entries than there are risk factors.
                             if (last != null)
                             {
-                                result.Add(last);
+                                lock (result)
+                                {
+                                    result.Add(last);
+                                }
                             }
+
+                            // Set once the stop is added, so WaitAll returns with every stop in.
+                            tcs.SetResult(true);
                         },
                         error =>
                         {

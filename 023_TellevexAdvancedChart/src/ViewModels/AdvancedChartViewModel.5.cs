@@ -291,12 +291,11 @@ namespace Tellevex.AdvancedChart.ViewModels {
         }
 
         /// <summary>
-        /// This relies on enum order: every frequency below Daily, plus the custom minute and hour
-        /// ones, is intraday and not allowed for mutual funds.
+        /// This relies on enum order: every frequency below Daily, plus the custom one (a number of
+        /// minutes, so custom minutes and hours alike), is intraday and not allowed for mutual funds.
         /// </summary>
         private static bool CanBeUsedForMutualFund(FrequencyScaleType frequency) {
-            if (frequency < FrequencyScaleType.Daily || frequency == FrequencyScaleType.Customized
-                || frequency == FrequencyScaleType.Customized)
+            if (frequency < FrequencyScaleType.Daily || frequency == FrequencyScaleType.Customized)
                 return false;
 
             return true;

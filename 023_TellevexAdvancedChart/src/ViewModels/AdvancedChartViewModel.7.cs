@@ -501,7 +501,8 @@ namespace Tellevex.AdvancedChart.ViewModels
             }
 
             // The default period is chosen from the bar frequency. Weekly and monthly bars map to
-            // TwoDays, and every frequency not listed maps to Today.
+            // TwoDays, and every frequency not listed maps to Today. Fifteen-minute bars show the
+            // last trading day, which is what Today covers (OneDay takes no intraday frequency).
             var timeScale = TimeScale.FromBarDataScale(bars.DataScale);
 
             switch (timeScale.FrequencyScale)
@@ -511,7 +512,7 @@ namespace Tellevex.AdvancedChart.ViewModels
                     SelectedTimePeriod = TimePeriodType.Today;
                     break;
                 case FrequencyScaleType.FifteenMinute:
-                    SelectedTimePeriod = TimePeriodType.OneDay;
+                    SelectedTimePeriod = TimePeriodType.Today;
                     break;
                 case FrequencyScaleType.Weekly:
                 case FrequencyScaleType.Monthly:

@@ -80,7 +80,7 @@ namespace Tellevex.AdvancedChart.ViewModels
             private set { _drawingObjectManager = value; }
         }
 
-        public IEnumerable<ChartPane> ChartPanes
+        public List<ChartPane> ChartPanes
         {
             get { return _chartPanes; }
         }

@@ -131,11 +131,11 @@ namespace Tellevex.AdvancedChart.ViewModels
         }
 
         /// <summary>
-        /// Gets a value indicating whether save button is enabled
+        /// Gets a value indicating whether save button is enabled; empty or whitespace-only names
+        /// cannot be saved.
         /// </summary>
         public bool IsSaveEnabled
         {
-            // Empty or whitespace-only names cannot be saved.
             get { return !string.IsNullOrWhiteSpace(CurrentViewName); }
         }
 
@@ -440,18 +440,25 @@ namespace Tellevex.AdvancedChart.ViewModels
         /// <returns>Returns the chart preference request.</returns>
         private ChartPreferencesRequest GetPreferenceRequest(ChartPreferenceType prefType)
         {
+            return CreatePreferenceRequest(this.ConfigurationService, this.Preferences, prefType);
+        }
+
+        /// <summary>
+        /// The request the chart's preferences are saved and loaded with.
+        /// </summary>
+        internal static ChartPreferencesRequest CreatePreferenceRequest(IConfigurationService configurationService, ChartPreferences preferences, ChartPreferenceType prefType)
+        {
             // Values come from the "Chart" container, with the given defaults when a key is
-            // absent. The endpoint is null if unset. This is only reached when
-            // ChartPreferencesService is present.
+            // absent. The endpoint is null if unset.
             var request = new ChartPreferencesRequest
             {
                 PreferenceType = prefType,
-                Preferences = this.Preferences,
+                Preferences = preferences,
                 PreferenceRequest = new Ralrivik.Commons.Services.Preferences.PreferenceRequest
                 {
-                    Version = this.ConfigurationService.GetContainer("Chart").GetValue<string>("applicationVersion", "3.0"),
-                    ApplicationName = this.ConfigurationService.GetContainer("Chart").GetValue<string>("applicationName", "YOUR_APPLICATION_NAME"),
-                    EndPoint = this.ConfigurationService.GetContainer("Chart").GetValue<string>("oltxURL", null)
+                    Version = configurationService.GetContainer("Chart").GetValue<string>("applicationVersion", "3.0"),
+                    ApplicationName = configurationService.GetContainer("Chart").GetValue<string>("applicationName", "YOUR_APPLICATION_NAME"),
+                    EndPoint = configurationService.GetContainer("Chart").GetValue<string>("oltxURL", null)
                 }
             };
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
@@ -8,10 +9,13 @@ using Tellevex.AdvancedChart.Behaviors;
 using Tellevex.AdvancedChart.Common.Contracts;
 using Tellevex.AdvancedChart.Common.Enums;
 using Tellevex.AdvancedChart.Common.Models;
+using Tellevex.AdvancedChart.Extensions;
 using Tellevex.AdvancedChart.Models;
+using Tellevex.AdvancedChart.Services;
 using Tellevex.AdvancedChart.Subjects;
 using Tellevex.Ralrivik.Commons;
 using Tellevex.Ralrivik.Commons.Composition;
+using Tellevex.Ralrivik.Commons.Interactivity.Commanding;
 using Tellevex.Ralrivik.Commons.Reactive;
 
 namespace Tellevex.AdvancedChart.ViewModels
@@ -19,10 +23,11 @@ namespace Tellevex.AdvancedChart.ViewModels
     /// <summary>
     /// The tabs of the chart tool: one <see cref="AdvancedChartViewModel"/> per tab, the saved view
     /// the tabs show, and the actions on the selected tab. A view's preferences give one tab each.
+    /// The user's saved views are loaded once the imports are in.
     /// </summary>
     [Export(typeof(ITabChartViewModel))]
     [PartCreationPolicy(CreationPolicy.NonShared)]
-    public class TabChartViewModel : ViewModelValidationBase, ITabChartViewModel
+    public class TabChartViewModel : ViewModelValidationBase, ITabChartViewModel, IPartImportsSatisfiedNotification
     {
         private readonly AdvancedChartViewModelCollection _tabs = new AdvancedChartViewModelCollection();
         private readonly ChartViewVisibility _chartViewVisibility = new ChartViewVisibility();
@@ -36,7 +41,19 @@ namespace Tellevex.AdvancedChart.ViewModels
         public TabChartViewModel()
         {
             _currentView = new ChartPreference();
+            SaveCurrentViewCommand = new DelegateCommand(SaveCurrentView);
         }
+
+        [Import(AllowDefault = true)]
+        public IChartPreferencesService ChartPreferencesService { get; set; }
+
+        [Import(typeof(IConfigurationService), AllowDefault = true)]
+        public IConfigurationService ConfigurationService { get; set; }
+
+        /// <summary>
+        /// Opens the save dialog for the view the tabs show.
+        /// </summary>
+        public DelegateCommand SaveCurrentViewCommand { get; private set; }
 
         /// <summary>
         /// The charts of the tabs publish their changes and user actions for themselves; they are
@@ -90,11 +107,16 @@ namespace Tellevex.AdvancedChart.ViewModels
 
         /// <summary>
         /// Setting a view gives one tab per preference of the view and applies each preference to
-        /// its tab; tabs beyond the view's preferences are removed.
+        /// its tab; tabs beyond the view's preferences are removed. Read, the view holds the tabs'
+        /// chart states as they are now, so that what is saved is what is shown.
         /// </summary>
         public ChartPreference CurrentView
         {
-            get { return _currentView; }
+            get
+            {
+                _currentView.Preferences = _tabs.Select(tab => tab.CurrentChartState).ToList();
+                return _currentView;
+            }
             set
             {
                 _currentView = value ?? new ChartPreference();
@@ -181,8 +203,15 @@ namespace Tellevex.AdvancedChart.ViewModels
             _tabs.ToList().ForEach(tab => tab.Clear());
         }
 
+        /// <summary>
+        /// A tool opened without a saved view has no tab yet: it gets one for the symbol.
+        /// </summary>
         public void RequestData(string symbol)
         {
+            if (_tabs.Count == 0)
+            {
+                AddTab();
+            }
             _tabs.ToList().ForEach(tab => tab.RequestData(symbol));
             RaisePropertyChanged("Symbol");
         }
@@ -226,6 +255,10 @@ namespace Tellevex.AdvancedChart.ViewModels
             }
 
             var chart = CreateChart != null ? CreateChart() : (AdvancedChartViewModel)ServiceManager.GetInstance<IAdvancedChartViewModel>();
+            // Each chart streams its ticks through the shared provider and has its own Recognia
+            // provider, whose event caches are per chart.
+            chart.StreamingDataProvder = ServiceManager.GetInstance<IStreamingDataProvider>();
+            chart.RecogniaDataProvider = ServiceManager.GetInstance<IRecogniaDataProvider>();
             if (index < 0 || index > _tabs.Count)
             {
                 index = _tabs.Count;
@@ -287,6 +320,36 @@ namespace Tellevex.AdvancedChart.ViewModels
                 chart.ChartViewInteractions.SaveAsImage.Raise(
                     new SaveAsImageActionParameter { TimeStamp = chart.GenerateMarketTimeStampForSaveAsImage() }, interaction => { });
             }
+        }
+
+        public void OnImportsSatisfied()
+        {
+            if (ChartPreferencesService != null && ConfigurationService != null)
+            {
+                ChartPreferencesService.Load(ChartSaveViewModel.CreatePreferenceRequest(ConfigurationService, null, ChartPreferenceType.All),
+                    response => DispatcherHelper.ExecuteOnUiThread(() => Preferences = response.Preferences), error => { });
+            }
+        }
+
+        /// <summary>
+        /// The save dialog works on the view as shown, the saved views and the selected tab; it
+        /// is raised through the selected chart, whose view shows it.
+        /// </summary>
+        private void SaveCurrentView()
+        {
+            var chart = (AdvancedChartViewModel)SelectedAdvancedChartViewModel;
+            var saveViewModel = ServiceManager.GetInstance<ChartSaveViewModel>();
+            saveViewModel.CurrentView = CurrentView;
+            saveViewModel.Preferences = Preferences;
+            saveViewModel.SelectedTabIndex = _tabs.IndexOf(chart);
+            saveViewModel.SavedViewItems = new ObservableCollection<SavedChartViewInfo>();
+            Preferences.ChartViews.ForEach(view => saveViewModel.SavedViewItems.Add(view, false, view.ViewName == Preferences.DefaultViewName));
+            if (saveViewModel.SavedViewItems.Count == 0)
+            {
+                saveViewModel.SavedViewItems.AddNoViewsSaved();
+            }
+            saveViewModel.InitializeSaveView();
+            chart.ChartViewInteractions.SaveCurrentView.Raise(saveViewModel, interaction => { });
         }
 
         private void ApplyView(ChartPreference view)

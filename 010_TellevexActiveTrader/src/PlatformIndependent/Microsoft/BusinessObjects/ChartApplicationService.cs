@@ -9,14 +9,18 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 	using Tellevex.Kali.Common.Abstractions;
 	using Tellevex.Ralrivik.Commons.Reactive;
 	using Tellevex.Ralrivik.Commons.Services.Account;
+	using Tellevex.Ralrivik.Commons.Services.Omniture;
 	using Tellevex.AdvancedChart.Subjects;
 	using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commands;
 
 	/// <summary>
 	/// Service class contain all account software import to application like ATP tier etc.
+	/// It starts with the data services, so that the chart's and the options calculator's usage
+	/// records are handed on from the start.
 	/// </summary>
 	[System.ComponentModel.Composition.Export, System.ComponentModel.Composition.PartCreationPolicy(System.ComponentModel.Composition.CreationPolicy.Shared)]
-	public class ChartApplicationService
+	[System.ComponentModel.Composition.Export(typeof(IInitializeDataService))]
+	public class ChartApplicationService : IInitializeDataService
     {
         #region Private Properties
         bool _infoLoaded; 
@@ -31,6 +35,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         #region Public Propeties
         [System.ComponentModel.Composition.Import(typeof(IOpenBrowserCommand))]
         public ICommand LaunchBrowser { get; set; }
+
+        [System.ComponentModel.Composition.Import(typeof(IOmnitureService))]
+        public IOmnitureService OmnitureService { get; set; }
         #endregion
  
         #region Constructor
@@ -53,6 +60,18 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             {
                 LoadAccounts();
             }
+        }
+        #endregion
+
+        #region Public Methods
+
+        public bool Initialize(ConfigurationDictionary properties)
+        {
+            return true;
+        }
+
+        public void FinalizeService()
+        {
         }
         #endregion
 
@@ -89,6 +108,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                         LaunchBrowser.Execute(new Uri(subject.Url.ToString()));
                     }
                 });
+
+                // The chart's and the options calculator's usage records go to the Omniture
+                // service, set by MEF after construction as LaunchBrowser is.
+                _subjectSubscriptionService.GetEvent<Tellevex.AdvancedChart.OmnitureSubject>().Subscribe(subject => OmnitureService.Record(subject.OmnitureRecord));
+                _subjectSubscriptionService.GetEvent<Tellevex.OptionsCalculator.BusinessLogic.Subjects.OmnitureSubject>().Subscribe(subject => OmnitureService.Record(subject.OmnitureRecord));
             }
         }
 
