@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject;
 using Tellevex.Kali.Common.Abstractions;
 using Tellevex.Kali.Common.Sequence;
 using Tellevex.Kali.Common.Services;
 using Tellevex.Kali.Common.Util;
+using Tellevex.ActiveTrader.WPF.ATP.Modules.Login.Sequence;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
 {
@@ -49,6 +53,36 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
             }
             _showShell();
             MessagingService<ApplicationStateSubject>.Instance.NotifyObservers(ApplicationStateSubject.StartSequenceEnd);
+
+            // The session of this login is the one in force: from now on the keep-alive follows
+            // the user's activity. When the session expires, the login shows again.
+            MessagingService<ApplicationStateSubject>.Instance.NotifyObservers(ApplicationStateSubject.concurrentSessionDetectedMsg);
+            MessagingService<ApplicationStateSubject>.Instance.Subscribe(subject =>
+            {
+                if (subject == ApplicationStateSubject.LoginRequired)
+                {
+                    new Thread(Relogin) { IsBackground = true, Name = "Relogin" }.Start();
+                }
+            });
+        }
+
+        /// <summary>
+        /// The session has expired (sessionExpiryMsg, Redisplay_Login_Dialog): the login item
+        /// shows its re-login form over the shell. After a login the keep-alive is told that the
+        /// session is initialized again; a cancelled login ends the program.
+        /// </summary>
+        private void Relogin()
+        {
+            ClassFactory.CreateInstance<SessionModel>().IsLoginWindowExpired = true;
+            IStartupSequenceItem login = ClassFactory.Container.GetExportedValues<IStartupSequenceItem>().OfType<LoginSequenceItem>().Single();
+            if (login.Invoke())
+            {
+                MessagingService<ApplicationStateSubject>.Instance.NotifyObservers(ApplicationStateSubject.sessionInitializationCompleteMsg);
+            }
+            else
+            {
+                _shutDown();
+            }
         }
 
         /// <summary>

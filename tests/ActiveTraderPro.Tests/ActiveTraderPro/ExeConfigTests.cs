@@ -24,7 +24,8 @@ namespace ActiveTraderPro.Tests.Start
     {
         public void RequestOrderStatus(string account)
         {
-            var container = new CompositionContainer(new TypeCatalog(typeof(SimpleTemplateEngine), typeof(XMLBindingFilter), typeof(CookieFilter)));
+            var container = new CompositionContainer(new TypeCatalog(typeof(SimpleTemplateEngine), typeof(XMLBindingFilter), typeof(CookieFilter),
+                typeof(UpdateActivityFilter), typeof(SessionModel), typeof(SimpleConfiguration)));
             container.ComposeExportedValue<ILog>(new LinesLog());
             ClassFactory.Container = container;
             var service = new OrderService(new SimpleConfiguration(), new LinesLog());
