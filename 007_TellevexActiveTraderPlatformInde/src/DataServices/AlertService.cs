@@ -458,6 +458,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             {
                 SubscribeConnectionStateChange();
                 SubcribeUpgradeAlert();
+                Subscribe();
 
                 var accountRequest = new Request<object, ResponseWrapper<ReadOnlyObservableCollection<Account>>>(null, OnAccountRequestComplete);
                 accountRequest.Invoke(AccountService.Value);
