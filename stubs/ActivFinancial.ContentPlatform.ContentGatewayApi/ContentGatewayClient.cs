@@ -3,7 +3,8 @@
 // The gateway is a market-data host that is not rebuilt; this client is a plain stand-in gateway
 // instead. Connect succeeds when the url names this machine (127.0.0.1, localhost, ::1 or the
 // machine name) and the appSettings key "ActivFinancialGateway.recordsFile" of the program's
-// config names a records file that exists (its form: GatewayRecords.cs); anything else fails as an
+// config names a records file that exists (its form: GatewayRecords.cs; a relative name is read
+// beside the program); anything else fails as an
 // unreachable gateway would. Requests are answered from that file, each request subscribes to the
 // records it found, and a later change of a field in the file is sent to the subscribers as a
 // record update. All callbacks come on the application's thread.
@@ -128,7 +129,12 @@ namespace ActivFinancial.ContentPlatform.ContentGatewayApi
                 host = host.Substring(0, end);
             }
 
+            // A relative name is found beside the program, wherever it was started from.
             var file = ConfigurationManager.AppSettings[RecordsFileSetting];
+            if (!string.IsNullOrWhiteSpace(file))
+            {
+                file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file);
+            }
             if (!IsThisMachine(host) || string.IsNullOrWhiteSpace(file) || !File.Exists(file))
             {
                 return StatusCode.Failure;

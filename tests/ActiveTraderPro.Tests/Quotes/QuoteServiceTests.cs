@@ -103,7 +103,7 @@ namespace ActiveTraderPro.Tests.Quotes
     /// </summary>
     public class QuoteServiceRunner : MarshalByRefObject
     {
-        private IQuoteService Start(string frequency)
+        protected IQuoteService Start(string frequency)
         {
             var container = new CompositionContainer(new TypeCatalog(typeof(QuoteService), typeof(ActivSessionService),
                 typeof(OptionAnalyticsService), typeof(SimpleConfiguration), typeof(RecordingLog), typeof(QuoteTestConfigLog), typeof(SessionModel),
@@ -121,7 +121,7 @@ namespace ActiveTraderPro.Tests.Quotes
             return service;
         }
 
-        private static QuoteItem Subscribe(IQuoteService service, params string[] symbols)
+        protected static QuoteItem Subscribe(IQuoteService service, params string[] symbols)
         {
             List<QuoteItem> items = null;
             service.Subscribe(new Request<QuoteRequest, List<QuoteItem>>(
@@ -130,7 +130,7 @@ namespace ActiveTraderPro.Tests.Quotes
             return items == null ? null : items[0];
         }
 
-        private static bool WaitFor(Func<bool> condition)
+        protected static bool WaitFor(Func<bool> condition)
         {
             for (int i = 0; i < 200 && !condition(); i++)
                 Thread.Sleep(100);
