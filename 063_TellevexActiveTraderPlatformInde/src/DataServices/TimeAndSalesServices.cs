@@ -3,24 +3,39 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.Composition;
 using System.Globalization;
+using System.Linq;
+using System.Xml.Linq;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
 using Tellevex.Kali.Common.Abstractions;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 {
     /// <summary>
-    /// Time and sales from the market-data adapter: each subscription streams the symbol's quote
-    /// through IQuoteService and keeps the prints (Quote.TimeAndSaleInfo) that fall inside the
-    /// request's time window and price and size ranges, newest first, at most MaxRows of them.
+    /// Time and sales: a subscription sends the request's query (ARGTIMEANDSALES) to the
+    /// TimeAndSalesEndpoint, whose reply lists the window's prints newest first
+    /// (&lt;timeAndSales more="true|false"&gt;&lt;print timeStamp= sequenceNo= lastPrice= lastSize=
+    /// lastExchange= exchangeCode= tick= condition= bidPrice= bidSize= bidExchange= askPrice=
+    /// askSize= askExchange= recordType= /&gt;…), and "more" says whether older ones remain; the
+    /// next page asks again from the oldest row's sequence number. While the window reaches past
+    /// now, the symbol's quote streams through IQuoteService and its new prints
+    /// (Quote.TimeAndSaleInfo) that pass the filters join at the top, at most MaxRows rows.
     /// </summary>
     [Export(typeof(ITimeAndSalesServices))]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    public class TimeAndSalesServices : ITimeAndSalesServices
+    public class TimeAndSalesServices : BaseHttpService, ITimeAndSalesServices
     {
+        private const string EndpointName = "TimeAndSalesEndpoint";
         private static readonly DateTime UnixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
         private readonly Dictionary<Guid, Subscription> _subscriptions = new Dictionary<Guid, Subscription>();
         private readonly object _sync = new object();
+
+        [ImportingConstructor]
+        public TimeAndSalesServices([Import] IConfiguration configuration, [Import] ILog logger)
+            : base(configuration, logger)
+        {
+        }
 
         [Import]
         public IQuoteService QuoteService { get; set; }
@@ -46,7 +61,18 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 }
                 _subscriptions[parameters.ViewId] = subscription;
             }
-            subscription.Start();
+            Query(subscription, request, (added, ok) =>
+            {
+                if (ok && parameters.EndTime > DateTime.Now)
+                {
+                    subscription.Start();
+                }
+                return new ResponseWrapper<TimeAndSalesResponse>
+                {
+                    Status = ok ? ResponseStatusCode.Success : ResponseStatusCode.InternalServerError,
+                    Response = subscription.Response
+                };
+            });
         }
 
         public void Unsubscribe(Request<TimeAndSalesRequest, ResponseWrapper<TimeAndSalesResponse>> request)
@@ -65,30 +91,91 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         }
 
         /// <summary>
-        /// The next page of a view's prints: every kept print is already in the response, so the
-        /// answer is false (nothing more) for a live subscription and an error for an unknown view.
+        /// The next page of a view's prints: those older than its oldest row join at the bottom;
+        /// the answer says whether any came, and is an error for an unknown view.
         /// </summary>
         public void Execute(Request<Guid, ResponseWrapper<bool>> request)
         {
-            bool known;
+            Subscription subscription;
             lock (_sync)
             {
-                known = _subscriptions.ContainsKey(request.RequestParams);
+                _subscriptions.TryGetValue(request.RequestParams, out subscription);
             }
-            request.InvokeComplete(new ResponseWrapper<bool>
+            if (subscription == null)
             {
-                Status = known ? ResponseStatusCode.Success : ResponseStatusCode.Error,
-                Response = false
+                request.InvokeComplete(new ResponseWrapper<bool> { Status = ResponseStatusCode.Error, Response = false });
+                return;
+            }
+            Query(subscription, request, (added, ok) => new ResponseWrapper<bool>
+            {
+                Status = ok ? ResponseStatusCode.Success : ResponseStatusCode.InternalServerError,
+                Response = added > 0
             });
         }
 
         /// <summary>
-        /// Whether a print passes the request's filters (time window, price and size ranges); a print
-        /// without a price never does.
+        /// Sends the subscription's query, from its oldest row's sequence number when it has rows;
+        /// the reply's prints join the rows and the request is answered with what answer makes of
+        /// the number added and whether the call succeeded.
         /// </summary>
-        public static bool Matches(TimeAndSalesRequest request, TimeAndSale print)
+        private void Query<P, R>(Subscription subscription, Request<P, R> request, Func<int, bool, R> answer)
+        {
+            var parameters = subscription.Request.RequestParams;
+            var oldest = subscription.Response.Items.LastOrDefault();
+            parameters.SequenceId = oldest != null ? oldest.SequenceNo.ToString(CultureInfo.InvariantCulture) : null;
+            Update(_endpoints[EndpointName], request, parameters.GetArgument(),
+                context =>
+                {
+                    int added = subscription.AddPage(context.Context.XmlData);
+                    request.InvokeComplete(answer(Math.Max(added, 0), added >= 0));
+                },
+                context => request.InvokeComplete(answer(0, false)));
+        }
+
+        private static HistoricalTimeAndSales ParsePrint(XElement print)
+        {
+            long stamp = print.GetAttrValue("timeStamp", 0L, text => long.Parse(text, CultureInfo.InvariantCulture));
+            return new HistoricalTimeAndSales
+            {
+                RecordType = print.GetAttrValue("recordType", "T"),
+                TimeStamp = stamp,
+                DateTime = UnixEpoch.AddSeconds(stamp).ToLocalTime(),
+                SequenceNo = print.GetAttrValue("sequenceNo", 0L, text => long.Parse(text, CultureInfo.InvariantCulture)),
+                LastPrice = Number(print, "lastPrice"),
+                LastSize = Number(print, "lastSize"),
+                LastExchange = print.GetAttrValue("lastExchange"),
+                ExchangeCode = print.GetAttrValue("exchangeCode"),
+                Tick = print.GetAttrValue("tick"),
+                Condition = print.GetAttrValue("condition"),
+                BidPrice = Number(print, "bidPrice"),
+                BidSize = Number(print, "bidSize"),
+                BidExchange = print.GetAttrValue("bidExchange"),
+                AskPrice = Number(print, "askPrice"),
+                AskSize = Number(print, "askSize"),
+                AskExchange = print.GetAttrValue("askExchange")
+            };
+        }
+
+        /// <summary>
+        /// A value the reply leaves out is double.MinValue, which the row reads as not supplied.
+        /// </summary>
+        private static double Number(XElement print, string name)
+        {
+            return print.GetAttrValue(name, double.MinValue, text => double.Parse(text, NumberStyles.Float, CultureInfo.InvariantCulture));
+        }
+
+        /// <summary>
+        /// Whether a print passes the request's filters (time window, price and size ranges, and the
+        /// exchange when one is chosen: a print whose exchange code is not known never passes it); a
+        /// print without a price never does.
+        /// </summary>
+        public static bool Matches(TimeAndSalesRequest request, TimeAndSale print, string exchangeCode = null)
         {
             if (print == null || !print.Date.HasValue || !print.Price.HasValue)
+            {
+                return false;
+            }
+            if (!string.IsNullOrEmpty(request.Exchange) && !string.Equals(request.Exchange, exchangeCode, StringComparison.OrdinalIgnoreCase))
             {
                 return false;
             }
@@ -118,18 +205,16 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         private class Subscription
         {
             private readonly TimeAndSalesServices _owner;
-            private readonly TimeAndSalesResponse _response;
             private Request<QuoteRequest, List<QuoteItem>> _quoteRequest;
             private Quote _quote;
             private QuoteItem _item;
-            private bool _answered;
             private bool _stopped;
 
             public Subscription(TimeAndSalesServices owner, Request<TimeAndSalesRequest, ResponseWrapper<TimeAndSalesResponse>> request)
             {
                 _owner = owner;
                 Request = request;
-                _response = new TimeAndSalesResponse
+                Response = new TimeAndSalesResponse
                 {
                     Request = request.RequestParams,
                     RequestId = request.RequestParams.RequestId,
@@ -138,6 +223,43 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             }
 
             public Request<TimeAndSalesRequest, ResponseWrapper<TimeAndSalesResponse>> Request { get; private set; }
+
+            /// <summary>
+            /// The rows, newest first; ItemStatus is Updated while the server has older prints.
+            /// </summary>
+            public TimeAndSalesResponse Response { get; private set; }
+
+            /// <summary>
+            /// Adds a reply's prints below the rows; the number added, or -1 for a reply that is
+            /// not a list of prints.
+            /// </summary>
+            public int AddPage(XDocument reply)
+            {
+                if (reply == null || reply.Root == null)
+                {
+                    return -1;
+                }
+                var prints = reply.Root.Elements("print").Select(ParsePrint).ToList();
+                lock (this)
+                {
+                    if (_stopped)
+                    {
+                        return 0;
+                    }
+                    foreach (var print in prints)
+                    {
+                        Response.Items.Add(print);
+                        if (print.DateTime > Response.LastDateTime)
+                        {
+                            Response.LastDateTime = print.DateTime;
+                        }
+                    }
+                    Response.ItemStatus = reply.Root.GetAttrValue("more") == "true"
+                        ? TimeAndSalesCacheItemStatus.Updated
+                        : TimeAndSalesCacheItemStatus.Completed;
+                }
+                return prints.Count;
+            }
 
             public void Start()
             {
@@ -182,15 +304,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     _item.PropertyChanged += OnItemPropertyChanged;
                 }
                 Attach(item);
-                if (!_answered)
-                {
-                    _answered = true;
-                    Request.InvokeComplete(new ResponseWrapper<TimeAndSalesResponse>
-                    {
-                        Status = item != null ? ResponseStatusCode.Success : ResponseStatusCode.NoData,
-                        Response = _response
-                    });
-                }
             }
 
             private void Attach(QuoteItem item)
@@ -224,29 +337,37 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 }
             }
 
+            /// <summary>
+            /// A streamed print joins at the top, with the exchange its quote names; one older than
+            /// the newest row is already among the server's.
+            /// </summary>
             private void Add(TimeAndSale print)
             {
                 var request = Request.RequestParams;
-                if (_stopped || !Matches(request, print))
+                lock (this)
                 {
-                    return;
+                    if (_stopped || !Matches(request, print) || print.Date.Value < Response.LastDateTime)
+                    {
+                        return;
+                    }
+                    Response.Items.Insert(0, new HistoricalTimeAndSales
+                    {
+                        RecordType = "T",
+                        DateTime = print.Date.Value,
+                        LastPrice = print.Price.Value,
+                        LastSize = print.Size,
+                        LastExchange = _quote.LastExchange,
+                        BidPrice = _quote.BidPrice,
+                        AskPrice = _quote.AskPrice,
+                        Tick = print.Tick,
+                        TimeStamp = ConvertToUnixTimestamp(print.Date.Value)
+                    });
+                    if (request.MaxRows > 0 && Response.Items.Count > request.MaxRows)
+                    {
+                        Response.Items.RemoveAt(Response.Items.Count - 1);
+                    }
+                    Response.LastDateTime = print.Date.Value;
                 }
-                _response.Items.Insert(0, new HistoricalTimeAndSales
-                {
-                    RecordType = "T",
-                    DateTime = print.Date.Value,
-                    LastPrice = print.Price.Value,
-                    LastSize = print.Size,
-                    LastExchange = request.Exchange,
-                    Tick = print.Tick,
-                    TimeStamp = ConvertToUnixTimestamp(print.Date.Value)
-                });
-                if (request.MaxRows > 0 && _response.Items.Count > request.MaxRows)
-                {
-                    _response.Items.RemoveAt(_response.Items.Count - 1);
-                }
-                _response.LastDateTime = print.Date.Value;
-                _response.ItemStatus = TimeAndSalesCacheItemStatus.Updated;
             }
         }
     }

@@ -2,8 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using ActiveTraderPro.Tests.Core;
 using ActiveTraderPro.Tests.Kali;
+using ActiveTraderPro.Tests.Modules.TimeAndSales;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
+using Tellevex.Kali.Common.Abstractions;
 using Xunit;
 
 namespace ActiveTraderPro.Tests.Quotes
@@ -30,8 +35,85 @@ namespace ActiveTraderPro.Tests.Quotes
         }
     }
 
+    [Collection("Kali class factory")]
     public class MarketDataIssue36Tests
     {
+        private static TResult Answer<TParams, TResult>(Action<Request<TParams, TResult>> send, TParams parameters)
+        {
+            TResult result = default(TResult);
+            var done = new ManualResetEvent(false);
+            send(new Request<TParams, TResult>(parameters, r => { result = r.Result; done.Set(); }));
+            Assert.True(done.WaitOne(20000), "the service never answered");
+            return result;
+        }
+
+        [Fact]
+        public void TheOptionChainRequestsCarryTheSymbolInTheirBody()
+        {
+            using (var server = new LocalServer(call => new LocalServer.Answer
+            {
+                Body = call.Body.Contains("SYM=QQQ") ? "<x><expiration value='20250124' code='W'/></x>" : "<x><expiration value='20250117' code='M'/></x>"
+            }))
+            {
+                var setup = new CoreServiceSetup();
+                setup.Set("OptionChainService", "endpoints", "OptionChainExpirationDateEndpoint,OptionChainSpreadDataEndpoint");
+                setup.Set("Dalbebex", "userId", "trader", "password", "secret");
+                // The templates of the program's config.
+                setup.Set("OptionChainExpirationDateEndpoint", "url", server.BaseUrl + "expirations", "method", "POST",
+                    "template", "USRNAME=@USRNAME@&PWD=@PWD@&SYM=@SYM@", "responseFilters", "CoreXmlBinding");
+                setup.Set("OptionChainSpreadDataEndpoint", "url", server.BaseUrl + "spread", "method", "POST",
+                    "template", "USRNAME=@USRNAME@&PWD=@PWD@&SYM=@SYM@&STRAT=@STRAT@&EXCH=@EXCH@&XP1=@XP1@&XP2=@XP2@&RNG=@RNG@&MNYFLT=@MNYFLT@",
+                    "responseFilters", "CoreXmlBinding");
+                var service = new OptionChainService(setup.Configuration, setup.Log);
+
+                var spy = Answer<string, ResponseWrapper<List<ExpirationData>>>(r => r.Invoke(service), "SPY");
+                var qqq = Answer<string, ResponseWrapper<List<ExpirationData>>>(r => r.Invoke(service), "QQQ");
+                Assert.Equal(ExpirationType.Monthly, spy.Response.Single().Type);
+                Assert.Equal(ExpirationType.Weekly, qqq.Response.Single().Type);
+
+                Answer<SpreadDataRequest, ResponseWrapper<SpreadData>>(r => r.Invoke(service),
+                    new SpreadDataRequest { Symbol = "SPY", StrategyName = "Vertical", Exchange = "", StartExpiryDate = "20250117", EndExpiryDate = "20250117", Offset = 5, StrikeFilter = "All" });
+                Assert.Equal("USRNAME=trader&PWD=secret&SYM=SPY&STRAT=Vertical&EXCH=&XP1=20250117&XP2=20250117&RNG=5&MNYFLT=All", server.Calls[2].Body);
+            }
+        }
+
+        [Fact]
+        public void AnEarlierDaySendsTheServerQueryAndPagesBackFromTheOldestPrint()
+        {
+            var day = DateTime.Today.AddDays(-3);
+            Func<int, long, string> print = (minute, sequence) => string.Format(
+                "<print timeStamp='{0}' sequenceNo='{1}' lastPrice='150.5' lastSize='100' lastExchange='NYSE' exchangeCode='N'/>",
+                TimeAndSalesServices.ConvertToUnixTimestamp(day.AddHours(10).AddMinutes(minute)), sequence);
+            using (var server = new LocalServer(call => new LocalServer.Answer
+            {
+                Body = call.Body.Contains("sequenceId=")
+                    ? "<timeAndSales more='false'>" + print(1, 7) + "</timeAndSales>"
+                    : "<timeAndSales more='true'>" + print(3, 9) + print(2, 8) + "</timeAndSales>"
+            }))
+            {
+                var service = TimeAndSalesTests.Service(server, null);
+                var request = new TimeAndSalesRequest
+                {
+                    Symbol = "IBM", Exchange = "N", ViewId = Guid.NewGuid(), RequestId = 1,
+                    StartTime = day.AddHours(9.5), EndTime = day.AddHours(16)
+                };
+                var first = Answer<TimeAndSalesRequest, ResponseWrapper<TimeAndSalesResponse>>(service.Subscribe, request);
+
+                Assert.Equal(ResponseStatusCode.Success, first.Status);
+                Assert.StartsWith("p1=IBM&exchange=N&startTime=" + TimeAndSalesServices.ConvertToUnixTimestamp(day.AddHours(9.5)), server.Calls[0].Body);
+                Assert.Equal(new[] { 9L, 8L }, first.Response.Items.Select(r => r.SequenceNo).ToArray());
+                Assert.Equal("NYSE", first.Response.Items[0].LastExchange);
+                Assert.Equal(day.AddHours(10).AddMinutes(3), first.Response.Items[0].DateTime);
+                Assert.Equal(TimeAndSalesCacheItemStatus.Updated, first.Response.ItemStatus);
+
+                // The next page starts from the oldest row; the server has nothing older after it.
+                var next = Answer<Guid, ResponseWrapper<bool>>(r => r.Invoke(service), request.ViewId);
+                Assert.True(next.Response);
+                Assert.Contains("&sequenceId=8", server.Calls[1].Body);
+                Assert.Equal(new[] { 9L, 8L, 7L }, first.Response.Items.Select(r => r.SequenceNo).ToArray());
+                Assert.Equal(TimeAndSalesCacheItemStatus.Completed, first.Response.ItemStatus);
+            }
+        }
         [Fact]
         public void EveryShippedRecordGetsAQuoteOfItsTypeFromItsFli()
         {
