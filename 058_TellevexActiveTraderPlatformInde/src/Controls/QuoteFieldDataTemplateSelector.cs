@@ -8,11 +8,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
 {
     /// <summary>
     /// Looks up the template in application resources by the field's DataTemplateID name, e.g. IV30
-    /// maps to the key "IV30".
+    /// maps to the key "IV30"; it also serves an ItemsControl as its ItemTemplateSelector.
     /// </summary>
-    public class QuoteFieldDataTemplateSelector : IDataTemplateSelector
+    public class QuoteFieldDataTemplateSelector : DataTemplateSelector, IDataTemplateSelector
     {
-        public System.Windows.DataTemplate SelectTemplate(object item, System.Windows.DependencyObject container)
+        public override System.Windows.DataTemplate SelectTemplate(object item, System.Windows.DependencyObject container)
         {
             System.Windows.DataTemplate template = null;
             // Non-QuoteField items and IDs with no matching resource both yield null, leaving the
