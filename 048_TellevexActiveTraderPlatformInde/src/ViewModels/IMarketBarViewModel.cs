@@ -26,6 +26,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         bool IsNasdaqAdvanceIssues { get; set; }
         bool IsNasdaqNewHighIssues { get; set; }
         bool IsNasdaqVolumeAdvance { get; set; }
+        bool IsNyseAdvanceIssues { get; set; }
         bool IsNyseNewHighIssues { get; set; }
         bool IsNyseVolumeAdvance { get; set; }
         bool StopTimer { get; set; }

@@ -16,33 +16,51 @@ using Tellevex.Kali.CommonUI.PAL;
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 {
     /// <summary>
-    /// The market bar (MarketBarView): the custom list of MarketBarPreference (default .DJI, .SPX,
-    /// .IXIC) as MarketBarItems whose quotes stream through IQuoteService, the list menu, and the
-    /// market breadth switches kept in the preference.
+    /// The market bar (MarketBarView): the symbols of the list the preference names, as
+    /// MarketBarItems whose quotes stream through IQuoteService: the custom list (default .DJI,
+    /// .SPX, .IXIC), the positions of one account or of all accounts, or a watch list; the menu
+    /// offers these lists, and the market breadth switches are kept in the preference. One instance
+    /// serves the bar and its tiles (SymbolTicker), which clean up when it clears its items.
     /// </summary>
     [Export(typeof(IMarketBarViewModel))]
-    [PartCreationPolicy(CreationPolicy.NonShared)]
+    [PartCreationPolicy(CreationPolicy.Shared)]
     public class MarketBarViewModel : ObservableObject, IMarketBarViewModel
     {
         private readonly IMarketBarPreference _preference;
         private readonly IQuoteService _quoteService;
         private readonly ObservableCollection<MarketBarItem> _items = new ObservableCollection<MarketBarItem>();
         private readonly ObservableCollection<MarketBarMenuItem> _listMenuItems = new ObservableCollection<MarketBarMenuItem>();
+        private readonly ObservableCollection<MarketBarMenuItem> _accountMenuItems = new ObservableCollection<MarketBarMenuItem>();
+        private readonly ObservableCollection<MarketBarMenuItem> _watchListMenuItems = new ObservableCollection<MarketBarMenuItem>();
+        private readonly IAccountService _accountService;
+        private readonly IPositionsService _positionsService;
+        private readonly IWatchListService _watchListService;
         private Request<QuoteRequest, List<QuoteItem>> _quoteRequest;
         private bool _stopTimer;
+        private int _loadCount;
+        private const string AllAccountsId = "All";
 
         [ImportingConstructor]
-        public MarketBarViewModel(IMarketBarPreference preference, IQuoteService quoteService)
+        public MarketBarViewModel(IMarketBarPreference preference, IQuoteService quoteService, IAccountService accountService,
+            IPositionsService positionsService, IWatchListService watchListService)
         {
             _preference = preference;
             _quoteService = quoteService;
+            _accountService = accountService;
+            _positionsService = positionsService;
+            _watchListService = watchListService;
             MenuItems = new MergedCollection<MarketBarMenuItem>();
-            _listMenuItems.Add(new MarketBarMenuItem { Id = "Custom", Name = "Custom List", Type = MarketBarMenuItemType.CustomList, IsChecked = _preference.IsCustomSelected });
+            _listMenuItems.Add(new MarketBarMenuItem { Id = "Custom", Name = "Custom List", Type = MarketBarMenuItemType.CustomList });
             MenuItems.AddCollection(_listMenuItems);
+            MenuItems.AddCollection(_accountMenuItems);
+            MenuItems.AddCollection(_watchListMenuItems);
             ExecuteCustomTicker = new RelayCommand<object>(SetContextMenu);
             ExecuteEditCustomTicker = new RelayCommand<object>(o => EditCustomList());
             ExecuteCustomAccount = new RelayCommand<object>(SetContextMenu);
-            LoadCustomList();
+            new Request<object, ResponseWrapper<ReadOnlyObservableCollection<Account>>>(null, OnAccountsReceived).Invoke(_accountService);
+            _watchListService.WatchListsChangedEvent += (sender, e) => RequestWatchLists();
+            RequestWatchLists();
+            Load();
         }
 
         public event EventHandler<EventArgs> MarketBarItemClear;
@@ -62,7 +80,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 if (value)
                 {
                     _preference.SelectedMarketBarType = MarketBarMenuItemType.CustomList;
-                    LoadCustomList();
+                    Load();
                 }
                 RaisePropertyChanged("IsCustomTicker");
             }
@@ -70,12 +88,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
         public bool IsAccountTicker
         {
-            get { return _preference.IsAccountSelected; }
+            get { return _preference.IsAccountSelected || _preference.IsAllAccountsSelected; }
             set
             {
                 if (value)
                 {
-                    _preference.SelectedMarketBarType = MarketBarMenuItemType.Account;
+                    _preference.SelectedMarketBarType = CustomAccountData == AllAccountsId ? MarketBarMenuItemType.AllAccounts : MarketBarMenuItemType.Account;
+                    Load();
                 }
                 RaisePropertyChanged("IsAccountTicker");
             }
@@ -89,6 +108,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 if (value)
                 {
                     _preference.SelectedMarketBarType = MarketBarMenuItemType.WatchList;
+                    Load();
                 }
                 RaisePropertyChanged("IsWatchListTicker");
             }
@@ -110,6 +130,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         public bool IsNasdaqAdvanceIssues { get { return _preference.IsNasdaqAdvanceIssues; } set { _preference.IsNasdaqAdvanceIssues = value; RaisePropertyChanged("IsNasdaqAdvanceIssues"); } }
         public bool IsNasdaqNewHighIssues { get { return _preference.IsNasdaqNewHighIssues; } set { _preference.IsNasdaqNewHighIssues = value; RaisePropertyChanged("IsNasdaqNewHighIssues"); } }
         public bool IsNasdaqVolumeAdvance { get { return _preference.IsNasdaqVolumeAdvance; } set { _preference.IsNasdaqVolumeAdvance = value; RaisePropertyChanged("IsNasdaqVolumeAdvance"); } }
+        public bool IsNyseAdvanceIssues { get { return _preference.IsNyseAdvanceIssues; } set { _preference.IsNyseAdvanceIssues = value; RaisePropertyChanged("IsNyseAdvanceIssues"); } }
         public bool IsNyseNewHighIssues { get { return _preference.IsNyseNewHighIssues; } set { _preference.IsNyseNewHighIssues = value; RaisePropertyChanged("IsNyseNewHighIssues"); } }
         public bool IsNyseVolumeAdvance { get { return _preference.IsNyseVolumeAdvance; } set { _preference.IsNyseVolumeAdvance = value; RaisePropertyChanged("IsNyseVolumeAdvance"); } }
 
@@ -130,7 +151,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         public ICommand ExecuteCustomAccount { get; private set; }
 
         /// <summary>
-        /// A menu item picks the list the bar shows (only the custom list has items here).
+        /// A menu item picks the list the bar shows.
         /// </summary>
         public void SetContextMenu(object menuItem)
         {
@@ -138,10 +159,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             if (item == null)
             {
                 return;
-            }
-            foreach (var listItem in _listMenuItems)
-            {
-                listItem.IsChecked = listItem == item;
             }
             CustomAccountData = item.Id;
             switch (item.Type)
@@ -160,12 +177,56 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         }
 
         /// <summary>
-        /// Rebuilds the bar from the preference's custom list and streams its quotes.
+        /// Rebuilds the bar from the list the preference names: the custom list at once, an
+        /// account's or all accounts' position symbols or a watch list's symbols when they arrive
+        /// (an answer for a list no longer chosen is dropped).
         /// </summary>
-        public void LoadCustomList()
+        private void Load()
         {
+            int load = ++_loadCount;
+            string id = CustomAccountData;
+            foreach (var item in _listMenuItems.Concat(_accountMenuItems).Concat(_watchListMenuItems))
+            {
+                item.IsChecked = item.Type == _preference.SelectedMarketBarType && (item.Type == MarketBarMenuItemType.CustomList || item.Id == id);
+            }
+            switch (_preference.SelectedMarketBarType)
+            {
+                case MarketBarMenuItemType.Account:
+                    new Request<string, ResponseWrapper<ReadOnlyObservableCollection<Position>>>(id, response =>
+                        OnUIThread(() => Show(load, response.Result.Response == null ? null : response.Result.Response.Select(p => p.Symbol))))
+                        .Invoke(_positionsService);
+                    break;
+                case MarketBarMenuItemType.AllAccounts:
+                    new Request<object, ResponseWrapper<IDictionary<string, ReadOnlyObservableCollection<Position>>>>(null, response =>
+                        OnUIThread(() => Show(load, response.Result.Response == null ? null : response.Result.Response.Values.SelectMany(v => v).Select(p => p.Symbol))))
+                        .Invoke(_positionsService);
+                    break;
+                case MarketBarMenuItemType.WatchList:
+                    new Request<object, ResponseWrapper<ReadOnlyObservableCollection<WatchList>>>(null, response =>
+                        OnUIThread(() =>
+                        {
+                            var list = response.Result.Response == null ? null : response.Result.Response.FirstOrDefault(w => w.SequenceId == id);
+                            Show(load, list == null ? null : list.WatchListItems.Select(w => w.Symbol));
+                        }))
+                        .Invoke(_watchListService);
+                    break;
+                default:
+                    Show(load, _preference.MarketBarCustomLists);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Shows the symbols, each once, and streams their quotes.
+        /// </summary>
+        private void Show(int load, IEnumerable<string> list)
+        {
+            if (load != _loadCount)
+            {
+                return;
+            }
             ClearItems();
-            var symbols = (_preference.MarketBarCustomLists ?? new ObservableCollection<string>())
+            var symbols = (list ?? Enumerable.Empty<string>())
                 .Where(s => !string.IsNullOrWhiteSpace(s)).Select(s => s.ToUpper()).Distinct().ToList();
             foreach (var symbol in symbols)
             {
@@ -178,6 +239,64 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             _quoteRequest = new Request<QuoteRequest, List<QuoteItem>>(
                 new QuoteRequest { SymbolList = symbols, IsStreaming = true }, OnQuotesReceived);
             _quoteService.Subscribe(_quoteRequest);
+        }
+
+        /// <summary>
+        /// The accounts become menu items (all accounts first).
+        /// </summary>
+        private void OnAccountsReceived(Response<object, ResponseWrapper<ReadOnlyObservableCollection<Account>>> response)
+        {
+            var accounts = response.Result.Response;
+            if (accounts == null)
+            {
+                return;
+            }
+            OnUIThread(() =>
+            {
+                _accountMenuItems.Clear();
+                _accountMenuItems.Add(new MarketBarMenuItem { Id = AllAccountsId, Name = "All Accounts", Type = MarketBarMenuItemType.AllAccounts });
+                foreach (var account in accounts)
+                {
+                    _accountMenuItems.Add(new MarketBarMenuItem { Id = account.Number, Name = account.Name, Type = MarketBarMenuItemType.Account });
+                }
+                Load();
+            });
+        }
+
+        private void RequestWatchLists()
+        {
+            new Request<object, ResponseWrapper<ReadOnlyObservableCollection<WatchList>>>(null, response =>
+            {
+                var lists = response.Result.Response;
+                if (lists == null)
+                {
+                    return;
+                }
+                OnUIThread(() =>
+                {
+                    _watchListMenuItems.Clear();
+                    foreach (var list in lists)
+                    {
+                        _watchListMenuItems.Add(new MarketBarMenuItem { Id = list.SequenceId, Name = list.Name, Type = MarketBarMenuItemType.WatchList });
+                    }
+                    if (IsWatchListTicker)
+                    {
+                        Load();
+                    }
+                });
+            }).Invoke(_watchListService);
+        }
+
+        private static void OnUIThread(UISync.SimpleSendOrPostDelegate action)
+        {
+            if (UISync.IsUIThread)
+            {
+                action();
+            }
+            else
+            {
+                UISync.Post(action);
+            }
         }
 
         private void OnQuotesReceived(Response<QuoteRequest, List<QuoteItem>> response)
@@ -216,7 +335,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             var window = ClassFactory.CreateInstance<ATModalWindow>("EditCustomMBView");
             if (window != null && window.ShowDialog() == true)
             {
-                LoadCustomList();
+                Load();
             }
         }
     }
