@@ -118,25 +118,9 @@ namespace ActiveTraderPro.Tests.Quotes
         public void EveryShippedRecordGetsAQuoteOfItsTypeFromItsFli()
         {
             string records = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "quotes-records.csv");
-            using (var session = new LocalServer(call => new LocalServer.Answer
+            using (var session = QuoteStreamFixture.Session())
             {
-                Body = "<session><dataSources incompleteData=\"false\"><sessionData>S-1</sessionData></dataSources></session>"
-            }))
-            {
-                string config = ConfiguredDomain.WriteConfig(
-                    "ActivFinancialGateway.recordsFile", records,
-                    "ActivFinancialAdapter.userId", "", "ActivFinancialAdapter.password", "",
-                    "ActivFinancialAdapter.Service", "/gateway",
-                    "ActivFinancialAdapter.url1host", "127.0.0.1", "ActivFinancialAdapter.url1port", "9002",
-                    "ActivFinancialAdapter.url2host", "127.0.0.1", "ActivFinancialAdapter.url2port", "9003",
-                    "ActivFinancialAdapter.serviceId", "", "ActivFinancialAdapter.prefix", "",
-                    "ActivFinancialAdapter.socketPingInterval", "0", "ActivFinancialAdapter.tunnelingPingInterval", "0",
-                    "ActivFinancialAdapter.dynamicConflation", "false",
-                    "ActivFinancialAdapter.breakReconnectTimeout", "5000", "ActivFinancialAdapter.failReconnectTimeout", "5000",
-                    "ActivSessionService.endpoints", "ActiveSessionEndpoint",
-                    "ActiveSessionEndpoint.url", session.BaseUrl + "session", "ActiveSessionEndpoint.method", "GET",
-                    "ActiveSessionEndpoint.responseFilters", "XmlBinding",
-                    "XmlBinding.typeName", "Tellevex.Kali.Filters.XMLBindingFilter");
+                string config = ConfiguredDomain.WriteConfig(QuoteStreamFixture.GatewayKeys(records, session));
                 var seen = ConfiguredDomain.Create<ShippedRecordsRunner>(config).Quote(new[] { "IBM", "SPY", ".SPX", "-IBM270115C150" });
 
                 Assert.Equal((int)SecurityType.Equity + ",E,False,151.25", seen["IBM"]);

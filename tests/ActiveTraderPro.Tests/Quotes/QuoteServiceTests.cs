@@ -203,34 +203,51 @@ namespace ActiveTraderPro.Tests.Quotes
             "IBM,5100,2\nIBM,5203,CS\nIBM,311,INTL BUSINESS MACHINES\nIBM,17,Q\n" +
             "IBM,12,151.25\nIBM,54,0.25\nIBM,0,151.20\nIBM,5,151.30\nIBM,1,400\nIBM,6,500\nIBM,13,300\nIBM,52,1250000\n";
 
+        /// <summary>
+        /// The settings of the gateway stand-in serving the records file and of the gateway
+        /// session, answered by the server.
+        /// </summary>
+        public static string[] GatewayKeys(string records, LocalServer session)
+        {
+            return new[] {
+                "ActivFinancialGateway.recordsFile", records,
+                "ActivFinancialAdapter.userId", "", "ActivFinancialAdapter.password", "",
+                "ActivFinancialAdapter.Service", "/gateway",
+                "ActivFinancialAdapter.url1host", "127.0.0.1", "ActivFinancialAdapter.url1port", "9002",
+                "ActivFinancialAdapter.url2host", "127.0.0.1", "ActivFinancialAdapter.url2port", "9003",
+                "ActivFinancialAdapter.serviceId", "", "ActivFinancialAdapter.prefix", "",
+                "ActivFinancialAdapter.socketPingInterval", "0", "ActivFinancialAdapter.tunnelingPingInterval", "0",
+                "ActivFinancialAdapter.dynamicConflation", "false",
+                "ActivFinancialAdapter.breakReconnectTimeout", "5000", "ActivFinancialAdapter.failReconnectTimeout", "5000",
+                "ActivSessionService.endpoints", "ActiveSessionEndpoint",
+                "ActiveSessionEndpoint.url", session.BaseUrl + "session", "ActiveSessionEndpoint.method", "GET",
+                "ActiveSessionEndpoint.responseFilters", "XmlBinding",
+                "XmlBinding.typeName", "Tellevex.Kali.Filters.XMLBindingFilter" };
+        }
+
+        /// <summary>
+        /// The gateway session's answer.
+        /// </summary>
+        public static LocalServer Session()
+        {
+            return new LocalServer(call => new LocalServer.Answer
+            {
+                Body = "<session><dataSources incompleteData=\"false\"><sessionData>S-1</sessionData></dataSources></session>"
+            });
+        }
+
         public QuoteStreamFixture()
         {
             Directory.CreateDirectory(_folder);
             string records = Path.Combine(_folder, "records.csv");
             File.WriteAllText(records, Records);
-            using (var session = new LocalServer(call => new LocalServer.Answer
-            {
-                Body = "<session><dataSources incompleteData=\"false\"><sessionData>S-1</sessionData></dataSources></session>"
-            }))
+            using (var session = Session())
             using (var bellenor = new LocalServer(call => new LocalServer.Answer { Body = "<QUOTES/>" }))
             {
-                string config = ConfiguredDomain.WriteConfig(
-                    "ActivFinancialGateway.recordsFile", records,
-                    "ActivFinancialAdapter.userId", "", "ActivFinancialAdapter.password", "",
-                    "ActivFinancialAdapter.Service", "/gateway",
-                    "ActivFinancialAdapter.url1host", "127.0.0.1", "ActivFinancialAdapter.url1port", "9002",
-                    "ActivFinancialAdapter.url2host", "127.0.0.1", "ActivFinancialAdapter.url2port", "9003",
-                    "ActivFinancialAdapter.serviceId", "", "ActivFinancialAdapter.prefix", "",
-                    "ActivFinancialAdapter.socketPingInterval", "0", "ActivFinancialAdapter.tunnelingPingInterval", "0",
-                    "ActivFinancialAdapter.dynamicConflation", "false",
-                    "ActivFinancialAdapter.breakReconnectTimeout", "5000", "ActivFinancialAdapter.failReconnectTimeout", "5000",
-                    "ActivSessionService.endpoints", "ActiveSessionEndpoint",
-                    "ActiveSessionEndpoint.url", session.BaseUrl + "session", "ActiveSessionEndpoint.method", "GET",
-                    "ActiveSessionEndpoint.responseFilters", "XmlBinding",
-                    "XmlBinding.typeName", "Tellevex.Kali.Filters.XMLBindingFilter",
+                string config = ConfiguredDomain.WriteConfig(GatewayKeys(records, session).Concat(new[] {
                     "BellenorAdapter.endpoints", "BellenorEndpoint",
                     "BellenorEndpoint.url", bellenor.BaseUrl + "quotes", "BellenorEndpoint.method", "POST",
-                    "BellenorEndpoint.template", "symbol=@symbol@", "BellenorEndpoint.responseFilters", "XmlBinding");
+                    "BellenorEndpoint.template", "symbol=@symbol@", "BellenorEndpoint.responseFilters", "XmlBinding" }).ToArray());
                 var runner = ConfiguredDomain.Create<QuoteServiceRunner>(config);
                 Seen = runner.StreamQuotes(records, Records.Replace("IBM,12,151.25", "IBM,12,154.00").Replace("IBM,54,0.25", "IBM,54,2.75"));
                 for (int i = 0; i < 50 && bellenor.Calls.Count == 0; i++)
