@@ -185,10 +185,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         {
             int load = ++_loadCount;
             string id = CustomAccountData;
-            foreach (var item in _listMenuItems.Concat(_accountMenuItems).Concat(_watchListMenuItems))
-            {
-                item.IsChecked = item.Type == _preference.SelectedMarketBarType && (item.Type == MarketBarMenuItemType.CustomList || item.Id == id);
-            }
+            MarkChosenList();
             switch (_preference.SelectedMarketBarType)
             {
                 case MarketBarMenuItemType.Account:
@@ -213,6 +210,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 default:
                     Show(load, _preference.MarketBarCustomLists);
                     break;
+            }
+        }
+
+        private void MarkChosenList()
+        {
+            foreach (var item in _listMenuItems.Concat(_accountMenuItems).Concat(_watchListMenuItems))
+            {
+                item.IsChecked = item.Type == _preference.SelectedMarketBarType
+                    && (item.Type == MarketBarMenuItemType.CustomList || item.Id == CustomAccountData);
             }
         }
 
@@ -259,7 +265,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 {
                     _accountMenuItems.Add(new MarketBarMenuItem { Id = account.Number, Name = account.Name, Type = MarketBarMenuItemType.Account });
                 }
-                Load();
+                MarkChosenList();
             });
         }
 
@@ -282,6 +288,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     if (IsWatchListTicker)
                     {
                         Load();
+                    }
+                    else
+                    {
+                        MarkChosenList();
                     }
                 });
             }).Invoke(_watchListService);
