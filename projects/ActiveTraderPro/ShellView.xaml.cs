@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows.Controls;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts;
 using Tellevex.Kali.Common.Abstractions;
 using System.Linq;
@@ -13,8 +14,9 @@ using Tellevex.Kali.CommonUI.Services;
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
 {
     /// <summary>
-    /// The main window. It shows the current layout of the layout service (its tool window host)
-    /// and follows it when another layout is made current. Once loaded, and so the application's
+    /// The main window. It shows the market bar when the preferences ask for it, and the current
+    /// layout of the layout service (its tool window host), following it when another layout is
+    /// made current. Once loaded, and so the application's
     /// main window, it loads the layouts and makes the default one current. Closing it asks the
     /// runner, which may decline.
     /// </summary>
@@ -46,6 +48,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
+            // The market bar shows above the layout while the user's preferences ask for it.
+            if (ClassFactory.CreateInstance<IGlobalPreferences>().ShowMarketTicker)
+            {
+                MarketBar.Content = ClassFactory.Container.GetExportedValue<UserControl>("MarketBarView");
+            }
             _layoutService.LoadLayouts();
             LayoutProperties defaultLayout = _layoutService.LayoutProperties.FirstOrDefault(layout => layout.IsDefault);
             if (defaultLayout != null)
