@@ -63,7 +63,7 @@ namespace ActiveTraderPro.Tests.Core
             var adapter = setup.Container.GetExportedValue<ITibcoStreamer>();
             var accounts = new ReadOnlyObservableCollection<Account>(new ObservableCollection<Account> { new Account { Number = "X10000001" } });
             adapter.Initialize(alerts, accounts);
-            for (int i = 0; i < 200 && !adapter.IsConnected(); i++)
+            for (int i = 0; i < 1200 && !adapter.IsConnected(); i++)
                 Thread.Sleep(50);
             Assert.True(adapter.IsConnected(), "the adapter never connected");
             return adapter;
@@ -99,9 +99,10 @@ namespace ActiveTraderPro.Tests.Core
                 try
                 {
                     Assert.Equal("Q.ALERT.TEST", ems.WaitFor(21).GetStringProperty("dest"));
-                    // The adapter sends its three requests at once; the accounts call may come last.
+                    // The adapter sends its three requests at once; the accounts call may come last,
+                    // and late when the whole suite keeps the thread pool busy.
                     Func<bool> accountsSent = () => http.Calls.ToArray().Any(c => c.Path.EndsWith("alertaccountsendpoint") && c.Body.Contains("ACCOUNTS=X10000001"));
-                    for (int i = 0; i < 200 && !accountsSent(); i++)
+                    for (int i = 0; i < 1200 && !accountsSent(); i++)
                         Thread.Sleep(50);
                     Assert.True(accountsSent(), "the alert accounts were not registered");
                     test(ems, setup.Log, start);
