@@ -65,6 +65,7 @@ namespace ActiveTraderPro.Tests.Kali
 
         public LocalServer(Func<Call, Answer> handler)
         {
+            ConfiguredDomain.AllowConcurrentCalls();
             _handler = handler;
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -143,6 +144,16 @@ namespace ActiveTraderPro.Tests.Kali
             return System.Security.SecurityElement.Escape(text);
         }
 
+        /// <summary>
+        /// The services send several calls to one server at once. Beyond the default two
+        /// connections a host, Mono can leave a queued call unsent once a server closes its
+        /// connection, so each domain allows more.
+        /// </summary>
+        public static void AllowConcurrentCalls()
+        {
+            System.Net.ServicePointManager.DefaultConnectionLimit = 64;
+        }
+
         public static T Create<T>(string configFile) where T : MarshalByRefObject
         {
             var setup = new AppDomainSetup
@@ -151,6 +162,7 @@ namespace ActiveTraderPro.Tests.Kali
                 ConfigurationFile = configFile
             };
             AppDomain domain = AppDomain.CreateDomain("kali-config-" + Guid.NewGuid().ToString("N"), null, setup);
+            domain.DoCallBack(AllowConcurrentCalls);
             return (T)domain.CreateInstanceAndUnwrap(typeof(T).Assembly.FullName, typeof(T).FullName);
         }
     }
