@@ -80,6 +80,10 @@ namespace ActiveTraderPro.Tests.Kali
 
         public string BaseUrl { get { return "http://127.0.0.1:" + Port + "/"; } }
 
+        /// <summary>
+        /// Each call is answered on its own thread, so a call whose body is slow to arrive holds
+        /// up no other.
+        /// </summary>
         private void Serve()
         {
             while (_listener.IsListening)
@@ -93,26 +97,31 @@ namespace ActiveTraderPro.Tests.Kali
                 {
                     return;
                 }
-                var call = new Call
-                {
-                    Method = context.Request.HttpMethod,
-                    Path = context.Request.Url.PathAndQuery,
-                    Body = new StreamReader(context.Request.InputStream).ReadToEnd(),
-                    Cookies = context.Request.Headers["Cookie"] ?? ""
-                };
-                lock (Calls) Calls.Add(call);
-                Answer answer = _handler(call);
-                context.Response.StatusCode = answer.Status;
-                // One connection a call: under Mono a kept-alive connection can leave a later
-                // request of the same client unanswered.
-                context.Response.KeepAlive = false;
-                foreach (string cookie in answer.SetCookies)
-                    context.Response.Headers.Add("Set-Cookie", cookie);
-                byte[] body = Encoding.UTF8.GetBytes(answer.Body);
-                context.Response.ContentLength64 = body.Length;
-                context.Response.OutputStream.Write(body, 0, body.Length);
-                context.Response.Close();
+                new Thread(() => Respond(context)) { IsBackground = true }.Start();
             }
+        }
+
+        private void Respond(HttpListenerContext context)
+        {
+            var call = new Call
+            {
+                Method = context.Request.HttpMethod,
+                Path = context.Request.Url.PathAndQuery,
+                Body = new StreamReader(context.Request.InputStream).ReadToEnd(),
+                Cookies = context.Request.Headers["Cookie"] ?? ""
+            };
+            lock (Calls) Calls.Add(call);
+            Answer answer = _handler(call);
+            context.Response.StatusCode = answer.Status;
+            // One connection a call: under Mono a kept-alive connection can leave a later
+            // request of the same client unanswered.
+            context.Response.KeepAlive = false;
+            foreach (string cookie in answer.SetCookies)
+                context.Response.Headers.Add("Set-Cookie", cookie);
+            byte[] body = Encoding.UTF8.GetBytes(answer.Body);
+            context.Response.ContentLength64 = body.Length;
+            context.Response.OutputStream.Write(body, 0, body.Length);
+            context.Response.Close();
         }
 
         public void Dispose()
@@ -147,11 +156,13 @@ namespace ActiveTraderPro.Tests.Kali
         /// <summary>
         /// The services send several calls to one server at once. Beyond the default two
         /// connections a host, Mono can leave a queued call unsent once a server closes its
-        /// connection, so each domain allows more.
+        /// connection, so each domain allows more, and a body goes out without waiting for the
+        /// server's "100 Continue".
         /// </summary>
         public static void AllowConcurrentCalls()
         {
             System.Net.ServicePointManager.DefaultConnectionLimit = 64;
+            System.Net.ServicePointManager.Expect100Continue = false;
         }
 
         public static T Create<T>(string configFile) where T : MarshalByRefObject
