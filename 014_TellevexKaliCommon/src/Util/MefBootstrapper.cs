@@ -97,7 +97,9 @@ namespace Tellevex.Kali.Common.Util
             {
                 // Each read replaces Container with a new one and registers that container as an
                 // export of itself, so parts can import it.
-                Container = new CompositionContainer(Catalog);
+                // Thread-safe: the data services ask the class factory for their filters and
+                // template engine from several pool threads at once.
+                Container = new CompositionContainer(Catalog, true);
 
                 CompositionBatch batch = new CompositionBatch();
                 batch.AddExportedValue(Container);

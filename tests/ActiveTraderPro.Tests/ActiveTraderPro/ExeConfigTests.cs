@@ -25,7 +25,7 @@ namespace ActiveTraderPro.Tests.Start
         public void RequestOrderStatus(string account)
         {
             var container = new CompositionContainer(new TypeCatalog(typeof(SimpleTemplateEngine), typeof(XMLBindingFilter), typeof(CookieFilter),
-                typeof(UpdateActivityFilter), typeof(SessionModel), typeof(SimpleConfiguration)));
+                typeof(UpdateActivityFilter), typeof(SessionModel), typeof(SimpleConfiguration)), true);
             container.ComposeExportedValue<ILog>(new LinesLog());
             ClassFactory.Container = container;
             var service = new OrderService(new SimpleConfiguration(), new LinesLog());

@@ -48,7 +48,7 @@ namespace ActiveTraderPro.Tests.Start
         {
             var toolTypes = new[] { typeof(LoginSequenceItem).Assembly, typeof(QuoteService).Assembly }.SelectMany(LoadableTypes)
                 .Where(ExportsControlProperties).ToList();
-            ClassFactory.Container = new CompositionContainer(new TypeCatalog(toolTypes));
+            ClassFactory.Container = new CompositionContainer(new TypeCatalog(toolTypes), true);
             int contracts = ClassFactory.Container.GetExportedValues<IControlProperties>().Select(tool => tool.ContractName).Distinct().Count();
 
             var tools = new ToolsMenuItems().Items.Single(item => item.Text == "Tools").Items.Select(item => item.Text).ToList();

@@ -84,7 +84,7 @@ namespace ActiveTraderPro.Tests.Start
         }
 
         private readonly CompositionContainer _container = new CompositionContainer(new TypeCatalog(typeof(StartupSequence),
-            typeof(ShutdownSequence), typeof(SimpleConfiguration), typeof(RecordingLog), typeof(LoginStep), typeof(QuoteFeed)));
+            typeof(ShutdownSequence), typeof(SimpleConfiguration), typeof(RecordingLog), typeof(LoginStep), typeof(QuoteFeed)), true);
 
         private SequenceRunner CreateRunner()
         {

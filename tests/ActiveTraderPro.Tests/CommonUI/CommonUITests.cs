@@ -29,7 +29,7 @@ namespace ActiveTraderPro.Tests.CommonUI
 
         public CommonUISetup(params Type[] parts)
         {
-            Container = new CompositionContainer(new TypeCatalog(new[] { typeof(SessionModel) }.Concat(parts)));
+            Container = new CompositionContainer(new TypeCatalog(new[] { typeof(SessionModel) }.Concat(parts)), true);
             Container.ComposeExportedValue<ILog>(Log);
             Container.ComposeExportedValue<IConfiguration>(Configuration);
             ClassFactory.Container = Container;

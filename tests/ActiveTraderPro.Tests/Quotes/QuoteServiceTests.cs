@@ -109,7 +109,7 @@ namespace ActiveTraderPro.Tests.Quotes
                 typeof(OptionAnalyticsService), typeof(SimpleConfiguration), typeof(RecordingLog), typeof(QuoteTestConfigLog), typeof(SessionModel),
                 typeof(SimpleTemplateEngine), typeof(XMLBindingFilter), typeof(QuoteTestPreferences),
                 typeof(QuoteViewModel), typeof(QuotePreference), typeof(QuoteFieldsContext), typeof(UserConfigurationModel),
-                typeof(NewsService), typeof(HardToBorrowService), typeof(Context), typeof(QuoteTestPreferenceStore)));
+                typeof(NewsService), typeof(HardToBorrowService), typeof(Context), typeof(QuoteTestPreferenceStore)), true);
             var batch = new CompositionBatch();
             batch.AddExportedValue(InertProxy<IContextViewModel>.Create());
             batch.AddExportedValue(InertProxy<IOpenNewsStoryCommand>.Create());

@@ -21,7 +21,7 @@ namespace ActiveTraderPro.Tests.Core
     {
         public string[] LogInAndReadSection(string section)
         {
-            var container = new CompositionContainer(new TypeCatalog(typeof(SimpleTemplateEngine), typeof(CookieFilter), typeof(XMLBindingFilter)));
+            var container = new CompositionContainer(new TypeCatalog(typeof(SimpleTemplateEngine), typeof(CookieFilter), typeof(XMLBindingFilter)), true);
             container.ComposeExportedValue<ILog>(new RecordingLog());
             ClassFactory.Container = container;
             var configuration = new SimpleConfiguration();

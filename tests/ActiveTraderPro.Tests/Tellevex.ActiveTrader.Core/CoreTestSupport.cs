@@ -48,7 +48,7 @@ namespace ActiveTraderPro.Tests.Core
             types[0] = typeof(SimpleTemplateEngine);
             types[1] = typeof(XMLBindingFilter);
             parts.CopyTo(types, 2);
-            Container = new CompositionContainer(new TypeCatalog(types));
+            Container = new CompositionContainer(new TypeCatalog(types), true);
             Container.ComposeExportedValue<ILog>(Log);
             Container.ComposeExportedValue<IConfiguration>(Configuration);
             ClassFactory.Container = Container;

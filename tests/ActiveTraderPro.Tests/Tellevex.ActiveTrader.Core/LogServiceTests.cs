@@ -44,7 +44,7 @@ namespace ActiveTraderPro.Tests.Core
         {
             string logFile = ConfigureNLog();
             // as at start: the container is there before the log service is composed
-            var container = new CompositionContainer(new TypeCatalog(typeof(SessionModel)));
+            var container = new CompositionContainer(new TypeCatalog(typeof(SessionModel)), true);
             container.ComposeExportedValue<IConfiguration>(new SimpleConfiguration());
             ClassFactory.Container = container;
             var before = new LogService();

@@ -43,7 +43,7 @@ namespace ActiveTraderPro.Tests.Modules.Charts
                 var session = new SessionModel(new SimpleConfiguration()) { IsCurrentSessionValid = true };
                 session.CookieCache.Add(new Cookie("SESSIONID", "abc123", "/", "127.0.0.1"));
 
-                var container = new CompositionContainer(new TypeCatalog(typeof(BarsDataProvider), typeof(RoadRunnerHistoricalData), typeof(ChartCookieService)));
+                var container = new CompositionContainer(new TypeCatalog(typeof(BarsDataProvider), typeof(RoadRunnerHistoricalData), typeof(ChartCookieService)), true);
                 container.ComposeExportedValue<IConfigurationService>(new AdvancedChartConfiguration(server.BaseUrl));
                 container.ComposeExportedValue(session);
                 var provider = container.GetExportedValue<IBarsDataProvider>();

@@ -24,7 +24,7 @@ namespace ActiveTraderPro.Tests.Modules.Login
 
         public LoginTests()
         {
-            var container = new CompositionContainer(new TypeCatalog(typeof(SimpleTemplateEngine), typeof(CookieFilter), typeof(XMLBindingFilter)));
+            var container = new CompositionContainer(new TypeCatalog(typeof(SimpleTemplateEngine), typeof(CookieFilter), typeof(XMLBindingFilter)), true);
             container.ComposeExportedValue<ILog>(_log);
             ClassFactory.Container = container;
         }

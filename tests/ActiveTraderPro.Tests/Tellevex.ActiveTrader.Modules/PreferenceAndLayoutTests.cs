@@ -29,7 +29,7 @@ namespace ActiveTraderPro.Tests.Modules.Preferences
 
         public PreferenceAndLayoutTests()
         {
-            var container = new CompositionContainer(new TypeCatalog(typeof(SimpleTemplateEngine), typeof(XMLBindingFilter)));
+            var container = new CompositionContainer(new TypeCatalog(typeof(SimpleTemplateEngine), typeof(XMLBindingFilter)), true);
             container.ComposeExportedValue<ILog>(_log);
             ClassFactory.Container = container;
         }

@@ -30,7 +30,7 @@ namespace ActiveTraderPro.Tests.Modules.Trading
         [Fact]
         public void TheMultiTradeTicketsAreOneSharedSetThatUpdateMarksForSaving()
         {
-            var container = new CompositionContainer(new TypeCatalog(typeof(MultiTradePreferences), typeof(PreferenceDataStore)));
+            var container = new CompositionContainer(new TypeCatalog(typeof(MultiTradePreferences), typeof(PreferenceDataStore)), true);
             container.ComposeExportedValue<ILog>(new RecordingLog());
             ClassFactory.Container = container;
 

@@ -62,7 +62,7 @@ namespace ActiveTraderPro.Tests.AdvancedChart
 
         private static IBarsDataProvider ComposeProvider(string baseUrl)
         {
-            var container = new CompositionContainer(new TypeCatalog(typeof(BarsDataProvider), typeof(RoadRunnerHistoricalData)));
+            var container = new CompositionContainer(new TypeCatalog(typeof(BarsDataProvider), typeof(RoadRunnerHistoricalData)), true);
             container.ComposeExportedValue<IConfigurationService>(new ChartConfiguration(baseUrl));
             container.ComposeExportedValue<ICookieService>(new FakeCookieService());
             return container.GetExportedValue<IBarsDataProvider>();

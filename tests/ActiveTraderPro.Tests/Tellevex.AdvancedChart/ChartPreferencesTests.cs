@@ -53,7 +53,7 @@ namespace ActiveTraderPro.Tests.AdvancedChart
 
         private static IChartPreferencesService Compose()
         {
-            var container = new CompositionContainer(new TypeCatalog(typeof(ChartPreferencesService), typeof(EdbPreferenceService)));
+            var container = new CompositionContainer(new TypeCatalog(typeof(ChartPreferencesService), typeof(EdbPreferenceService)), true);
             container.ComposeExportedValue<ICookieService>(new FakeCookieService());
             return container.GetExportedValue<IChartPreferencesService>();
         }

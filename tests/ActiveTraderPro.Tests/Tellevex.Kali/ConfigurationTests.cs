@@ -38,7 +38,7 @@ namespace ActiveTraderPro.Tests.Kali
         public string[] FetchServerConfiguration()
         {
             var container = new CompositionContainer(new TypeCatalog(typeof(SimpleConfiguration), typeof(SimpleConfigurationParser),
-                typeof(SimpleTemplateEngine), typeof(XMLBindingFilter), typeof(ConfigurationService), typeof(RecordingLog)));
+                typeof(SimpleTemplateEngine), typeof(XMLBindingFilter), typeof(ConfigurationService), typeof(RecordingLog)), true);
             ClassFactory.Container = container;
             var configuration = new SimpleConfiguration();
             ConfigurationDictionary login = configuration.GetDictionary("LoginEndpoint");

@@ -69,7 +69,7 @@ namespace ActiveTraderPro.Tests.Kali
         public HttpServiceTests()
         {
             var container = new CompositionContainer(new TypeCatalog(typeof(SimpleTemplateEngine), typeof(CookieFilter),
-                typeof(XMLBindingFilter), typeof(CacheFilter), typeof(SimpleCache)));
+                typeof(XMLBindingFilter), typeof(CacheFilter), typeof(SimpleCache)), true);
             container.ComposeExportedValue<ILog>(_log);
             ClassFactory.Container = container;
             // The cookie filter keeps one cookie store for the process; start without the

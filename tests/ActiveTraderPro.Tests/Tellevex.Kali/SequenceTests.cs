@@ -47,7 +47,7 @@ namespace ActiveTraderPro.Tests.Kali
         private static CompositionContainer Compose(params Type[] types)
         {
             Ran.Clear();
-            return new CompositionContainer(new TypeCatalog(types));
+            return new CompositionContainer(new TypeCatalog(types), true);
         }
 
         [Fact]

@@ -67,7 +67,7 @@ namespace ActiveTraderPro.Tests.OptionsCalculator
         {
             var catalog = new TypeCatalog(typeof(OptionsCalculatorAtpViewModel), typeof(DalbeBexServices), typeof(ActiveQuoteServices),
                 typeof(DynamicCalculatorServices), typeof(XmlDataExtractor), typeof(DataValidationServices), typeof(IsolatedStorageLogger));
-            var container = new CompositionContainer(catalog);
+            var container = new CompositionContainer(catalog, true);
             container.ComposeExportedValue<IConfigurationService>(new OptionConfiguration(baseUrl));
             return container.GetExportedValue<OptionsCalculatorAtpViewModel>();
         }

@@ -22,7 +22,7 @@ namespace ActiveTraderPro.Tests.Ralrivik
         public void ServicesComeFromTheContainerTheStartHandsIn()
         {
             var container = new CompositionContainer(new TypeCatalog(typeof(SubjectSubscriptionService), typeof(BehaviorSubjectSubscriptionService),
-                typeof(ReplaySubjectSubscriptionService), typeof(AsyncSubjectSubscriptionService), typeof(EdbPreferenceService)));
+                typeof(ReplaySubjectSubscriptionService), typeof(AsyncSubjectSubscriptionService), typeof(EdbPreferenceService)), true);
             var previous = ServiceManager.Container;
             ServiceManager.Container = container;
             try
