@@ -15,7 +15,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
     /// The shell's menu beside the layouts. Tools lists every exported tool once, by the display
     /// name of its IControlProperties, and opens the chosen one as ContextViewModel.OpenToolEx
     /// does: the view locator adds the view, the layout service places it. Settings, Send Log
-    /// Files and Logger open their dialogs as their other callers do.
+    /// Files and Logger open their dialogs as their other callers do. Each entry is a menu item
+    /// that runs its action when clicked, as the layout menu's New Layout does.
     /// </summary>
     public class ToolsMenuItems : MenuItemDataCollection
     {
@@ -30,7 +31,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
             {
                 string contractName = tool.ContractName;
                 string text = string.IsNullOrEmpty(tool.DisplayName) ? contractName : tool.DisplayName;
-                tools.Items.Add(new ClickMenuItem(() => OpenTool(contractName)) { Text = text });
+                tools.Items.Add(new NewLayoutMenuItem(() => OpenTool(contractName)) { Text = text });
             }
             Items.Add(tools);
             Items.Add(DialogMenuItem("Settings", "SettingsContainerView"));
@@ -48,23 +49,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
 
         private static MenuItemData DialogMenuItem(string text, string contractName)
         {
-            return new ClickMenuItem(() => ClassFactory.CreateInstance<ATModalWindow>(contractName).ShowDialog()) { Text = text };
-        }
-
-        /// <summary>A menu item that runs its action when clicked.</summary>
-        private class ClickMenuItem : MenuItemData
-        {
-            private readonly Action _click;
-
-            public ClickMenuItem(Action click)
-            {
-                _click = click;
-            }
-
-            public override void OnClick()
-            {
-                _click();
-            }
+            return new NewLayoutMenuItem(() => ClassFactory.CreateInstance<ATModalWindow>(contractName).ShowDialog()) { Text = text };
         }
     }
 }

@@ -548,10 +548,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                 break;
                             case EducationTabId:
                                 this.EducationAlertReceived = false;
-                                // Only Advice alerts are marked read here, and the alert model
-                                // has none (education messages carry Education). Education
-                                // messages shown on this tab keep IsNew set.
-                                this.UpdateAlertCollection(AlertDisplayCategories.Education, false);
+                                // The education tab passes Advice, so only Advice alerts are
+                                // marked read here. Education alerts shown on this tab
+                                // keep IsNew set.
+                                this.UpdateAlertCollection(AlertDisplayCategories.Advice);
 
                                 break;
                             case SystemTabId:
@@ -858,9 +858,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             e.Accepted = false;
             if (alert != null)
             {
-                // Education messages appear here unless their SystemFlag is
-                // Alert.DisplayAlertDataOnly.
-                e.Accepted = alert.DisplayCategory == AlertDisplayCategories.Education && alert.SystemFlag != Alert.DisplayAlertDataOnly;
+                // Education alerts appear here unless their SystemFlag is
+                // Alert.DisplayAlertDataOnly. Advice alerts appear regardless of that flag.
+                e.Accepted = alert.DisplayCategory == AlertDisplayCategories.Advice
+                    || (alert.DisplayCategory == AlertDisplayCategories.Education && alert.SystemFlag != Alert.DisplayAlertDataOnly);
             }
 
             if (e.Accepted && alert.IsNew && this.SelectedTabIndex != EducationTabId)
@@ -936,15 +937,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         }
 
         /// <summary>
-        /// Marks every new alert of the category as read (unless markRead is false), then syncs the
-        /// context to that tab. Tabs with no symbol clear the symbol and security type so a stale
-        /// instrument is not carried over.
+        /// Marks every new alert of the category as read, then syncs the context to that tab. Tabs
+        /// with no symbol clear the symbol and security type so a stale instrument is not carried
+        /// over.
         /// </summary>
-        private void UpdateAlertCollection(AlertDisplayCategories category, bool markRead = true)
+        private void UpdateAlertCollection(AlertDisplayCategories category)
         {
             // This needs the alert collection from OnAlertRequestComplete. The query is lazy, so
             // it runs during the loop below.
-            var lstAlerts = this._alertsCollection.Where((a) => { return markRead && (a.DisplayCategory == category) && (a.IsNew == true); });
+            var lstAlerts = this._alertsCollection.Where((a) => { return (a.DisplayCategory == category) && (a.IsNew == true); });
 
             foreach (Alert alert in lstAlerts)
             {
@@ -960,8 +961,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     this.SetSelectedAlertContext(this.SelectedPriceAlert);
                     break;
                 case AlertDisplayCategories.Account:
-                case AlertDisplayCategories.Education:
+                case AlertDisplayCategories.Advice:
                 case AlertDisplayCategories.System:
+                case AlertDisplayCategories.Education:
                     base.ContextViewModel.BaseContext.Symbol = string.Empty;
                     base.ContextViewModel.BaseContext["SecurityType"] = string.Empty;
                     break;

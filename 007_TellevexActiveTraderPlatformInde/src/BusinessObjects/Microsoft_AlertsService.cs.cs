@@ -9,7 +9,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects {
         Account,
         Education,
         System,
-        Unknown
+        Unknown,
+        // Advice shares the message center's education tab; no alert is sorted into it.
+        Advice
     }
 
     public enum AlertOrderStatus {

@@ -190,21 +190,20 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             {
                 case MarketBarMenuItemType.Account:
                     new Request<string, ResponseWrapper<ReadOnlyObservableCollection<Position>>>(id, response =>
-                        OnUIThread(() => Show(load, response.Result.Response == null ? null : response.Result.Response.Select(p => p.Symbol))))
+                        Show(load, response.Result.Response == null ? null : response.Result.Response.Select(p => p.Symbol)))
                         .Invoke(_positionsService);
                     break;
                 case MarketBarMenuItemType.AllAccounts:
                     new Request<object, ResponseWrapper<IDictionary<string, ReadOnlyObservableCollection<Position>>>>(null, response =>
-                        OnUIThread(() => Show(load, response.Result.Response == null ? null : response.Result.Response.Values.SelectMany(v => v).Select(p => p.Symbol))))
+                        Show(load, response.Result.Response == null ? null : response.Result.Response.Values.SelectMany(v => v).Select(p => p.Symbol)))
                         .Invoke(_positionsService);
                     break;
                 case MarketBarMenuItemType.WatchList:
                     new Request<object, ResponseWrapper<ReadOnlyObservableCollection<WatchList>>>(null, response =>
-                        OnUIThread(() =>
                         {
                             var list = response.Result.Response == null ? null : response.Result.Response.FirstOrDefault(w => w.SequenceId == id);
                             Show(load, list == null ? null : list.WatchListItems.Select(w => w.Symbol));
-                        }))
+                        })
                         .Invoke(_watchListService);
                     break;
                 default:
@@ -257,16 +256,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             {
                 return;
             }
-            OnUIThread(() =>
+            _accountMenuItems.Clear();
+            _accountMenuItems.Add(new MarketBarMenuItem { Id = AllAccountsId, Name = "All Accounts", Type = MarketBarMenuItemType.AllAccounts });
+            foreach (var account in accounts)
             {
-                _accountMenuItems.Clear();
-                _accountMenuItems.Add(new MarketBarMenuItem { Id = AllAccountsId, Name = "All Accounts", Type = MarketBarMenuItemType.AllAccounts });
-                foreach (var account in accounts)
-                {
-                    _accountMenuItems.Add(new MarketBarMenuItem { Id = account.Number, Name = account.Name, Type = MarketBarMenuItemType.Account });
-                }
-                MarkChosenList();
-            });
+                _accountMenuItems.Add(new MarketBarMenuItem { Id = account.Number, Name = account.Name, Type = MarketBarMenuItemType.Account });
+            }
+            MarkChosenList();
         }
 
         private void RequestWatchLists()
@@ -278,35 +274,20 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 {
                     return;
                 }
-                OnUIThread(() =>
+                _watchListMenuItems.Clear();
+                foreach (var list in lists)
                 {
-                    _watchListMenuItems.Clear();
-                    foreach (var list in lists)
-                    {
-                        _watchListMenuItems.Add(new MarketBarMenuItem { Id = list.SequenceId, Name = list.Name, Type = MarketBarMenuItemType.WatchList });
-                    }
-                    if (IsWatchListTicker)
-                    {
-                        Load();
-                    }
-                    else
-                    {
-                        MarkChosenList();
-                    }
-                });
+                    _watchListMenuItems.Add(new MarketBarMenuItem { Id = list.SequenceId, Name = list.Name, Type = MarketBarMenuItemType.WatchList });
+                }
+                if (IsWatchListTicker)
+                {
+                    Load();
+                }
+                else
+                {
+                    MarkChosenList();
+                }
             }).Invoke(_watchListService);
-        }
-
-        private static void OnUIThread(UISync.SimpleSendOrPostDelegate action)
-        {
-            if (UISync.IsUIThread)
-            {
-                action();
-            }
-            else
-            {
-                UISync.Post(action);
-            }
         }
 
         private void OnQuotesReceived(Response<QuoteRequest, List<QuoteItem>> response)
