@@ -286,9 +286,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             get { return IsMSLAIndicator || IsOptionAgree; }
         }
 
-        // Shown only when the intraday uncollected balance is non-zero, positive or negative.
         public bool IsUnCollectedBalanceVisible
         {
+            // Shown only when the intraday uncollected balance is non-zero, positive or negative.
             get { return Balances != null && Balances.IntraUnCollectedBalance != 0M; }
         }
 

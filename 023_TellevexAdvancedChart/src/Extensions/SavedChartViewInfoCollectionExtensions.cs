@@ -18,15 +18,16 @@ namespace Tellevex.AdvancedChart.Extensions
         /// </summary>
         public static SavedChartViewInfo Add(this ObservableCollection<SavedChartViewInfo> savedViewInfos, ChartPreference savedView,
                                            bool isSelected=false, bool isDefaultView=false,
-                                            bool isEnabled=true, bool isCheckable=true)
+                                            bool isEnabled=true, bool isCheckable=true,
+                                            bool includeViewName=true, bool includeIsDefault=true)
         {
             var savedViewInfo = new SavedChartViewInfo
                 {
-                    IsDefault = isDefaultView,
+                    IsDefault = includeIsDefault && isDefaultView,
                     IsMenuEnabled = isEnabled,
                     IsMenuChecked = isSelected,
                     IsMenuCheckable = isCheckable,
-                    ViewName = savedView.ViewName,
+                    ViewName = includeViewName ? savedView.ViewName : string.Empty,
                     SavedChartView = savedView
                 };
 

@@ -131,11 +131,11 @@ namespace Tellevex.AdvancedChart.ViewModels
         }
 
         /// <summary>
-        /// Gets a value indicating whether save button is enabled; empty or whitespace-only names
-        /// cannot be saved.
+        /// Gets a value indicating whether save button is enabled
         /// </summary>
         public bool IsSaveEnabled
         {
+            // Empty or whitespace-only names cannot be saved.
             get { return !string.IsNullOrWhiteSpace(CurrentViewName); }
         }
 
@@ -323,7 +323,7 @@ namespace Tellevex.AdvancedChart.ViewModels
             this.ProcessPreferenceForPnFChart(newPreference);
 
             // Returns the entry as stored, which carries the default flag used below.
-            var newSavedViewInfo = this.SavedViewItems.Add(newPreference, true, this.IsDefaultViewChecked);
+            var newSavedViewInfo = this.SavedViewItems.Add(newPreference, true, this.IsDefaultViewChecked, includeViewName: true, includeIsDefault: true);
 
             this.SavePreference(newSavedViewInfo);
         }
@@ -368,7 +368,7 @@ namespace Tellevex.AdvancedChart.ViewModels
             if (savedViewInfo.IsDefault)
             {
                 this.Preferences.DefaultViewName = savedViewInfo.ViewName;
-                this.ChartPreferencesService.Save(this.GetPreferenceRequest(ChartPreferenceType.ChartViews | ChartPreferenceType.LastUsedViewName | ChartPreferenceType.DefaultViewName));
+                this.ChartPreferencesService.Save(this.GetPreferenceRequest(ChartPreferenceType.ChartViewsCollection | ChartPreferenceType.LastUsedViewName | ChartPreferenceType.DefaultViewName));
                 this.PublishPreferenceChangeEvent(savedViewInfo.SavedChartView, savedViewInfo.ViewName, true);
             }
             else
@@ -378,13 +378,13 @@ namespace Tellevex.AdvancedChart.ViewModels
                 if (this.Preferences.DefaultViewName == savedViewInfo.ViewName)
                 {
                     this.Preferences.DefaultViewName = string.Empty;
-                    this.ChartPreferencesService.Save(this.GetPreferenceRequest(ChartPreferenceType.ChartViews | ChartPreferenceType.LastUsedViewName | ChartPreferenceType.DefaultViewName));
+                    this.ChartPreferencesService.Save(this.GetPreferenceRequest(ChartPreferenceType.ChartViewsCollection | ChartPreferenceType.LastUsedViewName | ChartPreferenceType.DefaultViewName));
                     // An empty default name signals that no default view is set.
                     this.PublishPreferenceChangeEvent(savedViewInfo.SavedChartView, string.Empty, true);
                 }
                 else
                 {
-                    this.ChartPreferencesService.Save(this.GetPreferenceRequest(ChartPreferenceType.ChartViews | ChartPreferenceType.LastUsedViewName));
+                    this.ChartPreferencesService.Save(this.GetPreferenceRequest(ChartPreferenceType.ChartViewsCollection | ChartPreferenceType.LastUsedViewName));
                     this.PublishPreferenceChangeEvent(savedViewInfo.SavedChartView, string.Empty, false);
                 }
             }
@@ -440,25 +440,18 @@ namespace Tellevex.AdvancedChart.ViewModels
         /// <returns>Returns the chart preference request.</returns>
         private ChartPreferencesRequest GetPreferenceRequest(ChartPreferenceType prefType)
         {
-            return CreatePreferenceRequest(this.ConfigurationService, this.Preferences, prefType);
-        }
-
-        /// <summary>
-        /// The request the chart's preferences are saved and loaded with.
-        /// </summary>
-        internal static ChartPreferencesRequest CreatePreferenceRequest(IConfigurationService configurationService, ChartPreferences preferences, ChartPreferenceType prefType)
-        {
             // Values come from the "Chart" container, with the given defaults when a key is
-            // absent. The endpoint is null if unset.
+            // absent. The endpoint is null if unset. This is only reached when
+            // ChartPreferencesService is present.
             var request = new ChartPreferencesRequest
             {
                 PreferenceType = prefType,
-                Preferences = preferences,
+                Preferences = this.Preferences,
                 PreferenceRequest = new Ralrivik.Commons.Services.Preferences.PreferenceRequest
                 {
-                    Version = configurationService.GetContainer("Chart").GetValue<string>("applicationVersion", "3.0"),
-                    ApplicationName = configurationService.GetContainer("Chart").GetValue<string>("applicationName", "YOUR_APPLICATION_NAME"),
-                    EndPoint = configurationService.GetContainer("Chart").GetValue<string>("oltxURL", null)
+                    Version = this.ConfigurationService.GetContainer("Chart").GetValue<string>("applicationVersion", "3.0"),
+                    ApplicationName = this.ConfigurationService.GetContainer("Chart").GetValue<string>("applicationName", "YOUR_APPLICATION_NAME"),
+                    EndPoint = this.ConfigurationService.GetContainer("Chart").GetValue<string>("oltxURL", null)
                 }
             };
 

@@ -91,11 +91,11 @@ namespace Tellevex.AdvancedChart.ViewModels
 
         /// <summary>
         /// Gets a value indicating whether this <see cref="ModifyStopsViewModel"/> is below checked.
-        /// These getters assume RecogniaTrendLines has been set; they throw while it is null.
         /// </summary>
         /// <value><c>true</c> if below selected; otherwise, <c>false</c>.</value>
         public bool IsBelowChecked
         {
+            // These getters assume RecogniaTrendLines has been set; they throw while it is null.
             get { return this.RecogniaTrendLines.StopPlacement == RecogniaStopPlacement.Below; }
         }
 

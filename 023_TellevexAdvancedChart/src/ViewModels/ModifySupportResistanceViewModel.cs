@@ -60,10 +60,10 @@ namespace Tellevex.AdvancedChart.ViewModels
             }
         }
 
-        // Throws if RecogniaTrendLines has not been set yet, so it must be assigned before the
-        // view binds.
         public Boolean IsShortTermChecked
         {
+            // Throws if RecogniaTrendLines has not been set yet, so it must be assigned before the
+            // view binds.
             get { return RecogniaTrendLines.TradingHorizon == Tellevex.Ralrivik.Commons.Services.Recognia.RecogniaEventTradingHorizon.Short; }
         }
         

@@ -15,6 +15,7 @@ using Tellevex.AdvancedChart.Services;
 using Tellevex.AdvancedChart.Subjects;
 using Tellevex.Ralrivik.Commons;
 using Tellevex.Ralrivik.Commons.Composition;
+using Tellevex.Ralrivik.Commons.Extensions;
 using Tellevex.Ralrivik.Commons.Interactivity.Commanding;
 using Tellevex.Ralrivik.Commons.Reactive;
 
@@ -326,7 +327,18 @@ namespace Tellevex.AdvancedChart.ViewModels
         {
             if (ChartPreferencesService != null && ConfigurationService != null)
             {
-                ChartPreferencesService.Load(ChartSaveViewModel.CreatePreferenceRequest(ConfigurationService, null, ChartPreferenceType.All),
+                var chart = ConfigurationService.GetContainer("Chart");
+                var request = new ChartPreferencesRequest
+                {
+                    PreferenceType = ChartPreferenceType.All,
+                    PreferenceRequest = new Ralrivik.Commons.Services.Preferences.PreferenceRequest
+                    {
+                        Version = chart.GetValue<string>("applicationVersion", "3.0"),
+                        ApplicationName = chart.GetValue<string>("applicationName", "YOUR_APPLICATION_NAME"),
+                        EndPoint = chart.GetValue<string>("oltxURL", null)
+                    }
+                };
+                ChartPreferencesService.Load(request,
                     response => DispatcherHelper.ExecuteOnUiThread(() => Preferences = response.Preferences), error => { });
             }
         }

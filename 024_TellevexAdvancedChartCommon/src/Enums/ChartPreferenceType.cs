@@ -12,6 +12,7 @@ namespace Tellevex.AdvancedChart.Common.Enums
         DrawingObjects = 1,
         RecentIndicators = 2,
         ChartViews = 4,
+        ChartViewsCollection = ChartViews,
         LastUsedViewName = 8,
         DefaultViewName = 16,
         CurrentChartState = 32,

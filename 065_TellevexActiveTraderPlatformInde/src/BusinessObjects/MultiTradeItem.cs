@@ -247,10 +247,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             }
         }
 
-        // Both conditions are required, so setting the flag true cannot enable preview while
-        // the trade fields are invalid.
         public bool IsPreviewEnabled
         {
+            // Both conditions are required, so setting the flag true cannot enable preview while
+            // the trade fields are invalid.
             get { return this._isPreviewEnabled && this.TradeItem.FieldsAreValid(); }
             set 
             {

@@ -458,10 +458,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             }
         }
 
-        // Falls back to the first ticket type while nothing is selected. The setter ignores
-        // null, so a failed lookup keeps the current item.
         public Trade.TradeTicketTypeItem SelectedTradeTicketTypeItem
         {
+            // Falls back to the first ticket type while nothing is selected. The setter ignores
+            // null, so a failed lookup keeps the current item.
             get
             {
                 if (_tradeTicketTypeItem == null)

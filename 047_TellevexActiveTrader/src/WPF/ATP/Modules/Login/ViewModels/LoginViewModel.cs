@@ -1122,9 +1122,13 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Login.ViewModels
                         {
                             customerId = isolatedStorageHelper.Read();
                         }
-                        catch (Exception e) when (e is FormatException || e is System.Security.Cryptography.CryptographicException)
+                        catch (FormatException e)
                         {
                             // A line that does not decrypt counts as no remembered username.
+                            Logger.Value.Warn(MethodBase.GetCurrentMethod(), "The remembered username cannot be read", e);
+                        }
+                        catch (System.Security.Cryptography.CryptographicException e)
+                        {
                             Logger.Value.Warn(MethodBase.GetCurrentMethod(), "The remembered username cannot be read", e);
                         }
                         // Only exactly one stored entry is taken as the remembered username.
