@@ -21,6 +21,12 @@ namespace ActiveTraderPro.Tests.News
     {
         private readonly TcpListener m_Listener = new TcpListener(IPAddress.Loopback, 0);
         public readonly List<string> Received = new List<string>();
+
+        public string[] ReceivedSoFar()
+        {
+            lock (Received) return Received.ToArray();
+        }
+
         public Func<string, string> Answer;
         public bool CloseAfterLogin;
 
@@ -145,6 +151,12 @@ namespace ActiveTraderPro.Tests.News
     {
         private readonly HttpListener m_Listener = new HttpListener();
         public readonly List<string> Received = new List<string>();
+
+        public string[] ReceivedSoFar()
+        {
+            lock (Received) return Received.ToArray();
+        }
+
         public Func<string, string, string> Answer;
         public string LoginCookie;
         public readonly int Port;

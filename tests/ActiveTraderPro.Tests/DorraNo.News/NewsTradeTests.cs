@@ -77,7 +77,7 @@ namespace ActiveTraderPro.Tests.News
                 Assert.Equal(StreamingMode.Streaming, locked);
                 Assert.Equal(3199u, trade.ServerInfo.FilterStringLengthLimit);
                 Assert.Equal("AB", trade.WireSources.Single().Code);
-                Assert.Contains(quip.Received.ToArray(), r => r.StartsWith("U ") && r.EndsWith(" -C sid=cookie1"));
+                Assert.Contains(quip.ReceivedSoFar(), r => r.StartsWith("U ") && r.EndsWith(" -C sid=cookie1"));
 
                 SearchCompletedEventArgs result = Search(trade.CreateSearchObject(), "/IBM.NaE");
 
@@ -85,7 +85,7 @@ namespace ActiveTraderPro.Tests.News
                 Assert.Equal("token", result.UserToken);
                 Assert.Equal(new[] { "IBM beats estimates", "IBM opens lower" }, result.Headlines.Select(h => h.HeadlineText));
                 Assert.Equal("Alpha Wire", result.Headlines[0].WireDescription);
-                Assert.Contains(quip.Received.ToArray(), r => r.StartsWith("&1 /IBM.NaE "));
+                Assert.Contains(quip.ReceivedSoFar(), r => r.StartsWith("&1 /IBM.NaE "));
                 trade.Stop();
             }
         }
@@ -126,7 +126,7 @@ namespace ActiveTraderPro.Tests.News
                 Assert.True(connected.WaitOne(Wait), "polling session did not connect");
                 Assert.Equal(StreamingMode.Polling, locked);
                 Assert.Equal(StreamingMode.Polling, trade.Mode);
-                Assert.Contains(slvrd.Received.ToArray(), r => r.StartsWith("/slvrd/login?app=ATP&ver=1.0"));
+                Assert.Contains(slvrd.ReceivedSoFar(), r => r.StartsWith("/slvrd/login?app=ATP&ver=1.0"));
                 SearchCompletedEventArgs result = Search(trade.CreateSearchObject(), "IBM");
                 Assert.Equal(2, result.Headlines.Count);
                 Assert.True(slvrd.WasAsked("/slvrd/search"));

@@ -60,14 +60,14 @@ namespace ActiveTraderPro.Tests.News
                 Assert.False(found.Error, found.ErrMessage);
                 Assert.Equal("token", found.UserToken);
                 Assert.Equal(new[] { "IBM beats estimates", "IBM opens lower" }, found.Headlines.Select(h => h.HeadlineText));
-                Assert.Contains(server.Received.ToArray(), r => r.StartsWith("/slvrd/search?sid=S1&") && r.Contains("&filter=%2FIBM.NaE"));
+                Assert.Contains(server.ReceivedSoFar(), r => r.StartsWith("/slvrd/search?sid=S1&") && r.Contains("&filter=%2FIBM.NaE"));
 
                 IStory story = session.CreateStoryObject();
                 string id = found.Headlines[0].ResourceID;
                 StoryCompletedEventArgs read = Raise<StoryCompletedEventArgs>(h => story.StoryCompleted += h, () => story.ReadStoryAsync(id, null));
                 Assert.False(read.Error, read.ErrMessage);
                 Assert.Equal("<story>IBM beats estimates.NaE</story>", read.Content);
-                Assert.Contains(server.Received.ToArray(), r => r.StartsWith("/slvrd/read?") && r.Contains("&rid=" + id));
+                Assert.Contains(server.ReceivedSoFar(), r => r.StartsWith("/slvrd/read?") && r.Contains("&rid=" + id));
                 session.Stop();
             }
         }
@@ -101,7 +101,7 @@ namespace ActiveTraderPro.Tests.News
                 Assert.Equal("K1", streamed.UID);
                 Assert.Equal("request", streamed.UserToken);
                 Assert.Equal("IBM beats estimates", streamed.Headlines.Single().HeadlineText);
-                Assert.Contains(server.Received.ToArray(), r => r.StartsWith("/slvrd/profilesubmit?sid=S1&") && r.Contains("&uid=K1&") && r.EndsWith("&filter=%2FIBM.NaE"));
+                Assert.Contains(server.ReceivedSoFar(), r => r.StartsWith("/slvrd/profilesubmit?sid=S1&") && r.Contains("&uid=K1&") && r.EndsWith("&filter=%2FIBM.NaE"));
                 Assert.Equal(1u, manager.SlotInUse);
 
                 DeleteCompletedEventArgs deleted = Raise<DeleteCompletedEventArgs>(h => profile.DeleteCompleted += h, () => profile.DeleteAsync(null));
@@ -154,7 +154,7 @@ namespace ActiveTraderPro.Tests.News
 
                 ConnectionStatusChangedEventArgs again = NextStatus(session, () => expired = false);
                 Assert.True(again.Connected);
-                Assert.Equal(2, server.Received.ToArray().Count(r => r.StartsWith("/slvrd/login?")));
+                Assert.Equal(2, server.ReceivedSoFar().Count(r => r.StartsWith("/slvrd/login?")));
                 session.Stop();
             }
         }

@@ -101,7 +101,7 @@ namespace ActiveTraderPro.Tests.Core
                     Assert.Equal("Q.ALERT.TEST", ems.WaitFor(21).GetStringProperty("dest"));
                     // The adapter sends its three requests at once; the accounts call may come last,
                     // and late when the whole suite keeps the thread pool busy.
-                    Func<bool> accountsSent = () => http.Calls.ToArray().Any(c => c.Path.EndsWith("alertaccountsendpoint") && c.Body.Contains("ACCOUNTS=X10000001"));
+                    Func<bool> accountsSent = () => { lock (http.Calls) return http.Calls.Any(c => c.Path.EndsWith("alertaccountsendpoint") && c.Body.Contains("ACCOUNTS=X10000001")); };
                     for (int i = 0; i < 1200 && !accountsSent(); i++)
                         Thread.Sleep(50);
                     Assert.True(accountsSent(), "the alert accounts were not registered");

@@ -101,27 +101,38 @@ namespace ActiveTraderPro.Tests.Kali
             }
         }
 
+        /// <summary>
+        /// A handler's fault, or Dispose closing the listener during the reply, ends this call
+        /// only: an exception on this thread would end the test process.
+        /// </summary>
         private void Respond(HttpListenerContext context)
         {
-            var call = new Call
+            try
             {
-                Method = context.Request.HttpMethod,
-                Path = context.Request.Url.PathAndQuery,
-                Body = new StreamReader(context.Request.InputStream).ReadToEnd(),
-                Cookies = context.Request.Headers["Cookie"] ?? ""
-            };
-            lock (Calls) Calls.Add(call);
-            Answer answer = _handler(call);
-            context.Response.StatusCode = answer.Status;
-            // One connection a call: under Mono a kept-alive connection can leave a later
-            // request of the same client unanswered.
-            context.Response.KeepAlive = false;
-            foreach (string cookie in answer.SetCookies)
-                context.Response.Headers.Add("Set-Cookie", cookie);
-            byte[] body = Encoding.UTF8.GetBytes(answer.Body);
-            context.Response.ContentLength64 = body.Length;
-            context.Response.OutputStream.Write(body, 0, body.Length);
-            context.Response.Close();
+                var call = new Call
+                {
+                    Method = context.Request.HttpMethod,
+                    Path = context.Request.Url.PathAndQuery,
+                    Body = new StreamReader(context.Request.InputStream).ReadToEnd(),
+                    Cookies = context.Request.Headers["Cookie"] ?? ""
+                };
+                lock (Calls) Calls.Add(call);
+                Answer answer = _handler(call);
+                context.Response.StatusCode = answer.Status;
+                // One connection a call: under Mono a kept-alive connection can leave a later
+                // request of the same client unanswered.
+                context.Response.KeepAlive = false;
+                foreach (string cookie in answer.SetCookies)
+                    context.Response.Headers.Add("Set-Cookie", cookie);
+                byte[] body = Encoding.UTF8.GetBytes(answer.Body);
+                context.Response.ContentLength64 = body.Length;
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            }
+            catch (Exception)
+            {
+                try { context.Response.Abort(); } catch (Exception) { }
+            }
         }
 
         public void Dispose()

@@ -44,7 +44,7 @@ namespace ActiveTraderPro.Tests.Core
     /// status it tests, and the login's configuration merges into the exe config key by key.
     /// </summary>
     [Collection("Kali class factory")]
-    public class CoreIssue28Tests
+    public class RequestLayerTests
     {
         /// <summary>
         /// (A trade verify cannot be followed under Mono: the Trade it sends holds WPF collection

@@ -24,7 +24,7 @@ namespace ActiveTraderPro.Tests.Modules.Alerts
     /// the EMS adapter, which signs up over HTTP and connects to a local EMS server.
     /// </summary>
     [Collection("Kali class factory")]
-    public class AlertsIssue35Tests
+    public class AlertServiceConnectionTests
     {
         private class Preferences : IAlertPreferences
         {

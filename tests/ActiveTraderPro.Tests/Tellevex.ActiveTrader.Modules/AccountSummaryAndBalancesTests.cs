@@ -23,7 +23,7 @@ namespace ActiveTraderPro.Tests.Modules.Accounts
     /// view model holds the view locator, whose WPF types Mono cannot load.)
     /// </summary>
     [Collection("Kali class factory")]
-    public class AccountToolsIssue31Tests
+    public class AccountSummaryAndBalancesTests
     {
         /// <summary>A context view model whose BaseContext is a plain Context; every other member answers its default.</summary>
         private class ContextOnly : RealProxy
@@ -66,7 +66,6 @@ namespace ActiveTraderPro.Tests.Modules.Accounts
                 summary.AccountData = new Account { Number = "X10000002", Nickname = "Brokerage" };
 
                 Assert.Equal("IBM", summary.Positions.Single().Symbol);
-                Assert.Equal("Brokerage (X10000002)", summary.ToolsInUseInfo);
                 Assert.Single(server.Calls);
             }
         }

@@ -28,7 +28,7 @@ namespace ActiveTraderPro.Tests.Modules.Start
     /// preferences of a new user and of a returning one, and the session's keep-alive.
     /// </summary>
     [Collection("Kali class factory")]
-    public class StartIssue29Tests
+    public class LoginProfileAndKeepAliveTests
     {
         private const string Edb = "http://brokerage.example/ns/edb/service/SOLVENORServices/2003-08";
 

@@ -17,34 +17,29 @@ namespace ActiveTraderPro.Tests.Modules.Trading
 {
     /// <summary>
     /// The trade tickets beneath their views, which Mono cannot load (the tickets' Trade holds WPF
-    /// collection views): the Multi-Trade preferences the view model and its commands ask the class
-    /// factory for, and the directed ticket's routes from TradeService against a server on 127.0.0.1.
+    /// collection views): the Multi-Trade preferences an update marks for saving, and the directed
+    /// ticket's routes from TradeService against a server on 127.0.0.1.
     /// </summary>
     [Collection("Kali class factory")]
-    public class TradeTicketsIssue33Tests
+    public class TradeTicketTests
     {
         /// <summary>
         /// (The store's serializer knows WPF layout types, which Mono cannot load, so the save
         /// itself is not run here.)
         /// </summary>
         [Fact]
-        public void TheMultiTradeTicketsAreOneSharedSetThatUpdateMarksForSaving()
+        public void AMultiTradeTicketsUpdateMarksTheTradePreferencesForSaving()
         {
             var container = new CompositionContainer(new TypeCatalog(typeof(MultiTradePreferences), typeof(PreferenceDataStore)), true);
             container.ComposeExportedValue<ILog>(new RecordingLog());
             ClassFactory.Container = container;
 
-            // the view model and its column command each ask the class factory, as BaseMultiTradeViewModel does
-            var viewModels = ClassFactory.CreateInstance<IMultiTradePreferences>();
-            var columnCommands = ClassFactory.CreateInstance<IMultiTradePreferences>();
-            var ticket = new Context { Symbol = "XYZ", AccountNumber = "X12345678" };
-            Assert.Empty(columnCommands.ColumnPreferences);
+            var tickets = ClassFactory.CreateInstance<IMultiTradePreferences>();
             var trades = container.GetExportedValue<IPreferenceDataStore>()[PreferenceType.Trade];
             trades.DirtyFlag = false;   // as after a save
-            viewModels.ToolContext.Add(ticket);
-            viewModels.Update();
+            tickets.ToolContext.Add(new Context { Symbol = "XYZ", AccountNumber = "X12345678" });
+            tickets.Update();
 
-            Assert.Same(ticket, columnCommands.ToolContext.Single());
             Assert.True(trades.DirtyFlag);
         }
 

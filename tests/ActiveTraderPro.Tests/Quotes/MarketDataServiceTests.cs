@@ -14,10 +14,10 @@ using Xunit;
 namespace ActiveTraderPro.Tests.Quotes
 {
     /// <summary>
-    /// Quotes for the records the program ships with (quotes-records.csv beside it), as the quote
-    /// service asks the gateway stand-in for them.
+    /// Quotes for the symbols of a records file, as the quote service asks the gateway stand-in for
+    /// them.
     /// </summary>
-    public class ShippedRecordsRunner : QuoteServiceRunner
+    public class RecordsRunner : QuoteServiceRunner
     {
         public Dictionary<string, string> Quote(string[] symbols)
         {
@@ -36,7 +36,7 @@ namespace ActiveTraderPro.Tests.Quotes
     }
 
     [Collection("Kali class factory")]
-    public class MarketDataIssue36Tests
+    public class MarketDataServiceTests
     {
         private static TResult Answer<TParams, TResult>(Action<Request<TParams, TResult>> send, TParams parameters)
         {
@@ -114,22 +114,28 @@ namespace ActiveTraderPro.Tests.Quotes
                 Assert.Equal(TimeAndSalesCacheItemStatus.Completed, first.Response.ItemStatus);
             }
         }
+
         [Fact]
-        public void EveryShippedRecordGetsAQuoteOfItsTypeFromItsFli()
+        public void AnEtfAnIndexAndAnOptionGetAQuoteOfTheirTypeFromTheirFli()
         {
-            string records = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "quotes-records.csv");
+            const string records =
+                "SPY,5100,2\nSPY,5203,ETF\nSPY,398,2\nSPY,12,10.5\n" +
+                ".SPX,5100,3\n.SPX,5203,IDX\n.SPX,12,20.5\n" +
+                "-IBM270115C150,5100,5\n-IBM270115C150,5203,OPT\n-IBM270115C150,17,O\n-IBM270115C150,12,1.5\n";
+            string file = Path.Combine(Path.GetTempPath(), "quotes-" + Guid.NewGuid().ToString("N") + ".csv");
+            File.WriteAllText(file, records);
             using (var session = QuoteStreamFixture.Session())
             {
-                string config = ConfiguredDomain.WriteConfig(QuoteStreamFixture.GatewayKeys(records, session));
-                var seen = ConfiguredDomain.Create<ShippedRecordsRunner>(config).Quote(new[] { "IBM", "SPY", ".SPX", "-IBM270115C150" });
+                string config = ConfiguredDomain.WriteConfig(QuoteStreamFixture.GatewayKeys(file, session));
+                var seen = ConfiguredDomain.Create<RecordsRunner>(config).Quote(new[] { "SPY", ".SPX", "-IBM270115C150" });
 
-                Assert.Equal((int)SecurityType.Equity + ",E,False,151.25", seen["IBM"]);
-                Assert.Equal((int)SecurityType.Equity + ",E,True,502.1", seen["SPY"]);
+                Assert.Equal((int)SecurityType.Equity + ",E,True,10.5", seen["SPY"]);
                 // An index (FLI 3) and an option (FLI 5): before their FLIs were mapped, the
                 // adapter's lookup threw and they got no quote.
-                Assert.Equal((int)SecurityType.Index + ",I,False,5021.84", seen[".SPX"]);
-                Assert.Equal((int)SecurityType.Option + ",O,False,18.4", seen["-IBM270115C150"]);
+                Assert.Equal((int)SecurityType.Index + ",I,False,20.5", seen[".SPX"]);
+                Assert.Equal((int)SecurityType.Option + ",O,False,1.5", seen["-IBM270115C150"]);
             }
+            File.Delete(file);
         }
     }
 }

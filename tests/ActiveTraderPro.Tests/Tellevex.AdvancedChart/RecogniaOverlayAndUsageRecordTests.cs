@@ -25,7 +25,7 @@ namespace ActiveTraderPro.Tests.AdvancedChart
     /// stands in). The tab chart and chart view models hold WPF types that Mono can't load, so
     /// their history requests are not tested here.
     /// </summary>
-    public class ChartIssue34Tests
+    public class RecogniaOverlayAndUsageRecordTests
     {
         /// <summary>The configuration "Recognia" container pointing at the listener.</summary>
         private class RecogniaConfiguration : IConfigurationService

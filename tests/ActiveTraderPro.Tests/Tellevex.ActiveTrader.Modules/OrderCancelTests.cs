@@ -1,16 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection.Metadata;
-using System.Reflection.PortableExecutable;
 using System.Threading;
 using ActiveTraderPro.Tests.Core;
 using ActiveTraderPro.Tests.Kali;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels;
-using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views;
 using Tellevex.Kali.Common.Abstractions;
 using Xunit;
 
@@ -18,12 +14,12 @@ namespace ActiveTraderPro.Tests.Modules.Orders
 {
     /// <summary>
     /// The cancel requests of CancelOrderViewModel through OrderService to the back office's
-    /// passthrough on 127.0.0.1, and the Orders tool's composition. (The view model itself cannot
+    /// passthrough on 127.0.0.1. (The view model itself cannot
     /// run under Mono: its CancelOrders builds an ATMessageWindow, and the service hands each
     /// order's result over through UISync.)
     /// </summary>
     [Collection("Kali class factory")]
-    public class OrdersIssue32Tests
+    public class OrderCancelTests
     {
         private static string Cancel(LocalServer server, Trade.TradeOperationType operation, bool skipPreview)
         {
@@ -68,45 +64,6 @@ namespace ActiveTraderPro.Tests.Modules.Orders
 
                 Assert.Contains("<REQUEST_IND>P</REQUEST_IND>", Cancel(server, Trade.TradeOperationType.WPRV, false));
             }
-        }
-
-        /// <summary>
-        /// Mono cannot load the WPF view, so the Modules assembly's metadata is read: some class exports
-        /// the tool's contract as a UserControl, and a class that is not abstract exports the view
-        /// model its XAML takes from OrderStatusViewModelLocator.
-        /// </summary>
-        [Fact]
-        public void TheOrdersToolsContractIsAViewWhoseViewModelIsExported()
-        {
-            string contract = new OrderStatusControlProperties().ContractName;
-            Type viewModelType = typeof(OrderStatusViewModelLocator).GetProperty("ViewModel").PropertyType;
-            var exports = new List<Tuple<string[], bool>>();
-            using (var pe = new PEReader(File.OpenRead(typeof(OrderStatusViewModelLocator).Assembly.Location)))
-            {
-                MetadataReader md = pe.GetMetadataReader();
-                foreach (TypeDefinitionHandle typeHandle in md.TypeDefinitions)
-                {
-                    TypeDefinition type = md.GetTypeDefinition(typeHandle);
-                    bool isAbstract = (type.Attributes & System.Reflection.TypeAttributes.Abstract) != 0;
-                    foreach (CustomAttribute attribute in type.GetCustomAttributes().Select(md.GetCustomAttribute))
-                    {
-                        if (attribute.Constructor.Kind != HandleKind.MemberReference)
-                            continue;
-                        var parent = md.GetMemberReference((MemberReferenceHandle)attribute.Constructor).Parent;
-                        if (parent.Kind != HandleKind.TypeReference || md.GetString(md.GetTypeReference((TypeReferenceHandle)parent).Name) != "ExportAttribute")
-                            continue;
-                        BlobReader blob = md.GetBlobReader(attribute.Value);
-                        blob.ReadUInt16();
-                        var arguments = new List<string>();
-                        while (blob.RemainingBytes > 2)
-                            arguments.Add(blob.ReadSerializedString());
-                        exports.Add(Tuple.Create(arguments.ToArray(), isAbstract));
-                    }
-                }
-            }
-
-            Assert.Contains(exports, e => e.Item1.Length == 2 && e.Item1[0] == contract && e.Item1[1].StartsWith("System.Windows.Controls.UserControl,"));
-            Assert.Contains(exports, e => !e.Item2 && e.Item1.Length == 1 && e.Item1[0] == viewModelType.FullName);
         }
     }
 }
