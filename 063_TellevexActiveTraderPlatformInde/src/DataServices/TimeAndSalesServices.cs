@@ -167,7 +167,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         /// <summary>
         /// Whether a print passes the request's filters (time window, price and size ranges, and the
         /// exchange when one is chosen: a print whose exchange code is not known never passes it); a
-        /// print without a price never does.
+        /// print without a price never does. A high size of "0" (the Greater size filter) sets no
+        /// upper limit.
         /// </summary>
         public static bool Matches(TimeAndSalesRequest request, TimeAndSale print, string exchangeCode = null)
         {
@@ -185,7 +186,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 return false;
             }
             return InRange(print.Price.Value, request.LowPrice, request.HighPrice)
-                   && InRange(print.Size, request.LowSize, request.HighSize);
+                   && InRange(print.Size, request.LowSize, request.HighSize == "0" ? null : request.HighSize);
         }
 
         private static bool InRange(double value, string low, string high)
