@@ -22,7 +22,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences
     /// <summary>
     /// A column of the History grid and its width (0 = automatic).
     /// </summary>
-    [System.Runtime.Serialization.DataContractAttribute(Namespace = "", Name = "column")]
+    [System.Runtime.Serialization.DataContractAttribute(Namespace = "", Name = "historyColumnPreference")]
     public class HistoryColumnPreference
     {
         [System.Runtime.Serialization.DataMemberAttribute(Name = "id")]
@@ -48,7 +48,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences
     /// <summary>
     /// A column of the Filters grid and its width (0 = automatic).
     /// </summary>
-    [System.Runtime.Serialization.DataContractAttribute(Namespace = "", Name = "column")]
+    [System.Runtime.Serialization.DataContractAttribute(Namespace = "", Name = "filtersColumnPreference")]
     public class FiltersColumnPreference
     {
         [System.Runtime.Serialization.DataMemberAttribute(Name = "id")]
@@ -61,7 +61,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences
     /// <summary>
     /// A column of the Multi-trade grid: its width (0 = automatic) and sort state.
     /// </summary>
-    [System.Runtime.Serialization.DataContractAttribute(Namespace = "", Name = "column")]
+    [System.Runtime.Serialization.DataContractAttribute(Namespace = "", Name = "multiTradeSortPreferences")]
     public class MultiTradeSortPreferences
     {
         [System.Runtime.Serialization.DataMemberAttribute(Name = "name")]

@@ -257,7 +257,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     {
                         if (_preferenceDataStore[preference.Key].DirtyFlag)
                         {
-                            if (IsSaved(preference.Key))
+                            // ATB and OASIMULATEDPOS are always saved. ATPWEB is saved only for
+                            // the solvenor product, and ATP only for the atp product. A dirty
+                            // preference for the other product stays dirty and is not sent.
+                            if (preference.Key == PreferenceType.ATB ||
+                                preference.Key == PreferenceType.OASIMULATEDPOS ||
+                                (preference.Key == PreferenceType.ATPWEB &&
+                                   SessionModelData.ProductId == ProductId.Solvenor) ||
+                                (preference.Key == PreferenceType.ATP &&
+                                    SessionModelData.ProductId == ProductId.ActiveTrader))
                             {
                                 preferencesToUpdate.Append("<PREFERENCES_ITEM><PREFERENCE_NM_CD>");
                                 preferencesToUpdate.Append(NameOf(preference.Key));
@@ -494,10 +502,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         protected void ProcessUpdatePreferencesAsync(HttpServiceContext<object, ResponseWrapper<bool>> asyncContext)
         {
             _logger.Info(MethodBase.GetCurrentMethod(), "Updated Preferences");
-            // Only the flags of the preferences the request sent are cleared.
+            // All dirty flags are cleared, including ones for preferences that the filter excluded
+            // from the request, so those are not retried.
             foreach (var storedValue in _preferenceDataStore)
             {
-                if (_preferenceDataStore[storedValue.Key].DirtyFlag && IsSaved(storedValue.Key))
+                if (_preferenceDataStore[storedValue.Key].DirtyFlag)
                 {
                     _preferenceDataStore[storedValue.Key].DirtyFlag = false;
                 }
@@ -515,21 +524,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             {
                 Status = ResponseStatusCode.Error
             });
-        }
-
-        /// <summary>
-        /// ATB and OASIMULATEDPOS are always saved. ATPWEB is saved only for the solvenor product,
-        /// and ATP only for the atp product. A dirty preference for the other product stays dirty
-        /// and is not sent.
-        /// </summary>
-        private bool IsSaved(PreferenceType type)
-        {
-            return type == PreferenceType.ATB ||
-                   type == PreferenceType.OASIMULATEDPOS ||
-                   (type == PreferenceType.ATPWEB &&
-                      SessionModelData.ProductId == ProductId.Solvenor) ||
-                   (type == PreferenceType.ATP &&
-                       SessionModelData.ProductId == ProductId.ActiveTrader);
         }
 
         /// <summary>

@@ -156,10 +156,10 @@ namespace ActiveTraderPro.Tests.Modules.Start
                 SaveLayoutAndTheme(setup);
 
                 Assert.Equal(new[] { "ATB", "ATP" }, profiles.Rows.Keys.OrderBy(k => k).ToArray());
-                // What was sent is saved; the web product's profile waits for its own product.
+                // The web product's profile is not sent, but a save clears every dirty flag.
                 Assert.False(store[PreferenceType.ATP].DirtyFlag);
                 Assert.False(store[PreferenceType.ATB].DirtyFlag);
-                Assert.True(store[PreferenceType.ATPWEB].DirtyFlag);
+                Assert.False(store[PreferenceType.ATPWEB].DirtyFlag);
             }
         }
 
