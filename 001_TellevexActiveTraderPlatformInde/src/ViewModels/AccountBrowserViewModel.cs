@@ -1,5 +1,6 @@
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 {
+    using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.ComponentModel;
@@ -37,6 +38,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         private Account _selectedAccount;
         private AccountGroup _selectedAccountGroup;
         private bool _isActive;
+        private List<WatchList> _customLists = new List<WatchList>();
 
         [ImportingConstructor]
         public AccountBrowserViewModel(
@@ -239,11 +241,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             LoadAccounts();
             new Request<object, ResponseWrapper<ReadOnlyObservableCollection<AccountGroup>>>(null, OnAccountGroupsReceived).Invoke(_accountService);
             new Request<object, ResponseWrapper<ReadOnlyObservableCollection<WatchList>>>(null, OnWatchListsReceived).Invoke(_watchListService);
+            _watchListService.WatchListsChangedEvent -= OnWatchListsChanged;
+            _watchListService.WatchListsChangedEvent += OnWatchListsChanged;
         }
 
         public void Deactivate()
         {
             _isActive = false;
+            _watchListService.WatchListsChangedEvent -= OnWatchListsChanged;
             CloseSelectedView();
             NeedViewAction = ViewAction.DeactivateView;
         }
@@ -281,8 +286,34 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         {
             if (response.Result != null && response.Result.Status != ResponseStatusCode.Failure && response.Result.Response != null)
             {
-                AccountBrowserMenuItems.LoadCustomLists(response.Result.Response.ToList());
+                _customLists = response.Result.Response.ToList();
+                AccountBrowserMenuItems.LoadCustomLists(_customLists);
                 RestoreSelection(WatchListType.CustomWatchlist, WatchListType.PredefinedWatchlist);
+            }
+        }
+
+        /// <summary>
+        /// Follows the watch-list service (the sender is its list of lists): a list created or
+        /// deleted reloads the menu's watch lists; an edit renames its item and sorts them again.
+        /// </summary>
+        private void OnWatchListsChanged(object sender, EventArgs e)
+        {
+            var lists = sender as IEnumerable<WatchList>;
+            if (lists == null)
+            {
+                return;
+            }
+
+            var current = lists.ToList();
+            if (current.Count != _customLists.Count || current.Except(_customLists).Any())
+            {
+                _customLists = current;
+                AccountBrowserMenuItems.LoadCustomLists(_customLists);
+            }
+            else
+            {
+                _customLists.ForEach(AccountBrowserMenuItems.UpdateCustomItem);
+                AccountBrowserMenuItems.SortCustomItems();
             }
         }
 

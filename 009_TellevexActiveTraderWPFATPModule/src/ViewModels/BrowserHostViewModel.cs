@@ -14,7 +14,7 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.BrowserHost.ViewModels
     /// </summary>
     [Export]
     [PartCreationPolicy(CreationPolicy.NonShared)]
-    public class BrowserHostViewModel : ObservableObject, IViewModel
+    public class BrowserHostViewModel : ObservableObject, IViewModel, IActivate
     {
         private const string DefaultTitle = "Active Trader Pro®";
         private string _url;
