@@ -21,7 +21,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 foreach (var order in orderList.Where(o => !string.IsNullOrEmpty(o.OrderNumber)))
                 {
                     OrderStatus cachedOrder;
-                    if (_ordersDictionary.TryGetValue(order.OrderNumber, out cachedOrder) && _ordersList.Contains(cachedOrder))
+                    if (_ordersDictionary.TryGetValue(GetOrderStatusKey(order.AccountNumber, order.OrderNumber), out cachedOrder) && _ordersList.Contains(cachedOrder))
                     {
                         if (requestType == RequestType.CurrencyExchange)
                         {
@@ -34,7 +34,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     }
                     else if (requestType != RequestType.CurrencyExchange)
                     {
-                        _ordersDictionary[order.OrderNumber] = order;
+                        _ordersDictionary[GetOrderStatusKey(order.AccountNumber, order.OrderNumber)] = order;
                         _ordersList.Add(order);
                     }
                 }

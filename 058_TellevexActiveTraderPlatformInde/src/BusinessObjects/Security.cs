@@ -11,10 +11,19 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
     public class Security : ObservableObject
     {
         private SecurityType _type;
+        private string _tradingSymbol;
 
         public string Symbol { get; set; }
 
-        public string TradingSymbol { get; set; }
+        /// <summary>
+        /// The symbol an order is sent under; without one of its own (no field 5233, or a
+        /// security built from a trade reply) it is the symbol.
+        /// </summary>
+        public string TradingSymbol
+        {
+            get { return !String.IsNullOrEmpty(_tradingSymbol) ? _tradingSymbol : Symbol; }
+            set { _tradingSymbol = value; }
+        }
 
         public string Description { get; set; }
 

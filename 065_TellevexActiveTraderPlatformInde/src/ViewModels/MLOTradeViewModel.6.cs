@@ -407,7 +407,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             }
         }
 
-        /// <summary>Seeds the ticket from its context: the symbol, the strategy and each saved leg.</summary>
+        /// <summary>
+        /// Seeds the ticket from its context: the symbol, the strategy and each leg, from the
+        /// contexts that follow the first one when the option chain hands over its legs (C or P),
+        /// else from the saved ticket.
+        /// </summary>
         private void SeedTicket()
         {
             if (LocalContext == null || LocalContext.Count == 0)
@@ -424,7 +428,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             {
                 Symbol = context.Symbol;
             }
-            var legs = GetLegsContext();
+            var legs = _seedingOptions ? LocalContext.Skip(1).ToList() : GetLegsContext();
             _isSeedingPersistedTicket = legs.Count > 0;
             for (int i = 0; i < legs.Count; i++)
             {
@@ -439,7 +443,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 var legContext = legs[i];
                 if (legContext.ContainsKey(CallPutPropertyName) && legContext[CallPutPropertyName] != null)
                 {
-                    TradeLegs[i].CallPut = legContext[CallPutPropertyName].ToString();
+                    var callPut = legContext[CallPutPropertyName].ToString();
+                    TradeLegs[i].CallPut = callPut == "C" ? CallValue : callPut == "P" ? PutValue : callPut;
                 }
                 SeedExpirationStrike(CurrentStrategy, legContext, null, i, TradeLegs[i].CallPut ?? string.Empty, "MLOExpiration", "MLOStrike");
                 if (legContext.ContainsKey("MLOAction") && legContext["MLOAction"] != null)
