@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using ActiveTraderPro.Tests.Core;
+using ActiveTraderPro.Tests.AdvancedChartCommon;
 using ActiveTraderPro.Tests.Kali;
 using ActiveTraderPro.Tests.Quotes;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
@@ -13,20 +14,6 @@ using Xunit;
 
 namespace ActiveTraderPro.Tests.Modules.Accounts
 {
-    /// <summary>
-    /// AccountBrowserViewModel holds an IViewLocator, whose members name PresentationFramework types
-    /// (UserControl), which Mono lacks: the view model does not load there, and the test runs on
-    /// Windows' .NET Framework only.
-    /// </summary>
-    public sealed class PresentationFrameworkFactAttribute : FactAttribute
-    {
-        public PresentationFrameworkFactAttribute()
-        {
-            if (Type.GetType("Mono.Runtime") != null)
-                Skip = "needs PresentationFramework, which Mono does not have";
-        }
-    }
-
     /// <summary>
     /// The account browser's Watch Lists menu against WatchListService and a server on 127.0.0.1
     /// that holds the list "Tech" and accepts every change.
@@ -51,7 +38,7 @@ namespace ActiveTraderPro.Tests.Modules.Accounts
             new Request<WatchListRequest, ResponseWrapper<bool>>(new WatchListRequest { Operation = operation, WatchList = list }, null).Invoke(service);
         }
 
-        [PresentationFrameworkFact]
+        [PresentationCoreFact]
         public void AListCreatedThenDeletedComesAndGoesInTheMenu()
         {
             using (var server = new LocalServer(call => new LocalServer.Answer { Body = call.Path.EndsWith("modify") ? Accepted : Lists }))

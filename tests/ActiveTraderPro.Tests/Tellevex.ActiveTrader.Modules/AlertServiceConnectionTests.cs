@@ -61,6 +61,7 @@ namespace ActiveTraderPro.Tests.Modules.Alerts
         private static void WithConnectedAlerts(Action<ITibcoStreamer, LinesLog> test)
         {
             using (var ems = new FakeEmsServer())
+            using (new ImmediateUIThread())
             using (var http = new LocalServer(call => new LocalServer.Answer
             {
                 Body = call.Path.EndsWith("emsloginendpoint")
@@ -106,12 +107,11 @@ namespace ActiveTraderPro.Tests.Modules.Alerts
         }
 
         /// <summary>
-        /// The adapter reports Disconnected while it first connects. That is no outage: no
-        /// "unavailable" (and so no "available") system alert. Raising one goes through UISync,
-        /// which Mono lacks, so there the fault shows as an exception out of the connecting thread.
+        /// The adapter reports Disconnected while it first connects, then Connected: the alert
+        /// service announces the feed unavailable, then available.
         /// </summary>
         [Fact]
-        public void TheFirstConnectionOfTheAlertFeedRaisesNoSystemAlert()
+        public void TheAlertFeedsDisconnectedThenConnectedRaiseUnavailableThenAvailable()
         {
             var raised = new List<string>();
             using (MessagingService<SystemAlertSubject>.Instance.Subscribe(subject => { lock (raised) raised.Add(((Alert)subject.State).DisplayData); }))
@@ -119,7 +119,7 @@ namespace ActiveTraderPro.Tests.Modules.Alerts
                 WithConnectedAlerts((adapter, log) => { });
             }
 
-            Assert.Empty(raised);
+            Assert.Equal(new[] { "Streaming Alerts are unavailable", "Streaming Alerts are available" }, raised);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using ActiveTraderPro.Tests.Core;
@@ -14,9 +15,8 @@ namespace ActiveTraderPro.Tests.Modules.Orders
 {
     /// <summary>
     /// The cancel requests of CancelOrderViewModel through OrderService to the back office's
-    /// passthrough on 127.0.0.1. (The view model itself cannot
-    /// run under Mono: its CancelOrders builds an ATMessageWindow, and the service hands each
-    /// order's result over through UISync.)
+    /// passthrough on 127.0.0.1, and each order's cancel result. (The view model itself cannot
+    /// run under Mono: its CancelOrders builds an ATMessageWindow.)
     /// </summary>
     [Collection("Kali class factory")]
     public class OrderCancelTests
@@ -63,6 +63,62 @@ namespace ActiveTraderPro.Tests.Modules.Orders
                 Assert.Contains("<ACCT_NUM SUBSCR='[1]'>X12345678</ACCT_NUM>", preview);
 
                 Assert.Contains("<REQUEST_IND>P</REQUEST_IND>", Cancel(server, Trade.TradeOperationType.WPRV, false));
+            }
+        }
+
+        private const string OrdersReply =
+            "<orderStatusResponse xmlns:o='http://xmlns.tellevex.com/ralrivik/at/orderstatus/2009/11'>" +
+            "<o:order><o:orderAccountNumber>X12345678</o:orderAccountNumber><o:orderNumber>1001</o:orderNumber>" +
+            "<o:orderEntryDate>2024-03-01</o:orderEntryDate><o:displayOrderEntryTime>2024-03-01 10:15:00</o:displayOrderEntryTime>" +
+            "<o:displayPercentageTrailingValue/></o:order>" +
+            "<o:order><o:orderAccountNumber>X12345678</o:orderAccountNumber><o:orderNumber>1002</o:orderNumber>" +
+            "<o:orderEntryDate>2024-03-01</o:orderEntryDate><o:displayOrderEntryTime>2024-03-01 10:16:00</o:displayOrderEntryTime>" +
+            "<o:displayPercentageTrailingValue/></o:order></orderStatusResponse>";
+
+        private const string CancelReply =
+            "<PSLORDX_RESPONSE><PSL_RESPONSE><PSL_STATUS>1</PSL_STATUS></PSL_RESPONSE>" +
+            "<CANCEL_DATA><ORDER_NUM>1001</ORDER_NUM><ACCT_NUM>X12345678</ACCT_NUM><RESPONSE_IND>P</RESPONSE_IND></CANCEL_DATA>" +
+            "<CANCEL_DATA><ORDER_NUM>1002</ORDER_NUM><ACCT_NUM>X12345678</ACCT_NUM><RESPONSE_IND>P</RESPONSE_IND>" +
+            "<TRANS_STATUS><TRANS_ERROR_SEVERITY>E</TRANS_ERROR_SEVERITY><TRANS_ERROR_TEXT>ORDER ALREADY FILLED</TRANS_ERROR_TEXT></TRANS_STATUS>" +
+            "</CANCEL_DATA></PSLORDX_RESPONSE>";
+
+        private static TResult Complete<TParams, TResult>(IService<TParams, TResult> service, TParams parameters)
+        {
+            TResult result = default(TResult);
+            var done = new ManualResetEvent(false);
+            new Request<TParams, TResult>(parameters, r => { result = r.Result; done.Set(); }).Invoke(service);
+            Assert.True(done.WaitOne(20000), "the service never answered");
+            return result;
+        }
+
+        /// <summary>
+        /// The per-order result lands on the cached order, which the cancel window's failure list
+        /// takes by its F status and shows with its message.
+        /// </summary>
+        [Fact]
+        public void ACancelReplyRejectingOneOfTwoOrdersFailsThatOrderWithItsMessage()
+        {
+            using (var server = new LocalServer(call => new LocalServer.Answer { Body = call.Path.EndsWith("orderstatus") ? OrdersReply : CancelReply }))
+            using (new ImmediateUIThread())
+            {
+                var setup = new CoreServiceSetup();
+                setup.Set("OrderService", "endpoints", "OrderStatusEndpoint,MauiPassthroughEndpoint");
+                setup.Set("OrderStatusEndpoint", "url", server.BaseUrl + "orderstatus", "method", "POST",
+                    "template", "ACCNUM=@ACCNUM@", "responseFilters", "CoreXmlBinding");
+                setup.Set("MauiPassthroughEndpoint", "url", server.BaseUrl + "maui", "method", "POST",
+                    "template", "REQUEST_XML=@REQUEST_XML@", "responseFilters", "CoreXmlBinding");
+                var service = new OrderService(setup.Configuration, setup.Log)
+                {
+                    SessionModel = new Lazy<SessionModel>(() => new SessionModel(setup.Configuration))
+                };
+
+                var orders = Complete<OrderRequest, ResponseWrapper<ReadOnlyObservableCollection<OrderStatus>>>(service,
+                    new OrderRequest { AccountNumber = "X12345678", OrderRequestType = RequestType.OrderStatus }).Response;
+                Complete<CancelOrderRequest, ResponseWrapper<bool>>(service,
+                    new CancelOrderRequest { Orders = orders.ToList(), CancelOperation = Trade.TradeOperationType.SDLD });
+
+                Assert.Equal(new[] { "1001 ok: ", "1002 failed: ORDER ALREADY FILLED" },
+                    orders.Select(o => o.OrderNumber + (o.CancelOrderStatus == ResponseStatusCode.F ? " failed: " : " ok: ") + o.StatusMessage).ToArray());
             }
         }
     }

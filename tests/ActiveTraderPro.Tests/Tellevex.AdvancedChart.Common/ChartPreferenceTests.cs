@@ -7,15 +7,16 @@ using Xunit;
 namespace ActiveTraderPro.Tests.AdvancedChartCommon
 {
     /// <summary>
-    /// ChartSettings keeps its bar colours as System.Windows.Media.Color (PresentationCore), which
-    /// Mono lacks: the round trip runs on Windows' .NET Framework and is skipped under Mono.
+    /// A test through WPF's presentation assemblies (PresentationCore, PresentationFramework),
+    /// which Mono lacks, runs on Windows' .NET Framework and is skipped under Mono. ChartSettings,
+    /// for one, keeps its bar colours as System.Windows.Media.Color.
     /// </summary>
     public sealed class PresentationCoreFactAttribute : FactAttribute
     {
         public PresentationCoreFactAttribute()
         {
             if (Type.GetType("Mono.Runtime") != null)
-                Skip = "needs PresentationCore, which Mono does not have";
+                Skip = "needs WPF's presentation assemblies, which Mono does not have";
         }
     }
 
