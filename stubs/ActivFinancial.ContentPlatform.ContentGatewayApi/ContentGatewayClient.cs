@@ -270,11 +270,12 @@ namespace ActivFinancial.ContentPlatform.ContentGatewayApi
         }
 
         /// <summary>
-        /// Answers a request from the records: for each symbol and request block, the record
-        /// reached through the block's relationship (the symbol itself for 0, else "symbol@id"),
-        /// with the fields the block lists, or a block with a Failure status when the file has no
-        /// such record. The request subscribes to the records found under a new cookie. The reply
-        /// comes as one complete message.
+        /// Answers a request from the records: for each symbol and request block, the records
+        /// reached through the block's relationship (the symbol itself for 0, else "symbol@id" and
+        /// each "symbol@id/KEY", sent under KEY), each in a block with the fields the block lists,
+        /// or one block with a Failure status when the file has no such record. The request
+        /// subscribes to the records found under a new cookie. The reply comes as one complete
+        /// message.
         /// </summary>
         private StatusCode Answer(RequestId requestId, IEnumerable<SymbolId> symbolIds, IEnumerable<RequestBlock> requestBlocks,
             RealtimeResponseParameters response, Action<RealtimeResponsesCallbackAdapter, HeapMessage> deliver)
@@ -293,23 +294,28 @@ namespace ActivFinancial.ContentPlatform.ContentGatewayApi
                 {
                     foreach (var requestBlock in requestBlocks)
                     {
-                        var key = requestBlock.RelationshipId == 0 ? symbolId.Symbol : symbolId.Symbol + "@" + requestBlock.RelationshipId;
-                        var block = new ResponseBlock
+                        var related = requestBlock.RelationshipId == 0 ? symbolId.Symbol : symbolId.Symbol + "@" + requestBlock.RelationshipId;
+                        var keys = _records.Keys.Where(key => string.Equals(key, related, StringComparison.OrdinalIgnoreCase)
+                            || (requestBlock.RelationshipId != 0 && key.StartsWith(related + "/", StringComparison.OrdinalIgnoreCase)));
+                        foreach (var key in keys.DefaultIfEmpty(related))
                         {
-                            RelationshipId = requestBlock.RelationshipId,
-                            RequestedKey = new SymbolId(symbolId.Symbol),
-                            ResponseKey = new SymbolId(key),
-                            Status = StatusCode.Failure
-                        };
-                        GatewayRecord record;
-                        if (_records.TryGetValue(key, out record))
-                        {
-                            block.ResponseKey.TableNumber = record.TableNumber;
-                            block.FieldData = GatewayRecords.ToFieldData(record, requestBlock.FieldIdList);
-                            block.Status = StatusCode.Success;
-                            found.Add(key);
+                            var block = new ResponseBlock
+                            {
+                                RelationshipId = requestBlock.RelationshipId,
+                                RequestedKey = new SymbolId(symbolId.Symbol),
+                                ResponseKey = new SymbolId(ResponseKeyOf(key)),
+                                Status = StatusCode.Failure
+                            };
+                            GatewayRecord record;
+                            if (_records.TryGetValue(key, out record))
+                            {
+                                block.ResponseKey.TableNumber = record.TableNumber;
+                                block.FieldData = GatewayRecords.ToFieldData(record, requestBlock.FieldIdList);
+                                block.Status = StatusCode.Success;
+                                found.Add(key);
+                            }
+                            response.ResponseBlockList.Add(block);
                         }
-                        response.ResponseBlockList.Add(block);
                     }
                 }
                 if (found.Count > 0)
@@ -328,6 +334,17 @@ namespace ActivFinancial.ContentPlatform.ContentGatewayApi
                 }
             });
             return StatusCode.Success;
+        }
+
+        /// <summary>
+        /// The key a record is sent under: KEY for one written "symbol@id/KEY", else its key as
+        /// written.
+        /// </summary>
+        private static string ResponseKeyOf(string key)
+        {
+            var at = key.IndexOf('@');
+            var slash = at < 0 ? -1 : key.IndexOf('/', at);
+            return slash < 0 ? key : key.Substring(slash + 1);
         }
 
         /// <summary>
@@ -375,7 +392,7 @@ namespace ActivFinancial.ContentPlatform.ContentGatewayApi
                     {
                         updates.Add(new RecordUpdate
                         {
-                            SymbolId = new SymbolId(entry.Key) { TableNumber = record.TableNumber },
+                            SymbolId = new SymbolId(ResponseKeyOf(entry.Key)) { TableNumber = record.TableNumber },
                             EventType = record.TableNumber == DepthOfBookTable ? Consts.EventTypeEnum.RealtimeDOB
                                 : changed(TradeFieldId) && record.Values.ContainsKey(TradeFieldId) ? Consts.EventTypeEnum.RealtimeStockTrade
                                 : Consts.EventTypeEnum.RealtimeQuote,

@@ -33,6 +33,19 @@ namespace ActiveTraderPro.Tests.Quotes
             }
             return seen;
         }
+
+        /// <summary>
+        /// The legs the quote service hands the option chain tool for a symbol, as "contract bid".
+        /// </summary>
+        public string[] ChainLegs(string symbol)
+        {
+            var service = Start(null);
+            WaitFor(() => service.IsConnected);
+            List<OptionLeg> legs = null;
+            service.Subscribe(new Request<OptionChainRequest, List<OptionLeg>>(new OptionChainRequest(symbol, OptionTypes.Standard), r => legs = r.Result));
+            WaitFor(() => legs != null);
+            return legs == null ? new string[0] : legs.Select(leg => leg.Contract + " " + leg.OptionQuote.BidPrice).ToArray();
+        }
     }
 
     [Collection("Kali class factory")]
@@ -134,6 +147,32 @@ namespace ActiveTraderPro.Tests.Quotes
                 // adapter's lookup threw and they got no quote.
                 Assert.Equal((int)SecurityType.Index + ",I,False,20.5", seen[".SPX"]);
                 Assert.Equal((int)SecurityType.Option + ",O,False,1.5", seen["-IBM270115C150"]);
+            }
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void TheOptionChainGetsTheLegsOfEveryStrikeAndExpiryRelatedToItsUnderlying()
+        {
+            var near = DateTime.Today.AddDays(30);
+            var far = DateTime.Today.AddDays(400);
+            var records = string.Concat(
+                from expiry in new[] { near, far }
+                from type in new[] { "C", "P" }
+                from strike in new[] { 145, 150 }
+                select string.Format("IBM@139/IBM/{0:yyMMdd}{1}{2:00000000}.O,0,{3}.5\n", expiry, type, strike * 1000, strike / 10));
+            string file = Path.Combine(Path.GetTempPath(), "quotes-" + Guid.NewGuid().ToString("N") + ".csv");
+            File.WriteAllText(file, records);
+            using (var session = QuoteStreamFixture.Session())
+            {
+                string config = ConfiguredDomain.WriteConfig(QuoteStreamFixture.GatewayKeys(file, session));
+                var legs = ConfiguredDomain.Create<RecordsRunner>(config).ChainLegs("IBM");
+
+                var expected = from expiry in new[] { near, far }
+                               from type in new[] { "C", "P" }
+                               from strike in new[] { 145, 150 }
+                               select string.Format("-IBM{0:yyMMdd}{1}{2} {3}.5", expiry, type, strike, strike / 10);
+                Assert.Equal(expected.OrderBy(leg => leg), legs.OrderBy(leg => leg));
             }
             File.Delete(file);
         }
