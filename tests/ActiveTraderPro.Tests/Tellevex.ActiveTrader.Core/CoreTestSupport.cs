@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Collections.Generic;
+using System.Threading;
 using ActiveTraderPro.Tests.Kali;
 using Tellevex.Kali.Common.Abstractions;
 using Tellevex.Kali.Common.Util;
@@ -74,6 +75,16 @@ namespace ActiveTraderPro.Tests.Core
                     "template", "XMLDATA=@XMLDATA@", "responseFilters", "CoreXmlBinding");
             }
             Set(service, "endpoints", names);
+        }
+
+        /// <summary>Sends the request to the service and waits for its answer.</summary>
+        public static TResult Complete<TParams, TResult>(IService<TParams, TResult> service, TParams parameters)
+        {
+            TResult result = default(TResult);
+            var done = new ManualResetEvent(false);
+            new Request<TParams, TResult>(parameters, r => { result = r.Result; done.Set(); }).Invoke(service);
+            Xunit.Assert.True(done.WaitOne(20000), "the service never answered");
+            return result;
         }
     }
 }

@@ -82,15 +82,6 @@ namespace ActiveTraderPro.Tests.Modules.Orders
             "<TRANS_STATUS><TRANS_ERROR_SEVERITY>E</TRANS_ERROR_SEVERITY><TRANS_ERROR_TEXT>ORDER ALREADY FILLED</TRANS_ERROR_TEXT></TRANS_STATUS>" +
             "</CANCEL_DATA></PSLORDX_RESPONSE>";
 
-        private static TResult Complete<TParams, TResult>(IService<TParams, TResult> service, TParams parameters)
-        {
-            TResult result = default(TResult);
-            var done = new ManualResetEvent(false);
-            new Request<TParams, TResult>(parameters, r => { result = r.Result; done.Set(); }).Invoke(service);
-            Assert.True(done.WaitOne(20000), "the service never answered");
-            return result;
-        }
-
         /// <summary>
         /// The per-order result lands on the cached order, which the cancel window's failure list
         /// takes by its F status and shows with its message.
@@ -112,9 +103,9 @@ namespace ActiveTraderPro.Tests.Modules.Orders
                     SessionModel = new Lazy<SessionModel>(() => new SessionModel(setup.Configuration))
                 };
 
-                var orders = Complete<OrderRequest, ResponseWrapper<ReadOnlyObservableCollection<OrderStatus>>>(service,
+                var orders = CoreServiceSetup.Complete<OrderRequest, ResponseWrapper<ReadOnlyObservableCollection<OrderStatus>>>(service,
                     new OrderRequest { AccountNumber = "X12345678", OrderRequestType = RequestType.OrderStatus }).Response;
-                Complete<CancelOrderRequest, ResponseWrapper<bool>>(service,
+                CoreServiceSetup.Complete<CancelOrderRequest, ResponseWrapper<bool>>(service,
                     new CancelOrderRequest { Orders = orders.ToList(), CancelOperation = Trade.TradeOperationType.SDLD });
 
                 Assert.Equal(new[] { "1001 ok: ", "1002 failed: ORDER ALREADY FILLED" },

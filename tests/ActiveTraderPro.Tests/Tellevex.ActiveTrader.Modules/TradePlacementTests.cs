@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Threading;
 using ActiveTraderPro.Tests.AdvancedChartCommon;
 using ActiveTraderPro.Tests.Core;
 using ActiveTraderPro.Tests.Kali;
@@ -18,13 +17,6 @@ namespace ActiveTraderPro.Tests.Modules.Trading
     [Collection("Kali class factory")]
     public class TradePlacementTests
     {
-        private static void Complete<TParams, TResult>(IService<TParams, TResult> service, TParams parameters)
-        {
-            var done = new ManualResetEvent(false);
-            new Request<TParams, TResult>(parameters, r => done.Set()).Invoke(service);
-            Assert.True(done.WaitOne(20000), "the service never answered");
-        }
-
         private static string Reply(string root)
         {
             return "<t:" + root + " xmlns:t='http://xmlns.tradehost.example/ralrivik/at/trade/2009/11'" +
@@ -65,10 +57,10 @@ namespace ActiveTraderPro.Tests.Modules.Trading
                     Security = new Security { Symbol = "XYZ", TradingSymbol = "XYZ", Type = SecurityType.Equity, SCCode = "E" },
                     TradeOperation = Trade.TradeOperationType.Verify
                 };
-                Complete<Trade, ResponseWrapper<Trade>>(service, trade);
+                CoreServiceSetup.Complete<Trade, ResponseWrapper<Trade>>(service, trade);
                 // Place on the previewed ticket confirms the order the preview numbered.
                 trade.TradeOperation = Trade.TradeOperationType.Confirm;
-                Complete<Trade, ResponseWrapper<Trade>>(service, trade);
+                CoreServiceSetup.Complete<Trade, ResponseWrapper<Trade>>(service, trade);
 
                 var place = server.Calls.Single(c => c.Path.EndsWith("ConfirmEndPoint"));
                 Assert.Equal("ACCOUNT=X12345678&SYMBOL=XYZ&ORDER_NUM=P1001", Uri.UnescapeDataString(place.Body));
