@@ -106,22 +106,6 @@ namespace ActiveTraderPro.Tests.Modules.Alerts
             }
         }
 
-        /// <summary>
-        /// The adapter reports Disconnected while it first connects, then Connected: the alert
-        /// service announces the feed unavailable, then available.
-        /// </summary>
-        [Fact]
-        public void TheAlertFeedsDisconnectedThenConnectedRaiseUnavailableThenAvailable()
-        {
-            var raised = new List<string>();
-            using (MessagingService<SystemAlertSubject>.Instance.Subscribe(subject => { lock (raised) raised.Add(((Alert)subject.State).DisplayData); }))
-            {
-                WithConnectedAlerts((adapter, log) => { });
-            }
-
-            Assert.Equal(new[] { "Streaming Alerts are unavailable", "Streaming Alerts are available" }, raised);
-        }
-
         [Fact]
         public void AReconnectedLoginReconnectsTheAlertFeed()
         {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Threading;
 using ActiveTraderPro.Tests.Core;
 using ActiveTraderPro.Tests.Kali;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
@@ -36,13 +35,8 @@ namespace ActiveTraderPro.Tests.Modules.Orders
                 new OrderStatus { AccountNumber = "X12345678", OrderNumber = "1001" },
                 new OrderStatus { AccountNumber = "X12345678", OrderNumber = "1002" }
             };
-            var done = new ManualResetEvent(false);
-            ResponseWrapper<bool> result = null;
-            new Request<CancelOrderRequest, ResponseWrapper<bool>>(
-                new CancelOrderRequest { Orders = orders, CancelOperation = operation, IsSOP = skipPreview },
-                r => { result = r.Result; done.Set(); }).Invoke(service);
-            Assert.True(done.WaitOne(20000), "the cancel request never completed");
-            Assert.True(result.Response);
+            Assert.True(CoreServiceSetup.Complete<CancelOrderRequest, ResponseWrapper<bool>>(service,
+                new CancelOrderRequest { Orders = orders, CancelOperation = operation, IsSOP = skipPreview }).Response);
             return Uri.UnescapeDataString(server.Calls.Last().Body.Replace('+', ' '));
         }
 
