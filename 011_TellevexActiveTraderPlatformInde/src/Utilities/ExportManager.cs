@@ -56,8 +56,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utilities
         /// <param name="displayDatetime">Display timestamp below the headers</param>
         public void Export(RadGridView radGridToExport, ExportFormat exportFormat, string[] headers, string[] footers, bool displayDatetime = false, bool showColumnHeaders = true)
         {
-            // Formats other than ExcelML and CSV get no filter, and later no content is written,
-            // so the chosen file ends up empty.
             string filter = "";
             string ext = "*.*";
             if (exportFormat == ExportFormat.ExcelML)
@@ -69,6 +67,16 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utilities
             {
                 ext = ".csv";
                 filter = "Comma Separated Value files|*.csv|All files|*.*";
+            }
+            else if (exportFormat == ExportFormat.Html)
+            {
+                ext = ".html";
+                filter = "HTML files|*.html;*.htm|All files|*.*";
+            }
+            else if (exportFormat == ExportFormat.Text)
+            {
+                ext = ".txt";
+                filter = "Text files|*.txt|All files|*.*";
             }
 
             SaveFileDialog sfd = new SaveFileDialog();
@@ -100,8 +108,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utilities
                         {
                             AddHeaderFooterToEXCEL(headers, footers, stream, ms, displayDatetime);
                         }
-                        else if (exportFormat == ExportFormat.Csv)
+                        else
                         {
+                            // CSV, HTML and text are written as the grid exported them, under the
+                            // header lines.
                             AddHeaderFooterToCSV(headers, footers, stream, ms, displayDatetime);
                         }
                     }
@@ -114,7 +124,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utilities
         }
 
         /// <summary>
-        /// Add headers and footers to a CSV file if they are present
+        /// Add headers and footers to a CSV, HTML or text file if they are present
         /// </summary>
         /// <param name="headers">Add headers(if not null)</param>
         /// <param name="footers">Add footers(if not null)</param>

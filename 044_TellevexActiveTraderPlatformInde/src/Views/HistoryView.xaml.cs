@@ -71,10 +71,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
                         Export(ExportFormat.Csv);
                         break;
 
-                    // The ExportExcel action writes the grid in the text format, not an Excel
-                    // format.
                     case ViewAction.ExportExcel:
-                        Export(ExportFormat.Text);
+                        Export(ExportFormat.ExcelML);
                         break;
 
                     case ViewAction.Close:

@@ -250,7 +250,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                                                                 }
                                                                                 else if (CsvExport.Equals(action))
                                                                                 {
-                                                                                    Export(ExportFormat.Text);
+                                                                                    Export(ExportFormat.Csv);
                                                                                 }
                                                                             }
                                                                             else if (SelectedTab == OptionAnalyticsTab.TodaysBiggestTrades)
@@ -259,9 +259,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                                                                 {
                                                                                     // On the biggest trades tab, exporting is passed to
                                                                                     // the view through NeedViewAction instead of calling
-                                                                                    // Export directly. CSV maps to CloseCTSMenu and
-                                                                                    // Excel maps to ExcelExport.
-                                                                                    NeedViewAction = ViewAction.CloseCTSMenu;
+                                                                                    // Export directly.
+                                                                                    NeedViewAction = ViewAction.ExportCsv;
                                                                                 }
                                                                                 else if (ExcelExport.Equals(action))
                                                                                 {

@@ -94,6 +94,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
                     case ViewAction.ExportToPdf:
                         Export(Telerik.Windows.Controls.ExportFormat.Text);
                         break;
+                    case ViewAction.ExportCsv:
+                        Export(Telerik.Windows.Controls.ExportFormat.Csv);
+                        break;
                 }
             }
         }
