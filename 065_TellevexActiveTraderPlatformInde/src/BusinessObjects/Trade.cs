@@ -475,8 +475,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 new TradeTicketTypeItem(TradeTicketTypes.Multi, TradeConstants.TradeTicketTypeMultiCode, TradeConstants.TradeTicketTypeMultiDesc)
             };
 
-            AllPresetBuyLimitList = new List<PresetLimitItem>
+            // The sell presets are the "Sell..." codes and the buy presets the "Buy..." codes that the
+            // ticket prices its sell and buy orders by; the empty key is no preset.
+            AllPresetSellLimitList = new List<PresetLimitItem>
             {
+                new PresetLimitItem(string.Empty, TradeConstants.NONE),
                 new PresetLimitItem(TradeConstants.PresentBuyLimitSellaboveAskCode, TradeConstants.PresentBuyLimitSellaboveAskDesc),
                 new PresetLimitItem(TradeConstants.PresentBuyLimitSellATAskCode, TradeConstants.PresentBuyLimitSellATAskDesc),
                 new PresetLimitItem(TradeConstants.PresentBuyLimitSellBelowAskCode, TradeConstants.PresentBuyLimitSellBelowAskDesc),
@@ -485,8 +488,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 new PresetLimitItem(TradeConstants.PresentBuyLimitSellBelowBidCode, TradeConstants.PresentBuyLimitSellBelowBidDesc)
             };
 
-            AllPresetSellLimitList = new List<PresetLimitItem>
+            AllPresetBuyLimitList = new List<PresetLimitItem>
             {
+                new PresetLimitItem(string.Empty, TradeConstants.NONE),
                 new PresetLimitItem(TradeConstants.PresentSellLimitBuyaboveAskCode, TradeConstants.PresentSellLimitBuyaboveAskDesc),
                 new PresetLimitItem(TradeConstants.PresentSellLimitBuyAtAskCode, TradeConstants.PresentSellLimitBuyAtAskDesc),
                 new PresetLimitItem(TradeConstants.PresentSellLimitBuyBelowAskCode, TradeConstants.PresentSellLimitBuyBelowAskDesc),
