@@ -20,7 +20,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         }
 
         private Trade.TradeActionItem _action;
-        public Trade.TradeActionItem Action { get { return _action; } set { _action = value; RaisePropertyChanged("Action"); } }
+        public Trade.TradeActionItem Action { get { return _action; } set { if (_action != value) { _action = value; RaisePropertyChanged("Action"); } } }
 
         private int _quantity;
         public int Quantity
@@ -28,6 +28,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             get { return _quantity; }
             set
             {
+                var changed = _quantity != value;
                 _quantity = value;
                 // The ticket hands in its quantity rule; a leg whose quantity it rejects shows the error.
                 if (ValidateQuantity != null && !ValidateQuantity(this))
@@ -38,31 +39,34 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 {
                     ClearError("Quantity");
                 }
-                RaisePropertyChanged("Quantity");
+                if (changed)
+                {
+                    RaisePropertyChanged("Quantity");
+                }
             }
         }
 
         private const string QuantityErrorText = "Please enter a valid quantity";
 
         private string _callPut;
-        public string CallPut { get { return _callPut; } set { _callPut = value; RaisePropertyChanged("CallPut"); } }
+        public string CallPut { get { return _callPut; } set { if (_callPut != value) { _callPut = value; RaisePropertyChanged("CallPut"); } } }
 
         private DateTime? _expirationDate;
-        public DateTime? ExpirationDate { get { return _expirationDate; } set { _expirationDate = value; RaisePropertyChanged("ExpirationDate"); } }
+        public DateTime? ExpirationDate { get { return _expirationDate; } set { if (_expirationDate != value) { _expirationDate = value; RaisePropertyChanged("ExpirationDate"); } } }
 
         private string _strike;
-        public string Strike { get { return _strike; } set { _strike = value; RaisePropertyChanged("Strike"); } }
+        public string Strike { get { return _strike; } set { if (_strike != value) { _strike = value; RaisePropertyChanged("Strike"); } } }
 
         private OptionLeg _optionLeg;
-        public OptionLeg OptionLeg { get { return _optionLeg; } set { _optionLeg = value; RaisePropertyChanged("OptionLeg"); } }
+        public OptionLeg OptionLeg { get { return _optionLeg; } set { if (_optionLeg != value) { _optionLeg = value; RaisePropertyChanged("OptionLeg"); } } }
 
         private List<Trade.TradeActionItem> _tradeActions;
-        public List<Trade.TradeActionItem> TradeActions { get { return _tradeActions; } set { _tradeActions = value; RaisePropertyChanged("TradeActions"); } }
+        public List<Trade.TradeActionItem> TradeActions { get { return _tradeActions; } set { if (_tradeActions != value) { _tradeActions = value; RaisePropertyChanged("TradeActions"); } } }
 
         public Func<MLOTradeLeg, bool> ValidateQuantity { get; set; }
 
         private string _symbol;
-        public string Symbol { get { return _symbol; } set { _symbol = value; RaisePropertyChanged("Symbol"); } }
+        public string Symbol { get { return _symbol; } set { if (_symbol != value) { _symbol = value; RaisePropertyChanged("Symbol"); } } }
 
         /// <summary>A leg is complete once it has an action, a quantity and (unless it is the equity leg) its contract.</summary>
         public bool IsCompleteLeg
@@ -80,15 +84,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         }
 
         private int _legIndex;
-        public int LegIndex { get { return _legIndex; } set { _legIndex = value; RaisePropertyChanged("LegIndex"); } }
+        public int LegIndex { get { return _legIndex; } set { if (_legIndex != value) { _legIndex = value; RaisePropertyChanged("LegIndex"); } } }
 
         private bool _canChangeCallPut;
-        public bool CanChangeCallPut { get { return _canChangeCallPut; } set { _canChangeCallPut = value; RaisePropertyChanged("CanChangeCallPut"); } }
+        public bool CanChangeCallPut { get { return _canChangeCallPut; } set { if (_canChangeCallPut != value) { _canChangeCallPut = value; RaisePropertyChanged("CanChangeCallPut"); } } }
 
         private bool _isEquityLeg;
-        public bool IsEquityLeg { get { return _isEquityLeg; } set { _isEquityLeg = value; RaisePropertyChanged("IsEquityLeg"); } }
+        public bool IsEquityLeg { get { return _isEquityLeg; } set { if (_isEquityLeg != value) { _isEquityLeg = value; RaisePropertyChanged("IsEquityLeg"); } } }
 
         private string _cusip;
-        public string Cusip { get { return _cusip; } set { _cusip = value; RaisePropertyChanged("Cusip"); } }
+        public string Cusip { get { return _cusip; } set { if (_cusip != value) { _cusip = value; RaisePropertyChanged("Cusip"); } } }
     }
 }

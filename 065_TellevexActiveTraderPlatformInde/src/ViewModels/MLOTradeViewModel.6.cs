@@ -535,6 +535,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             {
                 return;
             }
+            // Legs seeded before the symbol's first chain (see SeedExpirationStrike) keep their
+            // strikes: each lists its expiration's strikes again and takes its strike back where the
+            // chain has it, which finds its contract. A later chain (a new symbol) leaves them blank.
+            var seededStrikes = _optionChain.Count == 0 ? TradeLegs.Select(leg => leg.Strike).ToList() : null;
             ClearOptionChain();
             _optionChain.AddRange(response.Result);
             foreach (var group in _optionChain.GroupBy(leg => (DateTime?)leg.ExpirationDate).OrderBy(g => g.Key))
@@ -543,6 +547,18 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 strikes.Sort(new SortStrikePrices());
                 _strikesByExpDate[group.Key] = strikes;
                 ExpirationDates.Add(group.Key);
+            }
+            for (int i = 0; seededStrikes != null && i < TradeLegs.Count; i++)
+            {
+                var leg = TradeLegs[i];
+                if (leg.ExpirationDate.HasValue && _strikesByExpDate.ContainsKey(leg.ExpirationDate))
+                {
+                    _strikesByExpDate[leg.ExpirationDate].ForEach(leg.AvailableStrikes.Add);
+                    if (leg.AvailableStrikes.Contains(seededStrikes[i]))
+                    {
+                        leg.Strike = seededStrikes[i];
+                    }
+                }
             }
         }
 

@@ -4,12 +4,15 @@ using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using ActiveTraderPro.Tests.AdvancedChartCommon;
 using ActiveTraderPro.Tests.Kali;
 using ActiveTraderPro.Tests.Quotes;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels;
 using Tellevex.Kali.Common.Abstractions;
 using Tellevex.Kali.Common.Util;
@@ -18,46 +21,90 @@ using Xunit;
 namespace ActiveTraderPro.Tests.Modules.Trading
 {
     /// <summary>
-    /// The multi-leg ticket opened from the option chain's Net Bid or Net Ask cell. (Its pane
-    /// activation needs the shell's context view model, so the test flags the seed as the
-    /// activation does and runs the seeding itself.)
+    /// The multi-leg ticket opened from the option chain's Net Bid or Net Ask cell. The ticket's
+    /// Trade holds WPF collection views, which Mono cannot load; the leg actions a strategy ties
+    /// together load there.
     /// </summary>
     [Collection("Kali class factory")]
     public class MultiLegTicketSeedingTests
     {
-        private static Context ChainLeg(double strike, string callPut)
+        /// <summary>An object of interface T that answers each call through the test's function (a default for null).</summary>
+        private class Answering<T> : RealProxy
         {
-            var leg = new Context();
-            leg["MLOStrike"] = strike;
-            leg["MLOExpiration"] = new DateTime(2025, 1, 17);
-            leg["CallPut"] = callPut;
-            return leg;
+            private readonly Func<IMethodCallMessage, object> _answer;
+
+            private Answering(Func<IMethodCallMessage, object> answer) : base(typeof(T)) { _answer = answer; }
+
+            public static T Create(Func<IMethodCallMessage, object> answer) { return (T)new Answering<T>(answer).GetTransparentProxy(); }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                var type = ((MethodInfo)call.MethodBase).ReturnType;
+                var value = _answer(call) ?? (type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null);
+                return new ReturnMessage(value, null, 0, call.LogicalCallContext, call);
+            }
         }
 
         [PresentationCoreFact]
-        public void TheOptionChainsLegContextsSeedATwoLegTicket()
+        public void TheChainsNetAskOpensATicketWhoseLegsKeepTheirStrikesOnceTheChainArrives()
         {
+            // IBM's chain: calls and puts at 145 and 150 for two expirations.
+            var chain = (from expiration in new[] { new DateTime(2027, 1, 15), new DateTime(2028, 1, 21) }
+                         from subType in new[] { "Call", "Put" }
+                         from strike in new[] { 145.0, 150.0 }
+                         select new OptionLeg { ExpirationDate = expiration, SubType = subType, Strike = strike,
+                             Contract = "IBM" + expiration.ToString("yyMMdd") + subType[0] + strike }).ToList();
+            Request<OptionChainRequest, List<OptionLeg>> chainRequest = null;
+            var quotes = Answering<IQuoteService>.Create(call =>
+            {
+                chainRequest = call.InArgs.OfType<Request<OptionChainRequest, List<OptionLeg>>>().FirstOrDefault() ?? chainRequest;
+                return null;
+            });
+            var shellContext = new Context();
             var container = new CompositionContainer(new TypeCatalog(typeof(QuotePreference), typeof(QuoteTestPreferenceStore), typeof(Context)), true);
             container.ComposeExportedValue<ILog>(new RecordingLog());
-            container.ComposeExportedValue(InertProxy<IQuoteService>.Create());
-            container.ComposeExportedValue(InertProxy<IContextViewModel>.Create());
+            container.ComposeExportedValue(quotes);
+            container.ComposeExportedValue(Answering<IContextViewModel>.Create(call => call.MethodName == "get_BaseContext" ? shellContext : null));
             ClassFactory.Container = container;
             var ticket = new MLOTradeViewModel(InertProxy<IAccountService>.Create(), null, InertProxy<IBalancesService>.Create(),
                 InertProxy<ITradeService>.Create(), InertProxy<IOptionChainService>.Create(), new RecordingLog());
 
-            // A vertical call spread's Net Ask cell: the underlying and strategy, then one context a leg.
-            var chain = new Context { Symbol = "SPY" };
-            chain["MLOSeedBidOrAsk"] = "Ask";
-            chain["MLOAction"] = "BuyToOpen";
-            chain["ContextAction"] = OptionStrategy.Vertical.GetStringValue();
-            chain["SeedOptionsIntoMLO"] = true;
-            ticket.LocalContext = new List<Context> { chain, ChainLeg(500, "C"), ChainLeg(505, "C") };
-            typeof(MLOTradeViewModel).GetField("_seedingOptions", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ticket, true);
-            typeof(MLOTradeViewModel).GetMethod("SeedTicket", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ticket, null);
+            // The Net Ask cell of a vertical call spread, as the chain builds its contexts: the
+            // underlying and strategy, then one context a leg of the row.
+            var seed = new Context { Symbol = "IBM" };
+            seed["ContractName"] = "Option Chain";
+            seed["MLOSeedBidOrAsk"] = "Ask";
+            seed["MLOAction"] = "BuyToOpen";
+            seed["ContextAction"] = OptionStrategy.Vertical.GetStringValue();
+            seed["SeedOptionsIntoMLO"] = true;
+            var contexts = new List<Context> { seed };
+            foreach (var leg in chain.Where(l => l.SubType == "Call" && l.ExpirationDate.Year == 2027))
+            {
+                var legContext = new Context();
+                legContext["MLOStrike"] = leg.Strike;
+                legContext["MLOExpiration"] = leg.ExpirationDate;
+                legContext["CallPut"] = leg.SubType == "Call" ? "C" : "P";
+                contexts.Add(legContext);
+            }
+            ticket.LocalContext = contexts;
+            ticket.ActivatePane();
+            chainRequest.InvokeComplete(chain);
 
-            Assert.Equal("SPY", ticket.Symbol);
-            Assert.Equal(new[] { "Call 2025-01-17 500", "Call 2025-01-17 505" },
-                ticket.TradeLegs.Select(l => l.CallPut + " " + l.ExpirationDate.Value.ToString("yyyy-MM-dd") + " " + l.Strike).ToArray());
+            Assert.Equal("IBM", ticket.Symbol);
+            Assert.Equal(new[] { "Call 2027-01-15 145 IBM270115C145", "Call 2027-01-15 150 IBM270115C150" },
+                ticket.TradeLegs.Select(l => l.CallPut + " " + l.ExpirationDate.Value.ToString("yyyy-MM-dd") + " " + l.Strike + " " +
+                    (l.OptionLeg == null ? "no contract" : l.OptionLeg.Contract)).ToArray());
+        }
+
+        [Fact]
+        public void TheActionChosenOnOneLegPicksTheSameColumnOnEveryLegOfItsStrategy()
+        {
+            // A box fly's middle leg bought to open: the wings are sold to open.
+            Assert.Equal(new[] { "SOPEN", "BOPEN", "SOPEN" }, MLOTradeHelper.GetLegActionsForStrategy(OptionStrategy.BoxFly, 1, "BOPEN"));
+            // An action the leg does not offer, or a strategy whose legs are not tied, sets no other leg.
+            Assert.Null(MLOTradeHelper.GetLegActionsForStrategy(OptionStrategy.BuyWrite, 0, "BOPEN"));
+            Assert.Null(MLOTradeHelper.GetLegActionsForStrategy(OptionStrategy.Vertical, 0, "BOPEN"));
         }
     }
 }
