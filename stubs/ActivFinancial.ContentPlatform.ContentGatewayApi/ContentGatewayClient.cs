@@ -11,6 +11,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -225,8 +226,7 @@ namespace ActivFinancial.ContentPlatform.ContentGatewayApi
                 foreach (var symbolId in symbolIdList ?? new List<SymbolId>())
                 {
                     var symbol = symbolId.Symbol;
-                    keys.RemoveWhere(key => string.Equals(key, symbol, StringComparison.OrdinalIgnoreCase)
-                        || key.StartsWith(symbol + "@", StringComparison.OrdinalIgnoreCase));
+                    keys.RemoveWhere(key => IsRecordOf(key, symbol) || key.StartsWith(symbol + "@", StringComparison.OrdinalIgnoreCase));
                 }
                 if (keys.Count == 0)
                 {
@@ -271,8 +271,9 @@ namespace ActivFinancial.ContentPlatform.ContentGatewayApi
 
         /// <summary>
         /// Answers a request from the records: for each symbol and request block, the records
-        /// reached through the block's relationship (the symbol itself for 0, else "symbol@id" and
-        /// each "symbol@id/KEY", sent under KEY), each in a block with the fields the block lists,
+        /// reached through the block's relationship (for 0 the symbol's own record, see IsRecordOf;
+        /// for another "symbol@id" and each "symbol@id/KEY"; each sent under KEY), each in a block
+        /// with the fields the block lists,
         /// or one block with a Failure status when the file has no such record. The request
         /// subscribes to the records found under a new cookie. The reply comes as one complete
         /// message.
@@ -295,8 +296,10 @@ namespace ActivFinancial.ContentPlatform.ContentGatewayApi
                     foreach (var requestBlock in requestBlocks)
                     {
                         var related = requestBlock.RelationshipId == 0 ? symbolId.Symbol : symbolId.Symbol + "@" + requestBlock.RelationshipId;
-                        var keys = _records.Keys.Where(key => string.Equals(key, related, StringComparison.OrdinalIgnoreCase)
-                            || (requestBlock.RelationshipId != 0 && key.StartsWith(related + "/", StringComparison.OrdinalIgnoreCase)));
+                        var keys = requestBlock.RelationshipId == 0
+                            ? _records.Keys.Where(key => IsRecordOf(key, related)).OrderBy(key => !string.Equals(key, related, StringComparison.OrdinalIgnoreCase)).Take(1)
+                            : _records.Keys.Where(key => string.Equals(key, related, StringComparison.OrdinalIgnoreCase)
+                                || key.StartsWith(related + "/", StringComparison.OrdinalIgnoreCase));
                         foreach (var key in keys.DefaultIfEmpty(related))
                         {
                             var block = new ResponseBlock
@@ -334,6 +337,35 @@ namespace ActivFinancial.ContentPlatform.ContentGatewayApi
                 }
             });
             return StatusCode.Success;
+        }
+
+        /// <summary>
+        /// Whether the record written key is symbol's own (relationship 0): written symbol, or
+        /// "S@id/KEY" with KEY symbol, an option's KEY also as the program writes it
+        /// ("-IBM270115C150" for "IBM/270115C00150000.O"). One written symbol comes first.
+        /// </summary>
+        private static bool IsRecordOf(string key, string symbol)
+        {
+            var own = ResponseKeyOf(key);
+            if (string.Equals(key, symbol, StringComparison.OrdinalIgnoreCase) || string.Equals(own, symbol, StringComparison.OrdinalIgnoreCase))
+            {
+                return true;
+            }
+            if (own == key || !symbol.StartsWith("-"))
+            {
+                return false;
+            }
+            try
+            {
+                var option = new UsEquityOptionHelper(own);
+                var date = option.ExpirationDate;
+                return string.Equals(symbol, string.Format(CultureInfo.InvariantCulture, "-{0}{1:00}{2:00}{3:00}{4}{5}", option.Root, date.Year % 100, date.Month, date.Day,
+                    option.OptionType == UsEquityOptionHelper.OptionTypeEnum.OptionTypePut ? "P" : "C", option.StrikePrice), StringComparison.OrdinalIgnoreCase);
+            }
+            catch (FormatException)
+            {
+                return false;
+            }
         }
 
         /// <summary>

@@ -112,6 +112,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         /// Gets/sets the OptionChainService object used to request an option chain
         /// from the subscription or to populate the option chain column preferences.
         /// </summary>
+        [Import()]
         public IOptionChainService OptionChainService { get; set;  }
 
         /// <summary>

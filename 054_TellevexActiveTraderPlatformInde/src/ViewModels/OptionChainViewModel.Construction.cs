@@ -30,10 +30,16 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             _itemsByDate = new Dictionary<DateTime, List<BaseOptionChainItemData>>();
             _streamingSymbolList = new List<string>();
             _standardOptionTypeList = new List<OptionTypes> { OptionTypes.Standard };
+            _datesToFilterBy = new List<DateTime>();
+            _expirationDates = new ObservableCollection<ExpirationData>();
+            _initGrid = true;
             PutCallRatio = new PutCallRatio();
 
             InitializeCommands();
             InitializeMenus();
+            // The chain is requested when the quote of the entered symbol arrives.
+            PropertyChanged += OnOptionChainViewModelPropertyChanged;
+            _optionChainPreferences.PropertyChanged += OnOptionChainPreferencesChanged;
         }
 
         private static class Constants

@@ -1,17 +1,97 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
+using System.IO;
 using System.Linq;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.Threading;
+using ActiveTraderPro.Tests.AdvancedChartCommon;
 using ActiveTraderPro.Tests.Core;
 using ActiveTraderPro.Tests.Kali;
+using ActiveTraderPro.Tests.Quotes;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utilities;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels;
 using Tellevex.Kali.Common.Abstractions;
+using Tellevex.Kali.Common.Util;
 using Xunit;
 
 namespace ActiveTraderPro.Tests.Modules.OptionChain
 {
+    /// <summary>
+    /// The option chain of a symbol as the program's quote service and the gateway stand-in give
+    /// it, in a domain whose configuration names the test's records file.
+    /// </summary>
+    public class ChainQuotesRunner : QuoteServiceRunner
+    {
+        /// <summary>The shell's context view model as the chain tool uses it: a plain BaseContext.</summary>
+        private class ContextOnly : RealProxy
+        {
+            private readonly Context _base = new Context();
+
+            public ContextOnly() : base(typeof(IContextViewModel)) { }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                var type = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType;
+                object value = call.MethodName == "get_BaseContext" ? _base : type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+                return new ReturnMessage(value, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        /// <summary>
+        /// The streamed quotes the quote service gives for the chain's legs, asked for as the
+        /// chain tool's SubscribeSelectedSymbols asks (by contract), as "symbol bid/ask".
+        /// </summary>
+        public string[] LegQuotes(string symbol)
+        {
+            var service = Start(null);
+            WaitFor(() => service.IsConnected);
+            List<OptionLeg> chain = null;
+            service.Subscribe(new Request<OptionChainRequest, List<OptionLeg>>(new OptionChainRequest(symbol, OptionTypes.Standard), r => chain = r.Result));
+            WaitFor(() => chain != null);
+            List<QuoteItem> streamed = null;
+            service.Subscribe(new Request<QuoteRequest, List<QuoteItem>>(
+                new QuoteRequest { SymbolList = chain.Select(leg => leg.Contract).ToList(), IsStreaming = true, Conflation = ConflationLevel.Quote, IsOptionChainRequest = true },
+                r => streamed = r.Result));
+            WaitFor(() => streamed.All(item => item.Quote != null && item.Quote.AskPrice > 0));
+            return streamed.Select(item => item.Symbol + " " + (item.Quote == null ? "none" : item.Quote.BidPrice + "/" + item.Quote.AskPrice)).ToArray();
+        }
+
+        /// <summary>
+        /// The bid and ask columns and the rows the option chain tool shows once a symbol is
+        /// entered, as "expiry strike call-bid/ask put-bid/ask".
+        /// </summary>
+        public string[] ChainTool(string symbol)
+        {
+            var service = Start(null);
+            WaitFor(() => service.IsConnected);
+            var container = new CompositionContainer(new TypeCatalog(typeof(OptionChainViewModel), typeof(OptionChainPreferences), typeof(OptionChainService), typeof(SequenceUtility)), ClassFactory.Container);
+            container.ComposeExportedValue(InertProxy<IExportManager>.Create());
+            container.ComposeExportedValue((IContextViewModel)new ContextOnly().GetTransparentProxy());
+            ClassFactory.Container = container;
+            var tool = (OptionChainViewModel)container.GetExportedValue<IOptionChainViewModel>();
+            // The strike rows under the expiration's group row, by strike.
+            Func<string[]> rows = () => tool.OptionChainDisplay.Where(row => !(row is GroupingOptionChainItemData)).OrderBy(row => row.StrikePriceSortField).Select(row => string.Format("{0:yyyy-MM-dd} {1} {2}/{3} {4}/{5}", row.ExpirationDate, row.StrikePrice,
+                row.PrimaryBidPrice, row.PrimaryAskPrice, row.SecondaryBidPrice, row.SecondaryAskPrice)).ToArray();
+            using (new ImmediateUIThread())
+            {
+                // Opened as the layout opens a tool, then asked for the symbol.
+                tool.LocalContext = new List<Context> { new Context() };
+                tool.ActivatePane();
+                tool.GoCommand.Execute(symbol);
+                WaitFor(() => rows().Length > 0 && !rows().Any(row => row.Contains("--")));
+                var columns = ((IEnumerable<string>)tool.DisplayColumns ?? new string[0]).Where(column => column.EndsWith("BidPrice") || column.EndsWith("AskPrice"));
+                return new[] { string.Join(",", columns) }.Concat(rows()).ToArray();
+            }
+        }
+    }
+
     /// <summary>
     /// The option chain's back end as the chain view model asks it: OptionChainService against
     /// the spread, expiration and P&amp;L chart endpoints, answered by a listener on 127.0.0.1.
@@ -118,6 +198,59 @@ namespace ActiveTraderPro.Tests.Modules.OptionChain
             Assert.True(data.DataPoints.First(p => p.Y == 300).IsMax);
             Assert.True(data.DataPoints.First(p => p.Y == -200).IsMin);
             Assert.Equal("502.00", data.BreakEvenString);
+        }
+
+        /// <summary>
+        /// IBM and its chain of two strikes, a call and a put each, in one expiry: each option
+        /// with its FLI, class, bid and ask, the put's a dollar above the call's.
+        /// </summary>
+        private static string ChainRecords(DateTime expiry)
+        {
+            return "IBM,5100,2\nIBM,5203,CS\nIBM,12,151.25\nIBM,0,151.20\nIBM,5,151.30\n" + string.Concat(
+                from type in new[] { "C", "P" }
+                from strike in new[] { 145, 150 }
+                let key = string.Format("IBM@139/IBM/{0:yyMMdd}{1}{2:00000000}.O", expiry, type, strike * 1000)
+                select string.Format("{0},5100,5\n{0},5203,OPT\n{0},0,{1}.20\n{0},5,{1}.60\n", key, strike / 10 + (type == "P" ? 1 : 0)));
+        }
+
+        private static T OnRecords<T>(string records, Func<ChainQuotesRunner, T> run)
+        {
+            string file = Path.Combine(Path.GetTempPath(), "quotes-" + Guid.NewGuid().ToString("N") + ".csv");
+            File.WriteAllText(file, records);
+            try
+            {
+                using (var session = QuoteStreamFixture.Session())
+                    return run(ConfiguredDomain.Create<ChainQuotesRunner>(ConfiguredDomain.WriteConfig(QuoteStreamFixture.GatewayKeys(file, session))));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [PresentationCoreFact]
+        public void TheChainToolAskedForASymbolShowsEachLegsBidAndAsk()
+        {
+            var expiry = DateTime.Today.AddDays(30);
+            var rows = OnRecords(ChainRecords(expiry), runner => runner.ChainTool("IBM"));
+
+            Assert.Equal(new[] { "PrimaryOption.BidPrice,PrimaryOption.AskPrice,SecondaryOption.BidPrice,SecondaryOption.AskPrice",
+                expiry.ToString("yyyy-MM-dd") + " 145 14.20/14.60 15.20/15.60", expiry.ToString("yyyy-MM-dd") + " 150 15.20/15.60 16.20/16.60" }, rows);
+        }
+
+        [Fact]
+        public void EachLegOfTheChainGetsItsOwnStreamedQuoteFromTheChainsRecord()
+        {
+            var expiry = DateTime.Today.AddDays(30);
+            var legs = OnRecords(ChainRecords(expiry), runner => runner.LegQuotes("IBM"));
+
+            // Asked for as the program writes an option (-IBMyyMMddC145), each leg's quote comes
+            // from the record the chain reached as IBM@139/IBM/yyMMddC00145000.O.
+            var expected = from type in new[] { "C", "P" }
+                           from strike in new[] { 145, 150 }
+                           let bid = strike / 10 + (type == "P" ? 1 : 0)
+                           select string.Format("-IBM{0:yyMMdd}{1}{2} {3}.2/{3}.6", expiry, type, strike, bid);
+            Assert.Equal(expected.OrderBy(leg => leg), legs.OrderBy(leg => leg));
         }
 
         [Fact]
