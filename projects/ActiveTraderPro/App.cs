@@ -9,8 +9,8 @@ using Tellevex.Kali.Common.Util;
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
 {
     /// <summary>
-    /// ActiveTraderPro.exe. The login window opens before the shell, so the application ends only
-    /// when told to until the shell is shown; from then on it ends when the shell closes.
+    /// ActiveTraderPro.exe. The application ends only when the runner tells it to: when the
+    /// start-up sequence fails, and after the shell has closed, once the logout has answered.
     /// </summary>
     public class App : Application
     {
@@ -44,7 +44,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
             ClassFactory.CreateInstance<IThemeManager>().ApplyTheme(ClassFactory.CreateInstance<IGlobalPreferences>().ThemePreference);
             ShellView shell = new ShellView(_runner);
             MainWindow = shell;
-            ShutdownMode = ShutdownMode.OnMainWindowClose;
             shell.Show();
         }
     }

@@ -23,11 +23,20 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
         private readonly Action _showShell;
         private readonly Action _shutDown;
         private readonly List<IInitializeDataService> _dataServices = new List<IInitializeDataService>();
+        /// <summary>1 from a close that its shutdown items accepted until the logout has answered.</summary>
+        private int _closing;
 
         public SequenceRunner(Action showShell, Action shutDown)
         {
             _showShell = showShell;
             _shutDown = shutDown;
+            MessagingService<ApplicationStateSubject>.Instance.Subscribe(subject =>
+            {
+                if (subject == ApplicationStateSubject.ShutdownCompleted && Interlocked.Exchange(ref _closing, 0) == 1)
+                {
+                    Exit();
+                }
+            });
         }
 
         /// <summary>
@@ -89,8 +98,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
         /// Handles a close request of the shell. The layout, which is no exported shutdown item,
         /// confirms first (it offers to save the layout and closes its windows); then the shutdown
         /// sequence confirms and invokes its items. Returns false, leaving everything running,
-        /// when one of them declines; otherwise the data services stop, the application's exit is
-        /// published, the container is disposed and true lets the shell close.
+        /// when one of them declines; otherwise true lets the shell close. The login item sends
+        /// the logout and publishes ShutdownCompleted once it has answered; only then does the
+        /// program exit (see Exit), so that the logout still finds the container.
         /// </summary>
         public bool Close(IShutdownSequenceItem layout)
         {
@@ -98,22 +108,32 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
             {
                 return false;
             }
+            _closing = 1;
             if (!ClassFactory.CreateInstance<IShutdownSequence>().Invoke())
             {
+                _closing = 0;
                 return false;
             }
             if (layout != null)
             {
                 layout.Invoke();
             }
+            return true;
+        }
 
+        /// <summary>
+        /// The data services stop, the application's exit is published, the container is
+        /// disposed and the program ends.
+        /// </summary>
+        private void Exit()
+        {
             foreach (IInitializeDataService service in _dataServices)
             {
                 service.FinalizeService();
             }
             MessagingService<ApplicationStateSubject>.Instance.NotifyObservers(ApplicationStateSubject.ApplicationExit);
             ClassFactory.Dispose();
-            return true;
+            _shutDown();
         }
     }
 }

@@ -89,14 +89,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
         }
 
         /// <summary>
-        /// A new layout is an empty one under the name given; AddLayout stores it and shows it.
+        /// A new layout is an empty one under the name given, of the type the built-in layouts
+        /// carry; AddLayout stores it and shows it.
         /// </summary>
         private void NewLayout()
         {
             string name = AskLayoutName("New Layout", string.Empty);
             if (!string.IsNullOrWhiteSpace(name))
             {
-                _layoutService.AddLayout(new LayoutProperties { Name = name, IsCustom = true });
+                _layoutService.AddLayout(new LayoutProperties { Name = name, IsCustom = true, Type = typeof(ToolWindowLayout).FullName });
             }
         }
 

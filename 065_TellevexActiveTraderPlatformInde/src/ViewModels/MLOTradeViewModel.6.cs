@@ -587,10 +587,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                         item.PropertyChanged += OnQuoteItemPropertyChanged;
                         _optionLegQuoteItems.Add(item);
                     }
-                    foreach (var leg in TradeLegs.Where(l => l.OptionLeg != null && l.OptionLeg.Contract == item.Symbol))
-                    {
-                        leg.OptionLeg.OptionQuote = item.Quote;
-                    }
+                    SetLegQuote(item);
                 }
                 if (CanCalculateNetBidAsk())
                 {
@@ -624,8 +621,19 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             }
         }
 
+        /// <summary>Each leg of the item's contract takes its quote.</summary>
+        private void SetLegQuote(QuoteItem item)
+        {
+            foreach (var leg in TradeLegs.Where(l => l.OptionLeg != null && l.OptionLeg.Contract == item.Symbol))
+            {
+                leg.OptionLeg.OptionQuote = item.Quote;
+            }
+        }
+
+        /// <summary>A quote that comes in after the subscription answered goes to its legs here.</summary>
         private void OnQuoteItemPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            SetLegQuote((QuoteItem)sender);
             if (CanCalculateNetBidAsk())
             {
                 CalculateStreamingNetBidAsk();

@@ -2,14 +2,24 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
+using System.ComponentModel.Composition.Primitives;
 using System.IO;
 using ActiveTraderPro.Tests.Kali;
+using ActiveTraderPro.Tests.Quotes;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Composite.BootStrapper;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell;
 using Tellevex.Kali.Common.Abstractions;
 using Tellevex.Kali.Common.Sequence;
 using Tellevex.Kali.Common.Util;
 using Tellevex.Ralrivik.Commons.Composition;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject;
+using Tellevex.ActiveTrader.WPF.ATP.Modules.Login.Sequence;
+using Tellevex.ActiveTrader.WPF.ATP.Modules.Login.Services;
+using Tellevex.Kali.Common.Services;
+using Tellevex.Kali.Filters;
+using System.Threading;
 using Xunit;
 
 namespace ActiveTraderPro.Tests.Start
@@ -115,8 +125,41 @@ namespace ActiveTraderPro.Tests.Start
 
             Ran.Clear();
             Assert.True(runner.Close(new Layout()));
-            Assert.Equal(new[] { "confirm layout", "confirm logout", "logout", "layout", "stop feed" }, Ran);
+            Assert.Equal(new[] { "confirm layout", "confirm logout", "logout", "layout" }, Ran);
+            Assert.NotNull(ClassFactory.CreateInstance<IConfiguration>());
+
+            // the logout has answered
+            MessagingService<ApplicationStateSubject>.Instance.NotifyObservers(ApplicationStateSubject.ShutdownCompleted);
+            Assert.Equal(new[] { "confirm layout", "confirm logout", "logout", "layout", "stop feed", "shut down" }, Ran);
             Assert.Throws<ObjectDisposedException>(() => _container.GetExportedValue<IConfiguration>());
+        }
+
+        [Fact]
+        public void ClosingSendsTheLogoutBeforeTheContainerGoes()
+        {
+            using (var server = new LocalServer(call => new LocalServer.Answer { Body = "<ok/>" }))
+            {
+                var container = new CompositionContainer(new TypeCatalog(typeof(ShutdownSequence), typeof(SimpleConfiguration), typeof(RecordingLog),
+                    typeof(LoginSequenceItem), typeof(LogoutService), typeof(SessionModel), typeof(SimpleTemplateEngine), typeof(CookieFilter)), true);
+                container.ComposeExportedValue(InertProxy<ILoginService>.Create());
+                // The login window's view model, which the logout never creates (Mono can't load it).
+                const string loginViewModel = "Tellevex.ActiveTrader.WPF.ATP.Modules.Login.ViewModels.LoginViewModel";
+                var batch = new CompositionBatch();
+                batch.AddExport(new Export(loginViewModel, new Dictionary<string, object> { { "ExportTypeIdentity", loginViewModel } }, () => null));
+                container.Compose(batch);
+                ClassFactory.Container = container;
+                var configuration = new SimpleConfiguration();
+                configuration.SetDictionary("LogoutService", new ConfigurationDictionary { { "endpoints", "LogoutEndpoint" } });
+                configuration.SetDictionary("LogoutEndpoint", new ConfigurationDictionary { { "url", server.BaseUrl + "atp/logout" }, { "method", "GET" } });
+                var exited = new ManualResetEvent(false);
+                var runner = new SequenceRunner(() => { }, () => exited.Set());
+
+                Assert.True(runner.Close(null));
+
+                Assert.True(exited.WaitOne(20000), "the program never exited");
+                Assert.Equal("/atp/logout", Assert.Single(server.Calls).Path);
+                Assert.Throws<ObjectDisposedException>(() => container.GetExportedValue<IConfiguration>());
+            }
         }
 
         [Fact]

@@ -28,7 +28,7 @@ namespace ActiveTraderPro.Tests.CommonUI
         }
 
         /// <summary>RadGridView and the save dialog are WPF's: they run on an STA thread.</summary>
-        private static void OnStaThread(Action action)
+        internal static void OnStaThread(Action action)
         {
             Exception failure = null;
             var thread = new Thread(() =>
@@ -38,7 +38,7 @@ namespace ActiveTraderPro.Tests.CommonUI
             }) { IsBackground = true, CurrentCulture = CultureInfo.InvariantCulture };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            Assert.True(thread.Join(TimeSpan.FromMinutes(1)), "the save dialog was not answered");
+            Assert.True(thread.Join(TimeSpan.FromMinutes(1)), "a dialog was not answered");
             if (failure != null)
                 ExceptionDispatchInfo.Capture(failure).Throw();
         }

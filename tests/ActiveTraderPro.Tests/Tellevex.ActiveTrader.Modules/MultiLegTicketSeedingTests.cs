@@ -46,10 +46,15 @@ namespace ActiveTraderPro.Tests.Modules.Trading
             }
         }
 
-        [PresentationCoreFact]
-        public void TheChainsNetAskOpensATicketWhoseLegsKeepTheirStrikesOnceTheChainArrives()
+        private readonly List<Request<QuoteRequest, List<QuoteItem>>> _legQuotes = new List<Request<QuoteRequest, List<QuoteItem>>>();
+
+        /// <summary>
+        /// The Net Ask cell of IBM's 2027 vertical call spread (calls and puts at 145 and 150 for
+        /// two expirations) opens the ticket, as the chain builds its contexts: the underlying and
+        /// strategy, then one context a leg of the row; then the chain arrives.
+        /// </summary>
+        private MLOTradeViewModel OpenTicketFromTheChainsNetAsk()
         {
-            // IBM's chain: calls and puts at 145 and 150 for two expirations.
             var chain = (from expiration in new[] { new DateTime(2027, 1, 15), new DateTime(2028, 1, 21) }
                          from subType in new[] { "Call", "Put" }
                          from strike in new[] { 145.0, 150.0 }
@@ -59,6 +64,7 @@ namespace ActiveTraderPro.Tests.Modules.Trading
             var quotes = Answering<IQuoteService>.Create(call =>
             {
                 chainRequest = call.InArgs.OfType<Request<OptionChainRequest, List<OptionLeg>>>().FirstOrDefault() ?? chainRequest;
+                _legQuotes.AddRange(call.MethodName == "Subscribe" ? call.InArgs.OfType<Request<QuoteRequest, List<QuoteItem>>>() : new Request<QuoteRequest, List<QuoteItem>>[0]);
                 return null;
             });
             var shellContext = new Context();
@@ -70,8 +76,6 @@ namespace ActiveTraderPro.Tests.Modules.Trading
             var ticket = new MLOTradeViewModel(InertProxy<IAccountService>.Create(), null, InertProxy<IBalancesService>.Create(),
                 InertProxy<ITradeService>.Create(), InertProxy<IOptionChainService>.Create(), new RecordingLog());
 
-            // The Net Ask cell of a vertical call spread, as the chain builds its contexts: the
-            // underlying and strategy, then one context a leg of the row.
             var seed = new Context { Symbol = "IBM" };
             seed["ContractName"] = "Option Chain";
             seed["MLOSeedBidOrAsk"] = "Ask";
@@ -90,11 +94,37 @@ namespace ActiveTraderPro.Tests.Modules.Trading
             ticket.LocalContext = contexts;
             ticket.ActivatePane();
             chainRequest.InvokeComplete(chain);
+            return ticket;
+        }
+
+        [PresentationCoreFact]
+        public void TheChainsNetAskOpensATicketWhoseLegsKeepTheirStrikesOnceTheChainArrives()
+        {
+            MLOTradeViewModel ticket = OpenTicketFromTheChainsNetAsk();
 
             Assert.Equal("IBM", ticket.Symbol);
             Assert.Equal(new[] { "Call 2027-01-15 145 IBM270115C145", "Call 2027-01-15 150 IBM270115C150" },
                 ticket.TradeLegs.Select(l => l.CallPut + " " + l.ExpirationDate.Value.ToString("yyyy-MM-dd") + " " + l.Strike + " " +
                     (l.OptionLeg == null ? "no contract" : l.OptionLeg.Contract)).ToArray());
+        }
+
+        [PresentationCoreFact]
+        public void ALegsQuoteThatComesInAfterItsSubscriptionAnsweredPricesTheLeg()
+        {
+            MLOTradeViewModel ticket = OpenTicketFromTheChainsNetAsk();
+            // Each leg's contract is streamed; the feed answers before it has a quote.
+            var items = _legQuotes.Select(request =>
+            {
+                var item = new QuoteItem(request.RequestParams.SymbolList.Single());
+                request.InvokeComplete(new List<QuoteItem> { item });
+                return item;
+            }).ToList();
+            Assert.Equal(2, items.Count);
+
+            items[1].Quote = new Quote { BidPrice = 1.2, AskPrice = 1.4 };
+
+            MLOTradeLeg leg150 = ticket.TradeLegs.Single(l => l.OptionLeg != null && l.OptionLeg.Contract == "IBM270115C150");
+            Assert.Same(items[1].Quote, leg150.OptionLeg.OptionQuote);
         }
 
         [Fact]

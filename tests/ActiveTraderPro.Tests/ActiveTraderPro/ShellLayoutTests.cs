@@ -1,0 +1,62 @@
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Threading;
+using ActiveTraderPro.Tests.AdvancedChartCommon;
+using ActiveTraderPro.Tests.CommonUI;
+using ActiveTraderPro.Tests.Kali;
+using ActiveTraderPro.Tests.Quotes;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels;
+using Tellevex.Kali.Common.Abstractions;
+using Tellevex.Kali.Common.Util;
+using Tellevex.Kali.CommonUI.Services;
+using Xunit;
+
+namespace ActiveTraderPro.Tests.Start
+{
+    /// <summary>The shell window with the program's layout service, on a storage that holds no layouts.</summary>
+    [Collection("Kali class factory")]
+    public class ShellLayoutTests
+    {
+        [PresentationCoreFact]
+        public void ANewLayoutFromTheLayoutMenuIsCurrentAndTakesTools()
+        {
+            ExportManagerTests.OnStaThread(() =>
+            {
+                var log = new RecordingLog();
+                var container = new CompositionContainer(new TypeCatalog(typeof(LayoutService), typeof(ToolWindowLayout), typeof(Context)), true);
+                container.ComposeExportedValue<ILog>(log);
+                container.ComposeExportedValue(InertProxy<IViewLocator>.Create());
+                container.ComposeExportedValue(InertProxy<ILayoutStorageService>.Create());
+                container.ComposeExportedValue(InertProxy<ILayoutPreferences>.Create());
+                container.ComposeExportedValue(InertProxy<IGlobalPreferences>.Create());
+                ClassFactory.Container = container;
+                var shell = new ShellView(new SequenceRunner(() => { }, () => { }));
+                shell.Show();
+
+                // The name prompt opens over the shell; it is given a name and OK.
+                shell.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new System.Action(() =>
+                {
+                    Window prompt = shell.OwnedWindows[0];
+                    ((TextBox)((StackPanel)prompt.Content).Children[0]).Text = "Mine";
+                    prompt.DialogResult = true;
+                }));
+                var menu = (LayoutMenuItems)typeof(ShellView).GetField("_layoutMenuItems", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(shell);
+                menu.OnCreateNewLayout();
+
+                var layouts = (ILayoutService)shell.DataContext;
+                Assert.Equal("Mine", layouts.CurrentLayout.Properties.Name);
+                var tool = new UserControl();
+                layouts.AddUIComponent(tool, new TimeAndSalesControlProperties());
+                Assert.NotNull(tool.Parent);
+                Assert.Empty(log.Errors);
+            });
+        }
+    }
+}
