@@ -32,11 +32,18 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Data
         }
 
         /// <summary>
-        /// A new empty row of this table; it is not added to Rows.
+        /// A new empty row of this table, holding null under every column, so that its object shows
+        /// every column of the table; it is not added to Rows.
         /// </summary>
         public DataRow NewRow()
         {
-            return new DataRow(this);
+            var row = new DataRow(this);
+            foreach (var column in Columns)
+            {
+                row[column.ColumnName] = null;
+            }
+
+            return row;
         }
 
         public IEnumerator GetEnumerator()

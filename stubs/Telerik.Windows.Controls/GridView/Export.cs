@@ -13,8 +13,9 @@ namespace Telerik.Windows.Controls.GridView
     {
         /// <summary>
         /// Writes the items, in the grid's current (sorted) order, to the stream as UTF-8 text in the
-        /// chosen format: one line or row per item, one value per visible column, the column headers
-        /// first when asked. ElementExporting is raised before each part so that handlers can change a
+        /// chosen format: one line or row per item, one value per visible bound column (columns of
+        /// other kinds are not exported), the column headers first when asked. ElementExporting is
+        /// raised before each part so that handlers can change a
         /// value or show and hide columns: Styles opens an Html or ExcelML document, HeaderRow comes
         /// before the header row (the columns are taken after it), then Row (Value: the item) and
         /// Cell (Context: the column, Value: the value) for every item, FooterRow after the rows when
@@ -49,7 +50,7 @@ namespace Telerik.Windows.Controls.GridView
                 RaiseElementExporting(ExportElement.HeaderRow, format, this, null);
             }
 
-            IList<GridViewColumn> columns = VisibleColumns;
+            IList<GridViewColumn> columns = VisibleColumns.OfType<GridViewBoundColumnBase>().ToList<GridViewColumn>();
             if (options.ShowColumnHeaders)
             {
                 AppendRow(text, format, columns.Select(column => HeaderText(column)).ToList(), true);
