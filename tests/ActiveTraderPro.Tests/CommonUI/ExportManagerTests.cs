@@ -44,7 +44,7 @@ namespace ActiveTraderPro.Tests.CommonUI
         }
 
         /// <summary>Types the file name into this process's "Export" dialog and presses Save.</summary>
-        private static void AnswerSaveDialog(string fileName)
+        internal static void AnswerSaveDialog(string fileName)
         {
             var ours = new AndCondition(new PropertyCondition(AutomationElement.ProcessIdProperty, Process.GetCurrentProcess().Id),
                                         new PropertyCondition(AutomationElement.ControlTypeProperty, ControlType.Window),

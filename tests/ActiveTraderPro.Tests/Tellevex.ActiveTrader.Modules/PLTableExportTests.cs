@@ -1,12 +1,8 @@
 using System;
 using System.ComponentModel;
-using System.Diagnostics;
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Runtime.ExceptionServices;
 using System.Threading;
-using System.Windows.Automation;
 using ActiveTraderPro.Tests.AdvancedChartCommon;
 using ActiveTraderPro.Tests.CommonUI;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Data;
@@ -57,25 +53,15 @@ namespace ActiveTraderPro.Tests.Modules.OptionAnalytics
         public void ThePLTableExportedAsCsvHoldsEveryColumnOfEachRow()
         {
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Exception failure = null;
-            var thread = new Thread(() =>
+            ExportManagerTests.OnStaThread(() =>
             {
-                try
-                {
-                    new CommonUISetup(typeof(ExportManager));
-                    var grid = new RadGridView { AutoGenerateColumns = true, ShowColumnHeaders = true };
-                    grid.ItemsSource = PLTable();
-                    grid.Rebind();
-                    new Thread(() => AnswerSaveDialog(file)) { IsBackground = true }.Start();
-                    ClassFactory.CreateInstance<IExportManager>().Export(grid, ExportFormat.Csv);
-                }
-                catch (Exception e) { failure = e; }
-            }) { IsBackground = true, CurrentCulture = CultureInfo.InvariantCulture };
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            Assert.True(thread.Join(TimeSpan.FromMinutes(1)), "the save dialog was not answered");
-            if (failure != null)
-                ExceptionDispatchInfo.Capture(failure).Throw();
+                new CommonUISetup(typeof(ExportManager));
+                var grid = new RadGridView { AutoGenerateColumns = true, ShowColumnHeaders = true };
+                grid.ItemsSource = PLTable();
+                grid.Rebind();
+                new Thread(() => ExportManagerTests.AnswerSaveDialog(file)) { IsBackground = true }.Start();
+                ClassFactory.CreateInstance<IExportManager>().Export(grid, ExportFormat.Csv);
+            });
 
             try
             {
@@ -84,32 +70,6 @@ namespace ActiveTraderPro.Tests.Modules.OptionAnalytics
             finally
             {
                 File.Delete(file + ".csv");
-            }
-        }
-
-        /// <summary>Types the file name into this process's "Export" dialog and presses Save.</summary>
-        private static void AnswerSaveDialog(string fileName)
-        {
-            var ours = new AndCondition(new PropertyCondition(AutomationElement.ProcessIdProperty, Process.GetCurrentProcess().Id),
-                                        new PropertyCondition(AutomationElement.ControlTypeProperty, ControlType.Window),
-                                        new PropertyCondition(AutomationElement.NameProperty, "Export"));
-            for (int i = 0; i < 200; i++, Thread.Sleep(50))
-            {
-                AutomationElement dialog = AutomationElement.RootElement.FindFirst(TreeScope.Descendants, ours);
-                AutomationElement name = dialog == null ? null : dialog.FindFirst(TreeScope.Descendants, new PropertyCondition(AutomationElement.AutomationIdProperty, "1001"));
-                AutomationElement save = dialog == null ? null : dialog.FindFirst(TreeScope.Children, new PropertyCondition(AutomationElement.AutomationIdProperty, "1"));
-                if (name != null && save != null)
-                {
-                    try
-                    {
-                        ((ValuePattern)name.GetCurrentPattern(ValuePattern.Pattern)).SetValue(fileName);
-                        ((InvokePattern)save.GetCurrentPattern(InvokePattern.Pattern)).Invoke();
-                        return;
-                    }
-                    catch (ElementNotEnabledException)
-                    {
-                    }
-                }
             }
         }
     }
