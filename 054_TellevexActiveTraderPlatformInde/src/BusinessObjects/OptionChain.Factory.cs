@@ -26,6 +26,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             // Every model is given its own strategy value, so a built item always reports the
             // strategy it was asked for.
             _initializationMap.Add(OptionStrategy.PutCall, quote => new PutCallOptionChainItemData(OptionStrategy.PutCall, quote));
+            _initializationMap.Add(OptionStrategy.CallsOnly, quote => new SingleLegOptionChainItemData(OptionStrategy.CallsOnly, quote));
+            _initializationMap.Add(OptionStrategy.PutsOnly, quote => new SingleLegOptionChainItemData(OptionStrategy.PutsOnly, quote));
             _initializationMap.Add(OptionStrategy.Premium, quote => new SingleLegOptionChainItemData(OptionStrategy.Premium, quote));
             _initializationMap.Add(OptionStrategy.Delta, quote => new SingleLegOptionChainItemData(OptionStrategy.Delta, quote));
             _initializationMap.Add(OptionStrategy.IronCondor, quote => new MultiLegMultiSpreadOptionChainItemData(OptionStrategy.IronCondor, quote));

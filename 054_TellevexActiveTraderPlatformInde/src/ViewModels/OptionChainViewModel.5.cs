@@ -451,13 +451,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 {
                     return false;
                 }
-                _isDocked = ToolLayoutProperties.Location == ToolPlacement.Inline ||
+                _isDocked = ToolLayoutProperties.IsDocked || ToolLayoutProperties.Location == ToolPlacement.Inline ||
                             ToolLayoutProperties.Location == ToolPlacement.Docked;
                 return _isDocked;
             }
             set
             {
-                _isDocked = ToolLayoutProperties.Location == ToolPlacement.Inline ||
+                _isDocked = ToolLayoutProperties.IsDocked || ToolLayoutProperties.Location == ToolPlacement.Inline ||
                             ToolLayoutProperties.Location == ToolPlacement.Docked;
             }
         }

@@ -18,6 +18,7 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utilities;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels;
 using Tellevex.Kali.Common.Abstractions;
 using Tellevex.Kali.Common.Util;
+using Tellevex.Kali.CommonUI.Services;
 using Xunit;
 
 namespace ActiveTraderPro.Tests.Modules.OptionChain
@@ -65,9 +66,11 @@ namespace ActiveTraderPro.Tests.Modules.OptionChain
 
         /// <summary>
         /// The bid and ask columns and the rows the option chain tool shows once a symbol is
-        /// entered, as "expiry strike call-bid/ask put-bid/ask".
+        /// entered, placed where the window host puts it and on the strategy chosen from its menu,
+        /// as "expiry strike primary-bid/ask[ secondary-bid/ask]"; docked, also all its columns and
+        /// whether an offset strategy's offset menu is in its overflow menu.
         /// </summary>
-        public string[] ChainTool(string symbol)
+        public string[] ChainTool(string symbol, OptionStrategy strategy = OptionStrategy.CallsAndPuts, ToolPlacement location = ToolPlacement.Normal)
         {
             var service = Start(null);
             WaitFor(() => service.IsConnected);
@@ -77,8 +80,8 @@ namespace ActiveTraderPro.Tests.Modules.OptionChain
             ClassFactory.Container = container;
             var tool = (OptionChainViewModel)container.GetExportedValue<IOptionChainViewModel>();
             // The strike rows under the expiration's group row, by strike.
-            Func<string[]> rows = () => tool.OptionChainDisplay.Where(row => !(row is GroupingOptionChainItemData)).OrderBy(row => row.StrikePriceSortField).Select(row => string.Format("{0:yyyy-MM-dd} {1} {2}/{3} {4}/{5}", row.ExpirationDate, row.StrikePrice,
-                row.PrimaryBidPrice, row.PrimaryAskPrice, row.SecondaryBidPrice, row.SecondaryAskPrice)).ToArray();
+            Func<string[]> rows = () => tool.OptionChainDisplay.Where(row => !(row is GroupingOptionChainItemData)).OrderBy(row => row.StrikePriceSortField).Select(row => string.Format("{0:yyyy-MM-dd} {1} {2}/{3}", row.ExpirationDate, row.StrikePrice,
+                row.PrimaryBidPrice, row.PrimaryAskPrice) + (tool.DisplayColumns.Contains("SecondaryOption.BidPrice") ? string.Format(" {0}/{1}", row.SecondaryBidPrice, row.SecondaryAskPrice) : "")).ToArray();
             using (new ImmediateUIThread())
             {
                 // Opened as the layout opens a tool, then asked for the symbol.
@@ -86,8 +89,18 @@ namespace ActiveTraderPro.Tests.Modules.OptionChain
                 tool.ActivatePane();
                 tool.GoCommand.Execute(symbol);
                 WaitFor(() => rows().Length > 0 && !rows().Any(row => row.Contains("--")));
+                // Docked as the window host docks a tool, then the strategy chosen from its menu.
+                tool.ToolLayoutProperties.Location = location;
+                tool.StrategyFilters.SelectStrategy(strategy);
+                WaitFor(() => rows().Length > 0 && !rows().Any(row => row.Contains("--")));
                 var columns = ((IEnumerable<string>)tool.DisplayColumns ?? new string[0]).Where(column => column.EndsWith("BidPrice") || column.EndsWith("AskPrice"));
-                return new[] { string.Join(",", columns) }.Concat(rows()).ToArray();
+                var shown = new[] { string.Join(",", columns) }.Concat(rows()).ToList();
+                if (location == ToolPlacement.Normal)
+                    return shown.ToArray();
+                shown.Add(string.Join(",", tool.DisplayColumns));
+                tool.StrategyFilters.SelectStrategy(OptionStrategy.Butterfly);
+                shown.Add("offset menu in the overflow menu: " + tool.IsOverflowOffsetFilterVisible);
+                return shown.ToArray();
             }
         }
     }
@@ -236,6 +249,33 @@ namespace ActiveTraderPro.Tests.Modules.OptionChain
 
             Assert.Equal(new[] { "PrimaryOption.BidPrice,PrimaryOption.AskPrice,SecondaryOption.BidPrice,SecondaryOption.AskPrice",
                 expiry.ToString("yyyy-MM-dd") + " 145 14.20/14.60 15.20/15.60", expiry.ToString("yyyy-MM-dd") + " 150 15.20/15.60 16.20/16.60" }, rows);
+        }
+
+        [PresentationCoreFact]
+        public void TheChainToolOnPutsShowsThePutLegsAndDockedInASideBarItsDockedColumnsAndOffsetMenu()
+        {
+            var expiry = DateTime.Today.AddDays(30);
+            var puts = OnRecords(ChainRecords(expiry), runner => runner.ChainTool("IBM", OptionStrategy.Puts));
+            var docked = OnRecords(ChainRecords(expiry), runner => runner.ChainTool("IBM", OptionStrategy.CallsAndPuts, ToolPlacement.RightDock));
+
+            Assert.Equal(new[] { "PrimaryOption.BidPrice,PrimaryOption.AskPrice",
+                expiry.ToString("yyyy-MM-dd") + " 145 15.20/15.60", expiry.ToString("yyyy-MM-dd") + " 150 16.20/16.60" }, puts);
+            Assert.Equal(new[] { "PrimaryOption.BidPrice,PrimaryOption.AskPrice,SecondaryOption.BidPrice,SecondaryOption.AskPrice",
+                expiry.ToString("yyyy-MM-dd") + " 145 14.20/14.60 15.20/15.60", expiry.ToString("yyyy-MM-dd") + " 150 15.20/15.60 16.20/16.60",
+                "PrimaryOption.CMenu,PrimaryOption.BidPrice,PrimaryOption.AskPrice,StrikePrice,SecondaryOption.CMenu,SecondaryOption.BidPrice,SecondaryOption.AskPrice",
+                "offset menu in the overflow menu: True" }, docked);
+        }
+
+        [Fact]
+        public void APutsChainBuildsItsRowsFromThePutLegsOnly()
+        {
+            var call = QuotedLeg("-IBM250117C145", 14.20, 14.60);
+            var put = QuotedLeg("-IBM250117P145", 15.20, 15.60);
+            call.SubType = "Call";
+            put.SubType = "Put";
+            var rows = new Dictionary<string, OptionLeg> { { call.Contract, call }, { put.Contract, put } }.ToOptionChainItemDataList(new Quote { LastPrice = 150 }, OptionStrategy.Puts);
+
+            Assert.Equal(new[] { put.Contract }, rows.SelectMany(row => row.OptionSide.Legs).Select(leg => leg.Contract));
         }
 
         [Fact]
