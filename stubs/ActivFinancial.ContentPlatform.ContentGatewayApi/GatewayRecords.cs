@@ -7,9 +7,9 @@
 // symbol is the record key as the program asks for it ("IBM", "VOD.L"); a record reached from
 // symbol S through relationship R is written "S@R" ("IBM@8000"), and one of several records so
 // reached is written "S@R/KEY", KEY being its own key ("IBM@139/IBM/270115C00150000.O", an option
-// of IBM's chain), by which it is asked for too (an option also as "-IBM270115C150") unless a
-// record is written KEY. field is the numeric field id; the word "table" instead sets the record's
-// table number. type is one of rational, trational, trational:up, trational:down, uint, string,
+// of IBM's chain), by which it is asked for too (an option also as "-IBM270115C150"); a record
+// written exactly as asked comes first. field is the numeric field id; the word "table" instead
+// sets the record's table number. type is one of rational, trational, trational:up, trational:down, uint, string,
 // text, binary, date (yyyy-MM-dd), time
 // (HH:mm:ss[.fff]); without it the value decides: digits only is a uint, a decimal number a
 // rational, a date or time as written, anything else a string. An empty value gives the field

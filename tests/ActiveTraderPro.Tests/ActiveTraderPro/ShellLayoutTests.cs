@@ -27,36 +27,44 @@ namespace ActiveTraderPro.Tests.Start
         [PresentationCoreFact]
         public void ANewLayoutFromTheLayoutMenuIsCurrentAndTakesTools()
         {
-            ExportManagerTests.OnStaThread(() =>
-            {
-                var log = new RecordingLog();
-                var container = new CompositionContainer(new TypeCatalog(typeof(LayoutService), typeof(ToolWindowLayout), typeof(Context)), true);
-                container.ComposeExportedValue<ILog>(log);
-                container.ComposeExportedValue(InertProxy<IViewLocator>.Create());
-                container.ComposeExportedValue(InertProxy<ILayoutStorageService>.Create());
-                container.ComposeExportedValue(InertProxy<ILayoutPreferences>.Create());
-                container.ComposeExportedValue(InertProxy<IGlobalPreferences>.Create());
-                ClassFactory.Container = container;
-                var shell = new ShellView(new SequenceRunner(() => { }, () => { }));
-                shell.Show();
+            ExportManagerTests.OnStaThread(NewLayoutFromTheLayoutMenu);
+        }
 
-                // The name prompt opens over the shell; it is given a name and OK.
-                shell.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new System.Action(() =>
-                {
-                    Window prompt = shell.OwnedWindows[0];
-                    ((TextBox)((StackPanel)prompt.Content).Children[0]).Text = "Mine";
-                    prompt.DialogResult = true;
-                }));
-                var menu = (LayoutMenuItems)typeof(ShellView).GetField("_layoutMenuItems", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(shell);
-                menu.OnCreateNewLayout();
+        /// <summary>
+        /// Static, with the shell handed on as an object: the test assembly's types and signatures
+        /// are read under Mono too, where none may name a WPF window.
+        /// </summary>
+        private static void NewLayoutFromTheLayoutMenu()
+        {
+            var log = new RecordingLog();
+            var container = new CompositionContainer(new TypeCatalog(typeof(LayoutService), typeof(ToolWindowLayout), typeof(Context)), true);
+            container.ComposeExportedValue<ILog>(log);
+            container.ComposeExportedValue(InertProxy<IViewLocator>.Create());
+            container.ComposeExportedValue(InertProxy<ILayoutStorageService>.Create());
+            container.ComposeExportedValue(InertProxy<ILayoutPreferences>.Create());
+            container.ComposeExportedValue(InertProxy<IGlobalPreferences>.Create());
+            ClassFactory.Container = container;
+            var shell = new ShellView(new SequenceRunner(() => { }, () => { }));
+            shell.Show();
 
-                var layouts = (ILayoutService)shell.DataContext;
-                Assert.Equal("Mine", layouts.CurrentLayout.Properties.Name);
-                var tool = new UserControl();
-                layouts.AddUIComponent(tool, new TimeAndSalesControlProperties());
-                Assert.NotNull(tool.Parent);
-                Assert.Empty(log.Errors);
-            });
+            shell.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new System.Action<object>(NameTheLayout), shell);
+            var menu = (LayoutMenuItems)typeof(ShellView).GetField("_layoutMenuItems", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(shell);
+            menu.OnCreateNewLayout();
+
+            var layouts = (ILayoutService)shell.DataContext;
+            Assert.Equal("Mine", layouts.CurrentLayout.Properties.Name);
+            var tool = new UserControl();
+            layouts.AddUIComponent(tool, new TimeAndSalesControlProperties());
+            Assert.NotNull(tool.Parent);
+            Assert.Empty(log.Errors);
+        }
+
+        /// <summary>The name prompt opens over the shell; it is given a name and OK.</summary>
+        private static void NameTheLayout(object shell)
+        {
+            Window prompt = ((Window)shell).OwnedWindows[0];
+            ((TextBox)((StackPanel)prompt.Content).Children[0]).Text = "Mine";
+            prompt.DialogResult = true;
         }
     }
 }

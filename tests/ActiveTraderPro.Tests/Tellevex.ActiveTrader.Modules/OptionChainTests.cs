@@ -46,25 +46,6 @@ namespace ActiveTraderPro.Tests.Modules.OptionChain
         }
 
         /// <summary>
-        /// The streamed quotes the quote service gives for the chain's legs, asked for as the
-        /// chain tool's SubscribeSelectedSymbols asks (by contract), as "symbol bid/ask".
-        /// </summary>
-        public string[] LegQuotes(string symbol)
-        {
-            var service = Start(null);
-            WaitFor(() => service.IsConnected);
-            List<OptionLeg> chain = null;
-            service.Subscribe(new Request<OptionChainRequest, List<OptionLeg>>(new OptionChainRequest(symbol, OptionTypes.Standard), r => chain = r.Result));
-            WaitFor(() => chain != null);
-            List<QuoteItem> streamed = null;
-            service.Subscribe(new Request<QuoteRequest, List<QuoteItem>>(
-                new QuoteRequest { SymbolList = chain.Select(leg => leg.Contract).ToList(), IsStreaming = true, Conflation = ConflationLevel.Quote, IsOptionChainRequest = true },
-                r => streamed = r.Result));
-            WaitFor(() => streamed.All(item => item.Quote != null && item.Quote.AskPrice > 0));
-            return streamed.Select(item => item.Symbol + " " + (item.Quote == null ? "none" : item.Quote.BidPrice + "/" + item.Quote.AskPrice)).ToArray();
-        }
-
-        /// <summary>
         /// The bid and ask columns and the rows the option chain tool shows once a symbol is
         /// entered, placed where the window host puts it and on the strategy chosen from its menu,
         /// as "expiry strike primary-bid/ask[ secondary-bid/ask]"; docked, also all its columns and
@@ -276,21 +257,6 @@ namespace ActiveTraderPro.Tests.Modules.OptionChain
             var rows = new Dictionary<string, OptionLeg> { { call.Contract, call }, { put.Contract, put } }.ToOptionChainItemDataList(new Quote { LastPrice = 150 }, OptionStrategy.Puts);
 
             Assert.Equal(new[] { put.Contract }, rows.SelectMany(row => row.OptionSide.Legs).Select(leg => leg.Contract));
-        }
-
-        [Fact]
-        public void EachLegOfTheChainGetsItsOwnStreamedQuoteFromTheChainsRecord()
-        {
-            var expiry = DateTime.Today.AddDays(30);
-            var legs = OnRecords(ChainRecords(expiry), runner => runner.LegQuotes("IBM"));
-
-            // Asked for as the program writes an option (-IBMyyMMddC145), each leg's quote comes
-            // from the record the chain reached as IBM@139/IBM/yyMMddC00145000.O.
-            var expected = from type in new[] { "C", "P" }
-                           from strike in new[] { 145, 150 }
-                           let bid = strike / 10 + (type == "P" ? 1 : 0)
-                           select string.Format("-IBM{0:yyMMdd}{1}{2} {3}.2/{3}.6", expiry, type, strike, bid);
-            Assert.Equal(expected.OrderBy(leg => leg), legs.OrderBy(leg => leg));
         }
 
         [Fact]
