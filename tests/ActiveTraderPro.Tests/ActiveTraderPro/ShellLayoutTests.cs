@@ -47,14 +47,14 @@ namespace ActiveTraderPro.Tests.Start
             var shell = new ShellView(new SequenceRunner(() => { }, () => { }));
             shell.Show();
 
-            shell.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new System.Action<object>(NameTheLayout), shell);
+            shell.Dispatcher.BeginInvoke(DispatcherPriority.Background, new System.Action<object>(NameTheLayout), shell);
             var menu = (LayoutMenuItems)typeof(ShellView).GetField("_layoutMenuItems", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(shell);
             menu.OnCreateNewLayout();
 
             var layouts = (ILayoutService)shell.DataContext;
             Assert.Equal("Mine", layouts.CurrentLayout.Properties.Name);
             var tool = new UserControl();
-            layouts.AddUIComponent(tool, new TimeAndSalesControlProperties());
+            layouts.AddUIComponent(tool, new HistoryControlProperties());
             Assert.NotNull(tool.Parent);
             Assert.Empty(log.Errors);
         }

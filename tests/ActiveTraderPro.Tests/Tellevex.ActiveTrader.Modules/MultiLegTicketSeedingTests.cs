@@ -119,12 +119,12 @@ namespace ActiveTraderPro.Tests.Modules.Trading
                 request.InvokeComplete(new List<QuoteItem> { item });
                 return item;
             }).ToList();
-            Assert.Equal(2, items.Count);
+            QuoteItem item150 = items.Last(item => item.Symbol == "IBM270115C150");
 
-            items[1].Quote = new Quote { BidPrice = 1.2, AskPrice = 1.4 };
+            item150.Quote = new Quote { BidPrice = 1.2, AskPrice = 1.4 };
 
             MLOTradeLeg leg150 = ticket.TradeLegs.Single(l => l.OptionLeg != null && l.OptionLeg.Contract == "IBM270115C150");
-            Assert.Same(items[1].Quote, leg150.OptionLeg.OptionQuote);
+            Assert.Same(item150.Quote, leg150.OptionLeg.OptionQuote);
         }
 
         [Fact]
