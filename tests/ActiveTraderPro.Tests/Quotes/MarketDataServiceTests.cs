@@ -40,7 +40,9 @@ namespace ActiveTraderPro.Tests.Quotes
         public string[] ChainLegs(string symbol)
         {
             var service = Start(null);
-            WaitFor(() => service.IsConnected);
+            // The chain tool subscribes long after the feed connected, not while the service
+            // handles the connect.
+            WaitFor(() => ConnectHandled);
             List<OptionLeg> legs = null;
             service.Subscribe(new Request<OptionChainRequest, List<OptionLeg>>(new OptionChainRequest(symbol, OptionTypes.Standard), r => legs = r.Result));
             WaitFor(() => legs != null);

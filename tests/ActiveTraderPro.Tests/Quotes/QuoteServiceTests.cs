@@ -12,8 +12,10 @@ using ActiveTraderPro.Tests.Kali;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels;
 using Tellevex.Kali.Common.Abstractions;
+using Tellevex.Kali.Common.Services;
 using Tellevex.Kali.Common.Util;
 using Tellevex.Kali.Filters;
 using Xunit;
@@ -103,6 +105,8 @@ namespace ActiveTraderPro.Tests.Quotes
     /// </summary>
     public class QuoteServiceRunner : MarshalByRefObject
     {
+        protected bool ConnectHandled;
+
         protected IQuoteService Start(string frequency)
         {
             var container = new CompositionContainer(new TypeCatalog(typeof(QuoteService), typeof(ActivSessionService),
@@ -117,6 +121,9 @@ namespace ActiveTraderPro.Tests.Quotes
             ClassFactory.Container = container;
             container.GetExportedValue<IGlobalPreferences>().DefaultFrequency = frequency;
             var service = container.GetExportedValue<IQuoteService>();
+            // Observers hear a message in the order they subscribed, so this one hears the feed's
+            // connect once the service has handled it (and replayed what waited for it).
+            MessagingService<ConnectionStateSubject>.Instance.Subscribe(subject => ConnectHandled |= subject.Source == ConnectionSource.Quotes && subject.State == ConnectionState.Connected);
             ((IInitializeDataService)service).Initialize(new ConfigurationDictionary());
             return service;
         }
