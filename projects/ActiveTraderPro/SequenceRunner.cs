@@ -25,6 +25,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
         private readonly List<IInitializeDataService> _dataServices = new List<IInitializeDataService>();
         /// <summary>1 from a close that its shutdown items accepted until the logout has answered.</summary>
         private int _closing;
+        /// <summary>Set once the program exits, so the shell's close that follows asks nothing of the disposed container.</summary>
+        private bool _exited;
 
         public SequenceRunner(Action showShell, Action shutDown)
         {
@@ -78,7 +80,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
         /// <summary>
         /// The session has expired (sessionExpiryMsg, Redisplay_Login_Dialog): the login item
         /// shows its re-login form over the shell. After a login the keep-alive is told that the
-        /// session is initialized again; a cancelled login ends the program.
+        /// session is initialized again; a cancelled login ends the program as closing the shell
+        /// does (see Exit). The shell's own close then lets it go.
         /// </summary>
         private void Relogin()
         {
@@ -90,7 +93,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
             }
             else
             {
-                _shutDown();
+                Exit();
             }
         }
 
@@ -104,6 +107,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
         /// </summary>
         public bool Close(IShutdownSequenceItem layout)
         {
+            if (_exited)
+            {
+                return true;
+            }
             if (layout != null && !layout.Confirm())
             {
                 return false;
@@ -127,6 +134,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Shell
         /// </summary>
         private void Exit()
         {
+            _exited = true;
             foreach (IInitializeDataService service in _dataServices)
             {
                 service.FinalizeService();

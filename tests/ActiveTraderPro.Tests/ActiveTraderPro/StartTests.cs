@@ -4,6 +4,7 @@ using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.ComponentModel.Composition.Primitives;
 using System.IO;
+using System.Reflection;
 using ActiveTraderPro.Tests.Kali;
 using ActiveTraderPro.Tests.Quotes;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Composite.BootStrapper;
@@ -160,6 +161,70 @@ namespace ActiveTraderPro.Tests.Start
                 Assert.Equal("/atp/logout", Assert.Single(server.Calls).Path);
                 Assert.Throws<ObjectDisposedException>(() => container.GetExportedValue<IConfiguration>());
             }
+        }
+
+        [Export(typeof(IStartupSequence))]
+        public class LoggedIn : IStartupSequence
+        {
+            public bool Invoke() { return true; }
+            public IStartupSequenceItem CurrentItem { get { return null; } }
+        }
+
+        /// <summary>
+        /// The UI thread while the user cancels the login window: the window (which Mono can't
+        /// show) is not run, so the login answers false.
+        /// </summary>
+        private sealed class CancelledLoginWindow : SynchronizationContext
+        {
+            public override void Send(SendOrPostCallback d, object state) { Ran.Add("login window cancelled"); }
+        }
+
+        /// <summary>
+        /// The program after its login, in a domain of its own, so that no other test's runner
+        /// hears its session expire.
+        /// </summary>
+        public class ExpiringSession : MarshalByRefObject
+        {
+            public string[] CancelRelogin()
+            {
+                var container = new CompositionContainer(new TypeCatalog(typeof(LoggedIn), typeof(SimpleConfiguration), typeof(RecordingLog),
+                    typeof(LoginSequenceItem), typeof(SessionModel), typeof(QuoteFeed)), true);
+                container.ComposeExportedValue(InertProxy<ILoginService>.Create());
+                container.ComposeExportedValue(InertProxy<ILogoutService>.Create());
+                // The login window's view model, which the re-login never creates (Mono can't load it).
+                const string loginViewModel = "Tellevex.ActiveTrader.WPF.ATP.Modules.Login.ViewModels.LoginViewModel";
+                var batch = new CompositionBatch();
+                batch.AddExport(new Export(loginViewModel, new Dictionary<string, object> { { "ExportTypeIdentity", loginViewModel } }, () => null));
+                container.Compose(batch);
+                ClassFactory.Container = container;
+                new SimpleConfiguration().SetDictionary("QuoteFeed", new ConfigurationDictionary { { "interval", "5" } });
+                MessagingService<ApplicationStateSubject>.Instance.Subscribe(subject => { if (subject == ApplicationStateSubject.ApplicationExit) Ran.Add("exit published"); });
+                var ended = new ManualResetEvent(false);
+                SequenceRunner runner = null;
+                runner = new SequenceRunner(() => Ran.Add("show shell"), () =>
+                {
+                    // Ending the program closes the shell, whose close asks the runner.
+                    try { Ran.Add("shut down, shell closes: " + runner.Close(null)); }
+                    catch (Exception e) { Ran.Add("shut down, shell close fails: " + e.GetType().Name); }
+                    ended.Set();
+                });
+                typeof(UISync).GetField("syncContext", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new CancelledLoginWindow());
+                runner.Start();
+
+                MessagingService<ApplicationStateSubject>.Instance.NotifyObservers(ApplicationStateSubject.LoginRequired);
+                ended.WaitOne(20000);
+                try { container.GetExportedValue<IConfiguration>(); }
+                catch (ObjectDisposedException) { Ran.Add("container disposed"); }
+                return Ran.ToArray();
+            }
+        }
+
+        [Fact]
+        public void ACancelledReloginEndsTheProgram()
+        {
+            string[] ran = ConfiguredDomain.Create<ExpiringSession>(ConfiguredDomain.WriteConfig()).CancelRelogin();
+
+            Assert.Equal(new[] { "start feed 5", "show shell", "login window cancelled", "stop feed", "exit published", "shut down, shell closes: True", "container disposed" }, ran);
         }
 
         [Fact]
