@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Data;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Constants;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 {
@@ -469,12 +470,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 
         public static string GetComplexTypeForStrategy(OptionStrategy strategy)
         {
-            return strategy.ToString();
+            return MLOTradeHelper.GetComplexTypeForStrategy(strategy);
         }
 
         public static string GetComplexIDForStrategy(OptionStrategy strategy)
         {
-            return ((int)strategy).ToString();
+            return MLOTradeHelper.GetComplexIDForStrategy(strategy);
         }
 
         public void Dispose()

@@ -621,12 +621,20 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             }
         }
 
-        /// <summary>Each leg of the item's contract takes its quote.</summary>
+        /// <summary>Each leg of the item's contract takes its quote, whose bid and ask then move the net.</summary>
         private void SetLegQuote(QuoteItem item)
         {
             foreach (var leg in TradeLegs.Where(l => l.OptionLeg != null && l.OptionLeg.Contract == item.Symbol))
             {
+                if (leg.OptionLeg.OptionQuote != null)
+                {
+                    leg.OptionLeg.OptionQuote.PropertyChanged -= OnOptionQuotePropertyChanged;
+                }
                 leg.OptionLeg.OptionQuote = item.Quote;
+                if (item.Quote != null)
+                {
+                    item.Quote.PropertyChanged += OnOptionQuotePropertyChanged;
+                }
             }
         }
 

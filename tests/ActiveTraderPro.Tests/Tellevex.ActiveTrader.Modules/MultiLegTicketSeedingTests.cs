@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Linq;
@@ -125,6 +126,46 @@ namespace ActiveTraderPro.Tests.Modules.Trading
 
             MLOTradeLeg leg150 = ticket.TradeLegs.Single(l => l.OptionLeg != null && l.OptionLeg.Contract == "IBM270115C150");
             Assert.Same(item150.Quote, leg150.OptionLeg.OptionQuote);
+        }
+
+        private static double?[] Net(MLOTradeViewModel ticket)
+        {
+            return new[] { ticket.NetBid, ticket.NetAsk }.Select(price => price.HasValue ? Math.Round(price.Value, 2) : price).ToArray();
+        }
+
+        [PresentationCoreFact]
+        public void ALegsLaterBidAndAskMoveTheNet()
+        {
+            MLOTradeViewModel ticket = OpenTicketFromTheChainsNetAsk();
+            // Buy 1 C145, sell 2 C150, then the legs' quotes stream in.
+            MLOTradeLeg leg145 = ticket.TradeLegs.Single(l => l.OptionLeg.Contract == "IBM270115C145");
+            MLOTradeLeg leg150 = ticket.TradeLegs.Single(l => l.OptionLeg.Contract == "IBM270115C150");
+            leg145.Action = leg145.TradeActions.First(a => a.Code == "BOPEN");
+            leg145.Quantity = 1;
+            leg150.Action = leg150.TradeActions.First(a => a.Code == "SOPEN");
+            leg150.Quantity = 2;
+            var quotes = new Dictionary<string, Quote>
+            {
+                { "IBM270115C145", new Quote { BidPrice = 7.10, AskPrice = 7.40 } },
+                { "IBM270115C150", new Quote { BidPrice = 4.20, AskPrice = 4.45 } }
+            };
+            foreach (var request in _legQuotes)
+            {
+                string contract = request.RequestParams.SymbolList.Single();
+                request.InvokeComplete(new List<QuoteItem> { new QuoteItem(contract) { Quote = quotes[contract] } });
+            }
+            Assert.Equal(new double?[] { 1.00, 1.80 }, Net(ticket));
+
+            // C145's new bid and ask, delivered as Quote.Dispose hands them to the UI thread (no
+            // WPF application runs here).
+            Quote quote145 = quotes["IBM270115C145"];
+            quote145.BidPrice = 7.50;
+            quote145.AskPrice = 7.80;
+            var publish = (PropertyChangedEventHandler)typeof(Quote).GetField("_propertyChangedEventHandlerValue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(quote145);
+            publish(quote145, new PropertyChangedEventArgs("Bid"));
+            publish(quote145, new PropertyChangedEventArgs("Ask"));
+
+            Assert.Equal(new double?[] { 0.60, 1.40 }, Net(ticket));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using ActiveTraderPro.Tests.AdvancedChartCommon;
 using ActiveTraderPro.Tests.Core;
 using ActiveTraderPro.Tests.Kali;
@@ -64,6 +65,46 @@ namespace ActiveTraderPro.Tests.Modules.Trading
 
                 var place = server.Calls.Single(c => c.Path.EndsWith("ConfirmEndPoint"));
                 Assert.Equal("ACCOUNT=X12345678&SYMBOL=XYZ&ORDER_NUM=P1001", Uri.UnescapeDataString(place.Body));
+            }
+        }
+
+        /// <summary>
+        /// A multi-leg order sent for preview carries its strategy's complex type code: a
+        /// straddle's is ST; a vertical has none.
+        /// </summary>
+        [PresentationCoreFact]
+        public void AMultiLegOrderCarriesItsStrategysComplexType()
+        {
+            using (var server = new LocalServer(call => new LocalServer.Answer { Body = "<x/>" }))
+            using (new ImmediateUIThread())
+            {
+                var setup = new CoreServiceSetup();
+                setup.Set("TradeService", "endpoints", "MLOVerifyEndpoint");
+                setup.Set("MLOVerifyEndpoint", "url", server.BaseUrl + "MLOVerifyEndpoint", "method", "POST",
+                    "template", "COMPLEX_TYPE=@COMPLEX_TYPE@", "responseFilters", "CoreXmlBinding");
+                var service = new TradeService(setup.Configuration, setup.Log);
+
+                foreach (OptionStrategy strategy in new[] { OptionStrategy.Straddle, OptionStrategy.Vertical })
+                {
+                    var trade = new Trade(Trade.TradeCategoryTypes.MultiLegOption, false)
+                    {
+                        AccountData = new Account { Number = "X12345678" },
+                        TradeType = Trade.AllTradeTypeList.First(t => t.Key == Trade.TradeTypes.Cash),
+                        Security = new Security { Symbol = "IBM", TradingSymbol = "IBM", Type = SecurityType.Equity, SCCode = "E" },
+                        TradeLegs = new[] { "IBM270115C150", "IBM270115P150" }.Select(contract => new MLOTradeLeg { OptionLeg = new OptionLeg { Contract = contract } }).ToList(),
+                        CurrentStrategy = strategy,
+                        OrderType = Trade.AllOrderTypeList.First(o => o.Key == Trade.OrderTypes.NetDebit),
+                        TIF = Trade.AllTIFList.First(t => t.Key == Trade.TIFs.Day),
+                        Condition = Trade.AllConditionList.First(c => c.Key == Trade.Conditions.None),
+                        TradeOperation = Trade.TradeOperationType.Verify
+                    };
+                    int sent = server.Calls.Count;
+                    new Request<Trade, ResponseWrapper<Trade>>(trade, response => { }).Invoke(service);
+                    for (int i = 0; i < 200 && server.Calls.Count == sent; i++)
+                        Thread.Sleep(100);
+                }
+
+                Assert.Equal(new[] { "COMPLEX_TYPE=ST", "COMPLEX_TYPE=" }, server.Calls.Select(c => Uri.UnescapeDataString(c.Body)).ToArray());
             }
         }
     }
