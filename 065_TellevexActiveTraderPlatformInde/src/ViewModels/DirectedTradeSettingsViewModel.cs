@@ -212,8 +212,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         #region CTOR
         [ImportingConstructor]
         public DirectedTradeSettingsViewModel(IAccountService accountService,
-                                               IDirectedTradePreferences directedTradePreference)
+                                               IDirectedTradePreferences directedTradePreference, Lazy<ITradeService> tradeService)
         {
+            // The account service may answer from its cache within LoadAccounts, whose route
+            // requests go through the trade service before MEF sets the property import.
+            TradeService = tradeService;
             _stockPresets = new DTShortcutSettings(directedTradePreference, false);
             _optionPresets = new DTShortcutSettings(directedTradePreference,true);
             _accountService = accountService;

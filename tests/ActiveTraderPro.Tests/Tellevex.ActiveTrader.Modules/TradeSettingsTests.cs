@@ -1,3 +1,6 @@
+using System.Collections.ObjectModel;
+using System.ComponentModel.Composition;
+using System.Linq;
 using System.Threading;
 using ActiveTraderPro.Tests.AdvancedChartCommon;
 using ActiveTraderPro.Tests.Core;
@@ -5,6 +8,7 @@ using ActiveTraderPro.Tests.Kali;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels;
+using Tellevex.Kali.Common.Abstractions;
 using Xunit;
 
 namespace ActiveTraderPro.Tests.Modules.Trading
@@ -67,6 +71,42 @@ namespace ActiveTraderPro.Tests.Modules.Trading
 
                 Assert.Equal("Buy at the ask", page.DefaultStockPresetBuyLimitItem.Description);
                 Assert.Equal("Sell at the bid", page.DefaultStockPresetSellLimitItem.Description);
+            }
+        }
+
+        /// <summary>
+        /// After the login's account list, the Directed Trade pane takes its accounts from the
+        /// account service's cache as it is composed, and asks the trade service for the first
+        /// account's stock and option marketplaces.
+        /// </summary>
+        [PresentationCoreFact]
+        public void TheDirectedTradePaneGetsTheLoginsAccountsAndAsksForTheirMarketplaces()
+        {
+            const string accounts =
+                "<accountList xmlns='http://xmlns.example/ralrivik/at/accountlist/2009/11' xmlns:p='http://xmlns.example/ralrivik/at/cdm/person/2009/11'" +
+                " xmlns:a='http://xmlns.example/ralrivik/at/cdm/accounts/2009/11'><timestamp>2025-07-01T09:00:00</timestamp>" +
+                "<p:entitlementInfo><p:ATP>true</p:ATP><p:dtEnabled>true</p:dtEnabled></p:entitlementInfo>" +
+                "<p:account><a:number>X11111111</a:number><a:OLTXType>0</a:OLTXType><a:tradable>true</a:tradable><a:accountIndicators/></p:account>" +
+                "<p:account><a:number>Z22222222</a:number><a:OLTXType>0</a:OLTXType><a:tradable>true</a:tradable><a:accountIndicators/></p:account></accountList>";
+            using (var server = new LocalServer(call => new LocalServer.Answer { Body = call.Path.EndsWith("accounts") ? accounts : "<x/>" }))
+            using (new ImmediateUIThread())
+            {
+                var setup = new CoreServiceSetup(typeof(DirectedTradeSettingsViewModel), typeof(DirectedTradePreferences), typeof(PreferenceDataStore),
+                    typeof(PreferenceService), typeof(AccountService), typeof(TradeService), typeof(UserConfigurationModel), typeof(SessionModel));
+                setup.Container.ComposeExportedValue<IGlobalPreferences>(new GlobalPreferences(new PreferenceDataStore(setup.Log), setup.Log));
+                setup.Endpoints("PreferenceService", server, "EdbPreferencesPassthroEndpoint", "atp/edbpassthru");
+                setup.Endpoints("AccountService", server, "AccountListEndpoint", "atp/accounts");
+                setup.Endpoints("TradeService", server, "MarketplaceDataEndpoint", "atp/marketplaces");
+                // The login's account list.
+                CoreServiceSetup.Complete<object, ResponseWrapper<ReadOnlyObservableCollection<Account>>>(
+                    (IService<object, ResponseWrapper<ReadOnlyObservableCollection<Account>>>)setup.Container.GetExportedValue<IAccountService>(), null);
+
+                var pane = setup.Container.GetExportedValue<DirectedTradeSettingsViewModel>();
+
+                Assert.Equal(new[] { "X11111111", "Z22222222" }, pane.Accounts.Select(account => account.Number).ToArray());
+                for (int i = 0; i < 200 && server.Calls.Count(call => call.Path.EndsWith("marketplaces")) < 2; i++)
+                    Thread.Sleep(50);
+                Assert.Equal(2, server.Calls.Count(call => call.Path.EndsWith("marketplaces")));
             }
         }
     }
