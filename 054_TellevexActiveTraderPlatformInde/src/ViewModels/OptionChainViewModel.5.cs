@@ -457,7 +457,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             }
             set
             {
-                _isDocked = ToolLayoutProperties.IsDocked || ToolLayoutProperties.Location == ToolPlacement.Inline ||
+                _isDocked = ToolLayoutProperties.Location == ToolPlacement.Inline ||
                             ToolLayoutProperties.Location == ToolPlacement.Docked;
             }
         }
