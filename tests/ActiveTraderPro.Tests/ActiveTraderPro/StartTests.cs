@@ -105,6 +105,19 @@ namespace ActiveTraderPro.Tests.Start
             return new SequenceRunner(() => Ran.Add("show shell"), () => Ran.Add("shut down"));
         }
 
+        /// <summary>
+        /// The login item's login service, and its login window's view model, which neither the
+        /// logout nor the re-login creates (Mono can't load it).
+        /// </summary>
+        private static void AddLoginItemImports(CompositionContainer container)
+        {
+            container.ComposeExportedValue(InertProxy<ILoginService>.Create());
+            const string loginViewModel = "Tellevex.ActiveTrader.WPF.ATP.Modules.Login.ViewModels.LoginViewModel";
+            var batch = new CompositionBatch();
+            batch.AddExport(new Export(loginViewModel, new Dictionary<string, object> { { "ExportTypeIdentity", loginViewModel } }, () => null));
+            container.Compose(batch);
+        }
+
         [Fact]
         public void AFailedStartupSequenceEndsTheProgramWithoutTheShell()
         {
@@ -142,12 +155,7 @@ namespace ActiveTraderPro.Tests.Start
             {
                 var container = new CompositionContainer(new TypeCatalog(typeof(ShutdownSequence), typeof(SimpleConfiguration), typeof(RecordingLog),
                     typeof(LoginSequenceItem), typeof(LogoutService), typeof(SessionModel), typeof(SimpleTemplateEngine), typeof(CookieFilter)), true);
-                container.ComposeExportedValue(InertProxy<ILoginService>.Create());
-                // The login window's view model, which the logout never creates (Mono can't load it).
-                const string loginViewModel = "Tellevex.ActiveTrader.WPF.ATP.Modules.Login.ViewModels.LoginViewModel";
-                var batch = new CompositionBatch();
-                batch.AddExport(new Export(loginViewModel, new Dictionary<string, object> { { "ExportTypeIdentity", loginViewModel } }, () => null));
-                container.Compose(batch);
+                AddLoginItemImports(container);
                 ClassFactory.Container = container;
                 var configuration = new SimpleConfiguration();
                 configuration.SetDictionary("LogoutService", new ConfigurationDictionary { { "endpoints", "LogoutEndpoint" } });
@@ -189,13 +197,8 @@ namespace ActiveTraderPro.Tests.Start
             {
                 var container = new CompositionContainer(new TypeCatalog(typeof(LoggedIn), typeof(SimpleConfiguration), typeof(RecordingLog),
                     typeof(LoginSequenceItem), typeof(SessionModel), typeof(QuoteFeed)), true);
-                container.ComposeExportedValue(InertProxy<ILoginService>.Create());
+                AddLoginItemImports(container);
                 container.ComposeExportedValue(InertProxy<ILogoutService>.Create());
-                // The login window's view model, which the re-login never creates (Mono can't load it).
-                const string loginViewModel = "Tellevex.ActiveTrader.WPF.ATP.Modules.Login.ViewModels.LoginViewModel";
-                var batch = new CompositionBatch();
-                batch.AddExport(new Export(loginViewModel, new Dictionary<string, object> { { "ExportTypeIdentity", loginViewModel } }, () => null));
-                container.Compose(batch);
                 ClassFactory.Container = container;
                 new SimpleConfiguration().SetDictionary("QuoteFeed", new ConfigurationDictionary { { "interval", "5" } });
                 MessagingService<ApplicationStateSubject>.Instance.Subscribe(subject => { if (subject == ApplicationStateSubject.ApplicationExit) Ran.Add("exit published"); });
