@@ -212,7 +212,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         #region CTOR
         [ImportingConstructor]
         public DirectedTradeSettingsViewModel(IAccountService accountService,
-                                               IDirectedTradePreferences directedTradePreference, Lazy<ITradeService> tradeService)
+                                               IDirectedTradePreferences directedTradePreference,
+                                               Lazy<ITradeService> tradeService)
         {
             // The account service may answer from its cache within LoadAccounts, whose route
             // requests go through the trade service before MEF sets the property import.
