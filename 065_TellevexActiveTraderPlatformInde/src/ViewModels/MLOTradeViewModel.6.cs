@@ -85,7 +85,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             // The option open/close actions the legs choose from; the equity leg of a buy-write
             // draws from Trade.AllActionList instead.
             _tradeActionItems = Trade.AllActionList.Where(a => a.Code == "BOPEN" || a.Code == "SOPEN" || a.Code == "BCLOSE" || a.Code == "SCLOSE").ToList();
-            TradeItem = new Trade(Trade.TradeCategoryTypes.EquityOptionETF, false);
+            TradeItem = new Trade(Trade.TradeCategoryTypes.MultiLegOption, false);
             TradeItem.TradeState = Trade.TradeOperationType.Edit;
             TradeItem.PropertyChanged += TradeItem_PropertyChanged;
             if (_tradePreferences != null)
@@ -242,6 +242,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             {
                 _currentAccount = value;
                 TradeItem.AccountData = value;
+                // Cash or margin, and the strategies the account's option level allows.
+                TradeItem.SelectTradeType();
+                AvailableStrategies = value == null ? null : ContextViewModel.GetStrategiesBasedOnOptionLevel(value.OptionLevel, value.OptionsSpreadEnabled);
                 RaisePropertyChanged(CurrentAccountChangedEventArgs);
                 RequestBalances();
                 ValidateAccountAndStrategy();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
@@ -7,16 +8,20 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
+using System.Threading;
 using ActiveTraderPro.Tests.AdvancedChartCommon;
+using ActiveTraderPro.Tests.Core;
 using ActiveTraderPro.Tests.Kali;
 using ActiveTraderPro.Tests.Quotes;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commands;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels;
 using Tellevex.Kali.Common.Abstractions;
 using Tellevex.Kali.Common.Util;
+using Tellevex.Kali.CommonUI.Services;
 using Xunit;
 
 namespace ActiveTraderPro.Tests.Modules.Trading
@@ -54,13 +59,18 @@ namespace ActiveTraderPro.Tests.Modules.Trading
         /// two expirations) opens the ticket, as the chain builds its contexts: the underlying and
         /// strategy, then one context a leg of the row; then the chain arrives.
         /// </summary>
+        private static List<OptionLeg> Chain()
+        {
+            return (from expiration in new[] { new DateTime(2027, 1, 15), new DateTime(2028, 1, 21) }
+                    from subType in new[] { "Call", "Put" }
+                    from strike in new[] { 145.0, 150.0 }
+                    select new OptionLeg { ExpirationDate = expiration, SubType = subType, Strike = strike,
+                        Contract = "IBM" + expiration.ToString("yyMMdd") + subType[0] + strike }).ToList();
+        }
+
         private MLOTradeViewModel OpenTicketFromTheChainsNetAsk()
         {
-            var chain = (from expiration in new[] { new DateTime(2027, 1, 15), new DateTime(2028, 1, 21) }
-                         from subType in new[] { "Call", "Put" }
-                         from strike in new[] { 145.0, 150.0 }
-                         select new OptionLeg { ExpirationDate = expiration, SubType = subType, Strike = strike,
-                             Contract = "IBM" + expiration.ToString("yyMMdd") + subType[0] + strike }).ToList();
+            var chain = Chain();
             Request<OptionChainRequest, List<OptionLeg>> chainRequest = null;
             var quotes = Answering<IQuoteService>.Create(call =>
             {
@@ -149,7 +159,8 @@ namespace ActiveTraderPro.Tests.Modules.Trading
                 { "IBM270115C145", new Quote { BidPrice = 7.10, AskPrice = 7.40 } },
                 { "IBM270115C150", new Quote { BidPrice = 4.20, AskPrice = 4.45 } }
             };
-            foreach (var request in _legQuotes)
+            // The underlying's own subscription (IBM) is left unanswered.
+            foreach (var request in _legQuotes.Where(r => quotes.ContainsKey(r.RequestParams.SymbolList.Single())))
             {
                 string contract = request.RequestParams.SymbolList.Single();
                 request.InvokeComplete(new List<QuoteItem> { new QuoteItem(contract) { Quote = quotes[contract] } });
@@ -166,6 +177,84 @@ namespace ActiveTraderPro.Tests.Modules.Trading
             publish(quote145, new PropertyChangedEventArgs("Ask"));
 
             Assert.Equal(new double?[] { 0.60, 1.40 }, Net(ticket));
+        }
+
+        /// <summary>
+        /// A cash account of option level C (straddles) logs in; the ticket, composed as the
+        /// program does, is seeded with IBM's 2027 straddle at 150, one contract of each leg
+        /// bought to open. It offers the strategies of the account's level (the context menu's
+        /// list, which holds the vertical spread), and Preview posts the multi-leg request.
+        /// </summary>
+        [PresentationCoreFact]
+        public void AStraddleOnTheTicketPreviewsThroughTheMultiLegRequest()
+        {
+            const string accounts =
+                "<accountList xmlns='http://xmlns.example/ralrivik/at/accountlist/2009/11' xmlns:p='http://xmlns.example/ralrivik/at/cdm/person/2009/11'" +
+                " xmlns:a='http://xmlns.example/ralrivik/at/cdm/accounts/2009/11'><timestamp>2025-07-01T09:00:00</timestamp>" +
+                "<p:entitlementInfo><p:ATP>true</p:ATP></p:entitlementInfo><p:account><a:number>X12345678</a:number><a:OLTXType>0</a:OLTXType>" +
+                "<a:tradable>true</a:tradable><a:optionLevel>C</a:optionLevel><a:accountIndicators/></p:account></accountList>";
+            using (var server = new LocalServer(call => new LocalServer.Answer { Body = call.Path.EndsWith("accounts") ? accounts : "<x/>" }))
+            using (new ImmediateUIThread())
+            {
+                var setup = new CoreServiceSetup(typeof(MLOTradeViewModel), typeof(ContextViewModel), typeof(AccountService), typeof(TradeService),
+                    typeof(UserConfigurationModel), typeof(SessionModel), typeof(QuotePreference), typeof(QuoteTestPreferenceStore), typeof(Context));
+                setup.Endpoints("AccountService", server, "AccountListEndpoint", "atp/accounts");
+                setup.Set("TradeService", "endpoints", "MLOVerifyEndpoint");
+                setup.Set("MLOVerifyEndpoint", "url", server.BaseUrl + "MLOVerifyEndpoint", "method", "POST", "responseFilters", "CoreXmlBinding", "template",
+                    "ACCT_TYPE=@ACCT_TYPE@&ACTION_1=@ACTION_1@&SYMBOL_1=@SYMBOL_1@&QTY_1=@QTY_1@&ACTION_2=@ACTION_2@&SYMBOL_2=@SYMBOL_2@&QTY_2=@QTY_2@&COMPLEX_TYPE=@COMPLEX_TYPE@");
+                var quotes = new List<Request<QuoteRequest, List<QuoteItem>>>();
+                Request<OptionChainRequest, List<OptionLeg>> chainRequest = null;
+                setup.Container.ComposeExportedValue(Answering<IQuoteService>.Create(call =>
+                {
+                    chainRequest = call.InArgs.OfType<Request<OptionChainRequest, List<OptionLeg>>>().FirstOrDefault() ?? chainRequest;
+                    quotes.AddRange(call.MethodName == "Subscribe" ? call.InArgs.OfType<Request<QuoteRequest, List<QuoteItem>>>() : new Request<QuoteRequest, List<QuoteItem>>[0]);
+                    return null;
+                }));
+                setup.Container.ComposeExportedValue(InertProxy<IGlobalPreferences>.Create());
+                setup.Container.ComposeExportedValue(InertProxy<ITradePreferences>.Create());
+                setup.Container.ComposeExportedValue(InertProxy<IBalancesService>.Create());
+                setup.Container.ComposeExportedValue(InertProxy<IOptionChainService>.Create());
+                setup.Container.ComposeExportedValue(InertProxy<IPositionsService>.Create());
+                setup.Container.ComposeExportedValue(InertProxy<IWatchListService>.Create());
+                setup.Container.ComposeExportedValue(InertProxy<IChartPreferences>.Create());
+                setup.Container.ComposeExportedValue(InertProxy<ILayoutService>.Create());
+                setup.Container.ComposeExportedValue(InertProxy<IViewLocator>.Create());
+                setup.Container.ComposeExportedValue(InertProxy<IOpenBrowserCommand>.Create());
+                // The login's account list.
+                CoreServiceSetup.Complete<object, ResponseWrapper<ReadOnlyObservableCollection<Account>>>(
+                    (IService<object, ResponseWrapper<ReadOnlyObservableCollection<Account>>>)setup.Container.GetExportedValue<IAccountService>(), null);
+                var ticket = (MLOTradeViewModel)setup.Container.GetExportedValue<IMLOTradeViewModel>();
+                var seed = new Context { Symbol = "IBM" };
+                seed["ContractName"] = "Option Chain";
+                seed["ContextAction"] = OptionStrategy.Straddle.GetStringValue();
+                var contexts = new List<Context> { seed };
+                foreach (string callPut in new[] { "C", "P" })
+                {
+                    var legContext = new Context();
+                    legContext["MLOStrike"] = 150.0;
+                    legContext["MLOExpiration"] = new DateTime(2027, 1, 15);
+                    legContext["CallPut"] = callPut;
+                    legContext["MLOAction"] = "BOPEN";
+                    legContext["MLOQuantity"] = 1;
+                    contexts.Add(legContext);
+                }
+                ticket.LocalContext = contexts;
+                ticket.ActivatePane();
+                chainRequest.InvokeComplete(Chain());
+                // The underlying's quote names the security the order trades.
+                quotes.First(request => request.RequestParams.SymbolList.Single() == "IBM").InvokeComplete(new List<QuoteItem>
+                    { new QuoteItem("IBM") { Quote = new Quote { Security = new Security { Symbol = "IBM", TradingSymbol = "IBM", Type = SecurityType.Equity, SCCode = "E" } } } });
+
+                Assert.Contains(OptionStrategy.VerticalSpread, ticket.AvailableStrategies);
+
+                ticket.TradeItem.OrderType = Trade.AllOrderTypeList.First(o => o.Key == Trade.OrderTypes.NetDebit);
+                ticket.AbsNetAmount = "7.30";
+                ticket.TradeOrderCommand.Execute(null);
+                for (int i = 0; i < 200 && server.Calls.Count(c => c.Path.EndsWith("MLOVerifyEndpoint")) == 0; i++)
+                    Thread.Sleep(100);
+                Assert.Equal("ACCT_TYPE=C&ACTION_1=BOPEN&SYMBOL_1=IBM270115C150&QTY_1=1&ACTION_2=BOPEN&SYMBOL_2=IBM270115P150&QTY_2=1&COMPLEX_TYPE=ST",
+                    Uri.UnescapeDataString(server.Calls.Single(c => c.Path.EndsWith("MLOVerifyEndpoint")).Body));
+            }
         }
 
         [Fact]

@@ -69,8 +69,8 @@ namespace ActiveTraderPro.Tests.Modules.Trading
         }
 
         /// <summary>
-        /// A multi-leg order sent for preview carries its strategy's complex type code: a
-        /// straddle's is ST; a vertical has none.
+        /// A multi-leg order sent for preview carries its strategy's complex type code and id: a
+        /// straddle's code is ST with no id; a vertical has neither; a box fly's are both BF.
         /// </summary>
         [PresentationCoreFact]
         public void AMultiLegOrderCarriesItsStrategysComplexType()
@@ -81,10 +81,10 @@ namespace ActiveTraderPro.Tests.Modules.Trading
                 var setup = new CoreServiceSetup();
                 setup.Set("TradeService", "endpoints", "MLOVerifyEndpoint");
                 setup.Set("MLOVerifyEndpoint", "url", server.BaseUrl + "MLOVerifyEndpoint", "method", "POST",
-                    "template", "COMPLEX_TYPE=@COMPLEX_TYPE@", "responseFilters", "CoreXmlBinding");
+                    "template", "COMPLEX_TYPE=@COMPLEX_TYPE@&COMPLEX_TYPE_IDENTIFIER=@COMPLEX_TYPE_IDENTIFIER@", "responseFilters", "CoreXmlBinding");
                 var service = new TradeService(setup.Configuration, setup.Log);
 
-                foreach (OptionStrategy strategy in new[] { OptionStrategy.Straddle, OptionStrategy.Vertical })
+                foreach (OptionStrategy strategy in new[] { OptionStrategy.Straddle, OptionStrategy.Vertical, OptionStrategy.BoxFly })
                 {
                     var trade = new Trade(Trade.TradeCategoryTypes.MultiLegOption, false)
                     {
@@ -104,7 +104,8 @@ namespace ActiveTraderPro.Tests.Modules.Trading
                         Thread.Sleep(100);
                 }
 
-                Assert.Equal(new[] { "COMPLEX_TYPE=ST", "COMPLEX_TYPE=" }, server.Calls.Select(c => Uri.UnescapeDataString(c.Body)).ToArray());
+                Assert.Equal(new[] { "COMPLEX_TYPE=ST&COMPLEX_TYPE_IDENTIFIER=", "COMPLEX_TYPE=&COMPLEX_TYPE_IDENTIFIER=", "COMPLEX_TYPE=BF&COMPLEX_TYPE_IDENTIFIER=BF" },
+                    server.Calls.Select(c => Uri.UnescapeDataString(c.Body)).ToArray());
             }
         }
     }
