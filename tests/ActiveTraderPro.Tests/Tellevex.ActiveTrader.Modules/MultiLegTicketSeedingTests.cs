@@ -54,11 +54,7 @@ namespace ActiveTraderPro.Tests.Modules.Trading
 
         private readonly List<Request<QuoteRequest, List<QuoteItem>>> _legQuotes = new List<Request<QuoteRequest, List<QuoteItem>>>();
 
-        /// <summary>
-        /// The Net Ask cell of IBM's 2027 vertical call spread (calls and puts at 145 and 150 for
-        /// two expirations) opens the ticket, as the chain builds its contexts: the underlying and
-        /// strategy, then one context a leg of the row; then the chain arrives.
-        /// </summary>
+        /// <summary>IBM's chain: calls and puts at 145 and 150 for two expirations.</summary>
         private static List<OptionLeg> Chain()
         {
             return (from expiration in new[] { new DateTime(2027, 1, 15), new DateTime(2028, 1, 21) }
@@ -68,6 +64,11 @@ namespace ActiveTraderPro.Tests.Modules.Trading
                         Contract = "IBM" + expiration.ToString("yyMMdd") + subType[0] + strike }).ToList();
         }
 
+        /// <summary>
+        /// The Net Ask cell of IBM's 2027 vertical call spread (calls and puts at 145 and 150 for
+        /// two expirations) opens the ticket, as the chain builds its contexts: the underlying and
+        /// strategy, then one context a leg of the row; then the chain arrives.
+        /// </summary>
         private MLOTradeViewModel OpenTicketFromTheChainsNetAsk()
         {
             var chain = Chain();
