@@ -53,6 +53,18 @@ namespace ActiveTraderPro.Tests.Modules.Trading
         }
 
         private readonly List<Request<QuoteRequest, List<QuoteItem>>> _legQuotes = new List<Request<QuoteRequest, List<QuoteItem>>>();
+        private Request<OptionChainRequest, List<OptionLeg>> _chainRequest;
+
+        /// <summary>A quote service that keeps the option chain request and each quote subscription it is given.</summary>
+        private IQuoteService RecordingQuoteService()
+        {
+            return Answering<IQuoteService>.Create(call =>
+            {
+                _chainRequest = call.InArgs.OfType<Request<OptionChainRequest, List<OptionLeg>>>().FirstOrDefault() ?? _chainRequest;
+                _legQuotes.AddRange(call.MethodName == "Subscribe" ? call.InArgs.OfType<Request<QuoteRequest, List<QuoteItem>>>() : new Request<QuoteRequest, List<QuoteItem>>[0]);
+                return null;
+            });
+        }
 
         /// <summary>IBM's chain: calls and puts at 145 and 150 for two expirations.</summary>
         private static List<OptionLeg> Chain()
@@ -72,17 +84,10 @@ namespace ActiveTraderPro.Tests.Modules.Trading
         private MLOTradeViewModel OpenTicketFromTheChainsNetAsk()
         {
             var chain = Chain();
-            Request<OptionChainRequest, List<OptionLeg>> chainRequest = null;
-            var quotes = Answering<IQuoteService>.Create(call =>
-            {
-                chainRequest = call.InArgs.OfType<Request<OptionChainRequest, List<OptionLeg>>>().FirstOrDefault() ?? chainRequest;
-                _legQuotes.AddRange(call.MethodName == "Subscribe" ? call.InArgs.OfType<Request<QuoteRequest, List<QuoteItem>>>() : new Request<QuoteRequest, List<QuoteItem>>[0]);
-                return null;
-            });
             var shellContext = new Context();
             var container = new CompositionContainer(new TypeCatalog(typeof(QuotePreference), typeof(QuoteTestPreferenceStore), typeof(Context)), true);
             container.ComposeExportedValue<ILog>(new RecordingLog());
-            container.ComposeExportedValue(quotes);
+            container.ComposeExportedValue(RecordingQuoteService());
             container.ComposeExportedValue(Answering<IContextViewModel>.Create(call => call.MethodName == "get_BaseContext" ? shellContext : null));
             ClassFactory.Container = container;
             var ticket = new MLOTradeViewModel(InertProxy<IAccountService>.Create(), null, InertProxy<IBalancesService>.Create(),
@@ -105,7 +110,7 @@ namespace ActiveTraderPro.Tests.Modules.Trading
             }
             ticket.LocalContext = contexts;
             ticket.ActivatePane();
-            chainRequest.InvokeComplete(chain);
+            _chainRequest.InvokeComplete(chain);
             return ticket;
         }
 
@@ -203,14 +208,7 @@ namespace ActiveTraderPro.Tests.Modules.Trading
                 setup.Set("TradeService", "endpoints", "MLOVerifyEndpoint");
                 setup.Set("MLOVerifyEndpoint", "url", server.BaseUrl + "MLOVerifyEndpoint", "method", "POST", "responseFilters", "CoreXmlBinding", "template",
                     "ACCT_TYPE=@ACCT_TYPE@&ACTION_1=@ACTION_1@&SYMBOL_1=@SYMBOL_1@&QTY_1=@QTY_1@&ACTION_2=@ACTION_2@&SYMBOL_2=@SYMBOL_2@&QTY_2=@QTY_2@&COMPLEX_TYPE=@COMPLEX_TYPE@");
-                var quotes = new List<Request<QuoteRequest, List<QuoteItem>>>();
-                Request<OptionChainRequest, List<OptionLeg>> chainRequest = null;
-                setup.Container.ComposeExportedValue(Answering<IQuoteService>.Create(call =>
-                {
-                    chainRequest = call.InArgs.OfType<Request<OptionChainRequest, List<OptionLeg>>>().FirstOrDefault() ?? chainRequest;
-                    quotes.AddRange(call.MethodName == "Subscribe" ? call.InArgs.OfType<Request<QuoteRequest, List<QuoteItem>>>() : new Request<QuoteRequest, List<QuoteItem>>[0]);
-                    return null;
-                }));
+                setup.Container.ComposeExportedValue(RecordingQuoteService());
                 setup.Container.ComposeExportedValue(InertProxy<IGlobalPreferences>.Create());
                 setup.Container.ComposeExportedValue(InertProxy<ITradePreferences>.Create());
                 setup.Container.ComposeExportedValue(InertProxy<IBalancesService>.Create());
@@ -241,9 +239,9 @@ namespace ActiveTraderPro.Tests.Modules.Trading
                 }
                 ticket.LocalContext = contexts;
                 ticket.ActivatePane();
-                chainRequest.InvokeComplete(Chain());
+                _chainRequest.InvokeComplete(Chain());
                 // The underlying's quote names the security the order trades.
-                quotes.First(request => request.RequestParams.SymbolList.Single() == "IBM").InvokeComplete(new List<QuoteItem>
+                _legQuotes.First(request => request.RequestParams.SymbolList.Single() == "IBM").InvokeComplete(new List<QuoteItem>
                     { new QuoteItem("IBM") { Quote = new Quote { Security = new Security { Symbol = "IBM", TradingSymbol = "IBM", Type = SecurityType.Equity, SCCode = "E" } } } });
 
                 Assert.Contains(OptionStrategy.VerticalSpread, ticket.AvailableStrategies);
