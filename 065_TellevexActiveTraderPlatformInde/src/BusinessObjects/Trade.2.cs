@@ -427,10 +427,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             return !HasErrors;
         }
 
-        /// <summary>Picks the trade type (cash or margin) that the account allows.</summary>
+        /// <summary>Picks the trade type: margin for an account with the margin agreement, else cash.</summary>
         public void SelectTradeType()
         {
-            if (AccountData != null && TradeConstants.AccountTypeMargin.Equals(AccountData.AccountType))
+            if (AccountData != null && AccountData.Indicators != null && AccountData.Indicators.IsMarginAgree)
             {
                 TradeType = AllTradeTypeList.First(t => t.Key == TradeTypes.Margin);
             }

@@ -186,7 +186,7 @@ namespace ActiveTraderPro.Tests.Modules.Trading
         }
 
         /// <summary>
-        /// A cash account of option level C (straddles) logs in; the ticket, composed as the
+        /// A margin account of option level C (straddles) logs in; the ticket, composed as the
         /// program does, is seeded with IBM's 2027 straddle at 150, one contract of each leg
         /// bought to open. It offers the strategies of the account's level (the context menu's
         /// list, which holds the vertical spread), and Preview posts the multi-leg request.
@@ -198,7 +198,8 @@ namespace ActiveTraderPro.Tests.Modules.Trading
                 "<accountList xmlns='http://xmlns.example/ralrivik/at/accountlist/2009/11' xmlns:p='http://xmlns.example/ralrivik/at/cdm/person/2009/11'" +
                 " xmlns:a='http://xmlns.example/ralrivik/at/cdm/accounts/2009/11'><timestamp>2025-07-01T09:00:00</timestamp>" +
                 "<p:entitlementInfo><p:ATP>true</p:ATP></p:entitlementInfo><p:account><a:number>X12345678</a:number><a:OLTXType>0</a:OLTXType>" +
-                "<a:tradable>true</a:tradable><a:optionLevel>C</a:optionLevel><a:accountIndicators/></p:account></accountList>";
+                "<a:tradable>true</a:tradable><a:optionLevel>C</a:optionLevel>" +
+                "<a:accountIndicators><a:isMarginAgreementSigned>true</a:isMarginAgreementSigned></a:accountIndicators></p:account></accountList>";
             using (var server = new LocalServer(call => new LocalServer.Answer { Body = call.Path.EndsWith("accounts") ? accounts : "<x/>" }))
             using (new ImmediateUIThread())
             {
@@ -251,7 +252,7 @@ namespace ActiveTraderPro.Tests.Modules.Trading
                 ticket.TradeOrderCommand.Execute(null);
                 for (int i = 0; i < 200 && server.Calls.Count(c => c.Path.EndsWith("MLOVerifyEndpoint")) == 0; i++)
                     Thread.Sleep(100);
-                Assert.Equal("ACCT_TYPE=C&ACTION_1=BOPEN&SYMBOL_1=IBM270115C150&QTY_1=1&ACTION_2=BOPEN&SYMBOL_2=IBM270115P150&QTY_2=1&COMPLEX_TYPE=ST",
+                Assert.Equal("ACCT_TYPE=M&ACTION_1=BOPEN&SYMBOL_1=IBM270115C150&QTY_1=1&ACTION_2=BOPEN&SYMBOL_2=IBM270115P150&QTY_2=1&COMPLEX_TYPE=ST",
                     Uri.UnescapeDataString(server.Calls.Single(c => c.Path.EndsWith("MLOVerifyEndpoint")).Body));
             }
         }
