@@ -50,7 +50,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 			}
 
 			PLDiagramAndGreeksData plDiagramAndGreeksData = response.Result.Response;
-			if (_buyRatio.Count <= 0)
+			if (_buyRatio == null || _buyRatio.Count <= 0)
 			{
 				_buyRatio = CalculateBuyRatio();
 			}
@@ -71,7 +71,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 					// the same order, and the same buy ratio. A stale or out-of-order response
 					// fails this check and leaves the displayed values and
 					// IsProfitLossDataAvailable unchanged.
-					if (sentContracts.Equals(receivedContracts) && _chartRequest.BuyRatio.Equals(sentBuyRatio) && _buyRatio.Count > 0)
+					if (sentContracts.Equals(receivedContracts) && _chartRequest.BuyRatio.Equals(sentBuyRatio) && _buyRatio != null && _buyRatio.Count > 0)
 					{
 						List<PLDiagramDataPoint> dataPoints = plDiagramAndGreeksData.DataPoints;
 						if (dataPoints != null && dataPoints.Count > 0)

@@ -86,6 +86,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             // draws from Trade.AllActionList instead.
             _tradeActionItems = Trade.AllActionList.Where(a => a.Code == "BOPEN" || a.Code == "SOPEN" || a.Code == "BCLOSE" || a.Code == "SCLOSE").ToList();
             TradeItem = new Trade(Trade.TradeCategoryTypes.MultiLegOption, false);
+            // The ticket prices by net debit, net credit or even, so only those order types are offered.
+            TradeItem.OrderTypeList.Filter += (sender, e) => e.Accepted = new[] { Trade.OrderTypes.NetDebit, Trade.OrderTypes.NetCredit, Trade.OrderTypes.Even }.Contains(((Trade.OrderTypeItem)e.Item).Key);
             TradeItem.TradeState = Trade.TradeOperationType.Edit;
             TradeItem.PropertyChanged += TradeItem_PropertyChanged;
             if (_tradePreferences != null)
@@ -122,8 +124,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 var previousStrategy = _currentStrategy;
                 _currentStrategy = value;
                 TradeItem.CurrentStrategy = value;
-                PopulateActionsByStrategy();
                 UpdateLegsOnStrategyChange(previousStrategy);
+                PopulateActionsByStrategy();
                 ValidateAccountAndStrategy();
                 RaisePropertyChanged(CurrentStrategyPropertiesRaiseEventArgs);
                 GetProfitLossData();

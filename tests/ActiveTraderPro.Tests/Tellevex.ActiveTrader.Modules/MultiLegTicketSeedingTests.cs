@@ -185,6 +185,67 @@ namespace ActiveTraderPro.Tests.Modules.Trading
             Assert.Equal(new double?[] { 0.60, 1.40 }, Net(ticket));
         }
 
+        private readonly List<Request<PLChartDataRequest, ResponseWrapper<PLDiagramAndGreeksData>>> _profitLossRequests =
+            new List<Request<PLChartDataRequest, ResponseWrapper<PLDiagramAndGreeksData>>>();
+
+        /// <summary>The login's account list: one tradable account of option level C, with the given indicators.</summary>
+        private static string AccountList(string accountIndicators)
+        {
+            return "<accountList xmlns='http://xmlns.example/ralrivik/at/accountlist/2009/11' xmlns:p='http://xmlns.example/ralrivik/at/cdm/person/2009/11'" +
+                " xmlns:a='http://xmlns.example/ralrivik/at/cdm/accounts/2009/11'><timestamp>2025-07-01T09:00:00</timestamp>" +
+                "<p:entitlementInfo><p:ATP>true</p:ATP></p:entitlementInfo><p:account><a:number>X12345678</a:number><a:OLTXType>0</a:OLTXType>" +
+                "<a:tradable>true</a:tradable><a:optionLevel>C</a:optionLevel>" + accountIndicators + "</p:account></accountList>";
+        }
+
+        /// <summary>
+        /// The ticket composed as the program does, after the login: its account list and MLO verify
+        /// endpoint (filling the given template) on the server; the P/L chart requests are kept.
+        /// </summary>
+        private MLOTradeViewModel ComposeTicket(LocalServer server, string verifyTemplate)
+        {
+            var setup = new CoreServiceSetup(typeof(MLOTradeViewModel), typeof(ContextViewModel), typeof(AccountService), typeof(TradeService),
+                typeof(UserConfigurationModel), typeof(SessionModel), typeof(QuotePreference), typeof(QuoteTestPreferenceStore), typeof(Context));
+            setup.Endpoints("AccountService", server, "AccountListEndpoint", "atp/accounts");
+            setup.Set("TradeService", "endpoints", "MLOVerifyEndpoint");
+            setup.Set("MLOVerifyEndpoint", "url", server.BaseUrl + "MLOVerifyEndpoint", "method", "POST", "responseFilters", "CoreXmlBinding", "template", verifyTemplate);
+            setup.Container.ComposeExportedValue(RecordingQuoteService());
+            setup.Container.ComposeExportedValue(Answering<IOptionChainService>.Create(call =>
+            {
+                _profitLossRequests.AddRange(call.InArgs.OfType<Request<PLChartDataRequest, ResponseWrapper<PLDiagramAndGreeksData>>>());
+                return null;
+            }));
+            setup.Container.ComposeExportedValue(InertProxy<IGlobalPreferences>.Create());
+            setup.Container.ComposeExportedValue(InertProxy<ITradePreferences>.Create());
+            setup.Container.ComposeExportedValue(InertProxy<IBalancesService>.Create());
+            setup.Container.ComposeExportedValue(InertProxy<IPositionsService>.Create());
+            setup.Container.ComposeExportedValue(InertProxy<IWatchListService>.Create());
+            setup.Container.ComposeExportedValue(InertProxy<IChartPreferences>.Create());
+            setup.Container.ComposeExportedValue(InertProxy<ILayoutService>.Create());
+            setup.Container.ComposeExportedValue(InertProxy<IViewLocator>.Create());
+            setup.Container.ComposeExportedValue(InertProxy<IOpenBrowserCommand>.Create());
+            // The login's account list.
+            CoreServiceSetup.Complete<object, ResponseWrapper<ReadOnlyObservableCollection<Account>>>(
+                (IService<object, ResponseWrapper<ReadOnlyObservableCollection<Account>>>)setup.Container.GetExportedValue<IAccountService>(), null);
+            return (MLOTradeViewModel)setup.Container.GetExportedValue<IMLOTradeViewModel>();
+        }
+
+        /// <summary>The ticket activated on its contexts; then IBM's chain and quote (naming the security the order trades) come in.</summary>
+        private void Activate(MLOTradeViewModel ticket, List<Context> contexts)
+        {
+            ticket.LocalContext = contexts;
+            ticket.ActivatePane();
+            _chainRequest.InvokeComplete(Chain());
+            _legQuotes.First(request => request.RequestParams.SymbolList.Single() == "IBM").InvokeComplete(new List<QuoteItem>
+                { new QuoteItem("IBM") { Quote = new Quote { Security = new Security { Symbol = "IBM", TradingSymbol = "IBM", Type = SecurityType.Equity, SCCode = "E" } } } });
+        }
+
+        private static string PostedVerify(LocalServer server)
+        {
+            for (int i = 0; i < 200 && server.Calls.Count(c => c.Path.EndsWith("MLOVerifyEndpoint")) == 0; i++)
+                Thread.Sleep(100);
+            return Uri.UnescapeDataString(server.Calls.Single(c => c.Path.EndsWith("MLOVerifyEndpoint")).Body);
+        }
+
         /// <summary>
         /// A margin account of option level C (straddles) logs in; the ticket, composed as the
         /// program does, is seeded with IBM's 2027 straddle at 150, one contract of each leg
@@ -194,36 +255,12 @@ namespace ActiveTraderPro.Tests.Modules.Trading
         [PresentationCoreFact]
         public void AStraddleOnTheTicketPreviewsThroughTheMultiLegRequest()
         {
-            const string accounts =
-                "<accountList xmlns='http://xmlns.example/ralrivik/at/accountlist/2009/11' xmlns:p='http://xmlns.example/ralrivik/at/cdm/person/2009/11'" +
-                " xmlns:a='http://xmlns.example/ralrivik/at/cdm/accounts/2009/11'><timestamp>2025-07-01T09:00:00</timestamp>" +
-                "<p:entitlementInfo><p:ATP>true</p:ATP></p:entitlementInfo><p:account><a:number>X12345678</a:number><a:OLTXType>0</a:OLTXType>" +
-                "<a:tradable>true</a:tradable><a:optionLevel>C</a:optionLevel>" +
-                "<a:accountIndicators><a:isMarginAgreementSigned>true</a:isMarginAgreementSigned></a:accountIndicators></p:account></accountList>";
+            string accounts = AccountList("<a:accountIndicators><a:isMarginAgreementSigned>true</a:isMarginAgreementSigned></a:accountIndicators>");
             using (var server = new LocalServer(call => new LocalServer.Answer { Body = call.Path.EndsWith("accounts") ? accounts : "<x/>" }))
             using (new ImmediateUIThread())
             {
-                var setup = new CoreServiceSetup(typeof(MLOTradeViewModel), typeof(ContextViewModel), typeof(AccountService), typeof(TradeService),
-                    typeof(UserConfigurationModel), typeof(SessionModel), typeof(QuotePreference), typeof(QuoteTestPreferenceStore), typeof(Context));
-                setup.Endpoints("AccountService", server, "AccountListEndpoint", "atp/accounts");
-                setup.Set("TradeService", "endpoints", "MLOVerifyEndpoint");
-                setup.Set("MLOVerifyEndpoint", "url", server.BaseUrl + "MLOVerifyEndpoint", "method", "POST", "responseFilters", "CoreXmlBinding", "template",
+                MLOTradeViewModel ticket = ComposeTicket(server,
                     "ACCT_TYPE=@ACCT_TYPE@&ACTION_1=@ACTION_1@&SYMBOL_1=@SYMBOL_1@&QTY_1=@QTY_1@&ACTION_2=@ACTION_2@&SYMBOL_2=@SYMBOL_2@&QTY_2=@QTY_2@&COMPLEX_TYPE=@COMPLEX_TYPE@");
-                setup.Container.ComposeExportedValue(RecordingQuoteService());
-                setup.Container.ComposeExportedValue(InertProxy<IGlobalPreferences>.Create());
-                setup.Container.ComposeExportedValue(InertProxy<ITradePreferences>.Create());
-                setup.Container.ComposeExportedValue(InertProxy<IBalancesService>.Create());
-                setup.Container.ComposeExportedValue(InertProxy<IOptionChainService>.Create());
-                setup.Container.ComposeExportedValue(InertProxy<IPositionsService>.Create());
-                setup.Container.ComposeExportedValue(InertProxy<IWatchListService>.Create());
-                setup.Container.ComposeExportedValue(InertProxy<IChartPreferences>.Create());
-                setup.Container.ComposeExportedValue(InertProxy<ILayoutService>.Create());
-                setup.Container.ComposeExportedValue(InertProxy<IViewLocator>.Create());
-                setup.Container.ComposeExportedValue(InertProxy<IOpenBrowserCommand>.Create());
-                // The login's account list.
-                CoreServiceSetup.Complete<object, ResponseWrapper<ReadOnlyObservableCollection<Account>>>(
-                    (IService<object, ResponseWrapper<ReadOnlyObservableCollection<Account>>>)setup.Container.GetExportedValue<IAccountService>(), null);
-                var ticket = (MLOTradeViewModel)setup.Container.GetExportedValue<IMLOTradeViewModel>();
                 var seed = new Context { Symbol = "IBM" };
                 seed["ContractName"] = "Option Chain";
                 seed["ContextAction"] = OptionStrategy.Straddle.GetStringValue();
@@ -238,22 +275,66 @@ namespace ActiveTraderPro.Tests.Modules.Trading
                     legContext["MLOQuantity"] = 1;
                     contexts.Add(legContext);
                 }
-                ticket.LocalContext = contexts;
-                ticket.ActivatePane();
-                _chainRequest.InvokeComplete(Chain());
-                // The underlying's quote names the security the order trades.
-                _legQuotes.First(request => request.RequestParams.SymbolList.Single() == "IBM").InvokeComplete(new List<QuoteItem>
-                    { new QuoteItem("IBM") { Quote = new Quote { Security = new Security { Symbol = "IBM", TradingSymbol = "IBM", Type = SecurityType.Equity, SCCode = "E" } } } });
+                Activate(ticket, contexts);
 
                 Assert.Contains(OptionStrategy.VerticalSpread, ticket.AvailableStrategies);
 
                 ticket.TradeItem.OrderType = Trade.AllOrderTypeList.First(o => o.Key == Trade.OrderTypes.NetDebit);
                 ticket.AbsNetAmount = "7.30";
                 ticket.TradeOrderCommand.Execute(null);
-                for (int i = 0; i < 200 && server.Calls.Count(c => c.Path.EndsWith("MLOVerifyEndpoint")) == 0; i++)
-                    Thread.Sleep(100);
-                Assert.Equal("ACCT_TYPE=M&ACTION_1=BOPEN&SYMBOL_1=IBM270115C150&QTY_1=1&ACTION_2=BOPEN&SYMBOL_2=IBM270115P150&QTY_2=1&COMPLEX_TYPE=ST",
-                    Uri.UnescapeDataString(server.Calls.Single(c => c.Path.EndsWith("MLOVerifyEndpoint")).Body));
+                Assert.Equal("ACCT_TYPE=M&ACTION_1=BOPEN&SYMBOL_1=IBM270115C150&QTY_1=1&ACTION_2=BOPEN&SYMBOL_2=IBM270115P150&QTY_2=1&COMPLEX_TYPE=ST", PostedVerify(server));
+            }
+        }
+
+        /// <summary>
+        /// On the ticket opened alone for IBM, a cash account of level C picks Vertical Spread from
+        /// its list: the legs come up as a locked call and put. With the legs filled in, Net Debit
+        /// is chosen from the ticket's order types and the amount typed, then corrected; Preview
+        /// posts the debit, and each P/L chart reply is taken, though the strategy has no buy ratio.
+        /// </summary>
+        [PresentationCoreFact]
+        public void AVerticalSpreadPickedFromTheListPreviewsItsDebitAndTakesItsProfitLossReplies()
+        {
+            string accounts = AccountList("<a:accountIndicators/>");
+            using (var server = new LocalServer(call => new LocalServer.Answer { Body = call.Path.EndsWith("accounts") ? accounts : "<x/>" }))
+            using (new ImmediateUIThread())
+            {
+                MLOTradeViewModel ticket = ComposeTicket(server, "ACCT_TYPE=@ACCT_TYPE@&ACTION_1=@ACTION_1@&SYMBOL_1=@SYMBOL_1@&QTY_1=@QTY_1@" +
+                    "&ACTION_2=@ACTION_2@&SYMBOL_2=@SYMBOL_2@&QTY_2=@QTY_2@&DB_CR_EV_IND=@DB_CR_EV_IND@&NET_AMOUNT=@NET_AMOUNT@");
+                Activate(ticket, new List<Context> { new Context { Symbol = "IBM" } });
+
+                ticket.CurrentStrategy = ticket.AvailableStrategies.Single(s => s == OptionStrategy.VerticalSpread);
+                Assert.Equal(new[] { "Call False", "Put False" }, ticket.TradeLegs.Select(l => l.CallPut + " " + l.CanChangeCallPut).ToArray());
+                foreach (MLOTradeLeg leg in ticket.TradeLegs)
+                {
+                    leg.ExpirationDate = new DateTime(2027, 1, 15);
+                    leg.Strike = leg.LegIndex == 0 ? "145" : "150";
+                    leg.Action = leg.TradeActions.First(a => a.Code == (leg.LegIndex == 0 ? "BOPEN" : "SOPEN"));
+                    leg.Quantity = 1;
+                }
+                var orderTypes = ticket.TradeItem.OrderTypeList.View.Cast<Trade.OrderTypeItem>().ToList();
+                Assert.Equal(new[] { "DB", "CR", "EV" }, orderTypes.Select(o => o.Code).ToArray());
+                ticket.TradeItem.OrderType = orderTypes.First(o => o.Key == Trade.OrderTypes.NetDebit);
+                ticket.AbsNetAmount = "2.90";
+                ticket.AbsNetAmount = "2.95";
+                ticket.TradeOrderCommand.Execute(null);
+                Assert.Equal("ACCT_TYPE=C&ACTION_1=BOPEN&SYMBOL_1=IBM270115C145&QTY_1=1&ACTION_2=SOPEN&SYMBOL_2=IBM270115P150&QTY_2=1" +
+                    "&DB_CR_EV_IND=DB&NET_AMOUNT=2.95", PostedVerify(server));
+
+                // Each amount asked for the P/L chart; the replies match the latest request.
+                Assert.Equal(2, _profitLossRequests.Count);
+                foreach (var request in _profitLossRequests)
+                {
+                    request.InvokeComplete(new ResponseWrapper<PLDiagramAndGreeksData>
+                    {
+                        Response = new PLDiagramAndGreeksData
+                        {
+                            Contracts = request.RequestParams.Contracts,
+                            BuyRatio = request.RequestParams.BuyRatio.Split(',').ToList(),
+                            DataPoints = new List<PLDiagramDataPoint> { new PLDiagramDataPoint(145, -295), new PLDiagramDataPoint(150, 205) }
+                        }
+                    });
+                }
             }
         }
 
