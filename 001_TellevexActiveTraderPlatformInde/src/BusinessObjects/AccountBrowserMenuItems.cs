@@ -96,6 +96,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             {
                 CustomWatchListsMenuItems.Items.Add(new PredefinedWatchListMenuItem(this, list));
             }
+
+            CustomWatchListsMenuItems.IsEnabled = CustomWatchListsMenuItems.Items.Count!=0;
         }
 
         /// <summary>
