@@ -62,6 +62,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
         {
             // Clearing the DataContext releases the view model from this control's bindings and
             // from children that inherit it. The view model itself is still held in vm.
+            this.vm.PropertyChanged -= this.OnDataContextPropertyChange;
             this.DataContext = null;
         }
 
