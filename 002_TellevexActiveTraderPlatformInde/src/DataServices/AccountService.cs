@@ -96,7 +96,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         {
             // Every HTTP callback runs under the same lock on this instance as the Execute
             // methods, so a response is never processed while a request is checking or reading the
-            // cache.
+            // cache, except while the UI-thread rebuild of the collections runs.
             return (HttpServiceContext<P, R> context) =>
             {
                 lock (this)
@@ -282,7 +282,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     // rebuilt through UISync.Send, so WPF bindings and the filtered views see the
                     // change on the UI thread. The response is completed only after that delegate
                     // has run.
-                    UISync.Send(delegate
+                    SendUnlocked(delegate
                     {
                         BuildAccountsList(accounts);
                         BuildAccountGroups(accountgroups);
@@ -530,7 +530,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
             // Even on failure a view is returned, made over the current, possibly empty, account
             // list.
-            asyncContext.Request.InvokeComplete(new ResponseWrapper<ICollectionView>() { Status = ResponseStatusCode.Error, Response = GetFilteredView(asyncContext.Request.RequestParams) });
+            asyncContext.Request.InvokeComplete(new ResponseWrapper<ICollectionView>() { Status = ResponseStatusCode.Error, Response = GetFilteredViewOnUIThread(asyncContext.Request.RequestParams) });
         }
 
         private void ProcessFilteredAccountListAsync(HttpServiceContext<AccountFilterRequest, ResponseWrapper<ICollectionView>> asyncContext)
@@ -547,7 +547,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 if (response.ParseStatus(xmlData, AccountNamespace, MethodBase.GetCurrentMethod().Name) == ResponseStatusCode.Error)
                 {
                     // Received a HttpResponseObject with error from the server
-                    response.Response = GetFilteredView(asyncContext.Request.RequestParams);
+                    response.Response = GetFilteredViewOnUIThread(asyncContext.Request.RequestParams);
                 }
                 else
                 {
@@ -558,12 +558,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
                     IEnumerable<Account> accounts = ParseAccounts(xmlData);
                     IEnumerable<AccountGroup> accountgroups = ParseAccountGroups(xmlData);
-                    UISync.Send(delegate
+                    SendUnlocked(delegate
                     {
                         BuildAccountsList(accounts);
                         BuildAccountGroups(accountgroups);
                     });
-                    response.Response = GetFilteredView(asyncContext.Request.RequestParams);
+                    response.Response = GetFilteredViewOnUIThread(asyncContext.Request.RequestParams);
                     response.Status = ResponseStatusCode.Success;
                 }
 
@@ -573,9 +573,36 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             {
                 _logger.Error(MethodBase.GetCurrentMethod(), "Error processing accounts response", e);
                 response.Status = ResponseStatusCode.Error;
-                response.Response = GetFilteredView(asyncContext.Request.RequestParams);
+                response.Response = GetFilteredViewOnUIThread(asyncContext.Request.RequestParams);
                 asyncContext.Request.InvokeComplete(response);
             }
+        }
+
+        /// <summary>
+        /// Runs the delegate on the UI thread with the instance lock released, so that a UI-thread
+        /// Execute waiting for that lock can't deadlock against the callback.
+        /// </summary>
+        private void SendUnlocked(UISync.SimpleSendOrPostDelegate action)
+        {
+            System.Threading.Monitor.Exit(this);
+            try
+            {
+                UISync.Send(action);
+            }
+            finally
+            {
+                System.Threading.Monitor.Enter(this);
+            }
+        }
+
+        /// <summary>
+        /// A callback's filtered view is made on the UI thread, which later changes its collection.
+        /// </summary>
+        private ICollectionView GetFilteredViewOnUIThread(AccountFilterRequest rqst)
+        {
+            ICollectionView view = null;
+            SendUnlocked(delegate { view = GetFilteredView(rqst); });
+            return view;
         }
 
         private ICollectionView GetFilteredView(AccountFilterRequest rqst)
