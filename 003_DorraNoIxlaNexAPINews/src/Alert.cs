@@ -1677,7 +1677,7 @@ namespace DorraNo.IxlaNex.API.News
                     return;
                 }
 
-                this.m_State = AlertState.Streaming;
+                this.State = AlertState.Streaming;
                 string message2 = BuildStartStreamingCommand();
                 AlertControlMessage alert_message2 = new AlertControlMessage(
                     m_AcctNumber,
