@@ -64,6 +64,8 @@ namespace DorraNo.IxlaNex.API.News
             var done = new ManualResetEvent(false);
             MyThreadPool.Execute((state) =>
             {
+                try
+                {
                 //query all drain out
                 lock (m_SyncLock)
                 {
@@ -90,11 +92,18 @@ namespace DorraNo.IxlaNex.API.News
 
 
 
-                    m_HeartBeatTask.NewMessage -= OnHearBeatResponse;
-                    m_HeartBeatTask.Close();
-                    m_HeartBeatTask = null;
+                    if (m_HeartBeatTask != null)
+                    {
+                        m_HeartBeatTask.NewMessage -= OnHearBeatResponse;
+                        m_HeartBeatTask.Close();
+                        m_HeartBeatTask = null;
+                    }
 
                     m_MsgMgr.StateChanged -= OnMsgMgrStateChanged;
+                }
+                }
+                finally
+                {
                     done.Set();
                 }
             });
