@@ -131,6 +131,11 @@ namespace DorraNo.IxlaNex.API.News
 					return;
 				}
 
+				if (e.Headlines.Count == 0) {
+					OnCompleted(new CodeListEventArgs(new List<ITopicCode>(), null, false, e.UserToken));
+					return;
+				}
+
 				m_StoryRead = m_Session.CreateStoryRead();
 				if (m_StoryRead == null) {
 					throw new QueryErrorException("Failed to create storyread to complete codelist lookup.");
@@ -260,7 +265,9 @@ namespace DorraNo.IxlaNex.API.News
 					reader.Read();
 					reader.ReadStartElement("table");
 
-					reader.ReadToDescendant("tr");
+					if (!reader.IsStartElement("tr")) {
+						reader.ReadToDescendant("tr");
+					}
 
 					// read header
 					reader.ReadStartElement("tr");
@@ -274,7 +281,7 @@ namespace DorraNo.IxlaNex.API.News
 					reader.ReadEndElement();
 
 					// read table content
-					while (reader.ReadToNextSibling("tr")) {
+					while (reader.IsStartElement("tr") || reader.ReadToNextSibling("tr")) {
 						reader.ReadStartElement("tr");
 
 						// Each data row must hold exactly two cells: code first, name second.
@@ -327,6 +334,11 @@ namespace DorraNo.IxlaNex.API.News
 			EventHandler<CodeListEventArgs> copy = completed;
 			EventHandler<CodeListEventArgs> callbackCopy = m_CompletedCallBack;
 			m_CompletedCallBack = null;
+
+			if (m_Timer != null) {
+				m_Timer.Dispose();
+				m_Timer = null;
+			}
 
 			// Event subscribers run before the per-call callback, and an exception in one is
 			// logged without stopping the other.
