@@ -60,7 +60,7 @@ namespace DorraNo.IxlaNex.API.News
                     try
                     {
                         //Create our socket
-                        m_Socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                        m_Socket = new Socket(m_EndPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                         // The socket itself is the async state. OnConnectCompleted compares it
                         // with the current socket to ignore a connect that was cancelled.
                         m_Socket.BeginConnect(m_EndPoint, OnConnectCompleted, m_Socket);
