@@ -28,8 +28,9 @@ namespace DorraNo.IxlaNex.API.News
             public EventsListener(string logFolder)
             {
                 m_LogsPath = logFolder;
-                // This runs before any InitAll, so it clears the folder named after
-                // DateTime.MinValue's weekday, not today's.
+                // This runs before any InitAll, so the date is set first to clear the folder
+                // named after today's weekday.
+                m_CurrentLoggingDT = DateTime.Now;
                 ClearAll();
             }
 
