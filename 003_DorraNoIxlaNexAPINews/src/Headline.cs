@@ -302,7 +302,7 @@ namespace DorraNo.IxlaNex.API.News
 
 		public bool ValuedPrimaryTickerSymbol(out string exchange, out string ticker)
 		{
-			List<string> allTickers = TickerSymbolList;
+			List<string> allTickers = ValuedExchangeTickerSymbolList;
 			if(allTickers.Count == 0)
 			{
 				exchange = string.Empty;
