@@ -551,8 +551,14 @@ namespace DorraNo.IxlaNex.API.News {
 
 						lock (m_SyncLock) {
 
-								StartNextPageAsync(userToken);
+								EventHandler<HistoricalSearchCompletedEventArgs> previousCallBack = m_CompletedCallBack;
 								m_CompletedCallBack = callback;
+								try {
+										StartNextPageAsync(userToken);
+								} catch {
+										m_CompletedCallBack = previousCallBack;
+										throw;
+								}
 						}
 				}
 
@@ -570,8 +576,14 @@ namespace DorraNo.IxlaNex.API.News {
 
 						lock (m_SyncLock) {
 
-								StartNextPageAsync(userToken, timedOutms);
+								EventHandler<HistoricalSearchCompletedEventArgs> previousCallBack = m_CompletedCallBack;
 								m_CompletedCallBack = callback;
+								try {
+										StartNextPageAsync(userToken, timedOutms);
+								} catch {
+										m_CompletedCallBack = previousCallBack;
+										throw;
+								}
 						}
 				}
 
@@ -889,9 +901,11 @@ namespace DorraNo.IxlaNex.API.News {
                                 // full page comes back.
                                 m_LastHeadlineDateTime = lastHeadlineDateTime;
                             }
-
-                            OnCompleted(new HistoricalSearchCompletedEventArgs(headlines, tempCount, null, false, IsNextPageAvailable, Name, m_UserToken));
+                        } else {
+                            m_LastHeadlineDateTime = DateTime.MinValue;
                         }
+
+                        OnCompleted(new HistoricalSearchCompletedEventArgs(headlines, tempCount, null, false, IsNextPageAvailable, Name, m_UserToken));
                     }
                 		}
 						}));
