@@ -35,14 +35,14 @@ namespace DorraNo.IxlaNex.API.News
                     try
                     {
                         IPHostEntry ipObj = Dns.GetHostEntry(m_CxnInfo.ProxyServerName);
-                        // Only the first resolved address is used. The socket is IPv4 only, so a
-                        // first address that is IPv6 fails at connect time.
-                        if (ipObj.AddressList.Length != 0)
+                        // The first IPv4 address is used, because the socket is IPv4 only.
+                        IPAddress ipv4 = ipObj.AddressList.FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork);
+                        if (ipv4 != null)
                         {
-                            m_Logger.LogInfo(ModuleLogID.NetworkConnector, "Found host with IP:" + ipObj.AddressList[0].ToString());
+                            m_Logger.LogInfo(ModuleLogID.NetworkConnector, "Found host with IP:" + ipv4.ToString());
                             // A port that is not a number throws here and is reported as a failure
                             // to find the host.
-                            m_ProxyEndPoint = new IPEndPoint(ipObj.AddressList[0], Int32.Parse(m_CxnInfo.ProxyServerPort));
+                            m_ProxyEndPoint = new IPEndPoint(ipv4, Int32.Parse(m_CxnInfo.ProxyServerPort));
                         }
                     }
                     catch (Exception)
@@ -182,9 +182,7 @@ namespace DorraNo.IxlaNex.API.News
                 // The false argument leaves the socket open when the stream is done with, because
                 // the caller takes over the socket.
                 NetworkStream inputstream = new NetworkStream(m_Socket, false);
-                StreamReader inputreader = new StreamReader(inputstream);
-
-                string responseline = inputreader.ReadLine();
+                string responseline = ReadLineUnbuffered(inputstream);
 
                 m_Logger.LogInfo(ModuleLogID.NetworkConnector, "Response:" + responseline);
 
@@ -229,7 +227,7 @@ namespace DorraNo.IxlaNex.API.News
                 //send is accepted, trash the rest of the messages
                 do
                 {
-                    responseline = inputreader.ReadLine();
+                    responseline = ReadLineUnbuffered(inputstream);
                 }
                 while (!string.IsNullOrEmpty(responseline));
 
@@ -246,6 +244,19 @@ namespace DorraNo.IxlaNex.API.News
                                     m_CxnInfo.ServerName, m_CxnInfo.ServerPort,
                                     m_ProxyEndPoint.Address, m_ProxyEndPoint.Port), null, m_UserToken));
             }
+        }
+
+        private static string ReadLineUnbuffered(Stream stream)
+        {
+            StringBuilder line = new StringBuilder();
+            int b;
+            while ((b = stream.ReadByte()) != -1)
+            {
+                if (b == '\n')
+                    return line.ToString().TrimEnd('\r');
+                line.Append((char)b);
+            }
+            return line.Length == 0 ? null : line.ToString();
         }
 
         private void OnConnectCompleted(IAsyncResult ar)
