@@ -380,6 +380,21 @@ namespace DorraNo.IxlaNex.API.News
 						m_QuipHeader = header;
 						m_RxBufferOffSet = 0;
 
+						// an empty payload needs no further data, deliver it and wait for next header
+						if (0 == (uint)m_QuipHeader.PayloadLength)
+						{
+							ProcessRxQuipMessage(m_QuipHeader, String.Empty);
+							m_QuipHeader = null;
+							m_NetworkSocket.BeginReceive(
+								m_RxBuffer,
+								0,
+								QuipHeader.HeaderLength,
+								SocketFlags.None,
+								new AsyncCallback(NetworkIOCompleted),
+								new AsyncContext(this, m_NetworkSocket));
+							return;
+						}
+
 						// adjust RX buffer if necessary
 						if ((uint)m_QuipHeader.PayloadLength > m_RxBuffer.Length)
 						{

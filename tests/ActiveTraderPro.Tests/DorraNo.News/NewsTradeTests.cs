@@ -5,8 +5,10 @@ using System.Threading;
 using DorraNo.IxlaNex.API.News;
 using DorraNo.IxlaNex.NewsAPI.Extension;
 using Xunit;
+using CodeListEventArgs = DorraNo.IxlaNex.NewsAPI.Extension.CodeListEventArgs;
 using ConnectionInfo = DorraNo.IxlaNex.NewsAPI.Extension.ConnectionInfo;
 using ConnectionStatusChangedEventArgs = DorraNo.IxlaNex.NewsAPI.Extension.ConnectionStatusChangedEventArgs;
+using ICodeListLookup = DorraNo.IxlaNex.NewsAPI.Extension.ICodeListLookup;
 using ISearch = DorraNo.IxlaNex.NewsAPI.Extension.ISearch;
 using NewsTrade = DorraNo.IxlaNex.NewsAPI.Extension.NewsTrade;
 using StreamingMode = DorraNo.IxlaNex.NewsAPI.Extension.StreamingMode;
@@ -130,6 +132,50 @@ namespace ActiveTraderPro.Tests.News
                 SearchCompletedEventArgs result = Search(trade.CreateSearchObject(), "IBM");
                 Assert.Equal(2, result.Headlines.Count);
                 Assert.True(slvrd.WasAsked("/slvrd/search"));
+                trade.Stop();
+            }
+        }
+
+        [Fact]
+        public void StreamingSearchWithAnEmptyReplyCompletesAndTheSessionStaysUsable()
+        {
+            using (var quip = new FakeQuipServer())
+            {
+                quip.Answer = r => r.StartsWith("&1 /NONE.NaE") ? "" : FakeQuipServer.DefaultAnswer(r);
+                NewsTrade trade = Trade(quip.Port, 1);
+                Assert.True(WaitStatus(trade, () => trade.Start(null)).Connected);
+
+                SearchCompletedEventArgs empty = Search(trade.CreateSearchObject(), "/NONE.NaE");
+
+                Assert.False(empty.Error, empty.ErrMessage);
+                Assert.Empty(empty.Headlines);
+                // The empty reply did not end the connection: the next search still gets its headlines.
+                Assert.Equal(2, Search(trade.CreateSearchObject(), "/IBM.NaE").Headlines.Count);
+                trade.Stop();
+            }
+        }
+
+        [Fact]
+        public void StreamingCodeListLookupReturnsEveryRowOfAnUnindentedTable()
+        {
+            using (var quip = new FakeQuipServer())
+            {
+                quip.Answer = r => r.StartsWith("R ")
+                    ? "<story><table><tr><th>Code</th><th>Name</th></tr><tr><td>ABC</td><td>Alpha</td></tr><tr><td>ABD</td><td>Beta</td></tr><tr><td>ABE</td><td>Gamma</td></tr></table></story>"
+                    : FakeQuipServer.DefaultAnswer(r);
+                NewsTrade trade = Trade(quip.Port, 1);
+                Assert.True(WaitStatus(trade, () => trade.Start(null)).Connected);
+                ICodeListLookup lookup = trade.CreateCodeListLookupObject();
+                CodeListEventArgs result = null;
+                var done = new ManualResetEvent(false);
+                lookup.LookupCompleted += (s, e) => { result = e; done.Set(); };
+
+                Assert.True(lookup.LookupAsync("AB", "token"));
+
+                Assert.True(done.WaitOne(Wait), "no lookup result");
+                Assert.False(result.Error, result.ErrMessage);
+                Assert.Equal(new[] { "ABC", "ABD", "ABE" }, result.CodeList.Select(c => c.Code));
+                Assert.Contains(quip.ReceivedSoFar(), r => r.StartsWith("&1 PC/CodeList.AB "));
                 trade.Stop();
             }
         }
