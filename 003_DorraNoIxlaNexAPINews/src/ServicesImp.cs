@@ -411,7 +411,11 @@ namespace DorraNo.IxlaNex.API.News
                 else
                 {
                     // parse process the data.
-                    List<IWireInfo> wires = ProcessResponse(e.Data);
+                    List<IWireInfo> wires = null;
+                    try
+                    { wires = ProcessResponse(e.Data); }
+                    catch (Exception)
+                    { wires = null; }
                     if (wires == null)
                     { OnCompleted(new WiresRetrievalEventArgs(null, "No wires")); }
                     else
@@ -648,13 +652,13 @@ namespace DorraNo.IxlaNex.API.News
         }
 
         /// <summary>
-        /// MemberwiseClone shares the child list reference, so clearing tc.Children would also
-        /// clear this instance's children before the loop reads them.
+        /// MemberwiseClone shares the child list reference, so the clone is given its own list
+        /// before the children are copied into it.
         /// </summary>
         public ITopicCode Clone()
         {
-            ITopicCode tc = (ITopicCode)this.MemberwiseClone();
-            tc.Children.Clear();
+            TopicCode tc = (TopicCode)this.MemberwiseClone();
+            tc.m_Children = new List<ITopicCode>();
             foreach (ITopicCode child in m_Children)
             { tc.Children.Add(child.Clone()); }
             return tc;
