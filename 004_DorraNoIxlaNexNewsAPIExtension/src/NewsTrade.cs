@@ -232,7 +232,7 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
             m_PollingSession.CxnStatusChanged += new EventHandler<DorraNo.News.API.SlvrdInterfaceModule.ConnectionStatusChangedEventArgs>(OnPollingSessionCxnStatusChanged);
 
             // Start it
-            m_PollingSession.Start(null);
+            m_PollingSession.Start(userToken);
         }
 
         private void OnPollingSessionCxnStatusChanged(object sender, DorraNo.News.API.SlvrdInterfaceModule.ConnectionStatusChangedEventArgs e)
