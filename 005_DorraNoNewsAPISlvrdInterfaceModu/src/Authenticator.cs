@@ -87,7 +87,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                     requestCompletedEvent.Set();
                 }, null);
             AuthenticatorCompletedEventArgs args;
-            // On timeout the request is neither ended nor aborted; the caller just gets code 402.
+            // On timeout the request is aborted and the caller gets code 402.
             if (requestCompletedEvent.WaitOne(this.m_TimeOut))
             {
                 try
@@ -139,6 +139,11 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                 }
                 catch (WebException e)
                 {
+                    if (e.Response != null)
+                    {
+                        e.Response.Close();
+                    }
+
                     string msg = "Failed to connect to the server, error: " + e.Status;
                     m_Logger.LogError(msg);
 
@@ -159,6 +164,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
             else
             {
                 m_Logger.LogInfo("Request timed out.");
+                request.Abort();
                 args = new AuthenticatorCompletedEventArgs(null, 402, "Login timed out.", m_UserToken);
             }
 
