@@ -95,6 +95,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                         // stopped channel cannot affect the next one.
                         ManualResetEvent          ChannelReady  = new ManualResetEvent(false);
                         ManualResetEvent          ChannelFailed = new ManualResetEvent(false);
+                        m_StreamingChannelNoHeartBeatEvent.Reset();
                         StreamingChannel          StreamingCxn  = new StreamingChannel(m_Logger, InitialFillingAmount);
 
                         StreamingCxn.Start(StreamingURL(), ChannelReady, ChannelFailed, new StreamingChannelDataHandler(ProcessHeadlines),
@@ -199,9 +200,9 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                 
                 m_HeartBeatMonitorStopped.WaitOne();
 
-                // Left unsignaled, the next call will wait for the monitor even though it may
-                // never have been started.
-                m_HeartBeatMonitorStopped.Reset(); // don't toggle on here we want to run it again...
+                // Left signaled, so the next call does not wait unless a new monitor has been
+                // started.
+                m_HeartBeatMonitorMustExitNow.Reset(); // don't toggle on here we want to run it again...
             }
         }
 
