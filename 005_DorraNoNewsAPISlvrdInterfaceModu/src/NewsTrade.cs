@@ -27,7 +27,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
         private uint m_PingServiceFailedThreshold = 6;
         private EventHandler<ConnectionStatusChangedEventArgs> m_CxnStatusChanged = null;
         private EventHandler<StreamingModeLockedEventArgs> m_StreamingModeLocked = null;
-        private AutoResetEvent m_ExitSignalEvent = new AutoResetEvent(false);
+        private ManualResetEvent m_ExitSignalEvent = new ManualResetEvent(false);
         private ConnectionStat m_ConnectionStat = new ConnectionStat();
 
         private static string Name { get { return "NewsTrade"; } }
@@ -298,11 +298,11 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
 
             // The ping service is torn down before the duplicate check so a failure from either
             // source always stops pinging, even when the other source already began the reconnect.
-            if( m_PingService != null ) {
-                m_PingService.Failed -= new EventHandler<PingFailedEventArgs>( OnPingServiceFailure );
-                m_PingService.PingCompleted -= new EventHandler<PingTimeEventArgs>( OnPingCompleted );
-                m_PingService.Stop();
-                m_PingService = null;
+            PingService pingService = Interlocked.Exchange( ref m_PingService, null );
+            if( pingService != null ) {
+                pingService.Failed -= new EventHandler<PingFailedEventArgs>( OnPingServiceFailure );
+                pingService.PingCompleted -= new EventHandler<PingTimeEventArgs>( OnPingCompleted );
+                pingService.Stop();
             }
 
             // Both the ping service and the streaming manager can fail for the same session; once
@@ -315,7 +315,10 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
             // manager object in place so the next successful login reuses it instead of building a
             // new one.
             m_Tasksmgr.CancelAll();
-            m_StreamingMgr.Stop( false );
+            StreamingManager streamingMgr = m_StreamingMgr;
+            if( streamingMgr != null ) {
+                streamingMgr.Stop( false );
+            }
 
             ConnectionStatusChangedEventArgs args =
                 new ConnectionStatusChangedEventArgs( errMsg, false, false,
@@ -360,17 +363,17 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
             // tell everyone to stop at this instant .. only in this object
             m_ExitSignalEvent.Set();
 
-            if( m_StreamingMgr != null ) {
-                m_StreamingMgr.Stop( true ); 
-                m_StreamingMgr = null;
+            StreamingManager streamingMgr = Interlocked.Exchange( ref m_StreamingMgr, null );
+            if( streamingMgr != null ) {
+                streamingMgr.Stop( true ); 
             }
 
-            if( m_PingService != null ) {
+            PingService pingService = Interlocked.Exchange( ref m_PingService, null );
+            if( pingService != null ) {
                 m_Logger.LogVerbose( "Cancelling Ping service." );
-                m_PingService.Failed -= new EventHandler<PingFailedEventArgs>( OnPingServiceFailure );
-                m_PingService.PingCompleted -= new EventHandler<PingTimeEventArgs>( OnPingCompleted );
-                m_PingService.Stop();
-                m_PingService = null;
+                pingService.Failed -= new EventHandler<PingFailedEventArgs>( OnPingServiceFailure );
+                pingService.PingCompleted -= new EventHandler<PingTimeEventArgs>( OnPingCompleted );
+                pingService.Stop();
             }
 
             if( m_Tasksmgr != null ) {
