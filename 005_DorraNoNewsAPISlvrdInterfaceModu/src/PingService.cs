@@ -73,6 +73,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
             // Reset before queuing the worker so that a Stop arriving straight after Start waits
             // for that worker instead of returning early.
             m_NotStartedSignalEvent.Reset();
+            m_ExitSignalEvent.Reset();
             AppThreadPool.Execute(new WaitCallback(this.PingServiceWorkerThread), pingInterval);
 
             m_Logger.LogVerbose("Started");
