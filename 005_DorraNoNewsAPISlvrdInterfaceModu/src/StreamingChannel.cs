@@ -156,6 +156,10 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                     if (e is WebException)
                     {
                         WebException we = (WebException)e;
+                        if (null != we.Response)
+                        {
+                            we.Response.Close();
+                        }
                         if (WebExceptionStatus.RequestCanceled == we.Status)
                         {
                             m_Logger.LogInfo("Streaming channel is canceled.");
@@ -212,10 +216,15 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                             {
                                 m_HttpDataStream.Close();
                                 // Status 420 signals an expired session; any other non-200 status
-                                // closes the stream without setting either event.
+                                // closes the stream and sets the channel error event.
                                 if("420".Equals(statusCode))
                                 {
                                     m_SessionExpiredEvent.Set();
+                                }
+                                else
+                                {
+                                    m_ErrorMsg = "Responded status: " + statusCode;
+                                    m_ChannelErrorEvent.Set();
                                 }
                                 m_Logger.LogError("Responded status: " + statusCode);
                                 return;
