@@ -262,6 +262,11 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
             }
             catch (WebException ex)
             {
+                if (ex.Response != null)
+                {
+                    ex.Response.Close();
+                }
+
                 // Only connect and send failures count as connection loss; other web errors, HTTP
                 // error statuses among them, become task errors.
                 if (WebExceptionStatus.ConnectFailure == ex.Status)
