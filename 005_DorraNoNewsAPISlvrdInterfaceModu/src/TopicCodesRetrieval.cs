@@ -159,7 +159,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                 reader.ReadStartElement("TopicCodeList");
                 // The do-while reads at least one TopicCode, so a list with no entries throws
                 // instead of returning an empty list.
-                reader.ReadToDescendant("TopicCode");
+                reader.MoveToContent();
 
                 do
                 {
@@ -176,11 +176,11 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                     reader.ReadEndElement();
 
                     topics.Add(topicCode);
-                    // Closing TopicCode here leaves the reader placed so ReadToNextSibling can
+                    // Closing TopicCode here leaves the reader placed so IsStartElement can
                     // find the next entry.
                     reader.ReadEndElement();
                 }
-                while (reader.ReadToNextSibling("TopicCode"));
+                while (reader.IsStartElement("TopicCode"));
             }
             
             return topics;

@@ -158,5 +158,46 @@ namespace ActiveTraderPro.Tests.News
                 session.Stop();
             }
         }
+
+        [Fact]
+        public void CompactTopicListIsReadWhole()
+        {
+            using (var server = new FakeSlvrdServer())
+            {
+                server.Answer = (path, body) => path == "/slvrd/quip" && body.Contains("TopicCodeList")
+                    ? "200 <?xml version=\"1.0\"?><TopicCodeList><TopicCode><CodeName>FI</CodeName><Description>Fixed Income</Description></TopicCode>" +
+                      "<TopicCode><CodeName>EQ</CodeName><Description>Equities</Description></TopicCode>" +
+                      "<TopicCode><CodeName>FX</CodeName><Description>Currencies</Description></TopicCode></TopicCodeList>"
+                    : server.DefaultAnswer(path, body);
+                NewsTrade session = Session(server);
+
+                Assert.True(NextStatus(session, () => session.Start(null)).Connected);
+                Assert.Equal(new[] { "FI", "EQ", "FX" }, session.TopicCodes.Select(t => t.Code));
+                session.Stop();
+            }
+        }
+
+        [Fact]
+        public void HeadlineMatchedByProviderIsKeptBesideAWireWithoutProviderService()
+        {
+            using (var server = new FakeSlvrdServer())
+            {
+                server.Answer = (path, body) =>
+                {
+                    if (path == "/slvrd/wires") return "200 h|h|h|h|h|MAXWIRES=5|1,1:CD Beta Wire|1,1:AB:PROVIDERSERVICE1 Alpha Wire";
+                    if (path == "/slvrd/search") return "200 1202401021030PROVIDERSERVICE2.1||IBM beats estimates|IBM.NaE|FI";
+                    return server.DefaultAnswer(path, body);
+                };
+                NewsTrade session = Session(server);
+                Assert.True(NextStatus(session, () => session.Start(null)).Connected);
+
+                ISearch search = session.CreateSearchObject();
+                search.FilterString = "/IBM.NaE";
+                SearchCompletedEventArgs found = Raise<SearchCompletedEventArgs>(h => search.SearchCompleted += h, () => search.StartSearchAsync(null));
+                Assert.False(found.Error, found.ErrMessage);
+                Assert.Equal("Alpha Wire", found.Headlines.Single().WireDescription);
+                session.Stop();
+            }
+        }
     }
 }
