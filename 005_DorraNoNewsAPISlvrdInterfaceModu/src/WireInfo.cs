@@ -63,8 +63,8 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                 m_ProviderSvc = value;
                 // Only a 16-character value is split, into an 8-character provider part and an
                 // 8-character service part. Any other length leaves ProviderName and ServiceName
-                // as they were, and a null value throws here.
-                if (16 == m_ProviderSvc.Length)
+                // as they were, and so does a null value.
+                if (null != m_ProviderSvc && 16 == m_ProviderSvc.Length)
                 {
                     m_ProviderName = m_ProviderSvc.Substring(0, 8);
                     m_ServiceName = m_ProviderSvc.Substring(8, 8);
@@ -148,7 +148,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
             wireInfo.ExtDisplayCode = this.ExtDisplayCode;
             wireInfo.Description = this.Description;
             // Setting ProviderSvc through its setter also fills ProviderName and ServiceName on
-            // the clone. A null ProviderSvc makes Clone throw.
+            // the clone. A null ProviderSvc is copied as null.
             wireInfo.ProviderSvc = this.ProviderSvc;
             wireInfo.Entitled = this.Entitled;
             wireInfo.BaseWireInfo = this.BaseWireInfo;
