@@ -169,8 +169,8 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
             foreach (IWireInfo winfo in wires)
             {
                 // ProviderName stays null for wires whose ProviderSvc was not 16 characters long,
-                // and this call throws on such a wire.
-                if (winfo.ProviderName.Equals(provider, StringComparison.OrdinalIgnoreCase))
+                // and such a wire does not match.
+                if (string.Equals(winfo.ProviderName, provider, StringComparison.OrdinalIgnoreCase))
                 {
                     wireInfo = winfo;
                     return true;
@@ -180,7 +180,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                 {
                     foreach (IWireInfo child in winfo.Children)
                     {
-                        if (child.ProviderName.Equals(provider, StringComparison.OrdinalIgnoreCase))
+                        if (string.Equals(child.ProviderName, provider, StringComparison.OrdinalIgnoreCase))
                         {
                             wireInfo = child;
                             return true;
