@@ -276,27 +276,42 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
                 // Keys must match the AlertTones strings. An unknown tone keeps whatever stream
                 // was last set and replays it.
+                Stream stream = null;
                 switch (mode)
                 {
                     case "Ding":
-                        _soundPlayer.Stream = (Stream) Resources.Ding;
+                        stream = (Stream) Resources.Ding;
                         break;
                     case "Buzzer":
-                        _soundPlayer.Stream = (Stream) Resources.Buzzer;
+                        stream = (Stream) Resources.Buzzer;
                         break;
                     case "Chime":
-                        _soundPlayer.Stream = (Stream) Resources.Chimes;
+                        stream = (Stream) Resources.Chimes;
                         break;
                     case "Gong":
-                        _soundPlayer.Stream = (Stream) Resources.Gong;
+                        stream = (Stream) Resources.Gong;
                         break;
                     case "Whistle":
-                        _soundPlayer.Stream = (Stream) Resources.Whistle;
+                        stream = (Stream) Resources.Whistle;
                         break;
                 }
                 // PlaySync runs on a pool thread so the UI does not block. Exceptions raised there
-                // are not caught by this try block.
-                ThreadPool.QueueUserWorkItem(obj => _soundPlayer.PlaySync());
+                // are logged inside the work item.
+                ThreadPool.QueueUserWorkItem(obj =>
+                {
+                    try
+                    {
+                        lock (_soundPlayer)
+                        {
+                            if (stream != null) _soundPlayer.Stream = stream;
+                            _soundPlayer.PlaySync();
+                        }
+                    }
+                    catch (Exception exception)
+                    {
+                        Logger.Value.Error("Error playing sound", exception);
+                    }
+                });
             }
             catch (Exception exception)
             {
@@ -306,8 +321,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
         private void InitializePopUpPreferences()
         {
-            // The player is shared across previews, so a new preview changes the stream the player
-            // is using.
+            // The player is shared across previews, so previews take turns on it.
             _soundPlayer = new SoundPlayer();
             if (_alertPreferences != null)
             {
