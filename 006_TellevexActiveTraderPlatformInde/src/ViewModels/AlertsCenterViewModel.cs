@@ -943,9 +943,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         /// </summary>
         private void UpdateAlertCollection(AlertDisplayCategories category)
         {
-            // This needs the alert collection from OnAlertRequestComplete. The query is lazy, so
-            // it runs during the loop below.
-            var lstAlerts = this._alertsCollection.Where((a) => { return (a.DisplayCategory == category) && (a.IsNew == true); });
+            // Alerts are marked only once OnAlertRequestComplete has set the collection. The
+            // query is lazy, so it runs during the loop below.
+            var lstAlerts = this._alertsCollection == null
+                ? Enumerable.Empty<Alert>()
+                : this._alertsCollection.Where((a) => { return (a.DisplayCategory == category) && (a.IsNew == true); });
 
             foreach (Alert alert in lstAlerts)
             {
