@@ -1127,6 +1127,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     count++;
                 }
             }
+            else
+            {
+                MessageBox.Show(message);
+            }
         }
 
         private void DisplayErrorMessage(AlertErrorType alertErrorType, UserControl param)
