@@ -15,7 +15,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
 
         public static readonly DependencyProperty ErrorTypeProperty =
             DependencyProperty.Register("ErrorType", typeof (AlertErrorType), typeof (SetAlertErrorModalWindow),
-                                        new PropertyMetadata(null));
+                                        new PropertyMetadata(default(AlertErrorType)));
 
         #endregion Public fields
 
