@@ -521,11 +521,24 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         private void HandleGetPriceTriggersExceptionAsync(HttpServiceContext<object, ResponseWrapper<ReadOnlyObservableCollection<PriceTrigger>>> asyncContext)
         {
             _logger.Error(MethodBase.GetCurrentMethod(), "Error retrieving Price Triggers.");
-            asyncContext.Request.InvokeComplete(new ResponseWrapper<ReadOnlyObservableCollection<PriceTrigger>>
+            var errorResponse = new ResponseWrapper<ReadOnlyObservableCollection<PriceTrigger>>
             {
                 Status = ResponseStatusCode.SystemError,
                 Response = null
-            });
+            };
+            asyncContext.Request.InvokeComplete(errorResponse);
+
+            List<Request<object, ResponseWrapper<ReadOnlyObservableCollection<PriceTrigger>>>> parked;
+            lock (_priceTriggersLock)
+            {
+                _priceTriggersRequestInFlight = false;
+                parked = _pendingPriceTriggerRequests.ToList();
+                _pendingPriceTriggerRequests.Clear();
+            }
+            foreach (var request in parked)
+            {
+                request.InvokeComplete(errorResponse);
+            }
         }
 
         private void GetTriggersResponseAsync(HttpServiceContext<object, ResponseWrapper<ReadOnlyObservableCollection<PriceTrigger>>> asyncContext)
@@ -540,8 +553,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 response.Response = collection;
                 asyncContext.Request.InvokeComplete(response);
 
-                // Parked callers are completed only on success. On the error paths they get no
-                // completion from this handler.
+                // Parked callers are completed with the same response as the original caller.
                 foreach (var request in _pendingPriceTriggerRequests)
                 {
                     request.InvokeComplete(response);
@@ -553,6 +565,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 response.Status = ResponseStatusCode.SystemError;
                 response.Response = null;
                 asyncContext.Request.InvokeComplete(response);
+                foreach (var request in _pendingPriceTriggerRequests)
+                {
+                    request.InvokeComplete(response);
+                }
             }
             finally
             {
@@ -1086,7 +1102,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 var value = priceTrigger.Element(_fwaTriggesNamespace + "value");
                 if (value != null)
                 {
-                    pt.Price = Convert.ToDouble(value.Value);
+                    pt.Price = Convert.ToDouble(value.Value, System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 var triggerId = priceTrigger.Element(_fwaTriggesNamespace + "triggerId");

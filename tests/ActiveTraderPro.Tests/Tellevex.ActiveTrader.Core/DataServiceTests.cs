@@ -121,5 +121,32 @@ namespace ActiveTraderPro.Tests.Core
                 Assert.Contains("<TO_DATE>2026-07-01</TO_DATE>", request);
             }
         }
+
+        [Fact]
+        public void AFailedPriceTriggerFetchAnswersTheCallersThatWaitedForIt()
+        {
+            var release = new ManualResetEvent(false);
+            using (var server = new LocalServer(call => { release.WaitOne(20000); return new LocalServer.Answer { Status = 500 }; }))
+            {
+                var setup = new CoreServiceSetup();
+                setup.Endpoints("AlertService", server, "PriceTriggerEndpoint", "triggers");
+                IAlertService service = new AlertService(setup.Configuration, setup.Log);
+                var first = new ManualResetEvent(false);
+                var waiting = new ManualResetEvent(false);
+                ResponseWrapper<ReadOnlyObservableCollection<PriceTrigger>> waited = null;
+
+                new Request<object, ResponseWrapper<ReadOnlyObservableCollection<PriceTrigger>>>(null, r => first.Set()).Invoke(service);
+                new Request<object, ResponseWrapper<ReadOnlyObservableCollection<PriceTrigger>>>(null, r => { waited = r.Result; waiting.Set(); }).Invoke(service);
+                release.Set();
+
+                Assert.True(first.WaitOne(20000), "the first request never completed");
+                Assert.True(waiting.WaitOne(20000), "the request that waited for the fetch never completed");
+                Assert.Equal(ResponseStatusCode.SystemError, waited.Status);
+                // a later request asks the server again instead of waiting forever
+                var retry = Call<object, ResponseWrapper<ReadOnlyObservableCollection<PriceTrigger>>>(service, null);
+                Assert.Equal(ResponseStatusCode.SystemError, retry.Status);
+                Assert.Equal(2, server.Calls.Count);
+            }
+        }
     }
 }
