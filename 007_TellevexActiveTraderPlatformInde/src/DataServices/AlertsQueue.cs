@@ -246,8 +246,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         }
 
         /// <summary>
-        /// Stops the processing thread and then clears the logger. The thread may still be running
-        /// a message when the logger is cleared.
+        /// Stops the processing thread and then clears the logger. The processing thread is waited
+        /// for first, so it does not use the logger after it is cleared.
         /// </summary>
         public void Shutdown()
         {
@@ -391,13 +391,18 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
             /// <summary>
             /// Sets the exit flag before waking the thread, so a thread that is waiting sees the
-            /// flag when it wakes. The thread is not joined, and messages still queued are not
-            /// processed.
+            /// flag when it wakes. The thread is joined unless called from it, and messages still
+            /// queued are not processed.
             /// </summary>
             public void Shutdown()
             {
+                var thread = _processingThread;
                 _isExiting = true;
                 _queueEvent.Set();
+                if (thread != null && thread != Thread.CurrentThread)
+                {
+                    thread.Join();
+                }
                 _processingThread = null;
             }
         }
