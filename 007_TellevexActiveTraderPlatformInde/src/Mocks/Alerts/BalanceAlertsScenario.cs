@@ -2,6 +2,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Mocks.Alerts
 {
     using System;
     using System.ComponentModel.Composition;
+    using System.Globalization;
     using System.Xml.Linq;
 
     /// <summary>
@@ -30,9 +31,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Mocks.Alerts
         {
             var dialog = new BalanceAlertsDialog();
             dialog.DataContext = this;
-            // DialogResult is null when the dialog closes without a result, and .Value then
-            // throws.
-            dialog.Closed += (sender, eventArgs) => onClosed(dialog.DialogResult.Value);
+            // DialogResult is null when the dialog closes without a result, which is treated
+            // as false.
+            dialog.Closed += (sender, eventArgs) => onClosed(dialog.DialogResult == true);
 
             dialog.ShowDialog();
         }
@@ -56,10 +57,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Mocks.Alerts
             xmlDoc.Element("ALERT").Element("MSG_HDR").Element("ALERT_PUBLISHER_TMST").Value = xtimestamp;
 
             xmlDoc.Element("ALERT").Element("MSG_DETAIL").Element("ACCOUNT_NUM").Value = this.AccountNumber;
-            // ToString uses the current culture, so the decimal separator depends on the machine.
-            xmlDoc.Element("ALERT").Element("MSG_DETAIL").Element("CASH_BUYING_POWER").Value = this.CashBuyingPower.ToString();
-            xmlDoc.Element("ALERT").Element("MSG_DETAIL").Element("CASH_MARGIN_BUY_POWER").Value = this.CashMarginBuyingPower.ToString();
-            xmlDoc.Element("ALERT").Element("MSG_DETAIL").Element("NON_MARGIN_BUY_POWER").Value = this.NonMarginBuyingPower.ToString();
+            // Amounts are written with the invariant culture, as the server sends them.
+            xmlDoc.Element("ALERT").Element("MSG_DETAIL").Element("CASH_BUYING_POWER").Value = this.CashBuyingPower.ToString(CultureInfo.InvariantCulture);
+            xmlDoc.Element("ALERT").Element("MSG_DETAIL").Element("CASH_MARGIN_BUY_POWER").Value = this.CashMarginBuyingPower.ToString(CultureInfo.InvariantCulture);
+            xmlDoc.Element("ALERT").Element("MSG_DETAIL").Element("NON_MARGIN_BUY_POWER").Value = this.NonMarginBuyingPower.ToString(CultureInfo.InvariantCulture);
         }
     }
 }
