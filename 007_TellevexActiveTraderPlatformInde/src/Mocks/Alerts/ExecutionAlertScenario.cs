@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 
@@ -97,7 +98,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Mocks.Alerts
             ExecutionAlertDialog Dialog = new ExecutionAlertDialog();
             Dialog.DataContext = this;
             // Fires when the window closes, before ShowDialog returns.
-            Dialog.Closed += (sender, eventArgs) => { onClosed((bool)Dialog.DialogResult); };
+            Dialog.Closed += (sender, eventArgs) => { onClosed(Dialog.DialogResult == true); };
             Dialog.ShowDialog();
         }
 
@@ -120,14 +121,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Mocks.Alerts
             xd.Element("ALERT").Element("MSG_DETAIL").Element("ORDER_NUM").Value = OrderNumber;
             xd.Element("ALERT").Element("MSG_DETAIL").Element("DISP_MSG_SYMBOL").Value = Symbol;
             // With 5 executions of 20 the total is 100.
-            xd.Element("ALERT").Element("MSG_DETAIL").Element("ORIGINAL_QTY").Value = (NumberExecutions * QuantityPerExecution).ToString();
+            xd.Element("ALERT").Element("MSG_DETAIL").Element("ORIGINAL_QTY").Value = (NumberExecutions * QuantityPerExecution).ToString(CultureInfo.InvariantCulture);
             // Cumulative quantity: sequence 3 at 20 each reports 60.
-            xd.Element("ALERT").Element("MSG_DETAIL").Element("EXECUTED_QTY").Value = (_sequenceNumbers[0] * QuantityPerExecution).ToString();
+            xd.Element("ALERT").Element("MSG_DETAIL").Element("EXECUTED_QTY").Value = (_sequenceNumbers[0] * QuantityPerExecution).ToString(CultureInfo.InvariantCulture);
 
             // When this is false, AVG_PRICE keeps whatever value the template document holds.
             if (IncludeAvgPrice)
             {
-                xd.Element("ALERT").Element("MSG_DETAIL").Element("AVG_PRICE").Value = AveragePrice.ToString();
+                xd.Element("ALERT").Element("MSG_DETAIL").Element("AVG_PRICE").Value = AveragePrice.ToString(CultureInfo.InvariantCulture);
             }            
 
             // The alert is complete only when the highest sequence number is reached, whatever its
