@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Xml.Linq;
 using System.Windows.Input;
 using System.Windows.Markup;
@@ -113,6 +114,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Mocks.Alerts
         /// </summary>
         void SetValues(string dummyVal)
         {
+            if (SelectedScenario == null)
+            {
+                return;
+            }
+
             foreach (MockAlert alert in SelectedScenario.Alerts)
             {
                 alert.AccountNumber = AccountNumber;
@@ -162,7 +168,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Mocks.Alerts
 
             dialog.Closed += (sender, eventArgs) =>    //using a lambda function to get access to the dialog scope
             {
-                onClosed(dialog.DialogResult.Value);
+                onClosed(dialog.DialogResult == true);
             };
 
             dialog.ShowDialog();
@@ -258,8 +264,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Mocks.Alerts
                 messageDetail.Element("CUSIP").Value = _currentAlert.Cusip;
                 messageDetail.Element("ACCT_TY_C").Value = accountTypeValue;
                 messageDetail.Element("RECALC_STAT_C").Value = _currentAlert.RecalcStatCode;
-                messageDetail.Element("COST_A").Value = _currentAlert.CostBasis.Value.ToString();
-                messageDetail.Element("COST_PER_SHR").Value = _currentAlert.CostPerShare.Value.ToString();
+                messageDetail.Element("COST_A").Value = _currentAlert.CostBasis.Value.ToString(CultureInfo.InvariantCulture);
+                messageDetail.Element("COST_PER_SHR").Value = _currentAlert.CostPerShare.Value.ToString(CultureInfo.InvariantCulture);
                 messageDetail.Element("INPI_UPDT_TMST").Value = inpiUpdateTimestamp;
                 messageDetail.Element("UPDT_TIMESTMP").Value = updateTimestamp;
             }
