@@ -779,8 +779,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
             decimal qo = 0;
 
             // Each numeric field below is assigned only when present and parseable. Otherwise the
-            // OrderAlertData default stays in place. decimal.TryParse follows the current culture.
-            if (!string.IsNullOrEmpty(qoStr) && decimal.TryParse(qoStr, out qo))
+            // OrderAlertData default stays in place. decimal.TryParse uses the invariant culture.
+            if (!string.IsNullOrEmpty(qoStr) && decimal.TryParse(qoStr, NumberStyles.Number, CultureInfo.InvariantCulture, out qo))
             {
                 alert.OrderAlertData.OriginalQuantity = qo;
             }
@@ -792,7 +792,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
             }
 
             decimal qe = 0;
-            if (!string.IsNullOrEmpty(qeStr) && decimal.TryParse(qeStr, out qe))
+            if (!string.IsNullOrEmpty(qeStr) && decimal.TryParse(qeStr, NumberStyles.Number, CultureInfo.InvariantCulture, out qe))
             {
                 alert.OrderAlertData.ExecutedQuantity = qe;
             }
@@ -804,7 +804,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
             }
 
             decimal qeShares = 0;
-            if (!string.IsNullOrEmpty(qeSharesStr) && decimal.TryParse(qeSharesStr, out qeShares))
+            if (!string.IsNullOrEmpty(qeSharesStr) && decimal.TryParse(qeSharesStr, NumberStyles.Number, CultureInfo.InvariantCulture, out qeShares))
             {
                 alert.OrderAlertData.ExecutedShares = qeShares;
             }
@@ -816,7 +816,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
             }
 
             decimal totalAmt = 0;
-            if (!string.IsNullOrEmpty(totalAmountStr) && decimal.TryParse(totalAmountStr, out totalAmt))
+            if (!string.IsNullOrEmpty(totalAmountStr) && decimal.TryParse(totalAmountStr, NumberStyles.Number, CultureInfo.InvariantCulture, out totalAmt))
             {
                 alert.OrderAlertData.Total = totalAmt;
             }
@@ -828,7 +828,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
             }
 
             decimal exchangeRate = 0;
-            if (!string.IsNullOrEmpty(exchangeRateStr) && decimal.TryParse(exchangeRateStr, out exchangeRate))
+            if (!string.IsNullOrEmpty(exchangeRateStr) && decimal.TryParse(exchangeRateStr, NumberStyles.Number, CultureInfo.InvariantCulture, out exchangeRate))
             {
                 alert.OrderAlertData.ExchangeRate = exchangeRate;
             }
@@ -840,7 +840,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
             }
 
             decimal fromQuantity = 0;
-            if (!string.IsNullOrEmpty(fromQuantityStr) && decimal.TryParse(fromQuantityStr, out fromQuantity))
+            if (!string.IsNullOrEmpty(fromQuantityStr) && decimal.TryParse(fromQuantityStr, NumberStyles.Number, CultureInfo.InvariantCulture, out fromQuantity))
             {
                 alert.OrderAlertData.FromQuantity = fromQuantity;
             }
@@ -852,7 +852,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
             }
 
             decimal toQuantity = 0;
-            if (!string.IsNullOrEmpty(toQuantityStr) && decimal.TryParse(toQuantityStr, out toQuantity))
+            if (!string.IsNullOrEmpty(toQuantityStr) && decimal.TryParse(toQuantityStr, NumberStyles.Number, CultureInfo.InvariantCulture, out toQuantity))
             {
                 alert.OrderAlertData.ToQuantity = toQuantity;
             }
@@ -900,7 +900,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                     decimal execShares = new decimal(0);
                     string shareStr = msgDetailTag.Element(ExecutedSharesTag).Value;
 
-                    if (decimal.TryParse(shareStr, out execShares))
+                    if (decimal.TryParse(shareStr, NumberStyles.Number, CultureInfo.InvariantCulture, out execShares))
                     {
                         if (execShares != alert.OrderAlertData.OriginalQuantity)
                         {
@@ -956,7 +956,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
 
             decimal amount;
 
-            if (!string.IsNullOrEmpty(priceStr) && decimal.TryParse(priceStr, out amount))
+            if (!string.IsNullOrEmpty(priceStr) && decimal.TryParse(priceStr, NumberStyles.Number, CultureInfo.InvariantCulture, out amount))
             {
                 alert.OrderAlertData.ExecutionPrice = amount;
             }
@@ -970,7 +970,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
 
             decimal outval;
 
-            if (!string.IsNullOrEmpty(avgPriceStr) && decimal.TryParse(avgPriceStr, out outval))
+            if (!string.IsNullOrEmpty(avgPriceStr) && decimal.TryParse(avgPriceStr, NumberStyles.Number, CultureInfo.InvariantCulture, out outval))
             {
                 alert.OrderAlertData.AveragePrice = outval;
             }
@@ -1046,7 +1046,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
 
             //Format is 1,2 or 3 (cash, margin or short)
             alert.PositionAlertData.AccountType = Convert.ToInt32(msgDetailTag.Element(AccountTypeCodeTag).Value);
-            alert.PositionAlertData.Quantity = Convert.ToDouble(msgDetailTag.Element(TradingQuantityTag).Value);
+            alert.PositionAlertData.Quantity = Convert.ToDouble(msgDetailTag.Element(TradingQuantityTag).Value, CultureInfo.InvariantCulture);
 
             alert.PositionAlertData.UpdateTimestamp = msgDetailTag.Element(UpdtTimestmpTag) == null ?
                                                       DateTime.MinValue :
@@ -1068,8 +1068,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
             }
 
             alert.CostBasisAlertData.AssetId = msgDetailTag.GetElemValue(CBAssetCodeTag);
-            alert.CostBasisAlertData.CostBasis = msgDetailTag.GetElemValue(CBCostBasisTag, Convert.ToDouble);
-            alert.CostBasisAlertData.CostBasisPerShare = msgDetailTag.GetElemValue(CBCostBasisPerShareTag, Convert.ToDouble);
+            alert.CostBasisAlertData.CostBasis = msgDetailTag.GetElemValue(CBCostBasisTag, s => Convert.ToDouble(s, CultureInfo.InvariantCulture));
+            alert.CostBasisAlertData.CostBasisPerShare = msgDetailTag.GetElemValue(CBCostBasisPerShareTag, s => Convert.ToDouble(s, CultureInfo.InvariantCulture));
             alert.CostBasisAlertData.Cusip = msgDetailTag.GetElemValue(CusipTag);
             alert.CostBasisAlertData.InpiUpdateTimestamp = msgDetailTag.Element(CBInpiUpdateTimestampTag) == null ?
                                                            DateTime.MinValue :
@@ -1079,7 +1079,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                                                            DateTime.MinValue :
                                                            DateTime.ParseExact(msgDetailTag.GetElemValue(CBLastRecalcTimeStampTag), DateFormat, CultureInfo.InvariantCulture);
 
-            alert.CostBasisAlertData.Quantity = msgDetailTag.GetElemValue(CBQuantityTag, Convert.ToDouble);
+            alert.CostBasisAlertData.Quantity = msgDetailTag.GetElemValue(CBQuantityTag, s => Convert.ToDouble(s, CultureInfo.InvariantCulture));
             alert.CostBasisAlertData.AccountType = msgDetailTag.GetElemValue(CBAccountTypeTag, Convert.ToInt32);
             alert.CostBasisAlertData.RecalcStatCode = (CostBasisRecalcStatusCode)msgDetailTag.GetElemValue(CBRecalcStatCodeTag, Convert.ToInt32);
 
@@ -1103,67 +1103,67 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                 alert.AccountNumber = msgDetailTag.Element(AccountTag).Value;
             }
 
-            alert.BalancesAlertData.ForCashTrades = msgDetailTag.GetElemValue(OOCashAvailPurchSecTag, Convert.ToDecimal);
+            alert.BalancesAlertData.ForCashTrades = msgDetailTag.GetElemValue(OOCashAvailPurchSecTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.TotalCashAndMargin = msgDetailTag.GetElemValue(OOTotCashMarginBuyPowerTag, Convert.ToDecimal);
+            alert.BalancesAlertData.TotalCashAndMargin = msgDetailTag.GetElemValue(OOTotCashMarginBuyPowerTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.SettledCash = msgDetailTag.GetElemValue(IntraSettledCashBalTag, Convert.ToDecimal);
+            alert.BalancesAlertData.SettledCash = msgDetailTag.GetElemValue(IntraSettledCashBalTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.ForNonMarginSecurities = msgDetailTag.GetElemValue(OONonmarginSecBuyPowerTag, Convert.ToDecimal);
+            alert.BalancesAlertData.ForNonMarginSecurities = msgDetailTag.GetElemValue(OONonmarginSecBuyPowerTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.TotalAccountValue = msgDetailTag.GetElemValue(IntraNetWorthSignedTag, Convert.ToDecimal);
+            alert.BalancesAlertData.TotalAccountValue = msgDetailTag.GetElemValue(IntraNetWorthSignedTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.IntradayBuyingPower = msgDetailTag.GetElemValue(OODayTradeBPTag, Convert.ToDecimal);
+            alert.BalancesAlertData.IntradayBuyingPower = msgDetailTag.GetElemValue(OODayTradeBPTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.Options = msgDetailTag.GetElemValue(IntraOptionMktFundTag, Convert.ToDecimal);
+            alert.BalancesAlertData.Options = msgDetailTag.GetElemValue(IntraOptionMktFundTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.OptionsInTheMoney = msgDetailTag.GetElemValue(IntraOptionInTheMoneyAmountTag, Convert.ToDecimal);
+            alert.BalancesAlertData.OptionsInTheMoney = msgDetailTag.GetElemValue(IntraOptionInTheMoneyAmountTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.HeldShort = msgDetailTag.GetElemValue(IntraShortMktValueTag, Convert.ToDecimal);
+            alert.BalancesAlertData.HeldShort = msgDetailTag.GetElemValue(IntraShortMktValueTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.CashCoveredPutReserve = msgDetailTag.GetElemValue(CashCoverPutCreditTag, Convert.ToDecimal);
+            alert.BalancesAlertData.CashCoveredPutReserve = msgDetailTag.GetElemValue(CashCoverPutCreditTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.CashSpreadReserve = msgDetailTag.GetElemValue(IntraOptionRequirementsTag, Convert.ToDecimal);
+            alert.BalancesAlertData.CashSpreadReserve = msgDetailTag.GetElemValue(IntraOptionRequirementsTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.MarginEquity = msgDetailTag.GetElemValue(MarginEquityTag, Convert.ToDecimal);
+            alert.BalancesAlertData.MarginEquity = msgDetailTag.GetElemValue(MarginEquityTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.MarginEquityPercentage = msgDetailTag.GetElemValue(MarginEquityPercentTag, Convert.ToDecimal);
+            alert.BalancesAlertData.MarginEquityPercentage = msgDetailTag.GetElemValue(MarginEquityPercentTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.ForMarginTrades = msgDetailTag.GetElemValue(OOMarginBuyPowerTag, Convert.ToDecimal);
+            alert.BalancesAlertData.ForMarginTrades = msgDetailTag.GetElemValue(OOMarginBuyPowerTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.AvailableToWithdraw = msgDetailTag.GetElemValue(RunCollectedBalanceTag, Convert.ToDecimal);
+            alert.BalancesAlertData.AvailableToWithdraw = msgDetailTag.GetElemValue(RunCollectedBalanceTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.Cash = msgDetailTag.GetElemValue(CashAvailWithdrawTag, Convert.ToDecimal);
+            alert.BalancesAlertData.Cash = msgDetailTag.GetElemValue(CashAvailWithdrawTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.ForCorporateBonds = msgDetailTag.GetElemValue(OOBuyPowerCorpTag, Convert.ToDecimal);
+            alert.BalancesAlertData.ForCorporateBonds = msgDetailTag.GetElemValue(OOBuyPowerCorpTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.ForMunicipalBonds = msgDetailTag.GetElemValue(OOBuyPowrMuniBondsTag, Convert.ToDecimal);
+            alert.BalancesAlertData.ForMunicipalBonds = msgDetailTag.GetElemValue(OOBuyPowrMuniBondsTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.ForGovernmentBonds = msgDetailTag.GetElemValue(OOBuyPowrGovtBondsTag, Convert.ToDecimal);
+            alert.BalancesAlertData.ForGovernmentBonds = msgDetailTag.GetElemValue(OOBuyPowrGovtBondsTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.BuyingPowerUsed = msgDetailTag.GetElemValue(BuyingPowerUsedTag, Convert.ToDecimal);
+            alert.BalancesAlertData.BuyingPowerUsed = msgDetailTag.GetElemValue(BuyingPowerUsedTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.BuyingPowerTodaysExecutedTransactions = msgDetailTag.GetElemValue(BuyingPowerImpactActivityTag, Convert.ToDecimal);
+            alert.BalancesAlertData.BuyingPowerTodaysExecutedTransactions = msgDetailTag.GetElemValue(BuyingPowerImpactActivityTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.BuyingPowerCommittedToOpenOrders = msgDetailTag.GetElemValue(BuyingPowerCommitOpenordTag, Convert.ToDecimal);
+            alert.BalancesAlertData.BuyingPowerCommittedToOpenOrders = msgDetailTag.GetElemValue(BuyingPowerCommitOpenordTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.PurchasingPowerUsed = msgDetailTag.GetElemValue(PurchPowerUsedTag, Convert.ToDecimal);
+            alert.BalancesAlertData.PurchasingPowerUsed = msgDetailTag.GetElemValue(PurchPowerUsedTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.PurchasingPowerTodaysExecutedTransactions = msgDetailTag.GetElemValue(PurchPowerImpactActivityTag, Convert.ToDecimal);
+            alert.BalancesAlertData.PurchasingPowerTodaysExecutedTransactions = msgDetailTag.GetElemValue(PurchPowerImpactActivityTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.PurchasingPowerCommittedToOpenOrders = msgDetailTag.GetElemValue(PurchPowerCommitOpenordTag, Convert.ToDecimal);
+            alert.BalancesAlertData.PurchasingPowerCommittedToOpenOrders = msgDetailTag.GetElemValue(PurchPowerCommitOpenordTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.PrecMetalMktValue = msgDetailTag.GetElemValue(IntraPrecMetalMktValTag, Convert.ToDecimal);
+            alert.BalancesAlertData.PrecMetalMktValue = msgDetailTag.GetElemValue(IntraPrecMetalMktValTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.IntraUnCollectedBalance = msgDetailTag.GetElemValue(IntraUncollectedBalTag, Convert.ToDecimal);
+            alert.BalancesAlertData.IntraUnCollectedBalance = msgDetailTag.GetElemValue(IntraUncollectedBalTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.RcbRetail = msgDetailTag.GetElemValue(IntraRcbRetailTag, Convert.ToDecimal);
+            alert.BalancesAlertData.RcbRetail = msgDetailTag.GetElemValue(IntraRcbRetailTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.HeldInMargin = msgDetailTag.GetElemValue(IntraMarginMktValTag, Convert.ToDecimal);
+            alert.BalancesAlertData.HeldInMargin = msgDetailTag.GetElemValue(IntraMarginMktValTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.AvlNoMrgnImAmt = msgDetailTag.GetElemValue(OOAvlNoMarginImAmtTag, Convert.ToDecimal);
+            alert.BalancesAlertData.AvlNoMrgnImAmt = msgDetailTag.GetElemValue(OOAvlNoMarginImAmtTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
-            alert.BalancesAlertData.BuyingPowerCommitOpenOrd = msgDetailTag.GetElemValue(BuyingPowerCommitOpenordTag, Convert.ToDecimal);
+            alert.BalancesAlertData.BuyingPowerCommitOpenOrd = msgDetailTag.GetElemValue(BuyingPowerCommitOpenordTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
             // when cashCrDebit > 0 , cashDrDebit will not exist in SPBSM alert.
             // when cashCrDebit = 0 or null, chashDrDebit will exist in SPBSM alert.
@@ -1174,15 +1174,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
 
             if (intraCrDebit != null && !string.IsNullOrWhiteSpace(intraCrDebit.Value))
             {
-                alert.BalancesAlertData.UnsettledTrades = msgDetailTag.GetElemValue(CashIntradayCrBalanceTag, Convert.ToDecimal);
+                alert.BalancesAlertData.UnsettledTrades = msgDetailTag.GetElemValue(CashIntradayCrBalanceTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
             }
             else if (intraDrDebit != null && !string.IsNullOrWhiteSpace(intraDrDebit.Value))
             {
-                alert.BalancesAlertData.UnsettledTrades = msgDetailTag.GetElemValue(CashIntradayDbBalanceTag, Convert.ToDecimal) * (-1);
+                alert.BalancesAlertData.UnsettledTrades = msgDetailTag.GetElemValue(CashIntradayDbBalanceTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture)) * (-1);
             }
             else if (intraOODebit != null && !string.IsNullOrWhiteSpace(intraOODebit.Value))
             {
-                alert.BalancesAlertData.UnsettledTrades = msgDetailTag.GetElemValue(CashIntradayOOBalanceTag, Convert.ToDecimal);
+                alert.BalancesAlertData.UnsettledTrades = msgDetailTag.GetElemValue(CashIntradayOOBalanceTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
             }
 
             // when houseCall > 0 , houseSurplus will not exist in SPBSM alert.
@@ -1193,11 +1193,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
 
             if (houseCall != null && !string.IsNullOrWhiteSpace(houseCall.Value))
             {
-                alert.BalancesAlertData.HouseCallSurplus = msgDetailTag.GetElemValue(IntraHouseCallTag, Convert.ToDecimal) * (-1);
+                alert.BalancesAlertData.HouseCallSurplus = msgDetailTag.GetElemValue(IntraHouseCallTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture)) * (-1);
             }
             else if (houseSurplus != null && !string.IsNullOrWhiteSpace(houseSurplus.Value))
             {
-                alert.BalancesAlertData.HouseCallSurplus = msgDetailTag.GetElemValue(IntraHouseSurplusTag, Convert.ToDecimal);
+                alert.BalancesAlertData.HouseCallSurplus = msgDetailTag.GetElemValue(IntraHouseSurplusTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
             }
 
             var marginBalanceCr = msgDetailTag.Element(MarginIntradayCrBalanceTag);
@@ -1206,15 +1206,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
 
             if (marginBalanceCr != null && !string.IsNullOrWhiteSpace(marginBalanceCr.Value))
             {
-                alert.BalancesAlertData.MarginBalance = msgDetailTag.GetElemValue(MarginIntradayCrBalanceTag, Convert.ToDecimal);
+                alert.BalancesAlertData.MarginBalance = msgDetailTag.GetElemValue(MarginIntradayCrBalanceTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
             }
             else if (marginBalanceDb != null && !string.IsNullOrWhiteSpace(marginBalanceDb.Value))
             {
-                alert.BalancesAlertData.MarginBalance = msgDetailTag.GetElemValue(MarginIntradayDrBalanceTag, Convert.ToDecimal) * (-1);
+                alert.BalancesAlertData.MarginBalance = msgDetailTag.GetElemValue(MarginIntradayDrBalanceTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture)) * (-1);
             }
             else if (marginBalanceOO != null && !string.IsNullOrWhiteSpace(marginBalanceOO.Value))
             {
-                alert.BalancesAlertData.MarginBalance = msgDetailTag.GetElemValue(MarginIntradayOOBalanceTag, Convert.ToDecimal);
+                alert.BalancesAlertData.MarginBalance = msgDetailTag.GetElemValue(MarginIntradayOOBalanceTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
             }
 
             var shortBalanceCr = msgDetailTag.Element(ShortIntradayCrBalanceTag);
@@ -1222,11 +1222,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
 
             if (shortBalanceCr != null && !string.IsNullOrWhiteSpace(shortBalanceCr.Value))
             {
-                alert.BalancesAlertData.ShortBalance = msgDetailTag.GetElemValue(ShortIntradayCrBalanceTag, Convert.ToDecimal);
+                alert.BalancesAlertData.ShortBalance = msgDetailTag.GetElemValue(ShortIntradayCrBalanceTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
             }
             else if (shortBalanceDb != null && !string.IsNullOrWhiteSpace(shortBalanceDb.Value))
             {
-                alert.BalancesAlertData.ShortBalance = msgDetailTag.GetElemValue(ShortIntradayDrBalanceTag, Convert.ToDecimal) * (-1);
+                alert.BalancesAlertData.ShortBalance = msgDetailTag.GetElemValue(ShortIntradayDrBalanceTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture)) * (-1);
             }
 
             var intraSma = msgDetailTag.Element(IntraSmaTag);
@@ -1234,46 +1234,46 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
 
             if (intraSma != null && !string.IsNullOrWhiteSpace(intraSma.Value))
             {
-                alert.BalancesAlertData.FederalCall = msgDetailTag.GetElemValue(IntraSmaTag, Convert.ToDecimal);
+                alert.BalancesAlertData.FederalCall = msgDetailTag.GetElemValue(IntraSmaTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
             }
             else if (intraFedCall != null && !string.IsNullOrWhiteSpace(intraFedCall.Value))
             {
-                alert.BalancesAlertData.FederalCall = msgDetailTag.GetElemValue(IntraFedCallTag, Convert.ToDecimal) * (-1);
+                alert.BalancesAlertData.FederalCall = msgDetailTag.GetElemValue(IntraFedCallTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture)) * (-1);
             }
 
             // For dividend, when-issued and DVP/RVP cash, a positive credit wins. Otherwise a
             // positive debit is stored negated, for example a debit of 25.00 gives -25.00. When
             // neither is positive, the value is 0.
-            decimal cashCrDividend = msgDetailTag.GetElemValue(IntradayCrDividendTag, Convert.ToDecimal);
+            decimal cashCrDividend = msgDetailTag.GetElemValue(IntradayCrDividendTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
             if (cashCrDividend > 0)
             {
                 alert.BalancesAlertData.Dividend = cashCrDividend;
             }
             else
             {
-                decimal cashDrDividend = msgDetailTag.GetElemValue(IntradayDbDividendTag, Convert.ToDecimal);
+                decimal cashDrDividend = msgDetailTag.GetElemValue(IntradayDbDividendTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
                 alert.BalancesAlertData.Dividend = cashDrDividend > 0 ? cashDrDividend * (-1) : 0;
             }
 
-            decimal cashCrWhenIssuance = msgDetailTag.GetElemValue(IntradayCrWhenIssueTag, Convert.ToDecimal);
+            decimal cashCrWhenIssuance = msgDetailTag.GetElemValue(IntradayCrWhenIssueTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
             if (cashCrWhenIssuance > 0)
             {
                 alert.BalancesAlertData.CashWhenIssue = cashCrWhenIssuance;
             }
             else
             {
-                decimal cashDrWhenIssuance = msgDetailTag.GetElemValue(IntradayDbWhenIssueTag, Convert.ToDecimal);
+                decimal cashDrWhenIssuance = msgDetailTag.GetElemValue(IntradayDbWhenIssueTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
                 alert.BalancesAlertData.CashWhenIssue = cashDrWhenIssuance > 0 ? cashDrWhenIssuance * (-1) : 0;
             }
 
-            decimal cashCrDVPRVP = msgDetailTag.GetElemValue(IntradayCrDVPRVPTag, Convert.ToDecimal);
+            decimal cashCrDVPRVP = msgDetailTag.GetElemValue(IntradayCrDVPRVPTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
             if (cashCrDVPRVP > 0)
             {
                 alert.BalancesAlertData.CashDVPRVP = cashCrDVPRVP;
             }
             else
             {
-                decimal cashDrDVPRVP = msgDetailTag.GetElemValue(IntradayDbDVPRVPTag, Convert.ToDecimal);
+                decimal cashDrDVPRVP = msgDetailTag.GetElemValue(IntradayDbDVPRVPTag, s => Convert.ToDecimal(s, CultureInfo.InvariantCulture));
 
                 alert.BalancesAlertData.CashDVPRVP = cashDrDVPRVP > 0 ? cashDrDVPRVP * (-1) : 0;
             }
@@ -1285,7 +1285,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
 
         /// <summary>
         /// Fills non-SPBSM balance alerts. Blank or whitespace values are skipped so
-        /// Convert.ToDecimal does not throw on them. Non-blank values must parse in the current
+        /// Convert.ToDecimal does not throw on them. Non-blank values must parse in the invariant
         /// culture.
         /// </summary>
         private static void ParseBalanceAlert(Alert alert)
@@ -1314,27 +1314,27 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
             //grab shares of Cash and Margin specific items
             if (ccbpElement != null && ccbpElement.Value.Trim().Length > 0)
             {
-                alert.BalancesAlertData.CashBuyingPower = Convert.ToDecimal(ccbpElement.Value);
+                alert.BalancesAlertData.CashBuyingPower = Convert.ToDecimal(ccbpElement.Value, CultureInfo.InvariantCulture);
             }
             if (cmbpElement != null && cmbpElement.Value.Trim().Length > 0)
             {
-                alert.BalancesAlertData.CashMarginBuyPower = Convert.ToDecimal(cmbpElement.Value);
+                alert.BalancesAlertData.CashMarginBuyPower = Convert.ToDecimal(cmbpElement.Value, CultureInfo.InvariantCulture);
             }
             if (acElement != null && acElement.Value.Trim().Length > 0)
             {
-                alert.BalancesAlertData.SettledCash = Convert.ToDecimal(acElement.Value);
+                alert.BalancesAlertData.SettledCash = Convert.ToDecimal(acElement.Value, CultureInfo.InvariantCulture);
             }
             if (mbpElement != null && mbpElement.Value.Trim().Length > 0)
             {
-                alert.BalancesAlertData.MarginBuyingPower = Convert.ToDecimal(mbpElement.Value);
+                alert.BalancesAlertData.MarginBuyingPower = Convert.ToDecimal(mbpElement.Value, CultureInfo.InvariantCulture);
             }
             if (nmbpElement != null && nmbpElement.Value.Trim().Length > 0)
             {
-                alert.BalancesAlertData.NonMarginBuyPower = Convert.ToDecimal(nmbpElement.Value);
+                alert.BalancesAlertData.NonMarginBuyPower = Convert.ToDecimal(nmbpElement.Value, CultureInfo.InvariantCulture);
             }
             if (boElement != null && boElement.Value.Trim().Length > 0)
             {
-                alert.BalancesAlertData.BuyingPowerCommitOpenOrd = Convert.ToDecimal(boElement.Value);
+                alert.BalancesAlertData.BuyingPowerCommitOpenOrd = Convert.ToDecimal(boElement.Value, CultureInfo.InvariantCulture);
             }
 
             //unsettled trades
@@ -1345,11 +1345,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
 
                 if (unsettledTradesCrElement != null && unsettledTradesCrElement.Value.Trim().Length > 0)
                 {
-                    alert.BalancesAlertData.UnsettledTrades = Convert.ToDecimal(unsettledTradesCrElement.Value);
+                    alert.BalancesAlertData.UnsettledTrades = Convert.ToDecimal(unsettledTradesCrElement.Value, CultureInfo.InvariantCulture);
                 }
                 else if (unsettledTradesDbElement != null && unsettledTradesDbElement.Value.Trim().Length > 0)
                 {
-                    alert.BalancesAlertData.UnsettledTrades = Convert.ToDecimal(unsettledTradesDbElement.Value) * -1;
+                    alert.BalancesAlertData.UnsettledTrades = Convert.ToDecimal(unsettledTradesDbElement.Value, CultureInfo.InvariantCulture) * -1;
                 }
                 else
                 {
@@ -1432,7 +1432,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
 
         /// <summary>
         /// Reads emergency broadcast messages into alertList. Returns true only when the status is
-        /// OK with code 0 and severity OK. UPGRADE messages notify observers instead of being added
+        /// OK, with code 0 and severity OK when those are given. UPGRADE messages notify observers instead of being added
         /// to the list.
         /// </summary>
         public static bool ParseEDBAlert(
@@ -1471,11 +1471,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
             string errorCode = statusTag.GetElemValue(ErrorCodeTag);
             string severity = statusTag.GetElemValue(SeverityTag);
 
-            // Each status child must be present. If one is missing, Equals is called on a null
-            // value and throws out of this method.
-            if (errorText.Equals(AlertParser.ResponseOkTag) &&
-                errorCode.Equals(AlertParser.ResponseSuccessCode) &&
-                severity.Equals(AlertParser.ResponseOkTag))
+            // The error text must be OK. A missing error code or severity is accepted.
+            if (AlertParser.ResponseOkTag.Equals(errorText) &&
+                (string.IsNullOrEmpty(errorCode) || errorCode.Equals(AlertParser.ResponseSuccessCode)) &&
+                (string.IsNullOrEmpty(severity) || severity.Equals(AlertParser.ResponseOkTag)))
             {
                 var eDBAlertMessages =
                     xmlData.Elements(GetEmergencyAlertTag)

@@ -5,12 +5,17 @@ using System.Collections.ObjectModel;
 using System.ComponentModel.Composition.Hosting;
 using System.Linq;
 using System.Threading;
+using System.Globalization;
+using System.IO;
+using System.Xml;
+using System.Xml.Linq;
 using ActiveTraderPro.Tests.Ems;
 using ActiveTraderPro.Tests.Kali;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Interfaces;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
 using Tellevex.Kali.Common.Abstractions;
 using TIBCO.EMS;
 using Xunit;
@@ -148,6 +153,53 @@ namespace ActiveTraderPro.Tests.Core
                 WaitForParsedAlert(log, "ID3");
                 Assert.False(log.Has("FENS alert: ID2"));
             });
+        }
+
+        [Fact]
+        public void DotAmountsAreReadAlikeUnderACommaCulture()
+        {
+            const string execution =
+                "<ALERT><MSG_HDR><MSG_ID>ID4</MSG_ID><MSG_TYPE>MFCEX</MSG_TYPE>" +
+                "<ALERT_PUBLISHER_TMST>2025-07-03-10.15.00.000001</ALERT_PUBLISHER_TMST><SYSTEM_FLAG>3</SYSTEM_FLAG></MSG_HDR>" +
+                "<DISPLAY_DETAIL><DISPLAY_SYMBOL>aapl</DISPLAY_SYMBOL><DISPLAY_TYPE_DESC>EXECUTION</DISPLAY_TYPE_DESC><DISPLAY_DATA>Order executed.</DISPLAY_DATA></DISPLAY_DETAIL>" +
+                "<MSG_DETAIL><ACCOUNT_NUM>X10000001</ACCOUNT_NUM><ORDER_NUM>O200</ORDER_NUM><ORIGINAL_QTY>10.5</ORIGINAL_QTY>" +
+                "<EXECUTED_QTY>4.25</EXECUTED_QTY><AVG_PRICE>12.5</AVG_PRICE><ORDER_STATUS>4</ORDER_STATUS>" +
+                "<EXEC_DATE>20250703</EXEC_DATE><EXEC_TIME>1015</EXEC_TIME></MSG_DETAIL></ALERT>";
+            const string balance =
+                "<ALERT><MSG_HDR><MSG_ID>ID5</MSG_ID><MSG_TYPE>OOBAL</MSG_TYPE>" +
+                "<ALERT_PUBLISHER_TMST>2025-07-03-10.15.00.000001</ALERT_PUBLISHER_TMST><SYSTEM_FLAG>2</SYSTEM_FLAG></MSG_HDR>" +
+                "<MSG_DETAIL><ACCOUNT_NUM>X10000001</ACCOUNT_NUM><CASH_BUYING_POWER>1234.56</CASH_BUYING_POWER>" +
+                "<UPDT_TIMESTMP>2025-07-03-10.15.00.000001</UPDT_TIMESTMP></MSG_DETAIL></ALERT>";
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var trade = AlertParser.ParseAlert(XmlReader.Create(new StringReader(execution)), null, null, new LinesLog());
+                var cash = AlertParser.ParseAlert(XmlReader.Create(new StringReader(balance)), null, null, new LinesLog());
+
+                Assert.Equal(10.5m, trade.OrderAlertData.OriginalQuantity);
+                Assert.Equal(4.25m, trade.OrderAlertData.ExecutedQuantity);
+                Assert.Equal(12.5m, trade.OrderAlertData.AveragePrice);
+                Assert.Equal(1234.56m, cash.BalancesAlertData.CashBuyingPower);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void AnEmergencyAlertReplyWithOnlyAnOkTextGivesItsMessages()
+        {
+            var reply = XDocument.Parse(
+                "<ATP_GET_EMERGENCY_ALERTS_RESPONSE><STATUS><ERROR_TEXT>OK</ERROR_TEXT></STATUS><MESSAGES>" +
+                "<MESSAGE><INSERT_TMST>2016-Sep-19 14:44:57.672546</INSERT_TMST><TYPE_CD>SYSTEM</TYPE_CD>" +
+                "<MESSAGE_TXT>Markets close early today.</MESSAGE_TXT></MESSAGE></MESSAGES></ATP_GET_EMERGENCY_ALERTS_RESPONSE>");
+            var alerts = new List<Alert>();
+            DateTime? asOf;
+
+            Assert.True(AlertParser.ParseEDBAlert(reply, alerts, out asOf));
+            Assert.Equal("Markets close early today.", Assert.Single(alerts).DisplayData);
         }
     }
 }
