@@ -708,6 +708,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 {
                     this._availableToWithdraw = value;
                     this.RaisePropertyChanged(AvailableToWithdrawChangedEventArgs);
+                    this.RaisePropertyChanged("AvailableBalanceDisplayIndicator");
                 }
             }
         }
@@ -1157,6 +1158,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 {
                     this._marketValue = value;
                     this.RaisePropertyChanged("MarketValue");
+                    this.RaisePropertyChanged("AvailableBalanceDisplayIndicator");
                 }
             }
         }
