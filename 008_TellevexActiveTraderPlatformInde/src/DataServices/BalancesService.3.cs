@@ -24,6 +24,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 var accountBalancesCacheItem = _accountBalancesCache.FirstOrDefault(a => a.AccountNumber == asyncContext.Request.RequestParams.Account.Number);
                 if (accountBalancesCacheItem == null)
                 {
+                    response.Status = ResponseStatusCode.Error;
+                    asyncContext.Request.InvokeComplete(response);
                     return;
                 }
 
@@ -137,7 +139,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         var unpricedPositionIndicatorNode = balanceNode.Element(IsUnpricedPositionIndicatorExistsTag);
                         if (unpricedPositionIndicatorNode != null)
                         {
-                            accountBalances.IsUnpricedPositionExists = string.IsNullOrWhiteSpace(unpricedPositionIndicatorNode.Value) || unpricedPositionIndicatorNode.Value == "N";
+                            accountBalances.IsUnpricedPositionExists = unpricedPositionIndicatorNode.Value == "Y";
                         }
 
                         var marginCallIndicatorNode = balanceNode.Element(IsMarginCallIndicatorTag);
