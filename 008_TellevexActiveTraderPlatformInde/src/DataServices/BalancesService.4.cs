@@ -24,17 +24,19 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             ResponseWrapper<AccountBalances> response = new ResponseWrapper<AccountBalances>(base._logger);
             try
             {
-                // Only accounts already in the cache are updated. For any other account the method
-                // returns here without calling InvokeComplete.
+                // Only accounts already in the cache are updated. For any other account the request
+                // completes here with an Error status and no balances.
                 BalancesService.AccountBalancesCache accountBalanceCache = _accountBalancesCache.FirstOrDefault((BalancesService.AccountBalancesCache a) => a.AccountNumber == asyncContext.Request.RequestParams.Account.Number);
                 if (accountBalanceCache == null)
                 {
+                    response.Status = ResponseStatusCode.Error;
+                    asyncContext.Request.InvokeComplete(response);
                     return;
                 }
                 AccountBalances accountBalances = accountBalanceCache.AccountBalancesItem;
                 XDocument xmlData = asyncContext.Context.XmlData;
                 // The rest of the parsing runs only when the reply's status parses as Success. For
-                // any other status InvokeComplete is not called from this method.
+                // any other status the response is passed to InvokeComplete without further parsing.
                 if (response.ParseMauiStatus(xmlData, MethodBase.GetCurrentMethod().Name) == ResponseStatusCode.Success)
                 {
                     // SingleOrDefault throws if the reply holds more than one status element. That
@@ -666,7 +668,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                                                                               null
                                                                                   ? multiMarginCall.GetElemValue(
                                                                                       PriorMarginEquityPercentageTag,
-                                                                                      Convert.ToDecimal)
+                                                                                      Convert.ToDecimal)/100
                                                                                   : (decimal)0),
                                                                           PreviousHouseCallSurp = accountBalances.MultiMarginPrior.HouseCallSurplus =
                                                                              (multiMarginCall.Element(
@@ -750,6 +752,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     // The same response object carries the status set above, including Fail or
                     // SuccessWithErrors from the status message. The account figures are not in
                     // it; the caller reads them from the cache.
+                    asyncContext.Request.InvokeComplete(response);
+                }
+                else
+                {
                     asyncContext.Request.InvokeComplete(response);
                 }
             }

@@ -69,6 +69,72 @@ namespace ActiveTraderPro.Tests.Modules.Accounts
         }
 
         /// <summary>
+        /// A multi-margin reply whose status is not Success still completes the request, with
+        /// that status, so the balances tool's multi-margin tab does not stay busy.
+        /// </summary>
+        [Fact]
+        public void AFailedMultiMarginReplyStillCompletesTheRequest()
+        {
+            const string reply = "<FBC9997_RESPONSE><PSL_RESPONSE><PSL_STATUS>2</PSL_STATUS></PSL_RESPONSE></FBC9997_RESPONSE>";
+            using (var server = new LocalServer(call => new LocalServer.Answer { Body = reply }))
+            {
+                var setup = Setup("BalancesService", server);
+                var service = new BalancesService(setup.Configuration, setup.Log, new UserConfigurationModel())
+                {
+                    SessionModelData = new Lazy<SessionModel>(() => new SessionModel(setup.Configuration))
+                };
+                var account = new Account { Number = "X12345678", Indicators = new AccountIndicators() };
+
+                var result = Call<BalanceRequest, ResponseWrapper<AccountBalances>>(service,
+                    new BalanceRequest { Operation = BalanceRequestType.MultiMarginCall, Account = account });
+
+                Assert.Equal(ResponseStatusCode.Failure, result.Status);
+                Assert.Contains("<AcctNum>X12345678</AcctNum>", Uri.UnescapeDataString(server.Calls.Single().Body));
+            }
+        }
+
+        /// <summary>
+        /// The end-of-day margin equity percentage is kept as a fraction, as the intraday one is:
+        /// 45 gives 0.45, and the change against an intraday 50 is 0.05.
+        /// </summary>
+        [Fact]
+        public void TheMultiMarginPriorMarginEquityPercentageIsAFractionAsTheCurrentOneIs()
+        {
+            const string balancesReply =
+                "<PSL36XR_RESPONSE><PSL_RESPONSE><PSL_STATUS>1</PSL_STATUS></PSL_RESPONSE>" +
+                "<NIGHTLY_CYCLE_TIMES><FBSI_CYCLE_DATE>20250630</FBSI_CYCLE_DATE><FBSI_CYCLE_TIME>183000</FBSI_CYCLE_TIME></NIGHTLY_CYCLE_TIMES>" +
+                "<BROKERAGE_BALANCE><NET_WORTH_SIGNED>1000</NET_WORTH_SIGNED></BROKERAGE_BALANCE></PSL36XR_RESPONSE>";
+            const string multiMarginReply =
+                "<FBC9997_RESPONSE><PSL_RESPONSE><PSL_STATUS>1</PSL_STATUS></PSL_RESPONSE>" +
+                "<Dates><NIGHTLY_CYCLE_TIMES><FBSI_CYCLE_DATE>20250630</FBSI_CYCLE_DATE><FBSI_CYCLE_TIME>183000</FBSI_CYCLE_TIME></NIGHTLY_CYCLE_TIMES></Dates>" +
+                "<CustomerData><MultMgnI>Y</MultMgnI></CustomerData>" +
+                "<MultipleMargin><MultipleMarginIntraday><MMIDMgnEqPct>50</MMIDMgnEqPct></MultipleMarginIntraday>" +
+                "<MultipleMarginEOD><MMEODMgnEqPct>45</MMEODMgnEqPct></MultipleMarginEOD></MultipleMargin></FBC9997_RESPONSE>";
+            using (var server = new LocalServer(call => new LocalServer.Answer
+            {
+                Body = Uri.UnescapeDataString(call.Body).Contains("FBC9997") ? multiMarginReply : balancesReply
+            }))
+            {
+                var setup = Setup("BalancesService", server);
+                var service = new BalancesService(setup.Configuration, setup.Log, new UserConfigurationModel())
+                {
+                    SessionModelData = new Lazy<SessionModel>(() => new SessionModel(setup.Configuration))
+                };
+                var account = new Account { Number = "X12345678", Indicators = new AccountIndicators() };
+                var balances = Call<BalanceRequest, ResponseWrapper<AccountBalances>>(service,
+                    new BalanceRequest { Operation = BalanceRequestType.Balances, Account = account }).Response;
+
+                var result = Call<BalanceRequest, ResponseWrapper<AccountBalances>>(service,
+                    new BalanceRequest { Operation = BalanceRequestType.MultiMarginCall, Account = account });
+
+                Assert.Equal(ResponseStatusCode.Success, result.Status);
+                Assert.Equal(0.50m, balances.MultiMarginCurrent.MarginEquityPercentage);
+                Assert.Equal(0.45m, balances.MultiMarginPrior.MarginEquityPercentage);
+                Assert.Equal(0.05m, balances.MultiMarginChange.MarginEquityPercentage);
+            }
+        }
+
+        /// <summary>
         /// The service does not sort: it asks for the account's range and hands the caller the
         /// cache entry at once, which its reply completes. (Records are added to it on the UI
         /// thread (UISync), which Mono cannot provide, so a "no records" reply is used.)
