@@ -37,10 +37,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             try
             {
                 // Only an account already in the cache is updated. For an unknown account the
-                // method returns without calling InvokeComplete, so the request never completes.
+                // request completes with an Error status and no balances.
                 var accountBalancesCacheResult = _accountBalancesCache.FirstOrDefault(a => a.AccountNumber == asyncContext.Request.RequestParams.Account.Number);
                 if (accountBalancesCacheResult == null)
+                {
+                    geResponse.Response = null;
+                    geResponse.Status = ResponseStatusCode.Error;
+                    asyncContext.Request.InvokeComplete(geResponse);
                     return;
+                }
 
                 var accountBalances = accountBalancesCacheResult.AccountBalancesItem;
 
@@ -246,13 +251,18 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
             try
             {
-                // With no cache, or no entry for this account, nothing is returned and
-                // InvokeComplete is never called.
+                // With no cache, or no entry for this account, the request completes with an
+                // Error status and no balances.
                 if (_accountBalancesCache != null)
                 {
                     var accountBalancesCacheResult = _accountBalancesCache.FirstOrDefault(a => a.AccountNumber == asyncContext.Request.RequestParams.Account.Number);
                     if (accountBalancesCacheResult == null)
+                    {
+                        dcbResponse.Response = null;
+                        dcbResponse.Status = ResponseStatusCode.Error;
+                        asyncContext.Request.InvokeComplete(dcbResponse);
                         return;
+                    }
 
                     AccountBalances accountBalances = accountBalancesCacheResult.AccountBalancesItem;
                     XDocument xmlResponse = asyncContext.Context.XmlData;
@@ -282,6 +292,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
                     dcbResponse.Response = accountBalances;
 
+                    asyncContext.Request.InvokeComplete(dcbResponse);
+                }
+                else
+                {
+                    dcbResponse.Response = null;
+                    dcbResponse.Status = ResponseStatusCode.Error;
                     asyncContext.Request.InvokeComplete(dcbResponse);
                 }
             }
