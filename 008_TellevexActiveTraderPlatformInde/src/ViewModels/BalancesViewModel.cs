@@ -632,6 +632,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                         // the list; the SelectedAccount setter then ignores it and keeps the
                         // current account.
                         SelectedAccount = ContextViewModel.Accounts.Where((a) => a.Number.Equals(LocalContext[0].AccountNumber)).FirstOrDefault();
+                        if (_currentBalanceRequest == null)
+                        {
+                            GetBalances(true);
+                        }
                         _needRefresh = false;
                     }
                     else
@@ -648,6 +652,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             if (_currentBalanceRequest != null)
             {
                 BalanceService.Value.Unsubscribe(_currentBalanceRequest);
+                _currentBalanceRequest = null;
             }
 
             if (ContextViewModel != null)
