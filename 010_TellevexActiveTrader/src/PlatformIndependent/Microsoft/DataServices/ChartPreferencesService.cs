@@ -206,6 +206,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     case "CHART_VIEWS":
                         this.ATChartPreferences.ChartViews = value;
                         break;
+                    case "DRAWING_OBJECTS":
+                        this.ATChartPreferences.DrawingObjects = value;
+                        break;
                     // An unknown name still updates the version and schedules a save.
                     default:
                         break;
@@ -216,6 +219,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     // Each call pushes the save 100 ms later, so a burst of calls, for example
                     // while a drawing is dragged, ends in one save 100 ms after the last call.
                     _delayedSaveTimer.Change(100, Timeout.Infinite);
+                }
+
+                if (onCompleted != null)
+                {
+                    onCompleted();
                 }
 			}
 		}
