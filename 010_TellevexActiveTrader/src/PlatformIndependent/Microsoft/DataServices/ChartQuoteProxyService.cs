@@ -26,6 +26,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         /// </summary>
         private Dictionary<string, StreamingData> _streamingDataCollection;
 
+        /// <summary>
+        /// Latest start per symbol that has not been stopped
+        /// </summary>
+        private Dictionary<string, object> _activeStarts = new Dictionary<string, object>();
+
         #endregion
 
         #region Constructor
@@ -71,6 +76,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             // The callback is not invoked from here; it is stored with the first quote item and
             // StreamingData raises ticks from that item's property changes.
             var symbols = new List<string> { streamingRequest.Symbol };
+            var startToken = new object();
+            _activeStarts[streamingRequest.Symbol] = startToken;
             var request = new Request<QuoteRequest, List<QuoteItem>>(
                 new QuoteRequest() { SymbolList = symbols, Conflation = ConflationLevel.HighFrequency, IsStreaming = true },
                 (result) =>
@@ -82,6 +89,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         // there rather than made on the thread that delivers the result.
                         UISync.Post(() =>
                         {
+                            // Skip results of a start that was stopped or superseded
+                            object activeToken;
+                            if (!_activeStarts.TryGetValue(streamingRequest.Symbol, out activeToken) || activeToken != startToken)
+                            {
+                                return;
+                            }
+
                             // Make sure it is not contained
                             if (!_streamingDataCollection.ContainsKey(streamingRequest.Symbol))
                             {
@@ -118,6 +132,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
             // Stopping a symbol that was never cached, or whose first result has not yet been
             // posted, skips cleanup but still unsubscribes.
+            _activeStarts.Remove(streamingRequest.Symbol);
             StreamingData streamingData = null;
             if (_streamingDataCollection.TryGetValue(streamingRequest.Symbol, out streamingData))
             {
