@@ -150,9 +150,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
                     {
                         firstSegment = listOfRuns[i].RunText + firstSegment;
                         // The walk includes the delimiter run and stops there; if no run holds the
-                        // delimiter, the whole fitting prefix is taken. string.Contains throws on
-                        // a null delimiter, and SegmentFirstRunDelimiter defaults to null.
-                        if (listOfRuns[i].RunText.Contains(this.SegmentFirstRunDelimiter))
+                        // delimiter, the whole fitting prefix is taken. A null delimiter (the
+                        // default) matches no run.
+                        if (this.SegmentFirstRunDelimiter != null && listOfRuns[i].RunText.Contains(this.SegmentFirstRunDelimiter))
                         {
                             break;
                         }
