@@ -567,9 +567,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
                     System.Globalization.CultureInfo.InvariantCulture,
                     out dblNumericVal);
 
-                // Uses the current culture, unlike the invariant parse above, so a culture with
-                // "," as decimal separator would show "1,5".
-                NumericTextString = dblNumericVal.ToString();
+                // Uses the invariant culture, like the parse above, so "1.5" is shown in every
+                // culture.
+                NumericTextString = dblNumericVal.ToString(CultureInfo.InvariantCulture);
             }
 
             txtBox.Text = NumericTextString;
@@ -732,13 +732,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
             testVal += testDelta;
 
             // Need to update the "textbox" Text value as well ....
-            if (CheckAboveMax(testVal.ToString()) || CheckBelowMin(testVal))
+            if (CheckAboveMax(testVal.ToString(CultureInfo.InvariantCulture)) || CheckBelowMin(testVal))
             {
                 txtBx.Text = NumericTextString;
             }
             else
             {
-                NumericTextString = testVal.ToString();
+                NumericTextString = testVal.ToString(CultureInfo.InvariantCulture);
                 txtBx.Text = NumericTextString;
             }
 
@@ -756,7 +756,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
                 int prependLen = Prepend.Length;
                 int appendLen = Append.Length;
                 int lenDif = quantityStr.Length - appendLen - prependLen;
-                if (lenDif > 0 && lenDif > prependLen)
+                if (lenDif > 0)
                 {
                     quantityStr = quantityStr.Substring(prependLen, lenDif);
                 }
@@ -766,7 +766,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
         }
 
         /// <summary>
-        /// Maximum -1 turns the check off. double.Parse uses the current culture and throws on text
+        /// Maximum -1 turns the check off. double.Parse uses the invariant culture and throws on text
         /// it cannot parse.
         /// </summary>
         private bool CheckAboveMax(string val)
@@ -776,7 +776,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
             // electing to disallow maximums by simply passing -1 as the vlaue for Maximum
             if (Maximum != -1)
             {
-                double valDouble = double.Parse(val);
+                double valDouble = double.Parse(val, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture);
                 if (valDouble > Maximum)
                 {
                     isTrue = true;
@@ -872,8 +872,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
         }
 
         /// <summary>
-        /// Formats as currency in the current culture with the '$' removed; negatives show in
-        /// parentheses. E.g. "-5" with IsPricePadding gives "(5.00)".
+        /// Formats as currency in the current culture's layout, with invariant separators and the '$'
+        /// removed; negatives show in parentheses. E.g. "-5" with IsPricePadding gives "(5.00)".
         /// </summary>
         private String FormatNumeric(String value)
         {
@@ -893,8 +893,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
                 formatInfo.CurrencyNegativePattern = 1;
                 formatInfo.NumberDecimalDigits = Decimals;
                 formatInfo.CurrencyDecimalDigits = Decimals;
+                formatInfo.CurrencySymbol = "$";
+                formatInfo.CurrencyDecimalSeparator = ".";
+                formatInfo.CurrencyGroupSeparator = ",";
                 Double d_value;
-                if (Double.TryParse(sVal, out d_value))
+                if (Double.TryParse(sVal, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d_value))
                 {
                     int index = sVal.IndexOf('.');
                     string digits = "";
