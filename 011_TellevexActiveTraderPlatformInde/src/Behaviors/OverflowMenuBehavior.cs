@@ -143,7 +143,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
 			int indexMoveItem = CurrentMainMenuItems.IndexOf(MenuOverflow) + 1;
 			double width = WidthItemsCurrent;
 
-			while (width > AssociatedObject.ActualWidth && AssociatedObject.Items.Count > 1)
+			while (width > AssociatedObject.ActualWidth && AssociatedObject.Items.Count > 1 &&
+				indexMoveItem < CurrentMainMenuItems.Count)
 			{
 				RadMenuItem MenuItem = CurrentMainMenuItems[indexMoveItem];
 				AssociatedObject.Items.Remove(MenuItem);
@@ -242,6 +243,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
 					if (ChangeHeaderTextCase)
 						MenuItem.Header = ((RadMenuItem)MenuItem).Header.ToString().ToUpper();
 					AssociatedObject.Items.Insert(indexToInsert, MenuItem);
+					width -= itemWidth;
 					indexOverFlow--;
 				}
 				else
@@ -269,6 +271,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
 					// Each returned item goes after the previous one, still left of the overflow
 					// item.
 					indexToInsert++;
+					width -= itemWidth;
 				}
 				else
 					break;
