@@ -39,9 +39,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
 		private void AssociatedObject_PreviewMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
 		{
 			ControlToAdjust.MaxHeight = double.PositiveInfinity;
-			// Assigning Height its own value sets it as a local value, fixing the control at that
-			// height.
-			ControlToAdjust.Height = ControlToAdjust.Height;
+			// Assigning Height its own value (or its rendered height when automatic) sets it as a
+			// local value, fixing the control at that height.
+			ControlToAdjust.Height = double.IsNaN(ControlToAdjust.Height) ? ControlToAdjust.ActualHeight : ControlToAdjust.Height;
 		}
 	}
 }
