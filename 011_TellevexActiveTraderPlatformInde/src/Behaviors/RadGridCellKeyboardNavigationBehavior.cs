@@ -54,17 +54,17 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
 			{
 				case Key.Left:
 					GridViewCell currectCell = this.AssociatedObject.CurrentCell;
-					GridViewEditorPresenter editcell = currectCell.Content as GridViewEditorPresenter;
+					GridViewEditorPresenter editcell = currectCell != null ? currectCell.Content as GridViewEditorPresenter : null;
 					if (editcell != null)
 					{
 						var textbox = editcell.Content as TextBox;
 						// A selection collapses to its start before Left moves to another cell.
-						if (textbox.SelectionLength > 0)
+						if (textbox != null && textbox.SelectionLength > 0)
 						{
 							textbox.CaretIndex = textbox.SelectionStart;
 							e.Handled = true;
 						}
-						else if (textbox.SelectionLength == 0 && textbox.CaretIndex > 0)
+						else if (textbox != null && textbox.SelectionLength == 0 && textbox.CaretIndex > 0)
 						{
 							textbox.CaretIndex = textbox.CaretIndex - 1;
 							e.Handled = true;
@@ -76,19 +76,19 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
 					break;
 				case Key.Right:
 					GridViewCell currCell = this.AssociatedObject.CurrentCell;
-					GridViewEditorPresenter edit = currCell.Content as GridViewEditorPresenter;
+					GridViewEditorPresenter edit = currCell != null ? currCell.Content as GridViewEditorPresenter : null;
 					if (edit != null)
 					{
 						var textbox = edit.Content as TextBox;
-						int selectionEnd = textbox.SelectionStart + textbox.SelectedText.Length;
+						int selectionEnd = textbox != null ? textbox.SelectionStart + textbox.SelectedText.Length : 0;
 						// Right first collapses a selection to its end, then moves the caret, and
 						// only at the end of the text leaves the cell.
-						if (textbox.SelectionLength > 0 && selectionEnd <= textbox.Text.Length)
+						if (textbox != null && textbox.SelectionLength > 0 && selectionEnd <= textbox.Text.Length)
 						{
 							textbox.CaretIndex = selectionEnd;
 							e.Handled = true;
 						}
-						else if (textbox.SelectionLength == 0 && textbox.CaretIndex < textbox.Text.Length)
+						else if (textbox != null && textbox.SelectionLength == 0 && textbox.CaretIndex < textbox.Text.Length)
 						{
 							textbox.CaretIndex = textbox.CaretIndex + 1;
 							e.Handled = true;
