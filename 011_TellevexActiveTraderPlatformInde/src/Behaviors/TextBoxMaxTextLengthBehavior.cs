@@ -6,17 +6,18 @@ using System.Windows.Interactivity;
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
 {
     /// <summary>
-    /// Swallows keys once the text reaches MaxLength; Tab is always let through so focus can move.
+    /// Limits the text to MaxLength through the TextBox's own MaxLength, so typed and pasted text stop at the limit.
     /// </summary>
     public class TextBoxMaxTextLengthBehavior : Behavior<TextBox>
     {
         private int _noteLengthMax = 25;
 
-        public int MaxLength { get { return _noteLengthMax; } set { _noteLengthMax = value; } }
+        public int MaxLength { get { return _noteLengthMax; } set { _noteLengthMax = value; if(AssociatedObject != null) { AssociatedObject.MaxLength = value; } } }
 
         protected override void OnAttached()
         {
             base.OnAttached();
+            AssociatedObject.MaxLength = MaxLength;
             AssociatedObject.KeyDown += OnAssociatedObjectKeyDown;
         }
 
@@ -28,11 +29,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
             }
 
             TextBox textBox = (TextBox)sender;
-            // Counts current text only, so Back and Delete are also swallowed at the limit, and
-            // pasted text is not limited.
-            if(textBox.Text.Length >= MaxLength)
+            // The TextBox's own MaxLength stops typed and pasted text at the limit, so editing
+            // and navigation keys are never swallowed here.
+            if(textBox.MaxLength != MaxLength)
             {
-                e.Handled = true;
+                textBox.MaxLength = MaxLength;
+                e.Handled = false;
             }
             else
             {
