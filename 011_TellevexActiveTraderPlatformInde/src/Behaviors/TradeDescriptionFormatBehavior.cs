@@ -9,7 +9,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
     /// <summary>
     /// Upper-cases text on Enter and on lost focus unless IsNotUpperCase is set.
     /// </summary>
-    public class TradeDescriptionFormatBehavior : Behavior<TextBlock>
+    public class TradeDescriptionFormatBehavior : Behavior<TextBox>
     {
         public bool IsNotUpperCase { get; set; }
 
@@ -23,8 +23,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
 
         private void OnAssociatedObjectGotFocus(object sender, RoutedEventArgs e)
         {
-            // The handlers cast sender to TextBox while attaching to a TextBlock, so txtBox here
-            // is null unless the attached object is a TextBox.
+            // The handlers cast sender to TextBox, which matches the attached object, so txtBox here
+            // is the attached TextBox.
             TextBox txtBox = sender as TextBox;
             txtBox.SelectAll();
         }
