@@ -174,6 +174,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             TimeSpan delay = this.CalculateTimerDelay(range);
             // The period is 24 hours, so the timer repeats daily until it is replaced or disposed.
             // Each call creates a new Timer and overwrites the field.
+            if (this._marketTimeTimer != null)
+            {
+                this._marketTimeTimer.Dispose();
+            }
             this._marketTimeTimer = new Timer(HandleTimerCallBack, state, delay, _intervalTime);
         }
 
@@ -186,6 +190,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 DateTime next_day = new DateTime(this._sessionModel.DratefenTime.Value.Year, this._sessionModel.DratefenTime.Value.Month, this._sessionModel.DratefenTime.Value.Day, 23, 59, 59).AddSeconds(1);
                 TimeSpan daychange_delay = next_day - this._sessionModel.DratefenTime.Value;
 
+                if (this._daySwitchTimer != null)
+                {
+                    this._daySwitchTimer.Dispose();
+                }
                 this._daySwitchTimer = new Timer(HandleTimerCallBack, MarketTimerStates.DayChange, daychange_delay, _intervalTime);
             }
             catch (Exception e)
@@ -304,6 +312,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             }
             else
             {
+                this._preMarketHours = this.RebaseToSessionDate(this._preMarketHours);
+                this._marketHours = this.RebaseToSessionDate(this._marketHours);
+                this._postMarketHours = this.RebaseToSessionDate(this._postMarketHours);
                 this.SetMarketCloseTime();
                 this.CurrentMarketTime = CalculateCurrentMarketTime(this._sessionModel.DratefenTime);
                 this.InitializeMarketTimers();
@@ -326,6 +337,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 returnVal = DateTime.MinValue;
             }
             return returnVal;
+        }
+
+        private MarketTimeRange RebaseToSessionDate(MarketTimeRange range)
+        {
+            DateTime date = this._sessionModel.DratefenTime.Value.Date;
+            return new MarketTimeRange(date + range.Open.Value.TimeOfDay, date + range.Close.Value.TimeOfDay);
         }
 
         /// <summary>
@@ -392,7 +409,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 && preMarketStart != null && !string.IsNullOrWhiteSpace(isBankHoliday) && !string.IsNullOrWhiteSpace(isBusinessDay))
             {
                 bool businessDay = isBusinessDay.Equals("true");
-                businessDay = isBankHoliday.Equals("false");
+                businessDay = businessDay && isBankHoliday.Equals("false");
 
                 this._sessionModel.OverrideMarketDay(businessDay);
 

@@ -87,6 +87,35 @@ namespace ActiveTraderPro.Tests.CommonUI
             Assert.Equal(MarketTimes.Closed, MarketTimeAt(new TimeSpan(10, 0, 0), new MarketHolidayInfo { Date = Day, HolidayType = "F" }));
             Assert.Equal(MarketTimes.Market, MarketTimeAt(new TimeSpan(10, 0, 0), new MarketHolidayInfo { Date = Day, HolidayType = "E" }));
         }
+
+        [Fact]
+        public void TheOverrideHoursStillArmTheSessionTimersOnTheNextDayAndItsNonBusinessDayIsNoMarketDay()
+        {
+            DateTime today = DateTime.Today;
+            var setup = new CommonUISetup(typeof(MarketTimeHelper));
+            setup.Set("Schedule");
+            setup.Set("MarketTimeService", "IsBusinessDay", "false", "IsBankHoliday", "false",
+                "premarketstarttime", "08:00", "premarketendtime", "09:30", "marketstarttime", "09:30", "marketendtime", "16:00",
+                "postmarketstarttime", "16:00", "postmarketendtime", "20:00");
+            setup.Session.ConfigTime = today + new TimeSpan(10, 0, 0);
+            try
+            {
+                // Not disposed: the helper stays subscribed to the start sequence, as in the program.
+                var helper = setup.Container.GetExportedValue<MarketTimeHelper>();
+                Assert.False(setup.Session.IsMarketDay);
+
+                // The program runs on into the next morning; the hours are loaded again.
+                setup.Session.ConfigTime = today.AddDays(1) + new TimeSpan(8, 30, 0);
+                MessagingService<ApplicationStateSubject>.Instance.NotifyObservers(ApplicationStateSubject.StartSequenceEnd);
+                Assert.Equal(MarketTimes.PreMarket, helper.CurrentMarketTime);
+                Assert.Empty(setup.Log.Errors);
+            }
+            finally
+            {
+                // The configuration store is shared: later helpers must not take the override.
+                setup.Set("MarketTimeService", "IsBusinessDay", "");
+            }
+        }
     }
 
     [Collection("CommonUI")]
@@ -163,6 +192,10 @@ namespace ActiveTraderPro.Tests.CommonUI
             Assert.Equal("Invalid\nsymbol", errorWrapper.ErrorMessage.Replace("\r\n", "\n"));
 
             Assert.Equal(ResponseStatusCode.Failure, new ResponseWrapper<object>(log).ParseStatus(null, Root, "Quote"));
+
+            // A wrapper made without a logger, as its default parameter allows, reports the same.
+            Assert.Equal(ResponseStatusCode.Failure, new ResponseWrapper<object>().ParseStatus(error, Root, "Quote"));
+            Assert.Equal(ResponseStatusCode.Failure, new ResponseWrapper<object>().ParseStatus(null, Root, "Quote"));
         }
 
         [Fact]
