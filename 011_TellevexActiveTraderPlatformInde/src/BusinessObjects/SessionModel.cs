@@ -89,13 +89,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 
                         string prodDomain;
                         cookieFilterConfig.TryGetValue(ProdDomainKey, out prodDomain);
-                        if (!string.IsNullOrWhiteSpace(prodDomain))
+                        if (!string.IsNullOrWhiteSpace(prodDomain) || !string.IsNullOrWhiteSpace(domain))
                         {
                             // The production domain is tried first; the plain domain is a fallback
-                            // used only when prodDomain is set but absent from the url. If
-                            // prodDomain is blank, nothing is extracted even when domain is set.
-                            var domainIndex = loginUrlFromConfig.IndexOf(prodDomain);
-                            var domainGetLength = prodDomain.Length;
+                            // used when prodDomain is blank or absent from the url.
+                            var hasProdDomain = !string.IsNullOrWhiteSpace(prodDomain);
+                            var domainIndex = hasProdDomain ? loginUrlFromConfig.IndexOf(prodDomain) : -1;
+                            var domainGetLength = hasProdDomain ? prodDomain.Length : 0;
                             if (domainIndex < 0 && !string.IsNullOrWhiteSpace(domain))
                             {
                                 domainIndex = loginUrlFromConfig.IndexOf(domain);
