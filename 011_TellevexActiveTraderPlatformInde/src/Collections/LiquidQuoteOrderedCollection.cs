@@ -277,7 +277,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Collections
             // GridView only accepts drag and drops even numbered indexes. With this implementation,
             // the GridView will now work with odd numbered indexes
 
+            _innerCollection.CollectionChanged -= OnInnerCollectionChanged;
             _innerCollection = new ObservableCollection<QuoteField>(_innerCollection.OrderBy(x => x.Position));
+            _innerCollection.CollectionChanged += OnInnerCollectionChanged;
 
             this.OnNotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
@@ -302,7 +304,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Collections
             {
                 int index = _innerCollection.IndexOf(item);
 
-                result = RemoveItem(index);
+                RemoveAt(index);
+                result = true;
             }
 
             return result;
@@ -456,11 +459,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Collections
         /// </param>
         public void CopyTo(QuoteField[] array, int arrayIndex)
         {
-            // Each slot from arrayIndex to the end gets the field whose Position equals that slot
-            // index. Slots with no such field are set to null.
+            // Each slot from arrayIndex to the end gets the field whose Position equals the slot's
+            // offset from arrayIndex. Slots with no such field are set to null.
             for (int i = arrayIndex; i < array.Length; i++)
             {
-                array[i] = this.GetItem(i);
+                array[i] = this.GetItem(i - arrayIndex);
             }
         }
 
