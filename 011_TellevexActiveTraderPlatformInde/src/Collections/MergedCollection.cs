@@ -40,8 +40,16 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Collections
 
         public void Clear()
         {
-            // Handlers stay attached to the removed lists, so their changes still reach
-            // OnCollectionChanged and recount from the now empty list, giving zero.
+            // Handlers are detached from the removed lists, so their later changes no longer
+            // reach OnCollectionChanged.
+            foreach(IList<T> collection in _collections)
+            {
+                INotifyCollectionChanged notifier = collection as INotifyCollectionChanged;
+                if(notifier != null)
+                {
+                    notifier.CollectionChanged -= OnCollectionChanged;
+                }
+            }
             _collections.Clear();
 
             Count = 0;
