@@ -209,7 +209,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
             {
                 // Restoring from the system menu shows the hosted content again and clears its
                 // minimized flag.
-                if ((int)wParam == NativeMethods.SC_RESTORE && _contentWindow != null)
+                if (((int)wParam & 0xFFF0) == NativeMethods.SC_RESTORE && _contentWindow != null)
                 {
                     _contentWindow.Visibility = Visibility.Visible;
                     _contentWindow.IsMinimized = false;
