@@ -33,7 +33,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                 double increment = values.CalculateIncrement(calculatedMinimumValue, calculatedMaximumValue, this.ActualWidth);
                 if (increment > double.Epsilon)
                 {
-                    int modPlus = calculatedMaximumValue % increment < increment ? 0 : 1;
+                    int modPlus = Math.Abs(calculatedMaximumValue % increment) < double.Epsilon ? 0 : 1;
                     actualMaximumValue = (Math.Floor(calculatedMaximumValue / increment) + modPlus) * increment;
                     // The minimum is floored onto a tick multiple. For example, with min 13 and
                     // increment 5, the axis starts at 10.
