@@ -140,7 +140,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
             }
             // Infinite bounds would turn the padding arithmetic into infinities or NaN, so padding
             // applies only to finite bounds on a measured axis.
-            if (tickmarks != null && !double.IsInfinity(actualMin) && !double.IsInfinity(actualMax) && this.ActualHeight > 0)
+            if (tickmarks != null && !double.IsInfinity(actualMin) && !double.IsInfinity(actualMax) && this.ActualHeight > 40)
             {
                 actualMin = (actualMin * this.ActualHeight - (actualMax + actualMin) * 20) / (this.ActualHeight - 40);
                 actualMax = actualMin + (actualMax - actualMin) * this.ActualHeight / (this.ActualHeight - 20);
