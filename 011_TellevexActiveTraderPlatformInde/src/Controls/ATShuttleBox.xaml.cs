@@ -206,12 +206,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                             {
                                 if (item.Children != null)
                                 {
+                                    bool wasInProcess = atShuttleBox._selectionInProcess;
                                     atShuttleBox._selectionInProcess = true;
                                     foreach (var child in item.Children)
                                     {
                                         child.IsSelected = item.IsSelected;
                                     }
-                                    atShuttleBox._selectionInProcess = false;
+                                    atShuttleBox._selectionInProcess = wasInProcess;
                                 }
                             }
                             else
@@ -271,6 +272,25 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
             }
         }
 
+        private static void RemoveSelectedLeaves(ATShuttleBox atShuttleBox, IEnumerable<IShuttleBoxItem> items)
+        {
+            foreach (IShuttleBoxItem item in items)
+            {
+                if (item == null)
+                {
+                    continue;
+                }
+                if (item.HasChildren)
+                {
+                    RemoveSelectedLeaves(atShuttleBox, item.Children);
+                }
+                else if (atShuttleBox.SelectedItems != null && atShuttleBox.SelectedItems.Remove(item))
+                {
+                    atShuttleBox.IsDirty = true;
+                }
+            }
+        }
+
         /// <summary>
         /// Brings SelectedItems into line with the tree: selected leaves that are missing are
         /// appended, and unselected leaves are removed. Entries already present keep their order.
@@ -297,8 +317,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                         }
                         else
                         {
-                            atShuttleBox.SelectedItems.Remove(child);
-                            atShuttleBox.IsDirty = true;
+                            if (atShuttleBox.SelectedItems.Remove(child))
+                            {
+                                atShuttleBox.IsDirty = true;
+                            }
                         }
                     }
                 }
@@ -349,6 +371,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
         }
         private static void OnAvailableItemsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
+            if (d is ATShuttleBox previousBox && e.OldValue is ObservableCollection<IShuttleBoxItem> oldItems && previousBox.CollectionChangedHandler != null)
+            {
+                oldItems.CollectionChanged -= previousBox.CollectionChangedHandler;
+                previousBox.UnSubscribePropertyChangedHandler(oldItems);
+                previousBox.CollectionChangedHandler = null;
+            }
             if (d is ATShuttleBox atShuttleBox && atShuttleBox.AvailableItems != null && atShuttleBox.CollectionChangedHandler == null)
             {
                 atShuttleBox.CollectionChangedHandler = (sender, arg) =>
@@ -359,6 +387,24 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                     {
                         IShuttleBoxItem item = arg.NewItems[0] as IShuttleBoxItem;
                         ATShuttleBox.AddPropertyChange(atShuttleBox, item);
+                        if (item != null)
+                        {
+                            ATShuttleBox.GetSelectedItems(atShuttleBox, new ObservableCollection<IShuttleBoxItem> { item });
+                        }
+                    }
+                    else if (arg.Action == NotifyCollectionChangedAction.Remove && arg.OldItems != null)
+                    {
+                        ObservableCollection<IShuttleBoxItem> removedItems = new ObservableCollection<IShuttleBoxItem>(arg.OldItems.OfType<IShuttleBoxItem>());
+                        atShuttleBox.UnSubscribePropertyChangedHandler(removedItems);
+                        ATShuttleBox.RemoveSelectedLeaves(atShuttleBox, removedItems);
+                    }
+                    else if (arg.Action == NotifyCollectionChangedAction.Reset && atShuttleBox.SelectedItems != null)
+                    {
+                        // Clear names no old items and leaves the tree empty, so the selected leaves
+                        // still listed are the ones that went.
+                        ObservableCollection<IShuttleBoxItem> removedItems = new ObservableCollection<IShuttleBoxItem>(atShuttleBox.SelectedItems);
+                        atShuttleBox.UnSubscribePropertyChangedHandler(removedItems);
+                        ATShuttleBox.RemoveSelectedLeaves(atShuttleBox, removedItems);
                     }
                 };
                 atShuttleBox.AvailableItems.CollectionChanged += atShuttleBox.CollectionChangedHandler;
