@@ -302,8 +302,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                 if (inputIndex > 0)
                 {
                     var first = inputTime.Substring(0, 1);
+                    int firstValue;
 
-                    if (Int32.Parse(first) > 5)
+                    if (Int32.TryParse(first, out firstValue) && firstValue > 5)
                     {
                         outString = "0" + first;
                         ++_currentCaretPosition;
@@ -317,8 +318,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                 else
                 {
                     var first = inputTime.Substring(0, 1);
-                    if (Int32.Parse(first) > 2 ||
-                        (Int32.Parse(first) == 2 && Int32.Parse(inputTime) > 23))
+                    int firstValue;
+                    int timeValue;
+                    if (Int32.TryParse(first, out firstValue) && (firstValue > 2 ||
+                        (firstValue == 2 && Int32.TryParse(inputTime, out timeValue) && timeValue > 23)))
                     {
                         outString = "0" + first;
                         ++_currentCaretPosition;
