@@ -127,6 +127,19 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                 PART_Root.MouseEnter -= new MouseEventHandler(OnRootMouseEnter);
                 PART_Root.MouseLeave -= new MouseEventHandler(OnRootMouseLeave);
                 PART_Root.Unloaded -= new RoutedEventHandler(OnRootUnloaded);
+                PART_Root.Loaded += new RoutedEventHandler(OnRootLoaded);
+            }
+        }
+
+        private void OnRootLoaded(object sender, RoutedEventArgs e)
+        {
+            FrameworkElement root = sender as FrameworkElement;
+            if (root != null)
+            {
+                root.Loaded -= new RoutedEventHandler(OnRootLoaded);
+                root.MouseEnter += new MouseEventHandler(OnRootMouseEnter);
+                root.MouseLeave += new MouseEventHandler(OnRootMouseLeave);
+                root.Unloaded += new RoutedEventHandler(OnRootUnloaded);
             }
         }       
     }
