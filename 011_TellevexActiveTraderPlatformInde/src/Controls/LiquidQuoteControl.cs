@@ -49,6 +49,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
             // The SizeChanged handler is attached in OnLoaded rather than here, so resizes before
             // the first load do not redraw the panel.
             Loaded += OnLoaded;
+            Unloaded += OnUnloaded;
             
         }
 
