@@ -185,13 +185,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                     }
 
                     // The row height is the first height shared by more than one item. If no
-                    // height repeats, FirstOrDefault returns null and reading .height throws.
+                    // height repeats, the tallest item height is used.
                     if (!double.IsInfinity(availableSize.Height) && availableSize.Height > 0)
                     {
                         // get the row height
                         var itemRowHeight =
                             Grid.InternalItems.GroupBy(x => x.DesiredSize.Height).Select(
-                                y => new { height = y.Key, count = y.Count() }).Where(x => x.count > 1).FirstOrDefault().height;
+                                y => new { height = y.Key, count = y.Count() }).Where(x => x.count > 1).Select(x => x.height)
+                                .DefaultIfEmpty(Grid.InternalItems.Max(x => x.DesiredSize.Height)).First();
                         var availableHeight = availableSize.Height;
 
                         // figure out the minimum number of rows actually fit into
@@ -206,7 +207,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                             possibleNumberOfRows--;
                         }
 
-                        currentVerticalScrollBarValue -= possibleNumberOfRows;
+                        currentVerticalScrollBarValue = Math.Max(0, currentVerticalScrollBarValue - possibleNumberOfRows);
                         Grid.VerticalScrollBar.Value = currentVerticalScrollBarValue;
                     }
                 }
@@ -296,7 +297,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                     averageRowHeight = 0;
                     numberOfRows = GetNumberOfRows(availableSize.Height, out averageRowHeight, out wrappedItemRowHeight, out wrappedItemRowSpan);
 
-                    averageColumnWidth =
+                    averageColumnWidth = !Grid.InternalItems.Any(x => x.DataContext != null && x.ResizesToWidth) ? 1 :
                         Math.Floor(
                             availableSize.Width /
                             (Grid.InternalItems.Where(x => x.DataContext != null && x.ResizesToWidth).Max(x => x.DesiredSize.Width) +
