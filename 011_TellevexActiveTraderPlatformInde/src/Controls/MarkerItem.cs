@@ -137,10 +137,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
 
         protected override void OnLostMouseCapture(MouseEventArgs e)
         {
-            // Nothing is raised when the capture is lost while the control is disabled, so
-            // IsDragging stays true in that case.
-            if (!IsDragging || !IsEnabled)
+            // When the capture is lost while the control is disabled, the drag is canceled.
+            if (!IsDragging)
             {
+                return;
+            }
+
+            if (!IsEnabled)
+            {
+                CancelDrag();
                 return;
             }
 
@@ -187,6 +192,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
             if (IsDragging)
             {
                 IsDragging = false;
+                this.ReleaseMouseCapture();
                 this.RaiseDragCompleted(canceled: true);
             }
         }
