@@ -229,6 +229,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
             {
                 // When everything the same enough, don't disable animation
                 _disableAnimation = false;
+                if (IsVisible)
+                    _animationTimer.Start();
             }
 
             if (Children.Count > 0)
@@ -271,18 +273,18 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
 
                 var width = 0d;
                 var height = 0d;
-                // Max over an empty sequence throws, so if every child is collapsed while Children
-                // is non-empty this measure fails; the padding count would also go to minus one.
+                // Max over an empty sequence throws, so it falls back to zero when every child is
+                // collapsed while Children is non-empty; the padding count would still go to minus one.
                 if (IsMultiLine)
                 {
                     // Example: three visible children 40, 50 and 60 wide with HorizontalPadding 4
                     // give 150 + 2 * 4 = 158.
                     width = Children.OfType<FrameworkElement>().Where(x => x.Visibility == Visibility.Visible).Sum(x => x.DesiredSize.Width) + ((Children.OfType<FrameworkElement>().Where(x => x.Visibility == Visibility.Visible).Count() - 1) * HorizontalPadding);
-                    height = Children.OfType<FrameworkElement>().Where(x => x.Visibility == Visibility.Visible).Max(x => x.DesiredSize.Height);
+                    height = Children.OfType<FrameworkElement>().Where(x => x.Visibility == Visibility.Visible).Select(x => x.DesiredSize.Height).DefaultIfEmpty(0d).Max();
                 }
                 else
                 {
-                    width = Children.OfType<FrameworkElement>().Where(x => x.Visibility == Visibility.Visible).Max(x => x.DesiredSize.Width);
+                    width = Children.OfType<FrameworkElement>().Where(x => x.Visibility == Visibility.Visible).Select(x => x.DesiredSize.Width).DefaultIfEmpty(0d).Max();
                     height = Children.OfType<FrameworkElement>().Where(x => x.Visibility == Visibility.Visible).Sum(x => x.DesiredSize.Height);
                     height += ((Children.OfType<FrameworkElement>().Where(x => x.Visibility == Visibility.Visible).Count() - 1) * VerticalPadding);
                 }
@@ -533,6 +535,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
             _isInitialLoad = false;
+            this._animationTimer.Tick -= this._invalidateArrangeHandler;
+            this._animationTimer.Tick += this._invalidateArrangeHandler;
         }
 
         private void OnUnloaded(object sender, RoutedEventArgs e)
@@ -549,8 +553,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
             this._animationTimer = new DispatcherTimer(DispatcherPriority.Render, Dispatcher);
             this._animationTimer.Interval = TimeSpan.FromSeconds(.05);
             this._animationTimer.Tick += this._invalidateArrangeHandler;
-            // The timer runs only while the panel is visible and animation was enabled at the time
-            // visibility changed; it stops whenever animation is disabled.
+            // The timer starts when the panel becomes visible with animation enabled, or when a
+            // measure enables animation while visible; it stops on hiding or when animation is
+            // disabled at a visibility change.
             this.IsVisibleChanged += (s, e) =>
             {
                 if (!this._disableAnimation)
