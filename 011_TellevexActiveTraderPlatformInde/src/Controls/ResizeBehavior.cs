@@ -164,6 +164,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
         {
             base.OnDetaching();
             AssociatedObject.MouseMove -= OnAssociatedObjectMouseMove;
+            AssociatedObject.Loaded -= OnAssociatedObjectLoaded;
+            AssociatedObject.MouseLeftButtonDown -= OnAssociatedObjectMouseLeftButtonDown;
+            AssociatedObject.MouseLeftButtonUp -= OnAssociatedObjectMouseLeftButtonUp;
         }
 
         #endregion
