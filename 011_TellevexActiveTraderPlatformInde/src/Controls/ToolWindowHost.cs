@@ -103,6 +103,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
 
         private Func<ATWindow, Point, bool> _snapToRightColumn;
         private bool _recycledWindowInit;
+        private readonly HashSet<ATWindow> _recycledWindows = new HashSet<ATWindow>();
 
         #endregion Fields
 
@@ -439,10 +440,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
         public void AddWindow(ATWindow window, bool newWindow, bool reusedWindow = false)
         {
             _recycledWindowInit = reusedWindow;
+            if (reusedWindow) { _recycledWindows.Add(window); }
 
             window.Loaded += OnWindowLoaded;
             // Reused windows get their drag handlers when they are loaded, through
-            // _recycledWindowInit, instead of through the Initialize event.
+            // _recycledWindows, instead of through the Initialize event.
             if (!_recycledWindowInit) { window.Initialize += OnWindowInitialized; }
             window.Closed += OnWindowClosed;
             window.Selected += OnWindowSelected;
@@ -666,7 +668,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
             if (window != null)
             {
                 window.Loaded -= OnWindowLoaded;
-                if (_recycledWindowInit)
+                if (_recycledWindows.Remove(window))
                 {
                     AddDragBehavior(window);
                     _recycledWindowInit = false;
