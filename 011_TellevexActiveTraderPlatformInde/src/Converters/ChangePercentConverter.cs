@@ -33,6 +33,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Converters
                 {
                     // Raises the culture's default digit count to four. This only affects format
                     // strings that use that default, such as "N" or "C".
+                    culture = (CultureInfo)culture.Clone();
                     culture.NumberFormat.NumberDecimalDigits = 4;
                     culture.NumberFormat.CurrencyDecimalDigits = 4;
                 }
