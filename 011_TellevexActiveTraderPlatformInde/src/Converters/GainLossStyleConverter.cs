@@ -54,6 +54,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Converters
         }
         private static void MergeWithStyle(Style style, Style mergeStyle)
         {
+            if (mergeStyle == null) return;
             if (mergeStyle.BasedOn != null)
             {
                 // Ancestors are merged first, so their setters come before the style's own.
