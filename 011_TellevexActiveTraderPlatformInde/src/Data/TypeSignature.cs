@@ -26,7 +26,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Data
                 // XOR makes the result independent of column order. A column listed twice cancels
                 // itself out, so {A:int} and {A:int, B:string, B:string} hash the same. A null
                 // ColumnName or DataType throws here.
-                this._hashCode ^= p.ColumnName.GetHashCode() ^ p.DataType.GetHashCode();
+                this._hashCode ^= unchecked((p.ColumnName.GetHashCode() * 397) + p.DataType.GetHashCode());
             }
         }
 
