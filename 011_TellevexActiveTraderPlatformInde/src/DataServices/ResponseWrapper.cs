@@ -123,7 +123,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     // A null document is a failure. The message properties keep whatever an
                     // earlier call on this instance left in them.
                     this.Status = ResponseStatusCode.Failure;
-                    this._logger.Info(System.Reflection.MethodBase.GetCurrentMethod(), string.Format("Request name: {0} - XML missing data", requestName));
+                    this._logger?.Info(System.Reflection.MethodBase.GetCurrentMethod(), string.Format("Request name: {0} - XML missing data", requestName));
                     return this.Status;
                 }
 
@@ -162,17 +162,17 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 if (!string.IsNullOrEmpty(this.ErrorMessage))
                 {
                     this.Status = ResponseStatusCode.Failure;
-                    this._logger.Info(System.Reflection.MethodBase.GetCurrentMethod(), string.Format("Request name: {0} ErrorMessage : {1}", requestName, this.ErrorMessage));
+                    this._logger?.Info(System.Reflection.MethodBase.GetCurrentMethod(), string.Format("Request name: {0} ErrorMessage : {1}", requestName, this.ErrorMessage));
                 }
 
                 if (!string.IsNullOrEmpty(this.WarningMessage))
                 {
-                    this._logger.Info(System.Reflection.MethodBase.GetCurrentMethod(), string.Format("Request name: {0} WarningMessage : {1}", requestName, this.WarningMessage));
+                    this._logger?.Info(System.Reflection.MethodBase.GetCurrentMethod(), string.Format("Request name: {0} WarningMessage : {1}", requestName, this.WarningMessage));
                 }
 
                 if (!string.IsNullOrEmpty(this.InfoMessage))
                 {
-                    this._logger.Info(System.Reflection.MethodBase.GetCurrentMethod(), string.Format("Request name: {0} InfoMessage : {1}", requestName, this.InfoMessage));
+                    this._logger?.Info(System.Reflection.MethodBase.GetCurrentMethod(), string.Format("Request name: {0} InfoMessage : {1}", requestName, this.InfoMessage));
                 }
             }
             catch (Exception ex)
@@ -180,7 +180,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 // Any parsing exception is logged and reported as Failure instead of being
                 // rethrown.
                 this.Status = ResponseStatusCode.Failure;
-                this._logger.Info(System.Reflection.MethodBase.GetCurrentMethod(), string.Format("Request name: {0}", requestName), ex);
+                this._logger?.Info(System.Reflection.MethodBase.GetCurrentMethod(), string.Format("Request name: {0}", requestName), ex);
             }
             
             return this.Status;
@@ -201,7 +201,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 {
                     this.Status = ResponseStatusCode.Failure;
                     this.PslErrorMessage = "XML missing data";
-                    this._logger.Info(System.Reflection.MethodBase.GetCurrentMethod(), string.Format("Request name: {0} Psl Error Message: {1}", requestName, this.PslErrorMessage));
+                    this._logger?.Info(System.Reflection.MethodBase.GetCurrentMethod(), string.Format("Request name: {0} Psl Error Message: {1}", requestName, this.PslErrorMessage));
                     return this.Status;
                 }
 
@@ -214,7 +214,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 {
                     this.Status = ResponseStatusCode.Failure;
                     this.PslErrorMessage = "XML missing PSL response node";
-                    this._logger.Info(System.Reflection.MethodBase.GetCurrentMethod(), string.Format("Request name: {0} Psl Error Message: {1}", requestName, this.PslErrorMessage));
+                    this._logger?.Info(System.Reflection.MethodBase.GetCurrentMethod(), string.Format("Request name: {0} Psl Error Message: {1}", requestName, this.PslErrorMessage));
                     return this.Status;
                 }
 
@@ -224,7 +224,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 if (pslStatus == null || pslStatus.Value == "1" || pslStatus.Value == "3")
                 {
                     this.Status = ResponseStatusCode.Success;
-                    if (this._logger.IsDebugEnabled)
+                    if (this._logger != null && this._logger.IsDebugEnabled)
                     {
                         _logger.Debug(System.Reflection.MethodBase.GetCurrentMethod(), string.Format("Request name: {0} Status: {1}", requestName, this.Status.ToString()));
                     }
@@ -240,7 +240,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
                     if (!string.IsNullOrEmpty(this.PslErrorMessage))
                     {
-                        this._logger.Info(System.Reflection.MethodBase.GetCurrentMethod(), string.Format("Request name: {0} Psl Error Message: {1}", requestName, this.PslErrorMessage));
+                        this._logger?.Info(System.Reflection.MethodBase.GetCurrentMethod(), string.Format("Request name: {0} Psl Error Message: {1}", requestName, this.PslErrorMessage));
                     }
                 }
 
@@ -250,7 +250,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             {
                 // Unlike ParseStatus, exceptions here are logged at warn level.
                 this.Status = ResponseStatusCode.Failure;
-                this._logger.Warn(System.Reflection.MethodBase.GetCurrentMethod(), string.Format("Request name: {0}", requestName), ex);
+                this._logger?.Warn(System.Reflection.MethodBase.GetCurrentMethod(), string.Format("Request name: {0}", requestName), ex);
             }
 
             return this.Status;
