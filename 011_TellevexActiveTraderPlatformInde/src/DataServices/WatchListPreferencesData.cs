@@ -298,6 +298,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     }
 
                     this.PreferenceItems.Add(prefItem = new WatchListPreferenceItem(prefItem));
+                    prefItem.PreferenceType = selectedItem.PreferenceType;
+                    prefItem.PreferenceKey = this.GetWatchListPreferenceKey(selectedItem);
                     prefItem.IsUpdated = true;
                     break;
                 case WatchListPreferenceTypes.Position:
@@ -458,6 +460,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 case WatchListPreferenceTypes.Custom:
                 case WatchListPreferenceTypes.Position:
                 case WatchListPreferenceTypes.AllPositions:
+                case WatchListPreferenceTypes.AccountGroups:
                     shouldRemove = this.IsWatchListItemMatch(selectedItem, prefItem);
                     break;
                 case WatchListPreferenceTypes.DefaultCustom:
