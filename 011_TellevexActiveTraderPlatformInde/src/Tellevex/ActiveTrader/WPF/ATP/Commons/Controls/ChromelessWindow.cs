@@ -156,50 +156,50 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Commons.Controls
         {
             // A maximized window is not resizable, so the sizing cursor is replaced with the
             // arrow.
-            if (this.WindowState == System.Windows.WindowState.Maximized) { this.Cursor = System.Windows.Input.Cursors.Arrow; return; }
-            this.Cursor = System.Windows.Input.Cursors.SizeNWSE;
+            if (this.WindowState == System.Windows.WindowState.Maximized) { ((Border)sender).Cursor = System.Windows.Input.Cursors.Arrow; return; }
+            ((Border)sender).Cursor = System.Windows.Input.Cursors.SizeNWSE;
         }
 
         private void OnTopMouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            if (this.WindowState == System.Windows.WindowState.Maximized) { this.Cursor = System.Windows.Input.Cursors.Arrow; return; }
-            this.Cursor = System.Windows.Input.Cursors.SizeNS;
+            if (this.WindowState == System.Windows.WindowState.Maximized) { ((Border)sender).Cursor = System.Windows.Input.Cursors.Arrow; return; }
+            ((Border)sender).Cursor = System.Windows.Input.Cursors.SizeNS;
         }
 
         private void OnRightTopMouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            if (this.WindowState == System.Windows.WindowState.Maximized) { this.Cursor = System.Windows.Input.Cursors.Arrow; return; }
-            this.Cursor = System.Windows.Input.Cursors.SizeNESW;
+            if (this.WindowState == System.Windows.WindowState.Maximized) { ((Border)sender).Cursor = System.Windows.Input.Cursors.Arrow; return; }
+            ((Border)sender).Cursor = System.Windows.Input.Cursors.SizeNESW;
         }
 
         private void OnLeftMouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            if (this.WindowState == System.Windows.WindowState.Maximized) { this.Cursor = System.Windows.Input.Cursors.Arrow; return; }
-            this.Cursor = System.Windows.Input.Cursors.SizeWE;
+            if (this.WindowState == System.Windows.WindowState.Maximized) { ((Border)sender).Cursor = System.Windows.Input.Cursors.Arrow; return; }
+            ((Border)sender).Cursor = System.Windows.Input.Cursors.SizeWE;
         }
 
         private void OnRightMouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            if (this.WindowState == System.Windows.WindowState.Maximized) { this.Cursor = System.Windows.Input.Cursors.Arrow; return; }
-            this.Cursor = System.Windows.Input.Cursors.SizeWE;
+            if (this.WindowState == System.Windows.WindowState.Maximized) { ((Border)sender).Cursor = System.Windows.Input.Cursors.Arrow; return; }
+            ((Border)sender).Cursor = System.Windows.Input.Cursors.SizeWE;
         }
 
         private void OnLeftBottomMouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            if (this.WindowState == System.Windows.WindowState.Maximized) { this.Cursor = System.Windows.Input.Cursors.Arrow; return; }
-            this.Cursor = System.Windows.Input.Cursors.SizeNESW;
+            if (this.WindowState == System.Windows.WindowState.Maximized) { ((Border)sender).Cursor = System.Windows.Input.Cursors.Arrow; return; }
+            ((Border)sender).Cursor = System.Windows.Input.Cursors.SizeNESW;
         }
 
         private void OnBottomMouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            if (this.WindowState == System.Windows.WindowState.Maximized) { this.Cursor = System.Windows.Input.Cursors.Arrow; return; }
-            this.Cursor = System.Windows.Input.Cursors.SizeNS;
+            if (this.WindowState == System.Windows.WindowState.Maximized) { ((Border)sender).Cursor = System.Windows.Input.Cursors.Arrow; return; }
+            ((Border)sender).Cursor = System.Windows.Input.Cursors.SizeNS;
         }
 
         private void OnRightBottomMouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            if (this.WindowState == System.Windows.WindowState.Maximized) { this.Cursor = System.Windows.Input.Cursors.Arrow; return; }
-            this.Cursor = System.Windows.Input.Cursors.SizeNWSE;
+            if (this.WindowState == System.Windows.WindowState.Maximized) { ((Border)sender).Cursor = System.Windows.Input.Cursors.Arrow; return; }
+            ((Border)sender).Cursor = System.Windows.Input.Cursors.SizeNWSE;
         }
 
         private void OnLeftTopMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
