@@ -196,8 +196,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utilities
         {
             string headerText = null;
             string footerText = null;
-            // Every added line becomes a one-cell string row in column 1; the text goes in
-            // unescaped, so & or < in a header produces invalid XML.
+            // Every added line becomes a one-cell string row in column 1; header and footer
+            // text is XML-escaped first.
             string rowTemplate = "<Row><Cell  ss:Index='1'><Data ss:Type='String'>{0}</Data></Cell></Row>";
             ms.Seek(0, SeekOrigin.Begin);
             StreamReader sr = new StreamReader(ms);
@@ -207,7 +207,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utilities
             {
                 foreach (string headerStr in headers)
                 {
-                    headerText += string.Format(rowTemplate, headerStr);
+                    headerText += string.Format(rowTemplate, System.Security.SecurityElement.Escape(headerStr));
                 }
 
                 if (displayDatetime)
@@ -223,7 +223,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utilities
             {
                 foreach (string footerStr in footers)
                 {
-                    footerText += string.Format(rowTemplate, footerStr);
+                    footerText += string.Format(rowTemplate, System.Security.SecurityElement.Escape(footerStr));
                 }
             }
 
