@@ -225,7 +225,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utilities
                     T tempValue = this._inputQueue.Dequeue();
                     // Matching uses the element's own Equals override, so value semantics depend
                     // on T.
-                    if (tempValue.Equals(qValue) == false)
+                    if (object.Equals(tempValue, qValue) == false)
                     {
                         this._inputQueue.Enqueue(tempValue);
                     }
