@@ -181,6 +181,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         private bool _spreadEnabled;
 
         /// <summary>
+        /// spread flag read from the accounts that raised the highest option level
+        /// </summary>
+        private bool _highestSpreadEnabled;
+
+        /// <summary>
         /// Default item used in MultiContext collection
         /// </summary>
         private Context _defaultItem;
@@ -373,11 +378,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                             // The spread flag is read only from accounts that raised the highest
                             // level. Once one of them reports true, it stays true for the rest of
                             // the loop.
-                            if (!_spreadEnabled)
+                            if (!_highestSpreadEnabled)
                             {
                                 // A spread-enabled account at a lower level than a later account
                                 // can still leave this flag true.
-                                _spreadEnabled = account.OptionsSpreadEnabled;
+                                _highestSpreadEnabled = account.OptionsSpreadEnabled;
                             }
                         }
                     }
@@ -959,7 +964,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 }
 
                 //Get the Option level using higest option level found in user accounts
-                return GetStrategiesBasedOnOptionLevel(_highestOptionLevel, _spreadEnabled, true);
+                return GetStrategiesBasedOnOptionLevel(_highestOptionLevel, _highestSpreadEnabled, true);
             }
         }
 
@@ -1060,7 +1065,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     {
                         // Buy-to-open needs level "B" or above on the selected account. Any
                         // account-number change re-raises this through OnContextPropertyChanged.
-                        return (IsOptionOnly && !(string.Compare(account.OptionLevel, "B") < 0));
+                        return (IsOptionOnly && !account.OptionLevel.Equals("N") && !(string.Compare(account.OptionLevel, "B") < 0));
                     }
                 }
                 return (IsOptionOnly && !(string.Compare(_highestOptionLevel, "B") < 0));
@@ -2897,8 +2902,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 SecurityType secuType = this.GetFirstContextSecurityType();
 
                 // CustomWatchList is null until the first watch-list response arrives. Until then,
-                // Count throws.
-                if (CustomWatchList.Count > 0 && !string.IsNullOrWhiteSpace(BaseContext.Symbol)
+                // no watch list is available.
+                if (CustomWatchList != null && CustomWatchList.Count > 0 && !string.IsNullOrWhiteSpace(BaseContext.Symbol)
                     && (secuType == SecurityType.Eqty || secuType == SecurityType.OptionLeg
                     || secuType == SecurityType.Mutual || secuType == SecurityType.Index
                     || secuType == SecurityType.Etf || secuType == SecurityType.IntlEqty))
