@@ -46,7 +46,7 @@ namespace Tellevex.Kali.Common.Services
         public void NotifyObservers(T s)
         {
             // Delivery happens synchronously on the caller's thread, in subscription order.
-            foreach (IObserver<T> subscriber in observers)
+            foreach (IObserver<T> subscriber in observers.ToList())
                 subscriber.OnNext(s);
         }
 
