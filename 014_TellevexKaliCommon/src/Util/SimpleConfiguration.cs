@@ -70,6 +70,11 @@ namespace Tellevex.Kali.Common.Util
             //cache it and exit
             lock (_configuration)
             {
+                ConfigurationDictionary existing;
+                if (_configuration.TryGetValue(name, out existing))
+                {
+                    return existing;
+                }
                 _configuration.Add(name, dct);
             }
 
