@@ -82,10 +82,9 @@ namespace Tellevex.Ralrivik.Commons.Extensions
             {
                 TDicValue retVal;
                 dictionary.TryGetValue(key, out retVal);
-                // Conversion uses the en-US culture so that text such as "1.5" parses the same on
-                // any machine locale. A stored value that cannot convert to the type throws rather
-                // than falling back to the default.
-                return (TDicValue)Convert.ChangeType(retVal, typeof(TDicValue), new CultureInfo("en-US"));
+                // The stored value already has the dictionary's value type, so it is returned
+                // as is without any conversion.
+                return retVal;
             }
             else
             {
@@ -112,7 +111,7 @@ namespace Tellevex.Ralrivik.Commons.Extensions
 
                 // String values from XML are converted here, for example "true" to bool or "30" to
                 // int, always with en-US number formatting.
-                return (T)Convert.ChangeType(retVal, typeof(T), new CultureInfo("en-US"));
+                return (T)Convert.ChangeType(retVal, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T), new CultureInfo("en-US"));
             }
             else
             {
