@@ -41,11 +41,13 @@ namespace Tellevex.Ralrivik.Commons
         /// </summary>
         public XmlConfiguration()
         {
-            // The fields are static but reset in every constructor, so creating a second instance
-            // discards all configuration loaded by the first.
-            _configurationList = new Dictionary<string, IDictionary<Type, object>>();
-            _configSets = new Dictionary<string, Dictionary<string, Dictionary<string, object>>>();
-            _env = string.Empty;
+            // The fields are static and shared by all instances, so they are created only once.
+            if (_configurationList == null)
+            {
+                _configurationList = new Dictionary<string, IDictionary<Type, object>>();
+                _configSets = new Dictionary<string, Dictionary<string, Dictionary<string, object>>>();
+                _env = string.Empty;
+            }
         }
 
         /// <summary>
