@@ -248,9 +248,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MockServices.Servi
                     // returned.
                     foreach (string symbol in _filterSymbols)
                     {
-                        if (_quoteCache.ContainsKey(symbol))
+                        SecurityCacheItem cached;
+                        if (_quoteCache.TryGetValue(symbol, out cached))
                         {
-                            _quoteCache[symbol].RemoveRef(ConflationLevel.Real);
+                            cached.RemoveRef(ConflationLevel.Real);
                         }
                     }
                 }
@@ -453,9 +454,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MockServices.Servi
 
                 foreach (string symbol in request.SymbolList)
                 {
-                    if (_quoteCache.ContainsKey(symbol))
+                    SecurityCacheItem cached;
+                    if (_quoteCache.TryGetValue(symbol, out cached))
                     {
-                        _quoteCache[symbol].RemoveRef(ConflationLevel.Real);
+                        cached.RemoveRef(ConflationLevel.Real);
                     }
                 }
             }
