@@ -43,10 +43,10 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
         {
             if (Enabled && m_Listener != null)
             {
-                // Skips five frames to reach the code that called the LogXxx method. This depends
-                // on the exact call depth through Log and WriteLine, so adding a wrapper layer
+                // Skips two frames to reach the code that called the LogXxx method. This depends
+                // on the exact call depth through Log and the LogXxx method, so adding a wrapper layer
                 // shifts the reported caller.
-                StackFrame sf = new System.Diagnostics.StackFrame(5);
+                StackFrame sf = new System.Diagnostics.StackFrame(2);
                 // Listener failures are swallowed so logging never throws into the caller.
                 try
                 {
