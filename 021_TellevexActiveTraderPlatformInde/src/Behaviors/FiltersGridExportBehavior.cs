@@ -120,7 +120,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
                 var gridViewBoundColumnBase = e.Context as GridViewBoundColumnBase;
                 if ((gridViewBoundColumnBase != null) && (gridViewBoundColumnBase.Header != null && "Option".Equals(gridViewBoundColumnBase.Header.ToString())))
                 {
-                    e.Value = e.Value.ToString().TrimStart('-');
+                    if (e.Value != null) e.Value = e.Value.ToString().TrimStart('-');
                 }
             }
 
