@@ -23,7 +23,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commands
         {
             // Only a change to the saved column list re-applies layout; other preference changes
             // are ignored.
-            if ("FilterColumns".Equals(e.PropertyName))
+            if ("FiltersColumns".Equals(e.PropertyName))
             {
                 // Uses the grid captured by the last Execute, so nothing happens until Execute has
                 // run once with a RadGridView.
