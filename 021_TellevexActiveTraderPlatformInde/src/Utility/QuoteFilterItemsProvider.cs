@@ -53,6 +53,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
             _callBackOnSuccess = callBackOnSuccess;
             _callBackOnFailure = callBackOnFailure;
 
+            UnsubscribeFilterData();
             _quoteFiltersRequest = new Request<FilterRequest, ResponseWrapper<ReadOnlyObservableCollection<FilterQuoteItem>>>(new FilterRequest { RequestSymbol = requestSymbol, RequestBlocks = RequestBlocks }, OnFiltersDataReceived);
             _quoteService.Subscribe(_quoteFiltersRequest);
         }
@@ -80,7 +81,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
         private void OnFiltersDataReceived(Response<FilterRequest, ResponseWrapper<ReadOnlyObservableCollection<FilterQuoteItem>>> response)
         {
             // Only replies for the currently requested symbol reach the callbacks.
-            if (response.Params.RequestSymbol.Equals(_quoteFiltersRequest.RequestParams.RequestSymbol))
+            var currentRequest = _quoteFiltersRequest;
+            if (currentRequest != null && response.Params.RequestSymbol.Equals(currentRequest.RequestParams.RequestSymbol))
             {
                 if (response.Result.Status == ResponseStatusCode.Error)
                 {
