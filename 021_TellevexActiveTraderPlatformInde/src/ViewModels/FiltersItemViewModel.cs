@@ -192,6 +192,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         private string filterSymbol;
 
         /// <summary>
+        /// Indicates whether the current quotes were subscribed for the options scans category
+        /// </summary>
+        private bool isOptionsScanSubscribed;
+
+        /// <summary>
         /// Represents the service used to get Quotes
         /// </summary>
         private IQuoteService quoteService;
@@ -1119,6 +1124,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             {
                 case NotifyCollectionChangedAction.Add:
                     var quotesToAdd = new List<string>();
+                    var optionsToAdd = new List<string>();
                     // Count is read after the change, so removing the last row makes data
                     // unavailable and adding the first row makes it available again.
                     this.IsFilterDataAvailable = this.Quotes.Count > 0;
@@ -1128,11 +1134,21 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                         if (filterQuote != null)
                         {
                             quotesToAdd.Add(filterQuote.QuoteSymbol);
+                            optionsToAdd.Add(filterQuote.OptionSymbol);
                             filterQuote.PropertyChanged += this.OnFilterDataPropertyChanged;
                         }
                     }
 
-                    this.SubscribeSymbolStreaming(quotesToAdd, true, false);
+                    if (this.isOptionsScanSubscribed)
+                    {
+                        this.SubscribeSymbolStreaming(quotesToAdd, false, false);
+                        this.SubscribeSymbolStreaming(optionsToAdd, true, true);
+                    }
+                    else
+                    {
+                        this.SubscribeSymbolStreaming(quotesToAdd, true, false);
+                    }
+
                     break;
                 case NotifyCollectionChangedAction.Remove:
                     var quotesToRemove = new List<string>();
@@ -1188,7 +1204,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         /// </summary>
         private void SubscribeAllSymbols()
         {
-            if ("Top Options Scans".Equals(this.SelectedPrimaryFilter.FilterName))
+            this.isOptionsScanSubscribed = "Top Options Scans".Equals(this.SelectedPrimaryFilter.FilterName);
+            if (this.isOptionsScanSubscribed)
             {
                 // The underlying quotes are requested once without streaming and the option quotes
                 // stream, so the grid shows live option prices beside a static underlying quote.
@@ -1217,6 +1234,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             {
                 response.Result.ForEach(quoteItem =>
                 {
+                    if (this.Quotes == null)
+                    {
+                        return;
+                    }
+
                     // Get every instance with symbols.
                     if (!isOption)
                     {
@@ -1270,9 +1292,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 foreach (var item in this.Quotes)
                 {
                     // In Top Options Scans the underlying quotes were never streamed, so only
-                    // option symbols are unsubscribed for that category; any other category
-                    // unsubscribes its quote symbols.
-                    if (item.QuoteData != null && !"Top Options Scans".Equals(this.SelectedPrimaryFilter.FilterName))
+                    // option symbols are unsubscribed for results loaded in that category; any
+                    // other category unsubscribes its quote symbols.
+                    if (item.QuoteData != null && !this.isOptionsScanSubscribed)
                     {
                         toremove.Add(item.QuoteData.Symbol);
                     }
