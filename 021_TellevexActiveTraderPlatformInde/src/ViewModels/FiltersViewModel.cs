@@ -217,6 +217,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             if (ActiveItem != null)
             {
                 ActiveItem.Deactivate();
+                _activeItem = null;
             }
 
             // Items is null until ActivatePane has run once, so calling Deactivate first would

@@ -85,17 +85,21 @@ namespace ActiveTraderPro.Tests.Quotes
 
     /// <summary>
     /// An object of interface T whose members do nothing (the context menu model and the news
-    /// story command need WPF or parts outside Quotes).
+    /// story command need WPF or parts outside Quotes), or answer through the test's function
+    /// (a default for null).
     /// </summary>
     public class InertProxy<T> : RealProxy
     {
-        public InertProxy() : base(typeof(T)) { }
-        public static T Create() { return (T)new InertProxy<T>().GetTransparentProxy(); }
+        private readonly Func<IMethodCallMessage, object> _answer;
+        public InertProxy(Func<IMethodCallMessage, object> answer = null) : base(typeof(T)) { _answer = answer; }
+        public static T Create() { return Create(null); }
+        public static T Create(Func<IMethodCallMessage, object> answer) { return (T)new InertProxy<T>(answer).GetTransparentProxy(); }
         public override IMessage Invoke(IMessage msg)
         {
             var call = (IMethodCallMessage)msg;
             var type = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType;
-            return new ReturnMessage(type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null, null, 0, call.LogicalCallContext, call);
+            var value = (_answer == null ? null : _answer(call)) ?? (type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null);
+            return new ReturnMessage(value, null, 0, call.LogicalCallContext, call);
         }
     }
 
