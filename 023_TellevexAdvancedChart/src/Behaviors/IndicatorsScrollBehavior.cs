@@ -160,7 +160,7 @@ namespace Tellevex.AdvancedChart.Behaviors
             {
                 lastItem.Width = _lastItemWidth + (controlPosition.Left - originalWidth);
                 AssociatedObject.UpdateLayout();
-                _originalScrollableWidth = originalWidth;
+                _originalScrollableWidth = AssociatedObject.ScrollableWidth;
             }
             else
             {
