@@ -27,12 +27,11 @@ namespace Tellevex.AdvancedChart.Behaviors
                 return;
             }
 
-            // The synchronized bars go only to the callback; the plotted series uses the raw Close
-            // values of the bars that were passed in.
+            // The synchronized bars feed both the plotted series (their Close values) and the callback.
             var synchronizedBars = BarScaleConverter.Synchronize(plotParameters.Bars, thisChart.Bars);
             // The series is scaled against pane 0 but drawn in the pane at plotParameters.Index,
             // which must already exist.
-            var plottedSeries = new AutoScaledPlottedSeries(plotParameters.Bars.Close, thisChart, thisChart.Panes[0])
+            var plottedSeries = new AutoScaledPlottedSeries(synchronizedBars.Close, thisChart, thisChart.Panes[0])
             {
                 Color = Colors.Blue,
                 Width = 2
