@@ -87,7 +87,7 @@ namespace Tellevex.AdvancedChart.Behaviors
             using (var fs = dlg.OpenFile())
             {
                 // LoadContent builds a new template instance for every save.
-                encoder.Frames.Add(BitmapFrame.Create(GenerateImage(rootElement, dataTemplate.LoadContent() as FrameworkElement, parameter.TimeStamp)));
+                encoder.Frames.Add(BitmapFrame.Create(GenerateImage(rootElement, dataTemplate != null ? dataTemplate.LoadContent() as FrameworkElement : null, parameter.TimeStamp)));
                 encoder.Save(fs);
             }
         }
