@@ -37,7 +37,8 @@ namespace Tellevex.AdvancedChart.Behaviors
 
             // Measured once at load while the menu is visible and reused afterwards, because a
             // collapsed menu reports an ActualWidth of 0.
-            _normalMenuWidth = NormalMenu.ActualWidth;
+            if (NormalMenu != null)
+                _normalMenuWidth = NormalMenu.ActualWidth;
 
             // Applies the initial choice without waiting for a resize.
             OnSizeChanged(null, null);
