@@ -44,14 +44,17 @@ namespace Tellevex.AdvancedChart.Models
         /// </summary>
         public bool Contains(string symbol, BarDataScale scale)
         {
-            // This check and the read below run outside the lock, so a concurrent Remove between
-            // them can make the indexer throw.
-            if (Contains(symbol))
+            // This check and the read below run inside the lock, so a concurrent Remove cannot
+            // come between them.
+            lock (LockCache)
             {
-                return (_cachedBars[symbol].DataScale.CanConvertTo(scale));
-            }
+                if (Contains(symbol))
+                {
+                    return (_cachedBars[symbol].DataScale.CanConvertTo(scale));
+                }
 
-            return false;
+                return false;
+            }
         }
 
         public bool Contains(string symbol)
