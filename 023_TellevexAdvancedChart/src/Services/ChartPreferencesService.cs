@@ -487,7 +487,7 @@ namespace Tellevex.AdvancedChart.Services
                                                                                            request.Preferences,
                                                                                            request.PreferenceRequest, () =>
                                                                                                                           {
-                                                                                                                              OnCompleted
+                                                                                                                              lock (PreferencesLock) OnCompleted
                                                                                                                                   (preferenceType,
                                                                                                                                    request
                                                                                                                                        .
@@ -503,7 +503,7 @@ namespace Tellevex.AdvancedChart.Services
                                                                                                                                    onCompleted);
                                                                                                                           }, ex =>
                                                                                                                                  {
-                                                                                                                                     OnError
+                                                                                                                                     lock (PreferencesLock) OnError
                                                                                                                                          (preferenceType,
                                                                                                                                           request
                                                                                                                                               .
