@@ -102,6 +102,8 @@ namespace Tellevex.AdvancedChart.Services
                 return null;
             }
 
+            symbol = symbol.ToUpper();
+
             StreamingInfo streamingInfo;
             if (_streamingInfos.ContainsKey(symbol))
             {
@@ -152,8 +154,7 @@ namespace Tellevex.AdvancedChart.Services
                 return;
             }
 
-            // Upper-casing comes after the key check, so a mixed-case symbol is looked up
-            // differently here than it was stored.
+            // Symbols are stored upper-cased, so the lookup matches how they were stored.
             symbol = symbol.ToUpper();
 
             var streamingInfo = _streamingInfos[symbol];
