@@ -568,13 +568,13 @@ namespace Tellevex.AdvancedChart.ViewModels
                 stringBuilder.Append("|");
                 stringBuilder.Append(Offset.ToString());
                 stringBuilder.Append("|");
-                // A start bar past the end falls back to the first bar; an end bar past the end
-                // falls back to the last.
-                int startPosition = (StartBar < bars.Count) ? StartBar : 0;
+                // A start bar that is negative or past the end falls back to the first bar; an end
+                // bar that is negative or past the end falls back to the last.
+                int startPosition = (StartBar >= 0 && StartBar < bars.Count) ? StartBar : 0;
                 DateTime startDate = bars.Date[startPosition];
                 stringBuilder.Append(startDate.Ticks.ToString());
                 stringBuilder.Append("|");
-                int endPosition = (EndBar < bars.Count) ? EndBar : bars.Count - 1;
+                int endPosition = (EndBar >= 0 && EndBar < bars.Count) ? EndBar : bars.Count - 1;
                 DateTime endDate = bars.Date[endPosition];
                 stringBuilder.Append(endDate.Ticks.ToString());
                 stringBuilder.Append("|");
