@@ -491,10 +491,10 @@ namespace Tellevex.AdvancedChart.ViewModels
                 result = ValidationHandler.ValidateRule("ChartStartDate",
                                                         "You requested more data than is available. Adjust the timeframe or frequency.", () =>
                                                         {
-                                                            // This relies on ChartEndDate having a value;
-                                                            // ValidateChartEndDate checks it first in
+                                                            // An empty ChartEndDate is left to
+                                                            // ValidateChartEndDate in
                                                             // ValidateChartDisplayDates.
-                                                            if (Bars != null && ChartEndDate.Value.Date > Bars.Date[Bars.Count - 1]) return false;
+                                                            if (Bars != null && ChartEndDate.HasValue && ChartEndDate.Value.Date > Bars.Date[Bars.Count - 1]) return false;
                                                             return true;
                                                         });
             }
