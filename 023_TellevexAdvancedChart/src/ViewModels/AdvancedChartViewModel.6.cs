@@ -102,8 +102,8 @@ public partial class AdvancedChartViewModel : ViewModelValidationBase, IAdvanced
 					}
 					// Both sources must finish before the refresh: the anticipated source is
 					// completed at once for non active traders so this wait never hangs on a
-					// request that was never made. If a success callback skips SetResult because
-					// historical data failed, this wait does not return.
+					// request that was never made. A success callback sets false when historical
+					// data failed, so this wait still returns.
 					Task.WaitAll(taskForTechnicalEvents.Task, taskForAnticipatedEvents.Task);
 					DispatcherHelper.ExecuteOnUiThread(RefreshRecogniaEvents);
 				});
@@ -162,8 +162,8 @@ public partial class AdvancedChartViewModel : ViewModelValidationBase, IAdvanced
 			{
 				// Reading Task.Result blocks this callback until the historical data request
 				// completes, so events are only added once bars exist to place them against. When
-				// it reports false, the events are dropped and the completion source is left
-				// unset.
+				// it reports false, the events are dropped and the completion source is set to
+				// false.
 				bool hasHistoricalData = historicalDataRequestTask == null || historicalDataRequestTask.Task.Result;
 				if (hasHistoricalData)
 				{
@@ -172,6 +172,10 @@ public partial class AdvancedChartViewModel : ViewModelValidationBase, IAdvanced
 					SetRecogniaEventType(events);
 					RecogniaTechnicalEvents.AddRange(events.Select((RecogniaEvent item) => new RecogniaEventModel(item)));
 					completionSource.SetResult(true);
+				}
+				else
+				{
+					completionSource.SetResult(false);
 				}
 			}, delegate(RecogniaError error)
 				   {
@@ -220,6 +224,10 @@ public partial class AdvancedChartViewModel : ViewModelValidationBase, IAdvanced
 					SetRecogniaEventType(events);
 					RecogniaAnticipatedEvents.AddRange(events.Select((RecogniaEvent item) => new RecogniaEventModel(item)));
 					completionSource.SetResult(true);
+				}
+				else
+				{
+					completionSource.SetResult(false);
 				}
 			}, delegate(RecogniaError error)
 				   {
