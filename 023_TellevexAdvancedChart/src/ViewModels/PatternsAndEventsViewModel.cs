@@ -697,7 +697,12 @@ namespace Tellevex.AdvancedChart.ViewModels
 
         private bool CanExecuteApply()
         {
-            // Before technical analysis has been opened, Apply is always enabled, so the
+            // Apply is disabled while the event types are loading.
+            if (IsBusy)
+            {
+                return false;
+            }
+            // Before technical analysis has been opened, Apply is otherwise enabled, so the
             // first-time defaults can be accepted unchanged.
             if (!IsTechnicalAnalysisOpened)
             {
