@@ -49,7 +49,8 @@ namespace Tellevex.AdvancedChart.ViewModels
                     return false;
                 if (SelectedTrendIndication == RecogniaEventTrendIndications.All)
                     return true;
-                if (TrendIndicationFilter == RecogniaEventTrendIndications.All)
+                if (TrendIndicationFilter == RecogniaEventTrendIndications.All
+                    || TrendIndicationFilter == RecogniaEventTrendIndications.None)
                 {
                     if (SelectedTrendIndication == RecogniaEventTrendIndications.None)
                         return false;
@@ -72,14 +73,16 @@ namespace Tellevex.AdvancedChart.ViewModels
                     // Under the All filter, checking selects exactly this event's indications;
                     // under a narrower filter only the filter's bits are added or removed and the
                     // rest of the selection is kept.
-                    if(TrendIndicationFilter == RecogniaEventTrendIndications.All)
+                    if(TrendIndicationFilter == RecogniaEventTrendIndications.All
+                        || TrendIndicationFilter == RecogniaEventTrendIndications.None)
                         SelectedTrendIndication = EventType.TrendIndication;
                     else
                         SelectedTrendIndication |= TrendIndicationFilter;
                 }
                 else
                 {
-                    if (TrendIndicationFilter == RecogniaEventTrendIndications.All)
+                    if (TrendIndicationFilter == RecogniaEventTrendIndications.All
+                        || TrendIndicationFilter == RecogniaEventTrendIndications.None)
                         SelectedTrendIndication = RecogniaEventTrendIndications.None;
                     else
                         SelectedTrendIndication &= ~TrendIndicationFilter;
