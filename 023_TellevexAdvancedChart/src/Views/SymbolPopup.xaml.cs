@@ -130,10 +130,11 @@ namespace Tellevex.AdvancedChart.Views
         /// <param name="txt">The TextBlock.</param>
         private void SetHighlightedText(TextBlock txt)
         {
-            // The match ignores case, and Convert.ToString turns a null SearchText into an empty
+            // The match ignores case, and a null SearchText is treated as an empty
             // string. With an empty string IndexOf returns 0, so the row still splits with an
             // empty bold part.
-            var index = txt.Text.ToLower().IndexOf(Convert.ToString(this.SearchText).ToLower());
+            var searchText = this.SearchText ?? string.Empty;
+            var index = txt.Text.ToLower().IndexOf(searchText.ToLower());
             // A match counts only at the start of the text or right after a space. For search
             // "app", "Apple Inc" bolds "App", but "Snapple" is left plain.
             if (index >= 0 && (index == 0 || txt.Text.Substring(index - 1, 1) == " "))
@@ -144,10 +145,10 @@ namespace Tellevex.AdvancedChart.Views
                 // The length of SearchText is used because the lowercase copy has the same length
                 // as the original text, so the bold run covers exactly the matched characters. For
                 // "Apple Inc" and "app": "" + bold "App" + "le Inc".
-                run2.Text = txt.Text.Substring(index, SearchText.Length);
+                run2.Text = txt.Text.Substring(index, searchText.Length);
                 run2.FontWeight = FontWeights.Bold;
                 var run3 = new Run();
-                run3.Text = txt.Text.Substring(index + SearchText.Length);
+                run3.Text = txt.Text.Substring(index + searchText.Length);
                 // Clearing the Inlines replaces the plain Text binding output with the three runs;
                 // the binding no longer drives this row's display afterwards.
                 txt.Inlines.Clear();
