@@ -157,6 +157,13 @@ namespace Tellevex.AdvancedChart.Common.Models
                 }
             }
 
+            System.Version ver1;
+            System.Version ver2;
+            if (System.Version.TryParse(version1, out ver1) && System.Version.TryParse(version2, out ver2))
+            {
+                return ver1.CompareTo(ver2);
+            }
+
             return String.Compare(version1, version2);
         }
 
