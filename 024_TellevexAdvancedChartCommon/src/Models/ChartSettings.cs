@@ -431,6 +431,7 @@ namespace Tellevex.AdvancedChart.Common.Models
             ChartStyleName = src.ChartStyleName;
             PricingAxis = src.PricingAxis;
             ShowExtendedHours = src.ShowExtendedHours;
+            ShowWatermark = src.ShowWatermark;
             ShowVolume = src.ShowVolume;
             ShowPreviousClose = src.ShowPreviousClose;
             ShowPriceVolumeDistribution = src.ShowPriceVolumeDistribution;
