@@ -502,7 +502,7 @@ namespace Tellevex.AdvancedChart.ViewModels
 
             // The default period is chosen from the bar frequency. Weekly and monthly bars map to
             // TwoDays, and every frequency not listed maps to Today. Fifteen-minute bars show the
-            // last trading day, which is what Today covers (OneDay takes no intraday frequency).
+            // last trading day, which is what Today covers.
             var timeScale = TimeScale.FromBarDataScale(bars.DataScale);
 
             switch (timeScale.FrequencyScale)

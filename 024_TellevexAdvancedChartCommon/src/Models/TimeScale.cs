@@ -275,9 +275,8 @@ namespace Tellevex.AdvancedChart.Common.Models
         /// </summary>
         public static bool IsPrimaryAlternative(TimePeriodType timePeriod, FrequencyScaleType frequency)
         {
-            // OneDay is not listed, so for OneDay this always returns false and GetFrequencyScale
-            // resets it to OneMinute.
-            if (timePeriod == TimePeriodType.Today || timePeriod == TimePeriodType.TwoDay)
+            // Today, OneDay and TwoDay accept the same intraday frequencies.
+            if (timePeriod == TimePeriodType.Today || timePeriod == TimePeriodType.OneDay || timePeriod == TimePeriodType.TwoDay)
             {
                 return frequency == FrequencyScaleType.OneMinute ||
                     frequency == FrequencyScaleType.FiveMinute ||
