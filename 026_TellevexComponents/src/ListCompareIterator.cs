@@ -92,15 +92,16 @@ namespace Tellevex.Components
             }
             
             // end of list 1 or end of list 2 exist but there are no more matches
-            if (_index1 == _l1.Count - 1 || _index2 == _l2.Count - 1)
+            if ((_index1 == _l1.Count - 1 && _l1[_index1].CompareTo(_l2[_index2]) < 0) ||
+                (_index2 == _l2.Count - 1 && _l2[_index2].CompareTo(_l1[_index1]) < 0))
             {
                 State = ListCompareStateType.Unmatch;
                 return State;
             }
 
-            // The next state comes from the items one step ahead, not from the current pair. With
-            // {1,4} and {2,5} at (1,2) this compares 4 with 5 and gives Item1.
-            if (_l1[_index1 + 1].CompareTo(_l2[_index2 + 1]) < 0)
+            // The next state comes from the current pair: the side holding the smaller item is
+            // the one that advances next.
+            if (_l1[_index1].CompareTo(_l2[_index2]) < 0)
                 State = ListCompareStateType.Item1;
             else
                 State = ListCompareStateType.Item2;
