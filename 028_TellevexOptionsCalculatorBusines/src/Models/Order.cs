@@ -224,7 +224,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Models
         /// <summary>
         /// Cost for a simulated row: a buy debits Ask times quantity, a sell credits Bid times
         /// quantity. The sign of the typed quantity is ignored. Example: buy 3 at Ask 2.5 gives
-        /// CostNumeric -7.5 and Cost "$7.5dr"; sell 3 at Bid 2 gives CostNumeric -6 and Cost
+        /// CostNumeric -7.5 and Cost "$7.5dr"; sell 3 at Bid 2 gives CostNumeric 6 and Cost
         /// "$6cr".
         /// </summary>
         private void RecalculateValues()
@@ -250,9 +250,9 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Models
                     if (BuyOrSell == "Sell" &&
                         double.TryParse(Quantity, out quantityValue))
                     {
-                        quantityValue = -Math.Abs(quantityValue);
-                        // quantityValue is negative here, so CostNumeric for a sell is negative as
-                        // well, the same sign as for a buy.
+                        quantityValue = Math.Abs(quantityValue);
+                        // quantityValue is positive here, so CostNumeric for a sell is positive,
+                        // the opposite sign to a buy.
                         CostNumeric = Bid*quantityValue;
                         Cost = string.Format("${0}cr", Math.Abs(CostNumeric));
                     }
