@@ -85,24 +85,24 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
                                 switch (variableName)
                                 {
                                     case "strike":
-                                        // Numbers are parsed with the current culture, so a
-                                        // comma-decimal locale can misread them or throw.
-                                        structedVariableValue = double.Parse(variableValue);
+                                        // Numbers are parsed with the invariant culture, so a
+                                        // dot is the decimal separator in every locale.
+                                        structedVariableValue = double.Parse(variableValue, provider);
                                         currentRowObject.Strike = structedVariableValue;
                                         break;
                                     case "callSymbol":
                                         currentRowObject.CallSymbol = variableValue;
                                         break;
                                     case "callBid":
-                                        structedVariableValue = double.Parse(variableValue);
+                                        structedVariableValue = double.Parse(variableValue, provider);
                                         currentRowObject.CallBid = structedVariableValue;
                                         break;
                                     case "callAsk":
-                                        structedVariableValue = double.Parse(variableValue);
+                                        structedVariableValue = double.Parse(variableValue, provider);
                                         currentRowObject.CallAsk = structedVariableValue;
                                         break;
                                     case "callLast":
-                                        structedVariableValue = double.Parse(variableValue);
+                                        structedVariableValue = double.Parse(variableValue, provider);
                                         currentRowObject.CallLast = structedVariableValue;
                                         break;
                                     case "callVolume":
@@ -113,15 +113,15 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
                                         currentRowObject.PutSymbol = variableValue;
                                         break;
                                     case "putBid":
-                                        structedVariableValue = double.Parse(variableValue);
+                                        structedVariableValue = double.Parse(variableValue, provider);
                                         currentRowObject.PutBid = structedVariableValue;
                                         break;
                                     case "putAsk":
-                                        structedVariableValue = double.Parse(variableValue);
+                                        structedVariableValue = double.Parse(variableValue, provider);
                                         currentRowObject.PutAsk = structedVariableValue;
                                         break;
                                     case "putLast":
-                                        structedVariableValue = double.Parse(variableValue);
+                                        structedVariableValue = double.Parse(variableValue, provider);
                                         currentRowObject.PutLast = structedVariableValue;
                                         break;
                                     case "putVolume":
