@@ -1344,9 +1344,8 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.ViewModels
             // A custom volatility of zero means none, and an empty string is sent instead.
             if (Math.Abs(this._customVolatility - 0) > double.Epsilon)
             {
-                // This uses the current culture, unlike the target prices sent with the invariant
-                // culture.
-                parameters.Volatility         = this._customVolatility.ToString();
+                // This uses the invariant culture, like the target prices.
+                parameters.Volatility         = this._customVolatility.ToString(CultureInfo.InvariantCulture);
             }
             else
             {
@@ -1446,7 +1445,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.ViewModels
             parameters.VolatilityChange = this._perChangeInVolatility / 100;
             if (Math.Abs(this._customVolatility - 0) > double.Epsilon)
             {
-                parameters.Volatility = this._customVolatility.ToString();
+                parameters.Volatility = this._customVolatility.ToString(CultureInfo.InvariantCulture);
             }
             else
             {

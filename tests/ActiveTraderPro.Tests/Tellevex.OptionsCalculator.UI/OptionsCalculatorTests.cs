@@ -51,7 +51,7 @@ namespace ActiveTraderPro.Tests.OptionsCalculator
 
             public OptionConfiguration(string baseUrl)
             {
-                foreach (var key in new[] { "chartservice", "probforexpirationsservice", "analytics", "expirationbyunderlying", "charthistory", "quoteservice" })
+                foreach (var key in new[] { "chartservice", "probforexpirationsservice", "analytics", "expirationbyunderlying", "charthistory", "quoteservice", "optionssummaryservice" })
                     _option[key] = baseUrl + "/" + key;
             }
 
@@ -158,6 +158,46 @@ namespace ActiveTraderPro.Tests.OptionsCalculator
 
                 Assert.True(failed.Wait(TimeSpan.FromSeconds(20)));
                 Assert.False(vm.IsProbCalcDataAvailable);
+            }
+        }
+
+        [Fact]
+        public void CustomVolatilityIsSentWithADotInACommaLocale()
+        {
+            using (var server = new LocalHttpServer(r => ProbabilityReply(110)))
+            {
+                var vm = ComposeViewModel(server.BaseUrl);
+                vm.Symbol = "XYZ";
+                vm.FirstTarget = 110;
+                vm.CustomVolatility = 25.5;
+                var updated = new ManualResetEventSlim();
+                vm.PropertyChanged += (s, e) => { if (e.PropertyName == "ProbabilitiesUpdated") updated.Set(); };
+                // The user's locale writes 25.5 as "25,5".
+                ThreadPool.QueueUserWorkItem(_ =>
+                {
+                    var culture = Thread.CurrentThread.CurrentCulture;
+                    Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                    try { vm.ApplyCommand.Execute(); }
+                    finally { Thread.CurrentThread.CurrentCulture = culture; }
+                });
+                Assert.True(updated.Wait(TimeSpan.FromSeconds(20)), "The probability reply did not reach the view model.");
+
+                Assert.Contains("&volatility=25.5&", server.Requests.Single().Body);
+            }
+        }
+
+        [Fact]
+        public void FailedOptionsSummaryCallsBackWithNull()
+        {
+            using (var server = new LocalHttpServer(r => null))
+            {
+                var oltx = new OltxServices { IsolatedStorageLogger = new IsolatedStorageLogger(), ConfigurationService = new OptionConfiguration(server.BaseUrl) };
+
+                // A server error must still answer the account, or its row waits for ever.
+                var reply = LocalHttpServer.Await<string>(done => oltx.GetOptionsSummuryForAccount(done.SetResult, "12345678"));
+
+                Assert.Null(reply);
+                Assert.StartsWith("/optionssummaryservice?ACCOUNT=12345678&", server.Requests.Single().PathAndQuery);
             }
         }
     }
