@@ -248,13 +248,17 @@ namespace Tellevex.OptionsCalculator.Services
                 WebClient serviceClient = new WebClient();
                 serviceClient.DownloadStringCompleted += delegate(object sender, DownloadStringCompletedEventArgs e)
                     {
-                        // The callback runs only on success. An error or a null result leaves the
-                        // caller with no callback.
+                        // A successful, non-null result is marshalled to the UI thread. An error
+                        // calls back with null, and a null result leaves the caller with no callback.
                         if (e.Error == null && e.Result != null)
                         {
                             var xmlString = e.Result;
 
                             DispatcherHelper.ExecuteOnUiThread(() => functionUpdateData(xmlString));
+                        }
+                        else if (e.Error != null)
+                        {
+                            functionUpdateData(null);
                         }
                     };
 
@@ -262,8 +266,8 @@ namespace Tellevex.OptionsCalculator.Services
             }
             catch (Exception e)
             {
-                // Exceptions here are only logged, and the callback is not invoked.
                 IsolatedStorageLogger.Log(LogSeverity.Error, LoggerHelper.GetCurrentMethodFullName(), e);
+                functionUpdateData(null);
             }
         } 
         #endregion
