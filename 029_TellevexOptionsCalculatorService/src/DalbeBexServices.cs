@@ -226,9 +226,10 @@ namespace Tellevex.OptionsCalculator.Services
             }
             catch (Exception ex)
             {
-                // This catch only logs, and the callback is not invoked.
+                // This catch logs and reports null to the callback.
                 Logger.Log(LogSeverity.Error, LoggerHelper.GetCurrentMethodFullName(), "ConfigurationService is null.");
                 Logger.Log(LogSeverity.Error, "DalbeBexServices.GetAnalytics", ex);
+                functionUpdateData(null);
             }
         }
 
@@ -261,9 +262,10 @@ namespace Tellevex.OptionsCalculator.Services
             }
             catch (Exception ex)
             {
-                // This catch only logs, and the callback is not invoked.
+                // This catch logs and reports null to the callback.
                 Logger.Log(LogSeverity.Error, LoggerHelper.GetCurrentMethodFullName(), "ConfigurationService is null.");
                 Logger.Log(LogSeverity.Error, LoggerHelper.GetCurrentMethodFullName(), ex);
+                functionUpdateData(null);
             }
 
         }
