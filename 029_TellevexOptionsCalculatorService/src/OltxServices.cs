@@ -116,13 +116,18 @@ namespace Tellevex.OptionsCalculator.Services
                             string strXmlData = e.Result;
                             functionUpdateData(strXmlData);                            
                         }
-                    }                    
+                    }
+                    else
+                    {
+                        functionUpdateData(null);
+                    }
                 };
                 clientDownLoadXml.DownloadStringAsync(getAccListUri);
             }
             catch (Exception ex)
             {
                 IsolatedStorageLogger.Log(LogSeverity.Error, "OltxServices.GetOptionsSummuryForAccount", ex);               
+                functionUpdateData(null);
             }
         }
     }

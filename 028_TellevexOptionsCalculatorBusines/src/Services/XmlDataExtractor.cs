@@ -1563,8 +1563,8 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
         {
             var resultAccount = new Account();
 
-            // Trim runs before the empty check, so a null argument throws to the caller.
-            string dataXml = OltxOptionsSummuryDataXml.Trim();
+            // A failed summary request calls back with null, which reads as an empty reply.
+            string dataXml = (OltxOptionsSummuryDataXml ?? string.Empty).Trim();
 
             if (string.IsNullOrEmpty(dataXml) == false)
             {
