@@ -551,7 +551,7 @@ namespace Tellevex.OptionsCalculator.UI.Controls
 
             // A click dated after ChartData.ToDate is ignored completely, and the evaluation date
             // is not changed either.
-            if (evaluationDate > ChartData.ToDate)
+            if (ChartData == null || evaluationDate > ChartData.ToDate)
             {               
                 return;
             }
