@@ -425,10 +425,11 @@ namespace Tellevex.OptionsCalculator.UI.Controls
 			}
 			else
 			{
-				// With fewer than two markers shown, both minTop and the labels follow the higher
-				// of the two centres, hidden marker included.
-				aboveProbabilityTop = (minTop - 8.0) - _targetPriceProbabilityAbove.ActualHeight;
-				belowProbabilityTop = minTop + 8.0;
+				// With fewer than two markers shown, the labels follow the centre of the shown
+				// marker.
+				Double shownTop = TargetPrice1Visibility == Visibility.Visible ? tp1Top : tp2Top;
+				aboveProbabilityTop = (shownTop - 8.0) - _targetPriceProbabilityAbove.ActualHeight;
+				belowProbabilityTop = shownTop + 8.0;
 			}
 
 			Canvas.SetTop(_targetPriceProbabilityAbove, aboveProbabilityTop);
@@ -458,8 +459,8 @@ namespace Tellevex.OptionsCalculator.UI.Controls
 				_targetPriceProbabilityBelow.TooltipText = String.Format(PROBABILITY_BELOW_TOOLTIP_FORMAT, minTargetPrice);
 			}
 			else if ((TargetPrice1Visibility == Visibility.Visible || TargetPrice2Visibility == Visibility.Visible) &&
-					 (maxTargetPrice >= MinPrice && maxTargetPrice <= MaxPrice) ||
-					 minTargetPrice >= MinPrice && minTargetPrice <= MaxPrice)
+					 ((maxTargetPrice >= MinPrice && maxTargetPrice <= MaxPrice) ||
+					 (minTargetPrice >= MinPrice && minTargetPrice <= MaxPrice)))
 			{
 				_targetPriceProbabilityAbove.Visibility = Visibility.Visible;
 				_targetPriceProbabilityBetween.Visibility = Visibility.Collapsed;
