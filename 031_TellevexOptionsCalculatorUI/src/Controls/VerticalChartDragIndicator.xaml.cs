@@ -139,6 +139,23 @@ namespace Tellevex.OptionsCalculator.UI.Controls
             DefaultStyleKey = typeof(VerticalChartDragIndicator);
         }
 
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            if (IsBeforeDate)
+            {
+                VisualStateManager.GoToState(this, "BeforeDate", false);
+            }
+            else if (IsValidDate)
+            {
+                VisualStateManager.GoToState(this, "ValidDate", false);
+            }
+            else if (IsAfterDate)
+            {
+                VisualStateManager.GoToState(this, "AfterDate", false);
+            }
+        }
+
         /// <summary>
         /// Goes only to CommonStates, so the current date state stays as it is.
         /// </summary>
