@@ -213,10 +213,10 @@ namespace Tellevex.Ralrivik.Commons.Interactivity.UserControls
         {
             // Blank space already left around the image by Uniform stretching is subtracted, so
             // only the part of the margin that would cover the image is shaded.
-            double scaled = (TopMargin - _verticalMargin) * _marginScaleY;
+            double scaled = TopMargin * _marginScaleY - _verticalMargin;
             // When the blank band is wider than the margin, nothing is shaded rather than a
             // negative height being set.
-            if (_verticalMargin <= TopMargin)
+            if (_verticalMargin <= TopMargin * _marginScaleY)
             {
                 topMarginPreview.Height = scaled;
             }
@@ -228,8 +228,8 @@ namespace Tellevex.Ralrivik.Commons.Interactivity.UserControls
 
         private void UpdatePreviewBottomMargin()
         {
-            double scaled = (BottomMargin - _verticalMargin) * _marginScaleY;
-            if (_verticalMargin <= BottomMargin)
+            double scaled = BottomMargin * _marginScaleY - _verticalMargin;
+            if (_verticalMargin <= BottomMargin * _marginScaleY)
             {
                 bottomMarginPreview.Height = scaled;
             }
@@ -241,8 +241,8 @@ namespace Tellevex.Ralrivik.Commons.Interactivity.UserControls
 
         private void UpdatePreviewLeftMargin()
         {
-            double scaled = (LeftMargin - _horizontalMargin) * _marginScaleX;
-            if (_horizontalMargin <= LeftMargin)
+            double scaled = LeftMargin * _marginScaleX - _horizontalMargin;
+            if (_horizontalMargin <= LeftMargin * _marginScaleX)
             {
                 leftMarginPreview.Width = scaled;
             }
@@ -254,8 +254,8 @@ namespace Tellevex.Ralrivik.Commons.Interactivity.UserControls
 
         private void UpdatePreviewRightMargin()
         {
-            double scaled = (RightMargin - _horizontalMargin) * _marginScaleX;
-            if (_horizontalMargin <= RightMargin)
+            double scaled = RightMargin * _marginScaleX - _horizontalMargin;
+            if (_horizontalMargin <= RightMargin * _marginScaleX)
             {
                 rightMarginPreview.Width = scaled;
             }
