@@ -226,10 +226,9 @@ namespace Tellevex.Ralrivik.Commons.Services.Preferences
                     {
                         var preferences = ParseXmlToDictionary(e.Result.Trim());
                         PreferenceValue pref;
-                        // The lookup uses the name as given, not upper-cased, and the dictionary
-                        // compares case-sensitively. A caller passing "theme" for a stored "THEME"
-                        // gets null.
-                        onCompleted(preferences.TryGetValue(name, out pref) ? pref : null);
+                        // The lookup tries the name as given, then upper-cased, because the
+                        // dictionary compares case-sensitively.
+                        onCompleted(preferences.TryGetValue(name, out pref) || preferences.TryGetValue(name.ToUpper(), out pref) ? pref : null);
                     }
                 }
                 else if (e.Error != null || e.Cancelled)
@@ -257,10 +256,9 @@ namespace Tellevex.Ralrivik.Commons.Services.Preferences
 
             var urlWithoutParameters = String.Format("{0}/ftgw/fbc/ofoltx/pt/tradeEDB/EDB-MODIFY_PERSON_PREFERENCES",
                                                      request.EndPoint);
-            // The version sent here is always request.Version, so the version argument passed to
-            // this overload never reaches the request.
+            // The version sent here is the version argument passed to this overload.
             var paramsList = String.Format("ACTION=MODIFY&t1={0}&d1={1}&v1={2}&PRODUCT={3}",
-                                    WebUtility.HtmlEncode(name), WebUtility.HtmlEncode(value), WebUtility.HtmlEncode(request.Version), WebUtility.HtmlEncode(request.ApplicationName));
+                                    WebUtility.UrlEncode(name), WebUtility.UrlEncode(value), WebUtility.UrlEncode(version), WebUtility.UrlEncode(request.ApplicationName));
             var wc = new WebClient();
             CookieService.SetCookies(wc, new Uri(urlWithoutParameters));
 
@@ -346,7 +344,7 @@ namespace Tellevex.Ralrivik.Commons.Services.Preferences
             ValidateData(request);
             // Delete shares the modify endpoint and is distinguished only by ACTION=DELETE.
             var url = String.Format("{0}/ftgw/fbc/ofoltx/pt/tradeEDB/EDB-MODIFY_PERSON_PREFERENCES?ACTION=DELETE&t1={1}&v1={2}&PRODUCT={3}",
-                                    request.EndPoint, WebUtility.HtmlEncode(name), WebUtility.HtmlEncode(request.Version), WebUtility.HtmlEncode(request.ApplicationName));
+                                    request.EndPoint, WebUtility.UrlEncode(name), WebUtility.UrlEncode(request.Version), WebUtility.UrlEncode(request.ApplicationName));
             var wc = new WebClient();
             CookieService.SetCookies(wc, new Uri(url));
 

@@ -78,7 +78,7 @@ namespace ActiveTraderPro.Tests.Ralrivik
             using (var server = new LocalHttpServer(store.Answer))
             {
                 var service = new EdbPreferenceService();
-                string layout = new string('x', 1200);
+                string layout = "<Layout Name='A &amp; B'>" + new string('x', 1200) + "</Layout>";
                 Set(service, Request(server.BaseUrl), "LAYOUT", layout);
                 Set(service, Request(server.BaseUrl), "THEME", "Dark");
 
