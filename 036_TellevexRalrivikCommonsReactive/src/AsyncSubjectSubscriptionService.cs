@@ -51,11 +51,18 @@ namespace Tellevex.Ralrivik.Commons.Reactive
 		{
 			object subject;
 
+			bool found;
+			lock (this._lock)
+			{
+				found = this._subjects.TryGetValue(typeof(TEvent), out subject);
+			}
+
 			// Events published before any GetEvent call for this type are dropped. AsyncSubject
 			// delivers only the last value, and only once the subject completes.
-			if (this._subjects.TryGetValue(typeof(TEvent), out subject))
+			if (found)
 			{
 				((ISubject<TEvent>)subject).OnNext(@event);
+				((ISubject<TEvent>)subject).OnCompleted();
 			}
 		}
 
