@@ -49,8 +49,14 @@ namespace Tellevex.Ralrivik.Commons.Reactive
 		{
 			object subject;
 
+			bool found;
+			lock (this._lock)
+			{
+				found = this._subjects.TryGetValue(typeof(TEvent), out subject);
+			}
+
 			// With no subject for this type yet, the event is silently discarded.
-			if (this._subjects.TryGetValue(typeof(TEvent), out subject))
+			if (found)
 			{
 				((ISubject<TEvent>)subject).OnNext(@event);
 			}
