@@ -50,8 +50,14 @@ namespace Tellevex.Ralrivik.Commons.Reactive
 		{
 			object subject;
 
+			bool found;
+
 			// Publishing a type nobody has requested via GetEvent does nothing.
-			if (this._subjects.TryGetValue(typeof(TEvent), out subject))
+			lock (this._lock)
+			{
+				found = this._subjects.TryGetValue(typeof(TEvent), out subject);
+			}
+			if (found)
 			{
 				((ISubject<TEvent>)subject).OnNext(@event);
 			}
