@@ -71,9 +71,8 @@ namespace Tellevex.WealthLab.Chart.DrawingObjectHelpers
             if (settingDto != null)
             {
                 cdo.IsDisplayValue = settingDto.IsDisplayValues;
-                // The default list object is assigned, not copied, so every new drawing may share
-                // it with the defaults.
-                cdo.LevelCollections = settingDto.RetracementLevels;
+                // The default list is copied, so each new drawing owns its own levels.
+                cdo.LevelCollections = new List<double>(settingDto.RetracementLevels);
             }
             pane.Plot(cdo);
             return cdo.EndHandle;
@@ -126,7 +125,7 @@ namespace Tellevex.WealthLab.Chart.DrawingObjectHelpers
                 if (settingDto != null)
                 {
                     cdo.IsDisplayValue = settingDto.IsDisplayValues;
-                    cdo.LevelCollections = settingDto.RetracementLevels;
+                    cdo.LevelCollections = new List<double>(settingDto.RetracementLevels);
                 }
             }
             return cdo;
