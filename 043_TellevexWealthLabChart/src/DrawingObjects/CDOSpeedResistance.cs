@@ -51,8 +51,8 @@ namespace Tellevex.WealthLab.Chart.DrawingObjects
             {
                 ln.X1 = x1;
                 ln.Y1 = y1;
-                // X2 is set to the EndBar number itself, not converted with ConvertBarToX.
-                ln.X2 = (double) this.ChartHost.EndBar;
+                // X2 is the EndBar converted to a screen X with ConvertBarToX.
+                ln.X2 = this.ChartHost.ConvertBarToX(this.ChartHost.EndBar);
                 ln.Y2 = y2;
             }
         }
@@ -80,7 +80,7 @@ namespace Tellevex.WealthLab.Chart.DrawingObjects
                 double num4 = this.LeftHandle.Y;
                 double x = this.RightHandle.X;
                 double num6 = this.RightHandle.Y;
-                num6 = this.CalculateYIntercept(num3, num4, x, num6, (double) this.ChartHost.EndBar);
+                num6 = this.CalculateYIntercept(num3, num4, x, num6, this.ChartHost.ConvertBarToX(this.ChartHost.EndBar));
                 this.SetLinePoints(this.mainLine, num3, num4, num6);
                 double num7 = this.RightHandle.Value;
                 double num8 = this.LeftHandle.Value;
@@ -92,11 +92,11 @@ namespace Tellevex.WealthLab.Chart.DrawingObjects
                 num6 = base.Pane.ConvertValueToY(num9);
                 // The target here is a screen Y from ConvertValueToY, passed with screen X values
                 // from the handles.
-                num6 = this.CalculateYIntercept(num3, num4, x, num6, (double) this.ChartHost.EndBar);
+                num6 = this.CalculateYIntercept(num3, num4, x, num6, this.ChartHost.ConvertBarToX(this.ChartHost.EndBar));
                 this.SetLinePoints(this.middleLine, num3, num4, num6);
                 num9 += num10;
                 num6 = base.Pane.ConvertValueToY(num9);
-                num6 = this.CalculateYIntercept(num3, num4, x, num6, (double) this.ChartHost.EndBar);
+                num6 = this.CalculateYIntercept(num3, num4, x, num6, this.ChartHost.ConvertBarToX(this.ChartHost.EndBar));
                 this.SetLinePoints(this.lowerLine, num3, num4, num6);
             }
         }
