@@ -44,6 +44,7 @@ namespace Tellevex.WealthLab.Chart.IndicatorHelpers
         /// </summary>
         public override void GenerateIndicators(IndicatorDescriptor descriptor) {
             Tellevex.WealthLab.Indicators.DirectionalMovement dm = descriptor.Tag as Tellevex.WealthLab.Indicators.DirectionalMovement;
+            if (dm == null) return;
             if (dm.Bars == null) // Used for restoring
                 dm.Bars = descriptor.Helper.Chart.Bars;
             Tellevex.WealthLab.Indicators.Adxr adxr = dm.ADXR;
