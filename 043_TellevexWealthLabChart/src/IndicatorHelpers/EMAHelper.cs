@@ -100,6 +100,8 @@ namespace Tellevex.WealthLab.Chart.IndicatorHelpers
             // The pane follows the EMA's source, so an EMA of another indicator is drawn beside
             // that indicator.
             _target = FindTargetPane(wlIndicator.Source);
+            if (_target == null)
+                return;
             _lss = new LineSeriesStyle(wlIndicator, Chart, _target, true);
             _lss.Color = (System.Windows.Media.Color)indDesc.Parameters[0];
             _lss.Width = Convert.ToInt32(indDesc.Parameters[1]);
