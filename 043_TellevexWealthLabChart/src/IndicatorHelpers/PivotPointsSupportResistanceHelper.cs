@@ -115,13 +115,13 @@ namespace Tellevex.WealthLab.Chart.IndicatorHelpers
             {
                 // Maps each daily value back onto the intraday bars so the series lines up with
                 // the chart's bar count.
-                pivot = BarScaleConverter.Synchronize(pivot, Chart.Bars);
-                s1 = BarScaleConverter.Synchronize(s1, Chart.Bars);
-                s2 = BarScaleConverter.Synchronize(s2, Chart.Bars);
-                s3 = BarScaleConverter.Synchronize(s3, Chart.Bars);
-                r1 = BarScaleConverter.Synchronize(r1, Chart.Bars);
-                r2 = BarScaleConverter.Synchronize(r2, Chart.Bars);
-                r3 = BarScaleConverter.Synchronize(r3, Chart.Bars);
+                pivot = BarScaleConverter.Synchronize(pivot >> 1, Chart.Bars);
+                s1 = BarScaleConverter.Synchronize(s1 >> 1, Chart.Bars);
+                s2 = BarScaleConverter.Synchronize(s2 >> 1, Chart.Bars);
+                s3 = BarScaleConverter.Synchronize(s3 >> 1, Chart.Bars);
+                r1 = BarScaleConverter.Synchronize(r1 >> 1, Chart.Bars);
+                r2 = BarScaleConverter.Synchronize(r2 >> 1, Chart.Bars);
+                r3 = BarScaleConverter.Synchronize(r3 >> 1, Chart.Bars);
             }
             else
             {
