@@ -116,8 +116,9 @@ namespace Tellevex.WealthLab.Chart.Models
                 // checked against the visible range.
                 if (xval.Type == XCoordinateType.Date)
                 {
-                    var x = ChartHost.ConvertDateToX(xval.Date);
-                    bar = ChartHost.ConvertXToBar(x);
+                    var dateHost = ChartHost ?? pane.Chart;
+                    var x = dateHost.ConvertDateToX(xval.Date);
+                    bar = dateHost.ConvertXToBar(x);
                 }
 
                 var isBarType = xval.Type == XCoordinateType.Bar || xval.Type == XCoordinateType.Date;
