@@ -605,7 +605,7 @@ namespace Tellevex.WealthLab.Chart.Models
 								//monkey with the legacy indicators to create one instance of SlowStochD but delete the SlowStoch and SMA and insert it back
 								// in the exact same place and update any attached data series references
 								for (int j = 0; j < _descriptors.Count; j++)
-									if (_descriptors[j].Helper is SlowStochasticsHelper && _descriptors[i + 1].Helper is SMAHelper)
+									if (_descriptors[j].Helper is SlowStochasticsHelper && i + 1 < _descriptors.Count && _descriptors[i + 1].Helper is SMAHelper)
 									{
 										// found construct SlowStochasticsD
 										SlowStochDHelper helper = new SlowStochDHelper();
@@ -820,6 +820,8 @@ namespace Tellevex.WealthLab.Chart.Models
 
 		public static bool operator !=(IndicatorReference ir1, IndicatorReference ir2)
 		{
+			if (ReferenceEquals(ir1, null))
+				return !ReferenceEquals(ir2, null);
 			return !(ir1.Equals(ir2));
 		}
 
