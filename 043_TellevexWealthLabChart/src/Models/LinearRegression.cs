@@ -120,7 +120,7 @@ namespace Tellevex.WealthLab.Chart.Models
             double r2 = _sumX2 - (_sumX * _sumX) / _nCount;
             double r3 = _sumY2 - (_sumY * _sumY) / _nCount;
             double den = r2 * r3;
-            den = Math.Sqrt(den);
+            den = den > 0 ? Math.Sqrt(den) : 0.0;
 
             if (den != 0) 
                 _FCorr = r1 / den;
