@@ -33,9 +33,10 @@ namespace Tellevex.WealthLab.Chart.Models
         {
             var parts = s.Split(Split);
             if (parts.Length != 7) return null;
-            // DrawAsOscillator at index 1 is not read back, so it always comes back false.
+            // DrawAsOscillator is read back from index 1.
             return new OscillatorSettingsDto
             {
+                DrawAsOscillator = Convert.ToBoolean(parts[1]),
                 OverboughtColor = ConvertStringToColor(parts[2]),
                 OverboughtLevel = Convert.ToDouble(parts[3]),
                 OversoldColor = ConvertStringToColor(parts[4]),
