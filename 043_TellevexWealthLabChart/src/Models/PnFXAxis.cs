@@ -171,7 +171,7 @@ namespace Tellevex.WealthLab.Chart.Models
 
 		public DateTime ConvertToDateTime(double x)
 		{
-			if (Width <= 0 || PnFBars == null || PnFBars.Count == 0 || Double.IsNaN(x) || Double.IsInfinity(x))
+			if (Width <= 0 || _barWidth <= 0 || PnFBars == null || PnFBars.Count == 0 || Double.IsNaN(x) || Double.IsInfinity(x))
 				return DateTime.MinValue;
 
 			int index = CalculateBarIndex(x);

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Tellevex.WealthLab;
 using Tellevex.WealthLab.Chart.Models;
 using Tellevex.WealthLab.Models;
@@ -92,6 +93,21 @@ namespace ActiveTraderPro.Tests.WealthLabChart
             Assert.Equal(5, axis.ConvertToBar(170));
             Assert.Equal(-1, axis.ConvertToBar(181));
             Assert.Equal(columns[5].EndDate, axis.ConvertToDateTime(250));
+        }
+
+        [Fact]
+        public void ADateReadBeforeTheRangeIsSetReturnsInsteadOfHanging()
+        {
+            // The chart hands over the columns and the width before SetMinMax; until then no
+            // column has a width, and reading the date at the left edge must still return.
+            var read = Task.Run(() =>
+            {
+                var axis = new PnFXAxis { PnFBars = Columns(), Width = 120 };
+                return axis.ConvertToDateTime(0);
+            });
+
+            Assert.True(read.Wait(TimeSpan.FromSeconds(5)), "ConvertToDateTime did not return");
+            Assert.Equal(DateTime.MinValue, read.Result);
         }
     }
 }
