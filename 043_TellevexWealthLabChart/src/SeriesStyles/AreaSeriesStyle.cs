@@ -47,7 +47,7 @@ namespace Tellevex.WealthLab.Chart.SeriesStyles
             pathFigure.StartPoint = start;
 
             double oldY = this._setting.Level;
-            for (int i = startBar; i < endBar; i++)
+            for (int i = startBar; i <= endBar; i++)
             {
                 double currentY = this.Series[i];
                 // When the series crosses Level between bars, a point is added where the line
@@ -83,7 +83,7 @@ namespace Tellevex.WealthLab.Chart.SeriesStyles
             LineSegment end = new LineSegment();
 
             // Closes the figure back down to Level at the last drawn bar.
-            end.Point = new Point(ChartHost.ConvertBarToX(endBar - 1), pane.ConvertValueToY(this._setting.Level));
+            end.Point = new Point(ChartHost.ConvertBarToX(endBar), pane.ConvertValueToY(this._setting.Level));
             pathFigure.Segments.Add(end);
 
             pane.AddElement(path);

@@ -76,7 +76,7 @@ namespace Tellevex.WealthLab.Chart.SeriesStyles
             pathFigure.StartPoint = new System.Windows.Point(x, y);
             pathGeometry.Figures.Add(pathFigure);
 
-            // Unlike AreaSeriesStyle this range is inclusive of endBar.
+            // As in AreaSeriesStyle, this range is inclusive of endBar.
             for (int i = startBar + 1; i <= endBar; i++)
             {
                 var i_pixel = i;
