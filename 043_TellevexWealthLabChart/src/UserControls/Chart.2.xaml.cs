@@ -173,7 +173,7 @@ namespace Tellevex.WealthLab.Chart.UserControls
                             // and the date of the bar under the mouse. Mover handles are hidden
                             // while the shape is being reshaped.
                             this.HandleMouseOver.Value = newHandleValue;
-                            this.HandleMouseOver.Date = bars.Date[newBar];
+                            this.HandleMouseOver.Date = bars.Date[Math.Min(newBar, bars.Count - 1)];
                             foreach (ChartDrawingObjectHandle handle in (IEnumerable<ChartDrawingObjectHandle>)this.HandleMouseOver.DrawingObject.Handles)
                             {
                                 if (handle.HandleType == HandleType.Mover)
@@ -326,7 +326,8 @@ namespace Tellevex.WealthLab.Chart.UserControls
                                 paddingX = Canvas.GetLeft((UIElement)this._paddingLine);
                             if (Math.Abs(paddingX - point.X) <= 4.0)
                             {
-                                this._paddingLine.Visibility = Visibility.Visible;
+                                if (this._paddingLine != null)
+                                    this._paddingLine.Visibility = Visibility.Visible;
                                 // Erase, Zoom and Draw modes keep their custom cursors. Other
                                 // modes clear them before the resize cursor is shown.
                                 if (this.Mode != ChartMode.Erase && this.Mode != ChartMode.Zoom && this.Mode != ChartMode.Draw)
@@ -335,7 +336,8 @@ namespace Tellevex.WealthLab.Chart.UserControls
                             }
                             else
                             {
-                                this._paddingLine.Visibility = Visibility.Collapsed;
+                                if (this._paddingLine != null)
+                                    this._paddingLine.Visibility = Visibility.Collapsed;
                                 if (this.HandleMouseOver == null)
                                 {
                                     if (this.Mode != ChartMode.Erase && this.Mode != ChartMode.Draw && this.Mode != ChartMode.Zoom)
@@ -532,7 +534,7 @@ namespace Tellevex.WealthLab.Chart.UserControls
                         {
                             this.HandleMouseOver.Value = newHandleValue;
                             // The date of the column under the mouse is taken as its StartDate.
-                            this.HandleMouseOver.Date = pnFbars[newBar].StartDate;
+                            this.HandleMouseOver.Date = pnFbars[Math.Min(newBar, pnFbars.Count - 1)].StartDate;
                             foreach (ChartDrawingObjectHandle handle in (IEnumerable<ChartDrawingObjectHandle>)this.HandleMouseOver.DrawingObject.Handles)
                             {
                                 if (handle.HandleType == HandleType.Mover)
