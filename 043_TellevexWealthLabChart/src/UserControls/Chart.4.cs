@@ -432,9 +432,9 @@ namespace Tellevex.WealthLab.Chart.UserControls
          pane.ShowHideMessage(false, string.Empty);
 
          // Panes sit on even grid rows and splitters on the odd rows between them: pane i is on
-         // row 2i and the splitter above it on row 2i-1. The first pane has no splitter, so the -1
-         // here is only used once rows already exist.
-         int splitRowIndex = (index * 2) - 1;
+         // row 2i and the splitter above it on row 2i-1. The first pane has no splitter; a pane
+         // inserted at the top gets its splitter below it, on row 1.
+         int splitRowIndex = Math.Max((index * 2) - 1, 0);
 
          if (gridPanes.RowDefinitions.Count > 0)
          {
@@ -479,7 +479,7 @@ namespace Tellevex.WealthLab.Chart.UserControls
             RowDefinition splitRow = new RowDefinition();
             splitRow.Height = new GridLength(2);
             gridPanes.RowDefinitions.Insert(splitRowIndex, splitRow);
-            Grid.SetRow(splitter, splitRowIndex);
+            Grid.SetRow(splitter, index == 0 ? 1 : splitRowIndex);
             gridPanes.Children.Add(splitter);
          }
 
@@ -772,7 +772,7 @@ namespace Tellevex.WealthLab.Chart.UserControls
          // Price-volume glyphs depend on the x axis and are cleared whenever it changes.
          this.ChartGlyphs.Clear<PriceVolumeDistributionGlyph>(); //clean old glyphs, since x axis has been changed
 
-         // Only the first pane's result is returned (the return is inside the loop), so okBarWidth
+         // Every pane is plotted, but only the first pane's result is returned, so okBarWidth
          // reflects that pane alone.
          bool okBarWidth = PlotObjectsForPnFPanes();
 
@@ -1033,7 +1033,8 @@ namespace Tellevex.WealthLab.Chart.UserControls
 
       private bool PlotObjectsForPnFPanes()
       {
-         bool okBarWidth;
+         bool okBarWidth = false;
+         bool plotted = false;
          try
          {
             if (this.Panes != null)
@@ -1042,8 +1043,12 @@ namespace Tellevex.WealthLab.Chart.UserControls
                {
                   try
                   {
-                     okBarWidth = pane.PlotObjects(this.PnFStartBar, this.PnFEndBar);
-                     return okBarWidth;
+                     bool result = pane.PlotObjects(this.PnFStartBar, this.PnFEndBar);
+                     if (!plotted)
+                     {
+                        okBarWidth = result;
+                        plotted = true;
+                     }
                   }
                   catch (System.Exception)
                   {
@@ -1055,7 +1060,7 @@ namespace Tellevex.WealthLab.Chart.UserControls
          {
          }
 
-         return false;
+         return okBarWidth;
       }
 
       private void PlotObjectsForPanes()
