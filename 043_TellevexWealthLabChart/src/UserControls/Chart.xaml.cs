@@ -207,7 +207,7 @@ namespace Tellevex.WealthLab.Chart.UserControls
 			if(createNewBar){
 				
 				// Read before Add so it still refers to the previous last bar.
-				DateTime lastTimeStamp = this.Bars.Date[this.Bars.Date.Count-1];
+				DateTime lastTimeStamp = this.Bars.Date.Count > 0 ? this.Bars.Date[this.Bars.Date.Count-1] : DateTime.MinValue;
 				int prevCount = this.Bars.Count;
 				this.Bars.SyntheticBars = 0;
 				double rollingDailyVolume ;
@@ -280,7 +280,7 @@ namespace Tellevex.WealthLab.Chart.UserControls
 					}
 					else
 					{
-						this.Bars.SyntheticBars = prevCount - this.Bars.Count;
+						this.Bars.SyntheticBars = this.Bars.Count - prevCount - 1;
 					}
 					
 					// Comparison and external series are extended inside the same lock, so they
