@@ -117,6 +117,7 @@ namespace Tellevex.WealthLab.Chart.UserControls
                     UpdateAxisScales();
                     GenerateVisuals();
 
+                    Chart.ChartRegenerated -= OnChartGenerated;
                     Chart.ChartRegenerated += OnChartGenerated;
                 }
             }
@@ -129,6 +130,12 @@ namespace Tellevex.WealthLab.Chart.UserControls
                 ChartHistoryScroller historyScroller = d as ChartHistoryScroller;
                 if (historyScroller != null)
                 {
+                    Chart oldChart = e.OldValue as Chart;
+                    if (oldChart != null)
+                    {
+                        oldChart.ChartRegenerated -= historyScroller.OnChartGenerated;
+                    }
+
                     // Bindings, styles and XAML set the value without calling the CLR setter, so
                     // routing through it makes them rewire events and redraw too.
                     historyScroller.Chart = (Chart) e.NewValue;
@@ -492,6 +499,8 @@ namespace Tellevex.WealthLab.Chart.UserControls
             if (Chart.StartBar < Chart.EndBar)
             {
                 Viewport.Opacity = 1;
+                _startBar = Chart.StartBar;
+                _endBar = Chart.EndBar;
                 UpdateViewport(Chart.StartBar, Chart.EndBar);
             }
         }
