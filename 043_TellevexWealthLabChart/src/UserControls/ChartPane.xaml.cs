@@ -1329,9 +1329,9 @@ namespace Tellevex.WealthLab.Chart.UserControls
                 // last close margin
                 if (IsPricePane && Chart.Bars!=null && Chart.Bars.Count > 0)
                 {
-                    // This indexes Close at Chart.EndBar, which is not clamped here, unlike
-                    // indicatorMarginLabelBar above.
-                    var close = Chart.Bars.Close[Chart.EndBar];
+                    // This indexes Close at indicatorMarginLabelBar, which is clamped to the last
+                    // real bar above.
+                    var close = Chart.Bars.Close[indicatorMarginLabelBar];
                     DrawMarginMarker(close, Chart.LastPriceBackgroundBrush);
                 }
             }
