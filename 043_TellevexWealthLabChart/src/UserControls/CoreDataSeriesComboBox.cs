@@ -19,7 +19,7 @@ namespace Tellevex.WealthLab.Chart.UserControls
                 // Strings are price-field names and are set directly. Other values are matched to
                 // an item by their ToString text, so the list's own instance gets selected. A
                 // value with no match leaves the selection unchanged.
-                if (value is string)
+                if (value == null || value is string)
                 {
                     base.SelectedItem = value;
                     return;
