@@ -30,11 +30,10 @@ namespace Tellevex.WealthLab.Chart.UserControls {
          if(_chart == null)
             return;
 
-         // Unparsable text leaves 0, so a bad entry sets the box size to 0 rather than keeping the
-         // old one.
+         // Unparsable text keeps the old box size.
          double boxSize = 0;
-         double.TryParse(BoxSizeTextBox.Text, out boxSize);
-         _chart.PnFBoxSize = boxSize;
+         if(double.TryParse(BoxSizeTextBox.Text, out boxSize))
+            _chart.PnFBoxSize = boxSize;
 
          double reversalBoxes = 0;
          double.TryParse(ReversalBoxesTextBox.Text, out  reversalBoxes);
