@@ -628,7 +628,8 @@ namespace Tellevex.WealthLab.Chart.UserControls
 							ChartComboBox cbx = el as ChartComboBox;
                             if (cbx != null)
                             {
-                                paramValues[i] = (cbx.SelectedItem as LineStyleInfo).LineStyle;
+                                LineStyleInfo lsi = cbx.SelectedItem as LineStyleInfo;
+                                paramValues[i] = lsi != null ? lsi.LineStyle : helper.ParamDefaults[i];
                             }
 						}
 						break;
@@ -978,9 +979,14 @@ namespace Tellevex.WealthLab.Chart.UserControls
         {
             if (_mgr != null)
             {
-                // The close button rolls back indicator changes only. A drawing object's
-                // parameters are not restored here, unlike Cancel.
+                // The close button rolls back indicator changes, and a drawing object gets back
+                // its saved parameters, as with Cancel.
                 _mgr.RollbackParameterChange();
+            }
+
+            if (Cdo != null)
+            {
+                RestoreParametersCdo();
             }
 
             this.DialogResult = false;
