@@ -135,11 +135,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                     case "02":
                         SecurityType = SecurityType.Equity;
                         break;
-                    // Symbol must be set before AssetCategory is assigned "03", because
-                    // Symbol.Equals is called on it and a null Symbol throws. A symbol equal to
+                    // Symbol and Cusip are read when AssetCategory is assigned "03", so they
+                    // should be set first. A symbol equal to
                     // the Cusip counts as Other, not ClosedEndFund.
                     case "03":
-                        if (Symbol.Equals(Cusip))
+                        if (String.Equals(Symbol, Cusip))
                         {
                             SecurityType = SecurityType.Other;
                             break;
