@@ -142,14 +142,18 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Command
             // Set the Sorting based on the preferences
             foreach (var sort in _preferences.HistorySortedBy)
             {
-                // A saved ColumnID with no matching UniqueName gives a null Column, and the
-                // SortingState line below then throws.
+                // A saved ColumnID with no matching UniqueName gives a null Column, and that
+                // entry is skipped.
                 var sortDescriptor = new ColumnSortDescriptor
                 {
                     Column = gvHistoryAlerts.Columns.AsEnumerable<GridViewColumn>().Where(column => column.UniqueName.Equals(sort.ColumnID)).FirstOrDefault(),
                     SortDirection = sort.SortOrder
                 };
                 
+                if (sortDescriptor.Column == null)
+                {
+                    continue;
+                }
                 gvHistoryAlerts.SortDescriptors.Add(sortDescriptor);
                 sortDescriptor.Column.SortingState = sortDescriptor.SortDirection == System.ComponentModel.ListSortDirection.Ascending ? SortingState.Ascending : SortingState.Descending;
             }
