@@ -27,7 +27,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
             }
             else if (left.Start.Date > right.Start.Date)
             {
-                rangetoRequest.Add(new Range<DateTime>(right.Start.Date, left.Start.Date.AddDays(-1)));
+                rangetoRequest.Add(new Range<DateTime>(right.Start.Date,
+                    right.End.Date < left.Start.Date ? right.End.Date : left.Start.Date.AddDays(-1)));
 
                 // If the request ends before the cached range starts, nothing is left after the
                 // gap before it, and null is returned.
