@@ -137,7 +137,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         {
             // A path copied from a configuration layout may be wrapped in single quotes, so they
             // are stripped before the path is used as a file name.
-            this._defaultLogFile = this._defaultLogFile.Replace("'", string.Empty);
+            if (this._defaultLogFile != null)
+            {
+                this._defaultLogFile = this._defaultLogFile.Replace("'", string.Empty);
+            }
 
             if (!string.IsNullOrWhiteSpace(logFileName))
             {
