@@ -129,20 +129,26 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                 DirectorySecurity directorySecurity = directoryInfo.GetAccessControl();
 
                 var collection = directorySecurity.GetAccessRules(true, true, typeof(SecurityIdentifier));
+                WindowsIdentity currentUser = WindowsIdentity.GetCurrent();
 
                 foreach (AuthorizationRule rule in collection)
                 {
                     var fsar = rule as FileSystemAccessRule;
 
-                    if (null != fsar)
+                    if (null != fsar && (fsar.IdentityReference.Equals(currentUser.User) ||
+                        (currentUser.Groups != null && currentUser.Groups.Contains(fsar.IdentityReference))))
                     {
-                        // Only an exact FullControl rule counts; rules that combine rights are not
-                        // treated as full control, and the rule's allow or deny type and its
-                        // identity are not checked.
+                        // Only rules for the current user or its groups count. Any deny rule for
+                        // them removes full control; only an exact FullControl allow rule grants it.
+                        if (fsar.AccessControlType == AccessControlType.Deny)
+                        {
+                            isFullControl = false;
+                            break;
+                        }
+
                         if (fsar.FileSystemRights == FileSystemRights.FullControl)
                         {
                             isFullControl = true;
-                            break;
                         }
                     }
                 }
