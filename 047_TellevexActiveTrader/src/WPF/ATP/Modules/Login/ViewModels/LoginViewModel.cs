@@ -217,6 +217,7 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Login.ViewModels
                                 AnimateWaitIndicator = false;
                                 CanLogin = true;
                                 Logger.Value.Error(MethodBase.GetCurrentMethod(), "Login error", ex);
+                                SignalSilentLoginFailure();
                             }
                         }).ProcessExceptions(Logger.Value);
                     }
@@ -224,6 +225,7 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Login.ViewModels
                 else
                 {
                     AnimateWaitIndicator = false;
+                    SignalSilentLoginFailure();
 
                     LoginErrorDialog dialog = new LoginErrorDialog(LoginErrorType.INVALID_LOGIN);
                     dialog.DataContext = this;
@@ -235,6 +237,7 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Login.ViewModels
             else
             {
                 AnimateWaitIndicator = false;
+                SignalSilentLoginFailure();
             }
         }
 
@@ -1252,8 +1255,7 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Login.ViewModels
         /// Runs a re-login without the dialog and blocks the caller until OnLoginComplete signals
         /// the shared CountDown. CustomerID and CustomerPin must already hold valid values. The
         /// early returns in ExecuteLoginCommand (validation errors, blank ID or pin) and exceptions
-        /// thrown while sending never signal, so Wait returns only once a response reaches
-        /// OnLoginComplete.
+        /// thrown while sending signal it as a failure, so Wait also returns in those cases.
         /// </summary>
         public bool SilentLogin()
         {
@@ -1273,6 +1275,15 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Login.ViewModels
         private void WorkerProc(object state)
         {
             this.ExecuteLoginCommand();
+        }
+
+        private void SignalSilentLoginFailure()
+        {
+            if (LoginType == LogInType.ReLoginSilent && CountDown.CurrentCount > 0)
+            {
+                SilentLoginStatus = false;
+                CountDown.Signal();
+            }
         }
 
 
