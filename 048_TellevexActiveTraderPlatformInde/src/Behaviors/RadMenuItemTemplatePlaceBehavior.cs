@@ -86,6 +86,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
             set { SetValue(ParentMenuItemCountProperty, value); }
         }
 
+        private Thickness? _basePadding;
+
         public RadMenuItemTemplatePlaceBehavior()
         {
         }
@@ -98,17 +100,19 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
 
         /// <summary>
         /// Runs once per Loaded; padding values written here overwrite the item's existing padding
-        /// rather than adding on a second load, except where += is used.
+        /// rather than adding on a second load, and += adds to the padding seen at the first load.
         /// </summary>
         protected void AssociatedObject_Loaded(object sender, RoutedEventArgs e)
         {
+            if (_basePadding == null)
+                _basePadding = AssociatedObject.Padding;
             if (PlacementOption == PlacementOptions.UseMenuCount)
             {
                 var thickness = new Thickness();
-                thickness.Top = AssociatedObject.Padding.Top;
-                thickness.Bottom = AssociatedObject.Padding.Bottom;
-                thickness.Left = AssociatedObject.Padding.Left;
-                thickness.Right = AssociatedObject.Padding.Right;
+                thickness.Top = _basePadding.Value.Top;
+                thickness.Bottom = _basePadding.Value.Bottom;
+                thickness.Left = _basePadding.Value.Left;
+                thickness.Right = _basePadding.Value.Right;
 
                 // With exactly one item, the bottom padding grows by one ItemHeight plus
                 // VerticalTweaking, e.g. ItemHeight 20, tweak 4 adds 24.
