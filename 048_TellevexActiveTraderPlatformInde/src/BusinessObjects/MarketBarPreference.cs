@@ -196,10 +196,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         void MarketBarPreference_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             // Only these names are re-raised; a new market preference must be added here or bound
-            // views will not update. "SelectedMarketBarId" and "SelectedMarketBarType" are not in
-            // the list, so changes to them are not forwarded.
+            // views will not update. A change of "SelectedMarketBarType" also re-raises the
+            // Is*Selected flags that depend on it.
             if (e.PropertyName.Equals("IsDefaultEnabled") ||
                 e.PropertyName.Equals("IsMarketBarEnabled") ||
+                e.PropertyName.Equals("SelectedMarketBarId") ||
+                e.PropertyName.Equals("SelectedMarketBarType") ||
                 e.PropertyName.Equals("MarketBarCustomLists") ||
                 e.PropertyName.Equals("CustomMarketBar") ||
                 e.PropertyName.Equals("CustomMarketBarType") ||
@@ -219,6 +221,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 // The event is re-raised under the same name, so bindings to this object see the
                 // store's change as a change of its own property.
                 RaisePropertyChanged(e.PropertyName);
+                if (e.PropertyName.Equals("SelectedMarketBarType"))
+                {
+                    RaisePropertyChanged("IsCustomSelected");
+                    RaisePropertyChanged("IsAccountSelected");
+                    RaisePropertyChanged("IsWatchListSelected");
+                    RaisePropertyChanged("IsAllAccountsSelected");
+                }
             }
         }
 
