@@ -208,7 +208,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls {
                     // A child that would overflow the current width starts a new page. The start
                     // index i - numberOfElements counts only FrameworkElement children, so it
                     // matches Children positions only when every child is one.
-                    if (fullWidth + childWidth > componentSize.Width) {
+                    if (numberOfElements > 0 && fullWidth + childWidth > componentSize.Width) {
                         pageElements.Add(new PageElementData(i - numberOfElements, numberOfElements));
                         fullWidth = 0;
                         numberOfElements = 0;
