@@ -153,9 +153,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
 
       protected override void OnMouseDown(MouseButtonEventArgs e)
       {
-         // The shared context menu is pointed at this tile's DataContext on every button press,
-         // before base handling runs.
-         if (_viewModel != null)
+         // The shared context menu is pointed at this tile's DataContext on every button press
+         // while the action menu is closed, before base handling runs.
+         if (_viewModel != null && !IsActionMenuOpen)
             this.SetContextMenu();
 
          base.OnMouseDown(e);
