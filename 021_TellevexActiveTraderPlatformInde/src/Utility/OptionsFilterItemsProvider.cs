@@ -52,6 +52,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
             _callBackOnSuccess = callBackOnSuccess;
             _callBackOnFailure = callBackOnFailure;
 
+            UnsubscribeFilterData();
             _optionAnalyticsRequest = new Request<FilterRequest, ResponseWrapper<OptionFiltersContainer>>(new FilterRequest { RequestSymbol = requestSymbol, CustomScan = customScan }, OnFiltersDataReceived);
             _optionAnalyticsService.Subscribe(_optionAnalyticsRequest);
         }
@@ -88,7 +89,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
         {
             // Ignores responses whose symbol differs from the current request, such as late
             // replies to an earlier subscription.
-            if (response.Params.RequestSymbol.Equals(_optionAnalyticsRequest.RequestParams.RequestSymbol))
+            var currentRequest = _optionAnalyticsRequest;
+            if (currentRequest != null && response.Params.RequestSymbol.Equals(currentRequest.RequestParams.RequestSymbol))
             {
                 // An error response calls only the failure callback and leaves any earlier
                 // container attached.
