@@ -75,8 +75,9 @@ namespace Tellevex.WealthLab.Chart.DrawingObjects
             }
             if (base.ExtendRight)
             {
-                y2 = this.CalculateYIntercept(x1, y1, x2, y2, (double) this.ChartHost.EndBar);
-                x2 = (double) this.ChartHost.EndBar;
+                double endX = this.ChartHost.ConvertBarToX(this.ChartHost.EndBar);
+                y2 = this.CalculateYIntercept(x1, y1, x2, y2, endX);
+                x2 = endX;
             }
             // This sentinel from CalculateYIntercept drops the extension and falls back to the
             // plain handle points.
