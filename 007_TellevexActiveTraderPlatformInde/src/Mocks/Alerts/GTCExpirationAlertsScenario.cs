@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel.Composition;
+using System.Globalization;
 using System.Xml.Linq;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Mocks.Alerts
@@ -30,9 +31,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Mocks.Alerts
         {
             GTCExpiredAlertsDialog dialog = new GTCExpiredAlertsDialog();
             dialog.DataContext = this;
-            // DialogResult.Value throws if the dialog closes with a null result; onClosed runs
-            // after ShowDialog's modal loop ends.
-            dialog.Closed += (sender, eventArgs) => onClosed(dialog.DialogResult.Value);
+            // A null DialogResult (closed without OK or Cancel) is treated as false; onClosed
+            // runs after ShowDialog's modal loop ends.
+            dialog.Closed += (sender, eventArgs) => onClosed(dialog.DialogResult == true);
 
             // Blocks until the dialog closes, so bound property edits are in place before Generate
             // runs.
@@ -61,9 +62,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Mocks.Alerts
 
             xmlDoc.Element("ALERT").Element("MSG_DETAIL").Element("ACCOUNT_NUM").Value = AccountNumber;
             xmlDoc.Element("ALERT").Element("MSG_DETAIL").Element("ORDER_NUM").Value = OrderNumber;
-            // Uses the current culture, so a comma decimal separator can appear for fractional
-            // quantities.
-            xmlDoc.Element("ALERT").Element("MSG_DETAIL").Element("ORIGINAL_QTY").Value = Quantity.ToString();
+            // Uses the invariant culture, as the server does, so fractional quantities have a dot.
+            xmlDoc.Element("ALERT").Element("MSG_DETAIL").Element("ORIGINAL_QTY").Value = Quantity.ToString(CultureInfo.InvariantCulture);
             xmlDoc.Element("ALERT").Element("MSG_DETAIL").Element("PRICE").Value = Price.ToString();
         }
     }
