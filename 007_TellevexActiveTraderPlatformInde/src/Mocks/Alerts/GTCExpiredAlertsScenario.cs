@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel.Composition;
+using System.Globalization;
 using System.Xml.Linq;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Mocks.Alerts
@@ -29,9 +30,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Mocks.Alerts
         {
             GTCExpiredAlertsDialog dialog = new GTCExpiredAlertsDialog();
             dialog.DataContext = this;
-            // DialogResult.Value throws on a null result; the callback fires only once the dialog
-            // has closed.
-            dialog.Closed += (sender, eventArgs) => onClosed(dialog.DialogResult.Value);
+            // A null result (closed without OK or Cancel) is treated as false; the callback fires
+            // only once the dialog has closed.
+            dialog.Closed += (sender, eventArgs) => onClosed(dialog.DialogResult == true);
 
             dialog.ShowDialog();
         }
@@ -55,9 +56,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Mocks.Alerts
 
             xmlDoc.Element("ALERT").Element("MSG_DETAIL").Element("ACCOUNT_NUM").Value = AccountNumber;
             xmlDoc.Element("ALERT").Element("MSG_DETAIL").Element("ORDER_NUM").Value = OrderNumber;
-            // Formatted with the current culture, so the decimal separator follows machine
-            // settings.
-            xmlDoc.Element("ALERT").Element("MSG_DETAIL").Element("ORIGINAL_QTY").Value = Quantity.ToString();
+            // Formatted with the invariant culture, as the server sends it.
+            xmlDoc.Element("ALERT").Element("MSG_DETAIL").Element("ORIGINAL_QTY").Value = Quantity.ToString(CultureInfo.InvariantCulture);
             xmlDoc.Element("ALERT").Element("MSG_DETAIL").Element("PRICE").Value = Price.ToString();
         }
     }
