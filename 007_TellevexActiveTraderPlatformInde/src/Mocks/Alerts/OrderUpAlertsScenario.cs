@@ -100,7 +100,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Mocks.Alerts
 
             dialog.Closed += (sender, eventArgs) =>    //using a lambda function to get access to the dialog scope
             {
-                onClosed(dialog.DialogResult.Value);                    
+                onClosed(dialog.DialogResult == true);                    
             };
        
             dialog.ShowDialog();            
