@@ -143,8 +143,14 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                             return;
                         }
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
+                        WebException we = e as WebException;
+                        if (null != we && null != we.Response)
+                        {
+                            we.Response.Close();
+                        }
+
                         // Covers network errors, non-2xx HTTP replies thrown by EndGetResponse and
                         // malformed replies alike.
                         FailedCount++;
