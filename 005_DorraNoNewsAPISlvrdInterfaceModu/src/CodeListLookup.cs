@@ -147,7 +147,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                     // and steps past it.
                     codeTable.ReadStartElement("table");
                     // <tr> , i.e. skip to the next row
-                    codeTable.ReadToDescendant("tr");
+                    codeTable.MoveToContent();
                     // <tr> 
                     codeTable.ReadStartElement("tr");
                     // <th>
@@ -164,7 +164,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                     codeTable.ReadEndElement();
 
                     // Now read the contents of the rows
-                    while (codeTable.ReadToNextSibling("tr"))
+                    while (codeTable.IsStartElement("tr"))
                     {
                         // <tr>
                         codeTable.ReadStartElement("tr");
