@@ -116,13 +116,13 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
                                         double deltaValue, gammaValue, thetaValue, vegaValue, rhoValue;
                                         // All five Greeks must parse before any of them is stored,
                                         // so a partial set never mixes with defaults.
-                                        // Double.TryParse uses the current culture, so the decimal
-                                        // separator in the reply must match it.
-                                        if (Double.TryParse(delta, out deltaValue) && 
-                                            Double.TryParse(gamma, out gammaValue) && 
-                                            Double.TryParse(theta, out thetaValue) && 
-                                            Double.TryParse(vega, out vegaValue) && 
-                                            Double.TryParse(rho, out rhoValue))
+                                        // Numbers are parsed with the invariant culture, so a
+                                        // dot is the decimal separator in every locale.
+                                        if (Double.TryParse(delta, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out deltaValue) && 
+                                            Double.TryParse(gamma, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out gammaValue) && 
+                                            Double.TryParse(theta, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out thetaValue) && 
+                                            Double.TryParse(vega, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out vegaValue) && 
+                                            Double.TryParse(rho, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out rhoValue))
                                         {
                                             analyticData.Delta = deltaValue;
                                             analyticData.Gamma = gammaValue;
@@ -136,7 +136,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
                                         String probabilityOfProfit = probProfitElement.Attribute("value").Value.Trim();
 
                                         double probabilityOfProfitValue;
-                                        if (Double.TryParse(probabilityOfProfit, out probabilityOfProfitValue))
+                                        if (Double.TryParse(probabilityOfProfit, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out probabilityOfProfitValue))
                                         {
                                             // The reply gives the probability as a fraction and
                                             // the model keeps a percentage, for example 0.62
@@ -155,8 +155,8 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
                                                 String atPrice = theoPLElement.Attribute("ulPrice").Value.Trim();
 
                                                 double theoreticalPnlValue, atPriceValue;
-                                                if (Double.TryParse(theoreticalPnl, out theoreticalPnlValue) && 
-                                                    Double.TryParse(atPrice, out atPriceValue))
+                                                if (Double.TryParse(theoreticalPnl, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out theoreticalPnlValue) && 
+                                                    Double.TryParse(atPrice, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out atPriceValue))
                                                 {
                                                     // Matching uses exact double equality. Only a theoPL
                                                     // row whose ulPrice parses to exactly Target1 or
@@ -181,7 +181,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
                                         String iv = ivElement.Attribute("avg").Value.Trim();
 
                                         double ivValue;
-                                        if (Double.TryParse(iv, out ivValue))
+                                        if (Double.TryParse(iv, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out ivValue))
                                         {
                                             analyticData.Iv = ivValue;
                                         }
@@ -256,11 +256,11 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
                                     String rho = greeksElement.Attribute("rho").Value.Trim();
 
                                     double deltaValue, gammaValue, thetaValue, vegaValue, rhoValue;
-                                    if (Double.TryParse(delta, out deltaValue) &&
-                                        Double.TryParse(gamma, out gammaValue) &&
-                                        Double.TryParse(theta, out thetaValue) &&
-                                        Double.TryParse(vega, out vegaValue) &&
-                                        Double.TryParse(rho, out rhoValue))
+                                    if (Double.TryParse(delta, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out deltaValue) &&
+                                        Double.TryParse(gamma, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out gammaValue) &&
+                                        Double.TryParse(theta, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out thetaValue) &&
+                                        Double.TryParse(vega, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out vegaValue) &&
+                                        Double.TryParse(rho, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out rhoValue))
                                     {
                                         analyticData.Delta = deltaValue;
                                         analyticData.Gamma = gammaValue;
@@ -274,7 +274,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
                                     String probabilityOfProfit = probProfitElement.Attribute("value").Value.Trim();
 
                                     double probabilityOfProfitValue;
-                                    if (Double.TryParse(probabilityOfProfit, out probabilityOfProfitValue))
+                                    if (Double.TryParse(probabilityOfProfit, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out probabilityOfProfitValue))
                                     {
                                         // Fraction to percentage, for example 0.45 becomes 45.
                                         analyticData.ProbabilityOfProfit = probabilityOfProfitValue*100;
@@ -291,7 +291,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
                                             String atPrice = theoPLElement.Attribute("ulPrice").Value.Trim();
 
                                             double theoreticalPnlValue, atPriceValue;
-                                            if (Double.TryParse(theoreticalPnl, out theoreticalPnlValue) && Double.TryParse(atPrice, out atPriceValue))
+                                            if (Double.TryParse(theoreticalPnl, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out theoreticalPnlValue) && Double.TryParse(atPrice, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out atPriceValue))
                                             {
                                                 // Exact equality against the requested prices, as in
                                                 // the per-symbol parse.
@@ -312,7 +312,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
                                     String iv = ivElement.Attribute("avg").Value.Trim();
 
                                     double ivValue;
-                                    if (Double.TryParse(iv, out ivValue))
+                                    if (Double.TryParse(iv, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out ivValue))
                                     {
                                         analyticData.Iv = ivValue;
                                     }
@@ -405,8 +405,8 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
                                         double firstSeriesTypeValue, secondSeriesTypeValue;
                                         // Both type attributes must parse as prices. Otherwise the
                                         // whole block is skipped.
-                                        if (Double.TryParse(firstSeriesType, out firstSeriesTypeValue) && 
-                                            Double.TryParse(secondSeriesType, out secondSeriesTypeValue))
+                                        if (Double.TryParse(firstSeriesType, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out firstSeriesTypeValue) && 
+                                            Double.TryParse(secondSeriesType, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out secondSeriesTypeValue))
                                         {
                                             IEnumerable<XElement> firstSeriesPointsElements;
                                             IEnumerable<XElement> secondSeriesPointsElements;
@@ -441,7 +441,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
 
                                                 double valueNumeric;
                                                 DateTime dateValue;
-                                                if (Double.TryParse(value, out valueNumeric) && DateTime.TryParse(date, out dateValue))
+                                                if (Double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out valueNumeric) && DateTime.TryParse(date, out dateValue))
                                                 {
                                                     probability.ExpirationDate = dateValue;
                                                     // The lower series y is the percentage chance of
@@ -509,7 +509,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
                                                 Probability localProbability = new Probability();
                                                 double valueNumeric;
                                                 DateTime dateValue;
-                                                if (Double.TryParse(value, out valueNumeric) && DateTime.TryParse(date, out dateValue))
+                                                if (Double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out valueNumeric) && DateTime.TryParse(date, out dateValue))
                                                 {
                                                     localProbability.ExpirationDate = dateValue;
                                                     // The upper series y is used as-is, as the
@@ -603,7 +603,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
                                         String seriesType = seriesElement.Attribute("type").Value;
 
                                         double seriesTypeValue;
-                                        if (Double.TryParse(seriesType, out seriesTypeValue))
+                                        if (Double.TryParse(seriesType, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out seriesTypeValue))
                                         {
                                             IEnumerable<XElement> seriesPointsElements = seriesElement.Elements("point");
 
@@ -619,7 +619,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
                                                 Probability probability = new Probability();
                                                 double valueNumeric;
                                                 DateTime dateValue;
-                                                if (Double.TryParse(value, out valueNumeric) && DateTime.TryParse(date, out dateValue))
+                                                if (Double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out valueNumeric) && DateTime.TryParse(date, out dateValue))
                                                 {                                                    
                                                     probability.ExpirationDate = dateValue;
                                                     probability.ProbAboveUpperTargetPrice = valueNumeric;
@@ -805,7 +805,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
                             // either is absent, the exception makes the method return null.
                             String lastTrade = underlyingElement.Attribute("lastTrade").Value;
                             double lastTradeNumeric;
-                            if (double.TryParse(lastTrade, out lastTradeNumeric))
+                            if (double.TryParse(lastTrade, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out lastTradeNumeric))
                             {
                                 chartData.Current = lastTradeNumeric;
                             }
@@ -824,7 +824,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
                             // This variable first holds the base volatility. In the next condition
                             // it is reused for the volatility change, which is only stored when
                             // volatility, period and change all parse.
-                            if (double.TryParse(xAxisBaseVolatility, out xAxisVolatilityChangeValue))
+                            if (double.TryParse(xAxisBaseVolatility, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out xAxisVolatilityChangeValue))
                             {
                                 chartData.BaseVolatility = xAxisVolatilityChangeValue;
                             }
@@ -833,7 +833,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
                             // If any of the three fails to parse, Volatility,
                             // PercentageChangeInVolatility and VolatilityPeriod all stay at their
                             // defaults together.
-                            if (double.TryParse(xAxisVolatility, out volatilityValue) && UInt32.TryParse(xAxisVolatilityPeriod, out volatilityPeriodValue) && double.TryParse(xAxisVolatilityChange, out xAxisVolatilityChangeValue))
+                            if (double.TryParse(xAxisVolatility, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out volatilityValue) && UInt32.TryParse(xAxisVolatilityPeriod, out volatilityPeriodValue) && double.TryParse(xAxisVolatilityChange, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out xAxisVolatilityChangeValue))
                             {
                                 chartData.Volatility = volatilityValue;
                                 // The change arrives as a fraction and is stored as a percentage,
@@ -866,7 +866,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
 
                                         double price;
                                         DateTime dateTime;
-                                        if (Double.TryParse(sPrice, out price) && DateTime.TryParse(sDateTime, out dateTime))
+                                        if (Double.TryParse(sPrice, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out price) && DateTime.TryParse(sDateTime, out dateTime))
                                         {
                                             if (price < 0)
                                             {
@@ -1026,10 +1026,10 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
 
                                         double openValNumeric, highValNumeric, lowValNumeric, closeValNumeric;
                                         DateTime dateTimeValue;
-                                        if (Double.TryParse(openValString, out openValNumeric) &&
-                                            Double.TryParse(highValString, out highValNumeric) &&
-                                            Double.TryParse(lowValString, out lowValNumeric) &&
-                                            Double.TryParse(closeValString, out closeValNumeric) &&
+                                        if (Double.TryParse(openValString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out openValNumeric) &&
+                                            Double.TryParse(highValString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out highValNumeric) &&
+                                            Double.TryParse(lowValString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out lowValNumeric) &&
+                                            Double.TryParse(closeValString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out closeValNumeric) &&
                                             DateTime.TryParse(dateTimeString, out dateTimeValue))
                                         {
                                             // Prices are rounded to two places before the min/max
@@ -1157,32 +1157,32 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
 
                                 // Each numeric field is set only when it parses. Otherwise the
                                 // Script keeps its default for that field.
-                                if (double.TryParse(quoteData.Element("LAST_PRICE").Value, out strValue))
+                                if (double.TryParse(quoteData.Element("LAST_PRICE").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out strValue))
                                 {
                                     resultScript.Last = strValue;
                                 }
 
-                                if (double.TryParse(quoteData.Element("NETCHG_TODAY").Value, out strValue))
+                                if (double.TryParse(quoteData.Element("NETCHG_TODAY").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out strValue))
                                 {
                                     resultScript.Change = strValue;
                                 }
 
-                                if (double.TryParse(quoteData.Element("PCT_CHG_TODAY").Value, out strValue))
+                                if (double.TryParse(quoteData.Element("PCT_CHG_TODAY").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out strValue))
                                 {
                                     resultScript.PercentageChange = strValue;
                                 }
 
-                                if (double.TryParse(quoteData.Element("DAY_HIGH").Value, out strValue))
+                                if (double.TryParse(quoteData.Element("DAY_HIGH").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out strValue))
                                 {
                                     resultScript.High = strValue;
                                 }
 
-                                if (double.TryParse(quoteData.Element("DAY_LOW").Value, out strValue))
+                                if (double.TryParse(quoteData.Element("DAY_LOW").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out strValue))
                                 {
                                     resultScript.Low = strValue;
                                 }
 
-                                if (double.TryParse(quoteData.Element("OPEN_PRICE").Value, out strValue))
+                                if (double.TryParse(quoteData.Element("OPEN_PRICE").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out strValue))
                                 {
                                     resultScript.Open = strValue;
                                 }
@@ -1196,7 +1196,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
                                 // zeroed and their elements are never read.
                                 if (resultScript.SecurityType != "Index")
                                 {
-                                    if (double.TryParse(quoteData.Element("BID_PRICE").Value, out strValue))
+                                    if (double.TryParse(quoteData.Element("BID_PRICE").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out strValue))
                                     {
                                         resultScript.Bid = strValue;
                                     }
@@ -1206,7 +1206,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
                                         resultScript.BidSize = intVal;
                                     }
 
-                                    if (double.TryParse(quoteData.Element("ASK_PRICE").Value, out strValue))
+                                    if (double.TryParse(quoteData.Element("ASK_PRICE").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out strValue))
                                     {
                                         resultScript.Ask = strValue;
                                     }
@@ -1297,8 +1297,8 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
 
                                         // TryParse sets its output to 0 on failure, so an
                                         // unparseable bid or ask is reported as 0.
-                                        double.TryParse(bidPrice, out bid);
-                                        double.TryParse(askPrice, out ask);
+                                        double.TryParse(bidPrice, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out bid);
+                                        double.TryParse(askPrice, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out ask);
                                     }
 
                                     var quote = new Quote();
@@ -1402,7 +1402,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
                                             DateTime dateValue = DateTime.ParseExact(expirationDate, "MMM dd yyyy", provider);
 
                                             double strikePriceNumeric;
-                                            if (double.TryParse(strikePrice, out strikePriceNumeric))
+                                            if (double.TryParse(strikePrice, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out strikePriceNumeric))
                                             {
                                                 foreach (var element in oResultList)
                                                 {
@@ -1515,7 +1515,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
                                                 var netWorth = account.Element("netWorth").Value;
                                                 double netWorthValue = 0.0;
                                                 // An unparseable net worth becomes 0.
-                                                Double.TryParse(netWorth, out netWorthValue);
+                                                Double.TryParse(netWorth, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out netWorthValue);
 
                                                 // The Account instance comes from the composition
                                                 // container rather than from new, so any imports it
@@ -1688,7 +1688,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
                                                         double strikePriceDouble;
                                                         // A leg with option fields but an unparseable strike
                                                         // is also treated as a stock leg.
-                                                        if (Double.TryParse(strikePrice, out strikePriceDouble))
+                                                        if (Double.TryParse(strikePrice, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out strikePriceDouble))
                                                         {
                                                             pairingLeg.Strike = Math.Round(strikePriceDouble, 2);
                                                             pairingLeg.Expiration = dateValue;
@@ -1747,8 +1747,8 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
                                                     // A leg contributes to cost only when both basis and
                                                     // shares parse. Otherwise its CostNumeric stays at
                                                     // the default and the sums skip it.
-                                                    if (Double.TryParse(legPositionBasis, out positionBasisDouble) &&
-                                                        Double.TryParse(legShares, out sharesNumberDouble))
+                                                    if (Double.TryParse(legPositionBasis, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out positionBasisDouble) &&
+                                                        Double.TryParse(legShares, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out sharesNumberDouble))
                                                     {
                                                         pairingLeg.Quantity = sharesNumberDouble.ToString(CultureInfo.InvariantCulture);
                                                         pairingLeg.CostNumeric = Math.Round(positionBasisDouble, 4);

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Globalization;
+using System.Threading;
 using Tellevex.OptionsCalculator.BusinessLogic.Services;
 using Tellevex.OptionsCalculator.Common.Services;
 using Xunit;
@@ -52,6 +54,31 @@ namespace ActiveTraderPro.Tests.OptionsCalculator
             Assert.Equal(0, quotes[1].Bid);
 
             Assert.Null(Create().ParseAQQuoteDataXml("<QUOTE><SYMBOL_RESPONSE><STATUS><ERROR_CODE>1</ERROR_CODE><ERROR_TEXT>Invalid</ERROR_TEXT></STATUS></SYMBOL_RESPONSE></QUOTE>"));
+        }
+
+        [Fact]
+        public void RepliesAreReadWithADotInACommaLocale()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var quotes = Create().ParseAQQuoteDataXml(@"<QUOTE>
+  <SYMBOL_RESPONSE><STATUS><ERROR_CODE>0</ERROR_CODE></STATUS><QUOTE_DATA><REQUEST_SYMBOL>XYZ</REQUEST_SYMBOL><SECURITY_TYPE>Equity</SECURITY_TYPE><BID_PRICE>99.5</BID_PRICE><ASK_PRICE>99.7</ASK_PRICE></QUOTE_DATA></SYMBOL_RESPONSE>
+</QUOTE>");
+                Assert.Equal(99.5, quotes[0].Bid);
+                Assert.Equal(99.7, quotes[0].Ask);
+
+                var history = Create().ParseAQHistoryDataXml(@"<Chart><Symbol><STATUS><CODE>0</CODE></STATUS><BARS>
+  <CB lt='2024-03-04' op='100.004' hi='102.5' lo='99.25' cl='101.756' />
+</BARS></Symbol></Chart>");
+                Assert.Equal(101.76, history.DataPointSeriesHistory[0].Close);
+                Assert.Equal(102.5, history.MaxPrice);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
     }
 }
