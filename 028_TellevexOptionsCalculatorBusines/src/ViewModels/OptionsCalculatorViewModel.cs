@@ -1678,7 +1678,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.ViewModels
                     // The option symbol is built from the underlying symbol, the expiration as
                     // yyMMdd, the type and the strike. For example, XYZ expiring 2015-03-20 as a
                     // call with strike 45 gives "-XYZ150320C45".
-                    order.Symbol = string.Format("-{0}{1}{2}{3}{4}{5}", Symbol, order.Expiration.ToString("yy"), order.Expiration.ToString("MM"), order.Expiration.ToString("dd"), order.OptionType, order.Strike.ToString());
+                    order.Symbol = string.Format("-{0}{1}{2}{3}{4}{5}", Symbol, order.Expiration.ToString("yy"), order.Expiration.ToString("MM"), order.Expiration.ToString("dd"), order.OptionType, order.Strike.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     recalculateQuote = true;
                 }
             }
