@@ -37,6 +37,16 @@ namespace ActiveTraderPro.Tests.Modules.Accounts
             return setup;
         }
 
+        /// <summary>The balances service as the program makes it, on the given server.</summary>
+        private static BalancesService Balances(LocalServer server)
+        {
+            var setup = Setup("BalancesService", server);
+            return new BalancesService(setup.Configuration, setup.Log, new UserConfigurationModel())
+            {
+                SessionModelData = new Lazy<SessionModel>(() => new SessionModel(setup.Configuration))
+            };
+        }
+
         [Fact]
         public void TheBalancesOfOneAccountComeFromItsBrokerageBalanceReply()
         {
@@ -47,11 +57,7 @@ namespace ActiveTraderPro.Tests.Modules.Accounts
                 "<CASH_MKT_VALUE>2000</CASH_MKT_VALUE></BROKERAGE_BALANCE></PSL36XR_RESPONSE>";
             using (var server = new LocalServer(call => new LocalServer.Answer { Body = reply }))
             {
-                var setup = Setup("BalancesService", server);
-                var service = new BalancesService(setup.Configuration, setup.Log, new UserConfigurationModel())
-                {
-                    SessionModelData = new Lazy<SessionModel>(() => new SessionModel(setup.Configuration))
-                };
+                var service = Balances(server);
                 var account = new Account { Number = "X12345678", Indicators = new AccountIndicators() };
 
                 var result = Call<BalanceRequest, ResponseWrapper<AccountBalances>>(service,
@@ -78,11 +84,7 @@ namespace ActiveTraderPro.Tests.Modules.Accounts
             const string reply = "<FBC9997_RESPONSE><PSL_RESPONSE><PSL_STATUS>2</PSL_STATUS></PSL_RESPONSE></FBC9997_RESPONSE>";
             using (var server = new LocalServer(call => new LocalServer.Answer { Body = reply }))
             {
-                var setup = Setup("BalancesService", server);
-                var service = new BalancesService(setup.Configuration, setup.Log, new UserConfigurationModel())
-                {
-                    SessionModelData = new Lazy<SessionModel>(() => new SessionModel(setup.Configuration))
-                };
+                var service = Balances(server);
                 var account = new Account { Number = "X12345678", Indicators = new AccountIndicators() };
 
                 var result = Call<BalanceRequest, ResponseWrapper<AccountBalances>>(service,
@@ -115,11 +117,7 @@ namespace ActiveTraderPro.Tests.Modules.Accounts
                 Body = Uri.UnescapeDataString(call.Body).Contains("FBC9997") ? multiMarginReply : balancesReply
             }))
             {
-                var setup = Setup("BalancesService", server);
-                var service = new BalancesService(setup.Configuration, setup.Log, new UserConfigurationModel())
-                {
-                    SessionModelData = new Lazy<SessionModel>(() => new SessionModel(setup.Configuration))
-                };
+                var service = Balances(server);
                 var account = new Account { Number = "X12345678", Indicators = new AccountIndicators() };
                 var balances = Call<BalanceRequest, ResponseWrapper<AccountBalances>>(service,
                     new BalanceRequest { Operation = BalanceRequestType.Balances, Account = account }).Response;
