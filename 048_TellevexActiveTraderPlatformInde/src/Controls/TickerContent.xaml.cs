@@ -88,6 +88,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
             PART_ItemsControl.Loaded += _partItemsControlLoadedHandler;
             DataContextChanged += OnTickerContentDataContextChanged;
             Unloaded += OnTickerContentUnloaded;
+            Loaded += OnTickerContentLoaded;
             // SystemEvents holds these handlers statically, so they stay attached until
             // OnTickerContentUnloaded removes them.
             SystemEvents.DisplaySettingsChanging += new EventHandler(OnSystemEventsDisplaySettingsChanging);
@@ -553,12 +554,52 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                 _disappearingAnimation.Completed -= OnDisappearingAnimationCompleted;
             }
             DataContextChanged -= OnTickerContentDataContextChanged;
+            if (_partFixedList != null)
+            {
+                DependencyPropertyDescriptor.FromProperty(FixedElementList.LastPageProperty, typeof(FixedElementList)).RemoveValueChanged(_partFixedList, OnLastPageChanged);
+            }
 
             SystemEvents.DisplaySettingsChanging -= OnSystemEventsDisplaySettingsChanging;
             SystemEvents.DisplaySettingsChanged -= OnSystemEventsDisplaySettingsChanged;
             SystemEvents.PowerModeChanged -= OnSystemEventsPowerModeChanged;
 
             Unloaded -= OnTickerContentUnloaded;
+        }
+
+        /// <summary>
+        /// Attaches again the subscriptions removed on unload; each is removed first so it is
+        /// never attached twice.
+        /// </summary>
+        private void OnTickerContentLoaded(object sender, RoutedEventArgs e)
+        {
+            _timer.Tick -= OnTimerCallback;
+            _timer.Tick += OnTimerCallback;
+            if (_appearingAnimation != null)
+            {
+                _appearingAnimation.Completed -= OnAppearingAnimationCompleted;
+                _appearingAnimation.Completed += OnAppearingAnimationCompleted;
+            }
+            if (_disappearingAnimation != null)
+            {
+                _disappearingAnimation.Completed -= OnDisappearingAnimationCompleted;
+                _disappearingAnimation.Completed += OnDisappearingAnimationCompleted;
+            }
+            DataContextChanged -= OnTickerContentDataContextChanged;
+            DataContextChanged += OnTickerContentDataContextChanged;
+            if (_partFixedList != null)
+            {
+                var descriptor = DependencyPropertyDescriptor.FromProperty(FixedElementList.LastPageProperty, typeof(FixedElementList));
+                descriptor.RemoveValueChanged(_partFixedList, OnLastPageChanged);
+                descriptor.AddValueChanged(_partFixedList, OnLastPageChanged);
+            }
+            SystemEvents.DisplaySettingsChanging -= OnSystemEventsDisplaySettingsChanging;
+            SystemEvents.DisplaySettingsChanging += OnSystemEventsDisplaySettingsChanging;
+            SystemEvents.DisplaySettingsChanged -= OnSystemEventsDisplaySettingsChanged;
+            SystemEvents.DisplaySettingsChanged += OnSystemEventsDisplaySettingsChanged;
+            SystemEvents.PowerModeChanged -= OnSystemEventsPowerModeChanged;
+            SystemEvents.PowerModeChanged += OnSystemEventsPowerModeChanged;
+            Unloaded -= OnTickerContentUnloaded;
+            Unloaded += OnTickerContentUnloaded;
         }
 
         /// <summary>
