@@ -20,11 +20,21 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
             this.DataContext = marketBarViewModel;
 
             this.Unloaded += OnMarketBarViewUnloaded;
+            this.Loaded += OnMarketBarViewLoaded;
+        }
+
+        private void OnMarketBarViewLoaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            if (this.DataContext == null)
+            {
+                this.DataContext = new MarketBarViewModelLocator().ViewModel;
+                this.Unloaded += OnMarketBarViewUnloaded;
+            }
         }
 
         private void OnMarketBarViewUnloaded(object sender, System.Windows.RoutedEventArgs e)
         {
-            // Runs once; if the control is later loaded again its DataContext stays null.
+            // Runs once per load; if the control is later loaded again the Loaded handler restores its DataContext.
             this.Unloaded -= OnMarketBarViewUnloaded;
             this.DataContext = null;
         }
