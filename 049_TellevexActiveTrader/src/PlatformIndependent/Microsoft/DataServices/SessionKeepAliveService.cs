@@ -317,20 +317,20 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 SessionData.PropertyChanged += Data_PropertyChanged;
                 PreferencesData.PropertyChanged += Data_PropertyChanged;
 
+                // Created disabled; SetSessionTimeout starts it with a due time of 0 when the
+                // session or cookies have run out. Both exist before the expiry timer, which
+                // can fire at once and stops _sessionTimer.
+                _sessionKillTimer = new Timer(OnSessionExpiry, null, -1, -1);
+                _sessionTimer = new Timer(OnSessionTimeout, null, -1, -1);
+
                 // Fixed limit of FebSecHardTimeout hours from ConfigTime, however active the user
                 // is.
                 DateTime lastKeepAliveTime = SessionData.ConfigTime.Value.AddHours(FebSecHardTimeout);
                 TimeSpan diffTS = lastKeepAliveTime.Subtract(SessionData.DratefenTime.Value);
-                // A limit already past gives a negative due time; -1 disables the timer and any
-                // other negative value throws, which the catch below logs.
-                _sessionExpiryTimer = new Timer(OnSessionExpiry, null, Convert.ToInt32(diffTS.
-                                                        TotalMilliseconds), -1);
+                // A limit already past is given a due time of 0, so expiry is announced at once.
+                _sessionExpiryTimer = new Timer(OnSessionExpiry, null, Math.Max(0, Convert.ToInt32(diffTS.
+                                                        TotalMilliseconds)), -1);
                 _logger.Info(MethodBase.GetCurrentMethod(), "Hard end by: " + lastKeepAliveTime);
-
-                // Created disabled; SetSessionTimeout starts it with a due time of 0 when the
-                // session or cookies have run out.
-                _sessionKillTimer = new Timer(OnSessionExpiry, null, -1, -1);
-                _sessionTimer = new Timer(OnSessionTimeout, null, -1, -1);
 
                 // Must run after the timers exist, since it calls Change on them.
                 SetSessionTimeout();
