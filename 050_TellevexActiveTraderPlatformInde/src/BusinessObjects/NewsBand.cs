@@ -1142,6 +1142,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                     _headlineCount = _defaultHeadlineCount;
                 }
 
+                UnSubscribe();
                 _currentNewsRequest = new NewsRequest
                 {
                     DateRange = RequestRange,
@@ -1219,8 +1220,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                     // Custom dates are taken as saved; the other frames are recomputed from the
                     // current session time.
                     case TimeFrame.Custom:
-                        FromDate = newsPreferenceData.FromDate;
-                        ToDate = newsPreferenceData.ToDate;
+                        _actualFromDate = FromDate = newsPreferenceData.FromDate;
+                        _actualToDate = ToDate = newsPreferenceData.ToDate;
                         break;
                 }
             }
