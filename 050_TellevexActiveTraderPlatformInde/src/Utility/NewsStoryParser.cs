@@ -2,6 +2,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
     using Tellevex.Kali.Common.Abstractions;
     using Tellevex.Kali.Common.Util;
@@ -190,13 +191,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                     }
 
                     var currencyColor = string.Format(ColorTagBefore, "black");
-                        _xmlnodes     = _xmldoc.Elements(CurrencyTag);
+                        _xmlnodes     = _xmldoc.Descendants(CurrencyTag).ToList();
                         foreach (XElement moneyElement in _xmlnodes)
                         {
                             var currencyValue = moneyElement.Value.ToString();
                             moneyElement.ReplaceWith(currencyColor + currencyValue + ColorTagAfter);
                         }
-                        _xmlnodes = _xmldoc.Elements(SymTag);
+                        _xmlnodes = _xmldoc.Descendants(SymTag).ToList();
                         foreach (XElement symElement in _xmlnodes)
                         {
                             symElement.RemoveAll();
@@ -250,8 +251,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                     XElement element = xmlDocNewsStoryXml.Element(Document).
                                                    Element(Nitf).
                                                    Element(Body).
-                                                   Element(BodyHead).
-                                                   Element(HeadLine);
+                                                   Element(BodyHead);
+                    element = element != null ? element.Element(HeadLine) : null;
                     if (element != null)
                     {
                         hedline = element.Value;
