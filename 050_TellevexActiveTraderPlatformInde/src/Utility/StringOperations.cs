@@ -496,9 +496,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                         // if it's in the wordDelimeters array, it's a clean 'word' to replace
                         char before = a > 0 ? str[a - 1] : 'a';
                         char after = a + oldValue.Length < str.Length ? str[a + oldValue.Length] : 'a';
-                        bool isWord = false;
+                        bool beforeOk = a == 0;
+                        bool afterOk = a + oldValue.Length == str.Length;
                         foreach (char d in wordDelimeters)
-                            if (before == d || after == d) isWord = true;
+                        {
+                            if (before == d) beforeOk = true;
+                            if (after == d) afterOk = true;
+                        }
+                        bool isWord = beforeOk && afterOk;
 
                         if (isWord)
                         {
