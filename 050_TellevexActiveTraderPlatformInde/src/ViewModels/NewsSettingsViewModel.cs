@@ -71,6 +71,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
         private void OnRestoreDefault(object obj)
         {
+            IsSelectAllProviders = false;
             GetSelectedProvidersFromString(_defaultProvidersList);
         }
 
