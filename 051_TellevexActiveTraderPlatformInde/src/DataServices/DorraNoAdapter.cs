@@ -371,10 +371,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 _newsTrade.EventsLogger.Enabled = true;
                 //Subscribe to Connection status change event.					
                 _newsTrade.CxnStatusChanged += OnCxnStatusChanged;
-                //Start Connection
-                _newsTrade.Start(null);
                 //changing connection status
                 ConnectionState = StreamingState.Connecting;
+                //Start Connection
+                _newsTrade.Start(null);
 
 				return true;
 			}
@@ -914,8 +914,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 		}
 		
 		/// <summary>
-		/// The response queue is filled by service event handlers without a lock; this thread
-		/// drains it after each signal.
+		/// The response queue is filled by service event handlers under a lock on the queue; this
+		/// thread drains it after each signal.
 		/// </summary>
 		private void WorkThreadHeadLineResponseQueue()
 		{
@@ -930,21 +930,37 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 			        try
 					{
 						//till request queue empty
-						while (_responseHeadLineQueue.Count > 0)
-							ProcessNewsHeadLine(_responseHeadLineQueue.Dequeue());
+						Dictionary<string, UnFormattedNewsHeadLines> headLine;
+						while ((headLine = DequeueHeadLine()) != null)
+							ProcessNewsHeadLine(headLine);
 					}
 					finally
 					{
-						// The event is reset after the queue is drained, so an item added between
-						// the last dequeue and the reset waits for the next signal.
+						// The event is reset after the queue is drained and set again when an item
+						// arrived meanwhile, so no item waits for a later signal.
 						if (!_finalized)
+						{
 							_headLineResponseEvent.Reset();
+							lock (_responseHeadLineQueue)
+							{
+								if (_responseHeadLineQueue.Count > 0)
+									_headLineResponseEvent.Set();
+							}
+						}
 					}
 				}
 			}
 			catch (ObjectDisposedException ex)
 			{
 				 Logger.Error(MethodBase.GetCurrentMethod(), ex);
+			}
+		}
+		
+		private Dictionary<string, UnFormattedNewsHeadLines> DequeueHeadLine()
+		{
+			lock (_responseHeadLineQueue)
+			{
+				return _responseHeadLineQueue.Count > 0 ? _responseHeadLineQueue.Dequeue() : null;
 			}
 		}
 		
@@ -1570,7 +1586,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             headLineDictionary.Add(req.SearchKey, headlines);
                             // Results are handed to the response thread instead of being processed
                             // on the service's event thread.
-                            _responseHeadLineQueue.Enqueue(headLineDictionary);
+                            lock (_responseHeadLineQueue) _responseHeadLineQueue.Enqueue(headLineDictionary);
                             _headLineResponseEvent.Set();
                         }
                     }
@@ -1616,7 +1632,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             headLineDictionary.Add(req.SearchKey, headlines);
                             // Multi symbol results go through the same response queue as single
                             // symbol ones, without the streaming flag, so they never raise alerts.
-                            _responseHeadLineQueue.Enqueue(headLineDictionary);
+                            lock (_responseHeadLineQueue) _responseHeadLineQueue.Enqueue(headLineDictionary);
                             _headLineResponseEvent.Set();
                         }
                     }
@@ -1744,7 +1760,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     {
                         try
                         {
-                            var req = e.UserToken as NewsRequest;
+                            var req = newsRequest;
                             Dictionary<string, UnFormattedNewsHeadLines> headLineDictionary = new Dictionary<string, UnFormattedNewsHeadLines>();
                             if (e.Headlines != null && e.Headlines.Count > 0)
                             {
@@ -1755,7 +1771,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                                     IsStreamingData = true
                                 };
                                 headLineDictionary.Add(req.SearchKey, headlines);
-                                _responseHeadLineQueue.Enqueue(headLineDictionary);
+                                lock (_responseHeadLineQueue) _responseHeadLineQueue.Enqueue(headLineDictionary);
                                 _headLineResponseEvent.Set();
                             }
                         }
