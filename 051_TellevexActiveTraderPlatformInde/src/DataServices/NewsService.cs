@@ -288,13 +288,18 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         }
 
         /// <summary>
-        /// Not guarded: if a reconnect message arrives before Initialize or after FinalizeService,
-        /// the null adapter throws here.
+        /// If a reconnect message arrives before Initialize or after FinalizeService, there is no
+        /// adapter and nothing is done.
         /// </summary>
         private void Reconnect()
         {
+            var adapter = _amAdapter;
+            if (adapter == null)
+            {
+                return;
+            }
             _logger.Debug(MethodBase.GetCurrentMethod(), "Reconnecting DorraNo");
-            _amAdapter.Connect();
+            adapter.Connect();
         }
 
 
