@@ -14,10 +14,9 @@ namespace Preferences.Model
         }
 
         /// <summary>
-        /// Static, so every ChartPreferences instance shares one value, and reading one instance
-        /// changes all of them.
+        /// Held per instance, so each ChartPreferences instance keeps its own value.
         /// </summary>
-        private static string defaultChartView;
+        private string defaultChartView;
         [DataMember]
         public string DefaultChartView
         {
@@ -35,10 +34,10 @@ namespace Preferences.Model
         }
 
         /// <summary>
-        /// Also static and shared across instances; the setter stores the reference given, not a
+        /// Also held per instance; the setter stores the reference given, not a
         /// copy.
         /// </summary>
-        private static Dictionary<string, string> savedChartViews;
+        private Dictionary<string, string> savedChartViews;
         [DataMember]
         public Dictionary<string, string> SavedChartViews
         {
