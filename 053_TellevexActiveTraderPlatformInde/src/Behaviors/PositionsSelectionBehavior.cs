@@ -342,15 +342,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
                         _selectedFirstIndex = FlattenedList.IndexOf(SelectedItems.First());
                         _selectedLastIndex = FlattenedList.IndexOf(SelectedItems.Last());
                     }
-
-                    if (PostSelectionCommand != null)
-                    {
-                        PostSelectionCommand.Execute(null);
-                    }
-
-                    // must set to false last, otherwise will trigger Execute(null) above twice
-                    _isSelectionInProgress = false;
                 }
+
+                if (PostSelectionCommand != null)
+                {
+                    PostSelectionCommand.Execute(null);
+                }
+
+                // must set to false last, otherwise will trigger Execute(null) above twice
+                _isSelectionInProgress = false;
             }
         }
 
@@ -640,7 +640,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
                 if (needToSelect)
                 {
                     FlattenedList[i].IsSelected = true;
-                    SelectedItems.Add(FlattenedList[i]);
+                    if (!SelectedItems.Contains(FlattenedList[i]))
+                    {
+                        SelectedItems.Add(FlattenedList[i]);
+                    }
                 }
                 else
                 {
