@@ -78,9 +78,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         /// </summary>
         public StrategyPositionItemData(StrategyPositionItemData itemData)
         {
-            _strategyLegs = new ObservableCollection<StrategyLegPositionItemData>();
             if (itemData.StrategyLegs != null)
             {
+                _strategyLegs = new ObservableCollection<StrategyLegPositionItemData>();
                 foreach (StrategyLegPositionItemData leg in itemData.StrategyLegs)
                 {
                     _strategyLegs.Add(new StrategyLegPositionItemData(leg));
@@ -515,7 +515,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         {
             _strategy = item.Strategy;
             _unpairedLeg = item._unpairedLeg;
-            if (IsStrategy && StrategyLegs.Count == item.StrategyLegs.Count)
+            if (IsStrategy && StrategyLegs != null && StrategyLegs.Count == item.StrategyLegs.Count)
             {
                 for (int i = 0; i < StrategyLegs.Count; ++i)
                 {
