@@ -36,7 +36,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
             {
                 return new GridViewGroupRow();
             }
-            return base.CreateItem();
+            return this.CreateItem();
         }
 
         protected override bool IsItemItsOwnContainerOverride(object item)
