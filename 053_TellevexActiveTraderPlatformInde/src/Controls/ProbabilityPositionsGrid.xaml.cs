@@ -30,8 +30,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
     /// IsExpanded has no change callback here, so setting it does not open or close
     /// positionsExpander by itself; the Expanded and Collapsed events come from the expander.
     /// </summary>
-    public static readonly DependencyProperty IsExpandedProperty = DependencyProperty.Register("IsExpanded", typeof(bool), typeof(ProbabilityPositionsGrid), new PropertyMetadata(null));
-    public static readonly DependencyProperty HasUserModifiedHeightProperty = DependencyProperty.Register("HasUserModifiedHeight", typeof(bool), typeof(ProbabilityPositionsGrid), new PropertyMetadata(null));
+    public static readonly DependencyProperty IsExpandedProperty = DependencyProperty.Register("IsExpanded", typeof(bool), typeof(ProbabilityPositionsGrid), new PropertyMetadata(false));
+    public static readonly DependencyProperty HasUserModifiedHeightProperty = DependencyProperty.Register("HasUserModifiedHeight", typeof(bool), typeof(ProbabilityPositionsGrid), new PropertyMetadata(false));
     #endregion
 
     #region Events
