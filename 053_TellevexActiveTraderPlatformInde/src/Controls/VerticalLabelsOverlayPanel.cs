@@ -44,7 +44,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
             }
 
             // Rearrange so the markers follow the new axis, or are collapsed when there is none.
-            InvalidateArrange();
+            InvalidateLayout();
         }
 
         private void OnAxisSizeChanged(object sender, SizeChangedEventArgs e)
