@@ -215,8 +215,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                 // A leg is skipped when it has no symbol, or when it has no quote and is an
                 // option, has no underlying quote, or is a simulated leg with no action chosen. A
                 // stock leg without its own quote still counts because it is priced from the
-                // underlying quote.
-                if (String.IsNullOrEmpty(item.Leg.Symbol) || (item.QuoteData == null || item.QuoteData.Quote == null) && (item.IsOption || underlyingQuote == null || (item.Leg.IsSimulated && String.IsNullOrEmpty(item.Leg.SelectedAction))))
+                // underlying quote. A stock leg is always skipped when there is no underlying quote.
+                if (String.IsNullOrEmpty(item.Leg.Symbol) || (!item.IsOption && underlyingQuote == null) || (item.QuoteData == null || item.QuoteData.Quote == null) && (item.IsOption || underlyingQuote == null || (item.Leg.IsSimulated && String.IsNullOrEmpty(item.Leg.SelectedAction))))
                 {
                     continue;
                 }
@@ -258,7 +258,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
 
             foreach (var item in legItems)
             {
-                if (String.IsNullOrEmpty(item.Leg.Symbol) || (item.QuoteData == null || item.QuoteData.Quote == null) && (item.IsOption || underlyingQuote == null || (item.Leg.IsSimulated && String.IsNullOrEmpty(item.Leg.SelectedAction))))
+                if (String.IsNullOrEmpty(item.Leg.Symbol) || (!item.IsOption && underlyingQuote == null) || (item.QuoteData == null || item.QuoteData.Quote == null) && (item.IsOption || underlyingQuote == null || (item.Leg.IsSimulated && String.IsNullOrEmpty(item.Leg.SelectedAction))))
                 {
                     continue;
                 }
@@ -342,12 +342,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
             {
                 UISync.Post(() =>
                 {
-                    // A strategy with a single leg shows that leg's own quote. Any other case
+                    // A strategy with a single leg shows that leg's own quote, or zero when the leg
+                    // has no quote. Any other case
                     // falls back to the underlying quote, or to zero when that quote is null.
                     if (strategyItemData.IsStrategy && strategyItemData.StrategyLegs.Count == 1)
                     {
-                        strategyItemData.NetBid = strategyItemData.StrategyLegs[0].QuoteData.Quote.BidPrice;
-                        strategyItemData.NetAsk = strategyItemData.StrategyLegs[0].QuoteData.Quote.AskPrice;
+                        var singleLeg = strategyItemData.StrategyLegs[0];
+                        bool hasLegQuote = singleLeg.QuoteData != null && singleLeg.QuoteData.Quote != null;
+                        strategyItemData.NetBid = hasLegQuote ? singleLeg.QuoteData.Quote.BidPrice : 0;
+                        strategyItemData.NetAsk = hasLegQuote ? singleLeg.QuoteData.Quote.AskPrice : 0;
                     }
                     else
                     {
@@ -468,8 +471,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
 
         /// <summary>
         /// Returns NaN as soon as any leg's evaluation price is NaN. Legs with no evaluation price
-        /// are skipped. Equity legs that are bought add their price without a ratio; sold legs of
-        /// either kind subtract price times ratio.
+        /// are skipped. Equity legs add or subtract their price without a ratio; option legs add or
+        /// subtract price times ratio.
         /// </summary>
         public static double? CalculateNetEvalPrice(StrategyPositionItemData strategyItemData)
         {
@@ -485,8 +488,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                     }
                     else if (item.Leg.EvalPrice != null)
                     {
-                        // SelectedAction must not be null for a leg that has an evaluation price.
-                        if (item.Leg.SelectedAction.Contains("Buy"))
+                        // Without a selected action, a positive quantity marks the leg as bought.
+                        if (!String.IsNullOrEmpty(item.Leg.SelectedAction) ? item.Leg.SelectedAction.Contains("Buy") : item.Leg.Quantity > 0)
                         {
                             if (item.Leg.IsEquityLeg)
                             {
@@ -499,7 +502,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                         }
                         else
                         {
-                            netEvalPrice = netEvalPrice - item.Leg.EvalPrice * item.BuyRatio;
+                            netEvalPrice = netEvalPrice - (item.Leg.IsEquityLeg ? item.Leg.EvalPrice : item.Leg.EvalPrice * item.BuyRatio);
                         }
                     }
                 }
@@ -914,7 +917,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                     {
                         foreach (var leg in strategyItemData.StrategyLegs)
                         {
-                            if (leg.IsLegData && leg.Leg.IsEquityLeg)
+                            if (leg.IsLegData && leg.Leg.IsEquityLeg && leg.OptionAnalyticsData != null)
                             {
                                 leg.OptionAnalyticsData.ImpliedVolatility = null;
                             }
