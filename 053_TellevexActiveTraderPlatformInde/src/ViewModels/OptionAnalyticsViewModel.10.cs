@@ -417,9 +417,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                             contextItem.OrderQuantity = Convert.ToDouble(item.DisplayTotalQuantity);
                         }
                         BuildPLCalculatorContext(item.StrategyLegs, contextItem, ref firstContext);
-                        // Assumes the SLO has at least one leg. Quote is dereferenced without a
-                        // null check.
-                        if (item.StrategyLegs[0].QuoteData != null && item.StrategyLegs[0].QuoteData.Quote.Security.Type == SecurityType.Option)
+                        // Assumes the SLO has at least one leg. A first leg whose quote has not
+                        // loaded leaves the flags unset.
+                        if (item.StrategyLegs[0].QuoteData != null && item.StrategyLegs[0].QuoteData.Quote != null && item.StrategyLegs[0].QuoteData.Quote.Security.Type == SecurityType.Option)
                         {
                             // A positive quantity enables buy-to-open and a zero or negative one
                             // enables sell-to-open. The closing actions are enabled only for held
@@ -545,7 +545,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
                     // Buy and sell actions are enabled only when exactly one option leg is
                     // selected. A zero quantity falls into the sell branch.
-                    if (positionItem.QuoteData != null && positionItem.QuoteData.Quote.Security.Type == SecurityType.Option && SelectedOptionPositions.Count == 1)
+                    if (positionItem.QuoteData != null && positionItem.QuoteData.Quote != null && positionItem.QuoteData.Quote.Security.Type == SecurityType.Option && SelectedOptionPositions.Count == 1)
                     {
                         if (positionItem.Leg != null && positionItem.Leg.Quantity > 0)
                         {
