@@ -272,10 +272,18 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     List<StrategyPositionItemData> itemsToAdd = new List<StrategyPositionItemData>();
 
                     // When the counts are equal, only this branch runs. In that case new service
-                    // rows are not added on this pass, and existing rows are refreshed from the
+                    // rows are also queued for adding, and existing rows are refreshed from the
                     // reply.
                     if (_optionPositions.Count >= positionItems.Count)
                     {
+                        //Getting list of items that need to add while creating view list of option positions
+                        foreach (StrategyPositionItemData item in positionItems)
+                        {
+                            if (!_optionPositions.Contains(item))
+                            {
+                                itemsToAdd.Add(item);
+                            }
+                        }
                         //Getting list of items that need to remove while creating view list of option positions
                         //We have to make sure that it should not consider if view object is SimulatedPosition or SummaryItem object that is created by client
                         var newList = _optionPositions.Where(i => i.IsSimulatedPosition == false && i.IsSummaryData == false);
@@ -629,6 +637,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             while (i <= lastPoint)
             {
                 xPoints.Add(Math.Round(i, roundingOffset));
+                if (i + midInterval <= i)
+                {
+                    break;
+                }
                 i = i + midInterval;
             }
 
