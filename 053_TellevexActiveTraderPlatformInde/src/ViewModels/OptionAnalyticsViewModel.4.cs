@@ -480,7 +480,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     // A symbol starting with "." cannot be graphed. The reset below runs before
                     // validation, so an invalid symbol never keeps the previous symbol's
                     // non-optionable, pink-sheet or option state.
-                    CanGraphPositions = symbol.StartsWith( "." ) == false;
+                    CanGraphPositions = symbol == null || symbol.StartsWith( "." ) == false;
 
                     IsNonOptionable = false;
                     IsPinkSheets = false;
