@@ -514,6 +514,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                 if (columnInfo != null)
                                 {
                                     this.AddColumnNameList.Add(columnInfo);
+
+                                    if (this.AddColumnNameList.Count == 1)
+                                    {
+                                        RaisePropertyChanged(CanShowAddMenuItemChangedEventArgs);
+                                    }
                                 }
                             }
 
