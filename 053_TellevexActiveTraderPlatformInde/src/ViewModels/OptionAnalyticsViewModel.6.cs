@@ -359,9 +359,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels {
                                     if (simulatedPositionInfo[i]["CallPut"] != null)
                                         item.Leg.CallPutIndicator = simulatedPositionInfo[i]["CallPut"].ToString();
                                 }
-                                if (simulatedPositionInfo[i]["Action"] != null)
-                                    item.Leg.SelectedAction = simulatedPositionInfo[i]["Action"].ToString();
                             }
+                            if (simulatedPositionInfo[i]["Action"] != null)
+                                item.Leg.SelectedAction = simulatedPositionInfo[i]["Action"].ToString();
 
                             item.Leg.LegIndex = i - 1;
                             item.Leg.IsSimulated = true;
@@ -483,6 +483,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels {
                 legContext["IsEquityLeg"] = item.UnpairedLeg.IsEquityLeg;
                 legContext["OptionSymbol"] = item.UnpairedLeg.Symbol;
                 legContext[QuantityColumnId] = Math.Abs(item.UnpairedLeg.Quantity);
+                legContext["Action"] = item.UnpairedLeg.SelectedAction;
                 legContext[EvalPriceColumnId] = item.UnpairedLeg.DisplayEvalPrice;
 
                 itemContextItems.Add(legContext);
