@@ -300,7 +300,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             {
                 while (SimulatedContracts.Count < numLegs)
                 {
+                    var countBeforeAdd = SimulatedContracts.Count;
                     AddContract();
+                    if (SimulatedContracts.Count == countBeforeAdd)
+                    {
+                        // The limit was reached and no leg was added.
+                        if (countBeforeAdd == 0) return;
+                        break;
+                    }
                 }
             }
             else if (SimulatedContracts.Count > numLegs)
