@@ -74,9 +74,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
                 // allowance, the price bar, the 1 px bottom border and the 29 px positions header
                 // from the view height. Example: view 600, chart min 200, price bar 40 gives
                 // 600-56-200-40-1-29 = 274.
-                var adjustedHeight = Math.Min(positionsControlViewHeight,
+                var adjustedHeight = Math.Max(0, Math.Min(positionsControlViewHeight,
                                           this.ActualHeight - 56.0 - this.ChartRow.MinHeight -
-                                          this.PriceBarRow.ActualHeight - ToolBottomBorderHeight - PositionsGridHeaderHeight);
+                                          this.PriceBarRow.ActualHeight - ToolBottomBorderHeight - PositionsGridHeaderHeight));
                 this.PositionsGrid.HierarchicalGridView.Height = adjustedHeight;    
             }
         }
