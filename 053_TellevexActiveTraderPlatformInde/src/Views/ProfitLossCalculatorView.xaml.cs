@@ -131,9 +131,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
             if (PositionsGrid.IsExpanded)
             {
                 // Don't allow user to drag our of the view - minimum the chart needs to display
-                height = Math.Min(height, ActualHeight - ChartSettingsRow.ActualHeight - ChartControlsRow.ActualHeight -
+                height = Math.Max(0, Math.Min(height, ActualHeight - ChartSettingsRow.ActualHeight - ChartControlsRow.ActualHeight -
                                           ChartRow.MinHeight - PriceBarRow.ActualHeight - ToolBottomBorderHeight -
-                                          PositionsGridHeaderHeight);
+                                          PositionsGridHeaderHeight));
 
                 PositionsGrid.HierarchicalGridView.Height = height;
             }
