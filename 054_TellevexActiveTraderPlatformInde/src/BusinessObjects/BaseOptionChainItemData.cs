@@ -1135,9 +1135,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         {
             foreach (var leg in OptionSide.Legs)
             {
-                // Each leg's OptionQuote is dereferenced, so every leg must hold a quote by the
-                // time handlers are cleared.
-                leg.OptionQuote.PropertyChanged -= handler;
+                // A leg that has not yet received a quote has no quote handler to remove.
+                if (leg.OptionQuote != null)
+                {
+                    leg.OptionQuote.PropertyChanged -= handler;
+                }
                 leg.PropertyChanged -= OptionLeg_OnPropertyChanged;
             }
 
