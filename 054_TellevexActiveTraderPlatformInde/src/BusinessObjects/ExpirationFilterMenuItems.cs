@@ -42,7 +42,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             // The default is chosen only after all options exist. It goes through the SelectedItem
             // setter so the header text shows the default label. ExpirationFilterChanged is not
             // raised during construction.
-            SelectedItem = RootItem.Items.Where(expirationFilter => (expirationFilter is ExpirationFilterMenuItem && (expirationFilter as ExpirationFilterMenuItem).MenuOptionExpiration == defaultExpiration)).FirstOrDefault();
+            SelectedItem = RootItem.Items.Where(expirationFilter => (expirationFilter is ExpirationFilterMenuItem && (expirationFilter as ExpirationFilterMenuItem).MenuOptionExpiration == defaultExpiration)).FirstOrDefault()
+                ?? RootItem.Items.Where(expirationFilter => (expirationFilter is ExpirationFilterMenuItem && (expirationFilter as ExpirationFilterMenuItem).MenuOptionExpiration == ExpirationDateFilter.Next3Months)).FirstOrDefault();
         }
 
         /// <summary>
