@@ -358,9 +358,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                     OptionSecondSide.Legs.Add(leg);
                     if (OptionSecondSide.Legs.Count == 1)
                     {
-                        // Only the reference is stored here; the quote-field handler is attached
-                        // later, when the leg raises OptionQuote.
+                        // The quote-field handler is attached now and moved to a new quote when
+                        // the leg raises OptionQuote.
                         SecondaryQuote = leg.OptionQuote;
+                        if (SecondaryQuote != null)
+                        {
+                            SecondaryQuote.PropertyChanged += SecondaryOptionQuote_OnPropertyChanged;
+                        }
                         leg.PropertyChanged += SecondaryOptionLeg_OnPropertyChanged;
                     }
 
