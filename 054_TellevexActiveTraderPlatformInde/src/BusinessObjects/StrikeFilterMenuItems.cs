@@ -78,7 +78,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             }
 
             // A preference only valid for multi-leg (ATM, AboveATM, BelowATM) matches nothing
-            // here, leaving SelectedItem and the remembered default null.
+            // here, so the provisional Ten Strikes selection is kept.
             SelectedItem = RootItem.Items.Where(strikeFilter => strikeFilter is StrikeFilterMenuItem && ((StrikeFilterMenuItem)strikeFilter).FilterType == _preferredStrikeFilter).FirstOrDefault();
 
             // This remembered item is what SelectDefaultSLOStrikeFilter restores when the custom
