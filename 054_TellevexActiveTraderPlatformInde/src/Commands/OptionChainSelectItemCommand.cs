@@ -45,6 +45,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commands
              menu = (RadContextMenu)sourceElement.GetValue(RadContextMenu.ContextMenuProperty);
             if (menu == null)
                 return;
+            menu.Visibility = Visibility.Visible;
 
 
             // The clicked cell identifies both the row data and which side's column was used.
