@@ -125,7 +125,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Converters
                     }
                     else
                     {
-                        return result.ToString(parameter.ToString(), newCulture);
+                        return result.ToString(parameter == null ? null : parameter.ToString(), newCulture);
 
                     }
                 }
