@@ -73,12 +73,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions
             
             var final = filteredItems.ToList();
 
-            if (dateFilter != null)
+            if (dateFilter != null && items.Any())
             {
                 foreach (var date in dateFilter)
                 {
                     // One header row per selected date is appended after the data rows;
-                    // items.First() throws if the input is empty.
+                    // no header rows are added when the input is empty.
                     var grouping = new GroupingOptionChainItemData(items.First().CurrentStrategy, new Quote(), date);
                     final.Add(grouping);
                 }
