@@ -44,8 +44,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences
                                             </columns>";
 
         /// <summary>
-        /// Cached on first call. This is a lazy LINQ query, so each enumeration parses the XML
-        /// again and creates new column objects, and selection state is not kept between
+        /// Cached on first call. The query is materialized into a list, so every enumeration
+        /// returns the same column objects, and selection state is kept between
         /// enumerations.
         /// </summary>
         public static IEnumerable<IOptionChainColumnInfo> _allColumnInfo;
@@ -55,13 +55,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences
             {
                 // Columns with a missing or empty id are skipped. A column with no desc attribute
                 // would throw when Text is read.
-                _allColumnInfo = from c in XElement.Parse(ALL_COLUMNS).Elements("column")
+                _allColumnInfo = (from c in XElement.Parse(ALL_COLUMNS).Elements("column")
                                  where c.Attribute("id") != null && !string.IsNullOrEmpty(c.Attribute("id").Value)
                                  select new OptionChainColumnInfo
                                  {
                                      ColumnID = c.Attribute("id").Value,
                                      Text = c.Attribute("desc").Value,
-                                 } as IOptionChainColumnInfo;
+                                 } as IOptionChainColumnInfo).ToList();
             }
 
             return _allColumnInfo;
