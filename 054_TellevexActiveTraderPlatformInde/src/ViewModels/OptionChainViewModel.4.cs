@@ -41,7 +41,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels {
 				// results only replace it under the check below.
 				this.CreateOffsetFilter(newOffsets, selectedOffset);
 			}
-			else if (!newOffsets.ContainsSameMembers(this.OffsetFilters.DisplayedOffsets) && (selectedOffset != this.OffsetFilters.SelectedOffset)) {
+			else if (!newOffsets.ContainsSameMembers(this.OffsetFilters.DisplayedOffsets) || (selectedOffset != this.OffsetFilters.SelectedOffset)) {
 				this.OffsetFilters.SetOffset(newOffsets, selectedOffset);
 			}
 
