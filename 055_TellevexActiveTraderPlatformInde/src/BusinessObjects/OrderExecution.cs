@@ -393,18 +393,17 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             }
 
             // Reached only when both are non-null; the same instance is equal without inspecting
-            // its fields, which also spares it from the null string fields that would otherwise
-            // throw below.
+            // its fields.
             if (ReferenceEquals(orderExecution1, orderExecution2))
             {
                 return true;
             }
 
             // Null instances return false, even when both are null, so Compare(null, null) is
-            // false. Every string property is trimmed before comparing, so a null Symbol or
-            // currency field on either side throws NullReferenceException rather than counting as
-            // a mismatch. Whitespace-only differences compare as equal.
-            return orderExecution1.Symbol.Trim().Equals(orderExecution2.Symbol.Trim())
+            // false. Every string property is trimmed before comparing; two null fields count as
+            // equal, while a null field against a non-null one counts as a mismatch.
+            // Whitespace-only differences compare as equal.
+            return TrimmedEquals(orderExecution1.Symbol, orderExecution2.Symbol)
         && orderExecution1.ExecutionDateTime.Equals(orderExecution2.ExecutionDateTime) 
         && orderExecution1.Price.Equals(orderExecution2.Price) 
         && orderExecution1.Quantity.Equals(orderExecution2.Quantity) 
@@ -412,11 +411,21 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         && orderExecution1.ExchangeRate.Equals(orderExecution2.ExchangeRate) 
         && orderExecution1.ExchangeFrom.Equals(orderExecution2.ExchangeFrom) 
         && orderExecution1.ExchangeTo.Equals(orderExecution2.ExchangeTo) 
-        && orderExecution1.PriceCurrencyCode.Trim().Equals(orderExecution2.PriceCurrencyCode.Trim()) 
-        && orderExecution1.FromCurrencyUnicode.Trim().Equals(orderExecution2.FromCurrencyUnicode.Trim()) 
-        && orderExecution1.FromCurrencyCode.Trim().Equals(orderExecution2.FromCurrencyCode.Trim()) 
-        && orderExecution1.ToCurrencyUnicode.Trim().Equals(orderExecution2.ToCurrencyUnicode.Trim()) 
-        && orderExecution1.ToCurrencyCode.Trim().Equals(orderExecution2.ToCurrencyCode.Trim());
+        && TrimmedEquals(orderExecution1.PriceCurrencyCode, orderExecution2.PriceCurrencyCode) 
+        && TrimmedEquals(orderExecution1.FromCurrencyUnicode, orderExecution2.FromCurrencyUnicode) 
+        && TrimmedEquals(orderExecution1.FromCurrencyCode, orderExecution2.FromCurrencyCode) 
+        && TrimmedEquals(orderExecution1.ToCurrencyUnicode, orderExecution2.ToCurrencyUnicode) 
+        && TrimmedEquals(orderExecution1.ToCurrencyCode, orderExecution2.ToCurrencyCode);
+        }
+
+        private static bool TrimmedEquals(string value1, string value2)
+        {
+            if (value1 == null || value2 == null)
+            {
+                return value1 == value2;
+            }
+
+            return value1.Trim().Equals(value2.Trim());
         }
     }
 }
