@@ -142,9 +142,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                                 TradeRouteIndicator = order.GetElemValue(OrderStatusNamespace + TradeRouteIndicatorTag),
                                 TradeType = order.GetElemValue(OrderStatusNamespace + TradeTypeTag),
                                 TrailingValueAmount =
-                                    order.GetElemValue(OrderStatusNamespace + TrailingValueIndicatorTag).Equals("D")
+                                    "D".Equals(order.GetElemValue(OrderStatusNamespace + TrailingValueIndicatorTag))
                                                    ? order.GetElemValue(OrderStatusNamespace + TrailingValueAmountTag, Convert.ToDouble)
-                                                   : (!string.IsNullOrEmpty(order.Element(OrderStatusNamespace + TrailingValuePercentTag).Value)) ? Convert.ToDouble(order.Element(OrderStatusNamespace + TrailingValuePercentTag).Value.Replace("%", ""))
+                                                   : (!string.IsNullOrEmpty(order.GetElemValue(OrderStatusNamespace + TrailingValuePercentTag))) ? Convert.ToDouble(order.GetElemValue(OrderStatusNamespace + TrailingValuePercentTag).Replace("%", ""))
                                                    : 0.0d,
                                 TrailingValueIndicator = order.GetElemValue(OrderStatusNamespace + TrailingValueIndicatorTag),
                                 TrailingValueType = order.GetElemValue(OrderStatusNamespace + TrailingValueTypeTag),
