@@ -549,8 +549,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             if (orderStatus.IsComplexOption)
                             {
                                 // Multi-leg orders keep status on the leg matching the alert
-                                // symbol; if no leg matches, orderToProcess becomes null.
+                                // symbol; if no leg matches, the alert is not applied further.
                                 orderToProcess = orderStatus.MultiLegOptionOrderLegs.Where(mloLeg => mloLeg.Symbol.Equals(alert.Symbol)).FirstOrDefault();
+                                if (orderToProcess == null)
+                                {
+                                    return;
+                                }
                             }
                         }
                     #endregion
