@@ -173,10 +173,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             _logger.Debug("OrderService : AddExecution accountNumber=" + orderStatus.AccountNumber + " orderNumber=" + orderStatus.OrderNumber);
             var parent = orderStatus;
             // For a complex option, the fill is attributed to the leg whose symbol matches the
-            // alert. If no leg matches, parent is null and the parent reads below throw.
+            // alert. If no leg matches, the order itself is used.
             if (orderStatus.IsComplexOption)
             {
-                parent = orderStatus.MultiLegOptionOrderLegs.Where(mloLeg => mloLeg.Symbol.Equals(alert.Symbol)).FirstOrDefault();
+                parent = orderStatus.MultiLegOptionOrderLegs.Where(mloLeg => mloLeg.Symbol.Equals(alert.Symbol)).FirstOrDefault() ?? orderStatus;
             }
 
             var execution = new OrderExecution()
