@@ -81,14 +81,22 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences
     }
 
     /// <summary>
-    /// Hands this copy's lists and settings to the source by reference, so later edits to this copy
-    /// also change what the source holds.
+    /// Hands new copies of this copy's lists and settings to the source, so later edits to this
+    /// copy do not change what the source holds.
     /// </summary>
     public void Update()
     {
-      _originalOrderPreferences.OrderColumns = OrderColumns;
-      _originalOrderPreferences.OrderSettings = OrderSettings;
-      _originalOrderPreferences.OrderSortedBy = OrderSortedBy;
+      _originalOrderPreferences.OrderColumns = OrderColumns.Select(
+        c => new OrdersColumnPreference { ColumnID = c.ColumnID, ColumnWidth = c.ColumnWidth })
+        .ToList();
+      _originalOrderPreferences.OrderSettings = new OrdersSettingsPreference
+                      {
+                        ShowVerifiedCanceledOrders = OrderSettings.ShowVerifiedCanceledOrders,
+                        LockedColumnCount = OrderSettings.LockedColumnCount
+                      };
+      _originalOrderPreferences.OrderSortedBy = OrderSortedBy.Select(
+        s => new OrdersSortedColumnPreference { ColumnID = s.ColumnID, SortOrder = s.SortOrder })
+        .ToList();
       _originalOrderPreferences.OrderNearingExpirationAlertDays = OrderNearingExpirationAlertDays;
     }
 
