@@ -123,10 +123,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
         {
             OrderStatusItemData orderStatusItemData = null;
             Account account = FindAccount(orderStatus.AccountNumber);
-            // Matching needs both the same order instance and the same account instance; if the
-            // account dictionary was rebuilt since the item was added, the lookup finds nothing
-            // and the item stays in the list.
-            orderStatusItemData = _orderStatusItemDataColl.Where(ositem=>ositem.OrderStatusData == orderStatus && ositem.AccountData == account).FirstOrDefault();
+            // Matching is by order instance only, so the item is still found after the account
+            // dictionary has been rebuilt since the item was added.
+            orderStatusItemData = _orderStatusItemDataColl.Where(ositem=>ositem.OrderStatusData == orderStatus).FirstOrDefault();
             if (orderStatusItemData != null)
             {
                 _orderStatusItemDataColl.Remove(orderStatusItemData);
