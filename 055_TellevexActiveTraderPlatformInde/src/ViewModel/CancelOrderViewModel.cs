@@ -456,6 +456,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
                         {
                             this.CancelFailedOrderItems.Add(item);
                         }
+
+                        this.CancelSuccessOrderItems.Remove(item);
                     }
                     else if (item.OrderStatusData.CancelOrderStatus == ResponseStatusCode.S
                              && !this.CancelSuccessOrderItems.Contains(item))
