@@ -47,6 +47,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
         /// </summary>
         private void RunTest()
         {
+            if (_runningTest)
+            {
+                return;
+            }
+
             _sw.Reset();
             _runningTest = true;
             _count = 0;
@@ -109,9 +114,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
             RaisePropertyChanged("Average");
             RaisePropertyChanged("ElapsedTime");
 
-            // Uses equality, so setting NumberOfTimes to zero or below, or lowering it below Count
-            // during a run, means the test never stops.
-            if (_count == _numOfTimes)
+            // Stops once Count reaches or passes NumberOfTimes, so a limit of zero or below, or one
+            // lowered below Count during a run, still ends the test.
+            if (_count >= _numOfTimes)
             {
                 _runningTest = false;
                 _sw.Stop();
