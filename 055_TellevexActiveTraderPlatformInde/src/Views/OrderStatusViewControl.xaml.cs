@@ -48,7 +48,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
         /// Used only to split symbol text after CRLFs are turned into spaces; the export keeps just
         /// the first piece, trimmed.
         /// </summary>
-        private static Regex removeEmptyEntrysRegex = new Regex("(?!.*[ ]{2}).*", RegexOptions.Compiled);
+        private static Regex removeEmptyEntrysRegex = new Regex("[ ]{2,}", RegexOptions.Compiled);
 
         private void OrdersGridLoaded(object sender, RoutedEventArgs e)
         {
