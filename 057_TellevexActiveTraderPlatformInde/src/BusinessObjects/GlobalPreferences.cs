@@ -180,10 +180,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                     return (string)defaultFrequencyValue;
                 }
                 // If the configuration dictionary lacks the key, TryGetValue sets defaultFrequency
-                // to null, so "Streaming" is not what the caller receives.
+                // to null, so "Streaming" is applied again on return.
                 var defaultFrequency = "Streaming";
                 (Configuration.Value.GetDictionary("GlobalSettings.Windows")).TryGetValue("DefaultMarketUpdateFrequency", out defaultFrequency);
-                return defaultFrequency;
+                return defaultFrequency ?? "Streaming";
             }
             set
             {
