@@ -209,8 +209,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         /// </summary>
         public IEnumerator<KeyValuePair<PreferenceType, string>> GetEnumerator()
         {
-            var stringPreferenceCollection =
-                _preferenceCollection.Where(items => items.Value != null).ToDictionary(i => i.Key, val => Serialize(val.Value));
+            Dictionary<PreferenceType, string> stringPreferenceCollection;
+            lock (_preferenceCollection)
+            {
+                stringPreferenceCollection =
+                    _preferenceCollection.Where(items => items.Value != null).ToDictionary(i => i.Key, val => Serialize(val.Value));
+            }
 
             return stringPreferenceCollection.GetEnumerator();
         }
