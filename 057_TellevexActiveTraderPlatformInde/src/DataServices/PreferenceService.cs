@@ -452,8 +452,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     foreach (var preferenceMigration in PreferencesToMigrate)
                     {
                         var result = preferenceMigration.Value.MigratePreferences(toPreferenceVersion,fromPreferenceVersion);
-                        //This avoids the scenario of 2 migrations occuring for the same object
-                        migrationOccurred = migrationOccurred ? false : result;
+                        //Any migration that ran marks the preferences for saving
+                        migrationOccurred = migrationOccurred || result;
                     }
 
                     if (migrationOccurred)
