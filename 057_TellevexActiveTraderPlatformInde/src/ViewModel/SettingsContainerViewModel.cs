@@ -172,11 +172,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
 
         public void CancelSettings(object param = null)
         {
-            // Only the page on screen is reverted, and only when it is the general page. Theme or
-            // zoom changed there stays applied if another page is showing at close.
-            if (SettingsContent != null && SettingsContent.DataContext != null && SettingsContent.DataContext is GlobalSettingsViewModel)
+            // Every general page that was built is reverted, whether or not it is on screen.
+            foreach (DropdownObject item in _settingsMenuItems)
             {
-                (SettingsContent.DataContext as GlobalSettingsViewModel).CancelPreference();
+                if (item.settingContent != null && item.settingContent.DataContext is GlobalSettingsViewModel)
+                {
+                    (item.settingContent.DataContext as GlobalSettingsViewModel).CancelPreference();
+                }
             }
             SettingsContent = null;
         }
