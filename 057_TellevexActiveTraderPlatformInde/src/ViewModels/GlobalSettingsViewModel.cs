@@ -495,8 +495,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 // instead of keeping a field.
                 _globalPreferences.ThemePreference = _themeManager.CurrentTheme;
                 _globalPreferences.SortAccountsByName = SortAccountsByName;
-                // Calls Equals on the saved value, so a null saved SideBarPreference throws here.
-                if (!_globalPreferences.SideBarPreference.Equals(_sideBarPreference))
+                // Compares with the static String.Equals, so a null saved SideBarPreference is replaced too.
+                if (!String.Equals(_globalPreferences.SideBarPreference, _sideBarPreference))
                 {
                     _globalPreferences.SideBarPreference = _sideBarPreference;
                 }
