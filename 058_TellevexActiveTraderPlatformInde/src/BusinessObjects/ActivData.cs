@@ -95,7 +95,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                     // Needs at least three colon-separated integer tokens read as hours, minutes,
                     // seconds; "-05:00:00" gives minus five hours, while "05:00" or a non-number
                     // throws on parse or index.
-                    _ts = new TimeSpan(int.Parse(tokens[0]), int.Parse(tokens[1]), int.Parse(tokens[2]));
+                    int sign = tokens[0].TrimStart().StartsWith("-") ? -1 : 1;
+                    _ts = new TimeSpan(int.Parse(tokens[0]), sign * int.Parse(tokens[1]), sign * int.Parse(tokens[2]));
                 }
                 return _ts;
             }
