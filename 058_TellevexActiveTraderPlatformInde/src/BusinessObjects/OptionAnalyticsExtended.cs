@@ -284,13 +284,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         #endregion
         /// <summary>
         /// Empty series list: the infinity sentinels survive and both ends become NaN. Series
-        /// values {1,5} and {3,9} give range 1 to 9. A series with no points makes Min or Max
-        /// throw.
+        /// values {1,5} and {3,9} give range 1 to 9. A series with no points is skipped.
         /// </summary>
         private static AxisRange GetAxisRange(ObservableCollection<OptionAnalyticsChartSeries> chartSeries, Func<Point, double> selector)
         {
-            var min = chartSeries.Select(series => series.Points.Min(selector)).Concat(new double[] { double.PositiveInfinity }).Min();
-            var max = chartSeries.Select(series => series.Points.Max(selector)).Concat(new double[] { double.NegativeInfinity }).Max();
+            var min = chartSeries.Where(series => series.Points.Count > 0).Select(series => series.Points.Min(selector)).Concat(new double[] { double.PositiveInfinity }).Min();
+            var max = chartSeries.Where(series => series.Points.Count > 0).Select(series => series.Points.Max(selector)).Concat(new double[] { double.NegativeInfinity }).Max();
 
             return new AxisRange(double.IsInfinity(min) ? double.NaN : min,
                                  double.IsInfinity(max) ? double.NaN : max);
