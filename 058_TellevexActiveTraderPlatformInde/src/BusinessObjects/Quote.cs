@@ -2173,7 +2173,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             this.UnderlyingSymbol = quote.UnderlyingSymbol;
             this.UserSymbol = quote.UserSymbol;
             this.Volume = quote.Volume;
-            this.VWAP = quote.VWAP;
+            this.VWAP = Volatile.Read(ref quote._VWAP);
             this.YearHigh = quote.YearHigh;
             this.YearHighDate = quote.YearHighDate;
             this.YearLow = quote.YearLow;
