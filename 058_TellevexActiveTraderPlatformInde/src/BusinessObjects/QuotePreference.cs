@@ -287,9 +287,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 UsedSymbolsList = new ObservableCollection<String>();
             }
 
-            // This is assigned with no null check, so whatever value was saved earlier is replaced
-            // with true on every start.
-            IsTickArrowVisible = true;
+            // This is assigned only when nothing was saved, so a value saved earlier is kept.
+            if (this[PreferenceType.QuotePreference, "IsTickArrowVisible"] == null)
+            {
+                IsTickArrowVisible = true;
+            }
 
             // A saved list is kept as it is, including the user's order and visibility. The
             // default list is built only when nothing was saved.
