@@ -352,10 +352,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             _fieldIdToNameMap.Add(114, "FID_PREVIOUS_OPEN");
             _fieldIdToNameMap.Add(121, "FID_PREVIOUS_OPEN_INTEREST");
             _fieldIdToNameMap.Add(FID_TOTAL_CASH_DIVIDEND_DISTRIBUTION, "FID_TOTAL_CASH_DIVIDEND_DISTRIBUTION");
-            // These two entries map to the same name as the entry above, so a reverse lookup by
-            // name cannot tell the three numbers apart.
-            _fieldIdToNameMap.Add(FID_CASH_DIVIDEND_PAYMENT_DATE, "FID_TOTAL_CASH_DIVIDEND_DISTRIBUTION");
-            _fieldIdToNameMap.Add(FID_SUDSIDIZED_7_DAY_YIELD, "FID_TOTAL_CASH_DIVIDEND_DISTRIBUTION");
+            // These two entries map to their own names, so a reverse lookup by name can tell
+            // them apart from the entry above.
+            _fieldIdToNameMap.Add(FID_CASH_DIVIDEND_PAYMENT_DATE, "FID_CASH_DIVIDEND_PAYMENT_DATE");
+            _fieldIdToNameMap.Add(FID_SUDSIDIZED_7_DAY_YIELD, "FID_SUDSIDIZED_7_DAY_YIELD");
             _fieldIdToNameMap.Add(FID_FPS_30_DAY_SEC_YIELD, "FID_FPS_30_DAY_SEC_YIELD");
             _fieldIdToNameMap.Add(FID_FPS_OPTION_TYPES, "FID_FPS_OPTION_TYPES");
         }
