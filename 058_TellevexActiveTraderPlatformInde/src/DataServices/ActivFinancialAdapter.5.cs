@@ -298,15 +298,19 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                                 else
                                 {
                                     // Cache the tick arriving before the snapshot response is processed.
+                                    // A separate update instance is used so later updates do not overwrite the cached field data.
+                                    ActivFinancial.ContentPlatform.ContentGatewayApi.Common.RecordUpdate cachedUpdate =
+                                        new ActivFinancial.ContentPlatform.ContentGatewayApi.Common.RecordUpdate();
+                                    ActivFinancial.ContentPlatform.ContentGatewayApi.Common.RecordUpdateHelper.Deserialize(_afAdapter._contentGatewayClient, update, cachedUpdate);
                                     if (cacheItem.StreamingDataDict.ContainsKey(optionSymbol))
                                     {
-                                        cacheItem.StreamingDataDict[optionSymbol].Add(_recordUpdate.FieldData);
+                                        cacheItem.StreamingDataDict[optionSymbol].Add(cachedUpdate.FieldData);
                                     }
                                     else
                                     {
                                         cacheItem.StreamingDataDict.Add(optionSymbol, new List<ActivFinancial.ContentPlatform.ContentGatewayApi.Common.FieldData>()
                                     {
-                                        _recordUpdate.FieldData
+                                        cachedUpdate.FieldData
                                     });
                                     }
 
