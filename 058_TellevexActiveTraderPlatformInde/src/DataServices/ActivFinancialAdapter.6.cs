@@ -152,17 +152,20 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             // must contain a dot here or Substring throws.
                             var keySymbol = clientSymbol.Substring(0, clientSymbol.IndexOf('.'));
 
-                            // SingleOrDefault throws if the same root key appears in more than one
-                            // cached chain.
-                            var optionRoot = (from opts in _afAdapter._serviceOptionChainCache.Values
+                            // The same root key can appear in more than one cached chain, so every
+                            // matching root is updated.
+                            var optionRoots = (from opts in _afAdapter._serviceOptionChainCache.Values
                                         from root in opts.OptionRoots
                                         where (root.Key.Equals(keySymbol))
                                         select root.Value)
-                                        .SingleOrDefault();
+                                        .Distinct().ToList();
 
-                            if (optionRoot != null)
+                            foreach (var optionRoot in optionRoots)
                             {
-                                UpdateOptionRootAndDeliverables(responseBlock.FieldData, optionRoot, responseBlock.RelationshipId, null);
+                                if (optionRoot != null)
+                                {
+                                    UpdateOptionRootAndDeliverables(responseBlock.FieldData, optionRoot, responseBlock.RelationshipId, null);
+                                }
                             }
                         }
                         #endregion  OPRA Equity Options
