@@ -448,9 +448,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 				// other one is valid.
 				var latestDate = new DateTime();
 				DateTime dt1, dt2;
-				// Parsing uses the current culture, so "1/9/2015" is 9 January only under a
-				// month-first culture.
-				if (DateTime.TryParse(date1, out dt1) && DateTime.TryParse(date2, out dt2))
+				// Parsing uses the invariant culture, so "1/9/2015" is 9 January whatever the
+				// desktop's regional settings are. A time field's text, written in the desktop's
+				// culture, falls back to that culture.
+				if ((DateTime.TryParse(date1, CultureInfo.InvariantCulture, DateTimeStyles.None, out dt1) || DateTime.TryParse(date1, out dt1)) &&
+				    (DateTime.TryParse(date2, CultureInfo.InvariantCulture, DateTimeStyles.None, out dt2) || DateTime.TryParse(date2, out dt2)))
 				{
 					// On equal dates dt2 is returned; both are the same instant, so the result is
 					// the same.
@@ -478,7 +480,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 				// The pairwise result goes back through a string, which keeps the chain working
 				// only if DateFormat round-trips through TryParse. Any invalid input makes the
 				// whole result MinValue.
-				return GetLatestDate(latestDate.ToString(DateFormat), date3);
+				return GetLatestDate(latestDate.ToString(DateFormat, CultureInfo.InvariantCulture), date3);
 			}
 
 			/// <summary>
@@ -491,7 +493,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 			private DateTime GetLatestDate(string date1, string date2, string date3, string date4)
 			{
 				var latestDate = GetLatestDate(date1, date2, date3);
-				return GetLatestDate(latestDate.ToString(DateFormat), date4);
+				return GetLatestDate(latestDate.ToString(DateFormat, CultureInfo.InvariantCulture), date4);
 			}
 
 			/// <summary>
