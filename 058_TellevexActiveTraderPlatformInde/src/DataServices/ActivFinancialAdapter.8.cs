@@ -240,10 +240,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         }
                         break;
                     // Field 546 is the yield for every type except the mini merger type, which
-                    // takes its yield from 1405. DEBT accepts both 546 and 5362, so whichever of
-                    // the two arrives later sets Yield.
+                    // takes its yield from 1405, and DEBT, which takes its yield from 5362 only.
                     case 546:
-                        if (quote.Security.Type != (SecurityType)ContractTypeMiniMerger)
+                        if (quote.Security.Type != (SecurityType)ContractTypeMiniMerger
+                            && quote.Security.Type != SecurityType.DEBT)
                         {
                             double yValue;
                             GetActivFieldValue(field, out yValue);
