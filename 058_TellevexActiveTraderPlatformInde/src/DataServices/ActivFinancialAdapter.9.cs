@@ -147,16 +147,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                              }
                              sb.AppendLine("");
 
-                             // The valid list is rebuilt only when info is logging and the query
-                             // succeeded. With Info and Debug both off, it keeps its earlier
-                             // contents.
-                             _afAdapter.ValidConflationIntervals.Clear();
                              sb.Append("Conflation Interval List:  ");
-                             foreach (int i in gatewayInfo.ConflationInfo.ConflationIntervalList)
+                             foreach (int i in gatewayInfo.ConflationInfo.ConflationIntervalList ?? Enumerable.Empty<int>())
                              {
                                  sb.Append(i.ToString());
                                  sb.Append("  ");
-                                 _afAdapter.ValidConflationIntervals.Add(i);
                              }
 
                              sb.AppendLine("");
@@ -166,6 +161,16 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                              _afAdapter.Logger.Info(sb.ToString());
                          }
                          sb = null;
+                     }
+
+                     // The valid list is rebuilt whenever the query succeeded.
+                     if (result == StatusCode.Success)
+                     {
+                         _afAdapter.ValidConflationIntervals.Clear();
+                         foreach (int i in gatewayInfo.ConflationInfo.ConflationIntervalList ?? Enumerable.Empty<int>())
+                         {
+                             _afAdapter.ValidConflationIntervals.Add(i);
+                         }
                      }
 
                      // Arms the single Disconnected notice that OnConnectFailed sends once a retry
