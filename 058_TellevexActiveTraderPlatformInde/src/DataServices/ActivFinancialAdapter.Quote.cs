@@ -875,7 +875,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
                         // For example, an ask of 2.00 and a bid of 1.50 give (2.00 − 1.50) × 100 /
                         // 2.00 = 25.
-                        quote.LoadPercent = ((doubleValue - doubleBid)) * 100d / doubleValue;
+                        if (doubleValue != 0d)
+                            quote.LoadPercent = ((doubleValue - doubleBid)) * 100d / doubleValue;
                     }
                 }
                 #endregion
