@@ -276,9 +276,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     {
                         long lastSize;
                         GetActivFieldValue(field, out lastSize);
-                        // LastSize is assigned before the regular/non-regular check. Non-regular
-                        // trades therefore still overwrite LastSize, unlike LastPrice.
-                        quote.LastSize = lastSize;
+                        // LastSize is assigned only for regular trades, like LastPrice.
                         if (!isNonRegularTick)
                         {
                             quote.ExtendedLastSize = quote.LastSize = lastSize;
@@ -448,7 +446,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                                 string fpsSymbol = GetActivFieldValue(field);
                                 //assuming value exists otherwise underlying symbol cannot be determined
                                 if (107 == relationshipId)
-                                    root.DeliverableSymbol = fpsSymbol.Substring(0, fpsSymbol.IndexOf('.'));
+                                    root.DeliverableSymbol = fpsSymbol.IndexOf('.') >= 0 ? fpsSymbol.Substring(0, fpsSymbol.IndexOf('.')) : fpsSymbol;
                                 else
                                     root.UnderlyingSymbol = fpsSymbol;
                                 break;
