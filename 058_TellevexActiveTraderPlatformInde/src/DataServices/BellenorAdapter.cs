@@ -485,7 +485,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                                             SEDOL = d.q.GetElemValue(SedolTag),
                                             Type = d.secType,
                                             CallPutIndicator = d.q.GetElemValue(CallPutFlagTag),
-                                            OptionExpirationDate = d.q.Element(ExpirationDateTag) != null ? (DateTime?)DateTime.Parse(d.q.GetElemValue(ExpirationDateTag)) : null,
+                                            OptionExpirationDate = d.q.Element(ExpirationDateTag) != null && !string.IsNullOrEmpty(d.q.Element(ExpirationDateTag).Value) ? (DateTime?)DateTime.Parse(d.q.GetElemValue(ExpirationDateTag)) : null,
                                             ErrorDescription = d.errors.GetElemValue(ErrorCodeTag)
                                         },
 
