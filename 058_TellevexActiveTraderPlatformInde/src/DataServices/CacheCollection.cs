@@ -53,11 +53,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         }
 
         /// <summary>
-        /// This overload takes no lock, and it throws on a duplicate key.
+        /// This overload runs under the lock, and it throws on a duplicate key.
         /// </summary>
         public void Add(KeyValuePair<string, T> item)
         {
-            _data.Add(item.Key, item.Value);
+            lock (lockObject)
+            {
+                _data.Add(item.Key, item.Value);
+            }
         }
 
         public bool Remove(string key)
