@@ -34,8 +34,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         }
         public int RefCount
         {
-            // Exchanging the field with its own value gives an atomic read of the current count.
-            get { return Interlocked.Exchange(ref _refcount, _refcount); }
+            // A compare-exchange of zero with zero gives an atomic read of the current count without changing it.
+            get { return Interlocked.CompareExchange(ref _refcount, 0, 0); }
         }
 
         public void AddRef()
