@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Security;
@@ -175,21 +176,21 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                                               where element.Element(InterestRateTag) != null
                                               select
                                                   string.IsNullOrEmpty(element.Element(InterestRateTag).Value) ?
-                                                      (double?)null : double.Parse(element.Element(InterestRateTag).Value)).SingleOrDefault(),
+                                                      (double?)null : double.Parse(element.Element(InterestRateTag).Value, CultureInfo.InvariantCulture)).SingleOrDefault(),
                                              (from sec in xml.Descendants(LocateDetailTag)
                                               select sec.GetElemValue(H2BIndicatorTag)).FirstOrDefault());
                         wrapper.Response = response;
                         // Responses without a symbol are returned to the caller but never cached.
                         if (!String.IsNullOrEmpty(response.Symbol))
                         {
-                            if (_hardToBorrowCache.ContainsKey(response.Symbol))
+                            lock (this)
                             {
-                                _hardToBorrowCache[response.Symbol].Response = response;
-                                _hardToBorrowCache[response.Symbol].TimeStamp = timestamp;
-                            }
-                            else
-                            {
-                                lock (this)
+                                if (_hardToBorrowCache.ContainsKey(response.Symbol))
+                                {
+                                    _hardToBorrowCache[response.Symbol].Response = response;
+                                    _hardToBorrowCache[response.Symbol].TimeStamp = timestamp;
+                                }
+                                else
                                 {
                                     _hardToBorrowCache[response.Symbol] = new HTBCacheItem(response, timestamp);
                                 }
