@@ -71,12 +71,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices {
                         // inserted as their string forms, so a field with min 5 and max 10 gives
                         // <min>5</min><max>10</max>.
                         scanFields.Append(string.Format(PREVIEWSCAN_XML_TEMPLATE_FIELDS,
-                            scanfield.FieldID,
-                            scanfield.ParamName,
+                            EscapeXmlText(scanfield.FieldID),
+                            EscapeXmlText(scanfield.ParamName),
                             scanfield.SortOrder.Equals("D") ? "DESC" : (scanfield.SortOrder.Equals("A")) ? "ASC" : string.Empty,
                             scanfield.MinValue, scanfield.MaxValue));
                     }
-                    requestXML = string.Format(PREVIEWSCAN_XML_TEMPLATE, customscan.Name, scanFields.ToString());
+                    requestXML = string.Format(PREVIEWSCAN_XML_TEMPLATE, EscapeXmlText(customscan.Name), scanFields.ToString());
 
                 }
             }
@@ -88,6 +88,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices {
             }
 
             return requestXML;
+        }
+
+        private static string EscapeXmlText(object value) {
+            string text = value == null ? null : value.ToString();
+            return string.IsNullOrEmpty(text) ? string.Empty : new XText(text).ToString();
         }
 
         /// <summary>
