@@ -52,7 +52,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             optionals.Append("&days=&daysIncrement=");
             // A "yyy" pattern prints a year of at least three digits, so 2024 still prints as
             // 2024.
-            optionals.Append(String.Format("&daysStart={0}", ChartDate.ToString("MM/dd/yyy")));
+            optionals.Append(String.Format("&daysStart={0}", ChartDate.ToString("MM/dd/yyy", System.Globalization.CultureInfo.InvariantCulture)));
             if (Volatility.HasValue)
             {
                 optionals.Append(String.Format("&volatility={0}", Volatility));
@@ -79,15 +79,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         {
             if (Price1.HasValue && Price2.HasValue)
             {
-                return String.Format("{0};{1}", Price1.Value, Price2.Value);
+                return String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0};{1}", Price1.Value, Price2.Value);
             }
             else if (Price1.HasValue)
             {
-                return Price1.Value.ToString();
+                return Price1.Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
             else if (Price2.HasValue)
             {
-                return Price2.Value.ToString();
+                return Price2.Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
