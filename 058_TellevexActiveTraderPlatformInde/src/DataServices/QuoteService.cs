@@ -474,6 +474,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             // The counter is advanced before the polling call so the polling
                             // responses carry this map's id.
                             _snapRequestIdMap.Add(++_snapRequestCounter, map);
+
+                            // Nothing is pending for this map, so no response will lower the counts.
+                            if (map.StreamingPendingCount == 0 && map.PollingPendingCount == 0)
+                            {
+                                map.Response.RequestComplete = true;
+                            }
                         }
                     }
                     if (pollingSnapshotList.Count > 0)
@@ -874,9 +880,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
                 try
                 {
-                    // Live Vol is dropped for every listed symbol before the ref counts are
-                    // checked, even if other holders remain.
-                    UnSubscribeCacheItemsToLiveVolData(request.RequestParams.SymbolList);
+                    // The quote tool's Live Vol need is released for every listed symbol before the
+                    // ref counts are checked; the option chain's need is kept.
+                    foreach (string liveVolSymbol in request.RequestParams.SymbolList)
+                    {
+                        SetLiveVolDataRequired("Quote", liveVolSymbol, false);
+                    }
                     foreach (string symbol in request.RequestParams.SymbolList)
                     {
                         if (String.IsNullOrWhiteSpace(symbol))
@@ -1129,6 +1138,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     if (dupReqList != null && dupReqList.Any())
                     {
                         dupReqList.Remove(request);
+                    }
+                    if (dupReqList != null && dupReqList.Count == 0)
+                    {
+                        _duplicateOptionSnapRequests.Remove(requestKey);
                     }
                 }
             }
