@@ -746,8 +746,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             IsActivated = true;
 			IsDeactivating = false;
 
-			// LocalContext is indexed here before the null and Count check in the next statement.
-			ContextViewModel.BaseContext["ContractName"] = LocalContext[0]["ContractName"];
+			// ContractName is copied from LocalContext only when a local context is present.
+			if (this.LocalContext != null && this.LocalContext.Count > 0)
+				ContextViewModel.BaseContext["ContractName"] = LocalContext[0]["ContractName"];
 
             // An unlinked tool restores its own saved symbol. A linked tool takes the global
             // symbol through SubscribeGlobalContextChanges.
