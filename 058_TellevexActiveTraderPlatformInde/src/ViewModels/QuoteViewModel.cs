@@ -617,6 +617,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 {
                     if (field != null)
                     {
+                        field.PropertyChanged -= OnQuoteFieldPropertyChanged;
                         field.PropertyChanged += OnQuoteFieldPropertyChanged;
                     }
                 }
