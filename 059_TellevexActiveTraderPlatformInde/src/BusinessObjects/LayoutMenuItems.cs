@@ -106,6 +106,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 {
                     Items.Remove(menuItem);
                 }
+                Items.Remove(_topSeparator);
+                if (!Items.Contains(_newLayoutMenuItem) || !Items.Contains(_bottomSeparator))
+                {
+                    Items.Add(_bottomSeparator);
+                    Items.Add(_newLayoutMenuItem);
+                }
             }
             else if (e.Action == NotifyCollectionChangedAction.Add)
             {
