@@ -132,6 +132,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
             // The timer starts on load even while the introduction is shown, so the first tick
             // after 25 s moves from the introduction to item 0. Until a navigation sets the
             // Interval again, ticks use the 25 s from the constructor.
+            _autoTransitionTimer.Tick -= OnAutoTransitionTimerTick;
+            _autoTransitionTimer.Tick += OnAutoTransitionTimerTick;
+            Unloaded -= OnTransitionalItemsControlUnloaded;
+            Unloaded += OnTransitionalItemsControlUnloaded;
             _autoTransitionTimer.Start();
         }
 
@@ -296,6 +300,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                             Content = itemsSource[0]
                         };
                     transitionalItemsControl.Content = transitionalItem;
+                    transitionalItemsControl._currentItemIndex = 0;
                     transitionalItemsControl.SelectedItem = itemsSource[0];
                     transitionalItemsControl.ToggleNavigationContainerVisibility(true);
                 }
@@ -615,7 +620,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
             if (_autoTransitionTimer != null)
             {
                 // After this, timer ticks no longer reach the control. The handler also removes
-                // itself, so it runs only once.
+                // itself, so it runs once per load.
+                _autoTransitionTimer.Stop();
                 _autoTransitionTimer.Tick -= OnAutoTransitionTimerTick;
             }
 
