@@ -501,10 +501,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
           if (userControl != null && userControl.DataContext != null && userControl.DataContext is IViewModel)
           {
             IViewModel viewModel = userControl.DataContext as IViewModel;
-            // The window is hidden and dropped from the live list before the view is asked, so it
-            // no longer counts in a saved layout.
-            atWindow.Visibility = Visibility.Collapsed;
-            _windowList.Remove(atWindow);
             // The view is consulted only for a user close. During deactivation cancel stays true,
             // so the close proceeds as long as the view locator releases the control.
             if (!_deactivateInProgress)
@@ -513,6 +509,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
               Properties.DirtyFlag = true;
               // inform child window and pass result of CanDeactivate().
               cancel = viewModel.CanDeactivate();
+            }
+
+            // The window is hidden and dropped from the live list only once the view agrees, so it
+            // no longer counts in a saved layout.
+            if (cancel)
+            {
+              atWindow.Visibility = Visibility.Collapsed;
+              _windowList.Remove(atWindow);
             }
             
             if (!_deactivateInProgress)
@@ -858,11 +862,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
           }
         }
 
-        // The layout stays dirty if it already was or if this window was. The flag is reassigned
-        // per window, not OR-ed across windows, so with two windows flagged true then false and
-        // the layout clean, the result is false. Only the last window in the list and the layout's
-        // own flag decide it.
-        layoutProperties.DirtyFlag = window.ToolLayoutProperties.DirtyFlag || Properties.DirtyFlag;
+        // The layout stays dirty if it already was or if any window was. The flag is OR-ed across
+        // windows, so any changed window in the list keeps the snapshot dirty.
+        layoutProperties.DirtyFlag = layoutProperties.DirtyFlag || window.ToolLayoutProperties.DirtyFlag || Properties.DirtyFlag;
         // Clearing the window flag here happens before any save is known to succeed, so a window
         // counts as saved once it has been gathered into a snapshot.
         window.ToolLayoutProperties.DirtyFlag = false;
