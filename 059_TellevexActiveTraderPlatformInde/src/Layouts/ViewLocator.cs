@@ -170,9 +170,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
                 control.Loaded -= control_Loaded;
                 control.Loaded += control_Loaded;
 
-                // Listeners hear of the control before it loads.
-                OnCollectionChanged(NotifyCollectionChangedAction.Add, control, 0);
-                RaisePropertyChanged(ViewModelListChangedEventArgs);
+                // Listeners hear of an untracked control before it loads.
+                if (!_controlList.Any(x => x.Item2 == control))
+                {
+                    OnCollectionChanged(NotifyCollectionChangedAction.Add, control, 0);
+                    RaisePropertyChanged(ViewModelListChangedEventArgs);
+                }
                 return;
             }
 
