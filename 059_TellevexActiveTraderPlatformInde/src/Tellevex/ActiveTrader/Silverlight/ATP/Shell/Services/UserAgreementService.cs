@@ -68,7 +68,7 @@ namespace Tellevex.ActiveTrader.Silverlight.ATP.Shell.Services
                 request.InvokeComplete(
                     new ResponseWrapper<string>(null)
                     {
-                        Status = ResponseStatusCode.Completed,
+                        Status = ResponseStatusCode.Success,
                         Response = _escaAgreementCache
                     }
                 );
