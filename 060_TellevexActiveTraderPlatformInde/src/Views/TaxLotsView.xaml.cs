@@ -64,7 +64,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
 
         private void OnReturnToTradeKeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Tab)
+            if (e.Key == Key.Tab && taxLotsGrid.Items.Count > 0)
             {
                 int taxLotIndex = 0;
                 if (Keyboard.Modifiers == ModifierKeys.Shift)
@@ -74,6 +74,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
                     taxLotIndex = taxLotsGrid.Items.Count - 1;
                 }
                 this.ScrollToSelectedCell(taxLotIndex);
+                e.Handled = true;
             }
         }
 
