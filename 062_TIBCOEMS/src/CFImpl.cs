@@ -233,9 +233,14 @@ internal int _getProtocol()
 public virtual Object Clone()
 {
  
-   // Shallow copy: the clone shares the lock object, property table and cached address list with
-   // this factory.
+   // Shallow copy: the clone shares the lock object and cached address list with this factory,
+   // but gets its own property table.
    CFImpl cf = (CFImpl) this.MemberwiseClone();
+   lock(_lock)
+   {
+       if(_properties != null)
+           cf._properties = new Hashtable(_properties);
+   }
    return cf;
 }
 
