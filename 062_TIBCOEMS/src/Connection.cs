@@ -298,14 +298,12 @@ namespace TIBCO.EMS
 						{
 							// Address bytes are packed into a number in host byte order. Address
 							// lengths other than 4 and 8 leave the number at 0.
-							_hostIPAddrLong = BitConverter.ToInt32(nextAddr.GetAddressBytes(), 0);
+							_hostIPAddrLong = IPAddress.NetworkToHostOrder(BitConverter.ToInt32(nextAddr.GetAddressBytes(), 0));
 						}
 						else if( nextAddr.GetAddressBytes().Length == 8 )
 						{
-							_hostIPAddrLong = BitConverter.ToInt64(nextAddr.GetAddressBytes(), 0);
+							_hostIPAddrLong = IPAddress.NetworkToHostOrder(BitConverter.ToInt64(nextAddr.GetAddressBytes(), 0));
 						}
-						
-					    _hostIPAddrLong = IPAddress.NetworkToHostOrder(_hostIPAddrLong);
 					}
                 }
 
@@ -2380,11 +2378,29 @@ namespace TIBCO.EMS
         req.SetLongProperty("conid", _connid);
         req.SetLongProperty("mdconid", _md_connid);
 
-        Message response = mdLink.SendRequestMsg(req, _requestTimeout);
+        Message response;
+        try
+        {
+            response = mdLink.SendRequestMsg(req, _requestTimeout);
+        }
+        catch(Exception)
+        {
+            lock(_md_lock)
+            {
+                _md_stopping = false;
+            }
+            throw;
+        }
         _RemoveConnectionRequests(rid);
 
         if(response == null || response.Type != 10)
+        {
+            lock(_md_lock)
+            {
+                _md_stopping = false;
+            }
             throw Tibemsx.BuildException(response);
+        }
 
         lock(_md_lock)
         {
