@@ -65,6 +65,7 @@ namespace TIBCO.EMS
         private Transaction m_txn;
         private EMSXid xid=null;
         private bool inReenlistment = false;
+        private bool branchEnded = false;
         
         internal EMSResourceEnlistment(EMSDTCResource  dtcRes, EMSDTCSession dtcSess)
         {
@@ -153,16 +154,19 @@ namespace TIBCO.EMS
                                             "Recovered txn: xid={0}",
                                             new Object[1] {recoveredXids[count].ToString()});
                             }
-                            // Set before Reenlist, because TransactionManager may call back Commit
-                            // or Rollback during that call, and those use this field.
-                            xid = recoveredXids[count];
+                            // Each recovered branch gets its own enlistment with its xid set before
+                            // Reenlist, because TransactionManager may call back Commit or Rollback
+                            // during or after that call, and those use this field.
+                            EMSResourceEnlistment recovered = new EMSResourceEnlistment(m_dtcRes, m_dtcSess);
+                            recovered.xid = recoveredXids[count];
+                            recovered.inReenlistment = true;
                             try 
                             {
                                 // The branch qualifier holds the recovery information given to
                                 // prepare, so DTC can match it to its transaction.
                                 TransactionManager.Reenlist(rmGuid, 
                                                          branchQualifierFromDtc,
-                                                         this);
+                                                         recovered);
                             }
                             catch(TransactionException e)
                             {
@@ -188,8 +192,8 @@ namespace TIBCO.EMS
                         }
                     }
                 }
-                // Cleared before RecoveryComplete, which can deliver outcomes that then take the
-                // normal path; on an exception it stays true.
+                // Cleared on this instance before RecoveryComplete; recovered branches keep their
+                // own flag set. On an exception it stays true.
                 inReenlistment = false;
                 if(gotRecoveredDTCTransaction)
                     TransactionManager.RecoveryComplete(rmGuid);
@@ -231,6 +235,7 @@ namespace TIBCO.EMS
                     // xa start comes before EnlistDurable, so the branch exists before any DTC
                     // notification can arrive.
                     m_dtcRes.start(xid, flags);
+                    branchEnded = false;
                 }
                 catch(Exception e)
                 {
@@ -291,7 +296,7 @@ namespace TIBCO.EMS
                         enlistment.Done();
                     }
 
-                    if(txnXIDMap.ContainsKey(m_msdtcTxnIdentifier))
+                    if(m_msdtcTxnIdentifier != null && txnXIDMap.ContainsKey(m_msdtcTxnIdentifier))
                         txnXIDMap.Remove(m_msdtcTxnIdentifier);
 
                 }
@@ -315,6 +320,7 @@ namespace TIBCO.EMS
                 {
                     // The branch has to be ended before it can be prepared.
                     m_dtcRes.end(xid, Tibemsx.TMSUCCESS);
+                    branchEnded = true;
                     // DTC's recovery information is stored with the prepared branch and is what
                     // RecoverAndReenlist later reads back as the branch qualifier.
                     recoveryinfo = preparingEnlistment.RecoveryInformation();
@@ -346,9 +352,9 @@ namespace TIBCO.EMS
                                
                 try
                 {
-                    // Recovered branches were never started in this process, so there is nothing
-                    // to end.
-                    if(!inReenlistment)
+                    // Recovered branches were never started in this process, and a branch already
+                    // ended for prepare is not active, so there is nothing to end.
+                    if(!inReenlistment && !branchEnded)
                         m_dtcRes.end(xid, Tibemsx.TMFAIL);
                     m_dtcRes.rollback(xid);
                 }
@@ -371,7 +377,7 @@ namespace TIBCO.EMS
                         enlistment.Done();
                     }
 
-                    if(txnXIDMap.ContainsKey(m_msdtcTxnIdentifier))
+                    if(m_msdtcTxnIdentifier != null && txnXIDMap.ContainsKey(m_msdtcTxnIdentifier))
                         txnXIDMap.Remove(m_msdtcTxnIdentifier);
                 }
             }
