@@ -256,11 +256,13 @@ namespace TIBCO.EMS
                 p.target_hostname = _getEnvString(env, TARGET_HOST_NAME, p.target_hostname);
                 p.auth_only = _getEnvBool(env, AUTH_ONLY, p.auth_only);
                 p.storeType = (EMSSSLStoreType)_getEnvLong(env, STORE_TYPE, (long)p.storeType);
-                p.storeInfo = _getDual(env, STORE_INFO);
+                Object storeInfo = _getDual(env, STORE_INFO);
+                if (storeInfo != null)
+                    p.storeInfo = storeInfo;
 
-                // Store info must be present in the table. The store type above falls back to the
-                // current value, but the info has no fallback.
-                if (p.storeInfo == null )
+                // Store info falls back to the current value, like the store type above. A store
+                // type given in the table without any store info is rejected.
+                if (p.storeInfo == null && _getDual(env, STORE_TYPE) != null)
                 {
                     throw new SecurityException("store info cannot be null");
                 }
