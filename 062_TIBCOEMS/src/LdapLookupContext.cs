@@ -1017,11 +1017,14 @@ namespace TIBCO.EMS
                 else
                 {
                     // When the store, name and certificate subject are all set, the supplied
-                    // callback is not installed. However, the built-in one is not installed
-                    // either, so no client certificate callback is set on this path.
+                    // callback is not installed, and the built-in one is installed instead.
                     if (_storeLocation != null && _storeName != null && _certName != null)
                     {
                         Console.WriteLine("Warning: Ignoring queryClientCertificateCallback since _storeLocation,_storeName and _certName are specified");
+                        _ldapConnection.SessionOptions.QueryClientCertificate =
+                            (QueryClientCertificateCallback)System.Delegate.Combine(
+                            _ldapConnection.SessionOptions.QueryClientCertificate,
+                            new QueryClientCertificateCallback(this._queryClientCertificateCB));
                     }
                     else
                     {
@@ -1091,7 +1094,7 @@ namespace TIBCO.EMS
             try
             {
                 store = new X509Store(_storeName, _loc);
-                store.Open(OpenFlags.ReadWrite);
+                store.Open(OpenFlags.ReadOnly);
                 foundCollection = store.Certificates;
                 // The final "true" limits results to certificates that validate, so an expired or
                 // untrusted certificate is never returned.
