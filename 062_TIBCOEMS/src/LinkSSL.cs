@@ -572,7 +572,9 @@ namespace TIBCO.EMS
                 {
                     EMSException emsex = new EMSException("Error during SSL renegotiation");
                     emsex.LinkedException = e;
-                    throw emsex;
+                    StreamWriter tracer;
+                    if ((tracer = _getTracer()) != null)
+                        EMSSSL._sslTrace(tracer, emsex.Message + ": " + e.Message);
                 }
             }
             lock (_renegotiateLock) 
