@@ -725,8 +725,11 @@ internal class LinkTcp:Link
       if (_pinger != null)
       {
         _links.Remove(this);
-        _pinger.Stop();
-        _pinger = null;
+        if (_links.Count == 0)
+        {
+          _pinger.Stop();
+          _pinger = null;
+        }
       }
     }
   }
