@@ -271,6 +271,7 @@ namespace TIBCO.EMS
                 {
                     if (started)
                         Close();
+                    qFactory = null;
                     ParseEnvironment(settings);
                 }
                 else if (propName.Equals(SECURITY_PRINCIPAL) ||
@@ -279,6 +280,7 @@ namespace TIBCO.EMS
                 {
                     if (started)
                         Close();
+                    qFactory = null;
                 }
                 return retVal;
             }
@@ -320,6 +322,8 @@ namespace TIBCO.EMS
         private Message Request(int type, string name)
         {
             if ( connection == null ){
+                if ( qFactory == null )
+                    Init();
                 connection = qFactory.CreateQueueConnection(userName, password);
                 session = connection.CreateQueueSession(false, SessionMode.AutoAcknowledge);
                 jndiQueue = session.CreateQueue( _TIBJMS_JNDI_QUEUE);
