@@ -1,6 +1,7 @@
 namespace TIBCO.EMS {
 using System;
 using System.Collections;
+using System.Globalization;
 
 /// <summary>
 /// Produces expression tree from the selector string
@@ -542,12 +543,16 @@ internal class Selector
             {
                 // Integers always become Int64. A value that does not fit, such as
                 // 9223372036854775808, raises OverflowException and is reported as a syntax error.
-                long number = Convert.ToInt64(numText, radix);
+                long number = Convert.ToInt64((revert && radix == 8) ? numText.Substring(1) : numText, radix);
+                if (revert && radix != 10)
+                {
+                    number = -number;
+                }
                 token = new SelectorToken(SelectorTok.TOK_NUMBER_INTEGER, number);
             }
             else
             {
-                double real = Convert.ToDouble(numText);
+                double real = Convert.ToDouble(numText, CultureInfo.InvariantCulture);
                 token = new SelectorToken(SelectorTok.TOK_NUMBER_FLOAT, real);
             }
         }
@@ -1887,6 +1892,11 @@ internal class Selector
             return -1;
         object lv = ((SelectorToken)left).Value;
         object rv = ((SelectorToken)right).Value;
+        if (lv is double || rv is double)
+        {
+            lv = Convert.ToDouble(lv);
+            rv = Convert.ToDouble(rv);
+        }
         rv = Promote(rv, lv);
         lv = Promote(lv, rv);
         return lv.Equals(rv) ? 1 : 0;
@@ -1902,6 +1912,11 @@ internal class Selector
             return -1;
         object lv = ((SelectorToken)left).Value;
         object rv = ((SelectorToken)right).Value;
+        if (lv is double || rv is double)
+        {
+            lv = Convert.ToDouble(lv);
+            rv = Convert.ToDouble(rv);
+        }
         rv = Promote(rv, lv);
         lv = Promote(lv, rv);
         bool bResult = false;
@@ -1975,9 +1990,15 @@ internal class Selector
 
         object lv = ((SelectorToken)left).Value;
         object rv = ((SelectorToken)right).Value;
-        // The right side is promoted to the left's type, then the left to the (possibly promoted)
+        // When either side is a double, both are widened to double first; otherwise the right
+        // side is promoted to the left's type, then the left to the (possibly promoted)
         // right's type, so both end up the same numeric type before the casts below. For example,
         // 2 + 1.5 turns long 2 into double 2.0 and yields a float token of 3.5.
+        if (lv is double || rv is double)
+        {
+            lv = Convert.ToDouble(lv);
+            rv = Convert.ToDouble(rv);
+        }
         rv = Promote(rv, lv);
         lv = Promote(lv, rv);
         object val = null;
