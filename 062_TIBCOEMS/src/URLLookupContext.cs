@@ -217,8 +217,8 @@ namespace TIBCO.EMS
                     user = usrInfo.Substring(0, (securitySeparator) - (0));
                     pass = usrInfo.Substring(securitySeparator + 1);
 
-                    settings.Add(SECURITY_PRINCIPAL, user);
-                    settings.Add(SECURITY_CREDENTIALS, pass);
+                    settings[SECURITY_PRINCIPAL] = user;
+                    settings[SECURITY_CREDENTIALS] = pass;
 
                     if (root != null)
                     {
@@ -228,7 +228,7 @@ namespace TIBCO.EMS
                 }
                 else if (usrInfo.Length > 0)
                 {
-                    settings.Add(SECURITY_PRINCIPAL, usrInfo);
+                    settings[SECURITY_PRINCIPAL] = usrInfo;
                     if (root != null)
                     {
                         root.AddSettings(SECURITY_PRINCIPAL, usrInfo);
@@ -261,8 +261,8 @@ namespace TIBCO.EMS
                 host = hostPort.Substring(0, (portIndex) - (0));
             }
 
-            settings.Add(SERVER_NAME, host);
-            settings.Add(SERVER_PORT, port);
+            settings[SERVER_NAME] = host;
+            settings[SERVER_PORT] = port;
 
             if (root != null)
             {
