@@ -647,21 +647,21 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                         break;
                     case Between:
                         isValid = true;
-                        if (string.IsNullOrEmpty(FilterPriceFrom))
+                        if (!IsNumber(FilterPriceFrom))
                         {
                             SetError("FilterPriceFrom", InvalidPriceErrMSG);
                             isValid = false;
                         }
-                        if (string.IsNullOrEmpty(FilterPriceTo))
+                        if (!IsNumber(FilterPriceTo))
                         {
                             SetError("FilterPriceTo", InvalidPriceErrMSG);
                             isValid = false;
                         }
 
-                        // The order check runs only when both boxes hold text. Missing values have
-                        // already been flagged above. Double.Parse uses the current culture and
-                        // throws on text that is not a number.
-                        if (!string.IsNullOrEmpty(FilterPriceTo) && !string.IsNullOrEmpty(FilterPriceFrom) &&
+                        // The order check runs only when both boxes hold numbers. Missing or
+                        // non-numeric values have already been flagged above. Double.Parse uses the
+                        // current culture.
+                        if (isValid &&
                             (Double.Parse(FilterPriceTo) < Double.Parse(FilterPriceFrom)))
                         {
                             SetError("FilterPriceTo", InvalidFilterPriceToErrMSG);
@@ -683,9 +683,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                         }
                         break;
                     case Equal:
-                        // On a missing price the method breaks with isValid still false. Any
+                        // On a missing or non-numeric price the method breaks with isValid still false. Any
                         // earlier LowPrice and HighPrice values are left as they were.
-                        if (string.IsNullOrEmpty(FilterPriceFrom))
+                        if (!IsNumber(FilterPriceFrom))
                         {
                             SetError("FilterPriceFrom", InvalidPriceErrMSG);
                             break;
@@ -891,20 +891,20 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 
                 case Between:
                     isValid = true;
-                    if (string.IsNullOrEmpty(FilterSizeFrom))
+                    if (!IsNumber(FilterSizeFrom))
                     {
                         SetError("FilterSizeFrom", InvalidSizeErrMSG);
                         isValid = false;
                     }
-                    if (string.IsNullOrEmpty(FilterSizeTo))
+                    if (!IsNumber(FilterSizeTo))
                     {
                         SetError("FilterSizeTo", InvalidSizeErrMSG);
                         isValid = false;
                     }
 
-                    // The order check needs both boxes filled. Double.Parse throws on text that is
-                    // not a number, so a size such as "1,000" depends on the current culture.
-                    if (!string.IsNullOrEmpty(FilterSizeTo) && !string.IsNullOrEmpty(FilterSizeFrom) && (Double.Parse(FilterSizeTo) < Double.Parse(FilterSizeFrom)))
+                    // The order check needs both boxes to hold numbers. Parsing uses the current
+                    // culture, so a size such as "1,000" depends on it.
+                    if (isValid && (Double.Parse(FilterSizeTo) < Double.Parse(FilterSizeFrom)))
                     {
                         SetError("FilterSizeTo", InvalidFilterSizeToErrMSG);
                         isValid = false;
@@ -920,7 +920,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                     }
                     break;
                 case Equal:
-                    if (string.IsNullOrEmpty(FilterSizeFrom))
+                    if (!IsNumber(FilterSizeFrom))
                     {
                         SetError("FilterSizeFrom", InvalidSizeErrMSG);
                         break;
@@ -932,7 +932,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                     isValid = true;
                     break;
                 case Greater:
-                    if (string.IsNullOrEmpty(FilterSizeFrom))
+                    if (!IsNumber(FilterSizeFrom))
                     {
                         SetError("FilterSizeFrom", InvalidSizeErrMSG);
                         break;
@@ -947,7 +947,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                     break;
 
                 case Lesser:
-                    if (string.IsNullOrEmpty(FilterSizeTo))
+                    if (!IsNumber(FilterSizeTo))
                     {
                         SetError("FilterSizeTo", InvalidSizeErrMSG);
                         break;
@@ -1013,6 +1013,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         {
             ClearError(eventArgs.PropertyName);
             RaisePropertyChanged(eventArgs);
+        }
+
+        private static bool IsNumber(string value)
+        {
+            double number;
+            return Double.TryParse(value, out number);
         }
     }
 }
