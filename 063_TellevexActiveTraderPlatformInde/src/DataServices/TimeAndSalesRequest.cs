@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -41,25 +42,25 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
             if (!string.IsNullOrEmpty(this.LowPrice))
             {
-                // The price and size limits are parsed with the current culture and written back
-                // with it; text that is not a number throws FormatException here, so none of the
+                // The price and size limits are parsed with the current culture and written in
+                // the invariant culture; text that is not a number throws FormatException here, so none of the
                 // argument is built.
-                requestArgument.Append(string.Format("&lowPrice={0}", double.Parse(this.LowPrice)));
+                requestArgument.Append(string.Format(CultureInfo.InvariantCulture, "&lowPrice={0}", double.Parse(this.LowPrice)));
             }
 
             if (!string.IsNullOrEmpty(this.HighPrice))
             {
-                requestArgument.Append(string.Format("&highPrice={0}", double.Parse(this.HighPrice)));
+                requestArgument.Append(string.Format(CultureInfo.InvariantCulture, "&highPrice={0}", double.Parse(this.HighPrice)));
             }
 
             if (!string.IsNullOrEmpty(this.LowSize))
             {
-                requestArgument.Append(string.Format("&lowSize={0}", double.Parse(this.LowSize)));
+                requestArgument.Append(string.Format(CultureInfo.InvariantCulture, "&lowSize={0}", double.Parse(this.LowSize)));
             }
 
             if (!string.IsNullOrEmpty(this.HighSize))
             {
-                requestArgument.Append(string.Format("&highSize={0}", double.Parse(this.HighSize)));
+                requestArgument.Append(string.Format(CultureInfo.InvariantCulture, "&highSize={0}", double.Parse(this.HighSize)));
             }
 
 
