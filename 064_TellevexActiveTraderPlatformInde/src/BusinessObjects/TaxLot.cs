@@ -566,7 +566,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 UnrealizedGainLoss = QuantityAvailable < 0 ? posValue.Value + CostBasis : posValue.Value - CostBasis;
             }
             // A "S" position type with a positive quantity flips the sign of the gain.
-            if ("S".Equals(positionTypeCode) && QuantityAvailable > 0)
+            if (posValue.HasValue && "S".Equals(positionTypeCode) && QuantityAvailable > 0)
             {
                 UnrealizedGainLoss = -UnrealizedGainLoss;
             }
