@@ -157,14 +157,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 		{
 			get
 			{
-				// With a quote and no usable order type, the last trade price is shown. Without a
-				// quote, the code below reads _tradeItem even if it is null.
-				if (_quote != null)
+				// With no usable order type, the last trade price is shown when there is a quote
+				// and zero otherwise.
+				if (_tradeItem == null || _tradeItem.OrderType == null || _tradeItem.OrderType.Key == Trade.OrderTypes.Unknown)
 				{
-					if (_tradeItem == null || _tradeItem.OrderType == null || _tradeItem.OrderType.Key == Trade.OrderTypes.Unknown)
-					{
-						return _quote.LastPrice;
-					}
+					return _quote != null ? _quote.LastPrice : 0.0;
 				}
 
 				string basedOnPropertyName = GetBasedOnPropertyName();
@@ -231,7 +228,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 			{
 				// The setter always records a change and rewrites the underlying trade, so an
 				// equal value returns first to avoid marking the trade as modified for nothing.
-				if (Math.Abs(_price - value) <= Double.Epsilon) return;
+				if (Math.Abs(_price - value) <= Double.Epsilon && Math.Abs(Price - value) <= Double.Epsilon) return;
 
 				_price = value;
 
