@@ -632,6 +632,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
         {
             UpdatePriceSliderBarSnapPoints();
             UpdateOrders();
+            UpdateTrades();
             UpdateAlertPriceTriggers();
             PositionOutOfRangeControls();
 
@@ -1018,6 +1019,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
 
             foreach (var tradeArmorOrder in Orders)
             {
+                tradeArmorOrder.PropertyChanged -= TradeArmorOrderOnPropertyChanged;
+                tradeArmorOrder.PropertyChanged += TradeArmorOrderOnPropertyChanged;
                 AddOrder(tradeArmorOrder, tradeArmorOrder.InternalOrderStatus.GetOrderState());
             }
         }
@@ -1455,6 +1458,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                 return;
             }
 
+            RemoveOutOfRangeFlag(priceSliderItem);
             outOfRangeControl.ItemsOutOfRange.Add(priceSliderItem);
             SetOutOfRangeControlVisibility();
         }
