@@ -155,13 +155,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
 		#region Event Handlers
 
 		/// <summary>
-		/// Only Add and Remove refresh the summary. Replace, Move and Reset leave SummaryText as it
+		/// Add, Remove, Replace and Reset refresh the summary. Move leaves SummaryText as it
 		/// was.
 		/// </summary>
 		private void ItemsOutOfRangeCollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs notifyCollectionChangedEventArgs)
 		{
 			switch (notifyCollectionChangedEventArgs.Action)
 			{
+				case System.Collections.Specialized.NotifyCollectionChangedAction.Reset:
+				case System.Collections.Specialized.NotifyCollectionChangedAction.Replace:
 				case System.Collections.Specialized.NotifyCollectionChangedAction.Add:
 					{
 						UpdateSummaryText();
