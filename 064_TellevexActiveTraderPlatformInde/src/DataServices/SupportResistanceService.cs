@@ -4,6 +4,7 @@ using Tellevex.Kali.Common.Abstractions;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
@@ -132,7 +133,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             var priceS = entry.Element(PriceTag);
                             if (priceS != null)
                             {
-                                double.TryParse(priceS.Value, out price);
+                                double.TryParse(priceS.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out price);
                             }
                             supportResistance.Support = price;
                             break;
@@ -140,7 +141,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             var priceR = entry.Element(PriceTag);
                             if (priceR != null)
                             {
-                                double.TryParse(priceR.Value, out price);
+                                double.TryParse(priceR.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out price);
                             }
                             supportResistance.Resistance = price;
                             break;
