@@ -41,8 +41,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                         break;
                     default:
                         // Any unrecognised preset falls back to the last price rounded to 2
-                        // decimals. Parsing uses the current culture and throws if Last is empty.
-                        _tradeItem.LimitStopPrice = Math.Round(double.Parse(Quote.Last), 2).ToString(CultureInfo.InvariantCulture);
+                        // decimals, or to blank when Last is empty. Last is written in the current
+                        // culture, so it is parsed in it.
+                        _tradeItem.LimitStopPrice = string.IsNullOrEmpty(Quote.Last) ? string.Empty : Math.Round(double.Parse(Quote.Last), 2).ToString(CultureInfo.InvariantCulture);
                         break;
                 }
             }
@@ -196,6 +197,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 {
                     cancelDateTime = cancelDateTime.AddDays(-1);
                     isDateChanged = true;
+                    if (cancelDateTime.Date < CurrentDate.Date)
+                    {
+                        GTCDate = null;
+                        GTCTime = null;
+                        return;
+                    }
                 }
                 else
                 {
@@ -250,9 +257,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 GTCDate = dateTime.Date;
                 return;
             }
-            // Recursion rather than a loop. It ends only because the blackout collection set up in
-            // SetBlackoutDates stops at a finite future date, so some later date is always open.
-            // With no open date ahead it would recurse without end.
+            // Recursion rather than a loop. The blackout collection set up in SetBlackoutDates ends
+            // with a range up to DateTime.MaxValue; with no open date ahead no default date is set.
+            if (BlackoutDates.Any(r => r.End.Date == DateTime.MaxValue.Date && r.Start.Date <= dateTime.Date))
+            {
+                GTCDate = null;
+                return;
+            }
             SetDefaultDateTime(dateTime.AddDays(1));
         }
         /// <summary>
@@ -389,9 +400,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     return;
                 }
                 // When one symbol has more than one position, the account's margin agreement picks
-                // which one to show. First throws if none has that account type.
+                // which one to show. If none has that account type, no position is shown.
                 var acctType = SelectedAccount.Indicators.IsMarginAgree ? "Margin" : "Cash";
-                ContextualPosition = positionForSymbol.First(pos => pos.AccountType == acctType);
+                ContextualPosition = positionForSymbol.FirstOrDefault(pos => pos.AccountType == acctType);
             }
         }
 
