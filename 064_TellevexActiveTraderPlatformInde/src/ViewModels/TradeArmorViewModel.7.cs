@@ -435,9 +435,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
             var order = tradeArmorOrderStatus.InternalOrderStatus;
 
-            // Conditional orders, and orders that are neither equity nor option, are rejected.
-            // Option orders still throw in OrderStatusToContext, which accepts equity only.
-            if (order.IsConditionalOrder || (!order.IsEquity && !order.IsOption))
+            // Conditional orders, and orders that are not equity, are rejected before any state
+            // changes, since OrderStatusToContext accepts equity only.
+            if (order.IsConditionalOrder || !order.IsEquity)
                 throw new ArgumentException(@"Only non-conditional equity orders supported",
                                                               "tradeArmorOrderStatus");
 
