@@ -135,7 +135,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 returnValue = false;
             }
             //other times 
-            else if (market != null && _marketOrderTimes.ContainsKey(market.Marketplace))
+            else if (market != null && _shortOrderTimes.ContainsKey(market.Marketplace))
             {
                 DateTime open, close;
 
@@ -331,16 +331,17 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         private TimeSpan CalculateTimerDelay(MarketTimeRange marketRange)
         {
             TimeSpan timerDelay;
+            DateTime now = (_sessionModel.DratefenTime != null) ? _sessionModel.DratefenTime.Value : DateTime.Now;
 
-            if (marketRange.Open.Value.TimeOfDay > _sessionModel.DratefenTime.Value.TimeOfDay)
+            if (marketRange.Open.Value.TimeOfDay > now.TimeOfDay)
             {
-                timerDelay = marketRange.Open.Value - _sessionModel.DratefenTime.Value;
+                timerDelay = marketRange.Open.Value - now;
             }
             else
             {
                 // The range dates come from construction day, so AddDays(1) gives the next day
                 // only while the session clock is on that same date.
-                timerDelay = marketRange.Open.Value.AddDays(1) - _sessionModel.DratefenTime.Value;
+                timerDelay = marketRange.Open.Value.AddDays(1) - now;
             }
 
             return timerDelay;
