@@ -35,6 +35,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         public const string SymbolPropertyName = "Symbol";
         private const string MutualFundsNotSupported = "Mutual Funds not supported";
         private bool _showMultiTradeTicket;
+        private Quote _subscribedQuote;
         private bool _isPreviewEnabled = true;
         private string _previewButtonText = "PREVIEW";
         private int _displayOrder;
@@ -140,6 +141,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 
             Quote quote = this.QuoteItem == null ? null : this.QuoteItem.Quote;
 
+            if (this._subscribedQuote != null)
+            {
+                this._subscribedQuote.PropertyChanged -= this.OnQuotePropertyChanged;
+                this._subscribedQuote = null;
+            }
+
             if (quote != null)
             {
                 // The error is set on the Symbol property, not the quote, so the message shows
@@ -157,8 +164,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                     this.SetError(SymbolPropertyName, "Indices not supported");
                 }
 
-                // A handler is added for each non-null quote, and none is removed here.
-                this.Quote.PropertyChanged += this.OnQuotePropertyChanged;
+                // A handler is added for each non-null quote. The previous one is removed above.
+                this._subscribedQuote = this.Quote;
+                this._subscribedQuote.PropertyChanged += this.OnQuotePropertyChanged;
             }
 
             // Category is set before quantity type. Both read TradeItem.Security and leave the old
@@ -186,6 +194,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         public void Dispose()
         {
             this.StopStreaming();
+
+            if (this._subscribedQuote != null)
+            {
+                this._subscribedQuote.PropertyChanged -= this.OnQuotePropertyChanged;
+                this._subscribedQuote = null;
+            }
 
             if (this.TradeItem != null)
             {
