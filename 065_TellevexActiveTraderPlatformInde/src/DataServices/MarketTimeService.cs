@@ -125,9 +125,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         public void Execute(Request<MarketTimeRequest, ResponseWrapper<MarketTime>> request)
         {
             string requestXml = null;
-            // Format "M/dd/yyyy h:mm:ss" has no AM/PM marker, so 1:30 PM and 1:30 AM both render
-            // as "1:30:00". The month is unpadded and the day is padded, e.g. "3/05/2024".
-            requestXml = String.Format(GET_MULTI_SCHEDULE_DETAILS, System.DateTime.Now.ToString("M/dd/yyyy h:mm:ss"));
+            // Format "M/dd/yyyy h:mm:ss" uses the invariant culture, so the separator is always "/".
+            // It has no AM/PM marker, so 1:30 PM and 1:30 AM both render as "1:30:00". The month
+            // is unpadded and the day is padded, e.g. "3/05/2024".
+            requestXml = String.Format(GET_MULTI_SCHEDULE_DETAILS, System.DateTime.Now.ToString("M/dd/yyyy h:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
                 
             // String.Format never returns null, so this branch always runs.
             if (requestXml != null)
