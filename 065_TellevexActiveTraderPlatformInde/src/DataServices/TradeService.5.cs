@@ -90,9 +90,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             {
                                 // A Day order whose combined expiry date and time is already
                                 // earlier than the session clock is sent as "G" with its expiry
-                                // date; otherwise it stays a plain Day order. A null date or time
-                                // counts as its default value here.
-                                if ((currentTrade.GtcExpirationDate.GetValueOrDefault().Add(currentTrade.GtcExpirationTime.GetValueOrDefault().TimeOfDay) < SessionModelData.Value.DratefenTime))
+                                // date; otherwise it stays a plain Day order. A null date keeps it
+                                // a plain Day order; a null time counts as its default value here.
+                                if (currentTrade.GtcExpirationDate.HasValue && (currentTrade.GtcExpirationDate.GetValueOrDefault().Add(currentTrade.GtcExpirationTime.GetValueOrDefault().TimeOfDay) < SessionModelData.Value.DratefenTime))
                                 {
                                     tifCode = "G";
                                     gtcDate = currentTrade.GtcExpirationDate == null ? String.Empty : currentTrade.GtcExpirationDate.Value.ToString("MMddyyyy");
