@@ -94,11 +94,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                                         double.TryParse(order.GetElemValue("NET_PROCEEDS"), out dTemp) ? dTemp : 0,
                                     TradeState = order.Element("BASE_ORDER").GetElemValue(Response_IndTag),
                                     Availability =
+                                        order.Element(EquityOrderTag) != null &&
                                         double.TryParse(
                                             order.Element(EquityOrderTag)
                                                 .Element(HTBLocateFieldsTag)
                                                 .GetElemValue(HTBLocateAvailabilityTag), out dTemp) ? dTemp : 0,
                                     InterestRate =
+                                        order.Element(EquityOrderTag) != null &&
                                         double.TryParse(
                                             order.Element(EquityOrderTag)
                                                 .Element(HTBLocateFieldsTag)
@@ -289,17 +291,17 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                                                             .Value),
                                             TotalCost =
                                                 tradeOrder.TotalCost =
-                                                    Double.Parse(order.Element(OrderNamespace +
+                                                    Double.Parse(order.Element(orderNamespace +
                                                                                TotalCostTag).Value),
                                             NetProceeds =
                                                 tradeOrder.NetProceeds =
                                                     Double.Parse(
-                                                        order.Element(OrderNamespace +
+                                                        order.Element(orderNamespace +
                                                                       NetProceedsTag)
                                                             .Value),
                                             LimitStopPrice =
                                                 tradeOrder.LimitStopPrice =
-                                                    order.Element(OrderNamespace +
+                                                    order.Element(orderNamespace +
                                                                   LimitStopPriceTag).
                                                         Value,
                                             Availability =
