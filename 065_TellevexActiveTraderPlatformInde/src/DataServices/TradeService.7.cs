@@ -107,10 +107,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             invokeCallback = false;
                             tradeOrder.TradeOperation = Trade.TradeOperationType.Confirm;
                             tradeOrder.TradeState = Trade.TradeOperationType.RequestInFlight;
-                            // The callback ignores confirmResponse and completes the caller with
-                            // this verify-stage responseWrapper, so the caller gets exactly one
-                            // completion, after the automatic confirm finishes.
-                            new Request<Trade, ResponseWrapper<Trade>>(tradeOrder, (confirmResponse) => asyncContext.Request.InvokeComplete(responseWrapper)).Invoke(this);
+                            // The callback completes the caller with confirmResponse, so the
+                            // caller gets exactly one completion, after the automatic confirm finishes.
+                            new Request<Trade, ResponseWrapper<Trade>>(tradeOrder, (confirmResponse) => asyncContext.Request.InvokeComplete(confirmResponse.Result)).Invoke(this);
                         }
                     }
                 }
