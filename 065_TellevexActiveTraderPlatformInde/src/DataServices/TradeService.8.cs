@@ -273,10 +273,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             var orderAction = requestTrade.IsDirectedOption
                                   ? this.GetMauiActionCode(requestTrade)
                                   : requestTrade.TradeAction.DTCode;
-            // Adds OrderActionParam here; the shared builder adds the same key only for
-            // non-directed or auto-marketplace trades, so a directed trade that also took one of
-            // those paths would hit a duplicate key and Dictionary.Add would throw.
-            requestParameters.Add(OrderActionParam, orderAction);
+            // Sets OrderActionParam here; the shared builder adds the same key only for
+            // non-directed or auto-marketplace trades, and any value it added there is replaced.
+            requestParameters[OrderActionParam] = orderAction;
 
             // Using Trade CloseTime and Current Time to determine GTT/CC is during open or closed market
             if (Trade.TIFs.Day == requestTrade.TIF.Key
@@ -284,12 +283,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     || requestTrade.Route.CloseTime == new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 0, 0, 0)))
             {
                 // MARKET is Closed, use CC Time In Force
-                requestParameters.Add(TIFParam, requestTrade.TIF.Code);
+                requestParameters[TIFParam] = requestTrade.TIF.Code;
             }
             else
             {
                 // MARKET is Open, use GTT Time In Force
-                requestParameters.Add(TIFParam, requestTrade.TIF.DTCode);
+                requestParameters[TIFParam] = requestTrade.TIF.DTCode;
             }
 
             switch (requestTrade.OrderType.Key)
