@@ -334,7 +334,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                                                                         <PRICE_DATA>
                                                                             <CONTINGENT_LIMIT_PRICE>{26}</CONTINGENT_LIMIT_PRICE>
                                                                             <CONTINGENT_LIMIT_PRICE_2>{27}</CONTINGENT_LIMIT_PRICE_2>
-                                                                            <CONTINGENT_TYPE>{28}</CONTINGENT_TYPE_2>
+                                                                            <CONTINGENT_TYPE>{28}</CONTINGENT_TYPE>
                                                                             <CONTINGENT_TYPE_2>{29}</CONTINGENT_TYPE_2>
                                                                             <CONTINGENT_CONJUNCTION>{30}</CONTINGENT_CONJUNCTION>
                                                                         </PRICE_DATA>
