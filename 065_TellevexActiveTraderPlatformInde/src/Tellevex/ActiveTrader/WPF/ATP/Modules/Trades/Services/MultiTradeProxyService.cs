@@ -42,21 +42,24 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Trades.Services
 
         public void Execute(Request<List<Trade>, ResponseWrapper<List<Trade>>> request)
         {
-            // These fields are overwritten before the busy check, so a rejected call replaces the
-            // wrapper and request that the running batch will complete with.
-            _request = request;
-            _responseWrapper = new ResponseWrapper<List<Trade>>(_logger);
+            // These fields are set after the busy check, so a rejected call leaves the
+            // wrapper and request of the running batch untouched.
+            int undispatched = 0;
 
             try
             {
                 // Only one batch at a time; an overlapping call is answered Failed immediately.
                 if (requestInflightCount > 0)
                 {
-                    _responseWrapper.Response = null;
-                    _responseWrapper.Status = ResponseStatusCode.Failed;
-                    request.InvokeComplete(_responseWrapper);
+                    ResponseWrapper<List<Trade>> busyWrapper = new ResponseWrapper<List<Trade>>(_logger);
+                    busyWrapper.Response = null;
+                    busyWrapper.Status = ResponseStatusCode.Failed;
+                    request.InvokeComplete(busyWrapper);
                     return;
                 }
+
+                _request = request;
+                _responseWrapper = new ResponseWrapper<List<Trade>>(_logger);
 
                 // Each account is uniqe and can be populated on a separate thread
                 Dictionary<string, List<Trade>> payloads = request.RequestParams.GroupBy(trade => trade.AccountData.Number).ToDictionary(
@@ -65,13 +68,13 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Trades.Services
                                     );
 
                 // An empty trade list yields no groups and is answered Failed. A trade with null
-                // AccountData throws inside the GroupBy and is only logged, so the caller is never
-                // completed.
+                // AccountData throws inside the GroupBy and is answered Failed from the catch.
                 if (requestInflightCount == 0 && payloads != null && payloads.Count > 0)
                 {
                     // The count is set before dispatching; a synchronous completion would
                     // otherwise reach zero early and complete mid-loop.
                     requestInflightCount = payloads.Count;
+                    undispatched = payloads.Count;
                     foreach (string key in payloads.Keys)
                     {
                         Request<List<Trade>, ResponseWrapper<List<Trade>>> requestTrade =
@@ -82,6 +85,7 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Trades.Services
                         // One sub-request per account number. All of them share the same
                         // completion handler and aggregate into _responseWrapper.
                         requestTrade.Invoke((IService<List<Trade>, ResponseWrapper<List<Trade>>>)_multiTradeService);
+                        undispatched--;
                     }
                 }
                 else
@@ -93,9 +97,22 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Trades.Services
             }
             catch (Exception ex)
             {
-                // Exceptions are logged but the request is not completed, so the caller waits
-                // indefinitely.
+                // Exceptions are logged; sub-requests never dispatched are dropped from the count
+                // and the request is completed Failed once nothing is left pending.
                 _logger.Error(MethodBase.GetCurrentMethod(), ex);
+                if (object.ReferenceEquals(_request, request))
+                {
+                    lock (_responseWrapper)
+                    {
+                        _responseWrapper.Status = ResponseStatusCode.Failed;
+                        requestInflightCount -= undispatched;
+                        if (requestInflightCount == 0)
+                        {
+                            _responseWrapper.Response = null;
+                            request.InvokeComplete(_responseWrapper);
+                        }
+                    }
+                }
             }
 
         }
