@@ -374,7 +374,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                         List<TradeActionItem> activeLegActions = legActions.Where(item => item != null).ToList();
                         // Each positive quantity must pair with a non-null action; counts that
                         // differ yield an empty list.
-                        if (activeQuantities.Count == activeLegActions.Count)
+                        if (activeQuantities.Count == activeLegActions.Count && activeQuantities.Count >= 2)
                         {
                             int maxDivisor = 0;
                             do
