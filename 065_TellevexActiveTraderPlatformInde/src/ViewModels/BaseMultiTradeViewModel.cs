@@ -541,6 +541,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                     MultiTradeItem item = selectedItem.Clone();
                                     item.ShowMultiTradeTicket = true;
 
+                                    //listen on trade item and multi-trade item
+                                    item.TradeItem.PropertyChanged += OnTradeItemPropertyChanged;
+                                    item.PropertyChanged += OnMultiTradeItemPropertyChanged;
+
                                     //increment last display order as a 'default'
                                     item.DisplayOrder = this.GetNewMultiTradeItem().DisplayOrder;
 
@@ -813,7 +817,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                         if (tradeItem.Quote != null)
                         {
                             context.Symbol = tradeItem.Quote.Security.Symbol;
-                            context.AccountNumber = tradeItem.AccountData.Number;
+                            if (tradeItem.AccountData != null)
+                                context.AccountNumber = tradeItem.AccountData.Number;
                             context["IsETF"] = tradeItem.Quote.Security.IsETF;
                             context["SecurityType"] = tradeItem.Quote.Security.Type;
                         }
