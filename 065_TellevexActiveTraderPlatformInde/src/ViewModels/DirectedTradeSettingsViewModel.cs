@@ -504,7 +504,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             {
                 // Keys are stored as their string form, matching how
                 // InitializeDirectedTradePreferences compares them on load.
-                _directedTradePreferences.BookColorScheme = SelectedColorScheme.Key.ToString();
+                _directedTradePreferences.BookColorScheme = (SelectedColorScheme != null) ? SelectedColorScheme.Key.ToString() : string.Empty;
                 _directedTradePreferences.StockMaxBookQuantity = StockDefaults.MaxBookQuantity;
                 // A missing click action is stored as an empty string. On the next load it falls
                 // back to the first action.
@@ -519,9 +519,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     // default route is chosen.
                     if (StockDefaults.DefaultRoute.Marketplace.Equals(ROUTEBYEXCHANGES))
                     {
-                        _directedTradePreferences.StockNASDAQDefaultRoute = StockDefaults.NASDAQDefaultRoute.Marketplace;
-                        _directedTradePreferences.StockNYSEDefaultRoute = StockDefaults.NYSEDefaultRoute.Marketplace;
-                        _directedTradePreferences.StockAmexDefaultRoute = StockDefaults.AmexDefaultRoute.Marketplace;
+                        _directedTradePreferences.StockNASDAQDefaultRoute = StockDefaults.NASDAQDefaultRoute != null ? StockDefaults.NASDAQDefaultRoute.Marketplace : string.Empty;
+                        _directedTradePreferences.StockNYSEDefaultRoute = StockDefaults.NYSEDefaultRoute != null ? StockDefaults.NYSEDefaultRoute.Marketplace : string.Empty;
+                        _directedTradePreferences.StockAmexDefaultRoute = StockDefaults.AmexDefaultRoute != null ? StockDefaults.AmexDefaultRoute.Marketplace : string.Empty;
                     }
                     else
                     {
