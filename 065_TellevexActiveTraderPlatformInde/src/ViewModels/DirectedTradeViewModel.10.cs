@@ -141,7 +141,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                         _bidTopOfBook.Sort(_ascendingExchangeNameSort);
 
                         // find out the best bid 
-                        bestBidPrice = _bidTopOfBook.Max(item => item.Price);
+                        if (_bidTopOfBook.Count > 0)
+                        {
+                            bestBidPrice = _bidTopOfBook.Max(item => item.Price);
+                        }
 
                         // update color group value of all bid BOOK items
                         _bidTopOfBook.ForEach((DepthOfBookItem item) => { item.ColorGroup = (0 < bestBidPrice) ? ((item.Price == bestBidPrice) ? 6 : 5) : 5; });
@@ -296,9 +299,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 int value = 0;
 
                 // A zero price is pushed to the end of the ascending order, so exchanges with no
-                // ask don't sort ahead of the lowest real ask. When both prices are zero this
-                // still returns 1, so their relative order is not defined.
-                if (firstItem.Price == 0.0D)
+                // ask don't sort ahead of the lowest real ask. Two zero prices compare as equal.
+                if (firstItem.Price == 0.0D && secondItem.Price == 0.0D)
+                {
+                    value = 0;
+                }
+                else if (firstItem.Price == 0.0D)
                 {
                     // to put first book item last in the sequence
                     value = 1;
