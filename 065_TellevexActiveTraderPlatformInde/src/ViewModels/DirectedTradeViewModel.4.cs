@@ -393,9 +393,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             }
 
             ToolLayoutProperties.ToolContext.Clear();
-            // LocalContext[0] is read here and below without a null or count check, so reaching
-            // this point with an empty LocalContext throws.
-            ToolLayoutProperties.ToolContext.Merge(LocalContext[0]);
+            // LocalContext[0] is read here and below only when a local context is present.
+            bool hasLocalContext = LocalContext != null && LocalContext.Count > 0;
+            if (hasLocalContext) ToolLayoutProperties.ToolContext.Merge(LocalContext[0]);
             Symbol = string.Empty;
             ClearAllErrors();
             WarningMessage = null;
@@ -407,7 +407,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             RaisePropertyChanged(new AccountsPropertyChangedEventArgs(false));
             SetSelectedAccountIfNull();
             IsActivDown = !QuoteService.IsConnected;
-            if (LocalContext[0].ContainsKey("SecurityType"))
+            if (hasLocalContext && LocalContext[0].ContainsKey("SecurityType"))
             {
                 // Clearing the backing field first makes the DTSelectedSecurityType setter treat
                 // the value from context as a change, even when it equals the current one.
@@ -432,7 +432,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
             // A replace request skips Edit and waits in RequestInFlight, so the title set above
             // still reflects Edit until the state moves on.
-            if (LocalContext[0].ContainsKey("IsReplace"))
+            if (hasLocalContext && LocalContext[0].ContainsKey("IsReplace"))
             {
                 CurrentTrade.IsReplace = (bool)LocalContext[0]["IsReplace"];
                 CurrentTrade.TradeState = BusinessObjects.Trade.TradeOperationType.RequestInFlight;
@@ -445,7 +445,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             {
                 _isSeedingComplete = false;
                 _isStrikePriceSetFromContext = false;
-                if (!string.IsNullOrWhiteSpace(LocalContext[0].Symbol))
+                if (hasLocalContext && !string.IsNullOrWhiteSpace(LocalContext[0].Symbol))
                 {
                     if (string.IsNullOrWhiteSpace(DisplaySymbol) || !DisplaySymbol.Equals(LocalContext[0].Symbol, StringComparison.OrdinalIgnoreCase))
                     {
@@ -465,7 +465,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 ToolLayoutProperties.PropertyChanged += OnToolLayoutPropertiesPropertyChanged;
                 IsActivated = true;
                 IsDeactivating = false;
-                ContextViewModel.BaseContext["ContractName"] = LocalContext[0]["ContractName"];
+                if (hasLocalContext) ContextViewModel.BaseContext["ContractName"] = LocalContext[0]["ContractName"];
                 if (!ToolLayoutProperties.IsLinked && LocalContext != null && LocalContext.Count > 0)
                 {
                     Symbol = LocalContext[0].Symbol;
@@ -476,7 +476,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 }
                 CurrentTrade.RaiseProperty("IsReplace");
 
-                if (LocalContext != null)
+                if (hasLocalContext)
                 {
                     bool? cancelAndRplaceFlag = LocalContext[0]["IsReplace"] as bool?;
                     // Hard-to-borrow details are shown in replace mode only for a short sale of a
@@ -488,7 +488,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 }
             }
             //Distinct contract name of double pane view
-            ContextViewModelUnderlying.BaseContext["ContractName"] = LocalContext[0]["ContractName"];
+            if (hasLocalContext) ContextViewModelUnderlying.BaseContext["ContractName"] = LocalContext[0]["ContractName"];
         }
 
         /// <summary>
