@@ -248,7 +248,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             {
                 // Error text may contain HTML tags, so they are stripped before it is shown in the
                 // plain message window.
-                string message = HTMLParser.RemoveTags(response.Result.ErrorMessage);
+                string message = HTMLParser.RemoveTags((response != null && response.Result != null) ? response.Result.ErrorMessage ?? string.Empty : string.Empty);
                 ATMessageWindow messageWin = new ATMessageWindow("TRADE ERROR", message, MessageButtonType.OK, MessageIconType.Critical);
                 messageWin.ShowDialog();
                 CurrentTrade.RaiseProperty("IsReplace");   // to hide/unhide Reason Field
