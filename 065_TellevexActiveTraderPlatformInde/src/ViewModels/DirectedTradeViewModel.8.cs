@@ -282,6 +282,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             // Quote.
             Quote quote = CurrentTrade.IsDirectedEquity ? Quote : OptionQuote;
 
+            // Without a quote to price from, the result is "0", as for an unknown price code.
+            if (quote == null)
+            {
+                return "0";
+            }
+
             double price;
             // If the text does not parse, price stays 0, so the offset codes fall back to the
             // plain bid or ask.
