@@ -286,6 +286,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                    RaisePropertyChanged(
                                        IsBookSortedByPriceChangedEventArgs);
 
+                                   if (_askTopOfBook == null || _bidTopOfBook == null)
+                                   {
+                                       return;
+                                   }
+
                                    SortTopOfBookAsPerCustomerPreferences();
                                    // The bound collections are cleared and refilled from the
                                    // re-sorted lists, so the displayed book follows the new order.
