@@ -157,12 +157,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 								// for example "-$5.00", instead of parentheses.
 								numberFormatInfo.CurrencyNegativePattern = 1;
 
-								// These labels depend only on whether the first leg is a call. No
+								// These labels depend only on whether the first leg is bought or sold. No
 								// chart values are read for them.
 								if (Strategy.Straddle.Equals(CurrentStrategy) || Strategy.Strangle.Equals(CurrentStrategy))
 								{
-									bool isCallOption = CallValue.Equals(TradeLegs[0].CallPut);
-									if (isCallOption)
+									bool isBuy = TradeLegs[0].Action != null && IsBuyAction(TradeLegs[0].Action.Code);
+									if (isBuy)
 									{
 										strMaxGain = "Unlimited";
 										strMaxLoss = "Substantial";
