@@ -386,9 +386,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
                 if (leg.OptionLeg != null)
                 {
-                    // OptionQuote is dereferenced without a null check, so it must be set whenever
-                    // OptionLeg is.
-                    leg.OptionLeg.OptionQuote.PropertyChanged -= new PropertyChangedEventHandler(OnOptionQuotePropertyChanged);
+                    // The quote handler is detached only when a quote has been set on the leg.
+                    if (leg.OptionLeg.OptionQuote != null)
+                        leg.OptionLeg.OptionQuote.PropertyChanged -= new PropertyChangedEventHandler(OnOptionQuotePropertyChanged);
                     leg.OptionLeg = null;
                 }
             }
