@@ -297,7 +297,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 _defaultStockPresetBuyLimitItem = value;
                 RaisePropertyChanged("DefaultStockPresetBuyLimitItem");
 
-                if (string.IsNullOrWhiteSpace(_defaultStockPresetBuyLimitItem.Key)
+                if (_defaultStockPresetBuyLimitItem == null || string.IsNullOrWhiteSpace(_defaultStockPresetBuyLimitItem.Key)
                     || _defaultStockPresetBuyLimitItem.Key.Equals("BuyATask")
                     || _defaultStockPresetBuyLimitItem.Key.Equals("BuyATbid"))
                 {
@@ -339,7 +339,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 _defaultStockPresetSellLimitItem = value;
                 RaisePropertyChanged("DefaultStockPresetSellLimitItem");
 
-                if (string.IsNullOrWhiteSpace(_defaultStockPresetSellLimitItem.Key)
+                if (_defaultStockPresetSellLimitItem == null || string.IsNullOrWhiteSpace(_defaultStockPresetSellLimitItem.Key)
                     || _defaultStockPresetSellLimitItem.Key.Equals("SellATask")
                     || _defaultStockPresetSellLimitItem.Key.Equals("SellATbid"))
                 {
@@ -381,7 +381,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 _defaultOptionPresetBuyLimitItem = value;
                 RaisePropertyChanged("DefaultOptionPresetBuyLimitItem");
 
-                if (string.IsNullOrWhiteSpace(_defaultOptionPresetBuyLimitItem.Key)
+                if (_defaultOptionPresetBuyLimitItem == null || string.IsNullOrWhiteSpace(_defaultOptionPresetBuyLimitItem.Key)
                     || _defaultOptionPresetBuyLimitItem.Key.Equals("BuyATask")
                     || _defaultOptionPresetBuyLimitItem.Key.Equals("BuyATbid"))
                 {
@@ -431,7 +431,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 _defaultOptionPresetSellLimitItem = value;
                 RaisePropertyChanged("DefaultOptionPresetSellLimitItem");
 
-                if (string.IsNullOrWhiteSpace(_defaultOptionPresetSellLimitItem.Key)
+                if (_defaultOptionPresetSellLimitItem == null || string.IsNullOrWhiteSpace(_defaultOptionPresetSellLimitItem.Key)
                     || _defaultOptionPresetSellLimitItem.Key.Equals("SellATask")
                     || _defaultOptionPresetSellLimitItem.Key.Equals("SellATbid"))
                 {
@@ -617,11 +617,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 // null, and saving then stores 0, which is the "Today" key.
                 DefaultCustomTIFCancelDay = DefaultDayCancelList.Where(obj => obj.Key == _preferences.DefaultCustomTIFCancelDay).FirstOrDefault();
                 // A stored DateTime.MinValue means no cancel time was saved, so the 4:00 PM entry
-                // is used. Otherwise the stored value must equal a list entry exactly, date part
-                // included. If nothing matches, FirstOrDefault yields DateTime.MinValue.
+                // is used. Otherwise the stored value's time of day must equal a list entry's, the
+                // date part ignored. If nothing matches, FirstOrDefault yields DateTime.MinValue.
                 DefaultCancelCustomTIFTime = _preferences.DefaultCancelCustomTIFTime == DateTime.MinValue
                     ? GTCTimeList.Where(o => o.Equals(DateTime.Parse(DayEndTime))).FirstOrDefault()
-                    : GTCTimeList.Where(obj => obj.Equals(_preferences.DefaultCancelCustomTIFTime)).FirstOrDefault();
+                    : GTCTimeList.Where(obj => obj.TimeOfDay.Equals(_preferences.DefaultCancelCustomTIFTime.TimeOfDay)).FirstOrDefault();
 
                 OptionQuantity = _preferences.OptionQuantity.ToString();
                 OptionTrade.OrderType = Trade.AllOrderTypeList.Where(orderType => orderType.Description.Equals(_preferences.OptionOrderType)).FirstOrDefault();
