@@ -503,7 +503,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 }
             }
 
-            if (gtcTime != null && SessionModelData.IsEarlyMarketClose(GTCDate))
+            if (gtcTime != null && SessionModelData.IsEarlyMarketClose(cancelDate))
             {
                 // On an early-close day a later time is pulled down to the early-close end time;
                 // earlier times are kept.
