@@ -44,7 +44,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 
                     // A fund bought from the context uses the MFBuy action rather than a lookup by
                     // description. Every other action is matched by its displayed description.
-                    if (tempAction.Equals("Buy") && (Quote.Security.Type == SecurityType.OpenEndFund || Quote.Security.Type == SecurityType.ClosedEndFund))
+                    if (tempAction.Equals("Buy") && Quote != null && (Quote.Security.Type == SecurityType.OpenEndFund || Quote.Security.Type == SecurityType.ClosedEndFund))
                     {
                         TradeItem.TradeAction = Trade.AllActionList.FirstOrDefault(a => a.Key == Trade.Actions.MFBuy);
                     }
