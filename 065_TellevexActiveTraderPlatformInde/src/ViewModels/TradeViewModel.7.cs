@@ -335,10 +335,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 // SetBuyLimit and SetSellLimit below only write into an empty price, so without
                 // this step a price from the previous action would stay and the preset would never
                 // be reapplied.
-                if ((!String.IsNullOrWhiteSpace(_tradePreference.PresetStockBuyLimit) && (TradeItem.TradeAction.Key == Trade.Actions.BuyToCover)) ||
-                    ((!String.IsNullOrWhiteSpace(_tradePreference.PresetStockSellLimit)) && (TradeItem.TradeAction.Key == Trade.Actions.SellShort)) ||
-                    ((!String.IsNullOrWhiteSpace(_tradePreference.PresetStockBuyLimit) && (TradeItem.TradeAction.Key == Trade.Actions.Buy)) ||
-                    ((!String.IsNullOrWhiteSpace(_tradePreference.PresetStockSellLimit)) && (TradeItem.TradeAction.Key == Trade.Actions.Sell))))
+                if ((!String.IsNullOrWhiteSpace(presetBuyLimit) && (TradeItem.TradeAction.Key == Trade.Actions.BuyToCover)) ||
+                    ((!String.IsNullOrWhiteSpace(presetSellLimit)) && (TradeItem.TradeAction.Key == Trade.Actions.SellShort)) ||
+                    ((!String.IsNullOrWhiteSpace(presetBuyLimit) && (TradeItem.TradeAction.Key == Trade.Actions.Buy)) ||
+                    ((!String.IsNullOrWhiteSpace(presetSellLimit)) && (TradeItem.TradeAction.Key == Trade.Actions.Sell))))
                         TradeItem.LimitStopPrice = string.Empty;
             }
 
