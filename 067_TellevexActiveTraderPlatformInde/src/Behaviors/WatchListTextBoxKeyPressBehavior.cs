@@ -76,6 +76,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
                         if (index > 0)
                         {
                             MoveAndEdit(RadGridViewCommands.MoveUp, gridViewDataControl);
+                            e.Handled = true;
+                            return;
                         }
                     }
                     break;
@@ -87,6 +89,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
                         if (index < row.GridViewDataControl.Items.Count - 1)
                         {
                             MoveAndEdit(RadGridViewCommands.MoveDown, gridViewDataControl);
+                            e.Handled = true;
+                            return;
                         }
                     }
                     break;
@@ -111,8 +115,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
 
                     break;
             }
-            // Never marks the key handled, so the text box and grid still get their default
-            // handling after any move.
+            // Only Up and Down moves are marked handled; other keys still get the text box and
+            // grid default handling after any move.
             e.Handled = false;
         }
 
