@@ -138,10 +138,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions
                         i.TaxLots = serviceResponse.Result.Response;
                         i.TaxLotsDirty = false;
                         i.TaxLotsInProgress = false;
-                        if ( serviceResponse.Result.Response != null )
+                        if ( serviceResponse.Result.Response != null && i.QuoteItem != null && i.QuoteItem.Quote != null )
                         {
                             // Gains are priced from the row's current quote, so QuoteItem and its
-                            // Quote must already be attached. A row without a quote would throw
+                            // Quote must already be attached. A row without a quote is not priced
                             // here.
                             i.TaxLots.UpdateUnrealizedGainLoss(i.QuoteItem.Quote.Security.SCCode,
                                i.QuoteItem.Quote.LastPrice, i.QuoteItem.Quote.AskPrice, i.QuoteItem.Quote.BidPrice, i.AccountPosition.ConversionRatio);    
