@@ -261,7 +261,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             // ActivatePane, _waitingForWatchlists defers the selection to WatchListsReceived.
             RequestWatchLists();
 
-            // This subscription lives from construction until Deactivate disposes it.
+            // Made here, and made again in ActivatePane after Deactivate has disposed it.
             _positionSubscription = MessagingService<PositionAlertSubject>.Instance.Subscribe(ProcessPositionAlert);
             _isHTBPositionsReceived = new Dictionary<string, bool>();
         }
@@ -937,6 +937,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             
             // setup events
             ContextViewModel.PropertyChanged += OnContextViewModelPropertyChanged;
+
+            if (_positionSubscription == null)
+            {
+                _positionSubscription = MessagingService<PositionAlertSubject>.Instance.Subscribe(ProcessPositionAlert);
+            }
             
             ShowDataError = false;
 
@@ -1152,6 +1157,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             if (_positionSubscription != null)
             {
                 _positionSubscription.Dispose();
+                _positionSubscription = null;
             }
 
             if (_connectionSubscription != null)
@@ -3131,7 +3137,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         /// <param name="selectedItem">The item for which the tax lots are open</param>
         private void CloseTaxLots(BaseWatchListItemData selectedItem)
         {
-            SelectedWatchListItem.AreTaxLotsVisible = false;
+            BaseWatchListItemData item = selectedItem ?? SelectedWatchListItem;
+            if (item != null)
+            {
+                item.AreTaxLotsVisible = false;
+            }
         }
 
         /// <summary>
@@ -3341,15 +3351,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 
                     first = false;
                 }
-
-                //Raising this here as this property is updated from the context view model.
-                this.RaisePropertyChanged("IsOptionSummaryVisible");
-                // These notifications sit inside the loop, so they go out once per selected
-                // object, and not at all with an empty selection.
-                this.RaisePropertyChanged("AreTotalsVisible");
-                RaisePropertyChanged(ShowViewLotsChangedEventArgs);
-                RaisePropertyChanged(HideViewLotsChangedEventArgs);
             }
+
+            //Raising this here as this property is updated from the context view model.
+            this.RaisePropertyChanged("IsOptionSummaryVisible");
+            // These notifications go out once after the loop, also with an empty selection.
+            this.RaisePropertyChanged("AreTotalsVisible");
+            RaisePropertyChanged(ShowViewLotsChangedEventArgs);
+            RaisePropertyChanged(HideViewLotsChangedEventArgs);
         }
 
         /// <summary>
