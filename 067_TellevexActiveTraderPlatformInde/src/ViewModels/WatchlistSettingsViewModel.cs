@@ -306,9 +306,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                         break;
                     }
 
-                    // First throws when the account number stored in the context is not among the
-                    // loaded Equity accounts.
-                    Account account = Accounts.First(a => a.Number == LocalContext[0].AccountNumber);
+                    // Nothing is selected when the account number stored in the context is not
+                    // among the loaded Equity accounts.
+                    Account account = Accounts.FirstOrDefault(a => a.Number == LocalContext[0].AccountNumber);
+                    if (account == null)
+                    {
+                        break;
+                    }
+
                     args = WatchListSelectedEventArgs.CreateForAccount(account);
                     // The handler is called directly, with a null sender, so IsEnabled and the
                     // shuttle boxes update just as they would for a selection the user made in the
@@ -325,9 +330,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                         break;
                     }
 
-                    // FirstOrDefault returns null when no list has the saved name, and list.Name
-                    // below then throws.
+                    // FirstOrDefault returns null when no list has the saved name, and nothing is
+                    // then selected.
                     WatchList list = _watchLists.FirstOrDefault(w => w.Name == LocalContext[0]["SelectedWatchListName"].ToString());
+                    if (list == null)
+                    {
+                        break;
+                    }
+
                     args = WatchListSelectedEventArgs.CreateForCustom(list);
                     OnWatchListMenuItemsSelectionChanged(null, args);
                     _watchListMenuItems.RootItem.Text = list.Name;
