@@ -60,6 +60,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
                         // Acts only on a change that leaves IsBusy false.
                         if (_editClicked && vm.IsBusy == false)
                         {
+                            buttonsContainer.IsEnabled = true;
                             string messageTitle;
                             string messageBody;
                             MessageButtonType buttonType = MessageButtonType.Ok;
