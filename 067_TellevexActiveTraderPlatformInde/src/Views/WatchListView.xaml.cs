@@ -326,7 +326,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
         {
             // Tab without Shift on the last enabled cell of the last row wraps around to the first
             // cell and starts editing.
-            if ((e.Key == Key.Tab) && (Keyboard.Modifiers != ModifierKeys.Shift))
+            if ((e.Key == Key.Tab) && (Keyboard.Modifiers != ModifierKeys.Shift) && (watchListGrid.CurrentCell != null))
             {
                 bool isLastCell = IsLastCell(watchListGrid, watchListGrid.CurrentCell);
                 if (isLastCell)
@@ -338,7 +338,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
 
         private void watchListGrid_ShiftTabDown(object sender, KeyEventArgs e)
         {
-            if ((e.Key == Key.Tab) && (Keyboard.Modifiers == ModifierKeys.Shift))
+            if ((e.Key == Key.Tab) && (Keyboard.Modifiers == ModifierKeys.Shift) && (watchListGrid.CurrentCell != null))
             {
                 GridViewRowItem rowItem = watchListGrid.CurrentCell.ParentRow;
                 // Shift+Tab on the first row wraps around to the end of the grid.
@@ -374,7 +374,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
                 e.Element == ExportElement.Cell)
             {
                 var currentGridBoundColumn = e.Context as GridViewBoundColumnBase;
-                if(currentGridBoundColumn.Header.ToString().Equals("Symbol"))
+                if(currentGridBoundColumn.Header.ToString().Equals("Symbol") && e.Value != null)
                 {
                     // In HTML output, leading '-' characters are removed from symbols.
                     e.Value= e.Value.ToString().TrimStart('-');
