@@ -40,5 +40,21 @@ namespace ActiveTraderPro.Tests.Modules.News
             Assert.Contains("(c) 2026 Dow Jones", html);
             Assert.DoesNotContain("($", html);
         }
+
+        [Fact]
+        public void AStoryWithoutAHeadlineKeepsItsBodyAndItsNestedAmountsAreColoured()
+        {
+            var setup = new CoreServiceSetup();
+            setup.Set("NewsStory", "csspath", "http://127.0.0.1/css", "imagepath", "http://127.0.0.1/img",
+                "thirdpartylegal", "http://127.0.0.1/legal");
+            var parser = new NewsStoryParser();
+            string story = Story.Replace("<body.head><hedline>IBM results top forecasts</hedline></body.head>", "")
+                .Replace("rose.", "rose <money>$5</money>.");
+
+            string html = parser.CreateHtml(parser.ParseXML(story), null, "bright");
+
+            Assert.Contains("Shares of", html);
+            Assert.Contains("color:black'>$5", html.Replace("&gt;", ">"));
+        }
     }
 }
