@@ -54,5 +54,16 @@ namespace ActiveTraderPro.Tests.Modules.TimeAndSales
             Assert.Equal(new[] { 300d }, Stream(filters, 300).Select(r => r.LastSize).ToArray());
             Assert.Empty(Stream(filters, 100));
         }
+
+        [Fact]
+        public void ABetweenSizeFilterWithTextThatIsNoNumberIsMarkedInvalid()
+        {
+            var filters = new TimeAndSalesFilters();
+            filters.FilterSizeSelectedType = filters.FilterSizeTypeItems.Single(i => i.FilterValue == "Between");
+            filters.FilterSizeFrom = "abc";
+            filters.FilterSizeTo = "300";
+
+            Assert.False(filters.ValidateSizeFilters());
+        }
     }
 }
