@@ -89,5 +89,49 @@ namespace ActiveTraderPro.Tests.Modules.OptionAnalytics
             Assert.Equal(300, chart.MaxGain.Value);
             Assert.Equal(GainLossType.UnlimitedLoss, chart.MaxLoss.Type);
         }
+
+        // A covered put: 100 IBM shares sold short at 150.00 and one 145 put sold at 2.50, so the
+        // ratios are 100:1 and the net is a 152.50 credit.
+        private static StrategyPositionItemData CoveredPut(string stockAction, string putAction)
+        {
+            var coveredPut = new StrategyPositionItemData(new Strategy { Name = "Covered Put", Symbol = "IBM" });
+            coveredPut.StrategyLegs.Add(new StrategyLegPositionItemData(new StrategyLeg { Symbol = "IBM", Quantity = -100, EvalPrice = 150, SelectedAction = stockAction }));
+            coveredPut.StrategyLegs.Add(new StrategyLegPositionItemData(new StrategyLeg
+            {
+                Symbol = "-IBM250117P145", Strike = "145", CallPutIndicator = "P",
+                ExpirationDate = new DateTime(2025, 1, 17), Quantity = -1, EvalPrice = 2.5, SelectedAction = putAction
+            }));
+            OAPositionsHelper.CalculateBuyRatio(coveredPut);
+            return coveredPut;
+        }
+
+        [Fact]
+        public void ACoveredPutsNetEvalPriceCountsItsSoldSharesOnceWithOrWithoutActions()
+        {
+            Assert.Equal(-152.5, OAPositionsHelper.CalculateNetEvalPrice(CoveredPut("Sell Short", "Sell to Open")));
+            // Held positions carry no action; the sign of the quantity tells sold from bought.
+            Assert.Equal(-152.5, OAPositionsHelper.CalculateNetEvalPrice(CoveredPut(null, null)));
+        }
+
+        [Fact]
+        public void ABuyWritesNetBidAndAskComeFromItsCallWhileTheUnderlyingQuoteIsMissing()
+        {
+            var buyWrite = new StrategyPositionItemData(new Strategy { Name = "Buy Write", Symbol = "IBM" });
+            buyWrite.StrategyLegs.Add(new StrategyLegPositionItemData(new StrategyLeg { Symbol = "IBM", Quantity = 100 })
+                { QuoteData = new QuoteItem("IBM") { Quote = new Quote { BidPrice = 149.9, AskPrice = 150.1 } } });
+            buyWrite.StrategyLegs.Add(new StrategyLegPositionItemData(new StrategyLeg
+            {
+                Symbol = "-IBM250117C155", Strike = "155", CallPutIndicator = "C",
+                ExpirationDate = new DateTime(2025, 1, 17), Quantity = -1
+            }) { QuoteData = new QuoteItem("-IBM250117C155") { Quote = new Quote { BidPrice = 2.0, AskPrice = 2.2 } } });
+
+            using (new ImmediateUIThread())
+            {
+                OAPositionsHelper.CalculateNetBidAsk(buyWrite, null);
+            }
+
+            Assert.Equal(2.0, buyWrite.NetBid);
+            Assert.Equal(2.2, buyWrite.NetAsk);
+        }
     }
 }
