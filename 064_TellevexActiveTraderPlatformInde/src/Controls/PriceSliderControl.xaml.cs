@@ -1648,6 +1648,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
 
             foreach (var tradeArmorOrder in Trades)
             {
+                tradeArmorOrder.PropertyChanged -= TradeArmorOrderOnPropertyChanged;
+                tradeArmorOrder.PropertyChanged += TradeArmorOrderOnPropertyChanged;
                 AddOrder(tradeArmorOrder, OrderState.Entry);
                 // Same as the collection handler: the key is registered by the AddOrder call
                 // above.
