@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using ActiveTraderPro.Tests.Core;
@@ -51,6 +52,34 @@ namespace ActiveTraderPro.Tests.Modules.Trading
             Assert.Equal(140.25, result.Response.Support);
             Assert.Equal(161.5, result.Response.Resistance);
             Assert.Equal("symbol=IBM&exchange=US&term=30", call.Body);
+        }
+
+        /// <summary>
+        /// The reply writes its prices with a decimal point whatever the user's culture.
+        /// </summary>
+        [Fact]
+        public void UnderACommaDecimalCultureTheLevelsKeepTheirDecimalPoint()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            var defaultCulture = CultureInfo.DefaultThreadCurrentCulture;
+            Thread.CurrentThread.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                LocalServer.Call call;
+                var result = Levels(
+                    "<response><list type='support_and_resistance'>" +
+                    "<support_and_resistance><type>S</type><price>140.25</price></support_and_resistance>" +
+                    "<support_and_resistance><type>R</type><price>161.5</price></support_and_resistance>" +
+                    "</list></response>", out call);
+
+                Assert.Equal(140.25, result.Response.Support);
+                Assert.Equal(161.5, result.Response.Resistance);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+                CultureInfo.DefaultThreadCurrentCulture = defaultCulture;
+            }
         }
 
         [Fact]
