@@ -43,6 +43,24 @@ namespace ActiveTraderPro.Tests.Modules.Trading
             Assert.True(trades.DirtyFlag);
         }
 
+        /// <summary>
+        /// The ticket recalculates its tradable lots on each quote; a lot of a security that is not
+        /// valued from the quote (code other than E, M or O) keeps its gain.
+        /// </summary>
+        [Fact]
+        public void AShortLotNotValuedFromTheQuoteKeepsItsGainAcrossQuoteUpdates()
+        {
+            var lot = new TaxLot { QuantityAvailable = 100, CostBasis = 1000, UnrealizedGainLoss = 250 };
+
+            foreach (var last in new[] { 12.5, 12.75 })
+            {
+                lot.CalculateGainLoss("X", last, last + 0.1, last - 0.1, 1, "S");
+
+                Assert.Equal(250, lot.UnrealizedGainLoss);
+                Assert.Equal(25, lot.PercentUnrealizedGainLoss);
+            }
+        }
+
         [Fact]
         public void RouteTimesWithoutALeadingZeroAreReadAsMorningTimes()
         {
