@@ -106,5 +106,48 @@ namespace ActiveTraderPro.Tests.Modules.Orders
                     orders.Select(o => o.OrderNumber + (o.CancelOrderStatus == ResponseStatusCode.F ? " failed: " : " ok: ") + o.StatusMessage).ToArray());
             }
         }
+
+        /// <summary>
+        /// A plain limit order carries no trailing percent element; it is still delivered.
+        /// </summary>
+        [Fact]
+        public void AnOrderWithoutTrailingValuesIsDelivered()
+        {
+            const string reply =
+                "<orderStatusResponse xmlns:o='http://xmlns.tellevex.com/ralrivik/at/orderstatus/2009/11'>" +
+                "<o:order><o:orderAccountNumber>X12345678</o:orderAccountNumber><o:orderNumber>1001</o:orderNumber>" +
+                "<o:orderEntryDate>2024-03-01</o:orderEntryDate><o:displayOrderEntryTime>2024-03-01 10:15:00</o:displayOrderEntryTime>" +
+                "</o:order></orderStatusResponse>";
+            using (var server = new LocalServer(call => new LocalServer.Answer { Body = reply }))
+            using (new ImmediateUIThread())
+            {
+                var setup = new CoreServiceSetup();
+                setup.Set("OrderService", "endpoints", "OrderStatusEndpoint");
+                setup.Set("OrderStatusEndpoint", "url", server.BaseUrl + "orderstatus", "method", "POST",
+                    "template", "ACCNUM=@ACCNUM@", "responseFilters", "CoreXmlBinding");
+                var service = new OrderService(setup.Configuration, setup.Log)
+                {
+                    SessionModel = new Lazy<SessionModel>(() => new SessionModel(setup.Configuration))
+                };
+
+                var orders = CoreServiceSetup.Complete<OrderRequest, ResponseWrapper<ReadOnlyObservableCollection<OrderStatus>>>(service,
+                    new OrderRequest { AccountNumber = "X12345678", OrderRequestType = RequestType.OrderStatus }).Response;
+
+                Assert.Equal("1001", Assert.Single(orders).OrderNumber);
+            }
+        }
+
+        /// <summary>
+        /// Two executions of a same-currency order leave the currency fields unset; comparing them
+        /// gives a result rather than throwing.
+        /// </summary>
+        [Fact]
+        public void ExecutionsWithoutCurrencyFieldsCompareByTheirValues()
+        {
+            var first = new OrderExecution { Symbol = "ABC", Price = 10.5, Quantity = 100 };
+
+            Assert.True(OrderExecution.Compare(first, new OrderExecution { Symbol = "ABC", Price = 10.5, Quantity = 100 }));
+            Assert.False(OrderExecution.Compare(first, new OrderExecution { Symbol = "ABC", Price = 10.5, Quantity = 100, PriceCurrencyCode = "USD" }));
+        }
     }
 }
