@@ -123,6 +123,17 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Trades.Services
         /// </summary>
         public void Execute(Request<List<MultiTradeItem>, ResponseWrapper<List<MultiTradeItem>>> requestMultiTrade)
         {
+            // An overlapping call is answered Failed before the fields of the running batch are
+            // replaced, so that batch still completes its own caller.
+            if (requestInflightCount > 0)
+            {
+                ResponseWrapper<List<MultiTradeItem>> busyWrapper = new ResponseWrapper<List<MultiTradeItem>>(_logger);
+                busyWrapper.Response = null;
+                busyWrapper.Status = ResponseStatusCode.Failed;
+                requestMultiTrade.InvokeComplete(busyWrapper);
+                return;
+            }
+
             _requestMultiTrade = requestMultiTrade;
             _responseWrapperMultiTrade = new ResponseWrapper<List<MultiTradeItem>>(_logger);
 
