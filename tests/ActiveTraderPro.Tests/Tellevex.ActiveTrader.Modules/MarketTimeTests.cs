@@ -1,4 +1,6 @@
+using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using ActiveTraderPro.Tests.Core;
 using ActiveTraderPro.Tests.Kali;
@@ -51,6 +53,38 @@ namespace ActiveTraderPro.Tests.Modules.Trading
                 Assert.Equal(16, result.Response.MarketHours.Close.Value.Hour);
                 Assert.Equal(20, result.Response.PostMarketHours.Close.Value.Hour);
                 Assert.Contains("GET_MULTI_SCHEDULE_DETAILS", server.Calls.Single().Body);
+            }
+        }
+
+        /// <summary>
+        /// The schedule is checked for the machine's clock written as month/day/year, whatever the
+        /// user's culture: a German machine still sends "/" between the date parts.
+        /// </summary>
+        [Fact]
+        public void TheScheduleRequestWritesTheClockTheSameWayInEveryCulture()
+        {
+            using (var server = new LocalServer(call => new LocalServer.Answer { Body = "<x/>" }))
+            {
+                var setup = new CoreServiceSetup();
+                setup.Endpoints("MarketTimeService", server, "MarketTimeEndpoint", "schedule");
+                setup.Set("MarketTimeEndpoint", "url", server.BaseUrl + "schedule", "method", "POST",
+                    "template", "@REQUEST_XML@", "responseFilters", "CoreXmlBinding");
+                IMarketTimeService service = new MarketTimeService(setup.Configuration, setup.Log, new SessionModel(setup.Configuration), null);
+
+                var culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                var done = new ManualResetEvent(false);
+                try
+                {
+                    new Request<MarketTimeRequest, ResponseWrapper<MarketTime>>(new MarketTimeRequest(MarketTimes.Market), r => done.Set()).Invoke(service);
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                }
+                Assert.True(done.WaitOne(20000), "the request never completed");
+
+                Assert.Matches(new Regex(@"<CHECK_TMSTP>\d{1,2}/\d{2}/\d{4} \d{1,2}:\d{2}:\d{2}</CHECK_TMSTP>"), server.Calls.Single().Body);
             }
         }
     }
