@@ -3150,10 +3150,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         /// <param name="selectedItem">The item for which tax lots are requested</param>
         private void RequestTaxLots(BaseWatchListItemData selectedItem)
         {
-            // Works on the first selected row and stores it in _selectedItem without raising
-            // SelectedItem.
+            // Stores the first selected row in _selectedItem without raising SelectedItem, and
+            // works on the given row, or on that one when none is given.
             _selectedItem = SelectedWatchListItem;
-            AccountWatchListItemData accountItem = _selectedItem as AccountWatchListItemData;
+            AccountWatchListItemData accountItem = (selectedItem ?? _selectedItem) as AccountWatchListItemData;
 
             if (accountItem != null)
             {
