@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel.Composition;
 using System.Linq;
 using System.Threading;
 using ActiveTraderPro.Tests.Core;
@@ -92,6 +93,44 @@ namespace ActiveTraderPro.Tests.Modules.Accounts
                 Assert.Equal(WatchListError.NoSymbolEntered, empty.SaveError);
                 Assert.Empty(server.Calls);
             }
+        }
+
+        /// <summary>
+        /// Answers the list request at once with the given lists and leaves the rest unanswered.
+        /// </summary>
+        private class ListsOnly : IWatchListService, IAccountService
+        {
+            private readonly ReadOnlyObservableCollection<WatchList> _lists;
+            public ListsOnly(params WatchList[] lists) { _lists = new ReadOnlyObservableCollection<WatchList>(new ObservableCollection<WatchList>(lists)); }
+            public event System.EventHandler WatchListsChangedEvent { add { } remove { } }
+            public void Execute(Request<object, ResponseWrapper<ReadOnlyObservableCollection<WatchList>>> request)
+            {
+                request.InvokeComplete(new ResponseWrapper<ReadOnlyObservableCollection<WatchList>> { Status = ResponseStatusCode.Success, Response = _lists });
+            }
+            public void Execute(Request<WatchListRequest, ResponseWrapper<bool>> request) { }
+            public void Execute(Request<object, ResponseWrapper<ReadOnlyObservableCollection<Account>>> request) { }
+            public void Execute(Request<AccountFilterRequest, ResponseWrapper<System.ComponentModel.ICollectionView>> request) { }
+            public void Execute(Request<string, ResponseWrapper<Account>> request) { }
+            public void Execute(Request<object, ResponseWrapper<ReadOnlyObservableCollection<AccountGroup>>> request) { }
+        }
+
+        /// <summary>
+        /// The column settings pane opened for a custom list that has since been renamed or
+        /// deleted opens with nothing selected.
+        /// </summary>
+        [Fact]
+        public void TheSettingsPaneOpensWithNothingSelectedForAListThatIsGone()
+        {
+            var setup = new CoreServiceSetup();
+            var service = new ListsOnly(new WatchList { SequenceId = "77", Name = "Tech" });
+            setup.Container.ComposeExportedValue<IAccountService>(service);
+            var settings = new WatchlistSettingsViewModel(null, null, service, null);
+            settings.LocalContext = new List<Context> { new Context { ["AccountBrowserItemType"] = WatchListType.CustomList, ["SelectedWatchListName"] = "Growth" } };
+
+            settings.ActivatePane();
+
+            Assert.False(settings.IsEnabled);
+            Assert.Equal("Select Account / Watch List", settings.WatchListMenuItems.RootItem.Text);
         }
     }
 }
