@@ -128,5 +128,31 @@ namespace ActiveTraderPro.Tests.Ems
                 connection.Close();
             }
         }
+
+        [Fact]
+        public void ConstantNumericSelectorsFoldToTheirRealValue()
+        {
+            using (var server = new FakeEmsServer())
+            {
+                Connection connection = new ConnectionFactory(server.Url).CreateConnection();
+                Session session = connection.CreateSession(false, Session.AUTO_ACKNOWLEDGE);
+                Queue queue = session.CreateQueue("Q.SEL");
+                Func<string, byte[]> sent = selector =>
+                {
+                    session.CreateConsumer(queue, selector);
+                    return (byte[])server.WaitFor(21, m => m.GetStringProperty("selector") == selector)
+                        .GetObjectProperty("selbytes");
+                };
+                byte[] isTrue = sent("1 = 1");
+                byte[] isFalse = sent("1 = 2");
+
+                Assert.Equal(isFalse, sent("2 = 1.5"));
+                Assert.Equal(isTrue, sent("2 > 1.5"));
+                Assert.Equal(isTrue, sent("1 + 0.5 = 1.5"));
+                Assert.Equal(isTrue, sent("-0x10 < 0"));
+                Assert.Equal(isTrue, sent("-010 = -8"));
+                connection.Close();
+            }
+        }
     }
 }
