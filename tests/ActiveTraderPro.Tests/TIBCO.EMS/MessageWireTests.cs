@@ -143,6 +143,26 @@ namespace ActiveTraderPro.Tests.Ems
         }
 
         [Fact]
+        public void NestedMapMessageFieldIsReadBackWithTheFieldsAfterIt()
+        {
+            // a naming lookup reply carries the looked-up object as a nested map message
+            var inner = new MapMessage(null);
+            inner.SetString("url", "tcp://host:7222");
+            inner.SetInt("port", 7222);
+            var sent = new MapMessage(null);
+            sent.SetBooleanProperty("JMS_TIBCO_MSG_EXT", true);
+            sent.SetObject("obj", inner);
+            sent.SetInt("at", 2);
+
+            var got = RoundTrip<MapMessage>(sent);
+
+            var nested = Assert.IsType<MapMessage>(got.GetObject("obj"));
+            Assert.Equal("tcp://host:7222", nested.GetString("url"));
+            Assert.Equal(7222, nested.GetInt("port"));
+            Assert.Equal(2, got.GetInt("at"));
+        }
+
+        [Fact]
         public void StreamMessageElementsComeBackInOrderAndClonesAreComplete()
         {
             var sent = new StreamMessage(null);
