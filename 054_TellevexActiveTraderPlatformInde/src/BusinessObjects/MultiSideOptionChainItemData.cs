@@ -174,7 +174,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             // Unsubscribe from event handlers to avoid memory leaks
             foreach (var leg in OptionSecondSide.Legs)
             {
-                leg.OptionQuote.PropertyChanged -= handler;
+                if (leg.OptionQuote != null)
+                {
+                    leg.OptionQuote.PropertyChanged -= handler;
+                }
                 leg.PropertyChanged -= SecondaryOptionLeg_OnPropertyChanged;
             }
 
