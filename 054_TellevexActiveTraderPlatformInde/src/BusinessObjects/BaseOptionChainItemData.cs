@@ -952,8 +952,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             // legs add strikes but never replace the displayed quote.
             if (OptionSide.Legs.Count == 1)
             {
-                // When the item has been added the OptionQuote is null for the leg.
+                // A leg that already holds its quote gets the quote-field handler now; otherwise
+                // it is attached when the leg raises OptionQuote.
                 this.PrimaryQuote = leg.OptionQuote;
+                if (this.PrimaryQuote != null)
+                {
+                    this.PrimaryQuote.PropertyChanged += OptionQuote_OnPropertyChanged;
+                }
                 leg.PropertyChanged += OptionLeg_OnPropertyChanged;
             }
         }
@@ -992,7 +997,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         /// <summary>
         /// Event handler for quote field changes that need to update on the UI
         /// </summary>
-        private void OptionQuote_OnPropertyChanged(object sender, PropertyChangedEventArgs e)
+        protected void OptionQuote_OnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Raise PropertyChanged events for the updated fields
             switch (e.PropertyName)
