@@ -352,6 +352,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                     if (OptionSide.Legs.Count == 1)
                     {
                         PrimaryQuote = leg.OptionQuote;
+                        if (PrimaryQuote != null)
+                        {
+                            PrimaryQuote.PropertyChanged += OptionQuote_OnPropertyChanged;
+                        }
                         leg.PropertyChanged += OptionLeg_OnPropertyChanged;
                     }
 
