@@ -484,18 +484,23 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                         // In that case surrounding name there should be spaces or some other non-letter character.
                         char preceedingChar = (i > 0) ? str[i - 1] : 'a';
                         char followingChar = ((i + oldValue.Length) < str.Length) ? str[i + oldValue.Length] : 'a';
-                        bool foundDelimeter = false;
+                        bool delimeterBefore = (i == 0);
+                        bool delimeterAfter = ((i + oldValue.Length) == str.Length);
                         foreach (char delimChar in wordDelimeters)
                         {
-                            // A delimiter on either side is enough, so "xcat " still counts as the
-                            // word "cat".
-                            if ((preceedingChar == delimChar) || (followingChar == delimChar))
+                            // Both sides must be a delimiter or the end of the text, so "xcat "
+                            // does not count as the word "cat".
+                            if (preceedingChar == delimChar)
                             {
-                                foundDelimeter = true;
+                                delimeterBefore = true;
+                            }
+                            if (followingChar == delimChar)
+                            {
+                                delimeterAfter = true;
                             }
                         }
 
-                        if (foundDelimeter)
+                        if (delimeterBefore && delimeterAfter)
                         {
                             // Signifies that we found a full word, as opposed to only a subset of a word
                             // So do the replacement
