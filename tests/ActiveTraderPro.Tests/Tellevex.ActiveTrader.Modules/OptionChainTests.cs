@@ -260,6 +260,26 @@ namespace ActiveTraderPro.Tests.Modules.OptionChain
         }
 
         [Fact]
+        public void TheChainSettingsWithAStoredUndefinedExpirationFilterShowNextThreeMonthsAndSave()
+        {
+            // The stored expiration filter 0 is ExpirationDateFilter.Undefined, which no menu item
+            // carries.
+            var saved = new Dictionary<string, object>();
+            var preferences = InertProxy<IOptionChainPreferences>.Create(call =>
+            {
+                if (call.MethodName.StartsWith("set_"))
+                    saved[call.MethodName.Substring(4)] = call.InArgs[0];
+                return call.MethodName == "get_PreferenceData" ? new OptionChainPreferencesData() :
+                    call.MethodName == "get_DefaultStrategy" ? (object)(int)OptionStrategy.CallsAndPuts : null;
+            });
+            var settings = new OptionChainSettingsViewModel(preferences, InertProxy<IPreferenceService>.Create(), InertProxy<IOptionChainService>.Create());
+
+            Assert.Equal("Next 3 Months", settings.ExpirationFilters.RootItem.Text);
+            Assert.True(settings.UpdatePreference());
+            Assert.Equal((int)ExpirationDateFilter.Next3Months, saved["DefaultExpirationFilter"]);
+        }
+
+        [Fact]
         public void AnExpirationDateNotWrittenAsYearMonthDayFailsTheWholeReply()
         {
             List<LocalServer.Call> calls;
