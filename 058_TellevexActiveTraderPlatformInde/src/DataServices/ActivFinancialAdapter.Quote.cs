@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using ActivFinancial.ContentPlatform.ContentGatewayApi.ClientCallbacks;
 using ActivFinancial.ContentPlatform.ContentGatewayApi.Common;
@@ -473,9 +474,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         {
                             // A value that cannot be parsed leaves foundValue false, so an
                             // unparsable date falls through to the next candidate field.
-                            // DateTime.TryParse uses the current culture, so the accepted date
-                            // formats depend on the machine's settings.
-                            if (DateTime.TryParse(GetActivFieldValue(field), out dateValue))
+                            // The date text (MM/dd/yyyy) is parsed with the invariant culture, so
+                            // "01/09/2015" is 9 January whatever the machine's settings are.
+                            if (DateTime.TryParse(GetActivFieldValue(field), CultureInfo.InvariantCulture, DateTimeStyles.None, out dateValue))
                             {
                                 quote.LastTickDate = dateValue;
                                 foundValue = true;
@@ -493,7 +494,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
                         if (null != field && field.FieldStatus == 0)
                         {
-                            if (DateTime.TryParse(GetActivFieldValue(field), out dateValue))
+                            if (DateTime.TryParse(GetActivFieldValue(field), CultureInfo.InvariantCulture, DateTimeStyles.None, out dateValue))
                             {
                                 quote.LastTickDate = dateValue;
                                 foundValue = true;
@@ -512,7 +513,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
                         if (null != field && field.FieldStatus == 0)
                         {
-                            if (DateTime.TryParse(GetActivFieldValue(field), out dateValue))
+                            if (DateTime.TryParse(GetActivFieldValue(field), CultureInfo.InvariantCulture, DateTimeStyles.None, out dateValue))
                             {
                                 quote.LastTickDate = dateValue;
                             }
@@ -531,7 +532,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
                         if (null != field && field.FieldStatus == 0)
                         {
-                            if (DateTime.TryParse(GetActivFieldValue(field), out dateValue))
+                            if (DateTime.TryParse(GetActivFieldValue(field), CultureInfo.InvariantCulture, DateTimeStyles.None, out dateValue))
                             {
                                 quote.LastTickDate = dateValue;
                             }
@@ -596,7 +597,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
                         if (null != field && field.FieldStatus == 0)
                         {
-                            if (DateTime.TryParse(GetActivFieldValue(field), out dateValue))
+                            if (DateTime.TryParse(GetActivFieldValue(field), CultureInfo.InvariantCulture, DateTimeStyles.None, out dateValue))
                             {
                                 quote.ActivityDateLast = dateValue;
                                 foundValue = true;
@@ -712,7 +713,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         field = _fieldListValidator.GetField(FID_SUDSIDIZED_7_DAY_YIELD_DATE);
 
                         if (null != field && field.FieldStatus == 0 &&
-                            DateTime.TryParse(GetActivFieldValue(field), out dateValue))
+                            DateTime.TryParse(GetActivFieldValue(field), CultureInfo.InvariantCulture, DateTimeStyles.None, out dateValue))
                         {
                             quote.ActivityDateLast = dateValue;
                             foundValue = true;
@@ -728,7 +729,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
                     if (null != field && field.FieldStatus == 0)
                     {
-                        if (DateTime.TryParse(GetActivFieldValue(field), out dateValue))
+                        if (DateTime.TryParse(GetActivFieldValue(field), CultureInfo.InvariantCulture, DateTimeStyles.None, out dateValue))
                         {
                             quote.ActivityDateLast = dateValue;
                             foundValue = true;
