@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 
 
@@ -84,7 +85,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         break;
                     case 11:
                         DateTime quoteDateValue;
-                        if (DateTime.TryParse(GetActivFieldValue(field), out quoteDateValue))
+                        if (DateTime.TryParse(GetActivFieldValue(field), CultureInfo.InvariantCulture, DateTimeStyles.None, out quoteDateValue))
                         {
                             quote.QuoteDate = quoteDateValue;
                         }
@@ -536,7 +537,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         break;
                     case 280:
                         DateTime exDate;
-                        if (DateTime.TryParse(GetActivFieldValue(field), out exDate))
+                        if (DateTime.TryParse(GetActivFieldValue(field), CultureInfo.InvariantCulture, DateTimeStyles.None, out exDate))
                         {
                             quote.Security.OptionExpirationDate = exDate;
                         }
@@ -749,7 +750,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             break;
                         case 5000:
                             DateTime pitDateValue;
-                            if (DateTime.TryParse(GetActivFieldValue(field), out pitDateValue))
+                            if (DateTime.TryParse(GetActivFieldValue(field), CultureInfo.InvariantCulture, DateTimeStyles.None, out pitDateValue))
                             {
                                 quote.ActivityDateLast = pitDateValue;
                             }
