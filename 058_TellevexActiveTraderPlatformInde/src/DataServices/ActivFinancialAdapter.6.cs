@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -544,7 +545,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 if (_fieldListValidator.IsFieldPresent(5000))
                 {
                     var field = _fieldListValidator.GetField(5000);
-                    DateTime.TryParse(GetActivFieldValue(field), out valuationDate);
+                    DateTime.TryParse(GetActivFieldValue(field), CultureInfo.InvariantCulture, DateTimeStyles.None, out valuationDate);
                 }
 
                 if (_fieldListValidator.IsFieldPresent(5001))
