@@ -55,7 +55,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             optionals.Append(String.Format("&daysStart={0}", ChartDate.ToString("MM/dd/yyy", System.Globalization.CultureInfo.InvariantCulture)));
             if (Volatility.HasValue)
             {
-                optionals.Append(String.Format("&volatility={0}", Volatility));
+                optionals.Append(String.Format(System.Globalization.CultureInfo.InvariantCulture, "&volatility={0}", Volatility));
             }
             if (!String.IsNullOrEmpty(VolatilityPeriod))
             {
