@@ -624,6 +624,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             }
             // The view model listens to its own property changes only while the pane is active.
             // Deactivate removes this same handler.
+            PropertyChanged -= OnQuoteViewModelPropertyChanged;
             PropertyChanged += OnQuoteViewModelPropertyChanged;
 
             base.ActivatePane();
