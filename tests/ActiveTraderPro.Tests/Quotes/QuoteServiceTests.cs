@@ -347,4 +347,17 @@ namespace ActiveTraderPro.Tests.Quotes
             }
         }
     }
+
+    /// <summary>
+    /// The market-data session's business objects, without a gateway.
+    /// </summary>
+    public class ActivSessionDataTests
+    {
+        [Fact]
+        public void ANegativeOffsetWithMinutesIsNegativeThroughout()
+        {
+            Assert.Equal(new TimeSpan(-4, -30, 0), new OffSetMap { OffsetString = "-04:30:00" }.Offset);
+            Assert.Equal(new TimeSpan(5, 30, 0), new OffSetMap { OffsetString = "05:30:00" }.Offset);
+        }
+    }
 }
