@@ -349,15 +349,43 @@ namespace ActiveTraderPro.Tests.Quotes
     }
 
     /// <summary>
-    /// The market-data session's business objects, without a gateway.
+    /// The quote services' own objects, without a gateway or server.
     /// </summary>
-    public class ActivSessionDataTests
+    public class QuoteServiceObjectTests
     {
         [Fact]
         public void ANegativeOffsetWithMinutesIsNegativeThroughout()
         {
             Assert.Equal(new TimeSpan(-4, -30, 0), new OffSetMap { OffsetString = "-04:30:00" }.Offset);
             Assert.Equal(new TimeSpan(5, 30, 0), new OffSetMap { OffsetString = "05:30:00" }.Offset);
+        }
+
+        [Fact]
+        public void AProbabilityRequestSendsItsNumbersAndDateInTheInvariantFormOnAnyDesktop()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var request = new OptionAnalyticsProbabilityBarRequest
+                {
+                    UnderlyingSecurity = new Security { Symbol = "IBM", Type = SecurityType.Stock },
+                    ChartDate = new DateTime(2024, 1, 9),
+                    Price1 = 52.5,
+                    Price2 = 45.25,
+                    Volatility = 25.5
+                };
+
+                string optional = (string)request.GetArguments()["OPTIONAL"];
+
+                Assert.Contains(",52.5;45.25&", optional);
+                Assert.Contains("&daysStart=01/09/2024&", optional);
+                Assert.Contains("&volatility=25.5&", optional);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
     }
 }
