@@ -17,15 +17,22 @@ namespace ActiveTraderPro.Tests.Modules.News
             "<body.content><p>Shares of <org value='N:IBM.N'>IBM</org> rose.</p></body.content></body></nitf>" +
             "</document>";
 
-        [Fact]
-        public void StoryIsFilledIntoTheModulesTemplate()
+        /// <summary>
+        /// The parser reads its paths from the NewsStory section and its template from the
+        /// module's embedded NewsParser.html.
+        /// </summary>
+        private static NewsStoryParser Parser()
         {
-            // The parser reads its paths from the NewsStory section and its template from the
-            // module's embedded NewsParser.html.
             var setup = new CoreServiceSetup();
             setup.Set("NewsStory", "csspath", "http://127.0.0.1/css", "imagepath", "http://127.0.0.1/img",
                 "thirdpartylegal", "http://127.0.0.1/legal");
-            var parser = new NewsStoryParser();
+            return new NewsStoryParser();
+        }
+
+        [Fact]
+        public void StoryIsFilledIntoTheModulesTemplate()
+        {
+            var parser = Parser();
 
             XDocument doc = parser.ParseXML(Story);
             string html = parser.CreateHtml(doc, null, "bright");
@@ -44,10 +51,7 @@ namespace ActiveTraderPro.Tests.Modules.News
         [Fact]
         public void AStoryWithoutAHeadlineKeepsItsBodyAndItsNestedAmountsAreColoured()
         {
-            var setup = new CoreServiceSetup();
-            setup.Set("NewsStory", "csspath", "http://127.0.0.1/css", "imagepath", "http://127.0.0.1/img",
-                "thirdpartylegal", "http://127.0.0.1/legal");
-            var parser = new NewsStoryParser();
+            var parser = Parser();
             string story = Story.Replace("<body.head><hedline>IBM results top forecasts</hedline></body.head>", "")
                 .Replace("rose.", "rose <money>$5</money>.");
 

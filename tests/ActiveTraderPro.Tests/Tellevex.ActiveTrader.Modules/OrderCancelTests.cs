@@ -20,16 +20,24 @@ namespace ActiveTraderPro.Tests.Modules.Orders
     [Collection("Kali class factory")]
     public class OrderCancelTests
     {
-        private static string Cancel(LocalServer server, Trade.TradeOperationType operation, bool skipPreview)
+        /// <summary>The order service on the order status endpoint and the back office's passthrough.</summary>
+        private static OrderService Service(LocalServer server)
         {
             var setup = new CoreServiceSetup();
-            setup.Set("OrderService", "endpoints", "MauiPassthroughEndpoint");
+            setup.Set("OrderService", "endpoints", "OrderStatusEndpoint,MauiPassthroughEndpoint");
+            setup.Set("OrderStatusEndpoint", "url", server.BaseUrl + "orderstatus", "method", "POST",
+                "template", "ACCNUM=@ACCNUM@", "responseFilters", "CoreXmlBinding");
             setup.Set("MauiPassthroughEndpoint", "url", server.BaseUrl + "maui", "method", "POST",
                 "template", "REQUEST_XML=@REQUEST_XML@", "responseFilters", "CoreXmlBinding");
-            var service = new OrderService(setup.Configuration, setup.Log)
+            return new OrderService(setup.Configuration, setup.Log)
             {
                 SessionModel = new Lazy<SessionModel>(() => new SessionModel(setup.Configuration))
             };
+        }
+
+        private static string Cancel(LocalServer server, Trade.TradeOperationType operation, bool skipPreview)
+        {
+            var service = Service(server);
             var orders = new List<OrderStatus>
             {
                 new OrderStatus { AccountNumber = "X12345678", OrderNumber = "1001" },
@@ -86,16 +94,7 @@ namespace ActiveTraderPro.Tests.Modules.Orders
             using (var server = new LocalServer(call => new LocalServer.Answer { Body = call.Path.EndsWith("orderstatus") ? OrdersReply : CancelReply }))
             using (new ImmediateUIThread())
             {
-                var setup = new CoreServiceSetup();
-                setup.Set("OrderService", "endpoints", "OrderStatusEndpoint,MauiPassthroughEndpoint");
-                setup.Set("OrderStatusEndpoint", "url", server.BaseUrl + "orderstatus", "method", "POST",
-                    "template", "ACCNUM=@ACCNUM@", "responseFilters", "CoreXmlBinding");
-                setup.Set("MauiPassthroughEndpoint", "url", server.BaseUrl + "maui", "method", "POST",
-                    "template", "REQUEST_XML=@REQUEST_XML@", "responseFilters", "CoreXmlBinding");
-                var service = new OrderService(setup.Configuration, setup.Log)
-                {
-                    SessionModel = new Lazy<SessionModel>(() => new SessionModel(setup.Configuration))
-                };
+                var service = Service(server);
 
                 var orders = CoreServiceSetup.Complete<OrderRequest, ResponseWrapper<ReadOnlyObservableCollection<OrderStatus>>>(service,
                     new OrderRequest { AccountNumber = "X12345678", OrderRequestType = RequestType.OrderStatus }).Response;
@@ -121,14 +120,7 @@ namespace ActiveTraderPro.Tests.Modules.Orders
             using (var server = new LocalServer(call => new LocalServer.Answer { Body = reply }))
             using (new ImmediateUIThread())
             {
-                var setup = new CoreServiceSetup();
-                setup.Set("OrderService", "endpoints", "OrderStatusEndpoint");
-                setup.Set("OrderStatusEndpoint", "url", server.BaseUrl + "orderstatus", "method", "POST",
-                    "template", "ACCNUM=@ACCNUM@", "responseFilters", "CoreXmlBinding");
-                var service = new OrderService(setup.Configuration, setup.Log)
-                {
-                    SessionModel = new Lazy<SessionModel>(() => new SessionModel(setup.Configuration))
-                };
+                var service = Service(server);
 
                 var orders = CoreServiceSetup.Complete<OrderRequest, ResponseWrapper<ReadOnlyObservableCollection<OrderStatus>>>(service,
                     new OrderRequest { AccountNumber = "X12345678", OrderRequestType = RequestType.OrderStatus }).Response;

@@ -38,15 +38,18 @@ namespace ActiveTraderPro.Tests.Modules.Trading
             }
         }
 
+        private const string TwoLevelsReply =
+            "<response><list type='support_and_resistance'>" +
+            "<support_and_resistance><type>S</type><price>140.25</price></support_and_resistance>" +
+            "<support_and_resistance><type>R</type><price>161.5</price></support_and_resistance>" +
+            "</list></response>";
+
         [Fact]
         public void TheLevelsOfTheSymbolAndHoldingPeriodAreReadFromTheReply()
         {
             LocalServer.Call call;
             var result = Levels(
-                "<response><list type='support_and_resistance'>" +
-                "<support_and_resistance><type>S</type><price>140.25</price></support_and_resistance>" +
-                "<support_and_resistance><type>R</type><price>161.5</price></support_and_resistance>" +
-                "</list></response>", out call);
+                TwoLevelsReply, out call);
 
             Assert.Equal(ResponseStatusCode.Success, result.Status);
             Assert.Equal(140.25, result.Response.Support);
@@ -67,10 +70,7 @@ namespace ActiveTraderPro.Tests.Modules.Trading
             {
                 LocalServer.Call call;
                 var result = Levels(
-                    "<response><list type='support_and_resistance'>" +
-                    "<support_and_resistance><type>S</type><price>140.25</price></support_and_resistance>" +
-                    "<support_and_resistance><type>R</type><price>161.5</price></support_and_resistance>" +
-                    "</list></response>", out call);
+                    TwoLevelsReply, out call);
 
                 Assert.Equal(140.25, result.Response.Support);
                 Assert.Equal(161.5, result.Response.Resistance);
