@@ -4,48 +4,50 @@ using System.Collections.Generic;
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utilities
 {
     /// <summary>
-    /// Class that represents each node in the Queue.  
+    /// A queue of PriorityItem nodes that gives back the item of greatest priority (by the
+    /// priority's CompareTo) first; items of equal priority come back in the order they were
+    /// queued. Not thread-safe: the callers lock around it.
     /// </summary>
-    public class PriorityItem<P, T> where P : IComparable<P>
+    public class PriorityQueue<P, T> where P : IComparable<P>
     {
+        private readonly List<PriorityItem<P, T>> _items = new List<PriorityItem<P, T>>();
+
+        public int Count
+        {
+            get { return _items.Count; }
+        }
+
+        public void Enqueue(P priority, T data)
+        {
+            // After every item that is not below the new one, so equal priorities stay in order.
+            int index = _items.Count;
+            while (index > 0 && _items[index - 1].Priority.CompareTo(priority) < 0)
+            {
+                index--;
+            }
+            _items.Insert(index, new PriorityItem<P, T>(priority, data));
+        }
+
         /// <summary>
-        /// P must be comparable so items can be ordered by priority. Both fields are public and can
-        /// be changed after construction.
+        /// Removes and returns the node of greatest priority. Throws when the queue is empty.
         /// </summary>
-        public P Priority;		// Stores the priority of the item
-        public T Data;			// Stores the actual data
+        public PriorityItem<P, T> DequeueBase()
+        {
+            if (_items.Count == 0)
+            {
+                throw new InvalidOperationException("The queue is empty.");
+            }
+            PriorityItem<P, T> item = _items[0];
+            _items.RemoveAt(0);
+            return item;
+        }
 
         /// <summary>
-        /// Initializes the new node
+        /// Removes and returns the data of greatest priority. Throws when the queue is empty.
         /// </summary>
-        /// <param name="priority"></param>
-        /// <param name="data"></param>
-        public PriorityItem(P priority, T data)
+        public T Dequeue()
         {
-            Priority = priority;
-            Data = data;
-        }
-    }
-
-    public class ComparablePriority : IComparable<ComparablePriority>
-    {
-        public ComparablePriority(PriorityType priority)
-        {
-            Value = priority;
-        }
-
-        public PriorityType Value { get; set; }
-
-        public override string ToString()
-        {
-            return Value.ToString();
-        }
-
-        public int CompareTo(ComparablePriority other)
-        {
-            // Compares other against this, which inverts the natural order of PriorityType. An
-            // ascending sort therefore puts larger values first.
-            return (other.Value.CompareTo(Value));
+            return DequeueBase().Data;
         }
     }
 }
