@@ -265,10 +265,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 else
                 {
                     // Received a XML response from server 
-                    XElement flag = xmlData.Root.Element(AccountListNamespace + TimestampValTag);
-                    // The timestamp element is required. If it is missing, flag.Value throws and
+                    XElement timestamp = xmlData.Root.Element(AccountListNamespace + TimestampValTag);
+                    // The timestamp element is required. If it is missing, timestamp.Value throws and
                     // the catch below reports Error.
-                    SessionModelData.Value.ConfigTime = DateTime.Parse(flag.Value, CultureInfo.InvariantCulture);
+                    SessionModelData.Value.ConfigTime = DateTime.Parse(timestamp.Value, CultureInfo.InvariantCulture);
                     // Entitlements are written to the shared user configuration before the
                     // accounts are rebuilt.
                     ExtractEntitlements(xmlData);
@@ -552,8 +552,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 else
                 {
                     // Received a XML response from server 
-                    XElement flag = xmlData.Root.Element(AccountListNamespace + TimestampValTag);
-                    SessionModelData.Value.ConfigTime = DateTime.Parse(flag.Value, CultureInfo.InvariantCulture);
+                    XElement timestamp = xmlData.Root.Element(AccountListNamespace + TimestampValTag);
+                    SessionModelData.Value.ConfigTime = DateTime.Parse(timestamp.Value, CultureInfo.InvariantCulture);
                     ExtractEntitlements(xmlData);
 
                     IEnumerable<Account> accounts = ParseAccounts(xmlData);
