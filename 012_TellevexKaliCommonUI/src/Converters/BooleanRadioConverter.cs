@@ -15,20 +15,20 @@ namespace Tellevex.Kali.CommonUI.Converters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // The parameter must read "True" or "False" in any letter case; anything else throws.
-            bool flag = bool.Parse(parameter.ToString());
+            bool parameterValue = bool.Parse(parameter.ToString());
 
             if (value == null)
                 return false;
 
             // True when value equals the parameter. A null value always shows as unchecked.
-            return !((bool)value ^ flag);
+            return !((bool)value ^ parameterValue);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            bool flag = bool.Parse(parameter.ToString());
+            bool parameterValue = bool.Parse(parameter.ToString());
 
-            return !((bool)value ^ flag);
+            return !((bool)value ^ parameterValue);
         }
 
         #endregion
