@@ -103,10 +103,8 @@ namespace Solvenor.Commons.Utility
 
         public void SetCustomDate(DateTime customDate)
         {
-            DateTime temp = customDate;
-
-            this.fromDate = new DateTime(temp.Year, temp.Month, temp.Day, 0, 0, 0);
-            this.toDate = new DateTime(temp.Year, temp.Month, temp.Day, 23, 59, 59);
+            this.fromDate = new DateTime(customDate.Year, customDate.Month, customDate.Day, 0, 0, 0);
+            this.toDate = new DateTime(customDate.Year, customDate.Month, customDate.Day, 23, 59, 59);
 
             this.dateType = DateRangeType.CustomDate;
         }
@@ -120,19 +118,13 @@ namespace Solvenor.Commons.Utility
             // determine valid range
             if (fromDate > toDate)
             {
-                DateTime temp;
-                temp = toDate;
-                this.fromDate = new DateTime(temp.Year, temp.Month, temp.Day, 0, 0, 0);
-                temp = fromDate;
-                this.toDate = new DateTime(temp.Year, temp.Month, temp.Day, 23, 59, 59);
+                this.fromDate = new DateTime(toDate.Year, toDate.Month, toDate.Day, 0, 0, 0);
+                this.toDate = new DateTime(fromDate.Year, fromDate.Month, fromDate.Day, 23, 59, 59);
             }
             else
             {
-                DateTime temp;
-                temp = fromDate;
-                this.fromDate = new DateTime(temp.Year, temp.Month, temp.Day, 0, 0, 0);
-                temp = toDate;
-                this.toDate = new DateTime(temp.Year, temp.Month, temp.Day, 23, 59, 59);
+                this.fromDate = new DateTime(fromDate.Year, fromDate.Month, fromDate.Day, 0, 0, 0);
+                this.toDate = new DateTime(toDate.Year, toDate.Month, toDate.Day, 23, 59, 59);
             }
 
             this.dateType = DateRangeType.DateRange;
