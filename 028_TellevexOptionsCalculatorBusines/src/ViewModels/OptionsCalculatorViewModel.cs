@@ -2039,7 +2039,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.ViewModels
                     }
                     else
                     {
-                        bool flag = false;
+                        bool inserted = false;
                         // Accounts are kept sorted by OrderNumber. A new account goes before the
                         // first one with a higher number, so accounts with equal numbers keep the
                         // order in which they arrived. For example, inserting 2 into [1, 3] gives
@@ -2049,12 +2049,12 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.ViewModels
                             if (AccountCollection[i].OrderNumber > account.OrderNumber)
                             {
                                 AccountCollection.Insert(i, account);
-                                flag = true;
+                                inserted = true;
                                 break;
                             }
                         }
 
-                        if (!flag)
+                        if (!inserted)
                         {
                             AccountCollection.Add(account);
                         }
@@ -2065,16 +2065,16 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.ViewModels
 
                 // The steps below run only once every account in the list from the last account
                 // request has reported back.
-                bool temp = false;
+                bool anyUnprocessed = false;
                 foreach (var accountT in _accountCollectionTemp)
                 {
                     if (!accountT.Processed)
                     {
-                        temp = true;
+                        anyUnprocessed = true;
                     }
                 }
 
-                if (!temp)
+                if (!anyUnprocessed)
                 {
                     // If no account holds the underlying, a placeholder account with blank Greeks
                     // rows is shown so the grid still has its summary rows. GetAnalytics and
