@@ -722,12 +722,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                         {
                             // For text such as "... Bought XYZ: BOT 10", the word before ": BOT "
                             // (XYZ) becomes the symbol.
-                            string temp1 = data.Substring(0, i);
-                            i = temp1.LastIndexOf(" ");
+                            string textBefore = data.Substring(0, i);
+                            i = textBefore.LastIndexOf(" ");
 
                             if (i != -1)
                             {
-                                detail = temp1.Substring(i + 1);
+                                detail = textBefore.Substring(i + 1);
                             }
                         }
 
