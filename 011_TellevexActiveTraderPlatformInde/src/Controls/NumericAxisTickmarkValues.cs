@@ -90,12 +90,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                 // and stop strictly below the last, so neither edge gets a tick even when it is an
                 // exact multiple.
                 var firstMultiple = (Math.Floor(this._first / increment) + 0) * increment;
-                var num = firstMultiple + increment;
-                while (num < this._last)
+                var tick = firstMultiple + increment;
+                while (tick < this._last)
                 {
-                    var val = Math.Round(num, precision);
+                    var val = Math.Round(tick, precision);
                     yield return val;
-                    num += increment;
+                    tick += increment;
                 }
             }
         }

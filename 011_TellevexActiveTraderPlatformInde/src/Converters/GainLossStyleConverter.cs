@@ -24,12 +24,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Converters
                 // Null converts to 0 and gets ZeroStyle. A non-numeric string raises
                 // FormatException and returns null, while other conversion failures are not caught
                 // here.
-                double num = System.Convert.ToDouble(value);
+                double amount = System.Convert.ToDouble(value);
                 Style baseStyle = parameter as Style;
                 // Zero and NaN keep ZeroStyle, since both comparisons below are false for them.
                 returnStyle = ZeroStyle;
-                if (num < 0) returnStyle = LossStyle;
-                if (num > 0) returnStyle = GainStyle;
+                if (amount < 0) returnStyle = LossStyle;
+                if (amount > 0) returnStyle = GainStyle;
                 returnStyle = MergeStyleIntoBase(returnStyle, baseStyle);
             }
             catch (FormatException)

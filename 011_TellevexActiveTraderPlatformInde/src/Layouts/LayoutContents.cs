@@ -34,9 +34,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
         {
             foreach (var t in Layouts)
             {
-                var temp = new LayoutProperties();
-                t.CopyTo(temp);
-                layouts.Add(temp);
+                var copy = new LayoutProperties();
+                t.CopyTo(copy);
+                layouts.Add(copy);
             }
         }
     }

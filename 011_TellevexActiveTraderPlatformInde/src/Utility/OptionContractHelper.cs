@@ -145,14 +145,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                 retValue = (optionString.Length != 6);
                 if (optionString.Length > 6)
                 {
-                    int num = 0;
+                    int prefix = 0;
                     // The prefix is everything before the last six characters, so "7150117" gives
-                    // "7". A prefix that does not parse leaves num at 0 and so reads as
+                    // "7". A prefix that does not parse leaves prefix at 0 and so reads as
                     // non-adjusted.
                     int numOfLength = optionString.Length - 6;
-                    int.TryParse(optionString.Substring(0, numOfLength), out num);
+                    int.TryParse(optionString.Substring(0, numOfLength), out prefix);
                     // If a contract has a 0 or 7 prefix, then it is non-adjusted.
-                    if (num.Equals(0) || num.Equals(7))
+                    if (prefix.Equals(0) || prefix.Equals(7))
                     {
                         retValue = false;
                     }
