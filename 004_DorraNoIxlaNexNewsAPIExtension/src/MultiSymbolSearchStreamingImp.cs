@@ -178,16 +178,16 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
         // Joins the stored symbols with single spaces. An empty list gives an empty string.
         List<string> symbolList = m_MultiSymbolSearch.Symbols;
 
-        StringBuilder tmp = new StringBuilder();
+        StringBuilder joined = new StringBuilder();
         foreach (string str in symbolList)
         {
-          if (tmp.Length > 0)
-            tmp.Append(' ');
+          if (joined.Length > 0)
+            joined.Append(' ');
 
-          tmp.Append(str);
+          joined.Append(str);
         }
 
-        return tmp.ToString();
+        return joined.ToString();
       }
       set
       {
