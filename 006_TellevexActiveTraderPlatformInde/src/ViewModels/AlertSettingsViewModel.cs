@@ -191,7 +191,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             {
                 var isPlatformDestinationAdded = false;
                 var wrappedSavedDestinations = _alertPreferences.AlertDestinations;
-                var temp = new List<AlertDestination>();
+                var destinations = new List<AlertDestination>();
                 // When preferences exist, selection mirrors the saved list; when it is null,
                 // nothing has been saved yet and the platform row defaults to selected.
                 if (wrappedSavedDestinations != null)
@@ -207,7 +207,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                             // their own IsSelected but are left out.
                             if(!isPlatformDestinationAdded)
                             {
-                                temp.Add(new AlertDestination
+                                destinations.Add(new AlertDestination
                                                         {
                                                             Name = destination.Name,
                                                             Address = ActiveTraderPlatformDestination,
@@ -223,7 +223,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                             // Other destinations are matched on name, so renaming one on the
                             // service side clears its saved selection.
                             destination.IsSelected = wrappedSavedDestinations.Any(d => d.Name.Equals(destination.Name));
-                            temp.Add(new AlertDestination(destination));
+                            destinations.Add(new AlertDestination(destination));
                         }
                     }
                 }
@@ -238,7 +238,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                             destination.IsSelected = true;
                             if (!isPlatformDestinationAdded)
                             {
-                                temp.Add(new AlertDestination
+                                destinations.Add(new AlertDestination
                                 {
                                     Name = destination.Name,
                                     Address = ActiveTraderPlatformDestination,
@@ -251,13 +251,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                         }
                         else
                         {
-                            temp.Add(new AlertDestination(destination));
+                            destinations.Add(new AlertDestination(destination));
                         }
                     }
                 }
                 // The whole list is replaced rather than edited in place, so the setter raises
                 // change notification once.
-                AlertDestinations = temp;
+                AlertDestinations = destinations;
             }
         }
 
