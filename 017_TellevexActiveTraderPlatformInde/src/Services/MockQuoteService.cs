@@ -103,9 +103,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MockServices.Servi
             {
                 long i = 0;
 
-                var temp = Configuration.Value.GetValue("MockQuoteService.updateInterval");
+                var configuredInterval = Configuration.Value.GetValue("MockQuoteService.updateInterval");
 
-                if (Int64.TryParse(temp, out i))
+                if (Int64.TryParse(configuredInterval, out i))
                 {
                     _updateInterval = i;
                 }
