@@ -56,7 +56,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 }
 
                 // Stored upper-cased; validation below still runs on the original text.
-                var temp = value.ToUpper();
+                var upperCased = value.ToUpper();
 
                 // set the error message when symbol is not valid.
                 if (!String.IsNullOrWhiteSpace(value))
@@ -84,7 +84,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 // Previous symbol is kept before overwrite, and the quote is cleared, which also
                 // clears the error set above.
                 _lastSymbol = _requestedSymbol;
-                _requestedSymbol = temp;
+                _requestedSymbol = upperCased;
                 // Setting QuoteItem to null calls ClearError, so any error set just above is
                 // removed before the change is raised.
                 QuoteItem = null;
