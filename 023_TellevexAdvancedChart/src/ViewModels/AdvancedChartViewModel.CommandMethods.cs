@@ -690,10 +690,10 @@ namespace Tellevex.AdvancedChart.ViewModels
 
             foreach (IndicatorDescriptor newDescriptor in descriptors)
             {
-                string temp = newDescriptor.ToString();
+                string descriptorText = newDescriptor.ToString();
                 // Only the first plotted descriptor is checked and added; both branches leave the
                 // loop after one pass.
-                bool exists = RecentIndicators.Any(recent => recent.ToString() == temp);
+                bool exists = RecentIndicators.Any(recent => recent.ToString() == descriptorText);
 
                 if (exists)
                     break;
