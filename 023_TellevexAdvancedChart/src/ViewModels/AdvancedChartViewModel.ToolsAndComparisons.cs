@@ -69,15 +69,15 @@ namespace Tellevex.AdvancedChart.ViewModels
             // Earlier invalid symbols are forgotten so the error message built in
             // OnAddComparisonFailed lists only this request's failures.
             InvalidComparisonCache.Clear();
-            var temp = SplitToList(symbols);
+            var symbolList = SplitToList(symbols);
             // Symbols already plotted are dropped first, so the text written back to
             // CompareSymbols holds only the new ones.
-            RemoveExistComparison(temp);
-            CompareSymbols = temp.ToString(" ");
+            RemoveExistComparison(symbolList);
+            CompareSymbols = symbolList.ToString(" ");
             lock (LockCompare)
             {
                 CompareQueue.Clear();
-                foreach (var item in temp)
+                foreach (var item in symbolList)
                 {
                     // A symbol is queued only if it passes the allowed-character check; a failing
                     // symbol records a validation error and is skipped, and the others still go
@@ -484,16 +484,16 @@ namespace Tellevex.AdvancedChart.ViewModels
         {
             if (this.CompareSymbols != null)
             {
-                List<string> temp = SplitToList(this.CompareSymbols);
+                List<string> compareSymbolList = SplitToList(this.CompareSymbols);
                 // Symbols are compared in upper case, so entries typed in lower case are matched
                 // against the returned bars symbol this way.
                 var barSymbol = bars.Symbol.ToUpper();
-                if (temp.Contains(barSymbol))
+                if (compareSymbolList.Contains(barSymbol))
                 {
-                    temp.Remove(barSymbol);
+                    compareSymbolList.Remove(barSymbol);
                     // The backing field is set directly and the change is raised by hand, so the
                     // CompareSymbols setter is not run again for this internal edit.
-                    _compareSymbols = JoinToString(temp);
+                    _compareSymbols = JoinToString(compareSymbolList);
                     this.RaisePropertyChanged("CompareSymbols");
                 }
 
@@ -683,15 +683,15 @@ namespace Tellevex.AdvancedChart.ViewModels
             return itemList;
         }
 
-        private void RemoveExistComparison(List<string> temp)
+        private void RemoveExistComparison(List<string> symbols)
         {
             // A symbol is dropped when any current comparison indicator already shows it.
-            var items = temp.Select(
+            var items = symbols.Select(
                 item => new { item, query = Indicators.ComparisonList.Where(element => ComparisonIndicatorHelperBase.GetSymbol(element) == item) })
                 .Where(a => a.query.Count() != 0).Select(a => a.item).ToList();
             foreach (var item in items)
             {
-                temp.Remove(item);
+                symbols.Remove(item);
             }
         }
         private void RequestFailed(Exception ex, string symbol)
