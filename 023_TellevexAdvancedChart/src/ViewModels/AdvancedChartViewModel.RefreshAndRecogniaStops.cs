@@ -229,19 +229,19 @@ namespace Tellevex.AdvancedChart.ViewModels {
         /// on text that is not a date.
         /// </summary>
         private static string CheckDateEnterIsWeekend(string date) {
-            DateTime temp = Convert.ToDateTime(date);
-            if (temp.DayOfWeek == DayOfWeek.Saturday) {
-                if (temp.AddDays(2) > DateTime.Now)
-                    temp = temp.AddDays(-1);
+            DateTime enteredDate = Convert.ToDateTime(date);
+            if (enteredDate.DayOfWeek == DayOfWeek.Saturday) {
+                if (enteredDate.AddDays(2) > DateTime.Now)
+                    enteredDate = enteredDate.AddDays(-1);
                 else
-                    temp = temp.AddDays(2);
-            } else if (temp.DayOfWeek == DayOfWeek.Sunday) {
-                if (temp.AddDays(1) > DateTime.Now)
-                    temp = temp.AddDays(-2);
+                    enteredDate = enteredDate.AddDays(2);
+            } else if (enteredDate.DayOfWeek == DayOfWeek.Sunday) {
+                if (enteredDate.AddDays(1) > DateTime.Now)
+                    enteredDate = enteredDate.AddDays(-2);
                 else
-                    temp = temp.AddDays(1);
+                    enteredDate = enteredDate.AddDays(1);
             }
-            return temp.ToString("MM/dd/yyyy");
+            return enteredDate.ToString("MM/dd/yyyy");
         }
 
         private void InvokeSymbolPopup(IEnumerable<SymbolInfo> symbols) {
