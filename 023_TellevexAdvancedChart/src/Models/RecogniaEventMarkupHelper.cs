@@ -430,10 +430,10 @@ namespace Tellevex.AdvancedChart.Models
             // "50|x|100" gives [50, 100]. Entries that fail int parsing are dropped silently, and
             // duplicates are kept.
             var splits = eventTypeSpecific.Split('|');
-            foreach (string str in splits)
+            foreach (string entry in splits)
             {
                 var number = 0;
-                if(int.TryParse(str, out number))
+                if(int.TryParse(entry, out number))
                 {
                     result.Add(number);
                 }
@@ -446,10 +446,10 @@ namespace Tellevex.AdvancedChart.Models
             var result = new List<int>();
             if (string.IsNullOrWhiteSpace(eventTypeSpecific)) return result;
             var splits = eventTypeSpecific.Split('|');
-            foreach (string str in splits)
+            foreach (string entry in splits)
             {
                 var number = 0;
-                if (int.TryParse(str, out number))
+                if (int.TryParse(entry, out number))
                 {
                     result.Add(number);
                 }
