@@ -123,8 +123,7 @@ namespace Tellevex.AdvancedChart.Behaviors
 
         private RecogniaEventPopup GetEventPopup()
         {
-            var retVal = Popup.Child as RecogniaEventPopup;
-            return retVal;
+            return Popup.Child as RecogniaEventPopup;
         }
 
         /// <summary>
