@@ -458,8 +458,7 @@ namespace Tellevex.AdvancedChart.ViewModels
 
         private bool ValidateChartDisplayDates()
         {
-            bool result = ValidateChartStartDate() && ValidateChartEndDate();
-            return result;
+            return ValidateChartStartDate() && ValidateChartEndDate();
         }
 
         private bool ValidateChartStartDate()
