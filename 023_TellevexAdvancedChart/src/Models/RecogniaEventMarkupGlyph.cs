@@ -205,7 +205,7 @@ namespace Tellevex.AdvancedChart.Models
             // Price takes precedence over volume, and volume over number, when several are set.
             if (pt.Price.HasValue)
             {
-                y = pane.ConvertValueToY((double)pt.Price.Value);
+                y = pane.ConvertValueToY(pt.Price.Value);
             }
             else if (pt.Volume.HasValue)
             {
