@@ -81,11 +81,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
                 Payload = orderStatusItemData
             };
 
-            var request2 = new Tellevex.Kali.Common.Abstractions.Request<OrderRequest, ResponseWrapper<bool>>(
+            var serviceRequest = new Tellevex.Kali.Common.Abstractions.Request<OrderRequest, ResponseWrapper<bool>>(
                     request,
                     this.OnOrderDetailsComplete);
 
-            request2.Invoke(this._orderService);
+            serviceRequest.Invoke(this._orderService);
         }
 
         private void HandleCurrencyExchangeRequest(OrderStatusItemData orderStatusItemData)
@@ -107,11 +107,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
                     Payload = orderStatusItemData
                 };
 
-                var request2 = new Tellevex.Kali.Common.Abstractions.Request<OrderRequest, ResponseWrapper<bool>>(
+                var serviceRequest = new Tellevex.Kali.Common.Abstractions.Request<OrderRequest, ResponseWrapper<bool>>(
                         request,
                         this.OnOrderDetailsComplete);
 
-                request2.Invoke(this._orderService);
+                serviceRequest.Invoke(this._orderService);
             }
         }
 
@@ -135,11 +135,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
                     Payload = orderStatusItemData
                 };
 
-                var request2 = new Tellevex.Kali.Common.Abstractions.Request<OrderRequest, ResponseWrapper<bool>>(
+                var serviceRequest = new Tellevex.Kali.Common.Abstractions.Request<OrderRequest, ResponseWrapper<bool>>(
                         request,
                         this.OnOrderDetailsComplete);
 
-                request2.Invoke(this._orderService);
+                serviceRequest.Invoke(this._orderService);
             }
         }
 
