@@ -76,15 +76,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences
 
         // A missing or wrong-typed stored value reads as null; defaults are then written to the
         // store and read back, so the getter never returns null.
-        OrdersSettingsPreference ret = GetBaseSettings();
+        OrdersSettingsPreference settings = GetBaseSettings();
 
-        if (ret == null)
+        if (settings == null)
         {
           RestoreSettingsToDefault();
-          ret = GetBaseSettings();
+          settings = GetBaseSettings();
         }
 
-        return ret;
+        return settings;
       }
         set
         {
@@ -102,15 +102,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences
         get
         {
 
-          List<OrdersColumnPreference> ret = GetBaseColumns();
+          List<OrdersColumnPreference> columns = GetBaseColumns();
           // An empty saved list is treated as missing and replaced with the default columns.
-          if (ret == null || ret.Count == 0)
+          if (columns == null || columns.Count == 0)
           {
             RestoreColumnsToDefault();
-            ret = GetBaseColumns();
+            columns = GetBaseColumns();
           }
 
-          return ret;
+          return columns;
         }
         set
         {
@@ -127,15 +127,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences
         get
         {
 
-          List<OrdersSortedColumnPreference> ret = GetBaseSortedBy();
+          List<OrdersSortedColumnPreference> sortedBy = GetBaseSortedBy();
           // An empty sort list is replaced with a single descending sort on OrderDateTime.
-          if (ret == null || ret.Count == 0)
+          if (sortedBy == null || sortedBy.Count == 0)
           {
             RestoreSortToDefault();
-            ret = GetBaseSortedBy();
+            sortedBy = GetBaseSortedBy();
           }
 
-          return ret;
+          return sortedBy;
         }
         set
         {
@@ -152,12 +152,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences
         {
           // Defaults to 1 when nothing is stored; unlike the other getters it does not write the
           // default back. A stored non-int value throws on the cast.
-          object ret = base[defaultType, "OrderNearingExpirationAlertDays"];
-          if (ret == null)
+          object storedDays = base[defaultType, "OrderNearingExpirationAlertDays"];
+          if (storedDays == null)
           {
             return 1;
           }
-          return (int)ret;
+          return (int)storedDays;
         }
         set
         {
