@@ -128,9 +128,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
                 {
                     // Resetting ItemsSource forces the grid to redraw columns whose visibility
                     // changed, done only when the visible count changes after first load.
-                    var o = ordersGrid.ItemsSource;
+                    var itemsSource = ordersGrid.ItemsSource;
                     ordersGrid.ItemsSource = null;
-                    ordersGrid.ItemsSource = o;
+                    ordersGrid.ItemsSource = itemsSource;
                     // Updated only inside this branch, so it starts at zero and is first recorded
                     // on the first count change after initialization.
                     this._previousColumnsCount = this._preferences.OrderColumns.Count;
