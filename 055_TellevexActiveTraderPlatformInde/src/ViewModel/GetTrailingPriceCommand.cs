@@ -33,8 +33,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
             // The parameter must be routed event args whose source is a TextBlock bound to an
             // OrderStatusItemData; anything else throws here.
             RoutedEventArgs args = (RoutedEventArgs)parameter;
-            TextBlock t = args.Source as TextBlock;
-            OrderStatusItemData orderStatusItemData = (OrderStatusItemData)t.DataContext;
+            TextBlock textBlock = args.Source as TextBlock;
+            OrderStatusItemData orderStatusItemData = (OrderStatusItemData)textBlock.DataContext;
             // The tooltip shows a placeholder and a blank time until the service fills in the real
             // values.
             orderStatusItemData.OrderStatusData.TrailToolTipText = "Retrieving...";
