@@ -1456,14 +1456,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 
             if (e.PropertyName == "Quote" && _quoteItem != null)
             {
-                var q = _quoteItem.Quote;
-                if (q != null)
+                var quote = _quoteItem.Quote;
+                if (quote != null)
                 {
                     RaisePropertyChanged(DisplaySymbolPropertyEventArgs);
                     RaisePropertyChanged(QuotePropertyEventArgs);
                     // When the item swaps its Quote, the price-field handler is attached to the
                     // new quote so bid, ask, last and tick changes keep reaching this row.
-                    q.PropertyChanged += OnQuoteDataPropertyChanged;
+                    quote.PropertyChanged += OnQuoteDataPropertyChanged;
                 }
             }
         }
