@@ -197,7 +197,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
             // If the saved day count matches no key here (for example 7), FirstOrDefault returns
             // null and AlertDays, IsExpirationAlertMessageVisibility and UpdatePreference will
             // throw on it.
-            SelectedAlertItem = AlertItemList.Where(obj => obj.AlertKey == _ordersPreferencesCache.OrderNearingExpirationAlertDays).FirstOrDefault();
+            SelectedAlertItem = AlertItemList.Where(alertItem => alertItem.AlertKey == _ordersPreferencesCache.OrderNearingExpirationAlertDays).FirstOrDefault();
 
             RaisePropertyChanged("ShowVerifiedCanceledOrders");
         }
