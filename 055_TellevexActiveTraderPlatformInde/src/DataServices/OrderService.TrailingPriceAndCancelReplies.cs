@@ -90,21 +90,21 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                                            orderRecord,
                                            statusElement = orderRecord.Element(TransStatusTag)
                                        }
-                                           into a
+                                           into recordWithStatus
                                            select new
                                            {
-                                               a.orderRecord,
-                                               a.statusElement,
-                                               errorSeverity = a.statusElement != null ? a.statusElement.GetElemValue(TransErrorSeverityTag) : string.Empty
+                                               recordWithStatus.orderRecord,
+                                               recordWithStatus.statusElement,
+                                               errorSeverity = recordWithStatus.statusElement != null ? recordWithStatus.statusElement.GetElemValue(TransErrorSeverityTag) : string.Empty
                                            }
-                                               into b
+                                               into recordWithSeverity
                                                select new
                                                {
-                                                   OrderNumber = b.orderRecord.GetElemValue(OrderNumTag),
-                                                   AccountNumber = b.orderRecord.GetElemValue(AccountNumTag),
-                                                   ResponseIndicator = b.orderRecord.GetElemValue(ResponseIndTag),
-                                                   DataError = b.statusElement != null ? b.statusElement.GetElemValue(TransErrorTextTag) : string.Empty,
-                                                   Status = string.IsNullOrEmpty(b.errorSeverity) ? ResponseStatusCode.S : b.errorSeverity == "E" ? ResponseStatusCode.F : ResponseStatusCode.W
+                                                   OrderNumber = recordWithSeverity.orderRecord.GetElemValue(OrderNumTag),
+                                                   AccountNumber = recordWithSeverity.orderRecord.GetElemValue(AccountNumTag),
+                                                   ResponseIndicator = recordWithSeverity.orderRecord.GetElemValue(ResponseIndTag),
+                                                   DataError = recordWithSeverity.statusElement != null ? recordWithSeverity.statusElement.GetElemValue(TransErrorTextTag) : string.Empty,
+                                                   Status = string.IsNullOrEmpty(recordWithSeverity.errorSeverity) ? ResponseStatusCode.S : recordWithSeverity.errorSeverity == "E" ? ResponseStatusCode.F : ResponseStatusCode.W
                                                };
                     var orders = cachedOrders.ToList();
                     if (orders != null && orders.Count > 0)
