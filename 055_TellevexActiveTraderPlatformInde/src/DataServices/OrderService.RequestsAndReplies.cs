@@ -37,10 +37,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
                     // An empty or null template means no request can be sent. The caller then gets
                     // a failure at once and no network call is made.
-                    String REQUEST_XML = GetRequestTemplate(request.RequestParams);
-                    if (!string.IsNullOrEmpty(REQUEST_XML))
+                    String requestXml = GetRequestTemplate(request.RequestParams);
+                    if (!string.IsNullOrEmpty(requestXml))
                     {
-                        para.Add("REQUEST_XML", REQUEST_XML);
+                        para.Add("REQUEST_XML", requestXml);
                         // The response and error handlers are passed through GetShuntedAction, so
                         // both the success path and the error path complete this request.
                         Update<CancelOrderRequest, ResponseWrapper<bool>>(_endpoints["MauiPassthroughEndpoint"], request, para, this.GetShuntedAction<CancelOrderRequest, ResponseWrapper<bool>>(ProcessCancelOrderResponseAsync), this.GetShuntedAction<CancelOrderRequest, ResponseWrapper<bool>>(HandleCancelOrderExceptionAsync));
