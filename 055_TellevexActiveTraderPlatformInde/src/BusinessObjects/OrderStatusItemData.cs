@@ -632,7 +632,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             {
                 // "hh" is a 12-hour clock. The embedded '\n' puts the time on the first line and
                 // the date on the second. Returns null, not "--", when the cancel date is invalid.
-                return IsCancelDateValid ? _orderStatusData.CancelDate.ToString("hh:mm:ss tt\nMM/dd/yyyy") : (string)null;
+                return IsCancelDateValid ? _orderStatusData.CancelDate.ToString("hh:mm:ss tt\nMM/dd/yyyy") : null;
             }
         }
 
