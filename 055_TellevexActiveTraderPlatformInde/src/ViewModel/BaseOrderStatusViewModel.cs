@@ -129,7 +129,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
             if (orderStatusItemData != null)
             {
                 _orderStatusItemDataColl.Remove(orderStatusItemData);
-                ((IDisposable)orderStatusItemData).Dispose();
+                orderStatusItemData.Dispose();
             }
         }
 
@@ -286,7 +286,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
             foreach (OrderStatusItemData orderStatusItemData in _orderStatusItemDataColl.ToList()) //ToList forces the evaluation right away.
             {
                 _orderStatusItemDataColl.Remove(orderStatusItemData);
-                ((IDisposable)orderStatusItemData).Dispose();
+                orderStatusItemData.Dispose();
             }
             
             for (int i = 0; i < _orderStatusColl.Count; i++)
