@@ -253,7 +253,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 			_readOnlyOrdersList = new ReadOnlyObservableCollection<OrderStatus>(_ordersList);
 
 			if (this != null)
-				((IMessagingListener)this).Subscribe();
+				this.Subscribe();
 
 			MessagingService<OrderAlertSubject>.Instance.Subscribe(subject =>
 			{
