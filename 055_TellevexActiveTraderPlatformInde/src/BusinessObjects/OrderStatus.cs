@@ -3487,8 +3487,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                         }
                         else if (IsComplexOption)
                         {
-                            string netDebitCreditEvenIndicator = DebitCreditEvenIndicator;
-                            switch (netDebitCreditEvenIndicator)
+                            switch (DebitCreditEvenIndicator)
                             {
                                 case "D":
                                     priceType = "Net Debit" + Environment.NewLine + "at " + ConvertValue(this.LimitPrice, "24D");
