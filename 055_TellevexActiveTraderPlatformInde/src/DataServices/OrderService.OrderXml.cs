@@ -216,8 +216,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 {
                     // Order numbers are logged from another enumeration of the deferred query,
                     // which is a separate parse pass from the loop below.
-                    var oNums = orderList.Select((o => o.OrderNumber));
-                    base.Logger.Info(string.Format("Orders in response: {0}", string.Join(",", oNums.ToArray())));
+                    var orderNumbers = orderList.Select((o => o.OrderNumber));
+                    base.Logger.Info(string.Format("Orders in response: {0}", string.Join(",", orderNumbers.ToArray())));
 
                     var masterOrderDictionary = new Dictionary<string, OrderStatus>();
                     var filteredOrderList = new List<OrderStatus>();
