@@ -179,8 +179,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
                     {
                         // For a path inside an ATActionMenu, the row's data is used instead of the
                         // path's own DataContext.
-                        ATActionMenu temp = (args.OriginalSource as System.Windows.Shapes.Path).ParentOfType<ATActionMenu>();
-                        if (temp != null)
+                        ATActionMenu actionMenu = (args.OriginalSource as System.Windows.Shapes.Path).ParentOfType<ATActionMenu>();
+                        if (actionMenu != null)
                         {
                             item = (sender as GridViewRow).DataContext as BaseOptionPositionItemData;
                         }
@@ -191,8 +191,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
                     }
                     else if (args.OriginalSource is Border)
                     {
-                        ATActionMenu temp = (args.OriginalSource as Border).ParentOfType<ATActionMenu>();
-                        if (temp != null)
+                        ATActionMenu actionMenu = (args.OriginalSource as Border).ParentOfType<ATActionMenu>();
+                        if (actionMenu != null)
                         {
                             item = (sender as GridViewRow).DataContext as BaseOptionPositionItemData;
                         }
