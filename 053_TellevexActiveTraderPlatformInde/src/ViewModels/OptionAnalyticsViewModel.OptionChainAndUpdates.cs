@@ -528,16 +528,16 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             // after it is then tested. For example, a part "8123456" (7 characters, starting with
             // 8) counts as mini, as does "10123456" (8 characters, starting with 10). A symbol
             // with no digit, or no C or P after it, returns false.
-            int index1 = symbol.IndexOfAny(new char[] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9' });
-            if (index1 > -1)
+            int firstDigitIndex = symbol.IndexOfAny(new char[] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9' });
+            if (firstDigitIndex > -1)
             {
-                string contractSymbol = symbol.Substring(index1);
-                int index2 = contractSymbol.IndexOfAny(new char[] { 'C', 'P' });
-                if (index2 > -1)
+                string contractSymbol = symbol.Substring(firstDigitIndex);
+                int callPutIndex = contractSymbol.IndexOfAny(new char[] { 'C', 'P' });
+                if (callPutIndex > -1)
                 {
-                    string str = contractSymbol.Substring(0, index2);
-                    if ((str.Length == 7 && "7,8,9".Contains(str[0])) ||
-                        (str.Length == 8 && "10,11".Contains(str.Substring(0, 2))))
+                    string contractPart = contractSymbol.Substring(0, callPutIndex);
+                    if ((contractPart.Length == 7 && "7,8,9".Contains(contractPart[0])) ||
+                        (contractPart.Length == 8 && "10,11".Contains(contractPart.Substring(0, 2))))
                     {
                         isMiniOption = true;
                     }
