@@ -203,7 +203,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 {
                     // Net bid/ask is computed only when every leg has a quote. A strategy with any
                     // leg still unquoted keeps its previous net values.
-                    bool areQuotesAvailable = item.StrategyLegs.All(item2 => item2.QuoteData != null && item2.QuoteData.Quote != null);
+                    bool areQuotesAvailable = item.StrategyLegs.All(leg => leg.QuoteData != null && leg.QuoteData.Quote != null);
                     if (areQuotesAvailable)
                     {
                         OAPositionsHelper.CalculateNetBidAsk(item, base.Quote);
