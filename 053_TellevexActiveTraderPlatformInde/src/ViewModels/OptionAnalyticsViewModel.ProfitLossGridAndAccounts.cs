@@ -26,12 +26,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 if (items.Count() > 0)
                 {
                     // Check if we're passing the limit
-                    int num = GetSimaulatedPositionsCount();
+                    int simulatedPositionsCount = GetSimaulatedPositionsCount();
                     // The count check covers the whole selection at once, so a selection that
                     // would go past SimulatedPositionLimit adds nothing at all, rather than adding
                     // part of it.
-                    int result = items.Count() + num;
-                    if (result > SimulatedPositionLimit)
+                    int countAfterDuplicate = items.Count() + simulatedPositionsCount;
+                    if (countAfterDuplicate > SimulatedPositionLimit)
                     {
                         // Show error dialog and exit
                         ShowErrorMessageWindow();
