@@ -561,33 +561,33 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             {
                 if (e.PropertyName.Equals("TargetPrice1"))
                 {
-                    double value1 = 0.0;
-                    if (Double.TryParse(TargetPrice1, out value1))
+                    double firstTarget = 0.0;
+                    if (Double.TryParse(TargetPrice1, out firstTarget))
                     {
                         // The value is pushed only when it differs. OnOCViewModelPropertyChanged
                         // writes FirstTarget back to TargetPrice1, and the check stops that round
                         // trip from looping.
-                        if (value1 != OCViewModel.FirstTarget)
+                        if (firstTarget != OCViewModel.FirstTarget)
                         {
-                            OCViewModel.FirstTarget = value1;
+                            OCViewModel.FirstTarget = firstTarget;
                             OCViewModel.PriceTargetChangeCommand.Execute();
                         }
                     }
                 }
                 else if (e.PropertyName.Equals("TargetPrice2"))
                 {
-                    double value2 = 0.0;
+                    double secondTarget = 0.0;
                     // A blank second target means zero, and it is always pushed.
                     if (string.IsNullOrWhiteSpace(TargetPrice2))
                     {
-                        OCViewModel.SecondTarget = value2;
+                        OCViewModel.SecondTarget = secondTarget;
                         OCViewModel.PriceTargetChangeCommand.Execute();
                     }
-                    else if (Double.TryParse(TargetPrice2, out value2))
+                    else if (Double.TryParse(TargetPrice2, out secondTarget))
                     {
-                        if (value2 != OCViewModel.SecondTarget)
+                        if (secondTarget != OCViewModel.SecondTarget)
                         {
-                            OCViewModel.SecondTarget = value2;
+                            OCViewModel.SecondTarget = secondTarget;
                             OCViewModel.PriceTargetChangeCommand.Execute();
                         }
                     }
