@@ -1291,10 +1291,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             // Only contracts that received a quote are unsubscribed.
             if (SimulatedContracts.Count > 0)
             {
-                var list = SimulatedContracts.Where(c => c.QuoteData != null).Select(c => c.Leg.Symbol).ToList();
-                if (list.Count > 0)
+                var quotedSymbols = SimulatedContracts.Where(c => c.QuoteData != null).Select(c => c.Leg.Symbol).ToList();
+                if (quotedSymbols.Count > 0)
                 {
-                    StopStreamingContracts(list);
+                    StopStreamingContracts(quotedSymbols);
                 }
             }
             foreach (var c in SimulatedContracts)
