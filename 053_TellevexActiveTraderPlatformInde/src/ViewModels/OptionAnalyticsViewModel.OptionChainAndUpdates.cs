@@ -677,7 +677,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             ProfitLossTableStrikeItem myPoint;
             foreach (double point in xPoints)
             {
-                xPoint = (double)(point);
+                xPoint = point;
                 myPoint = new ProfitLossTableStrikeItem();
                 myPoint.StrikePrice = xPoint;
                 if (this.OptionChart.Data != null)
