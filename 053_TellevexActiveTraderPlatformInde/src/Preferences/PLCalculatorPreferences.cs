@@ -51,9 +51,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences
 
                 // When nothing is stored, an empty dictionary is stored first so later changes to
                 // it reach the store.
-                var tt = new Dictionary<string, List<List<Context>>>();
-                this[_preferenceType, PrefSimulatedPositions] = tt;
-                return tt;
+                var simulatedPositions = new Dictionary<string, List<List<Context>>>();
+                this[_preferenceType, PrefSimulatedPositions] = simulatedPositions;
+                return simulatedPositions;
             }
 
             set
@@ -130,18 +130,18 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences
 
         public void UpdateSimulatedPositionsPreferences(string key, List<Context> simulatedPosition)
         {
-            List<List<Context>> tt = null;
+            List<List<Context>> keyPositions = null;
             // The first position for a key creates its group; later ones are appended, and
             // duplicates are kept.
-            if (SimulatedPositionsPreferences.TryGetValue(key, out tt))
+            if (SimulatedPositionsPreferences.TryGetValue(key, out keyPositions))
             {
-                tt.Add(simulatedPosition);
+                keyPositions.Add(simulatedPosition);
             }
             else
             {
-                tt = new List<List<Context>>();
-                tt.Add(simulatedPosition);
-                SimulatedPositionsPreferences.Add(key, tt);
+                keyPositions = new List<List<Context>>();
+                keyPositions.Add(simulatedPosition);
+                SimulatedPositionsPreferences.Add(key, keyPositions);
             }
 
             // Only the workspace preferences are saved here; column changes are saved through
