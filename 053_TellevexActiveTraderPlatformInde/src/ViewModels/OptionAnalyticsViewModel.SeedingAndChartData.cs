@@ -321,12 +321,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     persistedHorzTargetsData = _persistedPriceTargets;
                 }
 
-                var res = response.Result.Response;
+                var chartData = response.Result.Response;
                 // The dates come from the request, not the response, so the chart reflects what
                 // was asked for.
-                res.TodaysDate = response.Params.TodaysDate;
-                res.EvalDate = response.Params.EvalDate;
-                OptionChart = res;
+                chartData.TodaysDate = response.Params.TodaysDate;
+                chartData.EvalDate = response.Params.EvalDate;
+                OptionChart = chartData;
 
                 IsExpirationDateVisible = IsOptionData;
 
@@ -603,10 +603,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 }
                 else if (e.PropertyName.Equals("Volatility"))
                 {
-                    double vl = 0.0;
-                    if (Double.TryParse(Volatility, out vl))
+                    double customVolatility = 0.0;
+                    if (Double.TryParse(Volatility, out customVolatility))
                     {
-                        OCViewModel.CustomVolatility = vl;
+                        OCViewModel.CustomVolatility = customVolatility;
                         OCViewModel.VolatalityChangeCommand.Execute();
                     }
                 }
