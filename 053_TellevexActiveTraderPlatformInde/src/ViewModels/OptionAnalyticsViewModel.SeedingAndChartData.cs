@@ -478,11 +478,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
         private void SetRowOrColumnNumberForEvalExpDatesInLegendAndPLChart()
         {
-            EvalDateColumnNumberInChartLegend = 3;
-            EvalDateRowNumberInPLGrid = 2;
+            EvalDateColumnNumberInChartLegend = DefaultEvalDateColumnNumberInLegend;
+            EvalDateRowNumberInPLGrid = DefaultEvalDateRowNumberInPLGrid;
 
-            ExpDateColumnNumberInChartLegend = 4;
-            ExpDateRowNumberInPLGrid = 3;
+            ExpDateColumnNumberInChartLegend = DefaultExpDateColumnNumberInLegend;
+            ExpDateRowNumberInPLGrid = DefaultExpDateRowNumberInPLGrid;
 
             if (IsOptionData)
             {
