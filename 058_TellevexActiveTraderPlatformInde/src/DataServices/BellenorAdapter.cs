@@ -302,7 +302,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             }
 
             //Build request to get currency exchange
-            var tempList = new List<string>();
+            var currencySymbols = new List<string>();
 
             //check to see if we need to get currency rates from the server
             foreach (var symbol in intlQuoteCollection.Keys)
@@ -316,27 +316,27 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         quote.Quote.ExchangeRate = securityCache.QuoteItem.Quote.ExchangeRate;
                         CalculateUSQuote(quote.Quote);
 
-                        SecurityCacheItem tempCache;
+                        SecurityCacheItem quoteCache;
                         // TryGetValue skips quotes whose symbol has no cache entry, instead of
                         // throwing as a direct indexer lookup would.
-                        if (_serviceCache.TryGetValue(quote.Symbol, out tempCache))
+                        if (_serviceCache.TryGetValue(quote.Symbol, out quoteCache))
                         {
-                            tempCache.QuoteItem.CopyFrom(quote);
-                            tempCache.State = CacheItemState.Snapshot;
+                            quoteCache.QuoteItem.CopyFrom(quote);
+                            quoteCache.State = CacheItemState.Snapshot;
                         }
                     }
                 }
                 else
                 {
-                    tempList.Add(symbol);
+                    currencySymbols.Add(symbol);
                 }
             }
 
-            if (tempList.Count > 0)
+            if (currencySymbols.Count > 0)
             {
                 var request = new PollingRequest
                                   {
-                                      SymbolList = tempList 
+                                      SymbolList = currencySymbols 
                                   };
 
                 // The completion for the original request is called only after the follow-up rate
@@ -349,13 +349,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         {
                             foreach (var quote in response.Result)
                             {
-                                foreach (var quote1 in intlQuoteCollection[quote.Symbol])
+                                foreach (var intlQuote in intlQuoteCollection[quote.Symbol])
                                 {
-                                    quote1.Quote.ExchangeRate = quote.Quote.ExchangeRate;
-                                    CalculateUSQuote(quote1.Quote);
+                                    intlQuote.Quote.ExchangeRate = quote.Quote.ExchangeRate;
+                                    CalculateUSQuote(intlQuote.Quote);
 
-                                    _serviceCache[quote1.Symbol].QuoteItem.CopyFrom(quote1);
-                                    _serviceCache[quote1.Symbol].State = CacheItemState.Snapshot;
+                                    _serviceCache[intlQuote.Symbol].QuoteItem.CopyFrom(intlQuote);
+                                    _serviceCache[intlQuote.Symbol].State = CacheItemState.Snapshot;
                                 }
                             }
                         }
@@ -363,11 +363,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         asyncContext.Request.InvokeComplete(quoteList);
                     };
 
-                var request1 = new Request<PollingRequest, List<QuoteItem>>(request, callback);
+                var rateRequest = new Request<PollingRequest, List<QuoteItem>>(request, callback);
 
                 // The rate request goes back through this same adapter, so the currency quotes
                 // pass through the "X" branch and land in the cache as well.
-                request1.Invoke(this);
+                rateRequest.Invoke(this);
             }
             else
             {
