@@ -226,8 +226,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 							break;
 
 						case FieldTypeEnum.UINT:
-							var uint1 = (UInt)field.FieldType;
-							retVal = uint1.Value.ToString();
+							var uInt = (UInt)field.FieldType;
+							retVal = uInt.Value.ToString();
 							break;
 
 						case FieldTypeEnum.Date:
@@ -282,8 +282,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 							break;
 
 						case FieldTypeEnum.UINT:
-							var uint1 = (UInt)field.FieldType;
-							fieldValue = uint1.Value;
+							var uInt = (UInt)field.FieldType;
+							fieldValue = uInt.Value;
 							break;
 					}
 
@@ -421,15 +421,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 				{
 					if (splitFactor.Contains(":"))
 					{
-						double value1, value2;
+						double numerator, denominator;
 						var splitArray = splitFactor.Split(':');
 						if (splitArray.Length == 2)
 						{
 							// TryParse uses the current culture, so "1,5:1" is read according to
 							// the desktop's regional settings.
-							if (double.TryParse(splitArray[0], out value1) && double.TryParse(splitArray[1], out value2))
+							if (double.TryParse(splitArray[0], out numerator) && double.TryParse(splitArray[1], out denominator))
 							{
-								retVal = value1 / value2;
+								retVal = numerator / denominator;
 							}
 						}
 					}
