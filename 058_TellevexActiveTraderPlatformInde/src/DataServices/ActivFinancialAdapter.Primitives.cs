@@ -106,7 +106,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 // The subject starts as Disconnected, so the adapter's Connect logs on; OnConnect and
                 // OnBreak change the state of the same instance that observers receive.
                 ConnectionStateSubject = new ConnectionStateSubject { Source = Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject.ConnectionSource.Quotes, State = Tellevex.Kali.Common.Abstractions.ConnectionState.Disconnected };
-                _sessionModel = ClassFactory.CreateInstance<SessionModel>() as SessionModel;
+                _sessionModel = ClassFactory.CreateInstance<SessionModel>();
             }
             #endregion
 
