@@ -153,8 +153,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             {
                 // A new collection is built on every read, so bindings only see changes when
                 // "FieldsToAdd" is raised.
-                var fieldsToAdd = new ObservableCollection<QuoteField>(QuoteFields.Where(x => !x.IsVisible).Cast<QuoteField>());
-                return fieldsToAdd;
+                return new ObservableCollection<QuoteField>(QuoteFields.Where(x => !x.IsVisible));
             }
         }
 
