@@ -205,7 +205,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             quote.ExDividendDate = GetActivFieldValue(field);
                         }
                         break;
-                    case 1369:
+                    case FID_CASH_DIVIDEND_EX_DATE:
                         if (quote.Security.Type == SecurityType.DEBT)
                         {
                             quote.ExDividendDate = GetActivFieldValue(field);
@@ -251,7 +251,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             quote.Yield = yValue;
                         }
                         break;
-                    case 1405:
+                    case FID_SUDSIDIZED_7_DAY_YIELD:
                         if (quote.Security.Type == (SecurityType)ContractTypeMiniMerger)
                         {
                             double yValue;
@@ -259,7 +259,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             quote.Yield = yValue;
                         }
                         break;
-                    case 5362:
+                    case FID_FPS_30_DAY_SEC_YIELD:
                         if (quote.Security.Type == SecurityType.DEBT)
                         {
                             double yValue;
@@ -269,7 +269,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         break;
                     // Total volume is read here only for the mini adjustment type and from 5216
                     // only for MERGER. For other types these fields do not set TotalVolume.
-                    case 5224:
+                    case FID_FPS_TRADE_VOL_TOTAL:
                         if (quote.Security.Type == (SecurityType)ContractTypeMiniAdjustment)
                         {
                             long totVol;
@@ -277,7 +277,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             quote.TotalVolume = totVol;
                         }
                         break;
-                    case 5216:
+                    case FID_FPS_STATS_TOTAL_VOL:
                         if (quote.Security.Type == SecurityType.MERGER)
                         {
                             long totVol;
@@ -285,52 +285,52 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             quote.TotalVolume = totVol;
                         }
                         break;
-                    case 1440:
+                    case FID_PE_RATIO_DILUTED:
                         double peValue;
                         GetActivFieldValue(field, out peValue);
                         quote.PERatio = peValue;
                         break;
-                    case 5206:
+                    case FID_FPS_STATS_ISSUES_ADVANCING:
                         long advValue;
                         GetActivFieldValue(field, out advValue);
                         quote.AdvancingIssues = advValue;
                         break;
-                    case 5207:
+                    case FID_FPS_STATS_ISSUES_DECLINING:
                         long decValue;
                         GetActivFieldValue(field, out decValue);
                         quote.DecliningIssues = decValue;
                         break;
-                    case 5208:
+                    case FID_FPS_STATS_ISSUES_UNCHANGED:
                         long uncValue;
                         GetActivFieldValue(field, out uncValue);
                         quote.UnchangedIssues = uncValue;
                         break;
-                    case 5214:
+                    case FID_FPS_STATS_TOTAL_ISSUES:
                         long ttlValue;
                         GetActivFieldValue(field, out ttlValue);
                         quote.TotalIssues = ttlValue;
                         break;
-                    case 5212:
+                    case FID_FPS_STATS_NEW_HIGHS:
                         long newHiValue;
                         GetActivFieldValue(field, out newHiValue);
                         quote.NewHighs = newHiValue;
                         break;
-                    case 5213:
+                    case FID_FPS_STATS_NEW_LOW:
                         long newLoValue;
                         GetActivFieldValue(field, out newLoValue);
                         quote.NewLows = newLoValue;
                         break;
-                    case 5217:
+                    case FID_FPS_STATS_VOL_ADVANCING:
                         long volAdv;
                         GetActivFieldValue(field, out volAdv);
                         quote.VolumeAdvancing = volAdv;
                         break;
-                    case 5218:
+                    case FID_FPS_STATS_VOLUME_DECLINING:
                         long volDec;
                         GetActivFieldValue(field, out volDec);
                         quote.VolumeDeclining = volDec;
                         break;
-                    case 5219:
+                    case FID_FPS_STATS_VOLUME_UNCHANGED:
                         long volUnc;
                         GetActivFieldValue(field, out volUnc);
                         quote.VolumeUnchanged = volUnc;
@@ -358,7 +358,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     // FpsSymbol falls back to the security symbol when the field is null or empty.
                     // For non-option types UnderlyingSymbol takes the raw value, so it can become
                     // empty. For options the underlying comes only from 5515.
-                    case 5220:
+                    case FID_FPS_SYMBOL:
                         var fpsSumVal = GetActivFieldValue(field);
                         quote.FpsSymbol = !String.IsNullOrEmpty(fpsSumVal) ? fpsSumVal : quote.Security.Symbol;
                         if (quote.Security.Type != SecurityType.OPTION)
@@ -366,64 +366,64 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             quote.UnderlyingSymbol = fpsSumVal;
                         }
                         break;
-                    case 5515:
+                    case FID_UNDERLYING_SYMBOL:
                         quote.UnderlyingSymbol = GetActivFieldValue(field);
                         break;
                     // TradingSymbol falls back to the symbol when the field is empty, so it always
                     // holds a usable value after this field arrives.
-                    case 5233:
+                    case FID_FBSI_SYMBOL:
                         var tradingSymbol = GetActivFieldValue(field);
                         quote.Security.TradingSymbol = !String.IsNullOrEmpty(tradingSymbol) ? tradingSymbol : quote.Security.Symbol;
                         break;
                     case 5396:
                         quote.SplitFactor = GetSplitFactor(GetActivFieldValue(field));
                         break;
-                    case 5429:
+                    case FID_DELTA:
                         double delValue;
                         GetActivFieldValue(field, out delValue);
                         quote.Delta = delValue;
                         break;
-                    case 5430:
+                    case FID_GAMMA:
                         double gamValue;
                         GetActivFieldValue(field, out gamValue);
                         quote.Gamma = gamValue;
                         break;
-                    case 5431:
+                    case FID_VEGA:
                         double vegValue;
                         GetActivFieldValue(field, out vegValue);
                         quote.Vega = vegValue;
                         break;
-                    case 5432:
+                    case FID_THETA:
                         double theValue;
                         GetActivFieldValue(field, out theValue);
                         quote.Theta = theValue;
                         break;
-                    case 5433:
+                    case FID_RHO:
                         double rhoValue;
                         GetActivFieldValue(field, out rhoValue);
                         quote.Rho = rhoValue;
                         break;
-                    case 5436:
+                    case FID_IVBID:
                         double ivbValue;
                         GetActivFieldValue(field, out ivbValue);
                         quote.IVBid = ivbValue;
                         break;
-                    case 5437:
+                    case FID_IVASK:
                         double ivaValue;
                         GetActivFieldValue(field, out ivaValue);
                         quote.IVAsk = ivaValue;
                         break;
-                    case 5438:
+                    case FID_IVMID:
                         double ivmValue;
                         GetActivFieldValue(field, out ivmValue);
                         quote.IVMid = ivmValue;
                         break;
-                    case 5434:
+                    case FID_INTRINSIC_VALUE:
                         double intValue;
                         GetActivFieldValue(field, out intValue);
                         quote.IntrinsicValue = intValue;
                         break;
-                    case 5435:
+                    case FID_TIME_VALUE:
                         double tvValue;
                         GetActivFieldValue(field, out tvValue);
                         quote.TimeValue = tvValue;
@@ -454,45 +454,45 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             }
                         }
                         break;
-                    case 5610:
+                    case FID_DIVIDEND_NATIVE:
                         double divValueNative;
                         GetActivFieldValue(field, out divValueNative);
                         quote.DividendNative = divValueNative;
                         break;
-                    case 5611:
+                    case FID_DIVIDEND_CURRENCY_NATIVE:
                         quote.DividendCurrencyNative = GetActivFieldValue(field);
                         break;
-                    case 5609:
+                    case FID_FPS_OPTION_TYPES:
                         var exeTypes = GetActivFieldValue(field);
                         quote.OptionTypeList = OptionTypesHelper.ParseOptionTypeList(exeTypes);
                         break;
                     // The sector classification fields are accepted only for relationship
                     // RELATIONSHIP_ID_8000, and so are FuturesGroup and the 267 description.
-                    case 5613:
+                    case FID_FPS_SECTOR:
                         if (relationshipId == RELATIONSHIP_ID_8000)
                         {
                             quote.Sector = GetActivFieldValue(field);
                         }
                         break;
-                    case 5614:
+                    case FID_FPS_INDUSTRY_GROUP:
                         if (relationshipId == RELATIONSHIP_ID_8000)
                         {
                             quote.IndustryGroup = GetActivFieldValue(field);
                         }
                         break;
-                    case 5615:
+                    case FID_FPS_INDUSTRY:
                         if (relationshipId == RELATIONSHIP_ID_8000)
                         {
                             quote.Industry = GetActivFieldValue(field);
                         }
                         break;
-                    case 5616:
+                    case FID_FPS_SUB_INDUSTRY:
                         if (relationshipId == RELATIONSHIP_ID_8000)
                         {
                             quote.SubIndustry = GetActivFieldValue(field);
                         }
                         break;
-                    case 5606:
+                    case FID_FUTURE_GROUP:
                         if (quote.Security.Type == (SecurityType)ContractTypeMiniSpinoff
                             && relationshipId == RELATIONSHIP_ID_8000)
                         {
@@ -511,7 +511,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             quote.Security.Description = GetActivFieldValue(field);
                         }
                         break;
-                    case 5101:
+                    case FID_FPS_ISSUER_DESC:
                         if (quote.Security.Type == (SecurityType)ContractTypeMiniAdjustment
                             || quote.Security.Type == SecurityType.MERGER
                             || quote.Security.Type == SecurityType.ADJUSTMENT
@@ -584,7 +584,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             quote.Dividend = divValue;
                         }
                         break;
-                    case 1366:
+                    case FID_TOTAL_CASH_DIVIDEND_DISTRIBUTION:
                         if (quote.Security.Type == SecurityType.DEBT)
                         {
                             double divValue;
@@ -599,7 +599,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             quote.DividendDate = GetActivFieldValue(field);
                         }
                         break;
-                    case 1367:
+                    case FID_CASH_DIVIDEND_PAYMENT_DATE:
                         if (quote.Security.Type == SecurityType.DEBT)
                         {
                             quote.DividendDate = GetActivFieldValue(field);
@@ -741,21 +741,21 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         case 1134:
                             quote.Condition = GetActivFieldValue(field);
                             break;
-                        case 5001:
+                        case FID_FPS_ACTIVITY_TIME_LAST:
                             DateTime pitTimeValue;
                             if (DateTime.TryParse(GetActivFieldValue(field), out pitTimeValue))
                             {
                                 quote.ActivityTimeLast = pitTimeValue;
                             }
                             break;
-                        case 5000:
+                        case FID_FPS_ACTIVITY_DATE_LAST:
                             DateTime pitDateValue;
                             if (DateTime.TryParse(GetActivFieldValue(field), CultureInfo.InvariantCulture, DateTimeStyles.None, out pitDateValue))
                             {
                                 quote.ActivityDateLast = pitDateValue;
                             }
                             break;
-                        case 5417:
+                        case FID_FPS_PRIMARY_EXCHANGE:
                             quote.PrimaryExchange = GetFPSExchangeName(GetActivFieldValue(field));
                             break;
                         default:
