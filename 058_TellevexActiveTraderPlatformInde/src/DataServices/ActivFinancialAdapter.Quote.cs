@@ -583,7 +583,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
                 #region ActivityDateLast, ActivityTimeLast
 
-                fieldId = 5000;
+                fieldId = FID_FPS_ACTIVITY_DATE_LAST;
                 foundValue = false;
 
                 // Field 5000 is consulted only for fund-like and adjustment types. For all other
@@ -739,7 +739,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
                 // foundValue is reset so that the ActivityTimeLast search does not depend on the
                 // outcome of the date search.
-                fieldId = 5001;
+                fieldId = FID_FPS_ACTIVITY_TIME_LAST;
                 foundValue = false;
 
                 if (quote.Security.Type == SecurityType.MutualFund || quote.Security.Type == SecurityType.MiniAdjustment ||
