@@ -542,15 +542,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 //valuation date & time are outside of the scope of symbols they operate on. They are separate FIDs shared for all symbols.
                 DateTime valuationDate = DateTime.MinValue;
                 string valuationTime = null;
-                if (_fieldListValidator.IsFieldPresent(5000))
+                if (_fieldListValidator.IsFieldPresent(FID_INIT_FILTER_DATE))
                 {
-                    var field = _fieldListValidator.GetField(5000);
+                    var field = _fieldListValidator.GetField(FID_INIT_FILTER_DATE);
                     DateTime.TryParse(GetActivFieldValue(field), CultureInfo.InvariantCulture, DateTimeStyles.None, out valuationDate);
                 }
 
-                if (_fieldListValidator.IsFieldPresent(5001))
+                if (_fieldListValidator.IsFieldPresent(FID_INIT_FILTER_TIME))
                 {
-                    var field = _fieldListValidator.GetField(5001);
+                    var field = _fieldListValidator.GetField(FID_INIT_FILTER_TIME);
                     valuationTime = GetActivFieldValue(field);
                 }
 
