@@ -150,11 +150,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         /// <summary>
         /// Any parameter that is not an order status is ignored, including null.
         /// </summary>
-        public ICommand ReplaceTradeCommand => this._replaceTradeCommand ?? (this._replaceTradeCommand = new RelayCommand<object>((obj) =>
+        public ICommand ReplaceTradeCommand => this._replaceTradeCommand ?? (this._replaceTradeCommand = new RelayCommand<object>((parameter) =>
             {
-                if (obj is TradeArmorOrderStatus)
+                if (parameter is TradeArmorOrderStatus)
                 {
-                    InitializeReplaceOrder((TradeArmorOrderStatus)obj);
+                    InitializeReplaceOrder((TradeArmorOrderStatus)parameter);
                 }
             }
             ));
@@ -243,9 +243,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             DeleteTriggerRequest.Invoke(AlertService);
         }
 
-        private void DeletedTriggersCallback(Response<List<String>, ResponseWrapper<bool>> obj)
+        private void DeletedTriggersCallback(Response<List<String>, ResponseWrapper<bool>> response)
         {
-            var status = obj.Result.Status;
+            var status = response.Result.Status;
         }
 
         private void GetPriceTriggers()
