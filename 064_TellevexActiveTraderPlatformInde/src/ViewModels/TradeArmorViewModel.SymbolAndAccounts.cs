@@ -291,9 +291,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             // SetChartSettings if it is null.
             SetChartSettings(preference.ChartSettings);
             
-            var cp = new ChartPreference {ShowTabHeader = false};
-            cp.Preferences.Add(preference);
-            return cp;
+            var chartPreference = new ChartPreference {ShowTabHeader = false};
+            chartPreference.Preferences.Add(preference);
+            return chartPreference;
         }
 
         /// <summary>
@@ -464,7 +464,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             // Both legs are built as sell-side condition orders. Time in force, trade type,
             // condition, quantity and expiration alert days come from the shared _tradeItem, so
             // the two legs always carry the same values for these.
-            var cOrder = new ConditionOrder(SectionType.Sell)
+            var conditionOrder = new ConditionOrder(SectionType.Sell)
             {
                 TradeItem = trade
             };
@@ -472,21 +472,21 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             if (Quote != null)
             {
                 // Without a quote the trade keeps whatever Security it already had.
-                cOrder.TradeItem.Security = Quote.Security;
+                conditionOrder.TradeItem.Security = Quote.Security;
             }
 
-            cOrder.TradeItem.AccountData = SelectedAccount;
-            cOrder.TradeItem.TIF = _tradeItem.TIF;
-            cOrder.TradeItem.TradeType = _tradeItem.TradeType;
-            cOrder.TradeItem.Condition = _tradeItem.Condition;
-            cOrder.TradeItem.Quantity = _tradeItem.Quantity;
+            conditionOrder.TradeItem.AccountData = SelectedAccount;
+            conditionOrder.TradeItem.TIF = _tradeItem.TIF;
+            conditionOrder.TradeItem.TradeType = _tradeItem.TradeType;
+            conditionOrder.TradeItem.Condition = _tradeItem.Condition;
+            conditionOrder.TradeItem.Quantity = _tradeItem.Quantity;
             // The skip-preview and skip-confirm flags are captured on each order when it is built,
             // so later changes to these settings do not affect an order already created.
-            cOrder.TradeItem.IsSOP = CanSkipPreview;
-            cOrder.TradeItem.IsSOC = CanSkipConfirm; 
-            cOrder.TradeItem.GtcExpirationAlertSettingDays = _tradeItem.GtcExpirationAlertSettingDays;
+            conditionOrder.TradeItem.IsSOP = CanSkipPreview;
+            conditionOrder.TradeItem.IsSOC = CanSkipConfirm; 
+            conditionOrder.TradeItem.GtcExpirationAlertSettingDays = _tradeItem.GtcExpirationAlertSettingDays;
 
-            return cOrder;
+            return conditionOrder;
         }
 
         /// <summary>
