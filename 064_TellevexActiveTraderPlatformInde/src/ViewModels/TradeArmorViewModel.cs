@@ -537,11 +537,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             }
             set
             {
-                DateTime? temp = value == null ? (DateTime?)null : value.DateTimeItem;
+                DateTime? newExpirationTime = value == null ? (DateTime?)null : value.DateTimeItem;
                 // Returns early only when both the cached menu item and the trade's expiration
                 // time already agree; if the trade item was changed elsewhere, assigning the same
                 // menu item still pushes its time back into the trade.
-                if (Equals(_gtcTime, value) && temp == _tradeItem.GtcExpirationTime)
+                if (Equals(_gtcTime, value) && newExpirationTime == _tradeItem.GtcExpirationTime)
                 {
                     return;
                 }
