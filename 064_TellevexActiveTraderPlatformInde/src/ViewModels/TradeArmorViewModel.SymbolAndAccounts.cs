@@ -599,7 +599,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 for (int i = ContextualOrders.Count - 1; i >= 0; i--)
                 {
                     TradeArmorOrderStatus orderStatus = ContextualOrders[i];
-                    ((ObservableObject)orderStatus.InternalOrderStatus).PropertyChanged -= OnOrderStatusPropertyChanged;
+                    orderStatus.InternalOrderStatus.PropertyChanged -= OnOrderStatusPropertyChanged;
                     orderStatus.Cleanup();
                     ContextualOrders.RemoveAt(i);
                 }
