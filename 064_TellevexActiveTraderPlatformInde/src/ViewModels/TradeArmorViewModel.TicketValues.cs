@@ -7,6 +7,7 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Interfaces;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
 using Tellevex.Kali.Common.Abstractions;
 
 namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
@@ -289,7 +290,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     // GTC dates are limited to a window of 181 days starting today. Every
                     // non-trading day inside the window is blacked out one day at a time, and
                     // everything from day 181 onward is blacked out as a single range.
-                    var expiryDate = CurrentDate.AddDays(181);
+                    var expiryDate = CurrentDate.AddDays(TradeArmorHelper.GTCExpiryDays);
                     var date = CurrentDate;
                     do
                     {
@@ -299,7 +300,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                         }
                         date = date.AddDays(1);
                     } while (date < expiryDate);
-                    blackoutDates.Add(new CalendarDateRange(CurrentDate.AddDays(181), DateTime.MaxValue));
+                    blackoutDates.Add(new CalendarDateRange(CurrentDate.AddDays(TradeArmorHelper.GTCExpiryDays), DateTime.MaxValue));
                 }
 
                 BlackoutDates = blackoutDates;
