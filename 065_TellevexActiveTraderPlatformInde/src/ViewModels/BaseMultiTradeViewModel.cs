@@ -1530,17 +1530,17 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                 item.TradeItem.GtcExpirationDate = time.Value;
                                 item.TradeItem.GtcExpirationTime = item.GTCTime.DateTimeItem;
 
-                                DateTime temp = (DateTime)item.TradeItem.GtcExpirationDate;
+                                DateTime expirationDate = (DateTime)item.TradeItem.GtcExpirationDate;
                                 // Takes the date part from GtcExpirationDate and the hour, minute
                                 // and second from GtcExpirationTime, so the two compare as one
                                 // moment against the close.
-                                DateTime gtcExpirationAndTimeFilled = new DateTime(temp.Year, temp.Month, temp.Day, ((DateTime)item.TradeItem.GtcExpirationTime).Hour, ((DateTime)item.TradeItem.GtcExpirationTime).Minute, ((DateTime)item.TradeItem.GtcExpirationTime).Second);
+                                DateTime gtcExpirationAndTimeFilled = new DateTime(expirationDate.Year, expirationDate.Month, expirationDate.Day, ((DateTime)item.TradeItem.GtcExpirationTime).Hour, ((DateTime)item.TradeItem.GtcExpirationTime).Minute, ((DateTime)item.TradeItem.GtcExpirationTime).Second);
 
                                 // Calling .Value throws if the session data has no close time. The
                                 // loop has no guard for that case.
                                 DateTime marketCloseDateTime = item.SessionModelData.GetMarketCloseDateTime().Value;
                                 if (marketCloseDateTime == gtcExpirationAndTimeFilled)
-                                    item.TradeItem.TIF = Trade.AllTIFList.FirstOrDefault(item1 => item1.Key == Trade.TIFs.Day);
+                                    item.TradeItem.TIF = Trade.AllTIFList.FirstOrDefault(tif => tif.Key == Trade.TIFs.Day);
                                 else if (marketCloseDateTime > gtcExpirationAndTimeFilled)
                                     item.TradeItem.TIF.CustomAbbreviation = "Custom Day";
                                 else if (marketCloseDateTime < gtcExpirationAndTimeFilled)
@@ -1554,7 +1554,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                         DateTime newDateTime = item.GetTradingDayCloseto180Day();
 
                                         if (gtcExpirationAndTimeFilled == newDateTime)
-                                            item.TradeItem.TIF = Trade.AllTIFList.FirstOrDefault(item1 => item1.Key == Trade.TIFs.GoodTilCancelled);
+                                            item.TradeItem.TIF = Trade.AllTIFList.FirstOrDefault(tif => tif.Key == Trade.TIFs.GoodTilCancelled);
                                         else
                                             item.TradeItem.TIF.CustomAbbreviation = "Custom GTC";
                                     }
@@ -1564,7 +1564,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                         DateTime marketCloseDateNextTradingDay = item.SessionModelData.GetMarketCloseDateTime(nextTradingday).Value;
 
                                         if (gtcExpirationAndTimeFilled == marketCloseDateNextTradingDay)
-                                            item.TradeItem.TIF = Trade.AllTIFList.FirstOrDefault(item1 => item1.Key == Trade.TIFs.Day);
+                                            item.TradeItem.TIF = Trade.AllTIFList.FirstOrDefault(tif => tif.Key == Trade.TIFs.Day);
                                         else if (gtcExpirationAndTimeFilled < marketCloseDateNextTradingDay)
                                             item.TradeItem.TIF.CustomAbbreviation = "Custom Day";
                                         else if (gtcExpirationAndTimeFilled > marketCloseDateNextTradingDay)
