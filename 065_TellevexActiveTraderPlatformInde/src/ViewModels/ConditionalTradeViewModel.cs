@@ -711,9 +711,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
 				if (!string.IsNullOrEmpty(conditionOrder.Symbol))
 				{
-					List<string> list = new List<string>();
-					list.Add(conditionOrder.Symbol);
-					StartStreaming(list, conditionOrder);
+					List<string> symbols = new List<string>();
+					symbols.Add(conditionOrder.Symbol);
+					StartStreaming(symbols, conditionOrder);
 				}
 				else
 				{
