@@ -85,14 +85,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         /// <summary>Writes the edited presets back into the shared preferences (saved by the caller).</summary>
         public void UpdatePreferences()
         {
-            var list = new ObservableCollection<PresetType>(_presets);
+            var presets = new ObservableCollection<PresetType>(_presets);
             if (_isOption)
             {
-                _preferences.DirectedTradePresetListForOptions = list;
+                _preferences.DirectedTradePresetListForOptions = presets;
             }
             else
             {
-                _preferences.DirectedTradePresetList = list;
+                _preferences.DirectedTradePresetList = presets;
             }
         }
     }
