@@ -31,11 +31,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Converters
             if (value is string)
             {
                 //get value to invariant culture in upper case
-                string str = value as string;
+                string text = value as string;
 
                 // This uses the invariant culture rather than the culture argument, so the result
                 // does not depend on the user's locale settings.
-                return str.ToUpperInvariant();
+                return text.ToUpperInvariant();
             }
 
             return value;
