@@ -167,8 +167,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 ToolLayoutProperties.ToolContext["PersistedTicketKey"] = new List<Context>();
             }
 
-            var legsContext = ToolLayoutProperties.ToolContext["PersistedTicketKey"] as List<Context>;
-            return legsContext;
+            return ToolLayoutProperties.ToolContext["PersistedTicketKey"] as List<Context>;
         }
 
         public void OnMLOTradeLegPropertyChanged(object sender, PropertyChangedEventArgs e)
