@@ -291,7 +291,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                // Both side prefixes are removed so that primary and secondary grid
                                // columns map to the same preference ID.
                                var selectedColumn = SelectedColumnName.Replace( "PrimaryOption.", string.Empty ).Replace( "SecondaryOption.", string.Empty);
-                               var item = columns.Where( item1 => item1.ColumnID == selectedColumn ).FirstOrDefault();
+                               var item = columns.Where( column => column.ColumnID == selectedColumn ).FirstOrDefault();
                                if ( item != null )
                                {
                                    columns.Remove( item );
@@ -308,7 +308,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                }
                                // A removed column must also leave the sort order, or sorting would
                                // still refer to a column that is no longer shown.
-                               var sortColumn = _optionChainPreferences.PreferenceData.SortedBy.Where( item1 => item1.ColumnID == selectedColumn ).FirstOrDefault();
+                               var sortColumn = _optionChainPreferences.PreferenceData.SortedBy.Where( column => column.ColumnID == selectedColumn ).FirstOrDefault();
                                if ( sortColumn != null )
                                {
                                    _optionChainPreferences.PreferenceData.SortedBy.Remove( sortColumn );
