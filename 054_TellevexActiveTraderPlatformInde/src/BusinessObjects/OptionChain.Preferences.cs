@@ -64,10 +64,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         /// Parses through ToString so a stored string such as "6" or a boxed int both work; null or
         /// text like "abc" yields the default.
         /// </summary>
-        private int GetIntegerValue(object obj, int defaultValue)
+        private int GetIntegerValue(object storedValue, int defaultValue)
         {
             int i;
-            return obj != null && int.TryParse(obj.ToString(), out i) ? i : defaultValue;
+            return storedValue != null && int.TryParse(storedValue.ToString(), out i) ? i : defaultValue;
         }
     }
 }
