@@ -407,7 +407,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls {
         /// </summary>
         public object CommandParameter {
             get {
-                return (object)GetValue(CommandParameterProperty);
+                return GetValue(CommandParameterProperty);
             }
             set {
                 SetValue(CommandParameterProperty, value);
