@@ -466,14 +466,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
                 char keyPressesd = ' ';
 
                 //only letters and numbers are allowed
-                if ((int)e.Key >= 34 && (int)e.Key <= 43)
+                if ((int)e.Key >= (int)Key.D0 && (int)e.Key <= (int)Key.D9)
                 {
                     // Keys in this range are the top-row digits, so subtracting the first code
                     // gives the digit itself; the code at the start of the range becomes '0' and
                     // each following key one higher.
-                    keyPressesd = ((int)e.Key - 34).ToString()[0];
+                    keyPressesd = ((int)e.Key - (int)Key.D0).ToString()[0];
                 }
-                else if ((int)e.Key >= 44 && (int)e.Key <= 69)
+                else if ((int)e.Key >= (int)Key.A && (int)e.Key <= (int)Key.Z)
                 {
                     // Keys in this range are letters whose enum name is the letter, so the first
                     // character of the name is used as the shortcut.
