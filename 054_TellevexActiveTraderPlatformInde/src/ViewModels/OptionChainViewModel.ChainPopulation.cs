@@ -480,7 +480,7 @@ public partial class OptionChainViewModel : BaseQuoteViewModel, IOptionChainView
     {
        // Preference value 5 means no default expiration, so an error is shown and every expiration
        // is cleared.
-       if (_optionChainPreferences.DefaultExpirationFilter == 5)
+       if (_optionChainPreferences.DefaultExpirationFilter == (int)ExpirationDateFilter.NoExpirations)
        {
             ErrorText = _expirationDateErrorMessage;
             
@@ -505,7 +505,7 @@ public partial class OptionChainViewModel : BaseQuoteViewModel, IOptionChainView
             var dateFilter =
                 (ExpirationDateFilter)(Enum.IsDefined(typeof(ExpirationDateFilter), expDatefilter)
                     ? expDatefilter
-                    : 4);
+                    : (int)ExpirationDateFilter.All);
 
             foreach (var expiryDate in _expirationDates)
             {
