@@ -562,7 +562,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
             // The error text is kept when the default expiration filter is 5. For any other
             // preference it is cleared once legs have arrived.
-            if (_optionChainPreferences.DefaultExpirationFilter != 5)
+            if (_optionChainPreferences.DefaultExpirationFilter != (int)ExpirationDateFilter.NoExpirations)
             {
                 ErrorText = string.Empty;
             }
