@@ -56,7 +56,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         [DataMember]
         public int DefaultExpirationFilter
         {
-            get { return GetIntegerValue(this[PreferenceType.Session, "DefaultExpirationFilter"], 1); }
+            get { return GetIntegerValue(this[PreferenceType.Session, "DefaultExpirationFilter"], (int)ExpirationDateFilter.Next3Months); }
             set { this[PreferenceType.Session, "DefaultExpirationFilter"] = value; }
         }
 
