@@ -32,7 +32,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
         protected void ProcessMarginCallsAsync(HttpServiceContext<BalanceRequest, ResponseWrapper<AccountBalances>> asyncContext)
         {
-            ResponseWrapper<AccountBalances> geResponse = new ResponseWrapper<AccountBalances>(_logger);
+            ResponseWrapper<AccountBalances> marginCallsResponse = new ResponseWrapper<AccountBalances>(_logger);
 
             try
             {
@@ -41,9 +41,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 var accountBalancesCacheResult = _accountBalancesCache.FirstOrDefault(a => a.AccountNumber == asyncContext.Request.RequestParams.Account.Number);
                 if (accountBalancesCacheResult == null)
                 {
-                    geResponse.Response = null;
-                    geResponse.Status = ResponseStatusCode.Error;
-                    asyncContext.Request.InvokeComplete(geResponse);
+                    marginCallsResponse.Response = null;
+                    marginCallsResponse.Status = ResponseStatusCode.Error;
+                    asyncContext.Request.InvokeComplete(marginCallsResponse);
                     return;
                 }
 
@@ -53,7 +53,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
                 // A failed status skips all parsing. The cached balances are still returned
                 // unchanged, with the status that ParseMauiStatus set.
-                if (geResponse.ParseMauiStatus(doc, MethodBase.GetCurrentMethod().Name) == ResponseStatusCode.Success)
+                if (marginCallsResponse.ParseMauiStatus(doc, MethodBase.GetCurrentMethod().Name) == ResponseStatusCode.Success)
                 {
                     // IsError will be true only if Severity = 'E'. Severity = 'W' we do not want to error out
                     // Since this results in errors seen in Active trader message bar. Hence we add a new property
@@ -71,7 +71,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         accountBalances.StatusMessage = requestStatus.Message;
                         // A message with any severity other than "E" becomes a warning rather than
                         // an error. The parsed data is still applied in that case.
-                        geResponse.Status = requestStatus.IsError == true ? ResponseStatusCode.Error : ResponseStatusCode.Warning;
+                        marginCallsResponse.Status = requestStatus.IsError == true ? ResponseStatusCode.Error : ResponseStatusCode.Warning;
                     }
 
                     // Handle Cycle Date and Time Stamp
@@ -214,18 +214,18 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     }
                 }
 
-                geResponse.Response = accountBalances;
+                marginCallsResponse.Response = accountBalances;
 
-                asyncContext.Request.InvokeComplete(geResponse);
+                asyncContext.Request.InvokeComplete(marginCallsResponse);
             }
             catch (Exception e)
             {
                 // Any parse or conversion failure comes here. The response carries no balances,
                 // only the error status.
                 _logger.Error(MethodBase.GetCurrentMethod(), "Error processing margin call response", e);
-                geResponse.Response = null;
-                geResponse.Status = ResponseStatusCode.Error;
-                asyncContext.Request.InvokeComplete(geResponse);
+                marginCallsResponse.Response = null;
+                marginCallsResponse.Status = ResponseStatusCode.Error;
+                asyncContext.Request.InvokeComplete(marginCallsResponse);
             }
         }
 
@@ -278,13 +278,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             var timeStamp = xmlResponse.Descendants(PositionNamespace + DCAsOfDateTag).SingleOrDefault();
                             if (timeStamp != null)
                             {
-                                string ts = timeStamp.Value.ToString();
-                                DateTime dt;
+                                string asOfDateText = timeStamp.Value.ToString();
+                                DateTime asOfDate;
                                 // An empty or unparseable as-of value keeps the previous
                                 // TimeStamp. Parsing uses the current culture.
-                                if (!string.IsNullOrEmpty(ts) && DateTime.TryParse(ts, out dt))
+                                if (!string.IsNullOrEmpty(asOfDateText) && DateTime.TryParse(asOfDateText, out asOfDate))
                                 {
-                                    accountBalances.TimeStamp = dt;
+                                    accountBalances.TimeStamp = asOfDate;
                                 }
                             }
                         }
