@@ -137,7 +137,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     // The flag is taken from configuration only when the key exists and parses as
                     // a boolean, so a value such as "yes" or an empty string turns the feature on
                     // rather than off.
-                    if (alertConfigurationDictionary != null && alertConfigurationDictionary.TryGetValue("DisplayNewTags", out string alertValueTemp) && bool.TryParse(alertValueTemp, out alertTagValue))
+                    if (alertConfigurationDictionary != null && alertConfigurationDictionary.TryGetValue("DisplayNewTags", out string displayNewTagsText) && bool.TryParse(displayNewTagsText, out alertTagValue))
                     {
                         _userConfigurationModel.IsBalancesNewTagsAvailable = alertTagValue;
                     }
