@@ -33,12 +33,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Converters
             // unchanged, so the binding source must yield decimal to be coloured.
             if (value is decimal)
             {
-                decimal decVal = (decimal)value;
-                if (decVal > 0)
+                decimal amount = (decimal)value;
+                if (amount > 0)
                 {
                     value = ThemeManager.ThemeResources["GlobalGainBrush_d"];
                 }
-                else if (decVal < 0)
+                else if (amount < 0)
                 {
                     value = ThemeManager.ThemeResources["GlobalLossBrush_d"];
                 }
