@@ -525,7 +525,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         {
             if (SelectedAccount != null)
             {
-                var tradingProfileRquest = new Request<string, ResponseWrapper<TradingProfileData>>(SelectedAccount.Number,
+                var tradingProfileRequest = new Request<string, ResponseWrapper<TradingProfileData>>(SelectedAccount.Number,
                     result =>
                     {
                         //If account number doesn't match, ignore
@@ -550,7 +550,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                         }
                     });
 
-                tradingProfileRquest.Invoke(TradingProfileService.Value);
+                tradingProfileRequest.Invoke(TradingProfileService.Value);
             }
         }
 
