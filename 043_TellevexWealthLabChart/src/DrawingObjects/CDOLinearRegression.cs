@@ -29,32 +29,32 @@ namespace Tellevex.WealthLab.Chart.DrawingObjects
                 if (this.ChartHost.EndBar >= bar)
                 {
                     this._linearReg.Init();
-                    int num2 = this.LeftHandle.Bar;
-                    int num3 = this.RightHandle.Bar;
+                    int leftBar = this.LeftHandle.Bar;
+                    int rightBar = this.RightHandle.Bar;
                     // Both ends are inclusive, so handles on bars 10 and 19 fit ten closes.
-                    for (int i = num2; i <= num3; i++)
+                    for (int i = leftBar; i <= rightBar; i++)
                     {
                         this._linearReg.Add((double) i, this.Bars.Close[i]);
                     }
                     this._linearReg.Complete();
-                    double d = this._linearReg.PredictY((double) num2);
-                    double num5 = this._linearReg.PredictY((double) num3);
+                    double leftValue = this._linearReg.PredictY((double) leftBar);
+                    double rightValue = this._linearReg.PredictY((double) rightBar);
                     // A NaN prediction, as from a degenerate fit, leaves the handle's value as it
                     // was.
-                    if (!double.IsNaN(d))
+                    if (!double.IsNaN(leftValue))
                     {
-                        this.LeftHandle.Value = d;
+                        this.LeftHandle.Value = leftValue;
                     }
-                    if (!double.IsNaN(num5))
+                    if (!double.IsNaN(rightValue))
                     {
-                        this.RightHandle.Value = num5;
+                        this.RightHandle.Value = rightValue;
                     }
                     double x1 = this.LeftHandle.X;
-                    double y = this.LeftHandle.Y;
+                    double y1 = this.LeftHandle.Y;
                     double x2 = this.RightHandle.X;
-                    double num8 = this.RightHandle.Y;
-                    this.ExtendLines(ref x1, ref y, ref x2, ref num8);
-                    this.SetLinePoints(base.Line, x1, y, x2, num8);
+                    double y2 = this.RightHandle.Y;
+                    this.ExtendLines(ref x1, ref y1, ref x2, ref y2);
+                    this.SetLinePoints(base.Line, x1, y1, x2, y2);
                     if (base.HoverEffectVisible)
                     {
                         base.CreateHoverLine();
