@@ -107,60 +107,60 @@ namespace Tellevex.WealthLab.Chart.DrawingObjects
 
         protected void UpdateRegressionChannel(int endBar)
         {
-            double num2;
+            double distance;
             this._linearReg.Init();
-            int num3 = this.LeftHandle.Bar;
-            int num4 = this.RightHandle.Bar;
-            for (int i = num3; i <= num4; i++)
+            int leftBar = this.LeftHandle.Bar;
+            int rightBar = this.RightHandle.Bar;
+            for (int i = leftBar; i <= rightBar; i++)
             {
                 this._linearReg.Add((double) i, this.Bars.Close[i]);
             }
             this._linearReg.Complete();
             // Largest absolute distance of any close from the fit; it sets the channel half-width.
             // Example: closes 10, 12, 11 against predictions 10.5, 11, 11.5 give 1.0.
-            double num5 = double.MinValue;
-            for (int j = num3; j <= num4; j++)
+            double maxDistance = double.MinValue;
+            for (int j = leftBar; j <= rightBar; j++)
             {
-                num2 = Math.Abs((double) (this.Bars.Close[j] - this._linearReg.PredictY((double) j)));
-                if (num2 > num5)
+                distance = Math.Abs((double) (this.Bars.Close[j] - this._linearReg.PredictY((double) j)));
+                if (distance > maxDistance)
                 {
-                    num5 = num2;
+                    maxDistance = distance;
                 }
             }
-            double d = this._linearReg.PredictY((double) num3);
-            double num7 = this._linearReg.PredictY((double) num4);
+            double leftValue = this._linearReg.PredictY((double) leftBar);
+            double rightValue = this._linearReg.PredictY((double) rightBar);
             // NaN or infinite predictions leave the handle's value as it was.
-            if (!double.IsNaN(d) && !double.IsInfinity(d))
+            if (!double.IsNaN(leftValue) && !double.IsInfinity(leftValue))
             {
-                this.LeftHandle.Value = d;
+                this.LeftHandle.Value = leftValue;
             }
-            if (!double.IsNaN(num7) && !double.IsInfinity(num7))
+            if (!double.IsNaN(rightValue) && !double.IsInfinity(rightValue))
             {
-                this.RightHandle.Value = num7;
+                this.RightHandle.Value = rightValue;
             }
             double x1 = this.LeftHandle.X;
-            double y = this.LeftHandle.Y;
+            double y1 = this.LeftHandle.Y;
             double x2 = this.RightHandle.X;
-            double num10 = this.RightHandle.Y;
-            this.ExtendLines(ref x1, ref y, ref x2, ref num10);
-            this.SetLinePoints(this.mainLine, x1, y, x2, num10);
-            this.SetLinePoints(base.Line, x1, y, x2, num10);
+            double y2 = this.RightHandle.Y;
+            this.ExtendLines(ref x1, ref y1, ref x2, ref y2);
+            this.SetLinePoints(this.mainLine, x1, y1, x2, y2);
+            this.SetLinePoints(base.Line, x1, y1, x2, y2);
             // Each side line starts from the handle X values again because ExtendLines changed
             // them for the previous line.
             x1 = this.LeftHandle.X;
             x2 = this.RightHandle.X;
             // Y is the screen axis, so the line at the lower price goes to the line called
             // topLine.
-            y = base.Pane.ConvertValueToY(d - num5);
-            num10 = base.Pane.ConvertValueToY(num7 - num5);
-            this.ExtendLines(ref x1, ref y, ref x2, ref num10);
-            this.SetLinePoints(this.topLine, x1, y, x2, num10);
+            y1 = base.Pane.ConvertValueToY(leftValue - maxDistance);
+            y2 = base.Pane.ConvertValueToY(rightValue - maxDistance);
+            this.ExtendLines(ref x1, ref y1, ref x2, ref y2);
+            this.SetLinePoints(this.topLine, x1, y1, x2, y2);
             x1 = this.LeftHandle.X;
             x2 = this.RightHandle.X;
-            y = base.Pane.ConvertValueToY(d + num5);
-            num10 = base.Pane.ConvertValueToY(num7 + num5);
-            this.ExtendLines(ref x1, ref y, ref x2, ref num10);
-            this.SetLinePoints(this.bottomLine, x1, y, x2, num10);
+            y1 = base.Pane.ConvertValueToY(leftValue + maxDistance);
+            y2 = base.Pane.ConvertValueToY(rightValue + maxDistance);
+            this.ExtendLines(ref x1, ref y1, ref x2, ref y2);
+            this.SetLinePoints(this.bottomLine, x1, y1, x2, y2);
         }
     }
 }
