@@ -73,31 +73,31 @@ namespace Tellevex.WealthLab.Chart.DrawingObjects
         protected void UpdateSpeedResistElements(int endBar)
         {
             // Zero or NaN price span draws nothing and leaves earlier line positions in place.
-            double num = Math.Abs((double) (this.BaseHandle.Value - this.EndHandle.Value));
-            if ((num != 0.0) && !double.IsNaN(num))
+            double priceSpan = Math.Abs((double) (this.BaseHandle.Value - this.EndHandle.Value));
+            if ((priceSpan != 0.0) && !double.IsNaN(priceSpan))
             {
-                double num3 = this.LeftHandle.X;
-                double num4 = this.LeftHandle.Y;
-                double x = this.RightHandle.X;
-                double num6 = this.RightHandle.Y;
-                num6 = this.CalculateYIntercept(num3, num4, x, num6, this.ChartHost.ConvertBarToX(this.ChartHost.EndBar));
-                this.SetLinePoints(this.mainLine, num3, num4, num6);
-                double num7 = this.RightHandle.Value;
-                double num8 = this.LeftHandle.Value;
+                double x1 = this.LeftHandle.X;
+                double y1 = this.LeftHandle.Y;
+                double x2 = this.RightHandle.X;
+                double y2 = this.RightHandle.Y;
+                y2 = this.CalculateYIntercept(x1, y1, x2, y2, this.ChartHost.ConvertBarToX(this.ChartHost.EndBar));
+                this.SetLinePoints(this.mainLine, x1, y1, y2);
+                double rightValue = this.RightHandle.Value;
+                double leftValue = this.LeftHandle.Value;
                 // Steps upward from the lower handle price by a third of the span. Example:
                 // handles 90 and 120 give 100 and then 110.
-                double num9 = (num8 > num7) ? num7 : num8;
-                double num10 = Math.Abs((double) (num7 - num8)) / 3.0;
-                num9 += num10;
-                num6 = base.Pane.ConvertValueToY(num9);
+                double levelValue = (leftValue > rightValue) ? rightValue : leftValue;
+                double levelStep = Math.Abs((double) (rightValue - leftValue)) / 3.0;
+                levelValue += levelStep;
+                y2 = base.Pane.ConvertValueToY(levelValue);
                 // The target here is a screen Y from ConvertValueToY, passed with screen X values
                 // from the handles.
-                num6 = this.CalculateYIntercept(num3, num4, x, num6, this.ChartHost.ConvertBarToX(this.ChartHost.EndBar));
-                this.SetLinePoints(this.middleLine, num3, num4, num6);
-                num9 += num10;
-                num6 = base.Pane.ConvertValueToY(num9);
-                num6 = this.CalculateYIntercept(num3, num4, x, num6, this.ChartHost.ConvertBarToX(this.ChartHost.EndBar));
-                this.SetLinePoints(this.lowerLine, num3, num4, num6);
+                y2 = this.CalculateYIntercept(x1, y1, x2, y2, this.ChartHost.ConvertBarToX(this.ChartHost.EndBar));
+                this.SetLinePoints(this.middleLine, x1, y1, y2);
+                levelValue += levelStep;
+                y2 = base.Pane.ConvertValueToY(levelValue);
+                y2 = this.CalculateYIntercept(x1, y1, x2, y2, this.ChartHost.ConvertBarToX(this.ChartHost.EndBar));
+                this.SetLinePoints(this.lowerLine, x1, y1, y2);
             }
         }
     }
