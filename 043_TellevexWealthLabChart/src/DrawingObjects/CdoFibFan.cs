@@ -21,27 +21,27 @@ namespace Tellevex.WealthLab.Chart.DrawingObjects
             double intercept = 0.0;
             // True when the right handle sits above the left, so levels are measured downward from
             // the right handle; otherwise upward.
-            bool flag = this.RightHandle.Value > this.LeftHandle.Value;
+            bool rightIsHigher = this.RightHandle.Value > this.LeftHandle.Value;
             // Vertical span between the two handles; a zero or NaN span draws nothing and leaves
             // earlier line positions in place.
-            double num2 = Math.Abs((double) (this.BaseHandle.Value - this.EndHandle.Value));
-            if ((num2 != 0.0) && !double.IsNaN(num2))
+            double priceSpan = Math.Abs((double) (this.BaseHandle.Value - this.EndHandle.Value));
+            if ((priceSpan != 0.0) && !double.IsNaN(priceSpan))
             {
                 for (int i = 0; i < base.RetracementLevels.Count; i++)
                 {
                     // Levels are stored as percentages, so 38.2 becomes 0.382 of the span.
-                    double num3 = base.RetracementLevels[i] / 100.0;
-                    if (flag)
+                    double levelFraction = base.RetracementLevels[i] / 100.0;
+                    if (rightIsHigher)
                     {
-                        intercept = this.RightHandle.Value - (num2 * num3);
+                        intercept = this.RightHandle.Value - (priceSpan * levelFraction);
                     }
                     else
                     {
-                        intercept = (num2 * num3) + this.RightHandle.Value;
+                        intercept = (priceSpan * levelFraction) + this.RightHandle.Value;
                     }
                     // Keeps the level price at the right handle's bar for the label before it is
                     // replaced by the extended value.
-                    double num4 = intercept;
+                    double levelValue = intercept;
                     intercept = this.CalculateYIntercept(this.LeftHandle.Bar, this.LeftHandle.Value, this.RightHandle.Bar, intercept, this.ChartHost.EndBar);
                     if (double.IsNaN(intercept))
                     {
@@ -66,7 +66,7 @@ namespace Tellevex.WealthLab.Chart.DrawingObjects
                     if (x >= 0.0)
                     {
                         Canvas.SetLeft(base.RetracementLabels[i], x);
-                        Canvas.SetTop(base.RetracementLabels[i], base.Pane.ConvertValueToY(num4));
+                        Canvas.SetTop(base.RetracementLabels[i], base.Pane.ConvertValueToY(levelValue));
                         // Example: a level of 61.8 shows as "61.8%".
                         base.RetracementLabels[i].Text = base.RetracementLevels[i].ToString("N1") + "%";
                     }
