@@ -31,13 +31,13 @@ namespace Tellevex.WealthLab.Chart.DrawingObjects
             // up on each redraw.
             while (this._labels.Count > 0)
             {
-                TextBlock o = this._labels[0];
+                TextBlock label = this._labels[0];
                 this._labels.RemoveAt(0);
-                base.Pane.mainCanvas.Children.Remove(o);
+                base.Pane.mainCanvas.Children.Remove(label);
             }
-            int num = 1;
-            int num2 = 1;
-            int barNumber = this.BaseHandle.Bar + num;
+            int fib = 1;
+            int previousFib = 1;
+            int barNumber = this.BaseHandle.Bar + fib;
             // Offsets past EndBar end the loop; offsets before StartBar are still stepped through
             // but not drawn.
             while (barNumber <= this.ChartHost.EndBar)
@@ -49,14 +49,14 @@ namespace Tellevex.WealthLab.Chart.DrawingObjects
                     geometry.StartPoint = new System.Windows.Point(x, 0.0);
                     geometry.EndPoint = new System.Windows.Point(x, base.Pane.ActualHeight);
                     data.Children.Add(geometry);
-                    this.CreateFibLabel(x, num);
+                    this.CreateFibLabel(x, fib);
                 }
-                // Advances the Fibonacci pair: with (num, num2) = (3, 2) the next pair is (5, 3).
+                // Advances the Fibonacci pair: with (fib, previousFib) = (3, 2) the next pair is (5, 3).
                 // The first two steps both give 1 and 2.
-                int num4 = num;
-                num += num2;
-                num2 = num4;
-                barNumber = this.BaseHandle.Bar + num;
+                int currentFib = fib;
+                fib += previousFib;
+                previousFib = currentFib;
+                barNumber = this.BaseHandle.Bar + fib;
             }
         }
 
