@@ -88,35 +88,35 @@ namespace Tellevex.WealthLab.Chart.DrawingObjects
         {
             // Price step scaled by TimePriceRatio; with ratio 2.0 and price 1 the target is 2
             // price units away.
-            double num = price * this.TimePriceRatio;
-            Line line = this._fanLines[n];
-            line.Visibility = this.UpFan ? Visibility.Visible : Visibility.Collapsed;
-            line.X1 = this.ChartHost.ConvertBarToX(this.BaseHandle.Bar);
-            line.X2 = this.ChartHost.ConvertBarToX(this.ChartHost.EndBar);
-            line.Y1 = this.BaseHandle.Y;
+            double priceStep = price * this.TimePriceRatio;
+            Line upLine = this._fanLines[n];
+            upLine.Visibility = this.UpFan ? Visibility.Visible : Visibility.Collapsed;
+            upLine.X1 = this.ChartHost.ConvertBarToX(this.BaseHandle.Bar);
+            upLine.X2 = this.ChartHost.ConvertBarToX(this.ChartHost.EndBar);
+            upLine.Y1 = this.BaseHandle.Y;
             // Target point is time bars right of the base bar, then projected out to EndBar.
             double endBar = this.BaseHandle.Bar + time;
-            double endPointValue = this.BaseHandle.Value + num;
-            double num5 = this.CalculateYIntercept((double) this.BaseHandle.Bar, this.BaseHandle.Value, endBar, endPointValue, (double) this.ChartHost.EndBar);
-            line.Y2 = base.Pane.ConvertValueToY(num5);
+            double endPointValue = this.BaseHandle.Value + priceStep;
+            double endBarValue = this.CalculateYIntercept((double) this.BaseHandle.Bar, this.BaseHandle.Value, endBar, endPointValue, (double) this.ChartHost.EndBar);
+            upLine.Y2 = base.Pane.ConvertValueToY(endBarValue);
             // Re-adds the line if a pane redraw cleared the canvas.
-            if (!base.Pane.mainCanvas.Children.Contains(line))
+            if (!base.Pane.mainCanvas.Children.Contains(upLine))
             {
-                base.Pane.mainCanvas.Children.Add(line);
+                base.Pane.mainCanvas.Children.Add(upLine);
             }
             // Assumes _fanLines holds twice the ratio count; changing Ratios after render can
             // index past the list.
-            Line line2 = this._fanLines[n + this._ratios.Count];
-            line2.Visibility = this.DownFan ? Visibility.Visible : Visibility.Collapsed;
-            line2.X1 = line.X1;
-            line2.Y1 = line.Y1;
-            line2.X2 = line.X2;
-            endPointValue = this.BaseHandle.Value - num;
-            num5 = this.CalculateYIntercept((double) this.BaseHandle.Bar, this.BaseHandle.Value, endBar, endPointValue, (double) this.ChartHost.EndBar);
-            line2.Y2 = base.Pane.ConvertValueToY(num5);
-            if (!base.Pane.mainCanvas.Children.Contains(line2))
+            Line downLine = this._fanLines[n + this._ratios.Count];
+            downLine.Visibility = this.DownFan ? Visibility.Visible : Visibility.Collapsed;
+            downLine.X1 = upLine.X1;
+            downLine.Y1 = upLine.Y1;
+            downLine.X2 = upLine.X2;
+            endPointValue = this.BaseHandle.Value - priceStep;
+            endBarValue = this.CalculateYIntercept((double) this.BaseHandle.Bar, this.BaseHandle.Value, endBar, endPointValue, (double) this.ChartHost.EndBar);
+            downLine.Y2 = base.Pane.ConvertValueToY(endBarValue);
+            if (!base.Pane.mainCanvas.Children.Contains(downLine))
             {
-                base.Pane.mainCanvas.Children.Add(line2);
+                base.Pane.mainCanvas.Children.Add(downLine);
             }
         }
 
@@ -143,10 +143,10 @@ namespace Tellevex.WealthLab.Chart.DrawingObjects
             // One line per ratio for each direction, built once; Update only repositions them.
             for (int i = 0; i < (this._ratios.Count * 2); i++)
             {
-                Line numberLine = new Line();
-                base.ApplyLineStyle(numberLine);
-                pane.AddElement(numberLine);
-                this._fanLines.Add(numberLine);
+                Line fanLine = new Line();
+                base.ApplyLineStyle(fanLine);
+                pane.AddElement(fanLine);
+                this._fanLines.Add(fanLine);
             }
         }
 
@@ -159,10 +159,10 @@ namespace Tellevex.WealthLab.Chart.DrawingObjects
                 // keep their last place.
                 if ((this.BaseHandle.Bar >= this.ChartHost.StartBar) && (this.BaseHandle.Bar <= this.ChartHost.EndBar))
                 {
-                    int num = 0;
+                    int lineIndex = 0;
                     foreach (TimePriceRatio ratio in this._ratios)
                     {
-                        this.PositionFanLine(num++, ratio.Time, ratio.Price);
+                        this.PositionFanLine(lineIndex++, ratio.Time, ratio.Price);
                     }
                 }
             }
