@@ -26,8 +26,8 @@ namespace Tellevex.WealthLab.Chart.DrawingObjects
         {
             // The pointer Y is shifted 4 pixels up before the 4-pixel hit band is checked.
             y -= 4.0;
-            bool flag = Math.Abs((double) (y - this.BaseHandle.Y)) <= 4.0;
-            if (flag)
+            bool isOver = Math.Abs((double) (y - this.BaseHandle.Y)) <= 4.0;
+            if (isOver)
             {
                 DateTime time = this.ChartHost.XAxis.ConvertToDateTime(x);
                 // DateTime.MinValue is the no-date result, which leaves the handle where it is.
@@ -38,10 +38,10 @@ namespace Tellevex.WealthLab.Chart.DrawingObjects
                     this.BaseHandle.Reposition();
                 }
                 base.CreateHoverLine();
-                return flag;
+                return isOver;
             }
             base.DestroyHoverLine();
-            return flag;
+            return isOver;
         }
 
         protected override void RenderDrawingObject(int startBar, int endBar, ChartPane pane)
@@ -56,11 +56,11 @@ namespace Tellevex.WealthLab.Chart.DrawingObjects
             double x1 = 0.0;
             // Width comes from the chart's X axis, not the pane, so the line spans the plot area.
             double width = base.Pane.Chart.XAxis.Width;
-            double num3 = base.Pane.ConvertValueToY(this.BaseHandle.Value);
+            double y = base.Pane.ConvertValueToY(this.BaseHandle.Value);
             base.Line.X1 = x1;
-            base.Line.Y1 = num3;
+            base.Line.Y1 = y;
             base.Line.X2 = width;
-            base.Line.Y2 = num3;
+            base.Line.Y2 = y;
             if (base.HoverEffectVisible)
             {
                 base.CreateHoverLine();
