@@ -23,8 +23,8 @@ namespace Tellevex.WealthLab.Chart.DrawingObjects
         public override bool IsMouseOver(double x, double y, int bar)
         {
             // Hit test is a 4-pixel band either side of the line in X only; Y is ignored.
-            bool flag = Math.Abs((double) (x - this.BaseHandle.X)) <= 4.0;
-            if (flag)
+            bool isOver = Math.Abs((double) (x - this.BaseHandle.X)) <= 4.0;
+            if (isOver)
             {
                 y = base.Pane.ConvertYToValue(y, false);
                 // The handle follows the mouse price only while the pointer is over a real bar.
@@ -35,10 +35,10 @@ namespace Tellevex.WealthLab.Chart.DrawingObjects
                     this.BaseHandle.Reposition();
                 }
                 base.CreateHoverLine();
-                return flag;
+                return isOver;
             }
             base.DestroyHoverLine();
-            return flag;
+            return isOver;
         }
 
         /// <summary>
