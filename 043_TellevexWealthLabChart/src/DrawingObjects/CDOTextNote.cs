@@ -130,7 +130,7 @@ namespace Tellevex.WealthLab.Chart.DrawingObjects
 
         public override bool IsMouseOver(double x, double y, int bar)
         {
-            bool flag = true;
+            bool isOver = true;
             // No border means the note was never rendered because its bar was out of view.
             if (this._border == null)
             {
@@ -139,27 +139,27 @@ namespace Tellevex.WealthLab.Chart.DrawingObjects
             // Hit test is the border's box on the canvas, edges included.
             if (x < Canvas.GetLeft(this._border))
             {
-                flag = false;
+                isOver = false;
             }
             if (y < Canvas.GetTop(this._border))
             {
-                flag = false;
+                isOver = false;
             }
             if (x > (Canvas.GetLeft(this._border) + this._border.ActualWidth))
             {
-                flag = false;
+                isOver = false;
             }
             if (y > (Canvas.GetTop(this._border) + this._border.ActualHeight))
             {
-                flag = false;
+                isOver = false;
             }
-            if (flag)
+            if (isOver)
             {
                 this.CreateHoverLine();
-                return flag;
+                return isOver;
             }
             this.DestroyHoverLine();
-            return flag;
+            return isOver;
         }
 
         /// <summary>
