@@ -83,11 +83,11 @@ namespace Tellevex.WealthLab.Chart.Models
 					      val = bars.High[n];
 				      else
 				      {
-					      double num1 = Math.Abs(bars.Open[n] - val);
-					      double num2 = Math.Abs(bars.Close[n] - val);
+					      double openDistance = Math.Abs(bars.Open[n] - val);
+					      double closeDistance = Math.Abs(bars.Close[n] - val);
 					      // Inside the bar range the value snaps to the nearer of open and close:
 					      // open 10, close 12, value 10.8 gives 10.
-					      val = num1 < num2 ? bars.Open[n] : bars.Close[n];
+					      val = openDistance < closeDistance ? bars.Open[n] : bars.Close[n];
 				      }
 			      }
 		      }
