@@ -310,11 +310,11 @@ namespace Tellevex.WealthLab.Chart.Models
 				_descriptors.Remove(indDesc);
 			}
 			List<IndicatorDescriptor> descriptors = new List<IndicatorDescriptor>(_descriptors);
-			bool flag = true;
+			bool removedDependent = true;
 
-			while (flag)
+			while (removedDependent)
 			{
-				flag = false;
+				removedDependent = false;
 
 				for (int i = descriptors.Count - 1; i >= 0; i--)
 				{
@@ -322,7 +322,7 @@ namespace Tellevex.WealthLab.Chart.Models
 						continue;
 					else if (descriptors[i].IsBasedOn(indDesc))
 					{
-						flag = true;
+						removedDependent = true;
 						DeleteIndicatorAndChildren(descriptors[i]);
 						break;
 					}
@@ -452,10 +452,10 @@ namespace Tellevex.WealthLab.Chart.Models
 					d.Indicators.Clear();
 					d.IndicatorsWereGenerated = false;
 				}
-				bool flag;
+				bool generatedAny;
 				do
 				{
-					flag = false;
+					generatedAny = false;
 					foreach (IndicatorDescriptor desc in _descriptors)
 					{
 						if (!desc.IndicatorsWereGenerated)
@@ -465,7 +465,7 @@ namespace Tellevex.WealthLab.Chart.Models
 							{
 								desc.GenerateIndicatorsAndAssociateDescriptor(Chart.Bars);
 								desc.IndicatorsWereGenerated = true;
-								flag = true;
+								generatedAny = true;
 							}
 							catch
 							{
@@ -473,7 +473,7 @@ namespace Tellevex.WealthLab.Chart.Models
 							}
 						}
 					}
-				} while (flag);
+				} while (generatedAny);
 			}
 			// reset in preparation for drawing
 			foreach (IndicatorDescriptor desc in _descriptors)
