@@ -41,19 +41,19 @@ namespace Tellevex.WealthLab.Chart.Models
                 // 3·6)/(2·5 − 9) = 2 and a = (6 − 2·3)/2 = 0.
                 _b = (_no * _Exy - _Ex * _Ey) / (_no * _Ex2 - _Ex * _Ex);
                 _a = (_Ey - (_b * _Ex)) / _no;
-                double temp1 = _no * _Exy - _Ex * _Ey;
-                double temp2;
-                double tempc = (_no * _Ex2 - _Ex * _Ex) * (_no * _Ey2 - _Ey * _Ey);
+                double numerator = _no * _Exy - _Ex * _Ey;
+                double denominator;
+                double varianceProduct = (_no * _Ex2 - _Ex * _Ex) * (_no * _Ey2 - _Ey * _Ey);
                 // A non-positive product, for example when all x or all y are equal, gives a zero
                 // denominator, so the correlation is reported as 0.
-                if (tempc > 0)
+                if (varianceProduct > 0)
                 {
-                    temp2 = Math.Sqrt(tempc);
+                    denominator = Math.Sqrt(varianceProduct);
                 }
-                else temp2 = 0;
-                if (temp2 != 0)
+                else denominator = 0;
+                if (denominator != 0)
                 {
-                    _r = temp1 / temp2;
+                    _r = numerator / denominator;
                 }
                 else _r = 0; //no correlation possible
             }
