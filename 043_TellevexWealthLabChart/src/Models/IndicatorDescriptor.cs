@@ -162,15 +162,15 @@ namespace Tellevex.WealthLab.Chart.Models
 		{
 			if (Helper != null)
 			{
-				string str = Helper.FriendlyName + "(";
-				foreach (object obj in Parameters)
+				string description = Helper.FriendlyName + "(";
+				foreach (object parameter in Parameters)
 				{
-					if (obj is IndicatorReference)
+					if (parameter is IndicatorReference)
 						return "*";
-					str = str + obj + ",";
+					description = description + parameter + ",";
 				}
-				str += ")";
-				return str;
+				description += ")";
+				return description;
 			}
 			if (Indicators.Count > 0)
 				return Indicators[0].ToString();
