@@ -136,10 +136,10 @@ namespace Tellevex.WealthLab.Chart.Models {
         public override object GetTokenCustom(int idx) {
             // Saved tokens that look like oscillator settings are parsed back; anything unparsable
             // or different falls back to the default at the same index.
-            var obj = _tokens[idx];
+            var token = _tokens[idx];
 
-            if (obj != null && obj.Contains("OscillatorSettings")) {
-                return OscillatorSettingsDto.FromString(obj) ?? ParamDefaults[idx];
+            if (token != null && token.Contains("OscillatorSettings")) {
+                return OscillatorSettingsDto.FromString(token) ?? ParamDefaults[idx];
             }
 
             return ParamDefaults[idx];
