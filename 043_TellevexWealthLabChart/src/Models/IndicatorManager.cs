@@ -352,10 +352,10 @@ namespace Tellevex.WealthLab.Chart.Models
 		/// </summary>
 		public void DisplayParameterChange(SettingsDialog settings)
 		{
-			object[] obj = settings.GetParameterValues(settings.Helper);
+			object[] parameterValues = settings.GetParameterValues(settings.Helper);
 			settings.IndicatorDescriptor.Parameters.Clear();
-			foreach (object o in obj)
-				settings.IndicatorDescriptor.Parameters.Add(o);
+			foreach (object value in parameterValues)
+				settings.IndicatorDescriptor.Parameters.Add(value);
 			List<ParameterLink> all = new List<ParameterLink>();
 			CascadeParameterChangeToChildren(settings.IndicatorDescriptor, all);
 			if (Chart != null)
@@ -420,10 +420,10 @@ namespace Tellevex.WealthLab.Chart.Models
 			settings.Closed -= settings_Closed;
 			if (settings.DialogResult == true)
 			{
-				object[] obj = settings.GetParameterValues(settings.Helper);
+				object[] parameterValues = settings.GetParameterValues(settings.Helper);
 				settings.IndicatorDescriptor.Parameters.Clear();
-				foreach (object o in obj)
-					settings.IndicatorDescriptor.Parameters.Add(o);
+				foreach (object value in parameterValues)
+					settings.IndicatorDescriptor.Parameters.Add(value);
 				Chart.Clear();
 				Chart.Regenerate();
 			}
