@@ -21,28 +21,28 @@ namespace Tellevex.WealthLab.Chart.ChartStyles
 
         public override void Render(int startBar, int endBar, ChartPane pane)
         {
-            var path = new Path();
-            var path2 = new Path();
+            var linePath = new Path();
+            var fillPath = new Path();
 
-            path.Stroke = Stroke;
-            path.StrokeThickness = 2;
-            path.Fill = null;
+            linePath.Stroke = Stroke;
+            linePath.StrokeThickness = 2;
+            linePath.Fill = null;
 
-            path2.Stroke = null;
-            path2.Fill = Fill;
+            fillPath.Stroke = null;
+            fillPath.Fill = Fill;
 
-            var pathchart = new PathGeometry();
-            path2.Data = pathchart;
+            var fillGeometry = new PathGeometry();
+            fillPath.Data = fillGeometry;
 
-            var figure = new PathFigure();
-            pathchart.Figures.Add(figure);
+            var fillFigure = new PathFigure();
+            fillGeometry.Figures.Add(fillFigure);
 
 
-            var pathchart2 = new PathGeometry();
-            path.Data = pathchart2;
+            var lineGeometry = new PathGeometry();
+            linePath.Data = lineGeometry;
 
-            var figure2 = new PathFigure();
-            pathchart2.Figures.Add(figure2);
+            var lineFigure = new PathFigure();
+            lineGeometry.Figures.Add(lineFigure);
 
             // Evaluated before the null check on pane, so ChartHost must be set even when pane is
             // null.
@@ -54,10 +54,10 @@ namespace Tellevex.WealthLab.Chart.ChartStyles
             // startBar must be a valid index in Bars.
             var y = pane.ConvertValueToY(Bars.Close[startBar]);
 
-            figure.StartPoint = new Point(x, y);
+            fillFigure.StartPoint = new Point(x, y);
             // Both figures follow the same price points; only the fill figure is later closed down
             // to the pane bottom.
-            figure2.StartPoint = figure.StartPoint;
+            lineFigure.StartPoint = fillFigure.StartPoint;
 
             
 
@@ -78,22 +78,22 @@ namespace Tellevex.WealthLab.Chart.ChartStyles
 
                         y = pane.ConvertValueToY(Bars.Close[bar]);
 
-                        var line = new LineSegment() {Point = new Point(x, y)};
-                        figure.Segments.Add(line);
-                        var line2 = new LineSegment() { Point = line.Point};
-                        figure2.Segments.Add(line2);
+                        var fillSegment = new LineSegment() {Point = new Point(x, y)};
+                        fillFigure.Segments.Add(fillSegment);
+                        var lineSegment = new LineSegment() { Point = fillSegment.Point};
+                        lineFigure.Segments.Add(lineSegment);
                     }
                 }
             }
 
             // These two segments drop to the pane bottom and back to the start x so the fill
             // covers the area under the price line.
-            figure.Segments.Add(new LineSegment() {Point = new Point(x, pane.ActualHeight)});
-            figure.Segments.Add(new LineSegment() {Point = new Point(figure.StartPoint.X, pane.ActualHeight) });
+            fillFigure.Segments.Add(new LineSegment() {Point = new Point(x, pane.ActualHeight)});
+            fillFigure.Segments.Add(new LineSegment() {Point = new Point(fillFigure.StartPoint.X, pane.ActualHeight) });
 
             // The fill is added before the outline so the line is drawn on top of it.
-            pane.AddElement(path2);
-            pane.AddElement(path);
+            pane.AddElement(fillPath);
+            pane.AddElement(linePath);
         }
     }
 }
