@@ -66,28 +66,28 @@ namespace Tellevex.WealthLab.Chart.ChartStyles
 
                     var geometryGroup = path.Data as GeometryGroup;
 
-                    var line = new LineGeometry();
+                    var highLowLine = new LineGeometry();
                     var tempX = (int)x + .5;
 
-                    line.StartPoint = new Point(tempX, yHigh);
-                    line.EndPoint = new Point(tempX, yLow);
-                    geometryGroup.Children.Add(line);
+                    highLowLine.StartPoint = new Point(tempX, yHigh);
+                    highLowLine.EndPoint = new Point(tempX, yLow);
+                    geometryGroup.Children.Add(highLowLine);
                     
                     if (barWidth > 1) // Only when there is room
                     {
                         // A zero open is treated as having no open, so the left tick is left out.
                         if (Bars.Open[bar] != 0)
                         {
-                            var line2 = new LineGeometry();
-                            line2.StartPoint = new Point(tempX - length, yOpen);
-                            line2.EndPoint = new Point(tempX, yOpen);
-                            geometryGroup.Children.Add(line2);
+                            var openTick = new LineGeometry();
+                            openTick.StartPoint = new Point(tempX - length, yOpen);
+                            openTick.EndPoint = new Point(tempX, yOpen);
+                            geometryGroup.Children.Add(openTick);
                         }
 
-                        var line3 = new LineGeometry();
-                        line3.StartPoint = new Point(tempX, yClose);
-                        line3.EndPoint = new Point(tempX + length, yClose);
-                        geometryGroup.Children.Add(line3);
+                        var closeTick = new LineGeometry();
+                        closeTick.StartPoint = new Point(tempX, yClose);
+                        closeTick.EndPoint = new Point(tempX + length, yClose);
+                        geometryGroup.Children.Add(closeTick);
                     }
                 }
             }
