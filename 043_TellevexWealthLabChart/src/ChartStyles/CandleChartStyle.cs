@@ -92,16 +92,16 @@ namespace Tellevex.WealthLab.Chart.ChartStyles
                         {
                             if (Bars.Open[bar] != 0)
                             {
-                                var line1 = new LineGeometry();
-                                line1.StartPoint = new Point(tempX - length - 1, yOpen);
-                                line1.EndPoint = new Point(tempX, yOpen);
-                                geometryGroup.Children.Add(line1);
+                                var openTick = new LineGeometry();
+                                openTick.StartPoint = new Point(tempX - length - 1, yOpen);
+                                openTick.EndPoint = new Point(tempX, yOpen);
+                                geometryGroup.Children.Add(openTick);
                             }
 
-                            var line2 = new LineGeometry();
-                            line2.StartPoint = new Point(tempX, yClose);
-                            line2.EndPoint = new Point(tempX + length, yClose);
-                            geometryGroup.Children.Add(line2);
+                            var closeTick = new LineGeometry();
+                            closeTick.StartPoint = new Point(tempX, yClose);
+                            closeTick.EndPoint = new Point(tempX + length, yClose);
+                            geometryGroup.Children.Add(closeTick);
                         }
                         else
                         {
@@ -131,15 +131,15 @@ namespace Tellevex.WealthLab.Chart.ChartStyles
                         var newPath = pane.GetPathWithGeometryGroup(new SolidColorBrush(Colors.Transparent), brush, 1, zIndex: 0);
                         var newGeometryGroup = newPath.Data as GeometryGroup;
 
-                        var line = new LineGeometry();
-                        line.StartPoint = new Point(tempX, yHigh);
-                        line.EndPoint = new Point(tempX, y1);
-                        newGeometryGroup.Children.Add(line);
+                        var upperWick = new LineGeometry();
+                        upperWick.StartPoint = new Point(tempX, yHigh);
+                        upperWick.EndPoint = new Point(tempX, y1);
+                        newGeometryGroup.Children.Add(upperWick);
 
-                        var line3 = new LineGeometry();
-                        line3.StartPoint = new Point(tempX, y2);
-                        line3.EndPoint = new Point(tempX, yLow);
-                        newGeometryGroup.Children.Add(line3);
+                        var lowerWick = new LineGeometry();
+                        lowerWick.StartPoint = new Point(tempX, y2);
+                        lowerWick.EndPoint = new Point(tempX, yLow);
+                        newGeometryGroup.Children.Add(lowerWick);
 
                         if (!paths.Contains(newPath))
                             paths.Add(newPath);
