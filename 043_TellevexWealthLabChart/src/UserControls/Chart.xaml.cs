@@ -320,35 +320,35 @@ namespace Tellevex.WealthLab.Chart.UserControls
 					Monitor.Enter(lockedBars = this.Bars, ref lockTaken);
 					
 					//Update the last bar
-					int bar0 = this.Bars.Count-1-this.Bars.SyntheticBars;
+					int lastRealBar = this.Bars.Count-1-this.Bars.SyntheticBars;
 					
-					if(bar.Low < this.Bars.Low[bar0])
+					if(bar.Low < this.Bars.Low[lastRealBar])
 					{
-						this.Bars.Low[bar0] = bar.Low;
+						this.Bars.Low[lastRealBar] = bar.Low;
 					}
 					
-					if(bar.High > this.Bars.High[bar0])
+					if(bar.High > this.Bars.High[lastRealBar])
 					{
-						this.Bars.High[bar0] = bar.High;
+						this.Bars.High[lastRealBar] = bar.High;
 					}
 					
-					this.Bars.Close[bar0] = bar.Close;
+					this.Bars.Close[lastRealBar] = bar.Close;
 					
-					DateTime dtTmp = this.Bars.Date[bar0];
+					DateTime lastBarDate = this.Bars.Date[lastRealBar];
 					// Only the date part is moved to the tick's day; the bar keeps its hour,
 					// minute and second.
-					if( dtTmp.Date != tickTS.Date)
+					if( lastBarDate.Date != tickTS.Date)
 					{
-						DateTime barTs = this.Bars.Date[bar0];
-						this.Bars.Date[bar0] = new DateTime( tickTS.Year, tickTS.Month, tickTS.Day, barTs.Hour, barTs.Minute, barTs.Second);
+						DateTime barTs = this.Bars.Date[lastRealBar];
+						this.Bars.Date[lastRealBar] = new DateTime( tickTS.Year, tickTS.Month, tickTS.Day, barTs.Hour, barTs.Minute, barTs.Second);
 					}
 					
-					//Update any synthetic bars following bar0
-					for(int ii=this.Bars.Count-this.Bars.SyntheticBars; ii<this.Bars.Count; ii++)
+					//Update any synthetic bars following lastRealBar
+					for(int syntheticBar=this.Bars.Count-this.Bars.SyntheticBars; syntheticBar<this.Bars.Count; syntheticBar++)
 					{
-						this.Bars.Close[ii] = this.Bars.Close[bar0];
-						this.Bars.High[ii] = this.Bars.High[bar0];
-						this.Bars.Low[ii] = this.Bars.Low[bar0];
+						this.Bars.Close[syntheticBar] = this.Bars.Close[lastRealBar];
+						this.Bars.High[syntheticBar] = this.Bars.High[lastRealBar];
+						this.Bars.Low[syntheticBar] = this.Bars.Low[lastRealBar];
 					}
 									
 
@@ -356,7 +356,7 @@ namespace Tellevex.WealthLab.Chart.UserControls
 					double delta = volume - _totalDailyVolume;
 					if(delta > 0)
 					{
-						this.Bars.Volume[bar0] = this.Bars.Volume[bar0] + delta;
+						this.Bars.Volume[lastRealBar] = this.Bars.Volume[lastRealBar] + delta;
 						_totalDailyVolume = volume;
 					}
 					
@@ -461,9 +461,9 @@ namespace Tellevex.WealthLab.Chart.UserControls
 			if(ds.Count > 0)
 			{
 				//Update the last bar and any synthetic bars following that bar
-				for(int ii=ds.Count-1-this.Bars.SyntheticBars; ii<ds.Count; ii++)
+				for(int bar=ds.Count-1-this.Bars.SyntheticBars; bar<ds.Count; bar++)
 				{
-						ds[ii] = tickValue;
+						ds[bar] = tickValue;
 				}
 			}			
 		}
