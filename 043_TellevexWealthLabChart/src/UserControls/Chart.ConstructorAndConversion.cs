@@ -69,21 +69,21 @@ namespace Tellevex.WealthLab.Chart.UserControls
 			// 42.10 and max 57.90 give a spread of 15.80, which is over 10 and so uses 1.0 per
 			// bucket. A spread of 10 exactly falls to the next tier and uses 0.5.
 			double totalPriceRange = maxPrice - minPrice;
-			double simpleRange2;
+			double bucketSize;
 			if (totalPriceRange > 10000)
-				simpleRange2 = 1000;
+				bucketSize = 1000;
 			else if (totalPriceRange > 1000)
-				simpleRange2 = 100;
+				bucketSize = 100;
 			else if (totalPriceRange > 100)
-				simpleRange2 = 10;
+				bucketSize = 10;
 			else if (totalPriceRange > 10)
-				simpleRange2 = 1;
+				bucketSize = 1;
 			else if (totalPriceRange > 1)
-				simpleRange2 = 0.5;
+				bucketSize = 0.5;
 			else
-				simpleRange2 = 0.25;
+				bucketSize = 0.25;
 
-			return simpleRange2;
+			return bucketSize;
 		}
 		private void RegeneratePriceVolumeDistributionGlyphs()
 		{
@@ -616,14 +616,14 @@ namespace Tellevex.WealthLab.Chart.UserControls
 			get
 			{
 				DateTime dt;
-				bool UsingRT = false;
+				bool usingStreamedTime = false;
 				// When the view reaches the last real bar, the streamed time is used if any.
 				// Otherwise the date of the last shown bar is used.
 				if (this.EndBar >= this.Bars.CountActual - 1)
 				{
 					if (this._lastTimeStamp != DateTime.MinValue)
 					{
-						UsingRT = true;
+						usingStreamedTime = true;
 						dt = _lastTimeStamp;
 					}
 					else
@@ -634,7 +634,7 @@ namespace Tellevex.WealthLab.Chart.UserControls
 
 				// Daily bar dates are moved to the 4 PM close; streamed times already hold the
 				// real time.
-				if (!this.Bars.IsIntraday && !UsingRT)
+				if (!this.Bars.IsIntraday && !usingStreamedTime)
 					dt = dt.AddHours(16);		// Move to 4PM
 
 				return dt;
