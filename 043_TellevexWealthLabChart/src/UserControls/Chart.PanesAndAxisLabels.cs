@@ -539,13 +539,13 @@ namespace Tellevex.WealthLab.Chart.UserControls
             // The date label and its value take their colours from the Open label by binding, so
             // they follow any later change to that label's colours. This requires AddPanes to have
             // created _labelOpen first.
-            Binding bindingColor = new Binding("Foreground");
-            bindingColor.Source = _labelOpen.txtIndicator;
-            _tbkDate.SetBinding(TextBlock.ForegroundProperty, bindingColor);
+            Binding dateColorBinding = new Binding("Foreground");
+            dateColorBinding.Source = _labelOpen.txtIndicator;
+            _tbkDate.SetBinding(TextBlock.ForegroundProperty, dateColorBinding);
 
-            Binding bindingColor2 = new Binding("Foreground");
-            bindingColor2.Source = _labelOpen.SubItemFirstValue;
-            _tbkDateValue.SetBinding(TextBlock.ForegroundProperty, bindingColor2);
+            Binding dateValueColorBinding = new Binding("Foreground");
+            dateValueColorBinding.Source = _labelOpen.SubItemFirstValue;
+            _tbkDateValue.SetBinding(TextBlock.ForegroundProperty, dateValueColorBinding);
         }
 
         /// <summary>
