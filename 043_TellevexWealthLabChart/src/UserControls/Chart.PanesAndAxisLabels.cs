@@ -477,10 +477,10 @@ namespace Tellevex.WealthLab.Chart.UserControls
             if (_lastPriceLine == null)
             {
                 _lastPriceLine = new Line();
-                DoubleCollection d = new DoubleCollection();
-                d.Add(2);
-                d.Add(2);
-                _lastPriceLine.StrokeDashArray = d;
+                DoubleCollection dashArray = new DoubleCollection();
+                dashArray.Add(2);
+                dashArray.Add(2);
+                _lastPriceLine.StrokeDashArray = dashArray;
             }
 
             if (!canvasTooltips.Children.Contains(_lastPriceLine))
