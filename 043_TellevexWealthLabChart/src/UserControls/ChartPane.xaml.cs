@@ -1058,8 +1058,8 @@ namespace Tellevex.WealthLab.Chart.UserControls
             // has run or while the pane is collapsed.
             if (heightWithoutMargins <= 0)
                 return 0d;
-            double s = _maxValueInVisibleRange - _minValueInVisibleRange;
-            return pixels / heightWithoutMargins * s;
+            double visibleRange = _maxValueInVisibleRange - _minValueInVisibleRange;
+            return pixels / heightWithoutMargins * visibleRange;
         }
 
         private double GetMarginLabelHeight()
