@@ -23,7 +23,7 @@ namespace Tellevex.WealthLab.Chart.DrawingObjects
         public override bool IsMouseOver(double x, double y, int bar)
         {
             // Hit test is a 4-pixel band either side of the line in X only; Y is ignored.
-            bool isOver = Math.Abs((double) (x - this.BaseHandle.X)) <= 4.0;
+            bool isOver = Math.Abs(x - this.BaseHandle.X) <= 4.0;
             if (isOver)
             {
                 y = base.Pane.ConvertYToValue(y, false);
