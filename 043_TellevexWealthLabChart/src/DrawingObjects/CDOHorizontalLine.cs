@@ -26,7 +26,7 @@ namespace Tellevex.WealthLab.Chart.DrawingObjects
         {
             // The pointer Y is shifted 4 pixels up before the 4-pixel hit band is checked.
             y -= 4.0;
-            bool isOver = Math.Abs((double) (y - this.BaseHandle.Y)) <= 4.0;
+            bool isOver = Math.Abs(y - this.BaseHandle.Y) <= 4.0;
             if (isOver)
             {
                 DateTime time = this.ChartHost.XAxis.ConvertToDateTime(x);
