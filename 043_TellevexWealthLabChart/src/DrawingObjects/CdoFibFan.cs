@@ -24,7 +24,7 @@ namespace Tellevex.WealthLab.Chart.DrawingObjects
             bool rightIsHigher = this.RightHandle.Value > this.LeftHandle.Value;
             // Vertical span between the two handles; a zero or NaN span draws nothing and leaves
             // earlier line positions in place.
-            double priceSpan = Math.Abs((double) (this.BaseHandle.Value - this.EndHandle.Value));
+            double priceSpan = Math.Abs(this.BaseHandle.Value - this.EndHandle.Value);
             if ((priceSpan != 0.0) && !double.IsNaN(priceSpan))
             {
                 for (int i = 0; i < base.RetracementLevels.Count; i++)
