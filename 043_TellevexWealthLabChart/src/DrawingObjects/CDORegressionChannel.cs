@@ -121,7 +121,7 @@ namespace Tellevex.WealthLab.Chart.DrawingObjects
             double maxDistance = double.MinValue;
             for (int j = leftBar; j <= rightBar; j++)
             {
-                distance = Math.Abs((double) (this.Bars.Close[j] - this._linearReg.PredictY((double) j)));
+                distance = Math.Abs(this.Bars.Close[j] - this._linearReg.PredictY((double) j));
                 if (distance > maxDistance)
                 {
                     maxDistance = distance;
