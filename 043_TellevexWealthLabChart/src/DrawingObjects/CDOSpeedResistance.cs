@@ -73,7 +73,7 @@ namespace Tellevex.WealthLab.Chart.DrawingObjects
         protected void UpdateSpeedResistElements(int endBar)
         {
             // Zero or NaN price span draws nothing and leaves earlier line positions in place.
-            double priceSpan = Math.Abs((double) (this.BaseHandle.Value - this.EndHandle.Value));
+            double priceSpan = Math.Abs(this.BaseHandle.Value - this.EndHandle.Value);
             if ((priceSpan != 0.0) && !double.IsNaN(priceSpan))
             {
                 double x1 = this.LeftHandle.X;
@@ -87,7 +87,7 @@ namespace Tellevex.WealthLab.Chart.DrawingObjects
                 // Steps upward from the lower handle price by a third of the span. Example:
                 // handles 90 and 120 give 100 and then 110.
                 double levelValue = (leftValue > rightValue) ? rightValue : leftValue;
-                double levelStep = Math.Abs((double) (rightValue - leftValue)) / 3.0;
+                double levelStep = Math.Abs(rightValue - leftValue) / 3.0;
                 levelValue += levelStep;
                 y2 = base.Pane.ConvertValueToY(levelValue);
                 // The target here is a screen Y from ConvertValueToY, passed with screen X values
