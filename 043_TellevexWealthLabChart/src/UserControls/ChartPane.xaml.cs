@@ -1411,7 +1411,7 @@ namespace Tellevex.WealthLab.Chart.UserControls
                 IList<double> grids = YAxis.CalculateTicks(_pnFHorizontalLineCalculator);
                  foreach (double gridValue in grids)
                 {
-                    double yvalue = (double)gridValue;
+                    double yvalue = gridValue;
                     iterations++;
                     if (iterations >= 100)
                     {
