@@ -37,7 +37,7 @@ namespace Tellevex.WealthLab.Chart.UserControls
             {
                 return;
             }
-            this._drawingObjectOver = (ChartDrawingObject)null;
+            this._drawingObjectOver = null;
             Point point = e.GetPosition((IInputElement)this);
             if (this.Panes == null)
                 return;
@@ -75,7 +75,7 @@ namespace Tellevex.WealthLab.Chart.UserControls
             }
             // This holds the tooltip chosen for this move. If it stays null, any tooltip currently
             // shown is removed below.
-            ChartToolTip toolTip = (ChartToolTip)null;
+            ChartToolTip toolTip = null;
             if (mouseBar != -1)
             {
                 switch (this.Mode)
@@ -203,11 +203,11 @@ namespace Tellevex.WealthLab.Chart.UserControls
                         }
                         break;
                     default:
-                        ChartDrawingObject drawingObject = (ChartDrawingObject)null;
+                        ChartDrawingObject drawingObject = null;
                         // In the default modes the hovered handle is found again on each move. It
                         // is cleared first so that a handle from an earlier move does not carry
                         // over.
-                        this.HandleMouseOver = (ChartDrawingObjectHandle)null;
+                        this.HandleMouseOver = null;
                         ChartPane paneAtY = this.GetPaneAtY(point.Y);
                         if (paneAtY != null)
                         {
@@ -412,7 +412,7 @@ namespace Tellevex.WealthLab.Chart.UserControls
                 if (this._dataWindow == null)
                     return;
                 this.canvasTooltips.Children.Remove((UIElement)this._dataWindow);
-                this._dataWindow = (DataWindow)null;
+                this._dataWindow = null;
             }
         }
 
@@ -429,7 +429,7 @@ namespace Tellevex.WealthLab.Chart.UserControls
             {
                 return;
             }
-            this._drawingObjectOver = (ChartDrawingObject)null;
+            this._drawingObjectOver = null;
             Point point = e.GetPosition((IInputElement)this);
             if (this.Panes == null)
                 return;
@@ -452,7 +452,7 @@ namespace Tellevex.WealthLab.Chart.UserControls
             {
                 this._barMouseIsOver = mouseBar;
             }
-            ChartToolTip toolTip = (ChartToolTip)null;
+            ChartToolTip toolTip = null;
             if (mouseBar != -1)
             {
                 switch (this.Mode)
@@ -551,8 +551,8 @@ namespace Tellevex.WealthLab.Chart.UserControls
                     case ChartMode.Zoom:
                         break;
                     default:
-                        ChartDrawingObject drawingObject = (ChartDrawingObject)null;
-                        this.HandleMouseOver = (ChartDrawingObjectHandle)null;
+                        ChartDrawingObject drawingObject = null;
+                        this.HandleMouseOver = null;
                         ChartPane paneAtY = this.GetPaneAtY(point.Y);
                         if (paneAtY != null)
                         {
@@ -659,7 +659,7 @@ namespace Tellevex.WealthLab.Chart.UserControls
                 if (this._dataWindow == null)
                     return;
                 this.canvasTooltips.Children.Remove((UIElement)this._dataWindow);
-                this._dataWindow = (DataWindow)null;
+                this._dataWindow = null;
             }
         }
 
