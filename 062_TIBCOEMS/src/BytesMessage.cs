@@ -229,16 +229,16 @@ namespace TIBCO.EMS
 
             // The copy gets its own Stream from _stream.Clone(), so the two messages do not share
             // one Stream object.
-            BytesMessage obj = (BytesMessage) base.Clone();
+            BytesMessage clone = (BytesMessage) base.Clone();
 
             // If base.Clone yields null, nothing further is copied.
-            if (obj == null)
-                return obj;
+            if (clone == null)
+                return clone;
 
             if (_stream != null)
-                obj._stream = (Stream) _stream.Clone();
+                clone._stream = (Stream) _stream.Clone();
 
-            return obj;
+            return clone;
         }
 
         //--------------------------------------
@@ -401,8 +401,8 @@ namespace TIBCO.EMS
                 {
                     // The two bytes are read as a signed short and reinterpreted: -1 (0xFFFF)
                     // becomes 65535 and -32768 becomes 32768.
-                    short temp = _stream.ReadShort();
-                    return (ushort) (temp & 0xffff);
+                    short signedValue = _stream.ReadShort();
+                    return (ushort) (signedValue & 0xffff);
                 }
             }
             catch (EndOfStreamException) {
@@ -1021,7 +1021,7 @@ namespace TIBCO.EMS
                 // A failure to lift the body is returned as text rather than thrown from ToString.
                 return "Exception occurred while converting message into string: " + e.Message;
             }
-            System.String str = "BytesMessage={" + base.ToString();
+            System.String description = "BytesMessage={" + base.ToString();
 
             int bodyLen = 0;
             // Same length rule as the body writer: the full Buflen in read mode, the bytes written
@@ -1029,9 +1029,9 @@ namespace TIBCO.EMS
             if (_stream != null)
                 bodyLen = _readState ? _stream.Buflen : _stream.Position;
 
-            str = str + " Bytes={" + bodyLen + " bytes} }";
+            description = description + " Bytes={" + bodyLen + " bytes} }";
 
-            return str;
+            return description;
         }
     }
 }
