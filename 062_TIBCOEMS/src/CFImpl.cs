@@ -348,34 +348,34 @@ public Hashtable Properties
 
 public override String ToString()
 {
-    String str = "";
+    String description = "";
     try
     {
 		if (this is TopicConnectionFactory)
 		{
-			str += "TopicConnectionFactory";
+			description += "TopicConnectionFactory";
 		}
 		else if (this is QueueConnectionFactory)
         {
-            str += "QueueConnectionFactory";
+            description += "QueueConnectionFactory";
         }
         else
         {
-            str += "ConnectionFactory";
+            description += "ConnectionFactory";
         }
-        str += "[URL=" + _url + ";clientID=" + _clientID;
+        description += "[URL=" + _url + ";clientID=" + _clientID;
         if(_properties != null)
         {
-            str += ";Properties=" + Utilities.HashtableToString(_properties);
+            description += ";Properties=" + Utilities.HashtableToString(_properties);
         }
-        str += "]";
+        description += "]";
     }
     catch (System.Exception)
     {
         // Formatting errors yield an empty string rather than throwing from ToString.
         return "";
     }
-	return str;
+	return description;
 }
 
 private void _ProcessAdmin()
@@ -441,10 +441,10 @@ private static String[] _ParseUrls(String urlString)
 			currPos = index + 1;
 		}
 	}
-	String[] temp = new String[list.Count];
+	String[] urls = new String[list.Count];
 	for (int i = 0; i < list.Count; i++)
-		temp[i] = (String) list[i];
-	return temp;
+		urls[i] = (String) list[i];
+	return urls;
 }
 
 }; // public abstract class CFImpl
