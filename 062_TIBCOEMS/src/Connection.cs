@@ -1375,22 +1375,22 @@ namespace TIBCO.EMS
 
     private void _printTraceOutput(Exception ex)
     {
-        string text = null;
+        string exceptionMessage = null;
 
         if(ex is EMSException)
         {
             Exception linked = ((EMSException)ex).LinkedException;
             if(linked != null)
-                text = linked.Message;
+                exceptionMessage = linked.Message;
             else
-                text = ex.Message;
+                exceptionMessage = ex.Message;
         }
         else
         {
-            text = ex.Message;
+            exceptionMessage = ex.Message;
         }
 
-        Trace.Write(_traceTarget, "The underlying linked exception msg for conn={0,1:d} is: {1}", _connid, text);
+        Trace.Write(_traceTarget, "The underlying linked exception msg for conn={0,1:d} is: {1}", _connid, exceptionMessage);
         Trace.Write(_traceTarget, "StackTrace::\n{0}", ex.StackTrace);
     }
 
@@ -1416,16 +1416,16 @@ namespace TIBCO.EMS
         _link.PushRequests(2);
 
         EMSException exception;
-        string text = _getTerminatedText();
+        string terminatedText = _getTerminatedText();
 
         // A heartbeat timeout always reports the closed reason text without a cause. Otherwise an
         // EMSException from the link is passed on as is, and any other exception is wrapped.
         if(_timedout)
-            exception = Tibemsx.BuildException(text, null, null);
+            exception = Tibemsx.BuildException(terminatedText, null, null);
         else if(ex != null && ex is EMSException)
             exception = (EMSException)ex;
         else
-            exception = Tibemsx.BuildException(text, null, ex);
+            exception = Tibemsx.BuildException(terminatedText, null, ex);
 
         try
         {
@@ -2961,14 +2961,14 @@ namespace TIBCO.EMS
     /// This name is reported to the server administrator and is useful in debugging and monitoring clients.
     internal string _GetTypeStr()
     {
-        string s = "";
+        string typeName = "";
         if (this is TopicConnection)
-            s += "Topic";
+            typeName += "Topic";
         else if (this is QueueConnection)
-            s += "Queue";
+            typeName += "Queue";
         else
-            s = "";
-        return s;
+            typeName = "";
+        return typeName;
     }
 /// <summary>
     /// Get the server name.
@@ -3219,44 +3219,44 @@ namespace TIBCO.EMS
     ///
     public override string ToString()
     {
-        string s = "";
+        string description = "";
     
         try
         {
             if (this is TopicConnection)
-                s += "TopicConnection";
+                description += "TopicConnection";
             else if (this is QueueConnection)
-                s += "QueueConnection";
+                description += "QueueConnection";
             else
-                s += "Connection";
+                description += "Connection";
 
-            s = s + "[ClientId=" + _clientID + " ";
+            description = description + "[ClientId=" + _clientID + " ";
 
             URL url; 
             // If _urls is null, this throws. The catch below then returns an empty string.
             if (!_closed && _urlIndex >= 0 && _urlIndex < _urls.Count) {
                 url = (URL)_urls[_urlIndex];
-                s = s + "Connected="+url.Url;
+                description = description + "Connected="+url.Url;
             } else {
-                s +=  "Closed";
+                description +=  "Closed";
             }
 
             if (_urls != null && _urls.Count >  0) {
-                s += ", URL=";
+                description += ", URL=";
                 for (int i=0; i < _urls.Count; i++) {
                     if (i > 0) {
-                        s += ",";
+                        description += ",";
                     }
                     url = (URL)_urls[i];
-                    s += url.Url;
+                    description += url.Url;
                 }
             }
-            s += "]";
+            description += "]";
         }
         catch {
             return "";
         }
-        return s;
+        return description;
     }
 /// <summary>
     /// Disconnected.
