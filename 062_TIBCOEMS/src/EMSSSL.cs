@@ -203,16 +203,16 @@ namespace TIBCO.EMS
                 }
                 else if (val is String)
                 {
-                    String tmp = (String)val;
-                    String str = tmp.ToLower();
+                    String valueText = (String)val;
+                    String lowerText = valueText.ToLower();
                     // The comparison ignores case, so "OUT" and "Err" select standard output and
                     // standard error.
-                    if (str.Equals("out"))
+                    if (lowerText.Equals("out"))
                     {
                         return new StreamWriter(
                             Console.OpenStandardOutput(), Console.Out.Encoding);
                     }
-                    else if (str.Equals("err"))
+                    else if (lowerText.Equals("err"))
                     {
                         return new StreamWriter(
                             Console.OpenStandardError(), Console.Error.Encoding);
@@ -222,8 +222,8 @@ namespace TIBCO.EMS
                         // Other strings must parse as a Boolean ("true" or "false", any case), or
                         // Convert.ToBoolean throws FormatException. "true" traces to standard
                         // error, and "false" keeps the default tracer rather than clearing it.
-                        Boolean b = Convert.ToBoolean(tmp);
-                        if (b)
+                        Boolean enabled = Convert.ToBoolean(valueText);
+                        if (enabled)
                         {
                             return new StreamWriter(
                             Console.OpenStandardError(), Console.Error.Encoding);
@@ -280,15 +280,15 @@ namespace TIBCO.EMS
 
                 // The verifier is replaced only when present, and a value of any other type is
                 // rejected rather than ignored.
-                Object obj = _getDual(env, HOST_NAME_VERIFIER);
-                if (obj != null)
+                Object verifierValue = _getDual(env, HOST_NAME_VERIFIER);
+                if (verifierValue != null)
                 {
-                    if (!(obj is EMSSSLHostNameVerifier))
+                    if (!(verifierValue is EMSSSLHostNameVerifier))
                     {
                         throw new SecurityException("Invalid value of 'TIBCO.EMS.ssl.hostname_verifier': must be " +
                                       "instance of class " + typeof(EMSSSLHostNameVerifier).FullName);
                     }
-                    p.verifier = (EMSSSLHostNameVerifier)obj;
+                    p.verifier = (EMSSSLHostNameVerifier)verifierValue;
                 }
             }
         }
@@ -451,15 +451,15 @@ namespace TIBCO.EMS
         internal static String getCertDescription(X509Certificate cert)
         {
             if (cert == null) return "null";
-            String str = "CertCN=";
-            if (cert.Subject == null) str += "[no subject]"; 
-            else str += cert.Subject;
+            String description = "CertCN=";
+            if (cert.Subject == null) description += "[no subject]"; 
+            else description += cert.Subject;
 
-            str += ", IssuerCN=";
-            if (cert.Issuer == null) str += "[no issuer]";
-            else str += cert.Issuer;
+            description += ", IssuerCN=";
+            if (cert.Issuer == null) description += "[no issuer]";
+            else description += cert.Issuer;
 
-            return str;
+            return description;
         }
 
         internal static String getDNField(String subject, String field)
@@ -491,9 +491,9 @@ namespace TIBCO.EMS
                 // whatever its value.
                 if (k != null && k is String)
                 {
-                    String str = (String)k;
-                    if (str.StartsWith(_NAMING_SSL_PREFIX) || 
-                        str.StartsWith(_TIBJMS_SSL_PREFIX))
+                    String key = (String)k;
+                    if (key.StartsWith(_NAMING_SSL_PREFIX) || 
+                        key.StartsWith(_TIBJMS_SSL_PREFIX))
                     {
                         return true;
                     }
@@ -706,27 +706,27 @@ namespace TIBCO.EMS
             if (hash == null)
                 return "{}";
             Boolean first = true;
-            String str = "{";
+            String description = "{";
             Object val = null;
             IDictionaryEnumerator etor = hash.GetEnumerator();
 
             while (etor.MoveNext())
             {
                 if (!first)
-                    str += ",";
-                str += etor.Key + "=";
+                    description += ",";
+                description += etor.Key + "=";
                 val = etor.Value;
                 // The load-balance metric value is cast to FactoryLoadBalanceMetric so that it is
                 // formatted as that type.
                 if (etor.Key.Equals("TIBCO.EMS.factory.metric"))
-                    str += (FactoryLoadBalanceMetric)val;
+                    description += (FactoryLoadBalanceMetric)val;
                 else
-                    str += val;
+                    description += val;
                 if (first)
                     first = false;
             }
-            str += "}";
-            return str;
+            description += "}";
+            return description;
         }
 
         // writeZLIBHeaders
