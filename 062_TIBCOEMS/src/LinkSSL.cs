@@ -388,15 +388,15 @@ namespace TIBCO.EMS
             System.Security.SecureString actualPassword = null;
             System.Security.SecureString defaultStorePassword = null;
 
-            Object temp = map["TIBCO.EMS.ssl.store_info"];
-            if (temp != null && temp is EMSSSLFileStoreInfo)
+            Object storeValue = map["TIBCO.EMS.ssl.store_info"];
+            if (storeValue != null && storeValue is EMSSSLFileStoreInfo)
             {
-                fileStoreInfo = (EMSSSLFileStoreInfo)temp;
+                fileStoreInfo = (EMSSSLFileStoreInfo)storeValue;
 
-                temp = EMSSSL.GetCertificateStore();
-                if (temp != null)
-                    if (temp is EMSSSLFileStoreInfo)
-                        storeInfo = (EMSSSLFileStoreInfo)temp;
+                storeValue = EMSSSL.GetCertificateStore();
+                if (storeValue != null)
+                    if (storeValue is EMSSSLFileStoreInfo)
+                        storeInfo = (EMSSSLFileStoreInfo)storeValue;
 
 
                 actualPassword = fileStoreInfo.getSecureStringPassword();
