@@ -324,17 +324,17 @@ internal class LinkTcp:Link
       if (_traceTarget != 0)
       {
           // May not have StackTrace on some platforms so we synthesize it
-          String str = e.StackTrace;
+          String stackTrace = e.StackTrace;
 
-          if (str == null)
+          if (stackTrace == null)
           {
               System.Diagnostics.StackTrace tstrace =
                   new System.Diagnostics.StackTrace(true);
               for (int i = 0; i < tstrace.FrameCount; i++)
-                  str += tstrace.GetFrame(i).ToString();
+                  stackTrace += tstrace.GetFrame(i).ToString();
           }
 
-          Trace.Write(_traceTarget, "StackTrace::\n{0}", str);
+          Trace.Write(_traceTarget, "StackTrace::\n{0}", stackTrace);
       }
   }
 
