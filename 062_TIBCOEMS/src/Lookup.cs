@@ -942,16 +942,16 @@ namespace TIBCO.EMS
                       {
                           if (cRef.StartsWith(":"))
                           {
-                              string tmp = cRef.Substring(1);
-                              if (tmp.IndexOf("/") >= 0)
+                              string portText = cRef.Substring(1);
+                              if (portText.IndexOf("/") >= 0)
                               {
-                                  tmp = tmp.Substring(0, tmp.IndexOf("/"));
+                                  portText = portText.Substring(0, portText.IndexOf("/"));
                               }
-                              if (tmp.Length > 0)
+                              if (portText.Length > 0)
                               {
                                   try
                                   {
-                                      int i = int.Parse(tmp);
+                                      int i = int.Parse(portText);
                                       if (i < 0 || i > 65535)
                                       {
                                           throw (new System.FormatException("Invalid port number"));
