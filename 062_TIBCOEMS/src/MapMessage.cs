@@ -230,10 +230,10 @@ namespace TIBCO.EMS
 					// other values are shared as they are.
 					if ((fieldValueBytes = value as byte[]) != null)
 					{
-						byte[] array = new byte[fieldValueBytes.Length];
+						byte[] bytesCopy = new byte[fieldValueBytes.Length];
 						if (fieldValueBytes.Length > 0)
-						Array.Copy(fieldValueBytes, 0, array, 0, fieldValueBytes.Length);
-						fieldvalue = array;
+						Array.Copy(fieldValueBytes, 0, bytesCopy, 0, fieldValueBytes.Length);
+						fieldvalue = bytesCopy;
 					}
 					try
 					{
