@@ -445,11 +445,11 @@ namespace TIBCO.EMS
         /// </summary>
         internal string _GetTypeStr()
         {
-            string str = "";
-            if (this is TopicPublisher) str = "TopicPublisher";
-            else if (this is QueueSender) str = "QueueSender";
-            else str = "Producer";
-            return str;
+            string typeName = "";
+            if (this is TopicPublisher) typeName = "TopicPublisher";
+            else if (this is QueueSender) typeName = "QueueSender";
+            else typeName = "Producer";
+            return typeName;
         }
 
         // ******************************************************************
@@ -1000,32 +1000,32 @@ namespace TIBCO.EMS
             // string.
             try
             {
-                string str;
+                string destinationText;
                 if (_destination == null)
                 {
-                    if (this is TopicPublisher) str = "topic=null";
-                    else if (this is QueueSender) str = "queue=null";
-                    else str = "null";
+                    if (this is TopicPublisher) destinationText = "topic=null";
+                    else if (this is QueueSender) destinationText = "queue=null";
+                    else destinationText = "null";
                 }
                 else if (_destination is Topic)
                 {
-                    str = "topic=" + ((Topic)_destination).TopicName;
+                    destinationText = "topic=" + ((Topic)_destination).TopicName;
                 }
                 else if (_destination is Queue)
                 {
-                    str = "queue=" + ((Queue)_destination).QueueName;
+                    destinationText = "queue=" + ((Queue)_destination).QueueName;
                 }
                 else
                 {
-                    str = "destination=" + _destination.ToString();
+                    destinationText = "destination=" + _destination.ToString();
                 }
 
                 if (this is TopicPublisher)
-                    return "TopicPublisher[" + str + "]";
+                    return "TopicPublisher[" + destinationText + "]";
                 else if (this is QueueSender)
-                    return "QueueSender[" + str + "]";
+                    return "QueueSender[" + destinationText + "]";
 
-                return "MessageProducer[" + str + "]";
+                return "MessageProducer[" + destinationText + "]";
             }
             catch (EMSException) { }  // just return common string
 
