@@ -3035,14 +3035,14 @@ internal class Selector
         }
         private void NormalizeExpr()
         {
-            object obj = this.NormalizeExpr(left);
-            while ((obj = this.NormalizeExpr(left)) != left)
+            object normalized = this.NormalizeExpr(left);
+            while ((normalized = this.NormalizeExpr(left)) != left)
             {
-                left = obj;
+                left = normalized;
             }
-            while ((obj = this.NormalizeExpr(right)) != right)
+            while ((normalized = this.NormalizeExpr(right)) != right)
             {
-                right = obj;
+                right = normalized;
             }
         }
         private bool not = false;
