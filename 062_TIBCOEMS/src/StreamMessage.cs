@@ -645,9 +645,9 @@ namespace TIBCO.EMS
 			}
 			else
 			{
-				byte[] temp = new byte[length];
-				System.Array.Copy((System.Array)value, offset, (System.Array)temp, 0, length);
-				_elements.Add((object)temp);
+				byte[] bytesCopy = new byte[length];
+				System.Array.Copy((System.Array)value, offset, (System.Array)bytesCopy, 0, length);
+				_elements.Add((object)bytesCopy);
 			}
 		}
 
