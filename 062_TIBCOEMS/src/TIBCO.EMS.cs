@@ -1437,19 +1437,19 @@ namespace TIBCO.EMS
             long thisKey = thisMsg.SequenceID;
             // Several delivered entries can share a sequence id (one per consumer). A key holds a
             // single MsgId until a second one arrives, then turns into an ArrayList of them.
-            object item = _redeliveredMap[thisKey];
-            if (item == null)
+            object delivered = _redeliveredMap[thisKey];
+            if (delivered == null)
             {
               _redeliveredMap.Add(thisKey, thisMsg);
             }
-            else if (item is ArrayList)
+            else if (delivered is ArrayList)
             {
-              ((ArrayList)item).Add(thisMsg);
+              ((ArrayList)delivered).Add(thisMsg);
             }
             else
             {
               ArrayList newList = new ArrayList();
-              newList.Add(item);
+              newList.Add(delivered);
               newList.Add(thisMsg);
               _redeliveredMap[thisKey] = newList;
             }
@@ -1471,18 +1471,18 @@ namespace TIBCO.EMS
       {
         if (_redeliveredMap != null)
         {
-          object item = _redeliveredMap[message._sequenceID];
-          if (item == null) return false;
-          if (item is MsgId)
+          object delivered = _redeliveredMap[message._sequenceID];
+          if (delivered == null) return false;
+          if (delivered is MsgId)
           {
-            currMsgId = (MsgId)item;
+            currMsgId = (MsgId)delivered;
             if (message._sequenceID == currMsgId.SequenceID &&
                 consumer._consid == currMsgId.ConsumerID)
               return true;
           }
-          else if (item is ArrayList)
+          else if (delivered is ArrayList)
           {
-            ArrayList potentialMessages = ((ArrayList)item);
+            ArrayList potentialMessages = ((ArrayList)delivered);
             for (int i = 0; i < potentialMessages.Count; i++)
             {
               currMsgId = (MsgId)potentialMessages[i];
