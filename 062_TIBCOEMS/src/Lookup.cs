@@ -973,7 +973,7 @@ namespace TIBCO.EMS
                               }
                               else
                               {
-                                  cRef = cRef.Substring(tmp.Length + 1);
+                                  cRef = cRef.Substring(portText.Length + 1);
                               }
                           }
                       }
