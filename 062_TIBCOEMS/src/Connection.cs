@@ -2951,7 +2951,7 @@ namespace TIBCO.EMS
             _link.Send(req, Link.ResendMode._ResendReconnectResend);
 
             if(_traceTarget != 0)
-            	Trace.Write((short)_traceTarget, "Delete Temporary{0} conn={1,1:d} dest={2}", (type == 1) ? "Queue": "Topic", _connid, addr);
+            	Trace.Write(_traceTarget, "Delete Temporary{0} conn={1,1:d} dest={2}", (type == 1) ? "Queue": "Topic", _connid, addr);
         }           
         return true;
     }
@@ -3048,7 +3048,7 @@ namespace TIBCO.EMS
             }
 
             if(_traceTarget != 0)
-            	Trace.Write((short)_traceTarget, "{0}Connection Set clientID={1} conn={2,1:d}", _GetTypeStr(), _clientID, _connid);
+            	Trace.Write(_traceTarget, "{0}Connection Set clientID={1} conn={2,1:d}", _GetTypeStr(), _clientID, _connid);
         }
     }
 /// <summary>
@@ -3120,7 +3120,7 @@ namespace TIBCO.EMS
             }
 
             if(_traceTarget != 0)
-                Trace.Write((short)_traceTarget, "Connection SetExceptionListener conn={0,1:d} Listener={1}", _connid, (null != _exceptionHandler) ? "{set}" : "{not set}");
+                Trace.Write(_traceTarget, "Connection SetExceptionListener conn={0,1:d} Listener={1}", _connid, (null != _exceptionHandler) ? "{set}" : "{not set}");
         }
     }
 
@@ -3150,7 +3150,7 @@ namespace TIBCO.EMS
             }
 
             if(_traceTarget != 0)
-                Trace.Write((short)_traceTarget, "Connection SetExceptionListener conn={0,1:d} Listener={1}", _connid, (null != _exceptionListener) ? "{set}" : "{not set}");
+                Trace.Write(_traceTarget, "Connection SetExceptionListener conn={0,1:d} Listener={1}", _connid, (null != _exceptionListener) ? "{set}" : "{not set}");
         }
     }
     
@@ -3182,7 +3182,7 @@ namespace TIBCO.EMS
     public virtual void Start()
     {
         if(_traceTarget != 0)
-        	Trace.Write((short)_traceTarget, "{0}Connection Start conn={1,1:d}", _GetTypeStr(), _connid);
+        	Trace.Write(_traceTarget, "{0}Connection Start conn={1,1:d}", _GetTypeStr(), _connid);
 
         _Start();
     }
@@ -3197,7 +3197,7 @@ namespace TIBCO.EMS
     public virtual void Stop()
     {
         if(_traceTarget != 0)
-        	Trace.Write((short)_traceTarget, "{0}Connection Stop conn={1,1:d}", _GetTypeStr(), _connid);
+        	Trace.Write(_traceTarget, "{0}Connection Stop conn={1,1:d}", _GetTypeStr(), _connid);
 
         _Stop();
     }
@@ -3208,7 +3208,7 @@ namespace TIBCO.EMS
     public virtual void Close()
     {
         if(_traceTarget != 0)
-        	Trace.Write((short)_traceTarget, "{0}Connection Close conn={1,1:d}", _GetTypeStr(), _connid);
+        	Trace.Write(_traceTarget, "{0}Connection Close conn={1,1:d}", _GetTypeStr(), _connid);
 
         _disconnectFromMulticastDaemon(true);
         _Close(false);
