@@ -80,7 +80,7 @@ namespace TIBCO.EMS
 					IEnumerator trustedIter = trustedList.GetEnumerator();
 					while (trustedIter.MoveNext())
 					{
-						Object tcert = (Object)trustedIter.Current;
+						Object tcert = trustedIter.Current;
 						// String entries are read as certificate files when the settings are
 						// applied; other entry types are skipped without notice.
 						if (tcert is string)
@@ -272,7 +272,7 @@ namespace TIBCO.EMS
 						IEnumerator trustedIter = trusted.GetEnumerator();
 						while (trustedIter.MoveNext())
 						{
-							Object tcert = (Object)trustedIter.Current;
+							Object tcert = trustedIter.Current;
 							if (tcert != null)
 							{
 								str += "(trusted[" + counter + "] = ";
