@@ -667,12 +667,12 @@ namespace TIBCO.EMS
             }
             // This stays the generic type when destination-type is absent. With XA enabled, the
             // type maps to an XA variant, which is rejected further down.
-            int factoryType = (int)TALMERO_CONNECTION_FACTORY;
+            int factoryType = TALMERO_CONNECTION_FACTORY;
             if (null != destType)
             {
-                if (destType.Equals("topic")) factoryType = isXA ? (int)TALMERO_XA_TOPIC_CONNECTION_FACTORY : (int)TALMERO_TOPIC_CONNECTION_FACTORY;
-                else if (destType.Equals("queue")) factoryType = isXA ? (int)TALMERO_XA_QUEUE_CONNECTION_FACTORY : (int)TALMERO_QUEUE_CONNECTION_FACTORY;
-                else if (destType.Equals("generic")) factoryType = isXA ? (int)TALMERO_XA_CONNECTION_FACTORY : (int)TALMERO_CONNECTION_FACTORY;
+                if (destType.Equals("topic")) factoryType = isXA ? TALMERO_XA_TOPIC_CONNECTION_FACTORY : TALMERO_TOPIC_CONNECTION_FACTORY;
+                else if (destType.Equals("queue")) factoryType = isXA ? TALMERO_XA_QUEUE_CONNECTION_FACTORY : TALMERO_QUEUE_CONNECTION_FACTORY;
+                else if (destType.Equals("generic")) factoryType = isXA ? TALMERO_XA_CONNECTION_FACTORY : TALMERO_CONNECTION_FACTORY;
             }
 
             // process attributes associated with child elements, general-parameters and
@@ -714,7 +714,7 @@ namespace TIBCO.EMS
                                 if (attrvalue.Equals("load-balance-metric"))
                                 {
                                     metric = System.Convert.ToInt32(valvalue);
-                                    connPropsTable.Add("TIBCO.EMS.factory.metric", (int)metric);
+                                    connPropsTable.Add("TIBCO.EMS.factory.metric", metric);
                                 }
                                 else if (attrvalue.Equals("connect-attempt-count"))
                                 {
@@ -752,7 +752,7 @@ namespace TIBCO.EMS
                                         enableMulticast = true;
                                     else
                                         enableMulticast = false;
-                                    connPropsTable.Add("TIBCO.EMS.multicast.enabled", (bool)enableMulticast);
+                                    connPropsTable.Add("TIBCO.EMS.multicast.enabled", enableMulticast);
                                 }
                                 else if (attrvalue.Equals("multicast-daemon"))
                                 {
