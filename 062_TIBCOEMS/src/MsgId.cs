@@ -51,7 +51,7 @@ namespace TIBCO.EMS
 		{
 			// The hash uses only the sequence and cmid, matching Equals, which ignores consumer
 			// and needAck. Example: sequence 1 and cmid 2 give 1*1521 + 0 + 2 = 1523.
-			return (Int32)this.sequenceID * 39 * 39 + (Int32)(this.sequenceID >> 32) * 39 + (Int32)this.cmid;
+			return (Int32)this.sequenceID * 39 * 39 + (Int32)(this.sequenceID >> 32) * 39 + this.cmid;
 		}
 
 		public override bool Equals(Object o)
@@ -61,7 +61,7 @@ namespace TIBCO.EMS
 				return false;
 			}
 			else if (this.sequenceID != ((MsgId)o).SequenceID ||
-					 (Int32)this.cmid != (Int32)((MsgId)o).CmID)
+					 this.cmid != ((MsgId)o).CmID)
 			{
 				return false;
 			}
