@@ -230,9 +230,9 @@ namespace TIBCO.EMS
         /// </summary>
         internal bool isSameRM(XAResource xares)
         {
-            XAResource rm = (XAResource)xares;
-            Session sess = (Session)rm._session;
-            Connection conn = (Connection)sess._connection;
+            XAResource rm = xares;
+            Session sess = rm._session;
+            Connection conn = sess._connection;
             return conn == _session._connection;
         }
 
