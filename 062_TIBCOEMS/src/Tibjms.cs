@@ -1730,8 +1730,8 @@ namespace TIBCO.EMS
             // holds only the bytes written, not any spare room in the buffer.
             Stream buffer = new Stream(256);
             message.Write(buffer, false);
-            byte[] b=new byte[((Stream)buffer).curpos];
-            Buffer.BlockCopy(((Stream)buffer).buffer,0,b,0,((Stream)buffer).curpos);
+            byte[] b=new byte[buffer.curpos];
+            Buffer.BlockCopy(buffer.buffer,0,b,0,buffer.curpos);
 
             return b;
         }
