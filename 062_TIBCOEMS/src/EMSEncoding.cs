@@ -86,7 +86,7 @@ namespace TIBCO.EMS
             // Chars U+0080-U+009F have no CP1252 byte, because those byte values carry the
             // printable characters in the switch below.
             if (c >= 0x80 && c <= 0x9f)
-                return (byte)_QUEST;
+                return _QUEST;
 
             // The byte values 0x81, 0x8D, 0x8F, 0x90 and 0x9D never appear in this table, so
             // nothing encodes to them; this table must stay the exact inverse of the one in
