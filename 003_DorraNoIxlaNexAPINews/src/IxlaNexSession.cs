@@ -124,15 +124,15 @@ namespace DorraNo.IxlaNex.API.News
         {
             string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             string pattern = "[\\/:*?\"<>|]";
-            string str3 = Regex.Replace(APIInfo.Name, pattern, "");
+            string appName = Regex.Replace(APIInfo.Name, pattern, "");
             // AppName, when set, replaces the API name in the path.
             if (!string.IsNullOrEmpty(this.m_CxnInfo.AppName))
             {
-                str3 = Regex.Replace(this.m_CxnInfo.AppName, pattern, "");
+                appName = Regex.Replace(this.m_CxnInfo.AppName, pattern, "");
             }
-            string str4 = Regex.Replace(APIInfo.CompanyName, pattern, "");
-            string str5 = Regex.Replace(this.m_CxnInfo.ServerName, pattern, "");
-            object[] objArray1 = new object[] { folderPath, @"\", str4, @"\", str3, @"\", str5, "-Session", this.m_SessionID };
+            string companyName = Regex.Replace(APIInfo.CompanyName, pattern, "");
+            string serverName = Regex.Replace(this.m_CxnInfo.ServerName, pattern, "");
+            object[] objArray1 = new object[] { folderPath, @"\", companyName, @"\", appName, @"\", serverName, "-Session", this.m_SessionID };
             return string.Concat(objArray1);
         }
 
