@@ -132,8 +132,7 @@ namespace DorraNo.IxlaNex.API.News
             }
             string companyName = Regex.Replace(APIInfo.CompanyName, pattern, "");
             string serverName = Regex.Replace(this.m_CxnInfo.ServerName, pattern, "");
-            object[] objArray1 = new object[] { folderPath, @"\", companyName, @"\", appName, @"\", serverName, "-Session", this.m_SessionID };
-            return string.Concat(objArray1);
+            return string.Concat(new object[] { folderPath, @"\", companyName, @"\", appName, @"\", serverName, "-Session", this.m_SessionID });
         }
 
         public IEventLoggerConfig EventLoggerConfig
@@ -155,8 +154,7 @@ namespace DorraNo.IxlaNex.API.News
         /// </summary>
         public void Start(object usertoken, bool autoRetrieveAlertManagerState)
         {
-            object syncLock = this.m_SyncLock;
-            lock (syncLock)
+            lock (this.m_SyncLock)
             {
                 if (!this.m_SessionStarted)
                 {
@@ -178,8 +176,7 @@ namespace DorraNo.IxlaNex.API.News
             ManualResetEvent done = new ManualResetEvent(false);
             MyThreadPool.Execute(state =>
             {
-                object syncLock = this.m_SyncLock;
-                lock (syncLock)
+                lock (this.m_SyncLock)
                 {
                     try
                     {
@@ -244,8 +241,7 @@ namespace DorraNo.IxlaNex.API.News
         /// </summary>
         private void OnConnectTimedOut(object state)
         {
-            object syncLock = this.m_SyncLock;
-            lock (syncLock)
+            lock (this.m_SyncLock)
             {
                 if (state == this.m_TimerStateID)
                 {
@@ -259,8 +255,7 @@ namespace DorraNo.IxlaNex.API.News
                         ConnectionStatusChangedEventArgs args = this.OnConnectionChanged(new ConnectionException("Connect timed out."), false);
                         if (!args.CancelRetry)
                         {
-                            object obj2 = this.m_SyncLock;
-                            lock (obj2)
+                            lock (this.m_SyncLock)
                             {
                                 if (this.m_SessionStarted)
                                 {
@@ -283,8 +278,7 @@ namespace DorraNo.IxlaNex.API.News
 
         private void OnTime2Retry(object state)
         {
-            object syncLock = this.m_SyncLock;
-            lock (syncLock)
+            lock (this.m_SyncLock)
             {
                 if (state == this.m_TimerStateID)
                 {
@@ -302,8 +296,7 @@ namespace DorraNo.IxlaNex.API.News
         /// </summary>
         private void OnConnect_Completed(object sender, NetworkConnectorCompletionEventArgs e)
         {
-            object syncLock = this.m_SyncLock;
-            lock (syncLock)
+            lock (this.m_SyncLock)
             {
                 if (this.m_CurrentTask == sender)
                 {
@@ -341,8 +334,7 @@ namespace DorraNo.IxlaNex.API.News
                                 ConnectionStatusChangedEventArgs args = this.OnConnectionChanged(new ConnectionException(e.Message), false);
                                 if (!args.CancelRetry)
                                 {
-                                    object obj2 = this.m_SyncLock;
-                                    lock (obj2)
+                                    lock (this.m_SyncLock)
                                     {
                                         if (this.m_SessionStarted)
                                         {
@@ -365,8 +357,7 @@ namespace DorraNo.IxlaNex.API.News
 
         private void OnLoginTimedOut(object state)
         {
-            object syncLock = this.m_SyncLock;
-            lock (syncLock)
+            lock (this.m_SyncLock)
             {
                 if (state == this.m_TimerStateID)
                 {
@@ -380,8 +371,7 @@ namespace DorraNo.IxlaNex.API.News
                         ConnectionStatusChangedEventArgs args = this.OnConnectionChanged(new ConnectionException("Login timed out."), false);
                         if (!args.CancelRetry)
                         {
-                            object obj2 = this.m_SyncLock;
-                            lock (obj2)
+                            lock (this.m_SyncLock)
                             {
                                 if (this.m_SessionStarted)
                                 {
@@ -402,8 +392,7 @@ namespace DorraNo.IxlaNex.API.News
 
         private void OnLogin_Completed(object sender, LoginEventArgs e)
         {
-            object syncLock = this.m_SyncLock;
-            lock (syncLock)
+            lock (this.m_SyncLock)
             {
                 if (this.m_CurrentTask == sender)
                 {
@@ -429,8 +418,7 @@ namespace DorraNo.IxlaNex.API.News
                         // if the session was not stopped meanwhile.
                         MyThreadPool.Execute(delegate (object s) {
                             this.OnConnectionChanged(null, false);
-                            object obj2 = this.m_SyncLock;
-                            lock (obj2)
+                            lock (this.m_SyncLock)
                             {
                                 if (this.m_SessionStarted)
                                 {
@@ -468,8 +456,7 @@ namespace DorraNo.IxlaNex.API.News
                                 }
                                 else
                                 {
-                                    object obj2 = this.m_SyncLock;
-                                    lock (obj2)
+                                    lock (this.m_SyncLock)
                                     {
                                         if (this.m_SessionStarted)
                                         {
@@ -530,8 +517,7 @@ namespace DorraNo.IxlaNex.API.News
         private void OnPingServiceFailed(object sender, EventArgs e)
         {
             this.m_CxnStat.Reset();
-            object syncLock = this.m_SyncLock;
-            lock (syncLock)
+            lock (this.m_SyncLock)
             {
                 if (this.m_PingService == sender)
                 {
@@ -551,8 +537,7 @@ namespace DorraNo.IxlaNex.API.News
                         ConnectionStatusChangedEventArgs args = this.OnConnectionChanged(new DisconnectedException("Pings failed."), false);
                         if (!args.CancelRetry)
                         {
-                            object obj2 = this.m_SyncLock;
-                            lock (obj2)
+                            lock (this.m_SyncLock)
                             {
                                 if (this.m_SessionStarted)
                                 {
@@ -577,8 +562,7 @@ namespace DorraNo.IxlaNex.API.News
         /// </summary>
         private void OnSessionError(object sender, Message e)
         {
-            object syncLock = this.m_SyncLock;
-            lock (syncLock)
+            lock (this.m_SyncLock)
             {
                 if (sender == this.m_SessionErrorMonitor && !string.IsNullOrEmpty(e.Data))
                 {
@@ -614,8 +598,7 @@ namespace DorraNo.IxlaNex.API.News
                             }
                             else
                             {
-                                object obj2 = this.m_SyncLock;
-                                lock (obj2)
+                                lock (this.m_SyncLock)
                                 {
                                     if (this.m_SessionStarted)
                                     {
@@ -641,8 +624,7 @@ namespace DorraNo.IxlaNex.API.News
         /// </summary>
         private void SessionCleanup()
         {
-            object syncLock = this.m_SyncLock;
-            lock (syncLock)
+            lock (this.m_SyncLock)
             {
                 this.m_AcctInfoInternal.ResetAccountNumber();
                 if (this.m_AlertMgr != null)
@@ -710,8 +692,7 @@ namespace DorraNo.IxlaNex.API.News
             get
             {
                 IServerInfo info;
-                object syncLock = this.m_SyncLock;
-                lock (syncLock)
+                lock (this.m_SyncLock)
                 {
                     info = this.m_ServerInfo;
                 }
@@ -724,8 +705,7 @@ namespace DorraNo.IxlaNex.API.News
             get
             {
                 IAccountInfo info;
-                object syncLock = this.m_SyncLock;
-                lock (syncLock)
+                lock (this.m_SyncLock)
                 {
                     info = this.m_AcctInfoInternal;
                 }
@@ -744,8 +724,7 @@ namespace DorraNo.IxlaNex.API.News
         public IStoryRead CreateStoryRead()
         {
             IStoryRead read;
-            object syncLock = this.m_SyncLock;
-            lock (syncLock)
+            lock (this.m_SyncLock)
             {
                 // Null before Start, after Stop, or before the first connection has made a message
                 // manager.
@@ -757,8 +736,7 @@ namespace DorraNo.IxlaNex.API.News
         public IHistoricalSearch CreateHistoricalSearch()
         {
             IHistoricalSearch search;
-            object syncLock = this.m_SyncLock;
-            lock (syncLock)
+            lock (this.m_SyncLock)
             {
                 search = this.m_SessionStarted ? ((this.m_msgMgr != null) ? new HistoricalSearchImp(this.m_AcctInfoInternal, this.m_EventLogger, this.m_AcctInfoInternal.EntitledWiresInternal, this.m_msgMgr) : null) : null;
             }
@@ -772,8 +750,7 @@ namespace DorraNo.IxlaNex.API.News
         public IAlertMgr GetAlertMgr()
         {
             IAlertMgr m_AlertMgr;
-            object syncLock = this.m_SyncLock;
-            lock (syncLock)
+            lock (this.m_SyncLock)
             {
                 if (this.m_SessionStarted && (this.m_msgMgr != null))
                 {
@@ -795,8 +772,7 @@ namespace DorraNo.IxlaNex.API.News
         public IResourceRetrieval CreateResourceRetrieval()
         {
             IResourceRetrieval retrieval;
-            object syncLock = this.m_SyncLock;
-            lock (syncLock)
+            lock (this.m_SyncLock)
             {
                 // Unlike story read, this does not check m_msgMgr, so it can be built with a null
                 // manager.
@@ -808,8 +784,7 @@ namespace DorraNo.IxlaNex.API.News
         public ITopStories CreateTopStories()
         {
             ITopStories stories;
-            object syncLock = this.m_SyncLock;
-            lock (syncLock)
+            lock (this.m_SyncLock)
             {
                 stories = this.m_SessionStarted ? new TopStoriesImp(this.m_AcctInfoInternal, this.m_EventLogger, this.m_AcctInfoInternal.EntitledWiresInternal, this.m_msgMgr) : null;
             }
@@ -819,8 +794,7 @@ namespace DorraNo.IxlaNex.API.News
         public ICodeListLookup CreateCodeListLookup()
         {
             ICodeListLookup lookup;
-            object syncLock = this.m_SyncLock;
-            lock (syncLock)
+            lock (this.m_SyncLock)
             {
                 lookup = this.m_SessionStarted ? new CodelistLookupImp(this, this.m_EventLogger) : null;
             }
@@ -830,8 +804,7 @@ namespace DorraNo.IxlaNex.API.News
         public IMultiSymbolSearch CreateMultiSymbolSearch()
         {
             IMultiSymbolSearch search;
-            object syncLock = this.m_SyncLock;
-            lock (syncLock)
+            lock (this.m_SyncLock)
             {
                 search = this.m_SessionStarted ? new MultiSymbolSearchImp(this, this.m_EventLogger) : null;
             }
@@ -860,8 +833,7 @@ namespace DorraNo.IxlaNex.API.News
             if (err != null)
             {
                 nextRetry = this.m_RetryIntervals.NextInterval;
-                object syncLock = this.m_SyncLock;
-                lock (syncLock)
+                lock (this.m_SyncLock)
                 {
                     if (this.m_msgMgr != null)
                     {
