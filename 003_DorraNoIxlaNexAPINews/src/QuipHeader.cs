@@ -115,37 +115,37 @@ namespace DorraNo.IxlaNex.API.News
            //
            // wrap a binary reader into the memory stream
            //
-           BinaryReader binWriter = new BinaryReader(stream);
+           BinaryReader binReader = new BinaryReader(stream);
 
            //
            // read all the field out into memory, convert them if necessary.
            //
-           uint seconds = (uint)IPAddress.NetworkToHostOrder((int)binWriter.ReadUInt32());
-           byte protocalVersion = binWriter.ReadByte();
-           byte flag = binWriter.ReadByte();
+           uint seconds = (uint)IPAddress.NetworkToHostOrder((int)binReader.ReadUInt32());
+           byte protocalVersion = binReader.ReadByte();
+           byte headerFlags = binReader.ReadByte();
 
 
-           ushort localAccountOff = (ushort)IPAddress.NetworkToHostOrder((short)binWriter.ReadUInt16());
+           ushort localAccountOff = (ushort)IPAddress.NetworkToHostOrder((short)binReader.ReadUInt16());
 
-           uint AccountNum = (uint)IPAddress.NetworkToHostOrder((int)binWriter.ReadUInt32());
+           uint AccountNum = (uint)IPAddress.NetworkToHostOrder((int)binReader.ReadUInt32());
 
 
-           ushort productCode = (ushort)IPAddress.NetworkToHostOrder((short)binWriter.ReadUInt16());
+           ushort productCode = (ushort)IPAddress.NetworkToHostOrder((short)binReader.ReadUInt16());
 
-           byte command = binWriter.ReadByte();
+           byte command = binReader.ReadByte();
 
-           ushort port = (ushort)IPAddress.NetworkToHostOrder((short)binWriter.ReadUInt16());
+           ushort port = (ushort)IPAddress.NetworkToHostOrder((short)binReader.ReadUInt16());
 
-           uint payloadLength = (uint)IPAddress.NetworkToHostOrder((int)binWriter.ReadUInt32());
+           uint payloadLength = (uint)IPAddress.NetworkToHostOrder((int)binReader.ReadUInt32());
 
-           uint rsvs = (uint)IPAddress.NetworkToHostOrder((int)binWriter.ReadUInt32());
+           uint rsvs = (uint)IPAddress.NetworkToHostOrder((int)binReader.ReadUInt32());
 
 
            //
            // populate all bit flag out
            //
-           m_MessageBegin = ((flag & (byte)HdrFlags.STX_FLAG) == (byte)HdrFlags.STX_FLAG) ? true : false;
-           m_MessageEnd = ((flag & (byte)HdrFlags.ETX_FLAG) == (byte)HdrFlags.ETX_FLAG) ? true : false;
+           m_MessageBegin = ((headerFlags & (byte)HdrFlags.STX_FLAG) == (byte)HdrFlags.STX_FLAG) ? true : false;
+           m_MessageEnd = ((headerFlags & (byte)HdrFlags.ETX_FLAG) == (byte)HdrFlags.ETX_FLAG) ? true : false;
            m_Command = command;
 
            m_PayloadLength = payloadLength;
