@@ -172,8 +172,7 @@ namespace DorraNo.IxlaNex.API.News
            }
 
 
-           QuipHeader obj = new QuipHeader(rawdata, length);
-           return obj;
+           return new QuipHeader(rawdata, length);
        }
 
        /// <summary>
