@@ -290,12 +290,12 @@ namespace DorraNo.IxlaNex.API.News {
 						set {
 								// Blank input is stored as "*", so the filter is never empty in
 								// the command.
-								string tmp = value.Trim();
-								if (!m_FilterString.Equals(tmp)) {
-									if (string.IsNullOrEmpty(tmp)) {
-										tmp = "*";
+								string filter = value.Trim();
+								if (!m_FilterString.Equals(filter)) {
+									if (string.IsNullOrEmpty(filter)) {
+										filter = "*";
 									}
-									m_FilterString = tmp;
+									m_FilterString = filter;
 								}
 						}
 				}
@@ -449,9 +449,9 @@ namespace DorraNo.IxlaNex.API.News {
 						if (line != null && line.Contains("ZACM____HITCOUNT")) {
 								//Amount of today's headlines is available.
 								int loc = line.IndexOf('|');
-								int temp;
-								if (int.TryParse(line.Substring(loc + 1), out temp)) {
-										todaycount = temp;
+								int hitCount;
+								if (int.TryParse(line.Substring(loc + 1), out hitCount)) {
+										todaycount = hitCount;
 								}
 								line = stringReader.ReadLine();
 						} 
@@ -708,28 +708,28 @@ namespace DorraNo.IxlaNex.API.News {
 						}
 
 						//Attributes
-						StringBuilder sb1 = new StringBuilder(64);
+						StringBuilder attributes = new StringBuilder(64);
 						if (SuppressHLineOnly) {
-								sb1.Append(" H1");	// Suppress h-line-only
+								attributes.Append(" H1");	// Suppress h-line-only
 						}
 						if (SuppressTempStories) {
-								sb1.Append(" T1");	// Suppress Temp
+								attributes.Append(" T1");	// Suppress Temp
 						}
 						if (ShowChainHeadOnly) {
-								sb1.Append(" C1");	// Suppress chain extns
+								attributes.Append(" C1");	// Suppress chain extns
 						}
 						
 						if (ReturnTodayCount) {
-								sb1.Append(" L1");					// Last tag returns Count of Today's Headlines
+								attributes.Append(" L1");					// Last tag returns Count of Today's Headlines
 						}
 
 						// The default -1, or any negative value, adds no relevance attribute. 0
 						// sends R+, and n > 0 sends Rn.
 						if (Relevance >= 0) {
 							if (Relevance == 0) {
-								sb1.Append(" R+"); //Get only R+ instead of all not R+
+								attributes.Append(" R+"); //Get only R+ instead of all not R+
 							} else {
-								sb1.Append(" R" + Relevance.ToString());
+								attributes.Append(" R" + Relevance.ToString());
 							}
 						}
 						
@@ -742,16 +742,16 @@ namespace DorraNo.IxlaNex.API.News {
 						
 
 						if (metaData != 0) {
-								sb1.Append(" B");
-								sb1.Append(metaData.ToString());
+								attributes.Append(" B");
+								attributes.Append(metaData.ToString());
 						}
 
-						if (sb1.Length > 0) {
+						if (attributes.Length > 0) {
 								sb.Append(" ");
 								sb.Append("(");
 								// Each attribute was appended with a leading space. Trim removes
 								// the first one so the list starts right after '('.
-								sb.Append(sb1.ToString().Trim());
+								sb.Append(attributes.ToString().Trim());
 						}
 
 						//Wire code
