@@ -214,35 +214,35 @@ namespace DorraNo.IxlaNex.API.News
 		{
 			get
 			{
-				StringBuilder temp = new StringBuilder();
+				StringBuilder joined = new StringBuilder();
 				List<string> tickers = TickerSymbolList;
 				tickers.ForEach(s => {
-					if (temp.Length != 0)
+					if (joined.Length != 0)
 					{
-						temp.Append(";");
+						joined.Append(";");
 					}
 
-					temp.Append(s);
+					joined.Append(s);
 				});
-				return temp.ToString();
+				return joined.ToString();
 			}
 		}
 		public string ValuedTickerSymbols
 		{
 			get
 			{
-				StringBuilder temp = new StringBuilder();
+				StringBuilder joined = new StringBuilder();
 				List<string> tickers = ValuedTickerSymbolList;
 				tickers.ForEach(s =>
 				{
-					if (temp.Length != 0)
+					if (joined.Length != 0)
 					{
-					temp.Append(";");
+					joined.Append(";");
 					}
 
-					temp.Append(s);
+					joined.Append(s);
 				});
-				return temp.ToString();
+				return joined.ToString();
 			}
 		}
 
@@ -310,16 +310,16 @@ namespace DorraNo.IxlaNex.API.News
 				return false;
 			}
 
-			string[] temp = allTickers[0].Split(':');
-			if(1 == temp.Length)
+			string[] parts = allTickers[0].Split(':');
+			if(1 == parts.Length)
 			{
 				exchange = string.Empty;
-				ticker = temp[0];
+				ticker = parts[0];
 			}
 			else
 			{
-				exchange = temp[0];
-				ticker = temp[1];
+				exchange = parts[0];
+				ticker = parts[1];
 			}
 
 			return true;
@@ -339,17 +339,17 @@ namespace DorraNo.IxlaNex.API.News
 				List<string> all = ExchangeTickerSymbolList;
 				List<string> result = new List<string>(all.Count);
 				char[] sep = new char[]{':'};
-				string[] temp;
+				string[] parts;
 				foreach (string str in all)
 				{
-					temp = str.Split(sep, StringSplitOptions.RemoveEmptyEntries);
-					if (temp.Length > 1)
+					parts = str.Split(sep, StringSplitOptions.RemoveEmptyEntries);
+					if (parts.Length > 1)
 					{
-						result.Add(temp[1]);
+						result.Add(parts[1]);
 					}
 					else
 					{
-						result.Add(temp[0]);
+						result.Add(parts[0]);
 					}
 				}
 
@@ -366,17 +366,17 @@ namespace DorraNo.IxlaNex.API.News
 				result = ValuedExchangeTickerSymbolList;
 				List<string> normalized = new List<string>(result.Count);
 				char[] sep = new char[] { ':' };
-				string[] temp;
+				string[] parts;
 				foreach (string str in result)
 				{
-					temp = str.Split(sep, StringSplitOptions.RemoveEmptyEntries);
-					if (temp.Length > 1)
+					parts = str.Split(sep, StringSplitOptions.RemoveEmptyEntries);
+					if (parts.Length > 1)
 					{
-						normalized.Add(temp[1]);
+						normalized.Add(parts[1]);
 					}
 					else
 					{
-						normalized.Add(temp[0]);
+						normalized.Add(parts[0]);
 					}
 				}
 
@@ -395,10 +395,10 @@ namespace DorraNo.IxlaNex.API.News
 				}
 
 				string rebuiltString = ExchangeTickerSymbols;
-				List<string> array = new List<string>();
-				array.AddRange(rebuiltString.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
+				List<string> tickers = new List<string>();
+				tickers.AddRange(rebuiltString.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
 
-				return array;
+				return tickers;
 			}
 		}
 
@@ -407,9 +407,9 @@ namespace DorraNo.IxlaNex.API.News
 		{
 			get
 			{
-				List<string> array = new List<string>();
-				array.AddRange((new List<string>(m_Tickers.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))));
-				return array;
+				List<string> tickers = new List<string>();
+				tickers.AddRange((new List<string>(m_Tickers.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))));
+				return tickers;
 			}
 		}
 
