@@ -194,12 +194,12 @@ namespace DorraNo.IxlaNex.API.News {
 			// MemberwiseClone copies the fields, so the clone would share the children list. A new
 			// list of cloned children is built instead. Tag and BaseWireInfo are still shared with
 			// the original.
-			WireInfoImp ret = (WireInfoImp)MemberwiseClone();
-			ret.m_Children = new List<IWireInfo>();
+			WireInfoImp clone = (WireInfoImp)MemberwiseClone();
+			clone.m_Children = new List<IWireInfo>();
 			foreach (IWireInfo wirePair in m_Children) {
-				ret.Children.Add(wirePair.Clone());
+				clone.Children.Add(wirePair.Clone());
 			}
-			return ret;
+			return clone;
 		}
 
 		/// <summary>
