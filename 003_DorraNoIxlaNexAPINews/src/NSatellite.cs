@@ -235,13 +235,13 @@ namespace DorraNo.IxlaNex.API.News
         // so each part is trimmed before matching because every token after the first begins with
         // a space.
         string[] parts = System.Reflection.Assembly.GetExecutingAssembly().FullName.Split(new char[] { ',' });
-        string val = "Version=";
+        string versionPrefix = "Version=";
         foreach (string part in parts)
         {
           string p = part.Trim();
-          if (p.StartsWith(val))
+          if (p.StartsWith(versionPrefix))
           {
-            version = p.Remove(0, val.Length);
+            version = p.Remove(0, versionPrefix.Length);
             break;
           }
         }
