@@ -848,12 +848,12 @@ namespace DorraNo.IxlaNex.API.News
                 int filters_index = controlMessage.LastIndexOfAny(new char[] { '[', ']' });
                 if (-1 != filters_index)
                 {
-                    string tmp = controlMessage.Substring(filters_index).Trim();
-                    wirecodes = tmp.Replace("]", "").Replace("[", "").Trim();
+                    string wireList = controlMessage.Substring(filters_index).Trim();
+                    wirecodes = wireList.Replace("]", "").Replace("[", "").Trim();
                     // includes is true for ']' and is passed as the exclude argument of
                     // SetWireCodes. This matches BuildUpdateCommand, which writes ']' when
                     // m_IsExclude is true and '[' otherwise.
-                    includes = tmp.StartsWith("]");
+                    includes = wireList.StartsWith("]");
                 }
                 else
                 {
@@ -1678,13 +1678,13 @@ namespace DorraNo.IxlaNex.API.News
                 }
 
                 this.State = AlertState.Streaming;
-                string message2 = BuildStartStreamingCommand();
-                AlertControlMessage alert_message2 = new AlertControlMessage(
+                string start_command = BuildStartStreamingCommand();
+                AlertControlMessage start_message = new AlertControlMessage(
                     m_AcctNumber,
-                    message2
+                    start_command
                     );
 
-                m_MessageContext.SendMessage(alert_message2);
+                m_MessageContext.SendMessage(start_message);
             }
         }
 
