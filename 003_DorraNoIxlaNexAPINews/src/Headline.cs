@@ -468,16 +468,14 @@ namespace DorraNo.IxlaNex.API.News
 				}
 
 				string rebuiltString = StoryCodes;
-				List<string> array = new List<string>(rebuiltString.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
-				return array;
+				return new List<string>(rebuiltString.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
 			}
 		}
 		public List<string> ValuedStoryCodeList
 		{
 			get
 			{
-				List<string> array = new List<string>(m_StoryCodes.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
-				return array;
+				return new List<string>(m_StoryCodes.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
 			}
 		}
 
