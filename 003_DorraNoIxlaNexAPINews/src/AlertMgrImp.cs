@@ -299,8 +299,7 @@ namespace DorraNo.IxlaNex.API.News
         {
             lock (m_SyncLock)
             {
-                var listObject = m_AlertObjects.ConvertAll(delegate(Alert a) { return (IAlert)a; });
-                return listObject;
+                return m_AlertObjects.ConvertAll(delegate(Alert a) { return (IAlert)a; });
             }
         }
 
