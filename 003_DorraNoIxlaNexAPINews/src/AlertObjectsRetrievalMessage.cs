@@ -69,8 +69,7 @@ namespace DorraNo.IxlaNex.API.News
             get
             {
 
-                var bytes = Encoding.UTF8.GetBytes(Command);
-                return bytes;
+                return Encoding.UTF8.GetBytes(Command);
             }
         }
 
