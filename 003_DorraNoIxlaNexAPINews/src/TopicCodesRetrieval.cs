@@ -201,8 +201,7 @@ namespace DorraNo.IxlaNex.API.News
         {
             get
             {
-                byte x = 0;
-                return x;
+                return 0;
             }
         }
 
