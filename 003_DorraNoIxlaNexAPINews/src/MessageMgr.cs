@@ -369,9 +369,9 @@ namespace DorraNo.IxlaNex.API.News
 						}
 
 						// the payload length must be representable as a buffer size
-						if ((uint)header.PayloadLength > int.MaxValue)
+						if (header.PayloadLength > int.MaxValue)
 						{
-							m_Logger.LogError(ModuleLogID.Error, String.Format("Invalid QUIP payload length [{0}]", (uint)header.PayloadLength));
+							m_Logger.LogError(ModuleLogID.Error, String.Format("Invalid QUIP payload length [{0}]", header.PayloadLength));
 							HandleNetworkIOError();
 							return;
 						}
@@ -381,7 +381,7 @@ namespace DorraNo.IxlaNex.API.News
 						m_RxBufferOffSet = 0;
 
 						// an empty payload needs no further data, deliver it and wait for next header
-						if (0 == (uint)m_QuipHeader.PayloadLength)
+						if (0 == m_QuipHeader.PayloadLength)
 						{
 							ProcessRxQuipMessage(m_QuipHeader, String.Empty);
 							m_QuipHeader = null;
@@ -396,9 +396,9 @@ namespace DorraNo.IxlaNex.API.News
 						}
 
 						// adjust RX buffer if necessary
-						if ((uint)m_QuipHeader.PayloadLength > m_RxBuffer.Length)
+						if (m_QuipHeader.PayloadLength > m_RxBuffer.Length)
 						{
-							m_RxBuffer = new byte[(uint)m_QuipHeader.PayloadLength];
+							m_RxBuffer = new byte[m_QuipHeader.PayloadLength];
 						}
 
 
