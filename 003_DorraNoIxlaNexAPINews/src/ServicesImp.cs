@@ -563,7 +563,7 @@ namespace DorraNo.IxlaNex.API.News
             m_MessageContext = null;
 
             if (Completed != null)
-            { Completed((object)this, e); }
+            { Completed(this, e); }
         }
         #endregion implement WiresRetrievalCompletedEventHandler Event
     }
