@@ -240,7 +240,7 @@ namespace DorraNo.IxlaNex.API.News
            //
            // write the term id ( always 0 )
            //
-           binWriter.Write((uint)IPAddress.HostToNetworkOrder((int)0));
+           binWriter.Write((uint)IPAddress.HostToNetworkOrder(0));
 
 
            //
@@ -253,7 +253,7 @@ namespace DorraNo.IxlaNex.API.News
            //
            // write the command
            //
-           binWriter.Write((byte)command);
+           binWriter.Write(command);
 
 
            //
