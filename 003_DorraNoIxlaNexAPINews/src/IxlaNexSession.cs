@@ -231,7 +231,7 @@ namespace DorraNo.IxlaNex.API.News
             this.m_TimerStateID = new object();
             // One-shot timer (period -1); if the connector has not completed after ConnectTimedOut
             // ms, OnConnectTimedOut cancels it.
-            this.m_Timer = new Timer(new TimerCallback(this.OnConnectTimedOut), this.m_TimerStateID, this.ConnectTimedOut, -1);
+            this.m_Timer = new Timer(new TimerCallback(this.OnConnectTimedOut), this.m_TimerStateID, this.ConnectTimedOut, Timeout.Infinite);
         }
 
         /// <summary>
@@ -263,7 +263,7 @@ namespace DorraNo.IxlaNex.API.News
                                     // delay; the retry uses them.
                                     this.m_CxnInfo = args.CxnInfo;
                                     this.m_TimerStateID = new object();
-                                    this.m_Timer = new Timer(new TimerCallback(this.OnTime2Retry), this.m_TimerStateID, args.NextRetry, -1);
+                                    this.m_Timer = new Timer(new TimerCallback(this.OnTime2Retry), this.m_TimerStateID, args.NextRetry, Timeout.Infinite);
                                 }
                             }
                         }
@@ -326,7 +326,7 @@ namespace DorraNo.IxlaNex.API.News
                             task.LoginAsync(this.m_msgMgr, null);
                             this.m_TimerStateID = new object();
                             // Login gets its own timeout of LoginTimedOut ms.
-                            this.m_Timer = new Timer(new TimerCallback(this.OnLoginTimedOut), this.m_TimerStateID, this.LoginTimedOut, -1);
+                            this.m_Timer = new Timer(new TimerCallback(this.OnLoginTimedOut), this.m_TimerStateID, this.LoginTimedOut, Timeout.Infinite);
                         }
                         else
                         {
@@ -340,7 +340,7 @@ namespace DorraNo.IxlaNex.API.News
                                         {
                                             this.m_CxnInfo = args.CxnInfo;
                                             this.m_TimerStateID = new object();
-                                            this.m_Timer = new Timer(new TimerCallback(this.OnTime2Retry), this.m_TimerStateID, args.NextRetry, -1);
+                                            this.m_Timer = new Timer(new TimerCallback(this.OnTime2Retry), this.m_TimerStateID, args.NextRetry, Timeout.Infinite);
                                         }
                                     }
                                 }
@@ -377,7 +377,7 @@ namespace DorraNo.IxlaNex.API.News
                                 {
                                     this.m_CxnInfo = args.CxnInfo;
                                     this.m_TimerStateID = new object();
-                                    this.m_Timer = new Timer(new TimerCallback(this.OnTime2Retry), this.m_TimerStateID, args.NextRetry, -1);
+                                    this.m_Timer = new Timer(new TimerCallback(this.OnTime2Retry), this.m_TimerStateID, args.NextRetry, Timeout.Infinite);
                                 }
                             }
                         }
@@ -462,7 +462,7 @@ namespace DorraNo.IxlaNex.API.News
                                         {
                                             this.m_CxnInfo = args.CxnInfo;
                                             this.m_TimerStateID = new object();
-                                            this.m_Timer = new Timer(new TimerCallback(this.OnTime2Retry), this.m_TimerStateID, args.NextRetry, -1);
+                                            this.m_Timer = new Timer(new TimerCallback(this.OnTime2Retry), this.m_TimerStateID, args.NextRetry, Timeout.Infinite);
                                         }
                                     }
                                 }
@@ -543,7 +543,7 @@ namespace DorraNo.IxlaNex.API.News
                                 {
                                     this.m_CxnInfo = args.CxnInfo;
                                     this.m_TimerStateID = new object();
-                                    this.m_Timer = new Timer(new TimerCallback(this.OnTime2Retry), this.m_TimerStateID, args.NextRetry, -1);
+                                    this.m_Timer = new Timer(new TimerCallback(this.OnTime2Retry), this.m_TimerStateID, args.NextRetry, Timeout.Infinite);
                                 }
                             }
                         }
@@ -604,7 +604,7 @@ namespace DorraNo.IxlaNex.API.News
                                     {
                                         this.m_CxnInfo = args.CxnInfo;
                                         this.m_TimerStateID = new object();
-                                        this.m_Timer = new Timer(new TimerCallback(this.OnTime2Retry), this.m_TimerStateID, args.NextRetry, -1);
+                                        this.m_Timer = new Timer(new TimerCallback(this.OnTime2Retry), this.m_TimerStateID, args.NextRetry, Timeout.Infinite);
                                     }
                                 }
                             }
