@@ -65,7 +65,7 @@ namespace DorraNo.IxlaNex.API.News
 
                 // One-shot timer, because a period of -1 disables repeats. It is created under the
                 // same lock as the send, so OnTimedOut cannot see m_Timer before it is assigned.
-                m_Timer = new Timer(OnTimedOut, null, timedOutms, -1);
+                m_Timer = new Timer(OnTimedOut, null, timedOutms, Timeout.Infinite);
             }
         }
 
