@@ -77,7 +77,7 @@ namespace DorraNo.IxlaNex.API.News
                 StartSearchAsync(userToken);
 
                 // The token is passed as timer state so OnTimedOut can report it.
-                m_Timer = new Timer(OnTimedOut, userToken, timedOutms, -1);
+                m_Timer = new Timer(OnTimedOut, userToken, timedOutms, Timeout.Infinite);
             }
         }
 
