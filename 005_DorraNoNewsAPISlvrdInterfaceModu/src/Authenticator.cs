@@ -66,13 +66,13 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
 
                 // Session data is "name=value" pairs split on ';'; pairs without '=' are skipped,
                 // and text after a second '=' in a pair is dropped.
-                var strArray = m_ConnectionInfo.SessionData.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-                foreach (string txt in strArray)
+                var pairs = m_ConnectionInfo.SessionData.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                foreach (string pair in pairs)
                 {
-                    if (txt.Contains("="))
+                    if (pair.Contains("="))
                     {
-                        string[] txtArray = txt.Split(new char[] { '=' });
-                        Cookie cookie = new Cookie(txtArray[0].Trim(), txtArray[1].Trim());
+                        string[] nameAndValue = pair.Split(new char[] { '=' });
+                        Cookie cookie = new Cookie(nameAndValue[0].Trim(), nameAndValue[1].Trim());
                         container.Add(uri, cookie);
                     }
                 }
