@@ -101,10 +101,10 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                 }
                 catch (Exception)
                 {
-                    String str = "Failed to parse streaming delete response.";
-                    m_Logger.LogError(str);
+                    String error = "Failed to parse streaming delete response.";
+                    m_Logger.LogError(error);
                     args = new TaskCompletedEventArgs<string>(
-                        CompletionType.TaskError, null, str);
+                        CompletionType.TaskError, null, error);
                 }
             }
             else
