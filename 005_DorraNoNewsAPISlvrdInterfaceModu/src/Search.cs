@@ -215,11 +215,11 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
             {
                 // A null value throws here. Surrounding blanks are trimmed, and an empty or
                 // all-blank value becomes "*".
-                string str = value.Trim();
-                if (!m_FilterString.Equals(str))
+                string filter = value.Trim();
+                if (!m_FilterString.Equals(filter))
                 {
-                    if (string.IsNullOrEmpty(str)) str = "*";   // empty string not allowed -> if empty, change it to *
-                    this.m_FilterString = str;
+                    if (string.IsNullOrEmpty(filter)) filter = "*";   // empty string not allowed -> if empty, change it to *
+                    this.m_FilterString = filter;
                 }
             }
         }
