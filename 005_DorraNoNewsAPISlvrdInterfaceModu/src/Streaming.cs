@@ -189,11 +189,11 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
             set
             {
                 // As for a search: blanks are trimmed and an empty filter becomes "*".
-                string str = value.Trim();
-                if (string.IsNullOrEmpty(str)) str = "*";
-                if (!m_FilterString.Equals(str))
+                string filter = value.Trim();
+                if (string.IsNullOrEmpty(filter)) filter = "*";
+                if (!m_FilterString.Equals(filter))
                 {
-                    m_FilterString = str;
+                    m_FilterString = filter;
                     OnPropertyChanged();
                 }
             }
