@@ -184,8 +184,8 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                 }
                 try
                 {
-                    int br = m_HttpDataStream.EndRead(ar);
-                    if (0 == br)
+                    int bytesRead = m_HttpDataStream.EndRead(ar);
+                    if (0 == bytesRead)
                     {
                         string errormsg = "Streaming channel is closed.";
                         m_Logger.LogInfo(errormsg);
@@ -193,11 +193,11 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                         m_ChannelErrorEvent.Set();
                         return;
                     }
-                    m_Logger.LogVerbose(String.Format("Streaming channel received {0} bytes.", br));
+                    m_Logger.LogVerbose(String.Format("Streaming channel received {0} bytes.", bytesRead));
 
                     // Each chunk is decoded on its own, so a multi-byte UTF-8 character split
                     // across two reads is not joined back together.
-                    string readsofar = Encoding.UTF8.GetString(m_StreamingRxBuffer, 0, br);
+                    string readsofar = Encoding.UTF8.GetString(m_StreamingRxBuffer, 0, bytesRead);
                     m_StreamingDataBuffer.Append(readsofar);
 
                     if (!m_StatusCodeProcessed)
@@ -258,18 +258,18 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
 
                     // Only text up to the last delimiter is handed on; a trailing partial line
                     // stays buffered for the next read.
-                    int pcks = m_StreamingDataBuffer.ToString().LastIndexOf(HeadlineDelimiter);
+                    int lastDelimiter = m_StreamingDataBuffer.ToString().LastIndexOf(HeadlineDelimiter);
 
-                    if (-1 != pcks)
+                    if (-1 != lastDelimiter)
                     {
                         m_Logger.LogInfo("Recieved new line(s).");
 
-                        string toProcess = m_StreamingDataBuffer.ToString(0, pcks);
+                        string toProcess = m_StreamingDataBuffer.ToString(0, lastDelimiter);
 
                         // Removes up to but not including the last delimiter, so the next batch
                         // starts with that newline; the trim and blank-line skipping downstream
                         // absorb it.
-                        m_StreamingDataBuffer.Remove(0, pcks);
+                        m_StreamingDataBuffer.Remove(0, lastDelimiter);
 
                         m_NewDataHandler(toProcess.Trim());
                     }
