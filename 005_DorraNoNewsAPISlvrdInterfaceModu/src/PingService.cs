@@ -116,12 +116,12 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                     //
                     // Obtain a response or timeout to wait
                     //
-                    int waitret = WaitHandle.WaitAny(handles, pingInterval);
+                    int signaled = WaitHandle.WaitAny(handles, pingInterval);
 
                     //
                     // Response received, or timeout waited
                     //
-                    if (waitret == 0)
+                    if (signaled == 0)
                     {
                         //
                         // Response received
@@ -151,7 +151,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                             m_Logger.LogError(ping.Name + " failed.");
                         }
                     }
-                    else if (waitret == 1)
+                    else if (signaled == 1)
                     {
                         //
                         // Exit signaled
@@ -159,7 +159,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                         m_Logger.LogInfo(m_Name + " signaled to exit.");
                         break;
                     }
-                    else if (waitret == WaitHandle.WaitTimeout)
+                    else if (signaled == WaitHandle.WaitTimeout)
                     {
                         //
                         // Timed out
@@ -172,7 +172,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                     }
                     else
                     {
-                        m_Logger.LogError(m_Name + " unknown error: WaitAny returns: " + waitret.ToString());
+                        m_Logger.LogError(m_Name + " unknown error: WaitAny returns: " + signaled.ToString());
                         //
                         // terminate the ping task
                         //
