@@ -469,11 +469,11 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
 
         public uint PingFailedThreshold {
             get {
-                uint thrd;
+                uint threshold;
                 lock( m_LoggeinInfoSync ) {
-                    thrd =  m_PingServiceFailedThreshold; 
+                    threshold =  m_PingServiceFailedThreshold; 
                 }
-                return thrd;
+                return threshold;
             }
             set {
                 lock( m_LoggeinInfoSync ) {
