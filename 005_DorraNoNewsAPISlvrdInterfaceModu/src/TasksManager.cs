@@ -153,9 +153,9 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
         #region Exception Handling
         internal event EventHandler<ConnectErrorEventArgs> ConnectionError;
 
-        private void DoTask(TaskTracker tt)
+        private void DoTask(TaskTracker tasktracker)
         {
-            ITask task = tt.Task;
+            ITask task = tasktracker.Task;
 
             m_Logger.LogVerbose("Starting task:" + task.Name);
             m_Logger.LogVerbose("Task Description:" + task.Description);
@@ -164,28 +164,28 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
             task.Begin();
 
             HttpWebRequest taskrequest = (HttpWebRequest)HttpWebRequest.Create(new Uri(task.URL));
-            tt.Tag = taskrequest;
+            tasktracker.Tag = taskrequest;
 
             // With no post body a GET is sent; otherwise the body is written asynchronously first.
             if(string.IsNullOrEmpty(task.PostData))
             {
-                taskrequest.BeginGetResponse(new AsyncCallback(OnTaskCompleted), tt);
+                taskrequest.BeginGetResponse(new AsyncCallback(OnTaskCompleted), tasktracker);
             }
             else
             {
-                StartPostData(tt);
+                StartPostData(tasktracker);
             }
 
             m_Logger.LogVerbose("Task: " + task.Name);
         }
 
-        private void StartPostData(TaskTracker tt)
+        private void StartPostData(TaskTracker tasktracker)
         {
             try
             {
                 m_Logger.LogVerbose("Start posting data.");
 
-                HttpWebRequest taskrequest = (HttpWebRequest)tt.Tag;
+                HttpWebRequest taskrequest = (HttpWebRequest)tasktracker.Tag;
 
                 taskrequest.Method = "POST";
                 taskrequest.ContentType = "application/x-www-form-urlencoded";
@@ -199,13 +199,13 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                             Stream postStream = taskrequest.EndGetRequestStream(asyncResult);
 
                             StreamWriter sw = new StreamWriter(postStream);
-                            sw.Write(tt.Task.PostData);
+                            sw.Write(tasktracker.Task.PostData);
                             sw.Flush();
                             sw.Close();
 
                             postStream.Close();
 
-                            taskrequest.BeginGetResponse(new AsyncCallback(OnTaskCompleted), tt);
+                            taskrequest.BeginGetResponse(new AsyncCallback(OnTaskCompleted), tasktracker);
                         }
                     ), // just inline this enclosed calback
                     null
@@ -228,7 +228,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
 
                 // A failure to start posting counts as a connection error, which fails every
                 // queued task.
-                CompletedTask(tt, true, true, err);
+                CompletedTask(tasktracker, true, true, err);
             }
         }
 
