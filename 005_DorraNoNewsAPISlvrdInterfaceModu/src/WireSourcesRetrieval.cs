@@ -319,10 +319,10 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                     string description = string.Empty;
                     // The search starts at ci, so spaces inside the code part are never taken as
                     // the start of the description.
-                    int desi = wireline.IndexOf(' ', ci);
-                    if (-1 != desi)
+                    int descriptionStart = wireline.IndexOf(' ', ci);
+                    if (-1 != descriptionStart)
                     {
-                        description = wireline.Substring(desi + 1); //ignore leading space if any...
+                        description = wireline.Substring(descriptionStart + 1); //ignore leading space if any...
                     }
 
                     string caps = wireline.Substring(0, wireline.IndexOf(':'));
