@@ -134,7 +134,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                         // like a finished channel.
                         if (3 == signaled) // ChannelFailed
                         {
-                            m_Logger.LogError(((StreamingChannel)StreamingCxn).ErrorMessage);
+                            m_Logger.LogError(StreamingCxn.ErrorMessage);
                             StreamingCxn.Stop();
                             m_StreamingFailureCount++;
                         }
