@@ -207,9 +207,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                 }
             }
 
-            ServerInfo si = new ServerInfo(Depth, ZoneName, filterLimit);
-
-            return (si);
+            return new ServerInfo(Depth, ZoneName, filterLimit);
         }
     }
 }
