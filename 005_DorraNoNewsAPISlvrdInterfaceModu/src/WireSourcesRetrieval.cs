@@ -330,8 +330,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
 
                     int maxpackagesize = int.Parse(capsvalues[0]);
                     // Any nonzero second capability value means the wire is entitled.
-                    bool ent = !int.Parse(capsvalues[1]).Equals(0);
-                    bool entitled = ent;
+                    bool entitled = !int.Parse(capsvalues[1]).Equals(0);
 
                     string extdisplaycode = displaycode;
                     // A colon in the description splits it into an extended display code and the
