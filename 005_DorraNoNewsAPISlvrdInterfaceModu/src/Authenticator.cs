@@ -248,8 +248,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
             // Counts occurrences, not distinct tags, so a repeated tag also counts toward four.
             if (count >= 4)
             {
-                SessionInfo sessionInfo = new SessionInfo(id, host, port, profiles, pingInterval, requestProtocol);
-                return sessionInfo;
+                return new SessionInfo(id, host, port, profiles, pingInterval, requestProtocol);
             }
             else
             {
