@@ -358,9 +358,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
         /// </summary>
         public IHeadline Clone()
         {
-            var headline = (Headline) MemberwiseClone();
-
-            return headline;
+            return (Headline) MemberwiseClone();
         }
     }
 }
