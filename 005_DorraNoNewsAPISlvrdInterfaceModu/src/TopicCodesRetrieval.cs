@@ -112,8 +112,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
         {
             get 
             {
-                string url = string.Format("{0}://{1}:{2}/slvrd/quip", m_SessionInfo.RequestProtocol, m_SessionInfo.ServerHostName, m_SessionInfo.ServerPort);
-                return url;
+                return string.Format("{0}://{1}:{2}/slvrd/quip", m_SessionInfo.RequestProtocol, m_SessionInfo.ServerHostName, m_SessionInfo.ServerPort);
             }
         }
 
@@ -124,8 +123,7 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                 string command = "F client/TopicCodeList.xml";
                 // The command is escaped because it holds a space and a slash; the tick value
                 // differs on each call, so each request body is distinct.
-                string postdata = string.Format("sid={0}&cmd={1}&tick={2}", m_SessionInfo.SessionID, Uri.EscapeDataString(command), DateTime.Now.Ticks);
-                return postdata;
+                return string.Format("sid={0}&cmd={1}&tick={2}", m_SessionInfo.SessionID, Uri.EscapeDataString(command), DateTime.Now.Ticks);
             }
         }
         public override string Name
