@@ -376,14 +376,14 @@ namespace DorraNo.News.API.SlvrdInterfaceModule
                     {
                         // Lines that fail to parse are logged and skipped, so one bad line does
                         // not fail the whole response.
-                        IHeadline h = Headline.Parse(line, m_EntitledWires);
-                        if (h == null)
+                        IHeadline headline = Headline.Parse(line, m_EntitledWires);
+                        if (headline == null)
                         {
                             m_Logger.LogError("Headline parsing error: " + line);
                         }
                         else
                         {
-                            headlines.Add(h);
+                            headlines.Add(headline);
                         }
                     }
                 }
