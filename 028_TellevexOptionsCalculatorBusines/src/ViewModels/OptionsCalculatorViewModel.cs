@@ -1809,12 +1809,12 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.ViewModels
             {
                 if (account.AccountNumber == orderToDelete.AccountNumber)
                 {
-                    foreach (Order ord in account.Pairings)
+                    foreach (Order pairing in account.Pairings)
                     {
-                        if (ord.RowType == StrategyRowType.RowHeader)
+                        if (pairing.RowType == StrategyRowType.RowHeader)
                         {
                             // The leg is removed from every header of the account it belongs to.
-                            ord.StrategyLegs.Remove(orderToDelete);
+                            pairing.StrategyLegs.Remove(orderToDelete);
                         }
                     }
                 }
@@ -2066,9 +2066,9 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.ViewModels
                 // The steps below run only once every account in the list from the last account
                 // request has reported back.
                 bool anyUnprocessed = false;
-                foreach (var accountT in _accountCollectionTemp)
+                foreach (var pendingAccount in _accountCollectionTemp)
                 {
-                    if (!accountT.Processed)
+                    if (!pendingAccount.Processed)
                     {
                         anyUnprocessed = true;
                     }
@@ -2081,9 +2081,9 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.ViewModels
                     // GetAnalyticsForExpanded skip accounts of this type.
                     if (!_hasUnderlyingTraded)
                     {
-                        Account accountTemp = new Account();
-                        accountTemp.Type = "Dummy Account";
-                        Order orderTemp1 = new Order
+                        Account placeholderAccount = new Account();
+                        placeholderAccount.Type = "Dummy Account";
+                        Order greeksRow = new Order
                         {
                             RowType = StrategyRowType.RowForOneByOneGreeks,
                             Delta = string.Empty,
@@ -2097,7 +2097,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.ViewModels
                             Iv = string.Empty,
                             Cost = string.Empty
                         };
-                        Order orderTemp2 = new Order
+                        Order portfolioRow = new Order
                         {
                             RowType = StrategyRowType.RowForPortflio,
                             Delta = string.Empty,
@@ -2112,9 +2112,9 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.ViewModels
                             Cost = string.Empty
                         };
 
-                        accountTemp.Pairings.Add(orderTemp1);
-                        accountTemp.Pairings.Add(orderTemp2);
-                        AccountCollection.Add(accountTemp);
+                        placeholderAccount.Pairings.Add(greeksRow);
+                        placeholderAccount.Pairings.Add(portfolioRow);
+                        AccountCollection.Add(placeholderAccount);
                         RaisePropertyChanged("AccountCollection");
                     }
                     else
