@@ -1554,13 +1554,13 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.ViewModels
             {
                 // If no row falls on the evaluation date, the empty Probability leaves the water
                 // marks at its default values.
-                var targetDate = new Probability();
+                var targetDateProbability = new Probability();
                 for (int i = 0; i < probabilityList.Count; i++)
                 {
                     // Dates are compared by day only, so the time of day is ignored.
                     if (probabilityList[i].ExpirationDate.CompareDateByDay(this.EvaluationDate) == 0)
                     {
-                        targetDate = probabilityList[i];
+                        targetDateProbability = probabilityList[i];
                         probabilityList[i].IsTargetDate = true;
                     }
                     else if (!probabilityList[i].IsExpiration)
@@ -1575,13 +1575,13 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.ViewModels
                     probabilityList.RemoveAt(removeAt); 
                 }
                 this.ProbabilitiesForExpirations = probabilityList;
-                this.ProbabilityAboveTarget = targetDate.ProbAboveUpperTargetPrice;
-                this.ProbabilityBelowTarget = targetDate.ProbBelowLowerTargetPrice;
+                this.ProbabilityAboveTarget = targetDateProbability.ProbAboveUpperTargetPrice;
+                this.ProbabilityBelowTarget = targetDateProbability.ProbBelowLowerTargetPrice;
                 // The between value is set only for two targets, so with one target the last value
                 // is kept.
                 if (this.NoOfTargetPrices == 2)
                 {
-                    this.ProbabilityBetwTargets = targetDate.ProbBetweenTargetPrices;
+                    this.ProbabilityBetwTargets = targetDateProbability.ProbBetweenTargetPrices;
                 }
                 this.ProbabilitiesUpdated = true;        
             }
@@ -1914,13 +1914,13 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.ViewModels
                 else
                 {
                     // With two targets there is no null check, so this assumes a table was loaded.
-                    foreach (var probability1 in probabilitiesPrevious)
+                    foreach (var probability in probabilitiesPrevious)
                     {
-                        if (probability1.IsExpiration)
+                        if (probability.IsExpiration)
                         {
-                            if (probability1.ExpirationDate >= this.EvaluationDate && !isTargetDateFilled)
+                            if (probability.ExpirationDate >= this.EvaluationDate && !isTargetDateFilled)
                             {
-                                if (probability1.ExpirationDate.CompareDateByDay(this.EvaluationDate) != 0)
+                                if (probability.ExpirationDate.CompareDateByDay(this.EvaluationDate) != 0)
                                 {
                                     var probabilityAdd = new Probability();
                                     probabilityAdd.ExpirationDate = this.EvaluationDate;
@@ -1948,11 +1948,11 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.ViewModels
 
                             double riseAbove =
                                 this.DynamicCalculatorServices.GetResult(
-                                    probability1.ExpirationDate,
+                                    probability.ExpirationDate,
                                     this.TargetPrice1);
                             double riseAndRemain =
                                 this.DynamicCalculatorServices.GetResult(
-                                    probability1.ExpirationDate,
+                                    probability.ExpirationDate,
                                     this.TargetPrice2);
                             double prob = riseAbove;
                             // Same complement rule as the water marks, per expiration: a GetResult
@@ -1963,7 +1963,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.ViewModels
                             double probBetweenTargetPrices = 100 - (prob + probInvert);
                                     
                             var probabilityUpdate = new Probability();
-                            probabilityUpdate.ExpirationDate = probability1.ExpirationDate;
+                            probabilityUpdate.ExpirationDate = probability.ExpirationDate;
                             probabilityUpdate.UpperTargetPrice =
                                                         this.TargetPrice1;
                             probabilityUpdate.LowerTargetPrice =
@@ -1975,7 +1975,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.ViewModels
                             probabilityUpdate.ProbBetweenTargetPrices =
                                                         probBetweenTargetPrices;
                             probabilityUpdate.IsExpiration = true;
-                            if (probability1.ExpirationDate.CompareDateByDay(this.EvaluationDate) == 0)
+                            if (probability.ExpirationDate.CompareDateByDay(this.EvaluationDate) == 0)
                             {
                                 probabilityUpdate.IsTargetDate = true;
                             }
