@@ -2012,9 +2012,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.ViewModels
         private List<Ohlc> GetSelectedHistory(int months)
         {
             DateTime dateMin = DateTime.Today.AddMonths(-months);
-           var history = new List<Ohlc>(this.MasterChartData.DataPointSeriesHistory.Where(cd => cd.Date >= dateMin));
-
-            return history;
+            return new List<Ohlc>(this.MasterChartData.DataPointSeriesHistory.Where(cd => cd.Date >= dateMin));
         }
 
         /// <summary>
