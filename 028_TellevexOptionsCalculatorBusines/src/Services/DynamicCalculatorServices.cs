@@ -90,8 +90,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
              
             try
             {
-                var result=_lpCalculator.GetResult(_chartId, _seriesId, date, priceProbPrice);
-                return result;
+                return _lpCalculator.GetResult(_chartId, _seriesId, date, priceProbPrice);
             }
             catch (Exception ex)
             {
