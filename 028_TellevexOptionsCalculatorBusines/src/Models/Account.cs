@@ -165,21 +165,21 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Models
         /// </summary>
         public void GetQuote()
         {
-            string getQuoteData = string.Empty;
+            string quoteSymbols = string.Empty;
             foreach(Order element in Pairings) {
                 if(element.RowType != StrategyRowType.Total && element.RowType != StrategyRowType.SubTotal && element.RowType != StrategyRowType.LinkID) {
                     foreach(Order leg in element.StrategyLegs) {
                         if(leg.Symbol != Underlying) {
-                            if(string.IsNullOrEmpty(getQuoteData)) {
-                                getQuoteData = leg.Symbol;
+                            if(string.IsNullOrEmpty(quoteSymbols)) {
+                                quoteSymbols = leg.Symbol;
                             } else {
                                 // Each comparison is against a different string, so at least one
                                 // is always true. As a result every symbol is appended, and a
                                 // repeated leg symbol appears more than once in the list.
-                                if((getQuoteData != leg.Symbol ||
-                                   getQuoteData != string.Format("{0},", leg.Symbol) ||
-                                   getQuoteData != string.Format(",{0},", leg.Symbol))) {
-                                    getQuoteData = string.Format("{0},{1}", getQuoteData, leg.Symbol);
+                                if((quoteSymbols != leg.Symbol ||
+                                   quoteSymbols != string.Format("{0},", leg.Symbol) ||
+                                   quoteSymbols != string.Format(",{0},", leg.Symbol))) {
+                                    quoteSymbols = string.Format("{0},{1}", quoteSymbols, leg.Symbol);
                                 }
                             }
                         } else {
@@ -189,9 +189,9 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Models
                     }
                 }
             }
-            if(!string.IsNullOrEmpty(getQuoteData)) {
+            if(!string.IsNullOrEmpty(quoteSymbols)) {
                 var parameters = new Parameters {
-                    Symbols = getQuoteData
+                    Symbols = quoteSymbols
                 };
                 // No request is made when every leg is the underlying or no legs exist. The
                 // results arrive in UpdateQuote.
@@ -830,8 +830,6 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Models
                         string strategyQuantity = string.Empty;
                         string strategyInvested = string.Empty;
                         foreach(Order leg in order.StrategyLegs.Where(leg => leg.RowType != StrategyRowType.SubTotal).Where(leg => (!string.IsNullOrEmpty(leg.Symbol)) && !string.IsNullOrEmpty(leg.Quantity))) {
-                            Order leg1 = leg;
-
                             var invested = string.Empty;
                             if(!double.IsNaN(leg.CostNumeric)) {
                                 var cost = -1 * leg.CostNumeric;
@@ -841,7 +839,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Models
                             // A leg's result is picked by its stripped symbol, its quantity and
                             // its invested text. Invested is formatted with the invariant culture,
                             // as it was in the request, so the strings compare equal.
-                            foreach(AnalyticData analyticData in parsedAnalyticData.Where(item => item.Symbol == leg1.Symbol.Replace("-", string.Empty) && item.Quantity == leg1.Quantity)) {
+                            foreach(AnalyticData analyticData in parsedAnalyticData.Where(item => item.Symbol == leg.Symbol.Replace("-", string.Empty) && item.Quantity == leg.Quantity)) {
                                 if(analyticData.Invested == invested) {
                                     leg.Delta = analyticData.Delta.ToString("0.00");
                                     leg.Gamma = analyticData.Gamma.ToString("0.00");
