@@ -114,32 +114,32 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Models
 
                 var noOfOpts        = 0;
 
-                foreach (var legs in orderToTrade.StrategyLegs)
+                foreach (var leg in orderToTrade.StrategyLegs)
                 {
                     // Legs past the fourth are silently dropped here; unlike the custom branch, no
                     // warning is shown.
-                    if (legs.RowType == StrategyRowType.Leg && noOfOpts < 4)
+                    if (leg.RowType == StrategyRowType.Leg && noOfOpts < 4)
                     {
-                        _optSymbols[noOfOpts]       = legs.Symbol;
-                        _optExps[noOfOpts]          = legs.Expiration.ToString("MM/dd/yyyy");
-                        _optStrikes[noOfOpts]       = legs.Strike.ToString();
-                        _optTypes[noOfOpts]         = legs.OptionType;
-                        _optBids[noOfOpts]          = legs.Bid.ToString();
-                        _optAsks[noOfOpts]          = legs.Ask.ToString();
+                        _optSymbols[noOfOpts]       = leg.Symbol;
+                        _optExps[noOfOpts]          = leg.Expiration.ToString("MM/dd/yyyy");
+                        _optStrikes[noOfOpts]       = leg.Strike.ToString();
+                        _optTypes[noOfOpts]         = leg.OptionType;
+                        _optBids[noOfOpts]          = leg.Bid.ToString();
+                        _optAsks[noOfOpts]          = leg.Ask.ToString();
                         // The sign of the quantity becomes the action code, so the quantity sent
                         // is unsigned; "-3" is sent as quantity "3" with action "S".
-                        _optQuantities[noOfOpts]    = legs.Quantity.Replace("-",string.Empty);
-                        _optActions[noOfOpts]       = GetActionCode(legs.Quantity, legs.RowType);
+                        _optQuantities[noOfOpts]    = leg.Quantity.Replace("-",string.Empty);
+                        _optActions[noOfOpts]       = GetActionCode(leg.Quantity, leg.RowType);
 
                         noOfOpts++;
                     }
 
                     // A rollup row carries the underlying stock position; a later rollup
                     // overwrites an earlier one.
-                    if (legs.RowType == StrategyRowType.Rollup)
+                    if (leg.RowType == StrategyRowType.Rollup)
                     {
-                        UlAction = GetActionCode(legs.Quantity, legs.RowType);
-                        UlQuantity = legs.Quantity.Replace("-", string.Empty);
+                        UlAction = GetActionCode(leg.Quantity, leg.RowType);
+                        UlQuantity = leg.Quantity.Replace("-", string.Empty);
                     }
 
                 }
@@ -237,48 +237,48 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Models
                 var noOfOpts        = 0;
                 var noOfUl          = 0;
 
-                foreach (var legs in orderToTrade.StrategyLegs)
+                foreach (var leg in orderToTrade.StrategyLegs)
                 {
-                    if (legs.RowType == StrategyRowType.SelectedOptionRow && noOfOpts < 4)
+                    if (leg.RowType == StrategyRowType.SelectedOptionRow && noOfOpts < 4)
                     {
-                        var yy              = legs.Expiration.ToString("yy");
-                        var mm              = legs.Expiration.ToString("MM");
-                        var dd              = legs.Expiration.ToString("dd");
+                        var yy              = leg.Expiration.ToString("yy");
+                        var mm              = leg.Expiration.ToString("MM");
+                        var dd              = leg.Expiration.ToString("dd");
                         
                         // Builds the leg symbol from its parts and writes it back onto the leg
                         // object. Example: underlying "XYZ", expiry 2014-03-21, type "C", strike
                         // 50 gives "-XYZ140321C50".
-                        legs.Symbol         = string.Format("-{0}{1}{2}{3}{4}{5}", UlSymbol, yy, mm, dd, legs.OptionType, legs.Strike.ToString());
+                        leg.Symbol          = string.Format("-{0}{1}{2}{3}{4}{5}", UlSymbol, yy, mm, dd, leg.OptionType, leg.Strike.ToString());
 
-                        _optSymbols[noOfOpts]       = legs.Symbol;
-                        _optExps[noOfOpts]          = legs.Expiration.ToString("MM/dd/yyyy");
-                        _optStrikes[noOfOpts]       = legs.Strike.ToString();
-                        _optTypes[noOfOpts]         = legs.OptionType;
-                        _optBids[noOfOpts]          = legs.Bid.ToString();
-                        _optAsks[noOfOpts]          = legs.Ask.ToString();
-                        _optQuantities[noOfOpts]    = legs.Quantity.Replace("-", string.Empty);
+                        _optSymbols[noOfOpts]       = leg.Symbol;
+                        _optExps[noOfOpts]          = leg.Expiration.ToString("MM/dd/yyyy");
+                        _optStrikes[noOfOpts]       = leg.Strike.ToString();
+                        _optTypes[noOfOpts]         = leg.OptionType;
+                        _optBids[noOfOpts]          = leg.Bid.ToString();
+                        _optAsks[noOfOpts]          = leg.Ask.ToString();
+                        _optQuantities[noOfOpts]    = leg.Quantity.Replace("-", string.Empty);
                         // Custom legs take direction from BuyOrSell instead of the quantity's
                         // sign; any value other than "Buy" counts as a sell.
-                        if (legs.BuyOrSell == "Buy")
+                        if (leg.BuyOrSell == "Buy")
                         {
-                            _optActions[noOfOpts] = GetActionCode("1", legs.RowType);
+                            _optActions[noOfOpts] = GetActionCode("1", leg.RowType);
                         }
                         else
                         {
-                            _optActions[noOfOpts] = GetActionCode("-1", legs.RowType);
+                            _optActions[noOfOpts] = GetActionCode("-1", leg.RowType);
                         }
                         noOfOpts++;
                     }
 
                     // A stock leg counts only if it comes before any option leg, since noOfOpts
                     // must still be zero.
-                    if (legs.RowType == StrategyRowType.StockLeg && noOfOpts < 1)
+                    if (leg.RowType == StrategyRowType.StockLeg && noOfOpts < 1)
                     {
                         // This result is overwritten two lines down by the action from BuyOrSell,
                         // which therefore decides the underlying action.
-                        UlAction        = GetActionCode(legs.Quantity, legs.RowType);
-                        UlQuantity      = legs.Quantity.Replace("-", string.Empty);
-                        UlAction        = GetActionCode(legs.BuyOrSell == "Buy" ? "1" : "-1" , legs.RowType);
+                        UlAction        = GetActionCode(leg.Quantity, leg.RowType);
+                        UlQuantity      = leg.Quantity.Replace("-", string.Empty);
+                        UlAction        = GetActionCode(leg.BuyOrSell == "Buy" ? "1" : "-1" , leg.RowType);
 
                         noOfUl++;
                     }
