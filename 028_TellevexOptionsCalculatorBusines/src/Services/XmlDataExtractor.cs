@@ -1130,8 +1130,8 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
                             if (errorCode == "0")
                             {
                                 XElement quoteData;
-                                double strValue;
-                                int intVal;
+                                double parsedNumber;
+                                int parsedCount;
                                 quoteData = descendants.Element("QUOTE").Element("SYMBOL_RESPONSE").Element("QUOTE_DATA");
                                 
                                 resultScript.Symbol = quoteData.Element("REQUEST_SYMBOL").Value;
@@ -1157,63 +1157,63 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
 
                                 // Each numeric field is set only when it parses. Otherwise the
                                 // Script keeps its default for that field.
-                                if (double.TryParse(quoteData.Element("LAST_PRICE").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out strValue))
+                                if (double.TryParse(quoteData.Element("LAST_PRICE").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out parsedNumber))
                                 {
-                                    resultScript.Last = strValue;
+                                    resultScript.Last = parsedNumber;
                                 }
 
-                                if (double.TryParse(quoteData.Element("NETCHG_TODAY").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out strValue))
+                                if (double.TryParse(quoteData.Element("NETCHG_TODAY").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out parsedNumber))
                                 {
-                                    resultScript.Change = strValue;
+                                    resultScript.Change = parsedNumber;
                                 }
 
-                                if (double.TryParse(quoteData.Element("PCT_CHG_TODAY").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out strValue))
+                                if (double.TryParse(quoteData.Element("PCT_CHG_TODAY").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out parsedNumber))
                                 {
-                                    resultScript.PercentageChange = strValue;
+                                    resultScript.PercentageChange = parsedNumber;
                                 }
 
-                                if (double.TryParse(quoteData.Element("DAY_HIGH").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out strValue))
+                                if (double.TryParse(quoteData.Element("DAY_HIGH").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out parsedNumber))
                                 {
-                                    resultScript.High = strValue;
+                                    resultScript.High = parsedNumber;
                                 }
 
-                                if (double.TryParse(quoteData.Element("DAY_LOW").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out strValue))
+                                if (double.TryParse(quoteData.Element("DAY_LOW").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out parsedNumber))
                                 {
-                                    resultScript.Low = strValue;
+                                    resultScript.Low = parsedNumber;
                                 }
 
-                                if (double.TryParse(quoteData.Element("OPEN_PRICE").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out strValue))
+                                if (double.TryParse(quoteData.Element("OPEN_PRICE").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out parsedNumber))
                                 {
-                                    resultScript.Open = strValue;
+                                    resultScript.Open = parsedNumber;
                                 }
 
-                                if (int.TryParse(quoteData.Element("VOLUME").Value, out intVal))
+                                if (int.TryParse(quoteData.Element("VOLUME").Value, out parsedCount))
                                 {
-                                    resultScript.Volume = intVal;
+                                    resultScript.Volume = parsedCount;
                                 }
 
                                 // Index quotes carry no bid or ask here, so those four fields are
                                 // zeroed and their elements are never read.
                                 if (resultScript.SecurityType != "Index")
                                 {
-                                    if (double.TryParse(quoteData.Element("BID_PRICE").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out strValue))
+                                    if (double.TryParse(quoteData.Element("BID_PRICE").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out parsedNumber))
                                     {
-                                        resultScript.Bid = strValue;
+                                        resultScript.Bid = parsedNumber;
                                     }
 
-                                    if (int.TryParse(quoteData.Element("BID_SIZE").Value, out intVal))
+                                    if (int.TryParse(quoteData.Element("BID_SIZE").Value, out parsedCount))
                                     {
-                                        resultScript.BidSize = intVal;
+                                        resultScript.BidSize = parsedCount;
                                     }
 
-                                    if (double.TryParse(quoteData.Element("ASK_PRICE").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out strValue))
+                                    if (double.TryParse(quoteData.Element("ASK_PRICE").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out parsedNumber))
                                     {
-                                        resultScript.Ask = strValue;
+                                        resultScript.Ask = parsedNumber;
                                     }
 
-                                    if (int.TryParse(quoteData.Element("ASK_SIZE").Value, out intVal))
+                                    if (int.TryParse(quoteData.Element("ASK_SIZE").Value, out parsedCount))
                                     {
-                                        resultScript.AskSize = intVal;
+                                        resultScript.AskSize = parsedCount;
                                     }
                                 }
                                 else
@@ -1332,13 +1332,13 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
             // One entry per requested expiration is built before any parsing. The result therefore
             // lists every expiration, possibly with no strikes, even when the input is empty. A
             // null expirations collection throws here, outside the try block.
-            var oResultList = new ObservableCollection<OptionChainElement>();
+            var resultList = new ObservableCollection<OptionChainElement>();
             foreach (var expiration in expirations)
             {
-                var oElement = new OptionChainElement();
-                oElement.Expiration = expiration;
-                oElement.StrikePrices = new ObservableCollection<double>();
-                oResultList.Add(oElement);
+                var chainElement = new OptionChainElement();
+                chainElement.Expiration = expiration;
+                chainElement.StrikePrices = new ObservableCollection<double>();
+                resultList.Add(chainElement);
             }
 
             string dataXml = StrikePricesDataXml;
@@ -1404,7 +1404,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
                                             double strikePriceNumeric;
                                             if (double.TryParse(strikePrice, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out strikePriceNumeric))
                                             {
-                                                foreach (var element in oResultList)
+                                                foreach (var element in resultList)
                                                 {
                                                     // DateTime equality includes the time of day. An
                                                     // expiration passed in with a nonzero time never
@@ -1430,7 +1430,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
                 }
             }
 
-            return oResultList;
+            return resultList;
         }
 
         #endregion
