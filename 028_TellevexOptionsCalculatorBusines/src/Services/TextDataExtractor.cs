@@ -80,53 +80,53 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
                                 string[] variableNamesAndValues = rowVariablePair.Split(delimitor);
                                 string variableName = variableNamesAndValues[0].Trim();
                                 string variableValue = variableNamesAndValues[1].Trim();
-                                double structedVariableValue = 0.0;
-                                int structedVariableValueInt = 0;
+                                double numericValue = 0.0;
+                                int integerValue = 0;
                                 switch (variableName)
                                 {
                                     case "strike":
                                         // Numbers are parsed with the invariant culture, so a
                                         // dot is the decimal separator in every locale.
-                                        structedVariableValue = double.Parse(variableValue, provider);
-                                        currentRowObject.Strike = structedVariableValue;
+                                        numericValue = double.Parse(variableValue, provider);
+                                        currentRowObject.Strike = numericValue;
                                         break;
                                     case "callSymbol":
                                         currentRowObject.CallSymbol = variableValue;
                                         break;
                                     case "callBid":
-                                        structedVariableValue = double.Parse(variableValue, provider);
-                                        currentRowObject.CallBid = structedVariableValue;
+                                        numericValue = double.Parse(variableValue, provider);
+                                        currentRowObject.CallBid = numericValue;
                                         break;
                                     case "callAsk":
-                                        structedVariableValue = double.Parse(variableValue, provider);
-                                        currentRowObject.CallAsk = structedVariableValue;
+                                        numericValue = double.Parse(variableValue, provider);
+                                        currentRowObject.CallAsk = numericValue;
                                         break;
                                     case "callLast":
-                                        structedVariableValue = double.Parse(variableValue, provider);
-                                        currentRowObject.CallLast = structedVariableValue;
+                                        numericValue = double.Parse(variableValue, provider);
+                                        currentRowObject.CallLast = numericValue;
                                         break;
                                     case "callVolume":
-                                        structedVariableValueInt = int.Parse(variableValue);
-                                        currentRowObject.CallVolume = structedVariableValueInt;
+                                        integerValue = int.Parse(variableValue);
+                                        currentRowObject.CallVolume = integerValue;
                                         break;
                                     case "putSymbol":
                                         currentRowObject.PutSymbol = variableValue;
                                         break;
                                     case "putBid":
-                                        structedVariableValue = double.Parse(variableValue, provider);
-                                        currentRowObject.PutBid = structedVariableValue;
+                                        numericValue = double.Parse(variableValue, provider);
+                                        currentRowObject.PutBid = numericValue;
                                         break;
                                     case "putAsk":
-                                        structedVariableValue = double.Parse(variableValue, provider);
-                                        currentRowObject.PutAsk = structedVariableValue;
+                                        numericValue = double.Parse(variableValue, provider);
+                                        currentRowObject.PutAsk = numericValue;
                                         break;
                                     case "putLast":
-                                        structedVariableValue = double.Parse(variableValue, provider);
-                                        currentRowObject.PutLast = structedVariableValue;
+                                        numericValue = double.Parse(variableValue, provider);
+                                        currentRowObject.PutLast = numericValue;
                                         break;
                                     case "putVolume":
-                                        structedVariableValueInt = int.Parse(variableValue);
-                                        currentRowObject.PutVolume = structedVariableValueInt;
+                                        integerValue = int.Parse(variableValue);
+                                        currentRowObject.PutVolume = integerValue;
                                         break;
                                 }
                             }
@@ -157,8 +157,8 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
         {
             if ((!string.IsNullOrWhiteSpace(OptionableTxt)))
             {
-                string[] spaceDelim = { "," };
-                string[] optionableCollection = OptionableTxt.Split(spaceDelim, StringSplitOptions.RemoveEmptyEntries);
+                string[] commaDelim = { "," };
+                string[] optionableCollection = OptionableTxt.Split(commaDelim, StringSplitOptions.RemoveEmptyEntries);
                 return new List<string>(optionableCollection);
             }
 
