@@ -68,9 +68,9 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
             {
                 for (int i = dataSeriesPosiProbability.Count - 1; i >= 0; i--)
                 {
-                    var model = dataSeriesPosiProbability[i];
-                    var xData = model.Date.Subtract(_fromDate).Days;
-                    var yData = model.Price;
+                    var dataPoint = dataSeriesPosiProbability[i];
+                    var xData = dataPoint.Date.Subtract(_fromDate).Days;
+                    var yData = dataPoint.Price;
                     Point relativePoint = this.GetRelativePoint(xData, yData);
                     pointCollection.Add(relativePoint);
                 }
