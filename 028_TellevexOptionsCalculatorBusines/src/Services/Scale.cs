@@ -144,8 +144,7 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
             double y = _chartHeight - _chartHeight * (_totalYPoints - yFowBottomGap) / _totalYPoints;
             double x = _chartWidth * (xData / _totalXPoints);
 
-            Point point = new Point(x, y);
-            return point;
+            return new Point(x, y);
         }
     }
 }
