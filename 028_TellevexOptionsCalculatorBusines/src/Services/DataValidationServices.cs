@@ -93,15 +93,15 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Services
         /// </summary>
         public bool IsDataExist(XDocument xmlDocument, string dataNodePath)
         {
-            var allQuotesCollection = xmlDocument.XPathSelectElements(dataNodePath);
-            return allQuotesCollection != null && allQuotesCollection.Any();
+            var matchingNodes = xmlDocument.XPathSelectElements(dataNodePath);
+            return matchingNodes != null && matchingNodes.Any();
         }
 
         public bool IsDataExist(XDocument xmlDocument, XmlNamespaceManager namespaceManager, string dataNodePath)
         {
             // Throws if the document has no root element.
-            var allQuotesCollection = xmlDocument.Root.XPathSelectElements(dataNodePath, namespaceManager);
-            return allQuotesCollection != null && allQuotesCollection.Any();
+            var matchingNodes = xmlDocument.Root.XPathSelectElements(dataNodePath, namespaceManager);
+            return matchingNodes != null && matchingNodes.Any();
         }
     }
 }
