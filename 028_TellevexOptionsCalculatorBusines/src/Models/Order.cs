@@ -189,14 +189,14 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Models
                     tradeRequest.StrategyAction = action;
                     // At most four legs, indexes 0 to 3, are copied; any further legs are skipped.
                     // LegCount ends up as the number copied, e.g. 6 legs gives LegCount 4.
-                    var ind = 0;
+                    var legIndex = 0;
                     foreach (var leg in StrategyLegs)
                     {
-                        if (ind <= 3)
+                        if (legIndex <= 3)
                         {
-                            tradeRequest.Legs[ind] = leg;
-                            ind++;
-                            tradeRequest.LegCount = ind;
+                            tradeRequest.Legs[legIndex] = leg;
+                            legIndex++;
+                            tradeRequest.LegCount = legIndex;
                         }
                     }
                 }
@@ -233,27 +233,27 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.Models
             {
                 try
                 {
-                    double quantityVal;
+                    double boughtQuantity;
                     // If the quantity does not parse, or BuyOrSell is neither "Buy" nor "Sell",
                     // Cost and CostNumeric keep their previous values.
                     if (BuyOrSell == "Buy" &&
-                        double.TryParse(Quantity, out quantityVal))
+                        double.TryParse(Quantity, out boughtQuantity))
                     {
-                        quantityVal = Math.Abs(quantityVal);
-                        CostNumeric = -(Ask*quantityVal);
+                        boughtQuantity = Math.Abs(boughtQuantity);
+                        CostNumeric = -(Ask*boughtQuantity);
                         // The string always shows the amount without a sign; "dr" or "cr" carries
                         // the direction.
                         Cost = string.Format("${0}dr", Math.Abs(CostNumeric));
                     }
 
-                    double quantityValue;
+                    double soldQuantity;
                     if (BuyOrSell == "Sell" &&
-                        double.TryParse(Quantity, out quantityValue))
+                        double.TryParse(Quantity, out soldQuantity))
                     {
-                        quantityValue = Math.Abs(quantityValue);
-                        // quantityValue is positive here, so CostNumeric for a sell is positive,
+                        soldQuantity = Math.Abs(soldQuantity);
+                        // soldQuantity is positive here, so CostNumeric for a sell is positive,
                         // the opposite sign to a buy.
-                        CostNumeric = Bid*quantityValue;
+                        CostNumeric = Bid*soldQuantity;
                         Cost = string.Format("${0}cr", Math.Abs(CostNumeric));
                     }
                 }
