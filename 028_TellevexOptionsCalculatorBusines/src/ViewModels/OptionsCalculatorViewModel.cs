@@ -1561,18 +1561,18 @@ namespace Tellevex.OptionsCalculator.BusinessLogic.ViewModels
             // match. Its expiration comes from the layer in which it was found.
             foreach (var optionLayer in OptionChain)
             {
-                foreach (var optionChain in optionLayer.OpChainRowElement)
+                foreach (var chainRow in optionLayer.OpChainRowElement)
                 {
-                    if (optionChain.CallSymbol == optionSymbol)
+                    if (chainRow.CallSymbol == optionSymbol)
                     {
-                        optionsMarket = optionChain;
+                        optionsMarket = chainRow;
                         expiration = optionLayer.Expiration;
                         break;
                     }
 
-                    if (optionChain.PutSymbol == optionSymbol)
+                    if (chainRow.PutSymbol == optionSymbol)
                     {
-                        optionsMarket = optionChain;
+                        optionsMarket = chainRow;
                         expiration = optionLayer.Expiration;
                         break;
                     }
