@@ -123,28 +123,28 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Extensions
         {
             foreach ( var item in items )
             {
-                var i = item as AccountWatchListItemData;
-                if ( i != null && i.AccountNumber == serviceResponse.Params.AccountNumber )
+                var accountItem = item as AccountWatchListItemData;
+                if ( accountItem != null && accountItem.AccountNumber == serviceResponse.Params.AccountNumber )
                 {
                     // The type code is compared as a string because the request carries the
                     // account type as text.
-                    if ( i.AccountPosition.AccountTypeCode.ToString() == serviceResponse.Params.AccountType &&
-                        i.AccountPosition.AssetId == serviceResponse.Params.AssetId &&
-                        i.Symbol == serviceResponse.Params.Symbol )
+                    if ( accountItem.AccountPosition.AccountTypeCode.ToString() == serviceResponse.Params.AccountType &&
+                        accountItem.AccountPosition.AssetId == serviceResponse.Params.AssetId &&
+                        accountItem.Symbol == serviceResponse.Params.Symbol )
                     {
                         // The lots are stored, and the dirty and in-progress flags cleared, even
                         // when the response is null. A failed or empty load therefore still ends
                         // the pending state.
-                        i.TaxLots = serviceResponse.Result.Response;
-                        i.TaxLotsDirty = false;
-                        i.TaxLotsInProgress = false;
-                        if ( serviceResponse.Result.Response != null && i.QuoteItem != null && i.QuoteItem.Quote != null )
+                        accountItem.TaxLots = serviceResponse.Result.Response;
+                        accountItem.TaxLotsDirty = false;
+                        accountItem.TaxLotsInProgress = false;
+                        if ( serviceResponse.Result.Response != null && accountItem.QuoteItem != null && accountItem.QuoteItem.Quote != null )
                         {
                             // Gains are priced from the row's current quote, so QuoteItem and its
                             // Quote must already be attached. A row without a quote is not priced
                             // here.
-                            i.TaxLots.UpdateUnrealizedGainLoss(i.QuoteItem.Quote.Security.SCCode,
-                               i.QuoteItem.Quote.LastPrice, i.QuoteItem.Quote.AskPrice, i.QuoteItem.Quote.BidPrice, i.AccountPosition.ConversionRatio);    
+                            accountItem.TaxLots.UpdateUnrealizedGainLoss(accountItem.QuoteItem.Quote.Security.SCCode,
+                               accountItem.QuoteItem.Quote.LastPrice, accountItem.QuoteItem.Quote.AskPrice, accountItem.QuoteItem.Quote.BidPrice, accountItem.AccountPosition.ConversionRatio);    
                         }
 
                         // At most one row is updated, so a duplicate of the same position later in
