@@ -83,17 +83,17 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         {
             get
             {
-                string s = null;
+                string name = null;
                 switch (this.WatchListType)
                 {
                     case WatchListType.Account:
-                        s = this.Account.Number;
+                        name = this.Account.Number;
                         break;
                     case WatchListType.Custom:
-                        s = this.WatchList.Name;
+                        name = this.WatchList.Name;
                         break;
                 }
-                return s;
+                return name;
             }
         }
         /// <summary>
@@ -103,17 +103,17 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         {
             get
             {
-                string s = null;
+                string uniqueId = null;
                 switch (this.WatchListType)
                 {
                     case WatchListType.Account:
-                        s = this.Account.Number;
+                        uniqueId = this.Account.Number;
                         break;
                     case WatchListType.Custom:
-                        s = this.WatchList.SequenceId;
+                        uniqueId = this.WatchList.SequenceId;
                         break;
                 }
-                return s;
+                return uniqueId;
             }
         }
         public Account Account { get; private set; }
