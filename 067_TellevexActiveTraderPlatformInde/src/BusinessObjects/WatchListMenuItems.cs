@@ -237,26 +237,26 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 // Only the all-accounts entry in the Accounts submenu is loaded here, not the
                 // root-level everything entry.
                 case WatchListType.AllAccountsAllWatchlists:
-                    foreach (var m in AccountWatchListsMenuItems.Items.Where(m => m is AllAccountsWatchListMenuItem))
-                        m.OnLoad();
+                    foreach (var menuItem in AccountWatchListsMenuItems.Items.Where(m => m is AllAccountsWatchListMenuItem))
+                        menuItem.OnLoad();
                     break;
                 case WatchListType.Account:
                     // Matches on the trimmed account number against listID as given, so listID
                     // must already be trimmed and compare exactly, including case.
-                    foreach (var m in AccountWatchListsMenuItems.Items.Where(m => m is AccountWatchListMenuItem).Cast<AccountWatchListMenuItem>().Where(m => m.Account.Number.Trim() == listID))
-                        m.OnLoad();
+                    foreach (var menuItem in AccountWatchListsMenuItems.Items.Where(m => m is AccountWatchListMenuItem).Cast<AccountWatchListMenuItem>().Where(m => m.Account.Number.Trim() == listID))
+                        menuItem.OnLoad();
                     break;
                 case WatchListType.Custom:
                     // Custom lists are matched by trimmed name, while their preference key is the
                     // sequence id.
-                    foreach (var m in CustomWatchListsMenuItems.Items.Where(m => m is CustomWatchListMenuItem).Cast<CustomWatchListMenuItem>().Where(m => m.WatchList.Name.Trim() == listID))
-                        m.OnLoad();
+                    foreach (var menuItem in CustomWatchListsMenuItems.Items.Where(m => m is CustomWatchListMenuItem).Cast<CustomWatchListMenuItem>().Where(m => m.WatchList.Name.Trim() == listID))
+                        menuItem.OnLoad();
                     break;
                 case WatchListType.AccountGroup:
                     // AccountGroupsWatchListsMenuItems is never created by Load, so this branch
                     // needs it assigned from outside first.
-                    foreach (var m in AccountGroupsWatchListsMenuItems.Items.Where(m => m is AccountWatchListMenuItem).Cast<AccountWatchListMenuItem>().Where(m => m.Account.Number.Trim() == listID))
-                        m.OnLoad();
+                    foreach (var menuItem in AccountGroupsWatchListsMenuItems.Items.Where(m => m is AccountWatchListMenuItem).Cast<AccountWatchListMenuItem>().Where(m => m.Account.Number.Trim() == listID))
+                        menuItem.OnLoad();
                     break;
                 default:
                     break;
@@ -343,9 +343,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 
                 // Null lists are skipped, but the all-lists entry may still be added when every
                 // list is null.
-                foreach (WatchList l in customWatchlists.Where(list => list != null))
+                foreach (WatchList watchList in customWatchlists.Where(list => list != null))
                 {
-                    CustomWatchListsMenuItems.Items.Add(new CustomWatchListMenuItem(this, l));
+                    CustomWatchListsMenuItems.Items.Add(new CustomWatchListMenuItem(this, watchList));
                 }
             }
 
