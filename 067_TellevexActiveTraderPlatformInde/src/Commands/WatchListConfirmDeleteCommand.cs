@@ -70,10 +70,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commands
 
             // The parameter is optional; without a DependencyObject the dialog opens with no
             // explicit owner.
-            var fwe = parameter as DependencyObject;
-            if (fwe != null)
+            var element = parameter as DependencyObject;
+            if (element != null)
             {
-                var parentWindow = fwe.FindParent<ATWindow>();
+                var parentWindow = element.FindParent<ATWindow>();
                 // Only a floating ATWindow hands over its FloatingWindow as owner, so the dialog
                 // stays with the detached window instead of the docked one.
                 if (parentWindow != null && parentWindow.IsFloating)
@@ -88,14 +88,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commands
       
         void ConfirmWindow_Closed(object sender, EventArgs e)
         {
-            var cw = sender as ATMessageWindow;
+            var confirmWindow = sender as ATMessageWindow;
 
             // DialogResult is a nullable bool; closing the window without Yes leaves it null or
             // false, and nothing is deleted.
-            if (cw.DialogResult != null && cw.DialogResult.Value)
+            if (confirmWindow.DialogResult != null && confirmWindow.DialogResult.Value)
                 _viewModel.DeleteCurrentWatchlistCommand.Execute(null);
 
-            cw.Closed -= ConfirmWindow_Closed;
+            confirmWindow.Closed -= ConfirmWindow_Closed;
         }
 
         private const string TargetActionDeleteWatchList = "Delete Watchlist";
