@@ -25,7 +25,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Converters
             // through to NaN.
             if (value is bool)
             {
-                var singleValue = !(bool)value;
+                var invertedValue = !(bool)value;
                 double desired;
                 
                 // Parsing uses the current culture, so a parameter such as "1.5" reads differently
@@ -34,7 +34,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Converters
                 {
                     // A false input gives the parsed parameter, for example "200" gives 200.0; a
                     // true input gives NaN.
-                    return singleValue ? desired : double.NaN;
+                    return invertedValue ? desired : double.NaN;
                 }
             }
             return double.NaN;
