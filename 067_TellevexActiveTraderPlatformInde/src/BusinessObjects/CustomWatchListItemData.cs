@@ -744,16 +744,16 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             {
                 if (this.IsCurrency)
                 {
-                    var _usdMarketValue = 0.0;
+                    var usdMarketValue = 0.0;
 
                     if (QuoteItem != null && QuoteItem.Quote != null && QuoteItem.Quote.USDQuote != null)
                     {
                         // USD market value uses the USD quote's bid. For example 1000 units × 1.25
                         // bid gives 1250.00. It stays 0 until a USD quote exists.
-                        _usdMarketValue = AdjustedQuantity * QuoteItem.Quote.USDQuote.BidPrice;
+                        usdMarketValue = AdjustedQuantity * QuoteItem.Quote.USDQuote.BidPrice;
                     }
 
-                    return _usdMarketValue;
+                    return usdMarketValue;
                 }
 
                 return 0.0;
