@@ -40,8 +40,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
             var lastCell = row.Cells.LastOrDefault(x => x.IsEnabled && x.Visibility == Visibility.Visible);
             // True only for the last enabled visible cell of the row bound to the grid's last
             // item; false for an empty grid.
-            var result = cell.Equals(lastCell) && dataGrid.Items.Count > 0 && rowDataItem.Equals(dataGrid.Items[dataGrid.Items.Count - 1]);
-            return result;
+            return cell.Equals(lastCell) && dataGrid.Items.Count > 0 && rowDataItem.Equals(dataGrid.Items[dataGrid.Items.Count - 1]);
         }
 
         void TextBox_KeyDown(object sender, KeyEventArgs e)
