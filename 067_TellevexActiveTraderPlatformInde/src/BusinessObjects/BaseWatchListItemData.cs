@@ -1549,7 +1549,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 					}
 					break;
 
-				#region VBOX-17455 need to notify when option ask/bid increases/decreases beyond 2 decimals
+				#region need to notify when option ask/bid increases/decreases beyond 2 decimals
 				// DisplayAsk and DisplayBid are separate from AskPrice and BidPrice so the
 				// displayed text also refreshes when a change falls beyond two decimals and the
 				// numeric price notification alone would not catch it.
