@@ -328,8 +328,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
             // cell and starts editing.
             if ((e.Key == Key.Tab) && (Keyboard.Modifiers != ModifierKeys.Shift) && (watchListGrid.CurrentCell != null))
             {
-                bool isLastCell = IsLastCell(watchListGrid, watchListGrid.CurrentCell);
-                if (isLastCell)
+                if (IsLastCell(watchListGrid, watchListGrid.CurrentCell))
                 {
                     MoveToHomeAndEdit();
                 }
@@ -389,10 +388,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
             // The last enabled cell is treated as the last cell of the row, so disabled trailing
             // cells are ignored.
             var lastDisplayedCell = rowItem.Cells.LastOrDefault(x => x.IsEnabled);
-            bool value = (cell.Equals(lastDisplayedCell)
+            return (cell.Equals(lastDisplayedCell)
                           && (dataGrid.Items.Count > 0)
                           && item.Equals(dataGrid.Items[dataGrid.Items.Count - 1]));
-            return value;
         }
 
         private void MoveToHomeAndEdit()
