@@ -315,8 +315,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 
         result = String.Empty;
 
-        Nullable<double> val = this.USDBasis;
-        if (val.HasValue && this.USDBasis != null && this.USDBasis.Value != 0)
+        Nullable<double> usdBasis = this.USDBasis;
+        if (usdBasis.HasValue && this.USDBasis != null && this.USDBasis.Value != 0)
         {
           if (AccountPosition.AccountTASConverted && ShowCostBasisValue(AccountPosition) || !AccountPosition.AccountTASConverted && !AccountPosition.HasIntradayActivity)
           {
@@ -340,8 +340,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 
         result = String.Empty;
 
-        Nullable<double> val = this.USDUnadjustedBasis;
-        if (val.HasValue && this.USDUnadjustedBasis.Value != 0)
+        Nullable<double> usdUnadjustedBasis = this.USDUnadjustedBasis;
+        if (usdUnadjustedBasis.HasValue && this.USDUnadjustedBasis.Value != 0)
         {
           if (AccountPosition.AccountTASConverted && ShowCostBasisValue(AccountPosition) || !AccountPosition.AccountTASConverted && !AccountPosition.HasIntradayActivity)
           {
@@ -596,10 +596,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 
         result = String.Empty;
 
-        Nullable<double> val = this.USDGainLossPercentage;
+        Nullable<double> usdGainLossPercentage = this.USDGainLossPercentage;
         // Getting USDBasis.Value assumes the basis exists. A percentage that has a value while the
         // basis is null would throw here.
-        if (val != null && this.USDGainLossPercentage != null)
+        if (usdGainLossPercentage != null && this.USDGainLossPercentage != null)
         {
           if (this.USDBasis.Value != 0)
           {
@@ -622,8 +622,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 
         result = String.Empty;
 
-        Nullable<double> val = this.USDUnadjustedGainLossPercentage;
-        if (val != null && this.USDUnadjustedGainLossPercentage != null)
+        Nullable<double> usdUnadjustedGainLossPercentage = this.USDUnadjustedGainLossPercentage;
+        if (usdUnadjustedGainLossPercentage != null && this.USDUnadjustedGainLossPercentage != null)
         {
           if (this.USDUnadjustedBasis.Value != 0)
           {
@@ -854,8 +854,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 
         result = String.Empty;
 
-        Nullable<double> val = this.USDGainLoss;
-        if (val != null && this.USDGainLoss != null)
+        Nullable<double> usdGainLoss = this.USDGainLoss;
+        if (usdGainLoss != null && this.USDGainLoss != null)
         {
           if (AccountPosition.AccountTASConverted && ShowCostBasisValue(AccountPosition) || !AccountPosition.AccountTASConverted && !AccountPosition.HasIntradayActivity)
           {
@@ -875,8 +875,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 
         result = String.Empty;
 
-        Nullable<double> val = this.USDUnadjustedGainLoss;
-        if (val != null && this.USDUnadjustedGainLoss != null)
+        Nullable<double> usdUnadjustedGainLoss = this.USDUnadjustedGainLoss;
+        if (usdUnadjustedGainLoss != null && this.USDUnadjustedGainLoss != null)
         {
           if (AccountPosition.AccountTASConverted && ShowCostBasisValue(AccountPosition) || !AccountPosition.AccountTASConverted && !AccountPosition.HasIntradayActivity)
           {
@@ -1206,8 +1206,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 
         result = String.Empty;
 
-        Nullable<double> val = this.USDPurchasePrice;
-        if (val != null && this.USDPurchasePrice != null)
+        Nullable<double> usdPurchasePrice = this.USDPurchasePrice;
+        if (usdPurchasePrice != null && this.USDPurchasePrice != null)
         {
           if (this.USDPurchasePrice.Value != 0)
           {
