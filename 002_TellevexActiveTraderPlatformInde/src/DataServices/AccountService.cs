@@ -699,11 +699,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 // account request goes back to the server.
                 if (subject.Equals(ApplicationStateSubject.User_SignedOut) || subject.Equals(ApplicationStateSubject.Redisplay_Login_Dialog))
                 {
-                    // AT-3126: Account number retrieval issue
+                    // Account number retrieval issue
                     // Redisplay_Login_Dialog Is seen as a workaround when account was not retrieved because account endpoint was timed out or server were not ready yet.
                     // Since we do not send another account request when creating a new OrderEntryViewModel, the new OrderEntryViewModel has no account number available
 
-                    // AT-461: Excessive requests for accounts and trades
+                    // Excessive requests for accounts and trades
                     // Clear cached accounts after user signed out.  This prevents the same account objects from being return after the user signs out and back in again
                     _logger.Info(string.Format("AccountsService: Clear cache"));
 
