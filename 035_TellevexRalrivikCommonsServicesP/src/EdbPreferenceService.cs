@@ -52,7 +52,7 @@ namespace Tellevex.Ralrivik.Commons.Services.Preferences
         /// </summary>
         private static IDictionary<string, PreferenceValue> ParseXmlToDictionary(string content)
         {
-            // CMFM-277 - Preferences are set to default if API returns 500 error but page can continue
+            // Preferences are set to default if API returns 500 error but page can continue
             // to function in Unknown Status. Want to return a GET_PREF_HAD_ERROR as true so callers can safely
             // ignore updating the preferences store.
             var itHadError = false;
@@ -262,9 +262,9 @@ namespace Tellevex.Ralrivik.Commons.Services.Preferences
             var wc = new WebClient();
             CookieService.SetCookies(wc, new Uri(urlWithoutParameters));
 
-            // CMFM-182 - If the string payload (params) are more than 1000 chars,
+            // If the string payload (params) are more than 1000 chars,
             // we need to issue a POST to the Service.
-            // CMFM-213 - Unknown validation reports still receiving increadibly long set preference values. Putting
+            // Unknown validation reports still receiving increadibly long set preference values. Putting
             // value into payload.
             if (paramsList.Length > 1000)
             {
