@@ -276,7 +276,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
                                     }
                                 }
 
-                                // GLAZE-1454
                                 // unselect summary item too
                                 BaseOptionPositionItemData summaryItem = SelectedItems.Where(
                                     delegate(BaseOptionPositionItemData entry) { return entry.IsSummaryData; }).SingleOrDefault();
@@ -293,7 +292,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
                             //Select and keep the items between first selected and last selected
                             int currentIndex = FlattenedList.IndexOf(item);
                             int legsCount = 0;
-                            if (!item.IsLegData && item.IsExpandable) /*GLAZE-1506*/
+                            if (!item.IsLegData && item.IsExpandable)
                             {
                                 legsCount = item.StrategyLegs.Count;
                             }

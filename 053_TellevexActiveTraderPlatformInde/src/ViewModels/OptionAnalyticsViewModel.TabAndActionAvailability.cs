@@ -187,7 +187,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                         }
                     }
 
-                    //DARS-249132: Context tray is losing the symbol and displaying as 'undefined' - when the same underlying tab name is maintained for PL & OA tabs - selection in dashboard errored out.
+                    //Context tray is losing the symbol and displaying as 'undefined' - when the same underlying tab name is maintained for PL & OA tabs - selection in dashboard errored out.
                     //Issue: Underlying quote is sent out only when tab value is changed, so resetting and resending context with new change in evaluation date
                     if (_selectedTab != OptionAnalyticsTab.TodaysBiggestTrades || _selectedTab != OptionAnalyticsTab.ProfitLossCalculator)
                     {
