@@ -329,7 +329,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 EquityFields.Add(new QuoteField { DataTemplateID = QuoteDataTemplateType.Last, IsVisible = true });
             }
 
-            //AAI-13657
             //Fields added in latest version of ATP, but still we need to overwrite
             //any preferences saved with the shared API call - which do not contain all field information
             //can add in order to specify it will render before/after what field
@@ -397,7 +396,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 IntlEquityFields.Add(new QuoteField { DataTemplateID = QuoteDataTemplateType.Last, IsVisible = true });
             }
 
-            //AAI-13657
             //Fields added in latest version of ATP, but still we need to overwrite
             //any preferences saved with the shared API call - which do not contain all field information
             //can add in order to specify it will render before/after what field
@@ -454,7 +452,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 OptionFields.Add(new QuoteField { DataTemplateID = QuoteDataTemplateType.IV, IsVisible = true });
             }
 
-            //AAI-13657
             //Fields added in latest version of ATP, but still we need to overwrite
             //any preferences saved with the shared API call - which do not contain all field information
             //can add in order to specify it will render before/after what field

@@ -87,7 +87,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             GetActivFieldValue(field, out doubleValue);
                             quote.LastPrice = doubleValue;
 
-                            quote.LastPriceStringValue = GetActivFieldFractionValue(field); //Jira 877. 
+                            quote.LastPriceStringValue = GetActivFieldFractionValue(field);
                         }
                     }
                 }
@@ -168,7 +168,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         GetActivFieldValue(field, out doubleValue);
                         quote.Change = doubleValue;
 
-                        quote.ChangeStringValue = GetActivFieldFractionValue(field); //Jira 877. 
+                        quote.ChangeStringValue = GetActivFieldFractionValue(field);
                         foundValue = true;
                     }
                 }
@@ -326,7 +326,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
                         // The string form is filled only from the primary field. The typed
                         // fallback below sets the number alone.
-                        quote.DayHighStringValue = GetActivFieldFractionValue(field); //Jira 877. 
+                        quote.DayHighStringValue = GetActivFieldFractionValue(field);
                         foundValue = true;
                     }
                 }
@@ -361,7 +361,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         GetActivFieldValue(field, out doubleValue);
                         quote.DayLow = doubleValue;
 
-                        quote.DayLowStringValue = GetActivFieldFractionValue(field); //Jira 877. 
+                        quote.DayLowStringValue = GetActivFieldFractionValue(field);
                         foundValue = true;
                     }
                 }

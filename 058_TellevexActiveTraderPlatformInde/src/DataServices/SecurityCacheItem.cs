@@ -62,7 +62,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         /// *) Item is not an option or root option
         /// 
         /// Our Data team have told us that it is not possible to know whether an item is an option at this point
-        /// because we don't have access to asset type. So we use some hueristics here to determine option (MEDGNA-3746)
+        /// because we don't have access to asset type. So we use some hueristics here to determine option
         /// </summary>
         internal bool CanSubscribeToLiveVolFeeds()
         {
