@@ -118,7 +118,7 @@ namespace TIBCO.EMS
 
 		protected Hashtable _properties = null;
 		
-		// bug 877 - client would try to reconnect after close due to threads still running; need to know when closing has
+		// client would try to reconnect after close due to threads still running; need to know when closing has
 		// begun
 		protected object _closingLock = new System.Object();
 		protected bool _closing = false;
@@ -446,7 +446,7 @@ namespace TIBCO.EMS
 		
 		public void setUserNamePassword(string name, string password)
 		{
-			// bug 606 - force empty to null
+			// force empty to null
 			if (name != null && name.Length == 0)
 				_userName = null;
 			else
@@ -507,7 +507,7 @@ namespace TIBCO.EMS
 		}
 
 		// 1.4 moved here from LinkTCP
-		// bug 877 - close stops ping sending thread, sending of close msg to server, and closing of socket.
+		// close stops ping sending thread, sending of close msg to server, and closing of socket.
 		public void SetClosing()
 		{
 			lock(_closingLock)
@@ -516,7 +516,7 @@ namespace TIBCO.EMS
 			}
 		}
 
-		// bug 877 - close stops ping sending thread, sending of close msg to server, and closing of socket.
+		// close stops ping sending thread, sending of close msg to server, and closing of socket.
 		public bool IsClosing()
 		{
 			lock (_closingLock)
