@@ -1512,7 +1512,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     {
                         item.UpdateTradeStateAndOperation();
 
-                        //#6290 - I'm going to stop reusing a status so I don't have to worry about using screwed up tradeItem statuses.
+                        //I'm going to stop reusing a status so I don't have to worry about using screwed up tradeItem statuses.
                         item.TradeItem.TradeRequestStatus = ResponseStatusCode.InProgress;
                         item.TradeItem.StatusMessage = string.Empty;
                         item.TradeItem.IsSOP = isSkipPreviewOn;

@@ -158,7 +158,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 					}
 				}
 
-				// Below is a fix for defect #17816, where if it's a spread or more legs then we default Net Amount based on seeds that might have come in,
+				// Below, if it's a spread or more legs then we default Net Amount based on seeds that might have come in,
 				// otherwise the resultant change in AbsNetAmount is overwritten by the ProcessReplaceInfo method too early.
 				if (_canAutoUpdateAmount && !_isReplaceSeedStarted)
 				{
@@ -289,7 +289,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
 			ClearError(SelectedOrderTypePropertyName);
 			// The amount is re-enabled on every order type change, regardless of other checks.
-			IsAmountEnabled = true; //irrespective of any other checks, although (t1<t2)- case : Defect 48768.
+			IsAmountEnabled = true; //irrespective of any other checks, although (t1<t2)- case.
 			RaisePropertyChanged(IsOrderTypeEvenPropertyName);
 		}
 
@@ -395,7 +395,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 																							Disconnected;
 																				}
 																			});
-			//As per bug 7310
 			//Only need to do this for manual seeding
 			if (LocalContext.Count >= 2 && !LocalContext[0].ContainsKey("IsReplace"))
 			{

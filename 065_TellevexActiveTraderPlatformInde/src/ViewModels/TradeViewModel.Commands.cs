@@ -357,7 +357,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         /// <summary>
         /// Select the default account based on the GlobalPreferences in the platform
         /// 
-        /// Note: As per request from Active Trader team (defect ATWB-640), when second default account is selected,
+        /// Note: As per request from Active Trader team, when second default account is selected,
         /// user should start with the next account after the default account in the account drop down instead of default account.
         /// So if only one account exists in the drop-down, selecting the next account will cycle the selection to this account again.
         /// </summary>
