@@ -45,7 +45,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
 
             // Every missing piece on either side ends the drop quietly, leaving the order
             // unchanged.
-            LiquidQuoteCellContentProvider provider = e.DragSource.FindAncestor<LiquidQuoteCellContentProvider>() as LiquidQuoteCellContentProvider;
+            LiquidQuoteCellContentProvider provider = e.DragSource.FindAncestor<LiquidQuoteCellContentProvider>();
             if (provider == null)
             {
                 return;
@@ -69,7 +69,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
                 return;
             }
 
-            LiquidQuoteControl quoteControl = e.DragSource.FindAncestor<LiquidQuoteControl>() as LiquidQuoteControl;
+            LiquidQuoteControl quoteControl = e.DragSource.FindAncestor<LiquidQuoteControl>();
             if (quoteControl == null)
             {
                 return;
