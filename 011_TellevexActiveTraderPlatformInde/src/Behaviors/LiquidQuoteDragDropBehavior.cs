@@ -45,25 +45,25 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
 
             // Every missing piece on either side ends the drop quietly, leaving the order
             // unchanged.
-            LiquidQuoteCellContentProvider provider = e.DragSource.FindAncestor<LiquidQuoteCellContentProvider>();
-            if (provider == null)
+            LiquidQuoteCellContentProvider dragSourceProvider = e.DragSource.FindAncestor<LiquidQuoteCellContentProvider>();
+            if (dragSourceProvider == null)
             {
                 return;
             }
 
-            ILiquidQuoteOrderedItem dragSourceItem = (provider.Content as FrameworkElement)?.DataContext as ILiquidQuoteOrderedItem;
+            ILiquidQuoteOrderedItem dragSourceItem = (dragSourceProvider.Content as FrameworkElement)?.DataContext as ILiquidQuoteOrderedItem;
             if (dragSourceItem == null)
             {
                 return;
             }
 
-            LiquidQuoteCellContentProvider provider2 = e.DropTarget as LiquidQuoteCellContentProvider;
-            if (provider2 == null)
+            LiquidQuoteCellContentProvider dropTargetProvider = e.DropTarget as LiquidQuoteCellContentProvider;
+            if (dropTargetProvider == null)
             {
                 return;
             }
 
-            ILiquidQuoteOrderedItem dropTargetItem = (provider2.Content as FrameworkElement)?.DataContext as ILiquidQuoteOrderedItem;
+            ILiquidQuoteOrderedItem dropTargetItem = (dropTargetProvider.Content as FrameworkElement)?.DataContext as ILiquidQuoteOrderedItem;
             if (dropTargetItem == null)
             {
                 return;
