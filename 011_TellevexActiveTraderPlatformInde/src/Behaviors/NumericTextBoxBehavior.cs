@@ -888,8 +888,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
             {
                 // Set so that NumberFormatInfo automatically adds parentheses in a negative number instead of adding a minus sign...
                 // 1 = "(n)" represents a negative number
-                string s = Thread.CurrentThread.CurrentCulture.ToString();
-                NumberFormatInfo formatInfo = new CultureInfo(s).NumberFormat;
+                string cultureName = Thread.CurrentThread.CurrentCulture.ToString();
+                NumberFormatInfo formatInfo = new CultureInfo(cultureName).NumberFormat;
                 formatInfo.CurrencyNegativePattern = 1;
                 formatInfo.NumberDecimalDigits = Decimals;
                 formatInfo.CurrencyDecimalDigits = Decimals;
@@ -921,9 +921,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
                         formatInfo.NumberDecimalDigits = 2;
                     }
 
-                    string sVal2 = d_value.ToString("C", formatInfo);
-                    int symbolIndex = sVal2.IndexOf('$');
-                    value = symbolIndex >= 0 ? sVal2.Remove(symbolIndex, 1) : sVal2;
+                    string currencyText = d_value.ToString("C", formatInfo);
+                    int symbolIndex = currencyText.IndexOf('$');
+                    value = symbolIndex >= 0 ? currencyText.Remove(symbolIndex, 1) : currencyText;
                 }
             }
 
