@@ -51,12 +51,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
                 }
 
                 var index = 0;
-                var i = 0;
+                var itemIndex = 0;
                 var minDist = double.MaxValue;
 
-                foreach (var v in cb.ItemsSource)
+                foreach (var item in cb.ItemsSource)
                 {
-                    string[] itemPair = Regex.Split(v.ToString(), " ");
+                    string[] itemPair = Regex.Split(item.ToString(), " ");
                     var itemValue = double.Parse(itemPair[0]);
                     var dist = Math.Abs(itemValue - val);
                     // Strict less-than keeps the first item on a tie. For example, with a target
@@ -64,9 +64,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
                     if (dist < minDist)
                     {
                         minDist = dist;
-                        index = i;
+                        index = itemIndex;
                     }
-                    i++;
+                    itemIndex++;
                 }
 
                 // Posted so that the scroll runs after the drop-down has laid itself out.
@@ -77,8 +77,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
                         cb.ScrollViewer.UpdateLayout();
                         // The offset is set to the index minus 4, so a few items above the match
                         // stay visible. Offsets below 0 clamp to the top.
-                        var v = index - 4; //make sure we can see some options above the selected value
-                        cb.ScrollViewer.ScrollToVerticalOffset(v);
+                        var offset = index - 4; //make sure we can see some options above the selected value
+                        cb.ScrollViewer.ScrollToVerticalOffset(offset);
                     }
 
                 });
