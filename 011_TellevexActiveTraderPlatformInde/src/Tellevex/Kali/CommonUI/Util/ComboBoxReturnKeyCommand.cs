@@ -47,18 +47,18 @@ namespace Tellevex.Kali.CommonUI.Util
         /// Handles KeyDown, and only ComboBox targets are supported because the sender is cast
         /// directly.
         /// </summary>
-        private static void element_TextChanged(object sender, System.EventArgs ee)
+        private static void element_TextChanged(object sender, System.EventArgs eventArgs)
         {
-            var e = ee as KeyEventArgs;
-            if (e.Key == Key.Return)
+            var keyArgs = eventArgs as KeyEventArgs;
+            if (keyArgs.Key == Key.Return)
             {
-                var ComboBox = (ComboBox)sender;
-                var cmd = (ICommand)ComboBox.GetValue(ReturnKeyCommandProperty);
+                var comboBox = (ComboBox)sender;
+                var cmd = (ICommand)comboBox.GetValue(ReturnKeyCommandProperty);
                 // Text is passed rather than the selected item, so typed text that matches no item
                 // still reaches the command.
-                if (cmd.CanExecute(ComboBox.Text))
+                if (cmd.CanExecute(comboBox.Text))
                 {
-                    cmd.Execute(ComboBox.Text);
+                    cmd.Execute(comboBox.Text);
                 }
             }
         }
