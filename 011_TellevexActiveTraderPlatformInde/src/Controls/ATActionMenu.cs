@@ -159,8 +159,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls {
       // styles so it can pick the one that fits where the menu opens.
       behavior.PreferredMenuDirection = Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors.MenuDirection.PopsFromTopLeft; 
       
-      var b = Interaction.GetBehaviors(_actionMenuDisplayed);
-      b.Add(behavior);
+      var behaviors = Interaction.GetBehaviors(_actionMenuDisplayed);
+      behaviors.Add(behavior);
 
 
 			if (AddOptionChainSelectedItemTrigger) {
@@ -176,14 +176,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls {
 				System.Windows.Interactivity.EventTrigger eventTrigger = new System.Windows.Interactivity.EventTrigger();
 				eventTrigger.EventName = "Opened";
         eventTrigger.Actions.Add(evtCmd);
-				var t = Interaction.GetTriggers(_actionMenuDisplayed);
-				t.Add(eventTrigger);
+				var triggers = Interaction.GetTriggers(_actionMenuDisplayed);
+				triggers.Add(eventTrigger);
 			}
 			// The flag is set only after the menu has been fully configured, just before the first
 			// expand.
 			_menuCreated = true;
-      var peer2 = new RadContextMenuAutomationPeer(_actionMenuDisplayed);
-			peer2.Expand();
+      var menuPeer = new RadContextMenuAutomationPeer(_actionMenuDisplayed);
+			menuPeer.Expand();
     }
 
     void OnATActionMenuUnloaded(object sender, RoutedEventArgs e) {
