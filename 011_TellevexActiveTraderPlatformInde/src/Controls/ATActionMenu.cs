@@ -203,7 +203,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls {
                   // to this control.
                   foreach (var b in behaviors)
                   {                      
-                      ((Behavior)b).Detach();
+                      b.Detach();
                   }
               }
           }
