@@ -52,10 +52,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
         /// <param name="e"></param>
         private void OnIsEnabledChanged(Object sender, DependencyPropertyChangedEventArgs e)
         {
-            ATLabel l = (ATLabel)sender;
+            ATLabel label = (ATLabel)sender;
             // Switches between the two declared states on every IsEnabled change; the state is not
             // applied at construction, so the initial look relies on the template's default.
-            VisualStateManager.GoToState((FrameworkElement)this, l.IsEnabled ? NormalStateName : DisabledStateName, true);
+            VisualStateManager.GoToState((FrameworkElement)this, label.IsEnabled ? NormalStateName : DisabledStateName, true);
         }
     }
 }
