@@ -55,7 +55,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
             ATLabel label = (ATLabel)sender;
             // Switches between the two declared states on every IsEnabled change; the state is not
             // applied at construction, so the initial look relies on the template's default.
-            VisualStateManager.GoToState((FrameworkElement)this, label.IsEnabled ? NormalStateName : DisabledStateName, true);
+            VisualStateManager.GoToState(this, label.IsEnabled ? NormalStateName : DisabledStateName, true);
         }
     }
 }
