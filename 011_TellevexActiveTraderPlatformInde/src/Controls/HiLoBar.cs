@@ -94,20 +94,20 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls {
             var height = _currentIndicator.Data.Bounds.Height;
             // The horizontal position uses the whole control's width, while the vertical position
             // uses the root panel's height.
-            var w = _controlSize.Width;
-            var h = _rootPanelSize.Height;
+            var controlWidth = _controlSize.Width;
+            var panelHeight = _rootPanelSize.Height;
 
             // The indicator is centred on the percentage point by subtracting half its geometry
             // width. For example, Percent 25, a control width of 200 and an indicator width of 10
             // put its left edge at 45.
-            Canvas.SetLeft(_currentIndicator, ((Percent / 100) * w) - width/2);  
+            Canvas.SetLeft(_currentIndicator, ((Percent / 100) * controlWidth) - width/2);  
 
 			// The indicator sits at 40% of the panel height, or at 60% when IsInverted is set, and
 			// is centred vertically on that line.
 			if (IsInverted) {
-				Canvas.SetTop(_currentIndicator, h * 0.6 - height/2);
+				Canvas.SetTop(_currentIndicator, panelHeight * 0.6 - height/2);
 			} else {
-				Canvas.SetTop(_currentIndicator, h * 0.4 - height/2);
+				Canvas.SetTop(_currentIndicator, panelHeight * 0.4 - height/2);
 			}
         }
 
