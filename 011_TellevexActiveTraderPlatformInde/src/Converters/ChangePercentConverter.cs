@@ -23,13 +23,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Converters
                 // Looks for '.' in the default ToString text. The fraction includes the dot, so a
                 // length above 3 means more than two decimals; for example 0.125 gives ".125".
                 int index = percentStr.IndexOf('.');
-                String f = "";
+                String fraction = "";
                 if (index > 0)
                 {
-                    f = percentStr.Substring(index, percentStr.Length - index);
+                    fraction = percentStr.Substring(index, percentStr.Length - index);
                 }
 
-                if (f.Length > 3)
+                if (fraction.Length > 3)
                 {
                     // Raises the culture's default digit count to four. This only affects format
                     // strings that use that default, such as "N" or "C".
