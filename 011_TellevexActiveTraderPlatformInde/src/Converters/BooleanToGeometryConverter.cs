@@ -22,7 +22,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Converters
             {
                 // A null or non-boolean value makes the cast throw, and the result falls back to
                 // FalseValue.
-                return ((bool)value) ? (Geometry)TrueValue : (Geometry)FalseValue;
+                return ((bool)value) ? TrueValue : FalseValue;
             }
             catch
             {
