@@ -56,11 +56,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                     }
                 }
 
-                string str = new string(array, 0, arrayIndex);
+                string stripped = new string(array, 0, arrayIndex);
                 // Decoding happens last, so an encoded &lt; yields a literal '<' and is not taken
                 // for a tag.
-                str = WebUtility.HtmlDecode(str);
-                return str;
+                stripped = WebUtility.HtmlDecode(stripped);
+                return stripped;
             }
 
             return string.Empty;
