@@ -73,12 +73,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
         /// <returns>Replaced text.</returns>
         public static string ReplaceBRWithNewline(string text)
         {
-            string result = "";
             // Only these three exact spellings match; <br />, <Br> and <BR/> are left for tag
             // stripping and lose their line break.
             Regex pattern = new Regex("(<br>|<BR>|<br/>)");
-            result = pattern.Replace(text, System.Environment.NewLine);
-            return result;
+            return pattern.Replace(text, System.Environment.NewLine);
         }
     }
 }
