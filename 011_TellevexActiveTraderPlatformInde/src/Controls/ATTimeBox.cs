@@ -95,7 +95,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
         {
             if (!string.IsNullOrEmpty(Text))
             {
-                int i = 0; i = SelectionStart;
+                int i = SelectionStart;
 
                 if (e.Key.ToString().StartsWith("Delete") && (i > 0) && (i < Text.Length))
                 {
