@@ -95,33 +95,33 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
         {
             if (!string.IsNullOrEmpty(Text))
             {
-                int i = SelectionStart;
+                int caretIndex = SelectionStart;
 
-                if (e.Key.ToString().StartsWith("Delete") && (i > 0) && (i < Text.Length))
+                if (e.Key.ToString().StartsWith("Delete") && (caretIndex > 0) && (caretIndex < Text.Length))
                 {
-                    string colon = Text[i].ToString();
+                    string colon = Text[caretIndex].ToString();
                     if (colon == ":")
                     {
                         e.Handled = true;
                     }
                 }
                 // checking Backspace cannot delete ":"
-                if (e.Key.ToString().StartsWith("Back") && (i > 0))
+                if (e.Key.ToString().StartsWith("Back") && (caretIndex > 0))
                 {
-                    var j = 0;
+                    var removedIndex = 0;
 
                     if (_highlighting || SelectionLength > 0)
                     {
-                        j = i;
+                        removedIndex = caretIndex;
                     }
                     else
                     {
-                        j = i - 1;
+                        removedIndex = caretIndex - 1;
                     }
 
-                    if (j < Text.Length)
+                    if (removedIndex < Text.Length)
                     {
-                        string colon = Text[j].ToString();
+                        string colon = Text[removedIndex].ToString();
                         if (colon == ":")
                         {
                             e.Handled = true;
