@@ -61,8 +61,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         public PreferenceData Clone()
         {
             // Only the entries are copied. DirtyFlag and version start at their defaults.
-            var newpd = new PreferenceData { _data = GetAsDictionary() };
-            return newpd;
+            return new PreferenceData { _data = GetAsDictionary() };
         }
 
         public void Merge(PreferenceData source)
