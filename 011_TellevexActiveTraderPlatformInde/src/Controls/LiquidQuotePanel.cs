@@ -859,8 +859,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                                     desiredSize,
                                     currentPosition,
                                     currentSize);
-                                Point tl = new Point();
-                                tl = arrangeChildRect.TopLeft;
+                                Point tl = arrangeChildRect.TopLeft;
                                 // The eased point is saved so the next tick carries on from it.
                                 cp.Value.SetValue(CurrentPositionProperty, tl);
                                 cp.Value.Arrange(arrangeChildRect);
@@ -883,8 +882,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                                     desiredSize,
                                     currentPosition,
                                     currentSize);
-                                Point tl = new Point();
-                                tl = arrangeChildRect.TopLeft;
+                                Point tl = arrangeChildRect.TopLeft;
                                 cp.Value.SetValue(CurrentPositionProperty, tl);
                                 cp.Value.Arrange(originalArrangeChildRect);
                                 cp.Value.Opacity = 0;
@@ -901,8 +899,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                                 var currentSize = cp.Value.DesiredSize;
 
                                 var value = new Rect(desiredPosition, desiredSize);
-                                Point tl = new Point();
-                                tl = value.TopLeft;
+                                Point tl = value.TopLeft;
                                 cp.Value.SetValue(CurrentPositionProperty, tl);
                                 cp.Value.Arrange(value);
                                 currentHeight += cp.Value.DesiredSize.Height;
@@ -917,8 +914,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                                 var oldValue = new Rect(desiredPosition, desiredSize);
                                 var value = new Rect(-10000, -10000, cp.Value.DesiredSize.Width, cp.Value.DesiredSize.Height);
 
-                                Point tl = new Point();
-                                tl = oldValue.TopLeft;
+                                Point tl = oldValue.TopLeft;
                                 cp.Value.SetValue(CurrentPositionProperty, tl);
                                 cp.Value.Arrange(value);
                                 cp.Value.Opacity = 0;
