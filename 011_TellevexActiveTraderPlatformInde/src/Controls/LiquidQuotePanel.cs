@@ -837,8 +837,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
 
                 for (var columnIndex = 0; columnIndex <= _numberOfColumns; columnIndex++)
                 {
-                    var cps = _visibleCells.Where(x => x.ColumnIndex == columnIndex);
-                    foreach (var cp in cps)
+                    var columnCells = _visibleCells.Where(x => x.ColumnIndex == columnIndex);
+                    foreach (var cp in columnCells)
                     {
                         if (!_disableAnimation)
                         {
@@ -859,9 +859,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                                     desiredSize,
                                     currentPosition,
                                     currentSize);
-                                Point tl = arrangeChildRect.TopLeft;
+                                Point topLeft = arrangeChildRect.TopLeft;
                                 // The eased point is saved so the next tick carries on from it.
-                                cp.Value.SetValue(CurrentPositionProperty, tl);
+                                cp.Value.SetValue(CurrentPositionProperty, topLeft);
                                 cp.Value.Arrange(arrangeChildRect);
                                 currentHeight += cp.Value.DesiredSize.Height;
                             }
@@ -882,8 +882,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                                     desiredSize,
                                     currentPosition,
                                     currentSize);
-                                Point tl = arrangeChildRect.TopLeft;
-                                cp.Value.SetValue(CurrentPositionProperty, tl);
+                                Point topLeft = arrangeChildRect.TopLeft;
+                                cp.Value.SetValue(CurrentPositionProperty, topLeft);
                                 cp.Value.Arrange(originalArrangeChildRect);
                                 cp.Value.Opacity = 0;
                             }
@@ -899,8 +899,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                                 var currentSize = cp.Value.DesiredSize;
 
                                 var value = new Rect(desiredPosition, desiredSize);
-                                Point tl = value.TopLeft;
-                                cp.Value.SetValue(CurrentPositionProperty, tl);
+                                Point topLeft = value.TopLeft;
+                                cp.Value.SetValue(CurrentPositionProperty, topLeft);
                                 cp.Value.Arrange(value);
                                 currentHeight += cp.Value.DesiredSize.Height;
                             }
@@ -914,8 +914,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                                 var oldValue = new Rect(desiredPosition, desiredSize);
                                 var value = new Rect(-10000, -10000, cp.Value.DesiredSize.Width, cp.Value.DesiredSize.Height);
 
-                                Point tl = oldValue.TopLeft;
-                                cp.Value.SetValue(CurrentPositionProperty, tl);
+                                Point topLeft = oldValue.TopLeft;
+                                cp.Value.SetValue(CurrentPositionProperty, topLeft);
                                 cp.Value.Arrange(value);
                                 cp.Value.Opacity = 0;
                             }
@@ -927,11 +927,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                     rowIndex = 0;
                     // The next column starts after the width of this column's first cell plus the
                     // gutter. Measure already set every cell in the column to the same width.
-                    if (cps.Count() > 0)
+                    if (columnCells.Count() > 0)
                     {
-                        currentWidth += cps.FirstOrDefault().Value.DesiredSize.Width + _gutterWidth;
-                        startingWidth += cps.Sum(x => x.Value.DesiredSize.Height);
-                        totalWidth += cps.Sum(x => x.Value.DesiredSize.Width) + _gutterWidth;
+                        currentWidth += columnCells.FirstOrDefault().Value.DesiredSize.Width + _gutterWidth;
+                        startingWidth += columnCells.Sum(x => x.Value.DesiredSize.Height);
+                        totalWidth += columnCells.Sum(x => x.Value.DesiredSize.Width) + _gutterWidth;
                         currentHeight = 0;
                     }
                 }
