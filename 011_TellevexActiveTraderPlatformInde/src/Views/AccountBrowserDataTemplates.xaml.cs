@@ -8,15 +8,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
         public AccountBrowserDataTemplates()
         {
             #region support design time
-            UIElement currentRoot = null;
-            currentRoot = Application.Current.MainWindow;
+            UIElement currentRoot = Application.Current.MainWindow;
 
             // Only at design time: the theme brushes and control styles the application normally
             // provides are merged in so the templates render in the designer.
             if (System.ComponentModel.DesignerProperties.GetIsInDesignMode(currentRoot))
             {
                 ResourceDictionary rd = new ResourceDictionary();
-                rd = new ResourceDictionary();
                 rd.Source = new Uri("/Themes;component/BrushResources-WhiteTheme.xaml", UriKind.Relative);
                 this.MergedDictionaries.Add(rd);
 
