@@ -32,15 +32,15 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Commons.Utilities
         public string Read(string keyName)
         {
             // Opens read-only. A missing subkey returns null without logging.
-            RegistryKey rkTemp = _baseRegistryKey.OpenSubKey(SubKey);
-            if (rkTemp == null)
+            RegistryKey subKey = _baseRegistryKey.OpenSubKey(SubKey);
+            if (subKey == null)
             {
                 return null;
             }
             try
             {
                 // We must use "ToUpper()" because all keys will be saved as Upper-Case.
-                return (string)rkTemp.GetValue(keyName.ToUpper());
+                return (string)subKey.GetValue(keyName.ToUpper());
             }
             catch (Exception ex)
             {
@@ -64,9 +64,9 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Commons.Utilities
             try
             {
                 // check to see if the subkey doesn't exist, if it doesn't then create it - OldKey will be returned if it already exists (we can ignore it.)
-                RegistryKey rkTemp = _baseRegistryKey.CreateSubKey(SubKey);
+                RegistryKey subKey = _baseRegistryKey.CreateSubKey(SubKey);
                 // We must use "ToUpper()" because all keys will be saved as Upper-Case.
-                rkTemp.SetValue(keyName.ToUpper(), value);
+                subKey.SetValue(keyName.ToUpper(), value);
                 return true;
             }
             catch (Exception ex)
