@@ -358,49 +358,49 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             DateTime? postMarketEnd = null;
             string isBusinessDay, isBankHoliday;
             var extraSettings = _config.GetDictionary("MarketTimeService");
-            string returnVal = string.Empty;
+            string settingValue = string.Empty;
             extraSettings.TryGetValue("IsBusinessDay", out isBusinessDay);
             extraSettings.TryGetValue("IsBankHoliday", out isBankHoliday);
 
-            DateTime tmpDateTime = new DateTime(this._sessionModel.DratefenTime.Value.Year, this._sessionModel.DratefenTime.Value.Month, this._sessionModel.DratefenTime.Value.Day);
+            DateTime sessionTime = new DateTime(this._sessionModel.DratefenTime.Value.Year, this._sessionModel.DratefenTime.Value.Month, this._sessionModel.DratefenTime.Value.Day);
 
-            extraSettings.TryGetValue<string>("premarketstarttime", out returnVal);
-            if (!string.IsNullOrWhiteSpace(returnVal))
+            extraSettings.TryGetValue<string>("premarketstarttime", out settingValue);
+            if (!string.IsNullOrWhiteSpace(settingValue))
             {
-                // On a failed parse, TryParse sets tmpDateTime to DateTime.MinValue, and that
+                // On a failed parse, TryParse sets sessionTime to DateTime.MinValue, and that
                 // value is still assigned.
-                DateTime.TryParse(returnVal, out tmpDateTime);
-                preMarketStart = tmpDateTime;
+                DateTime.TryParse(settingValue, out sessionTime);
+                preMarketStart = sessionTime;
             }
-            extraSettings.TryGetValue<string>("premarketendtime", out returnVal);
-            if (!string.IsNullOrWhiteSpace(returnVal))
+            extraSettings.TryGetValue<string>("premarketendtime", out settingValue);
+            if (!string.IsNullOrWhiteSpace(settingValue))
             {
-                DateTime.TryParse(returnVal, out tmpDateTime);
-                preMarketEnd = tmpDateTime;
+                DateTime.TryParse(settingValue, out sessionTime);
+                preMarketEnd = sessionTime;
             }
-            extraSettings.TryGetValue<string>("marketstarttime", out returnVal);
-            if (!string.IsNullOrWhiteSpace(returnVal))
+            extraSettings.TryGetValue<string>("marketstarttime", out settingValue);
+            if (!string.IsNullOrWhiteSpace(settingValue))
             {
-                DateTime.TryParse(returnVal, out tmpDateTime);
-                marketStart = tmpDateTime;
+                DateTime.TryParse(settingValue, out sessionTime);
+                marketStart = sessionTime;
             }
-            extraSettings.TryGetValue<string>("marketendtime", out returnVal);
-            if (!string.IsNullOrWhiteSpace(returnVal))
+            extraSettings.TryGetValue<string>("marketendtime", out settingValue);
+            if (!string.IsNullOrWhiteSpace(settingValue))
             {
-                DateTime.TryParse(returnVal, out tmpDateTime);
-                marketEnd = tmpDateTime;
+                DateTime.TryParse(settingValue, out sessionTime);
+                marketEnd = sessionTime;
             }
-            extraSettings.TryGetValue<string>("postmarketstarttime", out returnVal);
-            if (!string.IsNullOrWhiteSpace(returnVal))
+            extraSettings.TryGetValue<string>("postmarketstarttime", out settingValue);
+            if (!string.IsNullOrWhiteSpace(settingValue))
             {
-                DateTime.TryParse(returnVal, out tmpDateTime);
-                postMarketStart = tmpDateTime;
+                DateTime.TryParse(settingValue, out sessionTime);
+                postMarketStart = sessionTime;
             }
-            extraSettings.TryGetValue<string>("postmarketendtime", out returnVal);
-            if (!string.IsNullOrWhiteSpace(returnVal))
+            extraSettings.TryGetValue<string>("postmarketendtime", out settingValue);
+            if (!string.IsNullOrWhiteSpace(settingValue))
             {
-                DateTime.TryParse(returnVal, out tmpDateTime);
-                postMarketEnd = tmpDateTime;
+                DateTime.TryParse(settingValue, out sessionTime);
+                postMarketEnd = sessionTime;
             }
 
             // The override applies only when all six times and both flags are present. Otherwise
