@@ -222,12 +222,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utilities
                 // [a, b, a, c] leaves [b, c] and returns 2.
                 for (int iter = this._inputQueue.Count; iter > 0; iter--)
                 {
-                    T tempValue = this._inputQueue.Dequeue();
+                    T item = this._inputQueue.Dequeue();
                     // Matching uses the element's own Equals override, so value semantics depend
                     // on T.
-                    if (object.Equals(tempValue, qValue) == false)
+                    if (object.Equals(item, qValue) == false)
                     {
-                        this._inputQueue.Enqueue(tempValue);
+                        this._inputQueue.Enqueue(item);
                     }
                     else
                     {
@@ -253,9 +253,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utilities
             Monitor.Enter(this._inputQueue);
             try
             {
-                foreach (T tempValue in this._inputQueue)
+                foreach (T item in this._inputQueue)
                 {
-                    sb.AppendLine(tempValue.ToString());
+                    sb.AppendLine(item.ToString());
                 }
             }
             finally
@@ -277,9 +277,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utilities
             Monitor.Enter(this._inputQueue);
             try
             {
-                foreach (T tempValue in this._inputQueue)
+                foreach (T item in this._inputQueue)
                 {
-                    result.Add(tempValue);
+                    result.Add(item);
                 }
             }
             finally
