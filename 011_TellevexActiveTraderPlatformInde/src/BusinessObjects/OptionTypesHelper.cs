@@ -19,13 +19,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             {
                 // Entries are not trimmed, so "std, adj" only matches "std" because " adj" keeps
                 // its space.
-                var typeTmp = type.ToLower();
+                var lowerType = type.ToLower();
                 OptionTypes? result = null;
-                if ("std".Equals(typeTmp) || "adj".Equals(typeTmp))
+                if ("std".Equals(lowerType) || "adj".Equals(lowerType))
                 {
                     result = OptionTypes.Standard;
                 }
-                else if ("mini".Equals(typeTmp) || "mini adj".Equals(typeTmp))
+                else if ("mini".Equals(lowerType) || "mini adj".Equals(lowerType))
                 {
                     result = OptionTypes.Mini;
                 }
