@@ -43,10 +43,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
                 // added.
                 if (TryGetExport(oldBehaviorName, out oldBehavior))
                 {
-                    var beahviors = Interaction.GetBehaviors(dObject);
+                    var attachedBehaviors = Interaction.GetBehaviors(dObject);
                     // ToList takes a snapshot, so removing items does not change the sequence
                     // being looped over.
-                    var matchingBehaviors = beahviors.Where(x => x.GetType() == oldBehavior.GetType()).ToList();
+                    var matchingBehaviors = attachedBehaviors.Where(x => x.GetType() == oldBehavior.GetType()).ToList();
 
                     if (matchingBehaviors.Any())
                     {
