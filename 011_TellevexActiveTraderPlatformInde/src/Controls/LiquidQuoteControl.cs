@@ -420,11 +420,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
             {
                 if (child != null)
                 {
-                    var behior = System.Windows.Interactivity.Interaction.GetBehaviors(child);
+                    var childBehaviors = System.Windows.Interactivity.Interaction.GetBehaviors(child);
 
-                    if (behior != null && behior.Count > 0)
+                    if (childBehaviors != null && childBehaviors.Count > 0)
                     {
-                        behior.Clear();
+                        childBehaviors.Clear();
                     }
                 }
             }
