@@ -47,9 +47,9 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Commons.Extensions
 
                 if (activate != null)
                 {
-                    List<Context> lc = new List<Context>();
-                    lc.Add(context);
-                    activate.LocalContext = lc;
+                    List<Context> localContext = new List<Context>();
+                    localContext.Add(context);
+                    activate.LocalContext = localContext;
                     // An IActivate receives a one-item context list and is activated before
                     // showing, then deactivated after the dialog closes.
                     activate.ActivatePane(); // Setting the context will not cause deactivate to happen
