@@ -232,11 +232,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
         {
             if (!atShuttleBox._selectionAllInProcess)
             {
-                bool isSelectAl = atShuttleBox.AvailableItems.Any(child => child.IsSelected == false) ? false : true;
-                if (isSelectAl != atShuttleBox.IsSelectAll)
+                bool allSelected = atShuttleBox.AvailableItems.Any(child => child.IsSelected == false) ? false : true;
+                if (allSelected != atShuttleBox.IsSelectAll)
                 {
                     atShuttleBox._isRootSelected = true;
-                    atShuttleBox.IsSelectAll = isSelectAl;
+                    atShuttleBox.IsSelectAll = allSelected;
                 }
             }
         }
