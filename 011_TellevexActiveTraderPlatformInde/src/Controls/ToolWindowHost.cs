@@ -977,7 +977,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
 
         private bool ResizeAllMaxChildrenToParent()
         {
-            bool hassMaximized = false;
+            bool hasMaximized = false;
             Size viewportSize = new Size(ViewportWidth, ViewportHeight);
 
             foreach (var window in Windows)
@@ -996,11 +996,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                     if (window.IsMaximized)
                     {
                         window.ToolSize = viewportSize;
-                        hassMaximized = true;
+                        hasMaximized = true;
                     }
                 }
             }
-            return hassMaximized;
+            return hasMaximized;
         }
 
         private void OnWindowMaximizing(object sender, EventArgs e)
