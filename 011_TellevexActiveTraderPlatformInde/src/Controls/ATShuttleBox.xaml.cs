@@ -232,7 +232,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
         {
             if (!atShuttleBox._selectionAllInProcess)
             {
-                bool allSelected = atShuttleBox.AvailableItems.Any(child => child.IsSelected == false) ? false : true;
+                bool allSelected = !atShuttleBox.AvailableItems.Any(child => child.IsSelected == false);
                 if (allSelected != atShuttleBox.IsSelectAll)
                 {
                     atShuttleBox._isRootSelected = true;
