@@ -53,11 +53,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
 			switch (e.Key)
 			{
 				case Key.Left:
-					GridViewCell currectCell = this.AssociatedObject.CurrentCell;
-					GridViewEditorPresenter editcell = currectCell != null ? currectCell.Content as GridViewEditorPresenter : null;
-					if (editcell != null)
+					GridViewCell currentCell = this.AssociatedObject.CurrentCell;
+					GridViewEditorPresenter editor = currentCell != null ? currentCell.Content as GridViewEditorPresenter : null;
+					if (editor != null)
 					{
-						var textbox = editcell.Content as TextBox;
+						var textbox = editor.Content as TextBox;
 						// A selection collapses to its start before Left moves to another cell.
 						if (textbox != null && textbox.SelectionLength > 0)
 						{
@@ -76,10 +76,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
 					break;
 				case Key.Right:
 					GridViewCell currCell = this.AssociatedObject.CurrentCell;
-					GridViewEditorPresenter edit = currCell != null ? currCell.Content as GridViewEditorPresenter : null;
-					if (edit != null)
+					GridViewEditorPresenter cellEditor = currCell != null ? currCell.Content as GridViewEditorPresenter : null;
+					if (cellEditor != null)
 					{
-						var textbox = edit.Content as TextBox;
+						var textbox = cellEditor.Content as TextBox;
 						int selectionEnd = textbox != null ? textbox.SelectionStart + textbox.SelectedText.Length : 0;
 						// Right first collapses a selection to its end, then moves the caret, and
 						// only at the end of the text leaves the cell.
