@@ -181,29 +181,29 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
             }
             else if(msg == NativeMethods.WM_WINDOWPOSCHANGING)
             {
-                NativeMethods.WINDOWPOS lWindowPos = (NativeMethods.WINDOWPOS) Marshal.PtrToStructure(lParam, typeof (NativeMethods.WINDOWPOS));
+                NativeMethods.WINDOWPOS windowPos = (NativeMethods.WINDOWPOS) Marshal.PtrToStructure(lParam, typeof (NativeMethods.WINDOWPOS));
                 
                 // Moves that do not resize are passed through unchanged.
-                if ((lWindowPos.flags & NativeMethods.SWP_NOSIZE) != 0)
+                if ((windowPos.flags & NativeMethods.SWP_NOSIZE) != 0)
                     return IntPtr.Zero;
 
-                Window lTarget = (Window)System.Windows.Interop.HwndSource.FromHwnd(hwnd).RootVisual;
+                Window targetWindow = (Window)System.Windows.Interop.HwndSource.FromHwnd(hwnd).RootVisual;
 
-                if (lTarget == null)
+                if (targetWindow == null)
                     return IntPtr.Zero;
 
-                bool lWindowPosition = false;
+                bool sizeClamped = false;
 
                 // Keep x/y from going below the minimum size.
-                if ((lWindowPos.cx < this.MinWidth)) { lWindowPos.cx = (int)this.MinWidth; lWindowPosition = true; }
+                if ((windowPos.cx < this.MinWidth)) { windowPos.cx = (int)this.MinWidth; sizeClamped = true; }
 
-                if ((lWindowPos.cy < this.MinHeight)) { lWindowPos.cy = (int)this.MinHeight; lWindowPosition = true; }
+                if ((windowPos.cy < this.MinHeight)) { windowPos.cy = (int)this.MinHeight; sizeClamped = true; }
 
 
-                if (lWindowPosition == false)
+                if (sizeClamped == false)
                     return IntPtr.Zero;
 
-                Marshal.StructureToPtr(lWindowPos, lParam, true);
+                Marshal.StructureToPtr(windowPos, lParam, true);
                 handled = true;
             } else if (msg == NativeMethods.WM_SYSCOMMAND)
             {
