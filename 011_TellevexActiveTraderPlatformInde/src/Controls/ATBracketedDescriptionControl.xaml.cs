@@ -39,13 +39,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
 		private static void OnMyDescriptionPropertyChanged(DependencyObject source, DependencyPropertyChangedEventArgs e)
 		{
 
-			var atbdc = source as ATBracketedDescriptionControl;
-			if (atbdc == null) return;
+			var descriptionControl = source as ATBracketedDescriptionControl;
+			if (descriptionControl == null) return;
 			{
 				// Bindings set the value without going through the CLR setter, so this routes
 				// every change through the setter to render. The new value equals the stored one,
 				// so SetValue raises no further callback.
-				atbdc.MyDescription = e.NewValue as string;
+				descriptionControl.MyDescription = e.NewValue as string;
 			}
 		}
 
@@ -71,11 +71,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
 			// Setting Text to empty also clears Inlines, so each render starts fresh instead of
 			// appending to the previous runs.
 			BracketedDescriptionTextBlock.Text = string.Empty;
-			System.Windows.Media.Brush xbrush = null;
+			System.Windows.Media.Brush watermarkBrush = null;
 
 			if (Application.Current.Resources.Contains("ContainerWatermarkBrush_d"))
 			{
-				xbrush = Application.Current.Resources["ContainerWatermarkBrush_d"] as System.Windows.Media.Brush;
+				watermarkBrush = Application.Current.Resources["ContainerWatermarkBrush_d"] as System.Windows.Media.Brush;
 			}
 
 
@@ -101,9 +101,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
 
 							// If the theme has no brush under that key, the bracketed text keeps
 							// the default colour.
-							if (i == 0 && xbrush != null)
+							if (i == 0 && watermarkBrush != null)
 							{
-								run.Foreground = xbrush;
+								run.Foreground = watermarkBrush;
 							}
 
 							BracketedDescriptionTextBlock.Inlines.Add(run);
