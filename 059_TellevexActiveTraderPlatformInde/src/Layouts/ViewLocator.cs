@@ -62,9 +62,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
             {
                 // This is built anew on every read. Child tools are left out, so they never count
                 // toward MaxToolCount.
-                var d = _controlList.Where(i => !i.Item3).Select(x => x.Item2.DataContext as Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions.IViewModel).OrderBy(vm => vm.ToolsInUseName);
+                var viewModels = _controlList.Where(i => !i.Item3).Select(x => x.Item2.DataContext as Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions.IViewModel).OrderBy(vm => vm.ToolsInUseName);
 
-                ObservableCollection<Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions.IViewModel> g = new ObservableCollection<Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions.IViewModel>(d);
+                ObservableCollection<Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions.IViewModel> g = new ObservableCollection<Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions.IViewModel>(viewModels);
                 return g;
             }
         }
@@ -136,26 +136,26 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
                 context.Add(new Context());
             }
 
-            IActivate uloControl = GetUnderlyingWindow(control);
+            IActivate underlyingWindow = GetUnderlyingWindow(control);
 
-            if (uloControl == null)
+            if (underlyingWindow == null)
             {
                 return;
             }
 
             // This replaces any earlier local context rather than merging with it. Null entries
             // are skipped.
-            uloControl.LocalContext = new List<Context>();
+            underlyingWindow.LocalContext = new List<Context>();
 
             foreach (var ctx in context)
             {
                 if (ctx != null)
-                    uloControl.LocalContext.Add(ctx.Clone());
+                    underlyingWindow.LocalContext.Add(ctx.Clone());
             }
 
-            if (uloControl.LocalContext.Count > 0 && !string.IsNullOrWhiteSpace(compositionName))
+            if (underlyingWindow.LocalContext.Count > 0 && !string.IsNullOrWhiteSpace(compositionName))
             {
-                uloControl.LocalContext[0]["ContractName"] = compositionName;
+                underlyingWindow.LocalContext[0]["ContractName"] = compositionName;
             }
         }
 
@@ -179,19 +179,19 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
                 return;
             }
 
-            IActivate uloControl = GetUnderlyingWindow(control);
+            IActivate underlyingWindow = GetUnderlyingWindow(control);
 
-            if (uloControl == null)
+            if (underlyingWindow == null)
             {
                 return;
             }
 
             bool isChildTool = false;
 
-            if (uloControl.LocalContext != null && uloControl.LocalContext.Count > 0)
+            if (underlyingWindow.LocalContext != null && underlyingWindow.LocalContext.Count > 0)
             {
                 // A missing IsChildTool means false; a value that is present must be a bool.
-                isChildTool = uloControl.LocalContext[0]["IsChildTool"] != null && (bool)uloControl.LocalContext[0]["IsChildTool"];
+                isChildTool = underlyingWindow.LocalContext[0]["IsChildTool"] != null && (bool)underlyingWindow.LocalContext[0]["IsChildTool"];
             }
 
             // Child tools are not activated as panes.
@@ -199,18 +199,18 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
             {
                 // A failure to activate is logged and not passed on.
                 try
-                { uloControl.ActivatePane(); }
+                { underlyingWindow.ActivatePane(); }
                 catch (System.Exception exp) { Logger.Value.Error("Failed to activate pane", exp); }
             }
         }
 
         public void DeactivateView(UserControl control)
         {
-            IActivate uloControl = GetUnderlyingWindow(control);
+            IActivate underlyingWindow = GetUnderlyingWindow(control);
 
-            if (uloControl != null)
+            if (underlyingWindow != null)
             {
-                uloControl.Deactivate();
+                underlyingWindow.Deactivate();
             }
         }
 
@@ -507,11 +507,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
             {
                 if (context != null && context.Count > 0)
                 {
-                    var cn = context[0]["ContractName"] as string;
+                    var contractName = context[0]["ContractName"] as string;
 
-                    if (cn != null)
+                    if (contractName != null)
                     {
-                        compositionName = cn;
+                        compositionName = contractName;
                         propValue =
                            ControlProperties.Where(a => a.Value.ContractName == compositionName).FirstOrDefault();
 
@@ -580,11 +580,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
         /// <returns></returns>
         private string GetToolsInUseName(IControlProperties propValue)
         {
-            string usratName = string.Empty;
+            string toolsInUseName = string.Empty;
 
             if (propValue == null)
             {
-                return usratName;
+                return toolsInUseName;
             }
 
             // The name comes from an open tool of the same contract, title-cased. When none is
@@ -593,14 +593,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
 
             if (vm != null)
             {
-                usratName = GetTitleCase(vm.ToolsInUseName);
+                toolsInUseName = GetTitleCase(vm.ToolsInUseName);
             }
             else
             {
-                usratName = propValue.DisplayName;
+                toolsInUseName = propValue.DisplayName;
             }
 
-            return usratName;
+            return toolsInUseName;
         }
 
         /// <summary>
