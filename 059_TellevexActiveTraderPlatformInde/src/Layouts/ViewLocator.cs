@@ -64,8 +64,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
                 // toward MaxToolCount.
                 var viewModels = _controlList.Where(i => !i.Item3).Select(x => x.Item2.DataContext as Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions.IViewModel).OrderBy(vm => vm.ToolsInUseName);
 
-                ObservableCollection<Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions.IViewModel> g = new ObservableCollection<Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions.IViewModel>(viewModels);
-                return g;
+                return new ObservableCollection<Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions.IViewModel>(viewModels);
             }
         }
 
