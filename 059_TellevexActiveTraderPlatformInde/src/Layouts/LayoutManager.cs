@@ -956,8 +956,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
         /// </summary>
         private LayoutProperties GetDefaultMarketMoversLayout()
         {
-            var context1 = new Context{["Filter"] = "52 Week Highs", ["SubFilter"] = "$5 - $20 Stocks"};
-            var context2 = new Context {["Filter"] = "52 Week Lows", ["SubFilter"] = "$5 - $20 Stocks"};
+            var highsFilterContext = new Context{["Filter"] = "52 Week Highs", ["SubFilter"] = "$5 - $20 Stocks"};
+            var lowsFilterContext = new Context {["Filter"] = "52 Week Lows", ["SubFilter"] = "$5 - $20 Stocks"};
 
             var properties = new LayoutProperties
                                  {
@@ -1017,7 +1017,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
                                                                 IsMaximized = false,
                                                                 IsMinimized = false,
                                                                 Location = ToolPlacement.Normal,
-                                                                ToolContext = context1,
+                                                                ToolContext = highsFilterContext,
                                                                 ToolPosition = new Point(981, 240),
                                                                 ToolSize = new Size(276, 234),
                                                                 ZIndex = 1
@@ -1029,7 +1029,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
                                                                 IsMaximized = false,
                                                                 IsMinimized = false,
                                                                 Location = ToolPlacement.Normal,
-                                                                ToolContext = context2,
+                                                                ToolContext = lowsFilterContext,
                                                                 ToolPosition = new Point(981, 477),
                                                                 ToolSize = new Size(276, 237),
                                                                 ZIndex = 0
