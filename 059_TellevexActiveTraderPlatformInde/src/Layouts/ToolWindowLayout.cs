@@ -496,24 +496,24 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
         if (atWindow.Content != null && atWindow.Content is UserControl)
         {
           // query if its ok to close
-          bool cancel = true;
+          bool canClose = true;
           UserControl userControl = atWindow.Content as UserControl;
           if (userControl != null && userControl.DataContext != null && userControl.DataContext is IViewModel)
           {
             IViewModel viewModel = userControl.DataContext as IViewModel;
-            // The view is consulted only for a user close. During deactivation cancel stays true,
+            // The view is consulted only for a user close. During deactivation canClose stays true,
             // so the close proceeds as long as the view locator releases the control.
             if (!_deactivateInProgress)
             { 
               // set flag to indicate layout is dirty
               Properties.DirtyFlag = true;
               // inform child window and pass result of CanDeactivate().
-              cancel = viewModel.CanDeactivate();
+              canClose = viewModel.CanDeactivate();
             }
 
             // The window is hidden and dropped from the live list only once the view agrees, so it
             // no longer counts in a saved layout.
-            if (cancel)
+            if (canClose)
             {
               atWindow.Visibility = Visibility.Collapsed;
               _windowList.Remove(atWindow);
@@ -527,7 +527,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
           }
           // Either a veto from the view or a failed removal from the view locator keeps the window
           // open. A window whose content is not an IViewModel is closed only through the locator.
-          if (!cancel || !ViewLocator.RemoveView(userControl))
+          if (!canClose || !ViewLocator.RemoveView(userControl))
           {
             eventArgs.Cancel = true; // general cancel for not being able to remove from view locator
           }
@@ -807,8 +807,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
       LayoutProperties layoutProperties = UpdateLayoutProperties();
 
       // check if we need to do a save layout properties
-      bool autoSave = !name.Equals(layoutProperties.Name);
-      if (!autoSave || (autoSave && GlobalPreferences != null && GlobalPreferences.AutoSaveLayout))
+      bool isSaveAs = !name.Equals(layoutProperties.Name);
+      if (!isSaveAs || (isSaveAs && GlobalPreferences != null && GlobalPreferences.AutoSaveLayout))
       {
         // The snapshot's dirty state is copied over Properties, so the check below sees the
         // combined window and layout flag from the snapshot.
@@ -824,7 +824,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
         }
       }
 
-      if (!autoSave)
+      if (!isSaveAs)
       {
         return Properties;
       }
