@@ -681,8 +681,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
 
     public bool ArrangeUIComponents(int style)
     {
-      bool success = false;
-      return success;
+      return false;
     }
 
     public void ActivateLayout()
