@@ -199,16 +199,16 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
 						// deleting B makes C the default, and deleting C makes A the default.
 						if (defaultProps.Equals(props))
 						{
-							var prevProps = new List<LayoutProperties>();
-							prevProps.AddRange(LayoutProperties.Where(layout => layout.IsCustom).OrderBy(layout => layout.Name));
-							prevProps.AddRange(LayoutProperties.Where(layout => !layout.IsCustom));
-							int index = prevProps.IndexOf(props);
+							var orderedLayouts = new List<LayoutProperties>();
+							orderedLayouts.AddRange(LayoutProperties.Where(layout => layout.IsCustom).OrderBy(layout => layout.Name));
+							orderedLayouts.AddRange(LayoutProperties.Where(layout => !layout.IsCustom));
+							int index = orderedLayouts.IndexOf(props);
 
 							_layoutManager.DeleteLayout(name);
-							prevProps.Remove(props);
-							LayoutProperties newDefaultLayout = prevProps.Count > index
-								? prevProps[index]
-								: prevProps.First();
+							orderedLayouts.Remove(props);
+							LayoutProperties newDefaultLayout = orderedLayouts.Count > index
+								? orderedLayouts[index]
+								: orderedLayouts.First();
 							_layoutManager.MakeLayoutDefault(newDefaultLayout);
 							AddLayout(newDefaultLayout);
 							return;
