@@ -175,7 +175,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
         /// </summary>
         public void DeleteLayout(string name)
         {
-			//ATP-3043 - Disable deleting last layout
+			// Disable deleting last layout
 			if (LayoutProperties.Count > 1)
 			{
 				// Names are compared with ordinal, case-sensitive Equals, and if no layout
