@@ -30,7 +30,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
 
         public bool LoadLayouts(string location, out List<LayoutProperties> layouts)
         {
-            bool lOk = false;
+            bool loaded = false;
             layouts = new List<LayoutProperties>();
 
             try
@@ -40,7 +40,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
                     // The stored layouts are copied into a fresh list. If preferences or their
                     // layouts are null, the method returns false with an empty list.
                     _layoutPreferences.Layouts.CopyTo(layouts);
-                    lOk = true;
+                    loaded = true;
                 }
             }
             catch (Exception ex)
@@ -48,13 +48,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
                 _logger.Error(MethodBase.GetCurrentMethod(), ex);
             }
 
-            return lOk;
+            return loaded;
 
         }
 
         public bool SaveLayouts(string location, List<LayoutProperties> layouts)
         {
-            bool lOk = false;
+            bool saved = false;
             var dataToSave = new LayoutContents(layouts);
             try
             {
@@ -66,7 +66,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
                     // Request save
                     var req = new Tellevex.Kali.Common.Abstractions.Request<object, ResponseWrapper<bool>>();
                     req.Invoke(_preferenceService.Value);
-                    lOk = true;
+                    saved = true;
                 }
             }
             catch (Exception e)
@@ -74,7 +74,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
                 _logger.Error(MethodBase.GetCurrentMethod(), "Unable to save layouts", e);
             }
 
-            return lOk;
+            return saved;
         }
 
         #region Implementation of IPreferenceMigration
