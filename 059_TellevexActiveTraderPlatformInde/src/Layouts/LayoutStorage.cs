@@ -92,7 +92,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
 			    {
 				    foreach (var layout in layouts)
 				    {
-						//ATP-3214: Migration to remove collapsible view.
+						// Migration to remove collapsible view.
 					    var quotes = layout.Contents.Where(a => a.ContractName == "QuoteView");
 					    // Layouts without a QuoteView are left unchanged and do not mark the
 					    // result dirty.
@@ -111,7 +111,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Layouts
 						    }
 							else
 						    {
-								//ATP 3358.  Perform an explicit migration
+								// Perform an explicit migration
 							    quote.ToolSize = new Size(quote.ToolSize.Width, 579);
 						    }
 
