@@ -28,14 +28,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             {
                 if (_layoutService != null)
                 {
-                    ((INotifyPropertyChanged)_layoutService).PropertyChanged -= OnLayoutServicePropertyChanged;
+                    _layoutService.PropertyChanged -= OnLayoutServicePropertyChanged;
                     if (_layoutService.LayoutProperties != null)
                     {
                         _layoutService.LayoutProperties.CollectionChanged -= OnLayoutPropertiesCollectionChanged;
                     }
                 }
                 _layoutService = value;
-                ((INotifyPropertyChanged)_layoutService).PropertyChanged += OnLayoutServicePropertyChanged;
+                _layoutService.PropertyChanged += OnLayoutServicePropertyChanged;
                 // The new service and its LayoutProperties must not be null; both are dereferenced
                 // here.
                 _layoutService.LayoutProperties.CollectionChanged += OnLayoutPropertiesCollectionChanged;
@@ -68,7 +68,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             _newLayoutMenuItem = new NewLayoutMenuItem(OnCreateNewLayout);
             _newLayoutMenuItem.Text = NewLayoutMenuItemText;
             Items.Add(_newLayoutMenuItem);
-            ((INotifyPropertyChanged)GlobalPreferences).PropertyChanged += OnPropertyChanged;
+            GlobalPreferences.PropertyChanged += OnPropertyChanged;
         }
 
         public event EventHandler<LayoutEventArgs> SelectLayout;
