@@ -584,13 +584,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
         /// <returns>A <see cref="Storyboard"/> with the fade animation.</returns>
         private Storyboard CreateFadeAnimation(FrameworkElement element, Timeline animation)
         {
-            var fadeOut = new Storyboard();
-            fadeOut.Children.Add(animation);
+            var storyboard = new Storyboard();
+            storyboard.Children.Add(animation);
             // Both fades animate the element's Opacity. Each element gets its own storyboard so
             // the fade-in can begin from the fade-out's Completed handler.
             Storyboard.SetTarget(animation, element);
             Storyboard.SetTargetProperty(animation, new PropertyPath(OpacityProperty));
-            return fadeOut;
+            return storyboard;
         }
 
         /// <summary>
