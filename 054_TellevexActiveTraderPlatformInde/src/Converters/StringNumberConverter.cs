@@ -90,7 +90,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Converters
                 if (Double.TryParse(strResult, out result))
                 {
                     // Checking number of decimal digits to determine if value
-                    // needs to be formatted with 4 decimal digits (FB 19646)
+                    // needs to be formatted with 4 decimal digits
                     double absResult = result;
                     if (absResult < 0)
                     {
