@@ -107,7 +107,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 if (_tradeItem.TradeAction != null && Position != null && Position.Quantity != 0)
                 {
                     string shares = string.Format(" {0} ", Position.Quantity == 1 ? "share" : "shares");
-                    // BZ 7487: Only round for display purposes.
+                    // Only round for display purposes.
                     Decimal ownedShares = Position.Quantity.Round(MidpointRounding.AwayFromZero);
                     // Up to 999,999 the full text is returned, e.g. "999,999 shares ". Above that
                     // the label is cut to its first four characters and ends in "...", e.g.
@@ -134,7 +134,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 if (_tradeItem.TradeAction != null && Position != null && Position.Quantity != 0)
                 {
                     string shares = string.Format(" {0} ", Position.Quantity == 1 ? "share" : "shares");
-                    // BZ 7487: Only round for display purposes.
+                    // Only round for display purposes.
                     Decimal ownedShares = Position.Quantity.Round(MidpointRounding.AwayFromZero);
                     // Unlike OwnedShares, this text is never shortened, so it can show the full
                     // label for large quantities.
