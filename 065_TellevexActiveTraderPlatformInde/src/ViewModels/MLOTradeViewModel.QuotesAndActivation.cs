@@ -276,7 +276,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 			{
 				TradeItem.OrderType = Trade.AllOrderTypeList.Where(i => i.Key == Trade.OrderTypes.NetCredit).FirstOrDefault();
 			}
-			//QAR 46350 - Order Type defaults to Net Debit instead of Even
+			//Order Type defaults to Net Debit instead of Even
 			else if (orderType == Trade.OrderTypes.Even)
 			{
 				TradeItem.OrderType = Trade.AllOrderTypeList.Where(i => i.Key == Trade.OrderTypes.Even).FirstOrDefault();
@@ -403,7 +403,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 			}
 			// A replace seed skips base activation and SeedTicket, and sets _isReplaceSeedStarted,
 			// which stops the net bid/ask calculation from defaulting the order type and amount.
-			if (LocalContext[0].ContainsKey("IsReplace")) //QAR 20612
+			if (LocalContext[0].ContainsKey("IsReplace"))
 			{
 				_isReplaceSeedStarted = true;
 				TradeItem.IsReplace = (bool)LocalContext[0]["IsReplace"];
