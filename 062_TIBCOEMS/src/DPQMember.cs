@@ -6,7 +6,7 @@ namespace TIBCO.EMS
     public abstract class DPQMember
     {
         /**
-     * Bug 24204: DPQList ordering issue
+     * DPQList ordering issue
      * Accessors needed for sorting
      */
         internal abstract int DPQPriority { get; }
