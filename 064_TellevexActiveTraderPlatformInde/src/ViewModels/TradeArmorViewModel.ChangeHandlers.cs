@@ -148,7 +148,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         #region Display Trailing Details
 
         /// <summary>
-        /// Gets Order trailing details when a trailing basis is set. BZ : 14599
+        /// Gets Order trailing details when a trailing basis is set.
         /// </summary>
         public string DisplayTrailingDetails
         {
