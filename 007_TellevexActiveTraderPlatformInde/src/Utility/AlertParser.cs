@@ -200,20 +200,20 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
             // GetAlertsResponse element to the closing soapenv:Body tag, so only the response
             // element is parsed. If either marker is missing, IndexOf returns -1 and Substring
             // throws; nothing here catches that.
-            string s = xmlString.Substring(xmlString.IndexOf("<GetAlertsResponse xmlns"));
-            string a = s.Substring(0, s.IndexOf("</soapenv:Body>"));
+            string responseText = xmlString.Substring(xmlString.IndexOf("<GetAlertsResponse xmlns"));
+            string escapedResponse = responseText.Substring(0, responseText.IndexOf("</soapenv:Body>"));
             // Embedded XML declarations are stripped while still escaped, in both quote styles.
             // After HtmlDecode they would become real declarations in the middle of the document,
             // and XElement.Parse would reject them.
-            string b = a.Replace("&lt;?xml version='1.0'?&gt;", "");
-            b = b.Replace("&lt;?xml version=\"1.0\"?&gt;", "");
-            string c = b.Replace("\r\n", "");
-            string d = WebUtility.HtmlDecode(c);
+            string withoutDeclarations = escapedResponse.Replace("&lt;?xml version='1.0'?&gt;", "");
+            withoutDeclarations = withoutDeclarations.Replace("&lt;?xml version=\"1.0\"?&gt;", "");
+            string singleLine = withoutDeclarations.Replace("\r\n", "");
+            string decodedXml = WebUtility.HtmlDecode(singleLine);
             // The default namespace is removed so the unqualified XName lookups below
             // (TotalMsgCount, Message, Document) match. With the namespace left in place, every
             // Element and Descendants call would find nothing.
-            d = d.Replace(@"xmlns=""http://xmlns.brokerage.example/fens/service/ALERTS/2009-09""", "");
-            XElement baseXml = XElement.Parse(d);
+            decodedXml = decodedXml.Replace(@"xmlns=""http://xmlns.brokerage.example/fens/service/ALERTS/2009-09""", "");
+            XElement baseXml = XElement.Parse(decodedXml);
 
             // When TotalMsgCount is absent the count is taken as 0. The return value is the
             // server-reported total, which can differ from the number of alerts actually added.
@@ -910,10 +910,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                             if (dispText.Contains("partially filled: "))
                             {
                                 dispText = dispText.Replace("partially filled: ", "filled: ");
-                                int j = dispText.IndexOf("   Execution time:");
-                                if (j != -1)
+                                int executionTimeIndex = dispText.IndexOf("   Execution time:");
+                                if (executionTimeIndex != -1)
                                 {
-                                    dispText = dispText.Insert(j, " Shares remaining: 0.");
+                                    dispText = dispText.Insert(executionTimeIndex, " Shares remaining: 0.");
                                 }
 
                                 alert.DisplayData = dispText;
@@ -954,11 +954,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                 priceStr = msgDetailTag.Element(PriceTag).Value;
             }
 
-            decimal amount;
+            decimal executionPrice;
 
-            if (!string.IsNullOrEmpty(priceStr) && decimal.TryParse(priceStr, NumberStyles.Number, CultureInfo.InvariantCulture, out amount))
+            if (!string.IsNullOrEmpty(priceStr) && decimal.TryParse(priceStr, NumberStyles.Number, CultureInfo.InvariantCulture, out executionPrice))
             {
-                alert.OrderAlertData.ExecutionPrice = amount;
+                alert.OrderAlertData.ExecutionPrice = executionPrice;
             }
 
             //parse the AveragePrice, if it is missing, then leave the field with its initial value of zero
@@ -968,11 +968,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                 avgPriceStr = msgDetailTag.Element(AvgPriceTag).Value;
             }
 
-            decimal outval;
+            decimal averagePrice;
 
-            if (!string.IsNullOrEmpty(avgPriceStr) && decimal.TryParse(avgPriceStr, NumberStyles.Number, CultureInfo.InvariantCulture, out outval))
+            if (!string.IsNullOrEmpty(avgPriceStr) && decimal.TryParse(avgPriceStr, NumberStyles.Number, CultureInfo.InvariantCulture, out averagePrice))
             {
-                alert.OrderAlertData.AveragePrice = outval;
+                alert.OrderAlertData.AveragePrice = averagePrice;
             }
 
             // Try retrieving FX_TO_CURRENCY_CD value
@@ -1560,7 +1560,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                     }
                     else // LMW block of code
                     {
-                        double i = 0.0;
+                        double progress = 0.0;
 
                         if (alert.DisplayData != null)
                         {
@@ -1569,19 +1569,19 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                             // null DisplayData reports 0.
                             var extract = alert.DisplayData.Trim().Split(';');
 
-                            i = 100;
+                            progress = 100;
                             if (int.TryParse(extract[0], out int percent))
                             {
                                 if (percent >= 0 && percent <= 100)
                                 {
-                                    i = (double)percent;
+                                    progress = (double)percent;
                                 }
                             }
                         }
 
                         var subject = new Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject.UpgradeAlertSubject
                         {
-                            State = i,
+                            State = progress,
                             AlertTriggerDateTime = alert.DisplayedDateTime
                         };
 
