@@ -261,12 +261,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     _destinationsRequestInFlight = true;
                     var replyTo = string.Empty;
 
-                    var sb = "<GetDestinations xmlns=\"http://xmlns.tellevex.com/brokerage/fens/service/FASUB/2006-06\"><Subscriptions><Subscription><Code>ATBTALERTS</Code></Subscription></Subscriptions></GetDestinations>";
+                    var getDestinationsBody = "<GetDestinations xmlns=\"http://xmlns.tellevex.com/brokerage/fens/service/FASUB/2006-06\"><Subscriptions><Subscription><Code>ATBTALERTS</Code></Subscription></Subscriptions></GetDestinations>";
                     var httpMessageMap = new Dictionary<string, object>();
 
                     var postString = string.Format("{0}{1}{2}{3}{4}{5}{6}{7}",
                         SoapEnvOpen, SoapHeaderOpen, replyTo, SoapHeaderClose,
-                        SoapBodyOpen, sb, SoapBodyClose, SoapEnvClose);
+                        SoapBodyOpen, getDestinationsBody, SoapBodyClose, SoapEnvClose);
 
                     httpMessageMap.Add("GetAlertSOAPBody", postString);
 
@@ -1097,36 +1097,36 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
             foreach (var priceTrigger in priceTriggers)
             {
-                var pt = new PriceTrigger();
+                var trigger = new PriceTrigger();
 
                 var value = priceTrigger.Element(_fwaTriggesNamespace + "value");
                 if (value != null)
                 {
-                    pt.Price = Convert.ToDouble(value.Value, System.Globalization.CultureInfo.InvariantCulture);
+                    trigger.Price = Convert.ToDouble(value.Value, System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 var triggerId = priceTrigger.Element(_fwaTriggesNamespace + "triggerId");
                 if (triggerId != null)
                 {
-                    pt.TriggerId = triggerId.Value;
+                    trigger.TriggerId = triggerId.Value;
                 }
 
                 var currency = priceTrigger.Element(_fwaTriggesNamespace + "currencyCd");
                 if (currency != null)
                 {
-                    pt.Currency = currency.Value;
+                    trigger.Currency = currency.Value;
                 }
 
                 var status = priceTrigger.Element(_fwaTriggesNamespace + "status");
                 if (status != null)
                 {
-                    pt.Status = status.Value;
+                    trigger.Status = status.Value;
                 }
 
                 var symbol = priceTrigger.Element(_fwaTriggesNamespace + "symbolCd");
                 if (symbol != null)
                 {
-                    pt.Symbol = symbol.Value;
+                    trigger.Symbol = symbol.Value;
                 }
 
                 var priceOperatorCd = priceTrigger.Element(_fwaTriggesNamespace + "operatorCd");
@@ -1134,10 +1134,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 {
                     // Operator codes not listed in CastOperatorCd give a null operator instead of
                     // an error.
-                    pt.PriceTriggerOperator = CastOperatorCd(priceOperatorCd.Value);
+                    trigger.PriceTriggerOperator = CastOperatorCd(priceOperatorCd.Value);
                 }
 
-                _priceTriggerCollection.Add(pt);
+                _priceTriggerCollection.Add(trigger);
             }
 
             return _readOnlyPriceTriggerCollection;
@@ -1342,16 +1342,16 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     // in the same list that callers receive.
                     StreamingAdapter.Value.Initialize(_alertCollection, _accounts);
 
-                    bool result = false;
+                    bool useMockService = false;
                     var dictionary = _config.GetDictionary("AlertsService");
                     var mockService = string.Empty;
                     if (dictionary != null)
                     {
                         // The mock adapter is started only when the "MockService" setting parses
                         // as true and the imported adapter is a MockAlertAdapter.
-                        if (dictionary.TryGetValue<string>("MockService", out mockService) && bool.TryParse(mockService, out result))
+                        if (dictionary.TryGetValue<string>("MockService", out mockService) && bool.TryParse(mockService, out useMockService))
                         {
-                            if (result && MockAdapter.Value is MockAlertAdapter)
+                            if (useMockService && MockAdapter.Value is MockAlertAdapter)
                             {
                                 (MockAdapter.Value as MockAlertAdapter).Initialize(_alertCollection, _accounts);
                             }
@@ -1454,10 +1454,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             // check if the user is chosen in the roll out
             if (GlobalPreferences.Value.RollOutPercent > 0)
             {
-                var r = new Random();
+                var random = new Random();
                 // Next(0, 100) returns 0–99. With RollOutPercent 25, values 0–24 pass, so about a
                 // quarter of clients make the upgrade request.
-                var randomValue = r.Next(0, 100);
+                var randomValue = random.Next(0, 100);
                 if (randomValue < GlobalPreferences.Value.RollOutPercent)
                 {
                     var request = new Request<object, ResponseWrapper<string>>(null, OnUpgradeAlertRequestComplete);
@@ -1519,13 +1519,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
             try
             {
-                var sbXml = asyncContext.Context.XmlData;
+                var xDoc = asyncContext.Context.XmlData;
                 // The response string is the whole returned XML document. A missing document is
                 // reported as SystemError.
-                if (sbXml != null)
+                if (xDoc != null)
                 {
                     response.Status = ResponseStatusCode.SuccessDataReady;
-                    response.Response = sbXml.ToString();
+                    response.Response = xDoc.ToString();
                 }
                 else
                 {
