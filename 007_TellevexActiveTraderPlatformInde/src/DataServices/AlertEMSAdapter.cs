@@ -167,9 +167,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         /// </summary>
         public void Initialize(ObservableCollection<Alert> alertCollection, ReadOnlyObservableCollection<Account> accounts)
         {
-            ConfigurationDictionary dictibco = _configuration.GetDictionary("AlertEMSAdapter");
+            ConfigurationDictionary settings = _configuration.GetDictionary("AlertEMSAdapter");
 
-            if (!dictibco.TryGetValue<String>(
+            if (!settings.TryGetValue<String>(
                 "targetEndpoint",
                 out _sslTargetHostname))
             {
@@ -429,11 +429,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             {
                 // THIS IS THE PART THAT TAKES A LONG TIME (relatively speaking)
                 // SO DO THIS ON A SEPARATE THREAD!!!!
-                ConnectionFactory cf = new ConnectionFactory();
-                cf.SetServerUrl(_serverUrl);
-                cf.SetReconnAttemptCount(_tibcoReconnectAttemptCount);
-                cf.SetReconnAttemptDelay(_tibcoReconnectAttemptDelay);
-                _connection = cf.CreateConnection(_credential.UserId, _credential.Password);
+                ConnectionFactory connectionFactory = new ConnectionFactory();
+                connectionFactory.SetServerUrl(_serverUrl);
+                connectionFactory.SetReconnAttemptCount(_tibcoReconnectAttemptCount);
+                connectionFactory.SetReconnAttemptDelay(_tibcoReconnectAttemptDelay);
+                _connection = connectionFactory.CreateConnection(_credential.UserId, _credential.Password);
                 // Because of explicit client acknowledgement, OnMessage must call Acknowledge
                 // itself. Messages it never acknowledges stay with the server and can be delivered
                 // again.
@@ -586,7 +586,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         /// <returns>ReturnStatus</returns>
         public ReturnStatus Connect(ConnectionCredential credential)
         {
-            ReturnStatus retval = ReturnStatus.Fail;
+            ReturnStatus status = ReturnStatus.Fail;
             try
             {
 
@@ -632,12 +632,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
                 if (!IsConnected() && (StreamingConnectionState != StreamingState.Connecting))
                 {
-                    retval = DoConnect();
+                    status = DoConnect();
                 }
                 else
                 {
                     _logger.Warn(System.Reflection.MethodBase.GetCurrentMethod(), "Already connected or attempting to connect...");
-                    retval = ReturnStatus.Success;
+                    status = ReturnStatus.Success;
                 }
 
             }
@@ -645,7 +645,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             {
                 _logger.Debug(ex.Message);
             }
-            return retval;
+            return status;
         }
 
         /// <summary>
@@ -731,10 +731,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     }
                     if (ConfigLog.Value.IsMaskEnabled(TraceMasks.DATALOG))
                     {
-                        CustomLog data = new CustomLog(TraceMasks.DATALOG);
-                        data.MethodInfo = MethodInfo.GetCurrentMethod();
-                        data.Message = message.ToString();
-                        Logger.Trace(data);
+                        CustomLog dataLog = new CustomLog(TraceMasks.DATALOG);
+                        dataLog.MethodInfo = MethodInfo.GetCurrentMethod();
+                        dataLog.Message = message.ToString();
+                        Logger.Trace(dataLog);
                     }
 
                     bool isDrop = false;
