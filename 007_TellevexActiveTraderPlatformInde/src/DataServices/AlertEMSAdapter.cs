@@ -364,7 +364,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     if (_messageConsumer.MessageListener != null)
                     {
                         _logger.Debug(System.Reflection.MethodBase.GetCurrentMethod(), "Dispose old message listeners");
-                        _messageConsumer.MessageListener = (TIBCO.EMS.IMessageListener)null;
+                        _messageConsumer.MessageListener = null;
                     }
                 }
                 catch (IllegalStateException ex)
@@ -380,7 +380,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             if ((_connection != null) && !_connection.IsClosed && (_connection.ExceptionListener != null))
             {
                 _logger.Info(System.Reflection.MethodBase.GetCurrentMethod(), "Dispose old exception listeners");
-                _connection.ExceptionListener = (TIBCO.EMS.IExceptionListener)null;
+                _connection.ExceptionListener = null;
             }
         }
 
@@ -414,8 +414,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             DisposeOldListeners();
 
             StreamingConnectionState = StreamingState.Connecting;
-            _messageConsumer.MessageListener = (TIBCO.EMS.IMessageListener)this;
-            _connection.ExceptionListener = (TIBCO.EMS.IExceptionListener)this;
+            _messageConsumer.MessageListener = this;
+            _connection.ExceptionListener = this;
             _logger.Debug(System.Reflection.MethodBase.GetCurrentMethod(), "Create message and exception listeners");
         }
 
