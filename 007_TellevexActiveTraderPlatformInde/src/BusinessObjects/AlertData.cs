@@ -184,7 +184,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 DateTime displayDateTime = DateTime.MinValue;
                 string alertAccountDetails = string.Empty;
 
-                var s = new System.Text.StringBuilder();
+                var detailsBuilder = new System.Text.StringBuilder();
 
                 if (null != AccountItem)
                 {
@@ -202,22 +202,22 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                     // AccountItem was later set to null. The nickname gets its own leading space,
                     // which gives two spaces after the colon. For example: "Acct:  Joint (12345)
                     // 02:05:09 PM ET".
-                    s.Append("Acct: ");
+                    detailsBuilder.Append("Acct: ");
                     
                     if (!string.IsNullOrEmpty(accountNickname))
                     {
-                        s.Append(" ");
-                        s.Append(accountNickname);
+                        detailsBuilder.Append(" ");
+                        detailsBuilder.Append(accountNickname);
                     }
 
                     if (!string.IsNullOrEmpty(accountNumber))
                     {
-                        s.Append(" (");
-                        s.Append(accountNumber);
-                        s.Append(")");
+                        detailsBuilder.Append(" (");
+                        detailsBuilder.Append(accountNumber);
+                        detailsBuilder.Append(")");
                     }
 
-                    s.Append(" ");
+                    detailsBuilder.Append(" ");
                 }
 
                 displayDateTime = PublisherTimeStamp;
@@ -228,10 +228,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                     // "hh" is the 12-hour clock and "tt" is AM/PM. E and T are not .NET format
                     // specifiers, so "ET" is copied literally. 14:05:09 becomes "02:05:09 PM ET".
                     // The value is formatted as stored, without time-zone conversion.
-                    s.Append(displayDateTime.ToString("hh:mm:ss tt ET"));
+                    detailsBuilder.Append(displayDateTime.ToString("hh:mm:ss tt ET"));
                 }
 
-                alertAccountDetails = s.ToString();
+                alertAccountDetails = detailsBuilder.ToString();
                 return alertAccountDetails;
             }
         }
