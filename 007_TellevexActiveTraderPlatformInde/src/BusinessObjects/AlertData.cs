@@ -275,11 +275,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             var alert = obj as Alert;
             if (alert != null)
             {
-                Alert other = alert;
                 // Alerts are equal when their MessageId values match, even if every other field
                 // differs. Collections therefore treat a resent message with the same id as the
                 // same alert.
-                return MessageId.Equals(other.MessageId);
+                return MessageId.Equals(alert.MessageId);
             }
 
             // A non-Alert argument falls back to reference equality, so it never equals an alert.
