@@ -172,9 +172,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Mocks.Alerts
             {
                 for (var i = 0; i < NumberExecutions; i++)
                 {
-                    bool query = false;
+                    bool added = false;
 
-                    while (!query)
+                    while (!added)
                     {
                         // Draws are rejected until an unused value comes up, which makes the list
                         // a permutation.
@@ -183,7 +183,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Mocks.Alerts
                         if (!list.Contains(value))
                         {
                             list.Add(value);
-                            query = true;
+                            added = true;
                         }
                     }
                 }
@@ -192,9 +192,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Mocks.Alerts
                 // [2,1,3] becomes [2,3,1].
                 if (NumberExecutions > 1 && list[NumberExecutions - 1] == NumberExecutions)
                 {
-                    int temp = list[NumberExecutions - 1];
+                    int lastValue = list[NumberExecutions - 1];
                     list[NumberExecutions - 1] = list[NumberExecutions - 2];
-                    list[NumberExecutions - 2] = temp;
+                    list[NumberExecutions - 2] = lastValue;
                 }
             }
             else
