@@ -48,13 +48,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Mocks.Alerts
             var date = DateTime.Now;
             // The date is read once, so MSG_ID and the publisher timestamp match. Example:
             // 2:05:09.123456 PM gives MF.OOBAL.yyyy-MM-dd-14.05.09.123456.
-            var timestamp = String.Format("MF.OOBAL.{0:yyyy-MM-dd-HH.mm.ss.ffffff}", date);
-            var xtimestamp = String.Format("{0:yyyy-MM-dd-HH.mm.ss.ffffff}", date);
+            var messageID = String.Format("MF.OOBAL.{0:yyyy-MM-dd-HH.mm.ss.ffffff}", date);
+            var publishTime = String.Format("{0:yyyy-MM-dd-HH.mm.ss.ffffff}", date);
 
             // Element returns null for a missing element, so a template without this path throws
             // here.
-            xmlDoc.Element("ALERT").Element("MSG_HDR").Element("MSG_ID").Value = timestamp;
-            xmlDoc.Element("ALERT").Element("MSG_HDR").Element("ALERT_PUBLISHER_TMST").Value = xtimestamp;
+            xmlDoc.Element("ALERT").Element("MSG_HDR").Element("MSG_ID").Value = messageID;
+            xmlDoc.Element("ALERT").Element("MSG_HDR").Element("ALERT_PUBLISHER_TMST").Value = publishTime;
 
             xmlDoc.Element("ALERT").Element("MSG_DETAIL").Element("ACCOUNT_NUM").Value = this.AccountNumber;
             // Amounts are written with the invariant culture, as the server sends them.
