@@ -78,14 +78,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Mocks.Alerts
                     
                     if (this.MsBetweenAlerts > 0)
                     {
-                        Thread.Sleep((int)this.MsBetweenAlerts);
+                        Thread.Sleep(this.MsBetweenAlerts);
                     }
                 }
 
                 if (this.MsBetweenBursts > 0)
                 {
                     // The pause between bursts also follows the last burst.
-                    Thread.Sleep((int)this.MsBetweenBursts);
+                    Thread.Sleep(this.MsBetweenBursts);
                 }
             }
         }
