@@ -36,7 +36,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Mocks.Alerts
             {
                 // Int64.MaxValue stands in as the message id, so every injected alert carries the
                 // same id.
-                ATPMessage atp = new ATPMessage((long)System.Int64.MaxValue, xmlText, false);
+                ATPMessage atp = new ATPMessage(System.Int64.MaxValue, xmlText, false);
                 _alertQueue.ReceivedAlert(atp);
             }
         }
