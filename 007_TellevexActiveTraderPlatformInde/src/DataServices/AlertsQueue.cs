@@ -188,9 +188,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             Alert alert = null;
             try
             {
-                // The 'as' cast gives null for data that is not a string, which is then logged as
-                // invalid alert data.
-                xml = message.XMLData as string;
+                xml = message.XMLData;
                 if (!string.IsNullOrEmpty(xml))
                 {
                     using (XmlReader reader = XmlReader.Create(new StringReader(xml)))
