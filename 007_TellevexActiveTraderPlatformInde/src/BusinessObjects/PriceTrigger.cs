@@ -78,9 +78,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 
             // A type code that is not in the map leaves the operator null. A null Type makes
             // TryGetValue throw ArgumentNullException.
-            if (_typeToOperatorMap.TryGetValue(confirmation.Type, out var val))
+            if (_typeToOperatorMap.TryGetValue(confirmation.Type, out var mappedOperator))
             {
-                _priceTriggerOperator = val;
+                _priceTriggerOperator = mappedOperator;
             }
 
             _price = parsed;
