@@ -49,8 +49,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
             // Only the hide transition matters; becoming visible leaves the pickers as they are.
             if (!AssociatedObject.IsVisible)
             {
-                var wtfs = AssociatedObject.GetChildObjects<ATDatePicker>();
-                foreach (var datePicker in wtfs)
+                var datePickers = AssociatedObject.GetChildObjects<ATDatePicker>();
+                foreach (var datePicker in datePickers)
                 {
                     datePicker.IsDropDownOpen = false;
                 }
