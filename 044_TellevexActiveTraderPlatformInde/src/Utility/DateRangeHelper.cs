@@ -64,22 +64,22 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
             List<Range<DateTime>> requestedRangeList)
         {
             List<Range<DateTime>> needDataRange = new List<Range<DateTime>>();
-            availableRangeList = (from obj in availableRangeList
-                                  orderby obj.Start
-                                  select obj).ToList();
-            requestedRangeList = (from obj in requestedRangeList
-                                  orderby obj.Start
-                                  select obj).ToList();
+            availableRangeList = (from range in availableRangeList
+                                  orderby range.Start
+                                  select range).ToList();
+            requestedRangeList = (from range in requestedRangeList
+                                  orderby range.Start
+                                  select range).ToList();
 
             // Each request is trimmed against the cached ranges in start order, and each leftover
             // tail is carried on to the next cached range.
             foreach (Range<DateTime> requestRange in requestedRangeList)
             {
                 Range<DateTime> resultRange = requestRange;
-                foreach (Range<DateTime> rangeListObj in availableRangeList)
+                foreach (Range<DateTime> availableRange in availableRangeList)
                 {
                     if (resultRange != null)
-                        resultRange = GenerateRequestRange(rangeListObj, resultRange, needDataRange);
+                        resultRange = GenerateRequestRange(availableRange, resultRange, needDataRange);
                     else
                         break;
                     if (resultRange == null)
