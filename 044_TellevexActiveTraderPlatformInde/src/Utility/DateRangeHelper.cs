@@ -88,7 +88,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
 
                 if (resultRange != null)
                 {
-                    needDataRange.Add(resultRange as Range<DateTime>);
+                    needDataRange.Add(resultRange);
                 }
                 // Merges neighbouring gaps after each request, so the server gets fewer, larger
                 // ranges.
