@@ -44,16 +44,16 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences
             {
                 // Getters initialize themselves. A missing stored value is replaced with the
                 // default and stored before it is returned, so callers never get null.
-                var rtnValue = GetBaseSettings();
+                var settings = GetBaseSettings();
 
                 // Base preference user default for Settings is not set. Initialize Users base pref to the base default one. 
-                if (rtnValue == null)
+                if (settings == null)
                 {
                     RestoreSettingsToDefault();
-                    rtnValue = GetBaseSettings();
+                    settings = GetBaseSettings();
                 }
 
-                return rtnValue;
+                return settings;
             }
             set
             {
@@ -72,16 +72,16 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences
         {
             get
             {
-                var rtnValue = GetBaseColumns();
+                var columns = GetBaseColumns();
 
                 // Base preference user default for columns is not set. Initialize Users base pref to the base default one. 
-                if (rtnValue == null)
+                if (columns == null)
                 {
                     RestoreColumnsToDefault();
-                    rtnValue = GetBaseColumns();
+                    columns = GetBaseColumns();
                 }
 
-                return rtnValue;
+                return columns;
             }
             set
             {
@@ -98,16 +98,16 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences
         {
             get
             {
-                var rtnValue = GetBaseSortedBy();
+                var sortedBy = GetBaseSortedBy();
 
                 // Base preference user default for sorting is not set. Initialize Users base pref to the base default one. 
-                if (rtnValue == null)
+                if (sortedBy == null)
                 {
                     RestoreSortToDefault();
-                    rtnValue = GetBaseSortedBy();
+                    sortedBy = GetBaseSortedBy();
                 }
 
-                return rtnValue;
+                return sortedBy;
             }
             set
             {
@@ -168,8 +168,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Preferences
             }
             set
             {
-                var curr = this[defaultType, PREF_SELECTEDTRANSACTIONFILTER] as string;
-                if (curr != value)
+                var currentFilter = this[defaultType, PREF_SELECTEDTRANSACTIONFILTER] as string;
+                if (currentFilter != value)
                 {
                     this[defaultType, PREF_SELECTEDTRANSACTIONFILTER] = value;
                 }
