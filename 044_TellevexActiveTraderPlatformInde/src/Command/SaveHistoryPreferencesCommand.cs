@@ -18,8 +18,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Command
 
 		public override bool CanExecute(object parameter)
 		{
-			bool canexecute = _preferences != null;
-			return canexecute;
+			return _preferences != null;
 		}
 
 		public override void Execute(object parameter)
