@@ -123,16 +123,16 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Command
             }
         }
 
-        private void InitializeSort(RadGridView gvHistoryAlerts)
+        private void InitializeSort(RadGridView historyGrid)
         {
             // Clear Sorting
-            if (gvHistoryAlerts.SortDescriptors != null && gvHistoryAlerts.SortDescriptors.Count > 0)
+            if (historyGrid.SortDescriptors != null && historyGrid.SortDescriptors.Count > 0)
             {
-                gvHistoryAlerts.SortDescriptors.Clear();
+                historyGrid.SortDescriptors.Clear();
             }
 
             // Clear Sorting State
-            foreach (var column in gvHistoryAlerts.Columns)
+            foreach (var column in historyGrid.Columns)
             {
                 // Header arrows are reset as well, because clearing the descriptors alone would
                 // leave them showing the old sort.
@@ -146,7 +146,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Command
                 // entry is skipped.
                 var sortDescriptor = new ColumnSortDescriptor
                 {
-                    Column = gvHistoryAlerts.Columns.AsEnumerable<GridViewColumn>().Where(column => column.UniqueName.Equals(sort.ColumnID)).FirstOrDefault(),
+                    Column = historyGrid.Columns.AsEnumerable<GridViewColumn>().Where(column => column.UniqueName.Equals(sort.ColumnID)).FirstOrDefault(),
                     SortDirection = sort.SortOrder
                 };
                 
@@ -154,16 +154,16 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Command
                 {
                     continue;
                 }
-                gvHistoryAlerts.SortDescriptors.Add(sortDescriptor);
+                historyGrid.SortDescriptors.Add(sortDescriptor);
                 sortDescriptor.Column.SortingState = sortDescriptor.SortDirection == System.ComponentModel.ListSortDirection.Ascending ? SortingState.Ascending : SortingState.Descending;
             }
         }
 
-        private void InitializeLockedColumns(RadGridView gvHistoryAlerts)
+        private void InitializeLockedColumns(RadGridView historyGrid)
         {
             // Frozen columns count from the left in display order, so this depends on the order
             // set by InitializeColumns.
-            gvHistoryAlerts.FrozenColumnCount = _preferences.HistorySettings.LockedColumnCount;
+            historyGrid.FrozenColumnCount = _preferences.HistorySettings.LockedColumnCount;
         }
 
         #endregion
