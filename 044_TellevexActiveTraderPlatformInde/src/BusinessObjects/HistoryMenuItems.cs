@@ -49,8 +49,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 
             // Calendar quarter 1 to 4; e.g. May gives (5 - 1) / 3 + 1 = 2.
             var quarter = ((currentDate.Month - 1) / 3) + 1;
-            // Number of past quarters listed, despite the name.
-            const int iNoDaysInQuarter = 9;
+            // Number of past quarters listed.
+            const int pastQuarterCount = 9;
 
             var year = currentDate.Year;
 
@@ -71,7 +71,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 year--;
             }
 
-            for (var day = iNoDaysInQuarter; day > 0; day--)
+            for (var quartersLeft = pastQuarterCount; quartersLeft > 0; quartersLeft--)
             {
                 // First month of the quarter is 3q - 2: 1, 4, 7 or 10.
                 var startDate = new DateTime(year, ((3 * iQuarter) - 2), 1);
