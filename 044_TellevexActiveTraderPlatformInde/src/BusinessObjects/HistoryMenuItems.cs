@@ -163,7 +163,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         /// </summary>
         public void SelectHistoryMenuItem(string text)
         {
-            RootItem.Items.Where(dateFilterItem => dateFilterItem is HistoryMenuItem && (dateFilterItem as HistoryMenuItem).Text == text).FirstOrDefault().OnClick();
+            RootItem.Items.Where(dateFilterItem => dateFilterItem is HistoryMenuItem && dateFilterItem.Text == text).FirstOrDefault().OnClick();
         }
 
         /// <summary>
@@ -172,7 +172,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         /// </summary>
         public void ResetDateFilter()
         {
-            RootItem.Items.Where(dateFilterItem => dateFilterItem is HistoryMenuItem && (dateFilterItem as HistoryMenuItem).Text == LastThirtyDaysCaption).FirstOrDefault().OnClick();
+            RootItem.Items.Where(dateFilterItem => dateFilterItem is HistoryMenuItem && dateFilterItem.Text == LastThirtyDaysCaption).FirstOrDefault().OnClick();
         }
 
         #endregion
@@ -191,7 +191,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         /// </summary>
         public void OnHistoryMenuChanged(HistoryMenuChangedEventArgs historyMenuChangedEventArgs)
         {
-            SelectedItem = RootItem.Items.Where(dateFilter => dateFilter is HistoryMenuItem && (dateFilter as HistoryMenuItem).Text == historyMenuChangedEventArgs.SelectedMenuText).FirstOrDefault();
+            SelectedItem = RootItem.Items.Where(dateFilter => dateFilter is HistoryMenuItem && dateFilter.Text == historyMenuChangedEventArgs.SelectedMenuText).FirstOrDefault();
 
             if (DateFilterChanged != null)
             {
