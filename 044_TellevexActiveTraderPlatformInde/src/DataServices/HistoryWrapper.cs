@@ -120,21 +120,21 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
             // A direct cast, so comparing with an object that is not a HistoryKey throws rather
             // than returning false.
-            HistoryKey k2 = (HistoryKey)obj;
+            HistoryKey other = (HistoryKey)obj;
             // An intraday key compares on the account alone, and the flag of the other key is not
             // checked. A range key with the same account still tests equal when it is on the left
             // of this call.
             if (_isIntraday)
             {
-                return _acctNum.Equals(k2._acctNum);
+                return _acctNum.Equals(other._acctNum);
             }
             else
             {
                 // A range key needs the account, the start day and the end day to all match. The
                 // time of day is dropped on both sides.
-                return _acctNum.Equals(k2._acctNum)
-                    && _startDate.Date == k2._startDate.Date
-                   && _endDate.Date == k2._endDate.Date;
+                return _acctNum.Equals(other._acctNum)
+                    && _startDate.Date == other._startDate.Date
+                   && _endDate.Date == other._endDate.Date;
             }
         }
 
