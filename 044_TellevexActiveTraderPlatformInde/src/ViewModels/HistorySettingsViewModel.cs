@@ -196,12 +196,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 column.IsSelected = false;                
             }
 
-            foreach (var colId in Preferences.HistoryColumnNames.GetAllColumns())
+            foreach (var defaultColumn in Preferences.HistoryColumnNames.GetAllColumns())
             {
                 // Single throws if no available column's Text matches a default ColumnID, or if
                 // two of them match. Text is compared here, while initialization compares
                 // ColumnID.
-                this.AvailableColumns.Single(i => i.Text.Equals(colId.ColumnID)).IsSelected = colId.IsSelected;
+                this.AvailableColumns.Single(i => i.Text.Equals(defaultColumn.ColumnID)).IsSelected = defaultColumn.IsSelected;
             }
         }
 
