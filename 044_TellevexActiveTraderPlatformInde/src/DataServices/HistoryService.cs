@@ -350,25 +350,25 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             var historyList = new List<History>();
             if (historyXElements != null)
             {
-                foreach (var item in historyXElements)
+                foreach (var historyElement in historyXElements)
                 {
                     #region Transactions
                     // SingleOrDefault throws if a block appears twice in one record. The exception
                     // ends parsing of the whole response, which then goes to ProcessError and
                     // retry.
-                    var transactionAmounts = item.Descendants(TransactionAmountsTag).SingleOrDefault();
-                    var transactionDesc = item.Descendants(TransactionDescriptionTag).SingleOrDefault();
-                    var historyDates = item.Descendants(HistoryDatesTag).SingleOrDefault();
-                    var securityElement = item.Descendants(SecurityTag).SingleOrDefault();
+                    var transactionAmounts = historyElement.Descendants(TransactionAmountsTag).SingleOrDefault();
+                    var transactionDesc = historyElement.Descendants(TransactionDescriptionTag).SingleOrDefault();
+                    var historyDates = historyElement.Descendants(HistoryDatesTag).SingleOrDefault();
+                    var securityElement = historyElement.Descendants(SecurityTag).SingleOrDefault();
                     var history = new History();
-                    history.Action = item.GetElemValue(ActionIndTag);
+                    history.Action = historyElement.GetElemValue(ActionIndTag);
                     history.AccountNumber = accNumber;
                     history.AccountName = accName;
-                    history.BasketName = item.GetElemValue(BasketNameTag);
+                    history.BasketName = historyElement.GetElemValue(BasketNameTag);
                     // "S" marks a same-day (shadow) record, which is the same flag value the
                     // request uses for intraday-only queries.
-                    history.IsIntraDayRecord = item.GetElemValue(ShadowIndTag).Equals("S");
-                    history.Type = item.GetElemValue<int>(AcctTypeTag, Convert.ToInt32);
+                    history.IsIntraDayRecord = historyElement.GetElemValue(ShadowIndTag).Equals("S");
+                    history.Type = historyElement.GetElemValue<int>(AcctTypeTag, Convert.ToInt32);
                     history.TypeDescription = GetTypeDescription(history.Type);
                     
                     if (transactionDesc != null)
@@ -411,17 +411,17 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         history.AssetCategory = assetCategory;
                         // Read from the record itself, not the security block. For foreign cash it
                         // is replaced by the foreign currency symbol below.
-                        currencySymbol = item.GetElemValue(CurrencySymbolTag);
+                        currencySymbol = historyElement.GetElemValue(CurrencySymbolTag);
                         if (assetCategory.Equals(AssetCategoryForeignCash))
                         {
-                            symbol = item.GetElemValue(ForeignCurrencyCodeTag);
-                            currencySymbol = item.GetElemValue(ForeignCurrencySymbolTag);
+                            symbol = historyElement.GetElemValue(ForeignCurrencyCodeTag);
+                            currencySymbol = historyElement.GetElemValue(ForeignCurrencySymbolTag);
                             history.Symbol = symbol;
                             // Foreign cash is shown as the currency code followed by "=", e.g.
                             // "EUR=".
                             history.DisplaySymbol = !string.IsNullOrEmpty(symbol) ?
                                                     string.Format("{0}=", symbol) : string.Empty;
-                            history.SecurityDescription = item.GetElemValue(ForeignCurrencyNameTag);
+                            history.SecurityDescription = historyElement.GetElemValue(ForeignCurrencyNameTag);
                         }
                         else if (assetCategory.Equals(AssetCategoryOption))
                         {
@@ -477,7 +477,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                                                                                        history.Symbol);  
                           
                             // update all values that we need to use foreign currency
-                            history.Currency = item.GetElemValue(ForeignCurrencyCodeTag); 
+                            history.Currency = historyElement.GetElemValue(ForeignCurrencyCodeTag); 
                             history.Quantity = transactionAmounts.GetElemValue<double>(ForeignQuantityTag, Convert.ToDouble);                            
                         }
                         else
@@ -646,9 +646,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
             var sb = new StringBuilder();            
             int code;
-            foreach (var item in codes)
+            foreach (var codeText in codes)
             {
-                if (int.TryParse(item.Trim(), out code))
+                if (int.TryParse(codeText.Trim(), out code))
                 {
                     sb.Append(Convert.ToChar(code).ToString());                                                        
                 }
@@ -862,33 +862,33 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         /// times. A retry re-requests the caller's whole original range, not the narrowed page
         /// range, and keeps the same sub-request number.
         /// </summary>
-        private void ProcessError(Request<HistoryWrapper, ResponseWrapper<HistoryResponse>> historyWrapper, string errorMsg)
+        private void ProcessError(Request<HistoryWrapper, ResponseWrapper<HistoryResponse>> request, string errorMsg)
         {
-            var mainRequest = historyWrapper.RequestParams.OriginalRequestParam;
-            if (historyWrapper.RequestParams.RetryCount < MaxRetryAttempts)
+            var mainRequest = request.RequestParams.OriginalRequestParam;
+            if (request.RequestParams.RetryCount < MaxRetryAttempts)
             {
                 if (_isPerformanceLogEnabled)
                 {
                 _customLog.MethodInfo = MethodBase.GetCurrentMethod();
-                _customLog.Message = string.Format("Retrying S{0}/R{1}", historyWrapper.RequestParams.SubrequestCount, 
-                                                                     historyWrapper.RequestParams.VMRequestCount);
+                _customLog.Message = string.Format("Retrying S{0}/R{1}", request.RequestParams.SubrequestCount, 
+                                                                     request.RequestParams.VMRequestCount);
                 _logger.Trace(_customLog);
                 }
                 UpdateHistory(mainRequest, mainRequest.AccountNumber, 
                               mainRequest.FromDate, mainRequest.ToDate,
-                              historyWrapper.RequestParams.PopulateIntraDay, 
-                              historyWrapper.RequestParams.RequestType,
-                              historyWrapper.RequestParams.VMRequestCount,
-                              historyWrapper.RequestParams.SubrequestCount,
-                              historyWrapper.RequestParams.RetryCount + 1);
+                              request.RequestParams.PopulateIntraDay, 
+                              request.RequestParams.RequestType,
+                              request.RequestParams.VMRequestCount,
+                              request.RequestParams.SubrequestCount,
+                              request.RequestParams.RetryCount + 1);
             }
             else
             {      
                 if (_isPerformanceLogEnabled)
                 {
                 _customLog.MethodInfo = MethodBase.GetCurrentMethod();
-                _customLog.Message = string.Format("S{0}/R{1} failed", historyWrapper.RequestParams.SubrequestCount,
-                                                                historyWrapper.RequestParams.VMRequestCount);
+                _customLog.Message = string.Format("S{0}/R{1} failed", request.RequestParams.SubrequestCount,
+                                                                request.RequestParams.VMRequestCount);
                 _logger.Trace(_customLog);
                 }
                 
@@ -918,9 +918,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         /// Adds one page to the cache and decides whether to fetch another. The work is posted to
         /// the UI context because the cache collections are handed to the caller.
         /// </summary>
-        private void UpdateHistoryCache(AccountHistory item, HistoryWrapper historyWrapper)
+        private void UpdateHistoryCache(AccountHistory accountHistory, HistoryWrapper historyWrapper)
         {            
-            if (item != null && item.AccountSummaryList != null)
+            if (accountHistory != null && accountHistory.AccountSummaryList != null)
             {                
                 var histRequest = historyWrapper.OriginalRequestParam;
                 UISync.Post(new UISync.SimpleSendOrPostDelegate(
@@ -928,12 +928,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         {
                         // Only the first account summary is used, since the request asks for a
                         // single account.
-                        var accountSummary = item.AccountSummaryList.FirstOrDefault();
+                        var accountSummary = accountHistory.AccountSummaryList.FirstOrDefault();
                         if (accountSummary != null)
                         {
                             // Becomes the earliest trade date seen on this page. It drives the
                             // next page's end date.
-                            var toDate = item.ToDate;
+                            var toDate = accountHistory.ToDate;
 
                             var historicalDataKey = new HistoryKey(histRequest.AccountNumber, histRequest.FromDate, 
                                                                    histRequest.ToDate);
@@ -988,13 +988,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             // 1-31 Jan request whose earliest returned trade is 20 Jan, the next
                             // page covers 1-19 Jan. The loop ends once the earliest date reaches
                             // the from date or a page holds no earlier trade.
-                            if (toDate.Date > item.FromDate.Date)
+                            if (toDate.Date > accountHistory.FromDate.Date)
                             {
                                 var newToDate = toDate.AddDays(-1);
                                 // The next page gets a fresh retry budget because retryCount falls
                                 // back to its default of 0.
                                 UpdateHistory(historyWrapper.OriginalRequestParam, accountSummary.Number, 
-                                              item.FromDate, newToDate, historyWrapper.PopulateIntraDay, 
+                                              accountHistory.FromDate, newToDate, historyWrapper.PopulateIntraDay, 
                                               historyWrapper.RequestType, historyWrapper.VMRequestCount, 
                                               historyWrapper.SubrequestCount + 1);
                             }
