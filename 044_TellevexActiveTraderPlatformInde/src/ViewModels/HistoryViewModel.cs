@@ -597,9 +597,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 		{
 			get 
 			{ 
-				return new RelayCommand<History>(p => 
+				return new RelayCommand<History>(history => 
 				{
-					BuildContext(p);
+					BuildContext(history);
 				});
 			}
 		}
@@ -1101,9 +1101,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 			{
 				if (LocalContext[0].AccountNumber != null)
 				{
-					var acc = ContextViewModel.Accounts.Where(obj => obj.Number.Equals(LocalContext[0].AccountNumber)).FirstOrDefault<Account>();
-					selectedAccountList.Add(acc);
-					Name = acc.Name;					
+					var account = ContextViewModel.Accounts.Where(candidate => candidate.Number.Equals(LocalContext[0].AccountNumber)).FirstOrDefault<Account>();
+					selectedAccountList.Add(account);
+					Name = account.Name;					
 				}
 				else if (ContextViewModel.Accounts != null)
 				{
@@ -1135,12 +1135,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 			List<Account> selectedAccountList = new List<Account>();
 			if (ContextViewModel.Accounts != null && LocalContext[0][HistoryConstants.PropertyNameAccountGroupId] != null && _accountGroups != null)
 			{
-				AccountGroup accountGroup = _accountGroups.Where(obj => obj.GroupId.Equals(LocalContext[0][HistoryConstants.PropertyNameAccountGroupId])).FirstOrDefault<AccountGroup>();
+				AccountGroup accountGroup = _accountGroups.Where(group => group.GroupId.Equals(LocalContext[0][HistoryConstants.PropertyNameAccountGroupId])).FirstOrDefault<AccountGroup>();
 				if (accountGroup != null && accountGroup.AccountNumbers != null && accountGroup.AccountNumbers.Count > 0)
 				{
 					foreach (string accountNumber in accountGroup.AccountNumbers)
 					{
-						Account account = ContextViewModel.Accounts.Where(obj => obj.Number.Equals(accountNumber)).FirstOrDefault<Account>();
+						Account account = ContextViewModel.Accounts.Where(candidate => candidate.Number.Equals(accountNumber)).FirstOrDefault<Account>();
 						// Uses the same eligibility rules as the all-accounts path.
 						if (account.AccountType == "0" || account.AccountType == "6")
 						{
@@ -1183,7 +1183,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 			{
 				// An intraday refresh asks for the current server day only, for one account, and
 				// leaves IsBusy unchanged so the grid keeps its rows.
-				HistoryRequest rq = new HistoryRequest()
+				HistoryRequest historyRequest = new HistoryRequest()
 				{
 					FromDate = SessionModelData.Value.DratefenTime.Value,
 					ToDate = SessionModelData.Value.DratefenTime.Value,
@@ -1191,7 +1191,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 					ShowSettlementInCoreAccounts = _showSettlementInCoreAccounts
 				};
 
-				new Request<HistoryRequest, ResponseWrapper<HistoryResponse>>(rq, OnHistoryRequestCompleted).Invoke(HistoryService);
+				new Request<HistoryRequest, ResponseWrapper<HistoryResponse>>(historyRequest, OnHistoryRequestCompleted).Invoke(HistoryService);
 			}
 			else
 			{
@@ -1202,7 +1202,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 				// selected.
 				foreach (Account account in _selectedAccount)
 				{
-					HistoryRequest rq = new HistoryRequest()
+					HistoryRequest historyRequest = new HistoryRequest()
 					{
 						FromDate = FromDate,
 						ToDate = ToDate,
@@ -1210,7 +1210,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 						AccountName = account.Name,
 						ShowSettlementInCoreAccounts = _showSettlementInCoreAccounts
 					};
-					new Request<HistoryRequest, ResponseWrapper<HistoryResponse>>(rq, OnHistoryRequestCompleted).Invoke(HistoryService);
+					new Request<HistoryRequest, ResponseWrapper<HistoryResponse>>(historyRequest, OnHistoryRequestCompleted).Invoke(HistoryService);
 				}
 			}
 		}
@@ -1278,11 +1278,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 		/// <summary>
 		/// Determines whether the history item passes the current filters.
 		/// </summary>
-		/// <param name="obj">The obj.</param>
+		/// <param name="history">The history item.</param>
 		/// <returns>
 		/// 	<c>true</c> if the item passes the filters; otherwise, <c>false</c>.
 		/// </returns>
-		private bool CanApplyFilter(History obj)
+		private bool CanApplyFilter(History history)
 		{
 			bool isValid = true;
   
@@ -1290,27 +1290,27 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 		   // unless the preference allows them. Then come the account, symbol and date checks. The
 		   // transaction type is tested last, and only when a filter other than All Activity is
 		   // chosen.
-		   if (!_showJournalingTransactions && obj.IsJournalingTransaction)
+		   if (!_showJournalingTransactions && history.IsJournalingTransaction)
             {
                 isValid = false;
             }
-			else if (!(this.SelectedAccount.Any(acc => acc.Number == obj.AccountNumber)))
+			else if (!(this.SelectedAccount.Any(account => account.Number == history.AccountNumber)))
 			{
 				isValid = false;
 			}
-			else if (!string.IsNullOrEmpty(this.Symbol) && (obj.DisplaySymbol == null || 
-					!obj.DisplaySymbol.Equals(this.Symbol, StringComparison.CurrentCultureIgnoreCase)))
+			else if (!string.IsNullOrEmpty(this.Symbol) && (history.DisplaySymbol == null || 
+					!history.DisplaySymbol.Equals(this.Symbol, StringComparison.CurrentCultureIgnoreCase)))
 			{
 				isValid = false;
 			}
-			else if (obj.TradeDate != null && (obj.TradeDate.Value.Date < this.FromDate.Date || obj.TradeDate.Value.Date > this.ToDate.Date))
+			else if (history.TradeDate != null && (history.TradeDate.Value.Date < this.FromDate.Date || history.TradeDate.Value.Date > this.ToDate.Date))
 			{
 				isValid = false;
 			}
 			// Check for transaction type
 			else if(!string.IsNullOrEmpty(SelectedTransactionFilter) && !SelectedTransactionFilter.Equals(AllActivityText))
 			{
-				isValid = ValidateTransactionType(obj);	
+				isValid = ValidateTransactionType(history);	
 			}
 			
 			return isValid;
@@ -1479,9 +1479,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 							// Recomputed on every Completed notice, because each account's
 							// historical and intraday items finish on their own. IsBusy is cleared
 							// only once all of them are done.
-							IsRequestCompleted = _histResponseList.Count == SelectedAccount.Count && !_histResponseList.Values.Any(obj =>
-								(obj.HistoricalData != null && obj.HistoricalData.ItemStatus != HistoryCacheItemStatus.Completed) ||
-								(obj.IntradayData != null && obj.IntradayData.ItemStatus != HistoryCacheItemStatus.Completed));
+							IsRequestCompleted = _histResponseList.Count == SelectedAccount.Count && !_histResponseList.Values.Any(response =>
+								(response.HistoricalData != null && response.HistoricalData.ItemStatus != HistoryCacheItemStatus.Completed) ||
+								(response.IntradayData != null && response.IntradayData.ItemStatus != HistoryCacheItemStatus.Completed));
 							
 							if (IsRequestCompleted)
 							{
@@ -2112,10 +2112,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 						displayedColumns.Insert(displayedColumns.Select(c => c.ColumnID).ToList().IndexOf(SelectedColumnName) + 1,
 							new HistoryColumnPreference { ColumnID = name });
 
-						IHistoryColumnInfo item = AddColumnNameList.Where<IHistoryColumnInfo>(c => c.ColumnID == name).FirstOrDefault<IHistoryColumnInfo>();
-						if (item != null)
+						IHistoryColumnInfo columnInfo = AddColumnNameList.Where<IHistoryColumnInfo>(c => c.ColumnID == name).FirstOrDefault<IHistoryColumnInfo>();
+						if (columnInfo != null)
 						{
-							AddColumnNameList.Remove(item);
+							AddColumnNameList.Remove(columnInfo);
 							// The add menu visibility is raised again only when the last addable
 							// column is used up.
 							if (AddColumnNameList.Count == 0)
@@ -2162,10 +2162,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 						if (column != null)
 						{
 							displayedColumns.Remove(column);
-							IHistoryColumnInfo item = HistoryColumnNames.GetAllColumns().Where(c => c.ColumnID == SelectedColumnName).FirstOrDefault<IHistoryColumnInfo>();
-							if (item != null)
+							IHistoryColumnInfo columnInfo = HistoryColumnNames.GetAllColumns().Where(c => c.ColumnID == SelectedColumnName).FirstOrDefault<IHistoryColumnInfo>();
+							if (columnInfo != null)
 							{
-								AddColumnNameList.Add(item);
+								AddColumnNameList.Add(columnInfo);
 							}
 						}
 
