@@ -638,7 +638,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 		{
 			get
 			{
-				return ((DateTime)SessionModelData.Value.DratefenTime.Value);
+				return SessionModelData.Value.DratefenTime.Value;
 			}
 		}
 
@@ -1498,7 +1498,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 								UnsubscribeFromEvents();
 								IsBusy = false;
 								_hasError = true;
-								DisplayErrorMessagePopup((sender as HistoryCacheItem).ErrorMsg);
+								DisplayErrorMessagePopup(cacheItem.ErrorMsg);
 							}
 							break;
 
