@@ -28,9 +28,9 @@ namespace Tellevex.WealthLab.Indicators
             IndicatorMath.CheckPeriod(period2, "period2");
             var middle = new double[bars.Count];
             var range = new double[bars.Count];
-            int first1 = IndicatorMath.Sma(bar => IndicatorMath.TypicalPrice(bars, bar), bars.Count, 0, period1, (bar, value) => middle[bar] = value);
-            int first2 = IndicatorMath.Sma(bar => bars.High[bar] - bars.Low[bar], bars.Count, 0, period2, (bar, value) => range[bar] = value);
-            int first = System.Math.Max(first1, first2);
+            int firstMiddle = IndicatorMath.Sma(bar => IndicatorMath.TypicalPrice(bars, bar), bars.Count, 0, period1, (bar, value) => middle[bar] = value);
+            int firstRange = IndicatorMath.Sma(bar => bars.High[bar] - bars.Low[bar], bars.Count, 0, period2, (bar, value) => range[bar] = value);
+            int first = System.Math.Max(firstMiddle, firstRange);
             for (int bar = first; bar < bars.Count; bar++)
             {
                 set(bar, middle[bar], range[bar]);
