@@ -247,12 +247,12 @@ namespace Tellevex.WealthLab.Models
 
         private string[] GetArray(string elementName)
         {
-            var xe = ActionsElement.Element(elementName);
-            if (xe != null)
+            var element = ActionsElement.Element(elementName);
+            if (element != null)
             {
                 // Splits on single spaces only; doubled spaces give empty entries, which fail to
                 // parse.
-                return xe.Value.Split(' ');
+                return element.Value.Split(' ');
             }
             return null;
         }
