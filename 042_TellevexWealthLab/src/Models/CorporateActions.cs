@@ -241,8 +241,7 @@ namespace Tellevex.WealthLab.Models
         {
             // The int multiplied by TicksPerSecond is promoted to long, so the product does not
             // overflow.
-            TimeSpan span = new TimeSpan(unixTime * TimeSpan.TicksPerSecond);
-            return MinUnixDate.Add(span);
+            return MinUnixDate.Add(new TimeSpan(unixTime * TimeSpan.TicksPerSecond));
         }
 
         private string[] GetArray(string elementName)
