@@ -80,8 +80,7 @@ namespace Tellevex.WealthLab
                         UpdateHighLowForUpTrend(boxSize, pnfBars, barLow, barHigh, out low,out high);
                         //Save the last up bar, and create a first down bar.
                         var boxCount = CalculateBoxCount(high, low, boxSize);
-                        var pnfBar = new PnFBar(high, low, barHigh, barLow, pnfStartDate, pnfEndDate, direction, boxCount) { BoxUpCount = boxCount};
-                        pnfBars.Add(pnfBar);
+                        pnfBars.Add(new PnFBar(high, low, barHigh, barLow, pnfStartDate, pnfEndDate, direction, boxCount) { BoxUpCount = boxCount});
                         direction = PnFDirection.Down;
                         pnfStartDate = pnfEndDate = bars.Date[i];
                         barHigh = barLow = barClose;
@@ -229,9 +228,8 @@ namespace Tellevex.WealthLab
                     var endDate = second.EndDate;
                     var boxCount = first.BoxCount + second.BoxCount;
                     var boxUpCount = (first.PnFDirection == PnFDirection.Up) ? first.BoxUpCount : second.BoxUpCount;
-                    var pnfBar = new PnFBar(high, low, barHigh, barLow, startDate, endDate,
-                                            PnFDirection.UpAndDown, boxCount) {BoxUpCount = boxUpCount};
-                    oneStepBackPnF.Add(pnfBar);
+                    oneStepBackPnF.Add(new PnFBar(high, low, barHigh, barLow, startDate, endDate,
+                                                  PnFDirection.UpAndDown, boxCount) {BoxUpCount = boxUpCount});
                     // Skips the second column because it is already merged into the combined one.
                     j++;
                 }
