@@ -280,19 +280,19 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 switch (mode)
                 {
                     case "Ding":
-                        stream = (Stream) Resources.Ding;
+                        stream = Resources.Ding;
                         break;
                     case "Buzzer":
-                        stream = (Stream) Resources.Buzzer;
+                        stream = Resources.Buzzer;
                         break;
                     case "Chime":
-                        stream = (Stream) Resources.Chimes;
+                        stream = Resources.Chimes;
                         break;
                     case "Gong":
-                        stream = (Stream) Resources.Gong;
+                        stream = Resources.Gong;
                         break;
                     case "Whistle":
-                        stream = (Stream) Resources.Whistle;
+                        stream = Resources.Whistle;
                         break;
                 }
                 // PlaySync runs on a pool thread so the UI does not block. Exceptions raised there
