@@ -297,7 +297,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 }
                 // PlaySync runs on a pool thread so the UI does not block. Exceptions raised there
                 // are logged inside the work item.
-                ThreadPool.QueueUserWorkItem(obj =>
+                ThreadPool.QueueUserWorkItem(state =>
                 {
                     try
                     {
