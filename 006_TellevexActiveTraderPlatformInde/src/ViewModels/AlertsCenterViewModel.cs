@@ -900,21 +900,21 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         /// </summary>
         private string GetPriceAlertTypeDescription(string messageType)
         {
-            string strMessageType = string.Empty;
+            string description = string.Empty;
 
             switch (messageType)
             {
                 case "TRPA":
-                    strMessageType = "Price Movement";
+                    description = "Price Movement";
                     break;
                 case "TRPB":
-                    strMessageType = "Price Movement";
+                    description = "Price Movement";
                     break;
                 case "TRRA":
-                    strMessageType = "% Change Since Close";
+                    description = "% Change Since Close";
                     break;
                 case "TRRB":
-                    strMessageType = "% Change Since Close";
+                    description = "% Change Since Close";
                     break;
                 case "TRMA20":
                 case "TRMB20":
@@ -922,18 +922,18 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 case "TRMB50":
                 case "TRMA200":
                 case "TRMB200":
-                    strMessageType = "Exponential Moving Average";
+                    description = "Exponential Moving Average";
                     break;
                 case "TR52WH":
-                    strMessageType = "52 Wk Hi/Lo";
+                    description = "52 Wk Hi/Lo";
                     break;
                 case "TR52WL":
-                    strMessageType = "52 Wk Hi/Lo";
+                    description = "52 Wk Hi/Lo";
                     break;
                 default:
                     break;
             }
-            return strMessageType;
+            return description;
         }
 
         /// <summary>
@@ -945,11 +945,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         {
             // Alerts are marked only once OnAlertRequestComplete has set the collection. The
             // query is lazy, so it runs during the loop below.
-            var lstAlerts = this._alertsCollection == null
+            var newAlerts = this._alertsCollection == null
                 ? Enumerable.Empty<Alert>()
                 : this._alertsCollection.Where((a) => { return (a.DisplayCategory == category) && (a.IsNew == true); });
 
-            foreach (Alert alert in lstAlerts)
+            foreach (Alert alert in newAlerts)
             {
                 alert.IsNew = false;
             }
