@@ -286,13 +286,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             {
                 // If the alert's symbol has no quote item, the context is left unchanged. If the
                 // quote exists but has no quote data yet, only the account and symbol are set.
-                return _selectAlertCommand ?? (_selectAlertCommand = new RelayCommand<Alert>((param) =>
+                return _selectAlertCommand ?? (_selectAlertCommand = new RelayCommand<Alert>((alert) =>
                 {
-                    Alert alert = param as Alert;
                     QuoteItem quote = this.QuoteItemList.FirstOrDefault((item) => item.Symbol.Equals(alert.QuoteSymbol));
                     if (quote != null)
                     {
-                        base.ContextViewModel.BaseContext.AccountNumber = param.AccountNumber;
+                        base.ContextViewModel.BaseContext.AccountNumber = alert.AccountNumber;
                         base.ContextViewModel.BaseContext.Symbol = quote.Symbol;
                         if (quote.Quote != null)
                         {
