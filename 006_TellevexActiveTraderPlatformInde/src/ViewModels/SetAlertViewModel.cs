@@ -579,7 +579,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
         #region Private Methods
 
-        private void ExecuteApplyCommand(string param)
+        private void ExecuteApplyCommand(string viewName)
         {
             // ShowDialog is called outside the null check, so a null window from the factory
             // throws here.
@@ -589,7 +589,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 List<Context> localContext = new List<Context>();
                 Context settingViewContext = new Context();
                 // The modal settings container opens at the view named by the command parameter.
-                settingViewContext["ViewName"] = param;
+                settingViewContext["ViewName"] = viewName;
                 localContext.Add(settingViewContext);
 
                 ((IViewModel)atModalWindow.DataContext).LocalContext = localContext;
@@ -599,7 +599,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             atModalWindow.ShowDialog();
         }
 
-        private void SetAlert(UserControl param)
+        private void SetAlert(UserControl view)
         {
             // Counters reset at the start of each submission so the summary counts only the alerts
             // sent by this click.
@@ -614,7 +614,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             }
             else if (Quote != null && Quote.IsValidQuote && Quote.Security.Symbol.Contains(":"))
             {
-                DisplayErrorMessage(AlertErrorType.INVALID_INT_SYMBOL, param);
+                DisplayErrorMessage(AlertErrorType.INVALID_INT_SYMBOL, view);
             }
             else
             {
@@ -653,7 +653,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                         break;
 
                     case SetAlertHelper.AlertConstants.EXPONENTIAL_MOVING_AVG_CODE:
-                        ExponentialMovingAvgCodeValidator(param);
+                        ExponentialMovingAvgCodeValidator(view);
                         break;
 
                     case SetAlertHelper.AlertConstants.PROVIDE_NEWS_ALERT:
@@ -667,7 +667,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     case AlertErrorType.INVALID_OPTIONS:
                     case AlertErrorType.INVALID_DOLLAR_AMOUNT:
                     case AlertErrorType.INVALID_PERCENTAGE:
-                        DisplayErrorMessage(errorType, param);
+                        DisplayErrorMessage(errorType, view);
                         break;
                 }
 
@@ -682,16 +682,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         /// </summary>
         private void PriceMovementValidator()
         {
-            // The local names are swapped: fallsBelowIsValidates checks RisesAbove and
-            // fallsAboveIsValidates checks FallsBelow.
-            bool fallsBelowIsValidates = ValidateDollarFormat(RisesAbove);
-            bool fallsAboveIsValidates = ValidateDollarFormat(FallsBelow);
+            bool risesAboveIsValid = ValidateDollarFormat(RisesAbove);
+            bool fallsBelowIsValid = ValidateDollarFormat(FallsBelow);
 
-            if ((fallsBelowIsValidates && fallsAboveIsValidates != false) 
-                || (fallsBelowIsValidates && string.IsNullOrEmpty(FallsBelow))
-                || (fallsAboveIsValidates && string.IsNullOrEmpty(RisesAbove)) )
+            if ((risesAboveIsValid && fallsBelowIsValid != false) 
+                || (risesAboveIsValid && string.IsNullOrEmpty(FallsBelow))
+                || (fallsBelowIsValid && string.IsNullOrEmpty(RisesAbove)) )
             {
-                if (fallsBelowIsValidates)
+                if (risesAboveIsValid)
                 {
                     // Reassigning through the setter reformats the value and refreshes its stored
                     // layout context before it is sent.
@@ -701,7 +699,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     SetPriceAlert(SetAlertHelper.PriceAlertTypes.RISES_ABOVE, StripCommas(RisesAbove));
                 }
 
-                if (fallsAboveIsValidates)
+                if (fallsBelowIsValid)
                 {
                     FallsBelow = FormatDollarString(FallsBelow);
                     SetPriceAlert(SetAlertHelper.PriceAlertTypes.FALLS_BELOW, StripCommas(FallsBelow));
@@ -776,7 +774,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         /// Each checked average sends a separate request, so up to three alerts are sent; with none
         /// checked a dialog is shown instead.
         /// </summary>
-        private void ExponentialMovingAvgCodeValidator(UserControl param)
+        private void ExponentialMovingAvgCodeValidator(UserControl view)
         {
             if (CrossesFiftyDays)
             {
@@ -795,7 +793,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
             if (!CrossesFiftyDays && !CrossesTwentyDays && !CrossesTwoHundredDays)
             {
-                DisplayErrorMessage(AlertErrorType.INVALID_OPTIONS, param);
+                DisplayErrorMessage(AlertErrorType.INVALID_OPTIONS, view);
             }
         }
 
@@ -811,10 +809,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             }
 
             dollarStr = StripCommas(dollarStr);
-            double resultVal = Double.Parse(dollarStr);
+            double amount = Double.Parse(dollarStr);
             // The "C" format uses the current culture, and TrimStart removes only a leading '$',
             // so another culture's currency symbol would stay in the text.
-            string formattedStr = resultVal.ToString("C").TrimStart(new char[] { '$' });
+            string formattedStr = amount.ToString("C").TrimStart(new char[] { '$' });
             return formattedStr;
         }
         
@@ -831,11 +829,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 return dollarStr;
             }
 
-            string[] subStrs = dollarStr.Split(new char[] { ',' });
+            string[] parts = dollarStr.Split(new char[] { ',' });
 
-            foreach (string litStr in subStrs)
+            foreach (string part in parts)
             {
-                strippedStr += litStr;
+                strippedStr += part;
             }
             return strippedStr;
         }
@@ -853,9 +851,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         /// </summary>
         private bool ValidateDollarFormat(string dollarStr)
         {
-            double res = 0;
+            double amount = 0;
 
-            if (double.TryParse(dollarStr, out res) == false)
+            if (double.TryParse(dollarStr, out amount) == false)
             {
                 return false;
             }
@@ -868,8 +866,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     return false;
                 }
             }
-            double.TryParse(dollarStr, out res);
-            if (res > 0)
+            double.TryParse(dollarStr, out amount);
+            if (amount > 0)
                 return true;
 
             
@@ -882,9 +880,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         /// </summary>
         private bool ValidatePercentFormat(string percentStr)
         {
-            double res = 0;
+            double percent = 0;
 
-            if (double.TryParse(percentStr, out res) == false)
+            if (double.TryParse(percentStr, out percent) == false)
             {
                 return false;
             }
@@ -896,8 +894,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 }
             }
             
-            double.TryParse(percentStr, out res);
-            if (res > 0)
+            double.TryParse(percentStr, out percent);
+            if (percent > 0)
                 return true;
 
 
@@ -1133,14 +1131,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             }
         }
 
-        private void DisplayErrorMessage(AlertErrorType alertErrorType, UserControl param)
+        private void DisplayErrorMessage(AlertErrorType alertErrorType, UserControl view)
         {
             ATWindow topWindowView = null;
-            if (param != null)
+            if (view != null)
             {
                 // The dialog is owned by the floating window only when the control sits directly
                 // in an ATWindow; otherwise it opens without an owner.
-                topWindowView = param.Parent as ATWindow;
+                topWindowView = view.Parent as ATWindow;
             }
             SetAlertErrorModalWindow dialog = new SetAlertErrorModalWindow(MessageIconType.Error);
             dialog.ErrorType = alertErrorType;
