@@ -812,8 +812,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             double amount = Double.Parse(dollarStr);
             // The "C" format uses the current culture, and TrimStart removes only a leading '$',
             // so another culture's currency symbol would stay in the text.
-            string formattedStr = amount.ToString("C").TrimStart(new char[] { '$' });
-            return formattedStr;
+            return amount.ToString("C").TrimStart(new char[] { '$' });
         }
         
         /// <summary>
