@@ -195,7 +195,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             _soundPlayer = new SoundPlayer();
 
             //Sound Timer
-            _soundDelayTimer = new Timer((obj) =>
+            _soundDelayTimer = new Timer((state) =>
             {
                 // Fires once for each Change call made in Play. The infinite due time given here
                 // keeps the timer idle until the first sound.
@@ -444,14 +444,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         specialWindowInfo.Caption = popupHeading;
 
                         var specialPopupHandle = this._desktopAlert.Show(specialWindowInfo);
-                        var specialPopupTracer = new PopupAlertTracker
+                        var specialPopupTracker = new PopupAlertTracker
                         {
                             OpenToolName = AlertsCenterTool,
                             PopupHandle = specialPopupHandle
                         };
 
                         //Update tracker with new popup
-                        _popupAlertTracker.Add(SpecialPopupKey, specialPopupTracer);
+                        _popupAlertTracker.Add(SpecialPopupKey, specialPopupTracker);
 
                     }
                     else //Handling first special news popup
@@ -465,13 +465,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         specialWindowInfo.Caption = popupHeading;
 
                         var specialPopupHandle = this._desktopAlert.Show(specialWindowInfo);
-                        var specialPopupTracer = new PopupAlertTracker
+                        var specialPopupTracker = new PopupAlertTracker
                         {
                             OpenToolName = AlertsCenterTool,
                             PopupHandle = specialPopupHandle
                         };
 
-                        _popupAlertTracker.Add(SpecialPopupKey, specialPopupTracer);
+                        _popupAlertTracker.Add(SpecialPopupKey, specialPopupTracker);
                     }
                     
                     // This runs after SetHeader, so the caption shows the count from before this
@@ -505,14 +505,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     };
 
                     var popupHandle = _desktopAlert.Show(windowInfo);
-                    var popupTracer = new PopupAlertTracker
+                    var popupTracker = new PopupAlertTracker
                     {
                         OpenToolName = newsTool,
                         PopupHandle = popupHandle,
                         StoryId = newsHeadline.StoryId
                     };
 
-                    _popupAlertTracker.Add(key, popupTracer);
+                    _popupAlertTracker.Add(key, popupTracker);
                 }
 
             }
@@ -672,7 +672,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         specialWindowInfo.Caption = System.Net.WebUtility.HtmlEncode(popupHeading);
 
                         var specialPopupHandle = this._desktopAlert.Show(specialWindowInfo);
-                        var specialPopupTracer = new PopupAlertTracker
+                        var specialPopupTracker = new PopupAlertTracker
                         {
                             MessageID = alert.MessageId,
                             MessageType = alert.AlertType.ToString(),
@@ -685,7 +685,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         };
 
                         //Update tracker with new popup
-                        _popupAlertTracker.Add(SpecialPopupKey, specialPopupTracer);
+                        _popupAlertTracker.Add(SpecialPopupKey, specialPopupTracker);
 
                     }
                     else //Handling first special popup
@@ -695,7 +695,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         specialWindowInfo.Caption = System.Net.WebUtility.HtmlEncode(popupHeading);
 
                         var specialPopupHandle = this._desktopAlert.Show(specialWindowInfo);
-                        var specialPopupTracer = new PopupAlertTracker
+                        var specialPopupTracker = new PopupAlertTracker
                         {
                             MessageID = alert.MessageId,
                             MessageType = alert.AlertType.ToString(),
@@ -707,7 +707,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             SelectedTabId = TradeTabId
                         };
 
-                        _popupAlertTracker.Add(SpecialPopupKey, specialPopupTracer);
+                        _popupAlertTracker.Add(SpecialPopupKey, specialPopupTracker);
                     }
                 }
                 else
@@ -764,7 +764,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         windowInfo.Caption = System.Net.WebUtility.HtmlEncode(popupHeading);
                                               
                         var popupHandle = this._desktopAlert.Show(windowInfo);
-                        var popupTracer = new PopupAlertTracker
+                        var popupTracker = new PopupAlertTracker
                         {
                             MessageID = alert.MessageId,
                             MessageType = alert.AlertType.ToString(),
@@ -777,12 +777,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         };
 
                         //Update tracker with new popup                       
-                        _popupAlertTracker.Add(key, popupTracer);
+                        _popupAlertTracker.Add(key, popupTracker);
                     }
                     else if (!_popupAlertTracker.ContainsKey(key))
                     {
                         var popupHandle = this._desktopAlert.Show(windowInfo);
-                        var popupTracer = new PopupAlertTracker
+                        var popupTracker = new PopupAlertTracker
                         {
                             MessageID = alert.MessageId,
                             MessageType = alert.AlertType.ToString(),
@@ -793,7 +793,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             SelectedTabId = selectedTabId
                         };
 
-                        _popupAlertTracker.Add(key, popupTracer);
+                        _popupAlertTracker.Add(key, popupTracker);
                     }
                 }
             }
@@ -839,7 +839,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 }
 
                 //Play alert in async/queued
-                ThreadPool.QueueUserWorkItem(obj => _soundPlayer.PlaySync());
+                ThreadPool.QueueUserWorkItem(state => _soundPlayer.PlaySync());
 
                 //Lock sound playback for certain period of time. 
                 this._canPlaySound = false;
