@@ -1092,7 +1092,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         {
                             // TabIndex is set before OpenTool runs. SelectedTabId holds one of the
                             // tab ids, and the summary popup always carries TradeTabId.
-                            this.ContextViewModel.Value.BaseContext.TabIndex = ((PopupAlertTracker)alertTracker).SelectedTabId;
+                            this.ContextViewModel.Value.BaseContext.TabIndex = popupTracker.SelectedTabId;
                             this.ContextViewModel.Value.OpenTool.Execute(alertTracker.OpenToolName);
                             break;
                         }
@@ -1103,7 +1103,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         }
                         case NewsTool:
                         {
-                            this.OpenNewsStoryCommand.Execute((((PopupAlertTracker) alertTracker).StoryId));
+                            this.OpenNewsStoryCommand.Execute(popupTracker.StoryId);
                             break;
                         }
                         case AccountBrowserTool:
