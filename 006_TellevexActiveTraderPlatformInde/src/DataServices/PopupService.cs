@@ -565,7 +565,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
             string popupMessage = string.Empty;
             string popupHeading = string.Empty;
-            int selectedTabId = 0;
+            int selectedTabId = TradeTabId;
 
             string orderNumber = string.Empty;
 
