@@ -383,7 +383,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
             var numVisuals = VisualTreeHelper.GetChildrenCount(parent);
             for (var i = 0; i < numVisuals; i++)
             {
-                var v = (DependencyObject)VisualTreeHelper.GetChild(parent, i);
+                var v = VisualTreeHelper.GetChild(parent, i);
                 child = v as T;
                 if (child == null)
                 {
