@@ -383,11 +383,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
             var numVisuals = VisualTreeHelper.GetChildrenCount(parent);
             for (var i = 0; i < numVisuals; i++)
             {
-                var v = VisualTreeHelper.GetChild(parent, i);
-                child = v as T;
+                var visualChild = VisualTreeHelper.GetChild(parent, i);
+                child = visualChild as T;
                 if (child == null)
                 {
-                    child = GetVisualChild<T>(v);
+                    child = GetVisualChild<T>(visualChild);
                 }
                 if (child != null)
                 {
