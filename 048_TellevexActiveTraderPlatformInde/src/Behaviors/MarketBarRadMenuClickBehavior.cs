@@ -49,15 +49,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
         {
             if (e.OriginalSource is FrameworkElement)
             {
-                var objType = (e.OriginalSource as FrameworkElement).DataContext;
+                var dataContext = (e.OriginalSource as FrameworkElement).DataContext;
                 // Clicks on elements with no data context are ignored.
-                if (objType == null) return;
-                var objTypeName = objType.GetType().Name;
+                if (dataContext == null) return;
+                var dataContextTypeName = dataContext.GetType().Name;
                 // Command and CommandParamTypeName must be set; a null Command throws here once a
                 // data context is found. Only the short type name is compared, not the namespace.
-                if (objTypeName.ToUpper() == CommandParamTypeName.ToUpper() && Command.CanExecute(objType))
+                if (dataContextTypeName.ToUpper() == CommandParamTypeName.ToUpper() && Command.CanExecute(dataContext))
                 {
-                    Command.Execute(objType);
+                    Command.Execute(dataContext);
                 }
             }
         }
