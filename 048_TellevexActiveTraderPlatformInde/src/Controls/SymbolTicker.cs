@@ -244,11 +244,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
 
       private void OnSymbolTickerSizeChanged(object sender, SizeChangedEventArgs e)
       {
-         Size newSize = e.NewSize;
          // MinWidth only ever grows. For example, going from 80 to 120 wide sets MinWidth to 120,
          // and a later shrink to 100 leaves it at 120. This keeps the tile from narrowing as its
          // values change length.
-         if (newSize.Width > e.PreviousSize.Width)
+         if (e.NewSize.Width > e.PreviousSize.Width)
          {
             MinWidth = e.NewSize.Width;
          }
