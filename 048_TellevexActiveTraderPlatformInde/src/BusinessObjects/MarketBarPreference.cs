@@ -83,7 +83,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             get { return SafeCast<bool>(this[PreferenceType.Market, "IsMarketBarEnabled"]); }
             set
             {
-                this[PreferenceType.Market, "IsMarketBarEnabled"] = (object)value;
+                this[PreferenceType.Market, "IsMarketBarEnabled"] = value;
             }
         }
 
@@ -124,7 +124,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             // by the store; renaming one without the others silently stops persistence or
             // notification.
             get { return SafeCast<MarketBarMenuItemType>(this[PreferenceType.Market, "SelectedMarketBarType"]); }
-            set { this[PreferenceType.Market, "SelectedMarketBarType"] = (object)value; }
+            set { this[PreferenceType.Market, "SelectedMarketBarType"] = value; }
         }
 
         #endregion
@@ -138,19 +138,19 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         public bool IsAmexAdvanceIssues
         {
             get { return SafeCast<bool>(this[PreferenceType.Market, "IsAmexAdvanceIssues"]); }
-            set { this[PreferenceType.Market, "IsAmexAdvanceIssues"] = (object)value; }
+            set { this[PreferenceType.Market, "IsAmexAdvanceIssues"] = value; }
         }
 
         public bool IsAmexNewHighIssues
         {
             get { return SafeCast<bool>(this[PreferenceType.Market, "IsAmexNewHighIssues"]); }
-            set { this[PreferenceType.Market, "IsAmexNewHighIssues"] = (object)value; }
+            set { this[PreferenceType.Market, "IsAmexNewHighIssues"] = value; }
         }
 
         public bool IsAmexVolumeAdvance
         {
             get { return SafeCast<bool>(this[PreferenceType.Market, "IsAmexVolumeAdvance"]); }
-            set { this[PreferenceType.Market, "IsAmexVolumeAdvance"] = (object)value; }
+            set { this[PreferenceType.Market, "IsAmexVolumeAdvance"] = value; }
         }
         #endregion
 
@@ -159,18 +159,18 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         public bool IsNasdaqAdvanceIssues
         {
             get { return SafeCast<bool>(this[PreferenceType.Market, "IsNasdaqAdvanceIssues"]); }
-            set { this[PreferenceType.Market, "IsNasdaqAdvanceIssues"] = (object)value; }
+            set { this[PreferenceType.Market, "IsNasdaqAdvanceIssues"] = value; }
 
         }
         public bool IsNasdaqNewHighIssues
         {
             get { return SafeCast<bool>(this[PreferenceType.Market, "IsNasdaqNewHighIssues"]); }
-            set { this[PreferenceType.Market, "IsNasdaqNewHighIssues"] = (object)value; }
+            set { this[PreferenceType.Market, "IsNasdaqNewHighIssues"] = value; }
         }
         public bool IsNasdaqVolumeAdvance
         {
             get { return SafeCast<bool>(this[PreferenceType.Market, "IsNasdaqVolumeAdvance"]); }
-            set { this[PreferenceType.Market, "IsNasdaqVolumeAdvance"] = (object)value; }
+            set { this[PreferenceType.Market, "IsNasdaqVolumeAdvance"] = value; }
         }
         #endregion
 
@@ -178,17 +178,17 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         public bool IsNyseAdvanceIssues
         {
             get { return SafeCast<bool>(this[PreferenceType.Market, "IsNyseAdvanceIssues"]); }
-            set { this[PreferenceType.Market, "IsNyseAdvanceIssues"] = (object)value; }
+            set { this[PreferenceType.Market, "IsNyseAdvanceIssues"] = value; }
         }
         public bool IsNyseNewHighIssues
         {
             get { return SafeCast<bool>(this[PreferenceType.Market, "IsNyseNewHighIssues"]); }
-            set { this[PreferenceType.Market, "IsNyseNewHighIssues"] = (object)value; }
+            set { this[PreferenceType.Market, "IsNyseNewHighIssues"] = value; }
         }
         public bool IsNyseVolumeAdvance
         {
             get { return SafeCast<bool>(this[PreferenceType.Market, "IsNyseVolumeAdvance"]); }
-            set { this[PreferenceType.Market, "IsNyseVolumeAdvance"] = (object)value; }
+            set { this[PreferenceType.Market, "IsNyseVolumeAdvance"] = value; }
         }
         #endregion
 
