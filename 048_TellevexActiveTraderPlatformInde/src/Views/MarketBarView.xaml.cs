@@ -16,8 +16,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
 
             // Each view asks the factory for a view model and does not share it with the resource
             // dictionary's proxy.
-            var marketBarViewModel = new MarketBarViewModelLocator().ViewModel;
-            this.DataContext = marketBarViewModel;
+            this.DataContext = new MarketBarViewModelLocator().ViewModel;
 
             this.Unloaded += OnMarketBarViewUnloaded;
             this.Loaded += OnMarketBarViewLoaded;
