@@ -207,8 +207,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
 
             lock (_timerLock)
             {
-                ICollection dataContextAsCollection = null;
-                dataContextAsCollection = DataContext as ICollection;
+                ICollection dataContextAsCollection = DataContext as ICollection;
                 // An ICollection with a positive Count is accepted directly; otherwise the data
                 // context is enumerated and counted, so a plain IEnumerable with items still
                 // starts the timer and an empty or non-enumerable context never does.
