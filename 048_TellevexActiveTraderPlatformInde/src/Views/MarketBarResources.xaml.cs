@@ -10,10 +10,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
     {
         public MarketBarResources()
         {
-            DependencyObject root = null;
             // The design-mode check needs a dependency object, and the main window is the one
             // available while resources load.
-            root = Application.Current.MainWindow;
+            DependencyObject root = Application.Current.MainWindow;
             // The following auto-styling on MarketBarResources so it looks good in design time.
             if (DesignerProperties.GetIsInDesignMode(root))
             {
