@@ -84,17 +84,17 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
             {
                 // Both points are in their parents' coordinate spaces, not the screen, so the
                 // comparison only holds when both containers share one parent layout.
-                Point containerPointOnScreen = new Point();
-                Point filtersPointOnScreen = new Point();
-                containerPointOnScreen = OverflowContainer.TranslatePoint(new Point(0, 0), OverflowContainer.Parent as Panel);
-                filtersPointOnScreen = FiltersContainer.TranslatePoint(new Point(0, 0), FiltersContainer.Parent as Panel);
+                Point overflowPosition = new Point();
+                Point filtersPosition = new Point();
+                overflowPosition = OverflowContainer.TranslatePoint(new Point(0, 0), OverflowContainer.Parent as Panel);
+                filtersPosition = FiltersContainer.TranslatePoint(new Point(0, 0), FiltersContainer.Parent as Panel);
 
                 // The gap is measured from the right edge of the filters panel to the left edge of
                 // the overflow area. For example, an overflow left edge at 500 and filters at 100
                 // with width 420 gives -20, so the RadMenu is shown.
-                filtersPointOnScreen.X = filtersPointOnScreen.X + FiltersContainer.DesiredSize.Width;
-                int visibleItemsRatio = System.Convert.ToInt32(containerPointOnScreen.X - filtersPointOnScreen.X);
-                if (visibleItemsRatio <= 0) //FiltersContainer did act like stretch items.Need to show the overflow menu (RadMenu).
+                filtersPosition.X = filtersPosition.X + FiltersContainer.DesiredSize.Width;
+                int overflowGap = System.Convert.ToInt32(overflowPosition.X - filtersPosition.X);
+                if (overflowGap <= 0) //FiltersContainer did act like stretch items.Need to show the overflow menu (RadMenu).
                 {
 
                     for (int i = 0; i < OverflowContainer.Children.Count; i++)
