@@ -105,13 +105,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
                             // A hidden control is made transparent, disabled and moved back in
                             // z-order rather than collapsed, so the layout stays the same.
                             item.Opacity = 0;
-                            (item as Button).IsEnabled = false;
+                            item.IsEnabled = false;
                             Panel.SetZIndex(item, 0);
                         }
                         else if (item is RadMenu)
                         {
                             item.Opacity = 1;
-                            (item as RadMenu).IsEnabled = true;
+                            item.IsEnabled = true;
                             Panel.SetZIndex(item, 1);
                         }
                     }
@@ -124,13 +124,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
                         if (item is Button)
                         {
                             item.Opacity = 1;
-                            (item as Button).IsEnabled = true;
+                            item.IsEnabled = true;
                             Panel.SetZIndex(item, 1);
                         }
                         else if (item is RadMenu)
                         {
                             item.Opacity = 0;
-                            (item as RadMenu).IsEnabled = false;
+                            item.IsEnabled = false;
                             Panel.SetZIndex(item, 0);
                         }
                     }
@@ -146,13 +146,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
                     if (item is Button)
                     {
                         item.Opacity = 0;
-                        (item as Button).IsEnabled = false;
+                        item.IsEnabled = false;
                         Panel.SetZIndex(item, 0);
                     }
                     else if (item is RadMenu)
                     {
                         item.Opacity = 1;
-                        (item as RadMenu).IsEnabled = true;
+                        item.IsEnabled = true;
                         Panel.SetZIndex(item, 1);
                     }
                 }
