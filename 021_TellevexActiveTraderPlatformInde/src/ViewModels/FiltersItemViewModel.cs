@@ -1288,7 +1288,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             if (this.Quotes != null && this.Quotes.Count > 0)
             {
                 ((INotifyCollectionChanged)this.Quotes).CollectionChanged -= this.OnQuotesCollectionChanged;
-                var toremove = new List<string>();
+                var symbolsToRemove = new List<string>();
                 foreach (var item in this.Quotes)
                 {
                     // In Top Options Scans the underlying quotes were never streamed, so only
@@ -1296,19 +1296,19 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     // other category unsubscribes its quote symbols.
                     if (item.QuoteData != null && !this.isOptionsScanSubscribed)
                     {
-                        toremove.Add(item.QuoteData.Symbol);
+                        symbolsToRemove.Add(item.QuoteData.Symbol);
                     }
 
                     if (item.OptionQuoteData != null)
                     {
-                        toremove.Add(item.OptionQuoteData.Symbol);
+                        symbolsToRemove.Add(item.OptionQuoteData.Symbol);
                     }
 
                     item.PropertyChanged -= this.OnFilterDataPropertyChanged;
                     item.UnSubscribeFromQuoteChanges();
                 }
 
-                this.UnsubscribeQuoteStreaming(toremove);
+                this.UnsubscribeQuoteStreaming(symbolsToRemove);
                 // Setting Quotes to null means a second call finds nothing and returns, so this
                 // method can be called repeatedly without sending duplicate unsubscribes.
                 this.Quotes = null;
