@@ -40,10 +40,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
             // clear the datasource proxy
             if (Resources.Contains("dataContextProxy"))
             {
-                var datacontextproxy = (DataContextProxy)Resources["dataContextProxy"];
+                var dataContextProxy = (DataContextProxy)Resources["dataContextProxy"];
                 // The proxy's DataSource is cleared before the resource is removed, so bindings
                 // that go through the proxy no longer point at the view model.
-                datacontextproxy.ClearValue(DataContextProxy.DataSourceProperty);
+                dataContextProxy.ClearValue(DataContextProxy.DataSourceProperty);
                 Resources.Remove("dataContextProxy");
             }
 
