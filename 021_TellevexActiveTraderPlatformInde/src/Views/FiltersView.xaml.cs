@@ -24,9 +24,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
             // values only Closed.
             if (e.PropertyName.Equals("NeedViewAction"))
             {
-                ViewAction viewAction = _viewModel.NeedViewAction;
-
-                switch (viewAction)
+                switch (_viewModel.NeedViewAction)
                 {
                     case ViewAction.Closed:
                         CloseView();
