@@ -100,7 +100,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
             }
         }
 
-        private void SetInitialMaxWidths(double _widthHeader)
+        private void SetInitialMaxWidths(double headerWidth)
         {
         }
 
