@@ -17,7 +17,7 @@ namespace Tellevex.AdvancedChart.Common.ExportModels
             // holds, e.g. 250 records give 254.
             int rowcount = records.Count() + 4;
 
-            var sb = new StringBuilder();
+            var rowData = new StringBuilder();
             var rowHeader = new StringBuilder();
 
             // Base columns are Date, Open, High, Low, Close, Volume, plus Time for intraday;
@@ -35,31 +35,31 @@ namespace Tellevex.AdvancedChart.Common.ExportModels
                 colcount += externalHeaders.Count();
             }
 
-            foreach (PriceItem r in records)
+            foreach (PriceItem record in records)
             {
-                sb.AppendLine("<Row>");
+                rowData.AppendLine("<Row>");
                 // Every cell, numbers included, is written with type String.
-                sb.AppendFormat("<Cell><Data ss:Type=\"String\">{0}</Data></Cell>", r.Date);
+                rowData.AppendFormat("<Cell><Data ss:Type=\"String\">{0}</Data></Cell>", record.Date);
 
                 if (intraday)
-                    sb.AppendFormat("<Cell><Data ss:Type=\"String\">{0}</Data></Cell>", r.Time);
+                    rowData.AppendFormat("<Cell><Data ss:Type=\"String\">{0}</Data></Cell>", record.Time);
 
-                sb.AppendFormat("<Cell><Data ss:Type=\"String\">{0}</Data></Cell>", r.Open);
-                sb.AppendFormat("<Cell><Data ss:Type=\"String\">{0}</Data></Cell>", r.High);
-                sb.AppendFormat("<Cell><Data ss:Type=\"String\">{0}</Data></Cell>", r.Low);
-                sb.AppendFormat("<Cell><Data ss:Type=\"String\">{0}</Data></Cell>", r.Close);
-                sb.AppendFormat("<Cell><Data ss:Type=\"String\">{0}</Data></Cell>", r.Volume);
+                rowData.AppendFormat("<Cell><Data ss:Type=\"String\">{0}</Data></Cell>", record.Open);
+                rowData.AppendFormat("<Cell><Data ss:Type=\"String\">{0}</Data></Cell>", record.High);
+                rowData.AppendFormat("<Cell><Data ss:Type=\"String\">{0}</Data></Cell>", record.Low);
+                rowData.AppendFormat("<Cell><Data ss:Type=\"String\">{0}</Data></Cell>", record.Close);
+                rowData.AppendFormat("<Cell><Data ss:Type=\"String\">{0}</Data></Cell>", record.Volume);
 
-                if (r.IndicatorData != null)
+                if (record.IndicatorData != null)
                 {
-                    foreach (var indicator in r.IndicatorData)
+                    foreach (var indicator in record.IndicatorData)
                     {
                         var data = indicator;
-                        sb.AppendFormat("<Cell><Data ss:Type=\"String\">{0}</Data></Cell>", data);
+                        rowData.AppendFormat("<Cell><Data ss:Type=\"String\">{0}</Data></Cell>", data);
                     }
                 }
 
-                sb.AppendLine("</Row>");
+                rowData.AppendLine("</Row>");
             }
 
             // The template is loaded as a WPF pack resource, so this needs a running Application
@@ -76,7 +76,7 @@ namespace Tellevex.AdvancedChart.Common.ExportModels
             xmlText = xmlText.Replace("[ROWHEADER]", rowHeader.ToString());
             xmlText = xmlText.Replace("[ROWCOUNT]", rowcount.ToString());
             xmlText = xmlText.Replace("[COLUMNCOUNT]", colcount.ToString());
-            xmlText = xmlText.Replace("[ROWDATA]", sb.ToString());
+            xmlText = xmlText.Replace("[ROWDATA]", rowData.ToString());
             xmlText = xmlText.Replace("[TABNAME]", tabName);
             xmlText = xmlText.Replace("[DOWNLOADTIME]", string.Format(TimeStampFormat, marketTimeStamp));
 
