@@ -54,8 +54,7 @@ namespace Tellevex.AdvancedChart.Common.ExportModels
                 {
                     foreach (var indicator in record.IndicatorData)
                     {
-                        var data = indicator;
-                        rowData.AppendFormat("<Cell><Data ss:Type=\"String\">{0}</Data></Cell>", data);
+                        rowData.AppendFormat("<Cell><Data ss:Type=\"String\">{0}</Data></Cell>", indicator);
                     }
                 }
 
