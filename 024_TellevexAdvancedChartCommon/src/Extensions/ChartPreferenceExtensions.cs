@@ -19,13 +19,13 @@ namespace Tellevex.AdvancedChart.Common.Extensions
 
         public static string Serialize(this ChartPreference preference)
         {
-            using (TextWriter textWritter = new StringWriter())
+            using (TextWriter textWriter = new StringWriter())
             {
                 // The XML is written on one line with no indentation.
                 _chartPreferenceSerializer.Serialize(
-                    XmlWriter.Create(textWritter, new XmlWriterSettings { NewLineHandling = NewLineHandling.None, Indent = false }),
+                    XmlWriter.Create(textWriter, new XmlWriterSettings { NewLineHandling = NewLineHandling.None, Indent = false }),
                     preference);
-                return textWritter.ToString();
+                return textWriter.ToString();
             }
         }
 
