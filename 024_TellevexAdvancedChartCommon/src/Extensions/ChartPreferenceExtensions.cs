@@ -40,9 +40,7 @@ namespace Tellevex.AdvancedChart.Common.Extensions
                 return null;
             }
 
-            string xml = preference;
-
-            using (StringReader textReader = new StringReader(xml))
+            using (StringReader textReader = new StringReader(preference))
             {
                 try
                 {                    
@@ -96,9 +94,7 @@ namespace Tellevex.AdvancedChart.Common.Extensions
                 return new List<string>();
             }
 
-            string xml = chartViewsPreference;
-
-            using (StringReader textReader = new StringReader(xml))
+            using (StringReader textReader = new StringReader(chartViewsPreference))
             {
                 try
                 {
