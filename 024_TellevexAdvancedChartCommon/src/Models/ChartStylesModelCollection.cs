@@ -177,10 +177,8 @@ namespace Tellevex.AdvancedChart.Common.Models
         {
             // This is an exact, case-sensitive match. It returns null when no entry has that name,
             // including the point-and-figure name.
-            var styleModel = this.Where(model => (model.Name == styleName))
+            return this.Where(model => (model.Name == styleName))
                                      .FirstOrDefault();
-
-            return styleModel;
         }
 
         /// <summary>
@@ -241,10 +239,8 @@ namespace Tellevex.AdvancedChart.Common.Models
         {
             // Matching is by style kind rather than by reference, so a ChartStyle created
             // elsewhere can still be mapped back to its catalogue entry.
-            var styleModel = this.Where(model => (IsSameStyle(model.ChartStyle, style)))
+            return this.Where(model => (IsSameStyle(model.ChartStyle, style)))
                                      .FirstOrDefault();
-
-            return styleModel;
         }
 
         public static bool IsSameStyle(ChartStyle lhs, ChartStyle rhs)
