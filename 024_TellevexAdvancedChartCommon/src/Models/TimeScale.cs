@@ -162,31 +162,31 @@ namespace Tellevex.AdvancedChart.Common.Models
 
                 // Use the bar dates instead of DateTime.AddDays to account for work holidays, in case for example if endDate is 4/1/13 and we want to get start date for 5-day chart,
                 // the chart would only display four days' worth of data since 3/30/13 is Hoiday (Good Friday).
-                var dateTime = _endDate;
+                var startDate = _endDate;
                 // Starts at the second-to-last bar. Each pass skips the bars that fall on the
                 // current date and then moves to the day before.
-                for (int i = bars.Count - 2; daysBack > 0; daysBack--)
+                for (int barIndex = bars.Count - 2; daysBack > 0; daysBack--)
                 {
                     // Find the next matching work day in history
-                    while (i >= 0 && dateTime.Date == bars.Date[i].Date)
+                    while (barIndex >= 0 && startDate.Date == bars.Date[barIndex].Date)
                     {
-                        i--;
+                        barIndex--;
                     }
 
                     // If history runs out, the remaining days are subtracted as calendar days. For
                     // example, 2 days still owed when the bars end moves the date back by 2 plain
                     // days.
-                    if (i < 0)
+                    if (barIndex < 0)
                     {
-                        dateTime = dateTime.AddDays(-daysBack);
+                        startDate = startDate.AddDays(-daysBack);
                         break;
                     }
 
-                    dateTime = bars.Date[i];
+                    startDate = bars.Date[barIndex];
                 }
 
                 // Cut to midnight so the whole first day is shown.
-                _startDate = dateTime.Date;
+                _startDate = startDate.Date;
             }
         }
 
