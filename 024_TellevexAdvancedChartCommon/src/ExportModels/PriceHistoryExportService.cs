@@ -40,10 +40,10 @@ namespace Tellevex.AdvancedChart.Common.ExportModels
         /// </summary>
         private static IEnumerable<PriceItem> CreateExportList(Bars bars)
         {
-            var list = new List<PriceItem>();
+            var priceItems = new List<PriceItem>();
             for (int i = 0; i < bars.Count; i++)
             {
-                list.Add(new PriceItem
+                priceItems.Add(new PriceItem
                 {                           
                     Date = bars.Date[i].ToString("MM/dd/yyyy"),
                     Time = bars.Date[i].ToString("h:mm tt"),
@@ -55,7 +55,7 @@ namespace Tellevex.AdvancedChart.Common.ExportModels
                     Volume = bars.Volume[i]
                 });
             }
-            return list;
+            return priceItems;
         }
     }
 }
