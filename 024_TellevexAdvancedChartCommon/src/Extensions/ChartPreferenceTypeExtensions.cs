@@ -35,7 +35,7 @@ namespace Tellevex.AdvancedChart.Common.Extensions
         /// </summary>
         public static List<ChartPreferenceType> ToList(this ChartPreferenceType preferences)
         {
-            var list = new List<ChartPreferenceType>();
+            var singleTypes = new List<ChartPreferenceType>();
             var types = Enum.GetValues(typeof(ChartPreferenceType));
             // Adding enums into list from lowest to highest to keep things in right order.
             foreach (ChartPreferenceType type in types)
@@ -48,12 +48,12 @@ namespace Tellevex.AdvancedChart.Common.Extensions
                     default:
                         if (preferences.HasFlag(type))
                         {
-                            list.Add(type);
+                            singleTypes.Add(type);
                         }
                         break;
                 }
             }
-            return list;
+            return singleTypes;
         }
     }
 }
