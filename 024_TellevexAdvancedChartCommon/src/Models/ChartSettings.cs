@@ -93,7 +93,7 @@ namespace Tellevex.AdvancedChart.Common.Models
                 {
                     // The previous mode is kept so that the toolbar button that was checked is
                     // also told to refresh to unchecked.
-                    var oldPricingAxisChecked = _pricingAxis;
+                    var oldPricingAxis = _pricingAxis;
                     _pricingAxis = value;
 
                     RaisePropertyChanged("PricingAxis");
@@ -101,7 +101,7 @@ namespace Tellevex.AdvancedChart.Common.Models
                     // The old mode is raised first and the new one second, so exactly the two
                     // affected toolbar bindings re-evaluate. For example, a change from Linear to
                     // Percent raises IsLinearAxisChecked and then IsPercentAxisChecked.
-                    RaisePricingAxisCheckedPropertyChanged(oldPricingAxisChecked);
+                    RaisePricingAxisCheckedPropertyChanged(oldPricingAxis);
                     RaisePricingAxisCheckedPropertyChanged(_pricingAxis);
                 }
             }
