@@ -525,7 +525,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     // so dictionary keys without a match are omitted.
                     return (from p in this.Positions
                             where p.Value.FirstOrDefault(pos => pos.Symbol.Equals(this.BaseContext.Symbol)) != null
-                            select p).ToDictionary(a => a.Key, b => b.Value.Where(pos => pos.Symbol.Equals(this.BaseContext.Symbol)).ToList());
+                            select p).ToDictionary(entry => entry.Key, entry => entry.Value.Where(pos => pos.Symbol.Equals(this.BaseContext.Symbol)).ToList());
                 }
 
                 return null;
@@ -574,7 +574,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     || contextSecType == SecurityType.MutualMoney || contextSecType == SecurityType.Unknown))
                 {
                     // Symbol match is an exact, case-sensitive string comparison.
-                    return this.Positions.Any(a => a.Value.Any(pos => pos.Symbol.Equals(this.BaseContext.Symbol)));
+                    return this.Positions.Any(entry => entry.Value.Any(pos => pos.Symbol.Equals(this.BaseContext.Symbol)));
                 }
                 
                 return false;
@@ -1351,9 +1351,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                         // null check to choose the order action.
                         CollapseContextMenu(radMenuItem);
 
-                        Context tempContext = new Context();
-                        tempContext.Symbol = this.BaseContext.Symbol;
-                        tempContext["endpoint"] = "Trade";
+                        Context browserContext = new Context();
+                        browserContext.Symbol = this.BaseContext.Symbol;
+                        browserContext["endpoint"] = "Trade";
 
 
                         //The default account is not enough to launch/ book intl trade unless it is multicurrency enabled. Hence looking for other accounts 
@@ -1372,7 +1372,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                         // instead.
                         if (defaultAccount != null && defaultAccount.IsMultiCurrencyEnabled)
                         {
-                            tempContext.AccountNumber = defaultAccount.Number;
+                            browserContext.AccountNumber = defaultAccount.Number;
                         }
                         else
                         {
@@ -1382,7 +1382,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                             {
                                 if (account.IsMultiCurrencyEnabled)
                                 {
-                                    tempContext.AccountNumber = account.Number;
+                                    browserContext.AccountNumber = account.Number;
                                     break;
                                 }
                             }
@@ -1393,15 +1393,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                         {
                             // Only the exact headers "Buy" and "Sell" set an action. Any other
                             // header leaves OrderAction unset.
-                            tempContext.OrderAction = "B";
+                            browserContext.OrderAction = "B";
                         }
                         else if ((menuItem as RadMenuItem).Header.ToString() == "Sell")
                         {
-                            tempContext.OrderAction = "S";
+                            browserContext.OrderAction = "S";
                         }
 
                         // "H" is always sent as the order type for this ticket.
-                        tempContext.OrderType = "H";
+                        browserContext.OrderType = "H";
 
                         OmnitureSubject omnitureSubject = new OmnitureSubject()
                         {
@@ -1415,7 +1415,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
                         // The usage event is posted before the browser is launched, so it is
                         // recorded even if the launch fails.
-                        LaunchBrowser.Execute(tempContext); 
+                        LaunchBrowser.Execute(browserContext); 
                     }));
             }
         }
@@ -1470,19 +1470,19 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                             }
 
 
-                            Context tempContext = new Context();
+                            Context browserContext = new Context();
                             // CUSIP is copied only when present, for every link and not just fund
                             // links.
                             if (this.BaseContext.ContainsKey("CUSIP"))
                             {
-                                tempContext["CUSIP"] = (string)this.BaseContext["CUSIP"];
+                                browserContext["CUSIP"] = (string)this.BaseContext["CUSIP"];
                             }
 
                             // IV Index is looked up on the underlying, not the option symbol.
                             if (browserEndpoint == "IVIndex")
                             {
                                 //Pass the underlying symbol
-                                tempContext.Symbol = GetUnderlyingFromOption(this.BaseContext.Symbol);
+                                browserContext.Symbol = GetUnderlyingFromOption(this.BaseContext.Symbol);
                                 //For IVINdex link we need to record omniture as well.
                                 if (this.BaseContext["ContractName"] != null)
                                 {
@@ -1498,10 +1498,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                             }
                             else
                             {
-                                tempContext.Symbol = this.BaseContext.Symbol;
+                                browserContext.Symbol = this.BaseContext.Symbol;
                             }
-                            tempContext["endpoint"] = browserEndpoint;
-                            LaunchBrowser.Execute(tempContext);
+                            browserContext["endpoint"] = browserEndpoint;
+                            LaunchBrowser.Execute(browserContext);
                         }
                     }));
             }
@@ -1523,8 +1523,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                         CollapseContextMenu(args as RadMenuItem);
                         string endpoint = string.Empty;
 
-                        Context tempContext = new Context();
-                        tempContext.Symbol = this.BaseContext.Symbol;
+                        Context browserContext = new Context();
+                        browserContext.Symbol = this.BaseContext.Symbol;
 
                         SecurityType secType = GetFirstContextSecurityType();
                         // The research endpoint depends only on the first context's security type.
@@ -1545,7 +1545,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                 // symbol alone.
                                 if (this.BaseContext != null && this.BaseContext.ContainsKey("CUSIP"))
                                 {
-                                    tempContext["CUSIP"] = (string)this.BaseContext["CUSIP"];
+                                    browserContext["CUSIP"] = (string)this.BaseContext["CUSIP"];
                                 }
                                 break;
                             case SecurityType.Bond:
@@ -1559,7 +1559,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                 break;
                         }
 
-                        tempContext["endpoint"] = endpoint;
+                        browserContext["endpoint"] = endpoint;
                         OmnitureSubject subject = new OmnitureSubject()
                         {
                             SourceViewname = this.BaseContext["ContractName"] != null && ((string)this.BaseContext["ContractName"]).Equals("OptionAnalyticsView")
@@ -1569,7 +1569,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                             TargetAction = "Research"
                         };
                         MessagingService<OmnitureSubject>.Instance.NotifyObservers(subject);
-                        LaunchBrowser.Execute(tempContext);
+                        LaunchBrowser.Execute(browserContext);
                     }));
             }
         }
@@ -1622,9 +1622,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             {
                 return _launchBrowserCommandWithContext ??
                     (_launchBrowserCommandWithContext = new RelayCommand<Context>(
-                    (obj) =>
+                    (parameter) =>
                     {
-                        LaunchBrowser.Execute(obj);
+                        LaunchBrowser.Execute(parameter);
                     }));
             }
         }
@@ -1638,7 +1638,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             {
                 return _onlineOptionAgreementCommand ??
                     (_onlineOptionAgreementCommand = new RelayCommand<object>(
-                    (obj) =>
+                    (parameter) =>
                     {
                         // Launch the Online Agreement page
                         LaunchBrowser.Execute("OPTION_AGREEMENT");
@@ -1791,9 +1791,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         void AddSymbolToWatchList(WatchListRequest watchListRequest)
         {
             // create request
-            var watchListResponse = new Request<WatchListRequest, ResponseWrapper<bool>>(watchListRequest, null);
+            var request = new Request<WatchListRequest, ResponseWrapper<bool>>(watchListRequest, null);
             // invoke request
-            watchListResponse.Invoke(_watchListService);
+            request.Invoke(_watchListService);
         }
         
         /// <summary>
@@ -1808,7 +1808,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
             //Determines if the context need to ignore while opening a tool
             Context contextItem = null;
-            List<Context> tempList = null;
+            List<Context> contexts = null;
 
             // Without context, a fresh Context carries just the symbol and type. Action, quantity
             // and account from the menu source stay behind, and only one context is opened even
@@ -1823,15 +1823,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     contextItem["SecurityType"] = this.BaseContext["SecurityType"];
                 }
 
-                tempList = new List<Context>();
-                tempList.Add(contextItem);
+                contexts = new List<Context>();
+                contexts.Add(contextItem);
             }
             else
             {
                 // With context, the shared default context and the whole list are used. Changes
                 // made below, such as quantity and action, are written into the live selection.
                 contextItem = this.BaseContext;
-                tempList = this._contextList;
+                contexts = this._contextList;
             }
 
 
@@ -1862,9 +1862,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 // and skip it for a simulated position.
                 if (menuName == "Trade")
                 {
-                    foreach (Context tempContext in tempList)
+                    foreach (Context context in contexts)
                     {
-                        AdjustQuantityBasedOnAction(tempContext, menuName);
+                        AdjustQuantityBasedOnAction(context, menuName);
                     }
                 }
                 else if (menuName != "Trade" && !Convert.ToBoolean(contextItem["IsSimulatedPosition"]))
@@ -1903,11 +1903,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 {
                     if (tagname == "MultiTradeView")
                     {
-                        foreach (Context tempContext in tempList)
+                        foreach (Context context in contexts)
                         {
                             // Each context uses its own TradeAction, because a multi-trade can mix
                             // buys and sells.
-                            AdjustQuantityBasedOnAction(tempContext, tempContext.TradeAction, true);
+                            AdjustQuantityBasedOnAction(context, context.TradeAction, true);
                         }
                     }
                     else
@@ -1934,8 +1934,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 {
                     // The menu action is saved to MLOAction before ContextAction is overwritten
                     // with the strategy. Swapping these two lines loses the action.
-                    tempList[0]["MLOAction"] = tempList[0]["ContextAction"];
-                    tempList[0]["ContextAction"] = tempList[0]["Strategy"];
+                    contexts[0]["MLOAction"] = contexts[0]["ContextAction"];
+                    contexts[0]["ContextAction"] = contexts[0]["Strategy"];
                     tagname = "MLOTradeManagerView";
                 }
                 else
@@ -2010,12 +2010,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                             //looping through accounts to see if we can find a match
                             bool strategyMatched = false;
 
-                            foreach (Account accObj in Accounts)
+                            foreach (Account account in Accounts)
                             {
                                 // Called without the context-menu flag, so IronCondor and
                                 // PutRatioSpread are never accepted directly. Only their mapped
                                 // strategies match.
-                                List<OptionStrategy> strategies = GetStrategiesBasedOnOptionLevel(accObj.OptionLevel, accObj.OptionsSpreadEnabled);
+                                List<OptionStrategy> strategies = GetStrategiesBasedOnOptionLevel(account.OptionLevel, account.OptionsSpreadEnabled);
                                 // A null list means level "N". That account cannot match.
                                 if (strategies != null && strategies.Contains(action))
                                 {
@@ -2106,11 +2106,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     }
                 }
                 List<Context> arguments = new List<Context>();
-                foreach (Context tempContext in tempList)
+                foreach (Context context in contexts)
                 {
                     // Each view gets its own copy of the contexts, so later menu use does not
                     // change an open view's context.
-                    arguments.Add(tempContext.Clone() as Context);
+                    arguments.Add(context.Clone() as Context);
                 }
 
                 // Views are added at background dispatcher priority through the deferred action
@@ -2372,10 +2372,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         /// <summary>
         /// Adjust the quantity based on the action selected
         /// </summary>
-        /// <param name="tempContext">context object</param>
+        /// <param name="context">context object</param>
         /// <param name="targetAction">action selected</param>
         /// <param name="isTradeActionKey">Trade action symbol</param>
-        private void AdjustQuantityBasedOnAction(Context tempContext, string targetAction, bool isTradeActionKey = false)
+        private void AdjustQuantityBasedOnAction(Context context, string targetAction, bool isTradeActionKey = false)
         {
             // A null action leaves the quantity unchanged.
             if(targetAction == null)
@@ -2384,62 +2384,62 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             }
 
             //If position is long
-            if (tempContext.OrderQuantity > 0)
+            if (context.OrderQuantity > 0)
             {
                 //Context menu use case like buy/ sell etc
                 if (!isTradeActionKey)
                 {
                     //Any menu other than the closing sell actions, set qty to zero
-                    if (!((targetAction == "Sell" && tempContext.AccountType != "Short")
-                        || (targetAction == "Sell Short" && tempContext.AccountType == "Short")
+                    if (!((targetAction == "Sell" && context.AccountType != "Short")
+                        || (targetAction == "Sell Short" && context.AccountType == "Short")
                         || targetAction == "Sell to Close" || targetAction == "Sell Shares" || targetAction == "Exchange Shares"))
                     {
-                        tempContext.OrderQuantity = 0;
+                        context.OrderQuantity = 0;
                     }
                 }
                 //Action menu use case like TradeActions
                 else
                 {
                     //Any menu other than the closing sell actions, set qty to zero
-                    if (!((targetAction == "Sell" && tempContext.AccountType != "Short")
-                        || (targetAction == "SellShort" && tempContext.AccountType == "Short")
+                    if (!((targetAction == "Sell" && context.AccountType != "Short")
+                        || (targetAction == "SellShort" && context.AccountType == "Short")
                         || targetAction == "SellToClose" || targetAction == "Sell Shares" || targetAction == "Exchange Shares"))
                     {
-                        tempContext.OrderQuantity = 0;
+                        context.OrderQuantity = 0;
                     }
                 }
             }
             //If position is short
-            else if (tempContext.OrderQuantity < 0)
+            else if (context.OrderQuantity < 0)
             {
                 //Context menu use case like buy/ sell etc
                 if (!isTradeActionKey)
                 {
                     //Any menu other than the closing buy actions, set qty to zero
-                    if ((targetAction == "Buy" && tempContext.AccountType != "Short")
-                        || (targetAction == "Buy to Cover" && tempContext.AccountType == "Short")
+                    if ((targetAction == "Buy" && context.AccountType != "Short")
+                        || (targetAction == "Buy to Cover" && context.AccountType == "Short")
                         || targetAction == "Buy to Close")
                     {
-                        tempContext.OrderQuantity = Math.Abs(tempContext.OrderQuantity);
+                        context.OrderQuantity = Math.Abs(context.OrderQuantity);
                     }
                     else
                     {
-                        tempContext.OrderQuantity = 0;
+                        context.OrderQuantity = 0;
                     }
                 }
                 //Action menu use case like TradeActions
                 else
                 {
                     //Any menu other than the closing buy actions, set qty to zero
-                    if ((targetAction == "Buy" && tempContext.AccountType != "Short")
-                        || (targetAction == "BuyToCover" && tempContext.AccountType == "Short")
+                    if ((targetAction == "Buy" && context.AccountType != "Short")
+                        || (targetAction == "BuyToCover" && context.AccountType == "Short")
                         || targetAction == "BuyToClose")
                     {
-                        tempContext.OrderQuantity = Math.Abs(tempContext.OrderQuantity);
+                        context.OrderQuantity = Math.Abs(context.OrderQuantity);
                     }
                     else
                     {
-                        tempContext.OrderQuantity = 0;
+                        context.OrderQuantity = 0;
                     }
                 }
             }
@@ -2835,8 +2835,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 else
                 {
                     //Alert warning
-                    ATMessageWindow mButtonTypeWindow = new ATMessageWindow("", "This watch list contains the maximum allowed 50 symbols. \nPlease select another watch list.", MessageButtonType.OK, MessageIconType.None);
-                    mButtonTypeWindow.ShowDialog();
+                    ATMessageWindow messageWindow = new ATMessageWindow("", "This watch list contains the maximum allowed 50 symbols. \nPlease select another watch list.", MessageButtonType.OK, MessageIconType.None);
+                    messageWindow.ShowDialog();
                 }
             }
 
@@ -2899,14 +2899,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         {
             get
             {
-                SecurityType secuType = this.GetFirstContextSecurityType();
+                SecurityType secType = this.GetFirstContextSecurityType();
 
                 // CustomWatchList is null until the first watch-list response arrives. Until then,
                 // no watch list is available.
                 if (CustomWatchList != null && CustomWatchList.Count > 0 && !string.IsNullOrWhiteSpace(BaseContext.Symbol)
-                    && (secuType == SecurityType.Eqty || secuType == SecurityType.OptionLeg
-                    || secuType == SecurityType.Mutual || secuType == SecurityType.Index
-                    || secuType == SecurityType.Etf || secuType == SecurityType.IntlEqty))
+                    && (secType == SecurityType.Eqty || secType == SecurityType.OptionLeg
+                    || secType == SecurityType.Mutual || secType == SecurityType.Index
+                    || secType == SecurityType.Etf || secType == SecurityType.IntlEqty))
                 {
                     // Adding to a watch list is offered only for one selected security.
                     return !IsMultipleContext; //We need add to watch list only to single context menu not for multiple context
