@@ -1389,13 +1389,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                         }
 
                         // The order action is derived from the header of the selected menu item
-                        if ((menuItem as RadMenuItem).Header.ToString() == "Buy")
+                        if (radMenuItem.Header.ToString() == "Buy")
                         {
                             // Only the exact headers "Buy" and "Sell" set an action. Any other
                             // header leaves OrderAction unset.
                             browserContext.OrderAction = "B";
                         }
-                        else if ((menuItem as RadMenuItem).Header.ToString() == "Sell")
+                        else if (radMenuItem.Header.ToString() == "Sell")
                         {
                             browserContext.OrderAction = "S";
                         }
@@ -1598,12 +1598,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                             CollapseContextMenu(radMenuItem);
                             // For menu items the endpoint comes from Tag, unlike
                             // LaunchResearchLink, which uses Header.
-                            context["endpoint"] = (radMenuItem).Tag;
+                            context["endpoint"] = radMenuItem.Tag;
                         }
                         else if (param is string)
                         {
-                            var endpoint = param as string;
-                            context["endpoint"] = endpoint;
+                            context["endpoint"] = param as string;
                         }
 
                         // An argument that is neither a menu item nor a string still launches the
@@ -2110,7 +2109,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 {
                     // Each view gets its own copy of the contexts, so later menu use does not
                     // change an open view's context.
-                    arguments.Add(context.Clone() as Context);
+                    arguments.Add(context.Clone());
                 }
 
                 // Views are added at background dispatcher priority through the deferred action
