@@ -239,15 +239,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             {
                 for (int i = 0; i < _newsHeadLines.Count; i++)
                 {
-                    var nhl = _newsHeadLines.ElementAt(i);
-                    if (nhl.Value != null)
+                    var searchHeadLines = _newsHeadLines.ElementAt(i);
+                    if (searchHeadLines.Value != null)
                     {
-                        foreach (Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.NewsHeadLine story in nhl.Value)
+                        foreach (Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.NewsHeadLine headLine in searchHeadLines.Value)
                         {
                             // Throws if a headline has a null StoryId.
-                            if (story.StoryId.Equals(request.RequestParams.StoryID))
+                            if (headLine.StoryId.Equals(request.RequestParams.StoryID))
                             {
-                                story.IsStoryRead = true;
+                                headLine.IsStoryRead = true;
                                 isUpdated = true;
                             }
                         }
