@@ -724,15 +724,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         /// </summary>
         private void ConvertTopicCodes(IEnumerable<ITopicCode> codes, Collection<NewsTopicCodes> topicCodes)
         {
-            Collection<NewsTopicCodes> interimTopoicCodes = new Collection<NewsTopicCodes>();
+            Collection<NewsTopicCodes> topLevelCodes = new Collection<NewsTopicCodes>();
 		    NewsTopicCodes parentNode = null;
 
             foreach (var code in codes)
             {
-				NewsTopicCodes ntc = new NewsTopicCodes();
-				ntc.Code = code.Code;
-				ntc.Description = code.Description;
-                if (ntc.Code.Contains("."))
+				NewsTopicCodes topicNode = new NewsTopicCodes();
+				topicNode.Code = code.Code;
+				topicNode.Description = code.Description;
+                if (topicNode.Code.Contains("."))
                 {
 				    // A child that appears before any parent is dropped, with a warning when
 				    // warnings are enabled.
@@ -740,23 +740,23 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 				    {
 					    parentNode.HasChildren = true;
 					    parentNode.Children = parentNode.Children ?? new ObservableCollection<NewsTopicCodes>(); 
-					    parentNode.Children.Add(ntc);
+					    parentNode.Children.Add(topicNode);
 				    }
                     else if (Logger.IsWarnEnabled)
                     {
-                        string warnMessage = string.Format("Convert topic codes - parent missing for {0} - {1}", ntc.Code, ntc.Description);
+                        string warnMessage = string.Format("Convert topic codes - parent missing for {0} - {1}", topicNode.Code, topicNode.Description);
                         Logger.Warn(MethodInfo.GetCurrentMethod(), warnMessage);
                     }
                 }
                 else
                 {
-					parentNode = ntc;
-                    interimTopoicCodes.Add(ntc);
+					parentNode = topicNode;
+                    topLevelCodes.Add(topicNode);
                 }
 			}
 
             // Only top level codes are sorted by description; children keep the service order.
-            foreach (var topicCode in interimTopoicCodes.OrderBy(tc => tc.Description))
+            foreach (var topicCode in topLevelCodes.OrderBy(tc => tc.Description))
             {
                 topicCodes.Add(topicCode);
             }
@@ -968,38 +968,38 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 		/// Runs on the response thread and holds thisProcessHeadLineLock, so batches are converted
 		/// one at a time; the UI work is queued, not done here.
 		/// </summary>
-		private void ProcessNewsHeadLine(Dictionary<string, UnFormattedNewsHeadLines> lstHeadLine)
+		private void ProcessNewsHeadLine(Dictionary<string, UnFormattedNewsHeadLines> headLineBatch)
 		{
 			bool lockTaken = false;
             try
 			{
 				Monitor.Enter(thisProcessHeadLineLock, ref lockTaken);
 				
-                if(lstHeadLine != null)
+                if(headLineBatch != null)
                 {
                     NewsAlertSubject newsAlertSubject = new NewsAlertSubject();
                     // ElementAt on a dictionary walks the entries each time; the dictionaries
                     // queued here only ever hold one entry.
-                    for (int _index = 0; _index < lstHeadLine.Count; _index++)
+                    for (int index = 0; index < headLineBatch.Count; index++)
                     {
                         ObservableCollection<NewsHeadLine> headlines;
-                        if (_serviceHeadLine.TryGetValue(lstHeadLine.ElementAt(_index).Key, out headlines))
+                        if (_serviceHeadLine.TryGetValue(headLineBatch.ElementAt(index).Key, out headlines))
                         {
-                            UnFormattedNewsHeadLines unformattedHeadlines = lstHeadLine.ElementAt(_index).Value;
+                            UnFormattedNewsHeadLines unformattedHeadlines = headLineBatch.ElementAt(index).Value;
 
                             if (unformattedHeadlines != null && unformattedHeadlines.HeadLines != null)
                             {
                                 foreach (var headline in unformattedHeadlines.HeadLines)
                                 {
-                                    NewsHeadLine headLines = new NewsHeadLine(headline.ResourceID, headline.HeadlineText);
-                                    headLines.IsUpdate = headline.IsUpdate;
-                                    headLines.Provider = headline.WireDescription;
-                                    headLines.ProviderID = headline.ProvideName;
-                                    headLines.StoryDate = headline.PublishedDateTime;
-                                    headLines.SymbolList = GetValidSymbols(headline.TickerSymbols, unformattedHeadlines.RequestedSymbols);
-                                    headLines.Synopsis = headline.Synopsis;
-                                    headLines.SearchKey = lstHeadLine.ElementAt(_index).Key;//To Identify Headline belongs to which Request
-                                    headLines.IsStoryRead = _storyReadList.Contains(headline.ResourceID);
+                                    NewsHeadLine newHeadLine = new NewsHeadLine(headline.ResourceID, headline.HeadlineText);
+                                    newHeadLine.IsUpdate = headline.IsUpdate;
+                                    newHeadLine.Provider = headline.WireDescription;
+                                    newHeadLine.ProviderID = headline.ProvideName;
+                                    newHeadLine.StoryDate = headline.PublishedDateTime;
+                                    newHeadLine.SymbolList = GetValidSymbols(headline.TickerSymbols, unformattedHeadlines.RequestedSymbols);
+                                    newHeadLine.Synopsis = headline.Synopsis;
+                                    newHeadLine.SearchKey = headLineBatch.ElementAt(index).Key;//To Identify Headline belongs to which Request
+                                    newHeadLine.IsStoryRead = _storyReadList.Contains(headline.ResourceID);
 
                                     // The collections are bound to the UI, so insertion and alerts
                                     // run on the UI thread through UISync.Post, not on this worker
@@ -1007,7 +1007,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                                     UISync.Post(delegate
                                                     {
                                                         //Find the Index Position and Insert
-                                                        if (!headlines.Any(h => h.StoryId.Equals(headLines.StoryId)))
+                                                        if (!headlines.Any(h => h.StoryId.Equals(newHeadLine.StoryId)))
                                                         {
                                                             // The list is kept newest first; the new headline
                                                             // goes before the first older one, after any with
@@ -1015,7 +1015,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                                                             int insertIndex = 0;
                                                             foreach(var hdline in headlines)
                                                             {
-                                                                if(hdline.StoryDate < headLines.StoryDate)
+                                                                if(hdline.StoryDate < newHeadLine.StoryDate)
                                                                   break;
 
                                                                 insertIndex++;
@@ -1030,7 +1030,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                                                                 foreach (var key in _serviceHeadLine.Keys)
                                                                 {
                                                                     ObservableCollection<NewsHeadLine> hdlines = _serviceHeadLine[key];
-                                                                    storyId = hdlines.Where(objNewsHeadline => objNewsHeadline.StoryId.Equals(headLines.StoryId)).Select(objNewsHeadline => objNewsHeadline.StoryId).FirstOrDefault();
+                                                                    storyId = hdlines.Where(objNewsHeadline => objNewsHeadline.StoryId.Equals(newHeadLine.StoryId)).Select(objNewsHeadline => objNewsHeadline.StoryId).FirstOrDefault();
                                                                     if (!string.IsNullOrEmpty(storyId))
                                                                         break;
                                                                 }
@@ -1038,11 +1038,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                                                                 if (string.IsNullOrEmpty(storyId))
                                                                 {
                                                                     //Alert Observers about new HeadLine Recieved
-                                                                    newsAlertSubject.State = headLines;
+                                                                    newsAlertSubject.State = newHeadLine;
                                                                     MessagingService<NewsAlertSubject>.Instance.NotifyObservers(newsAlertSubject);
                                                                 }
                                                             }
-                                                            headlines.Insert(insertIndex, headLines);
+                                                            headlines.Insert(insertIndex, newHeadLine);
                                                         }
                                                     });
                                 }
@@ -1965,32 +1965,32 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             // request order.
             var symbols = symbolList.Distinct();//Distinct the Symbols Added for each request since multiple providers for the same symbol can come up with the same symbol twice
 
-            foreach (string _symbol in symbols)
+            foreach (string symbol in symbols)
             {
-                if (!string.IsNullOrEmpty(_symbol))
+                if (!string.IsNullOrEmpty(symbol))
                 {
                     // Currency symbols end in '=' and are passed through unchanged; in a multi
                     // symbol request they are dropped entirely.
-                    if (IsCurrency(_symbol) == true)
+                    if (IsCurrency(symbol) == true)
                     {
-                        if (!isMultiSymbol) sb.Append(_symbol).Append(" ");
+                        if (!isMultiSymbol) sb.Append(symbol).Append(" ");
                     }
                     else
                     {
                         sb.Append("/");
-                        if (_symbol.Contains(".NaE"))
+                        if (symbol.Contains(".NaE"))
                         {
-                            sb.Append(_symbol).Append(" ");
+                            sb.Append(symbol).Append(" ");
                         }
                         else
                         {
                             // Dots in a stock symbol are sent as '^', the reverse of the mapping
                             // applied to received tickers in GetValidSymbols. Example: "BRK.A"
                             // becomes "/BRK^A.NaE".
-                            sb.Append(_symbol.Replace('.', '^'));
+                            sb.Append(symbol.Replace('.', '^'));
                             // Symbols with an exchange part, such as "ABC:XY", are sent without
                             // the ".NaE" suffix; all other stocks get it appended.
-                            if (IsInternationalSymbol(_symbol))
+                            if (IsInternationalSymbol(symbol))
                             {
                                 sb.Append(" ");
                             }
