@@ -1729,14 +1729,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
         private void OnStreamingSearchUpdateCompleted(object sender, UpdateCompletedEventArgs e)
         {
-            string message = string.Format("Update complete: {0}{1}", e.UID, e.Error ? " : " + e.ErrMessage : "");
-            Logger.Debug(MethodInfo.GetCurrentMethod(), message);
+            Logger.Debug(MethodInfo.GetCurrentMethod(), string.Format("Update complete: {0}{1}", e.UID, e.Error ? " : " + e.ErrMessage : ""));
         }
 
         private void OnStreamingSearchStreamingReady(object sender, StreamingEventArgs e)
         {
-            string message = string.Format("Streaming ready: {0}{1}", e.UID, e.Error ? " : " + e.ErrMessage : "");
-            Logger.Debug(MethodInfo.GetCurrentMethod(), message);
+            Logger.Debug(MethodInfo.GetCurrentMethod(), string.Format("Streaming ready: {0}{1}", e.UID, e.Error ? " : " + e.ErrMessage : ""));
 
             lock (thisStreamingHeadLineLock)
             {
@@ -1760,17 +1758,16 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     {
                         try
                         {
-                            var req = newsRequest;
                             Dictionary<string, UnFormattedNewsHeadLines> headLineDictionary = new Dictionary<string, UnFormattedNewsHeadLines>();
                             if (e.Headlines != null && e.Headlines.Count > 0)
                             {
                                 UnFormattedNewsHeadLines headlines = new UnFormattedNewsHeadLines()
                                 {
                                     HeadLines = e.Headlines,
-                                    RequestedSymbols = (req.SymbolList),
+                                    RequestedSymbols = (newsRequest.SymbolList),
                                     IsStreamingData = true
                                 };
-                                headLineDictionary.Add(req.SearchKey, headlines);
+                                headLineDictionary.Add(newsRequest.SearchKey, headlines);
                                 lock (_responseHeadLineQueue) _responseHeadLineQueue.Enqueue(headLineDictionary);
                                 _headLineResponseEvent.Set();
                             }
@@ -1903,18 +1900,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         {
             if (string.IsNullOrEmpty(symbol))
                 return false;
-            System.Text.RegularExpressions.Match mo;
-            mo = System.Text.RegularExpressions.Regex.Match(symbol, "^[-.]?[0-9a-zA-Z_]+:[0-9a-zA-Z]+\\s*$");   // allow for leading dash in case we support NKEY spot prices
-            return mo.Success;
+            return System.Text.RegularExpressions.Regex.Match(symbol, "^[-.]?[0-9a-zA-Z_]+:[0-9a-zA-Z]+\\s*$").Success;   // allow for leading dash in case we support NKEY spot prices
         }
 
         private static bool IsCurrency(string symbol)
         {
             if (string.IsNullOrEmpty(symbol))
                 return false;
-            Match mo;
-            mo = Regex.Match(symbol, "^[a-zA-Z]+=\\s*$");
-            return mo.Success;
+            return Regex.Match(symbol, "^[a-zA-Z]+=\\s*$").Success;
         }
 
         private static bool IsIndex(string symbol)
@@ -1922,9 +1915,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             bool isIndex = false;
             if (!string.IsNullOrEmpty(symbol))
             {
-                Match mo;
-                mo = Regex.Match(symbol, "^[.][a-zA-Z]+$");
-                isIndex = mo.Success;
+                isIndex = Regex.Match(symbol, "^[.][a-zA-Z]+$").Success;
             }
             return isIndex;
         }
