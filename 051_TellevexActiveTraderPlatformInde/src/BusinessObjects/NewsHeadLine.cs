@@ -70,10 +70,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         {
             get
             {
-                var storyDate = StoryDate;
                 // Today's stories show just the time, e.g. "9:30 AM ET"; older ones add the date,
                 // e.g. "9:30 AM ET 3/4/2011".
-                if (storyDate.Date.ToShortDateString().Equals(DateTime.Now.Date.ToShortDateString()))
+                if (StoryDate.Date.ToShortDateString().Equals(DateTime.Now.Date.ToShortDateString()))
                     return string.Format("{0} {1}", StoryDate.ToShortTimeString(), "ET");
                 return string.Format("{0} {1} {2}", StoryDate.ToShortTimeString(), "ET", StoryDate.ToShortDateString());
             }
