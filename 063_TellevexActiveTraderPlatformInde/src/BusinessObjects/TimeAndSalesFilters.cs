@@ -709,10 +709,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 
         private bool ValidateTimeStamp(string prop, string value)
         {
-            var result = new TimeSpan();
+            var time = new TimeSpan();
             // The text must match h:mm:ss exactly under the invariant culture, such as "7:00:00".
             // Null or empty text fails before parsing is tried.
-            if (!String.IsNullOrEmpty(value) && TimeSpan.TryParseExact(value, @"h\:mm\:ss", CultureInfo.InvariantCulture, out result))
+            if (!String.IsNullOrEmpty(value) && TimeSpan.TryParseExact(value, @"h\:mm\:ss", CultureInfo.InvariantCulture, out time))
             {
                 return true;
             }
@@ -751,9 +751,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 case Between:
                     // Both boxes are always checked, so each one can show its own error in a
                     // single pass.
-                    bool resultTo = ValidateTimeStamp("FilterHourFrom", FilterHourFrom);
-                    bool resultFrom = ValidateTimeStamp("FilterHourTo", FilterHourTo);
-                    if (resultTo && resultFrom)
+                    bool isFromValid = ValidateTimeStamp("FilterHourFrom", FilterHourFrom);
+                    bool isToValid = ValidateTimeStamp("FilterHourTo", FilterHourTo);
+                    if (isFromValid && isToValid)
                     {
                         // These parses cannot fail, because both strings have just passed the same
                         // exact format in ValidateTimeStamp.
