@@ -20,7 +20,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
 
         public override Style SelectStyle(object item, DependencyObject container)
         {
-            var retVal = new Style();
+            var style = new Style();
 
             if(item != null && item is HistoricalTimeAndSales)
             {
@@ -29,17 +29,17 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
                 // A trade where last, bid and ask are all equal is neither side, so this check
                 // must stay ahead of the bid and ask tests that would otherwise claim it.
                 if(timeAndSale.LastPrice == timeAndSale.BidPrice && timeAndSale.LastPrice == timeAndSale.AskPrice)
-                    retVal = Application.Current.Resources[TimeAndSaleNotEqualsBidAndAskStyle] as Style;
+                    style = Application.Current.Resources[TimeAndSaleNotEqualsBidAndAskStyle] as Style;
                 else if(timeAndSale.LastPrice <= timeAndSale.BidPrice)
-                    retVal = Application.Current.Resources[TimeAndSaleEqualBidStyle] as Style;
+                    style = Application.Current.Resources[TimeAndSaleEqualBidStyle] as Style;
                 else if(timeAndSale.LastPrice >= timeAndSale.AskPrice)
-                    retVal = Application.Current.Resources[TimeAndSaleEqualAskStyle] as Style;
+                    style = Application.Current.Resources[TimeAndSaleEqualAskStyle] as Style;
                 else
-                    retVal = Application.Current.Resources[TimeAndSaleNotEqualsBidAndAskStyle] as Style;
+                    style = Application.Current.Resources[TimeAndSaleNotEqualsBidAndAskStyle] as Style;
             }
 
             // A non-trade item, or null, gets a new empty Style.
-            return retVal;
+            return style;
         }
     }
 }
