@@ -416,7 +416,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             get
             {
                 return _callHistoricDataCommand ?? (_callHistoricDataCommand =
-                    new RelayCommand<object>(obj =>
+                    new RelayCommand<object>(param =>
                         {
                             // Paging is allowed only when no page request is pending, a response
                             // is loaded and its ItemStatus is not Completed (unchanged since the load); _isRequestInFlight is
@@ -550,9 +550,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         {
             // Paging requests are keyed only by _viewId, not _requestId; the service is expected
             // to know this view's current subscription.
-            var timeAndSalesDatarequest =
+            var nextPageRequest =
            new Request<Guid, ResponseWrapper<bool>>(_viewId, OnHistoricalTimeAndSalesReceived);
-            timeAndSalesDatarequest.Invoke(TimeAndSalesService);
+            nextPageRequest.Invoke(TimeAndSalesService);
         }
 
         /// <summary>
