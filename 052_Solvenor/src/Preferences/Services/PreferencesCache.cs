@@ -117,17 +117,17 @@ namespace Preferences.Services
             else
             {
                 var xmlNodeString = serializedText;
-                var stream = XmlReader.Create(new StringReader(xmlNodeString));
+                var reader = XmlReader.Create(new StringReader(xmlNodeString));
                 // Looks up the type through prefItem.Name, so prefItem must be non-null and its
                 // name present in the map.
-                var src = new DataContractSerializer(preferenceMap[prefItem.Name].Preference.GetType());
+                var serializer = new DataContractSerializer(preferenceMap[prefItem.Name].Preference.GetType());
                 // Read happens under the shared lock so the swap of Preference is not seen half
                 // done.
                 lock (prefData.Preference.PadLock)
                 {
                     // A type mismatch gives null from "as" and the next line then throws
                     // NullReferenceException.
-                    var pref = src.ReadObject(stream) as IPreferences;
+                    var pref = serializer.ReadObject(reader) as IPreferences;
                     pref.Name = prefItem.Name;
                     // double.Parse throws on text it cannot read; since the Version setter stores
                     // 0 on failure, "0" parses.
