@@ -108,16 +108,13 @@ namespace Preferences.Services
         /// </summary>
         public bool ReadPreferences(PreferenceData prefData, Solvenor.Infrastructure.BusinessObject.Preference prefItem, string serializedText, bool isDefault)
         {
-            bool retVal = false;
-            
             if (prefData != null && prefData.Serializer != null)
             {
                 prefData.Serializer.UpdateFromSerializedText(prefData.Preference, serializedText);
             }
             else
             {
-                var xmlNodeString = serializedText;
-                var reader = XmlReader.Create(new StringReader(xmlNodeString));
+                var reader = XmlReader.Create(new StringReader(serializedText));
                 // Looks up the type through prefItem.Name, so prefItem must be non-null and its
                 // name present in the map.
                 var serializer = new DataContractSerializer(preferenceMap[prefItem.Name].Preference.GetType());
@@ -138,7 +135,7 @@ namespace Preferences.Services
                 }
             }
 
-            return retVal;
+            return false;
         }
 
 #pragma warning disable 1591
