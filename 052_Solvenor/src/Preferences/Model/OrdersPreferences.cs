@@ -82,12 +82,12 @@ namespace Preferences.Model
             {
                 // A non-orders argument throws InvalidCastException, which is caught and logged,
                 // giving empty text.
-                IOrdersPreferences wlPrefData = (IOrdersPreferences)prefData;
+                IOrdersPreferences ordersPrefData = (IOrdersPreferences)prefData;
                 using (StringWriter sw = new StringWriter(data))
                 {
                     using (XmlWriter wr = XmlWriter.Create(sw, new XmlWriterSettings() { CheckCharacters = true, CloseOutput = true, ConformanceLevel = ConformanceLevel.Document, Indent = false, OmitXmlDeclaration = true }))
                     {
-                        ordersSerializer.Serialize(wr, wlPrefData.PreferenceData);
+                        ordersSerializer.Serialize(wr, ordersPrefData.PreferenceData);
                     }
                 }
             }
@@ -104,7 +104,7 @@ namespace Preferences.Model
         {
             try
             {
-                IOrdersPreferences wlPrefData = (IOrdersPreferences)prefData;
+                IOrdersPreferences ordersPrefData = (IOrdersPreferences)prefData;
 
                 // Empty or whitespace text leaves the current data unchanged.
                 if (!string.IsNullOrWhiteSpace(serializedText))
@@ -115,7 +115,7 @@ namespace Preferences.Model
                         {
                             // The data is replaced only after a full successful read; bad XML
                             // leaves the old data.
-                            wlPrefData.PreferenceData = (OrdersPreferencesData)ordersSerializer.Deserialize(xr);
+                            ordersPrefData.PreferenceData = (OrdersPreferencesData)ordersSerializer.Deserialize(xr);
                         }
                     }
                 }
