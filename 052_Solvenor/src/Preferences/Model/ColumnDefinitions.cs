@@ -28,8 +28,7 @@ namespace Preferences.Model
         public static ColumnDefinitions Load(XmlReader xmlReader)
         {
             // Throws on XML that does not match. AddColumns catches and logs the error.
-            var result = (ColumnDefinitions)columnSerializer.Deserialize(xmlReader);
-            return result;
+            return (ColumnDefinitions)columnSerializer.Deserialize(xmlReader);
         }
 
         #endregion //Methods
