@@ -67,9 +67,9 @@ namespace Solvenor.Infrastructure.Preferences
             // Two saved searches are equal when their names match, whatever their profiles.
             if (obj is NewsSavedSearches)
             {
-                NewsSavedSearches newssaveobj = obj as NewsSavedSearches;
+                NewsSavedSearches otherSearch = obj as NewsSavedSearches;
                 // A null Name here throws NullReferenceException.
-                return Name.Equals(newssaveobj.Name);
+                return Name.Equals(otherSearch.Name);
             }
             return base.Equals(obj);
         }
