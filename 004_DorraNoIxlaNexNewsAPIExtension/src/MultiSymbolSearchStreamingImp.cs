@@ -179,12 +179,12 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
         List<string> symbolList = m_MultiSymbolSearch.Symbols;
 
         StringBuilder joined = new StringBuilder();
-        foreach (string str in symbolList)
+        foreach (string symbol in symbolList)
         {
           if (joined.Length > 0)
             joined.Append(' ');
 
-          joined.Append(str);
+          joined.Append(symbol);
         }
 
         return joined.ToString();
