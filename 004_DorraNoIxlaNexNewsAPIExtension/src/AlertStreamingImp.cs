@@ -64,12 +64,12 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
       // Nothing is built or raised when no one is subscribed.
       if (UpdateCompleted != null)
       {
-        UpdateCompletedEventArgs uce = null;
+        UpdateCompletedEventArgs eventArgs = null;
         if (e.Error == null)
-          uce = new UpdateCompletedEventArgs(false, "", e.UserToken, e.UID);
+          eventArgs = new UpdateCompletedEventArgs(false, "", e.UserToken, e.UID);
         else
-          uce = new UpdateCompletedEventArgs(true, e.Error.Message, e.UserToken, e.UID);
-        UpdateCompleted(this, uce);
+          eventArgs = new UpdateCompletedEventArgs(true, e.Error.Message, e.UserToken, e.UID);
+        UpdateCompleted(this, eventArgs);
       }
     }
 
@@ -77,12 +77,12 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
     {
       if (DeleteCompleted != null)
       {
-        DeleteCompletedEventArgs dce = null;
+        DeleteCompletedEventArgs eventArgs = null;
         if (e.Error == null)
-          dce = new DeleteCompletedEventArgs(false, "", e.UserToken, e.UID);
+          eventArgs = new DeleteCompletedEventArgs(false, "", e.UserToken, e.UID);
         else
-          dce = new DeleteCompletedEventArgs(true, e.Error.Message, e.UserToken, e.UID);
-        DeleteCompleted(this, dce);
+          eventArgs = new DeleteCompletedEventArgs(true, e.Error.Message, e.UserToken, e.UID);
+        DeleteCompleted(this, eventArgs);
         // Once the delete has been reported, the wrapped alert no longer refers back to this
         // wrapper.
         m_Alert.Tag = null;
@@ -97,12 +97,12 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
     {
       if (StreamingReady != null)
       {
-        StreamingEventArgs see = null;
+        StreamingEventArgs eventArgs = null;
         if (e.Error == null)
-          see = new StreamingEventArgs(HeadlineStreamingImp.Create(e.Headlines), e.UserToken, e.UID);
+          eventArgs = new StreamingEventArgs(HeadlineStreamingImp.Create(e.Headlines), e.UserToken, e.UID);
         else
-          see = new StreamingEventArgs(HeadlineStreamingImp.Create(e.Headlines), true, e.Error.Message, e.UserToken, e.UID);
-        StreamingReady(this, see);
+          eventArgs = new StreamingEventArgs(HeadlineStreamingImp.Create(e.Headlines), true, e.Error.Message, e.UserToken, e.UID);
+        StreamingReady(this, eventArgs);
       }
     }
 
