@@ -134,25 +134,25 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
         {
             List<IWireInfo> wilist = new List<IWireInfo>();
             IWireInfo parentwire = null;
-            WireInfoStreamingImp si;
+            WireInfoStreamingImp wrapper;
 
             foreach (var w in wi)
             {
                 if (w.IsSubWire)
                 {
-                    si = new WireInfoStreamingImp(w, parentwire);
+                    wrapper = new WireInfoStreamingImp(w, parentwire);
                 }
                 else
                 {
-                    si = new WireInfoStreamingImp(w, null);
+                    wrapper = new WireInfoStreamingImp(w, null);
                 }
 
                 if (!w.IsSubWire)
                 {
-                    parentwire = si;
+                    parentwire = wrapper;
                 }
 
-                wilist.Add(si);
+                wilist.Add(wrapper);
             }
 
             return wilist;
