@@ -227,14 +227,14 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
     /// </summary>
     public static List<IHeadline> Create(List<ANEAPINews.IHeadline> hl)
     {
-      List<IHeadline> retVal = new List<IHeadline>();
+      List<IHeadline> headlines = new List<IHeadline>();
 
       foreach (ANEAPINews.IHeadline h in hl)
       {
         // The wrappers share the service's headline objects rather than copying their data.
-        retVal.Add(new HeadlineStreamingImp(h));
+        headlines.Add(new HeadlineStreamingImp(h));
       }
-      return retVal;
+      return headlines;
     }
   }
 }
