@@ -215,8 +215,7 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
     {
       // Shallow copy: the clone wraps the same underlying headline and starts with the same Tag
       // reference. Assigning Tag afterwards changes only one of the two.
-      HeadlineStreamingImp cloneHeadline = (HeadlineStreamingImp) this.MemberwiseClone();
-      return cloneHeadline;
+      return (HeadlineStreamingImp) this.MemberwiseClone();
     }
 
     #endregion
