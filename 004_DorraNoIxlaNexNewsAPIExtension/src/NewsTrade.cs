@@ -264,7 +264,7 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
                 {
                     // The length limit is read from m_PollingSession. That field may already be
                     // null if Stop runs at the same time.
-                    m_LoggedinInfo.ServerInfo = new ServerInfoImp((uint)m_PollingSession.ServerInfo.FilterStringLengthLimit);
+                    m_LoggedinInfo.ServerInfo = new ServerInfoImp(m_PollingSession.ServerInfo.FilterStringLengthLimit);
                     m_AllCodes = m_PollingSession.TopicCodes;
                     m_EntitledWires = m_PollingSession.WireSources;
                 }
