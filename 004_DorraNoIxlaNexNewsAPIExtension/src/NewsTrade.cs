@@ -357,15 +357,15 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
 
             m_StreamingEventsListener = new StreamingEventListener(m_Logger);
 
-            DorraNo.IxlaNex.API.News.IxlaNexSession newssvr
+            DorraNo.IxlaNex.API.News.IxlaNexSession session
                 = new DorraNo.IxlaNex.API.News.IxlaNexSession(newscxn, m_StreamingEventsListener);
 
             // Library logging is always verbose here; what is actually written out is decided by
             // m_Logger and its listener.
-            newssvr.EventLoggerConfig.Enabled = true;
-            newssvr.EventLoggerConfig.LogLvl = DorraNo.IxlaNex.API.News.LogLevel.Verbose;
+            session.EventLoggerConfig.Enabled = true;
+            session.EventLoggerConfig.LogLvl = DorraNo.IxlaNex.API.News.LogLevel.Verbose;
 
-            return newssvr;
+            return session;
         }
 
         #region delegates and events
