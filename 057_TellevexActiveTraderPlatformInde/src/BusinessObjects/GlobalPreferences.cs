@@ -157,12 +157,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         {
             get
             {
-                object lastUpgradeDateTimeValue = this[PreferenceType.PlatformDependent, "AlertTriggerDateTime"];
-                if (lastUpgradeDateTimeValue == null)
+                object alertTriggerDateTimeValue = this[PreferenceType.PlatformDependent, "AlertTriggerDateTime"];
+                if (alertTriggerDateTimeValue == null)
                 {
                     return DateTime.MinValue;
                 }
-                return (DateTime)lastUpgradeDateTimeValue;
+                return (DateTime)alertTriggerDateTimeValue;
             }
             set
             {
@@ -318,12 +318,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
             {
                 // The stored key is "PromptSaveLayoutOnLogout", and a missing value means the user
                 // is prompted.
-                object autoSaveLayoutValue = this[PreferenceType.PlatformDependent, "PromptSaveLayoutOnLogout"];
-                if (autoSaveLayoutValue == null)
+                object promptSaveLayoutValue = this[PreferenceType.PlatformDependent, "PromptSaveLayoutOnLogout"];
+                if (promptSaveLayoutValue == null)
                 {
                     return true;
                 }
-                return BasePreferenceData.SafeCast<bool>(autoSaveLayoutValue);
+                return BasePreferenceData.SafeCast<bool>(promptSaveLayoutValue);
             }
             set
             {
@@ -335,12 +335,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         {
             get
             {
-                object escaUserAgreementValue = this[_platformIndependentPreference, "WelcomeWindowVersion"];
-                if (escaUserAgreementValue == null)
+                object welcomeWindowVersionValue = this[_platformIndependentPreference, "WelcomeWindowVersion"];
+                if (welcomeWindowVersionValue == null)
                 {
                     return 0.0;
                 }
-                return (double)escaUserAgreementValue;
+                return (double)welcomeWindowVersionValue;
             }
             set
             {
