@@ -302,7 +302,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 object autoSaveLayoutValue = this[PreferenceType.PlatformDependent, "AutoSaveLayout"];
                 if (autoSaveLayoutValue == null)
                 {
-                    return false;
+                    return DefaultAutoSaveLayoutPreference;
                 }
                 return BasePreferenceData.SafeCast<bool>(autoSaveLayoutValue);
             }
