@@ -319,7 +319,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
             // The status starts as Error and becomes Successful only on the success paths. The
             // finally block reports whichever status is set.
-            var ret = new ResponseWrapper<object>(Logger) { Status = ResponseStatusCode.Error };
+            var response = new ResponseWrapper<object>(Logger) { Status = ResponseStatusCode.Error };
 
             try
             {
@@ -334,7 +334,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     // response and Error as the status.
                     if (ParseErrorsInPreferenceServiceResponse(xmlData))
                     {
-                        ret.Response = ErrorMessage;
+                        response.Response = ErrorMessage;
                         return;
                     }
 
@@ -344,8 +344,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     if (requestParams.Length > 0 && (requestParams[0] == PreferenceType.SavedTickets || requestParams[0] == PreferenceType.SavedOrders ||
                                                      requestParams[0] == PreferenceType.All))
                     {
-                        ret.Response = xmlData;
-                        ret.Status = ResponseStatusCode.Successful;
+                        response.Response = xmlData;
+                        response.Status = ResponseStatusCode.Successful;
                         return;
                     }
 
@@ -434,12 +434,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     {
                         //ATPWEB preferences was requested but not found, but we retrieved some prefrences - lets check v4 for potential migration of v6 values
                         this.Logger.Debug(MethodBase.GetCurrentMethod(), string.Format("ATPWEB preferences not found. Loading Layouts from V4"));
-                        ret.Response = MigrateLayoutPreferences;
+                        response.Response = MigrateLayoutPreferences;
                     }
                     else if (!rowsRetrieved)
                     {
                         this.Logger.Debug(MethodBase.GetCurrentMethod(), string.Format("No preferences found. Loading defaults"));
-                        ret.Response = MigratePreferences;
+                        response.Response = MigratePreferences;
                     }
                     // The version is taken from the product-specific preference, and ATB's version
                     // is passed as the first argument.
@@ -465,7 +465,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         _preferenceDataStore[PreferenceType.ATB].DirtyFlag = true;
                     }
 
-                    ret.Status = ResponseStatusCode.Successful;
+                    response.Status = ResponseStatusCode.Successful;
                 }
             }
             catch (Exception ex)
@@ -479,13 +479,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     // Only the stack trace is logged, not the exception message.
                     this.Logger.Error(MethodBase.GetCurrentMethod(), string.Format("Failed to read preferences {0} - {1}", xmlData, ex.StackTrace));
                 }
-                ret.Status = ResponseStatusCode.Error;
+                response.Status = ResponseStatusCode.Error;
             }
             finally
             {
                 // Callers are always notified exactly once, including on the early returns inside
                 // the try block.
-                asyncContext.Request.InvokeComplete(ret);
+                asyncContext.Request.InvokeComplete(response);
             }
         }
 
