@@ -500,30 +500,30 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 // Do not want to create a list with same name, add Suffix "(All Lists)" in the names
 
                 //convert Watchlist news display info
-                IEnumerable<NewsPreferenceData> watchlistOB = newPrefs.OpenBands.Where(ob => ob.DisplaySearchText != null && ob.DisplaySearchText.ToUpper().Equals("ALL WATCHLIST NEWS"));
+                IEnumerable<NewsPreferenceData> watchListNewsBands = newPrefs.OpenBands.Where(ob => ob.DisplaySearchText != null && ob.DisplaySearchText.ToUpper().Equals("ALL WATCHLIST NEWS"));
                 // The Where is lazy, so Count() and the foreach each enumerate OpenBands again.
                 // The check is never null, since Where does not return null.
-                if (watchlistOB != null && watchlistOB.Count() > 0)
+                if (watchListNewsBands != null && watchListNewsBands.Count() > 0)
                 {
-                    foreach (var item in watchlistOB)
+                    foreach (var item in watchListNewsBands)
                     {
                         item.DisplaySearchText = "Watch List News (All Lists)";
                     }
                 }
                 //convert Open Order news display info
-                IEnumerable<NewsPreferenceData> positionOB = newPrefs.OpenBands.Where(ob => ob.DisplaySearchText != null && ob.DisplaySearchText.ToUpper().Equals("OPEN ORDER NEWS (ALL ACCOUNTS)"));
-                if (positionOB != null && positionOB.Count() > 0)
+                IEnumerable<NewsPreferenceData> openOrderNewsBands = newPrefs.OpenBands.Where(ob => ob.DisplaySearchText != null && ob.DisplaySearchText.ToUpper().Equals("OPEN ORDER NEWS (ALL ACCOUNTS)"));
+                if (openOrderNewsBands != null && openOrderNewsBands.Count() > 0)
                 {
-                    foreach (var item in positionOB)
+                    foreach (var item in openOrderNewsBands)
                     {
                         item.DisplaySearchText = "Open Order News (All Lists)";
                     }
                 }
                 //convert Position news display info
-                IEnumerable<NewsPreferenceData> openOrderOB = newPrefs.OpenBands.Where(ob => ob.DisplaySearchText != null && ob.DisplaySearchText.ToUpper().Equals("ALL ACCOUNTS NEWS"));
-                if (openOrderOB != null && openOrderOB.Count() > 0)
+                IEnumerable<NewsPreferenceData> positionNewsBands = newPrefs.OpenBands.Where(ob => ob.DisplaySearchText != null && ob.DisplaySearchText.ToUpper().Equals("ALL ACCOUNTS NEWS"));
+                if (positionNewsBands != null && positionNewsBands.Count() > 0)
                 {
-                    foreach (var item in openOrderOB)
+                    foreach (var item in positionNewsBands)
                     {
                         item.DisplaySearchText = "Position News (All Accounts)";
                     }
