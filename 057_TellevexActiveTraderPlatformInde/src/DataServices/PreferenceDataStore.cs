@@ -213,7 +213,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             lock (_preferenceCollection)
             {
                 stringPreferenceCollection =
-                    _preferenceCollection.Where(items => items.Value != null).ToDictionary(i => i.Key, val => Serialize(val.Value));
+                    _preferenceCollection.Where(pair => pair.Value != null).ToDictionary(pair => pair.Key, pair => Serialize(pair.Value));
             }
 
             return stringPreferenceCollection.GetEnumerator();
@@ -226,7 +226,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         IEnumerator IEnumerable.GetEnumerator()
         {
             return
-                _preferenceCollection.ToDictionary(key => key.Key).GetEnumerator();
+                _preferenceCollection.ToDictionary(pair => pair.Key).GetEnumerator();
         }
 
         #endregion
