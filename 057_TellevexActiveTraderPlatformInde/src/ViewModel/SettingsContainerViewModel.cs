@@ -117,7 +117,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModel
                 // Created lazily. Deactivate clears it, so a later read builds a new command.
                 return _applySettingsCommand
                        ?? (_applySettingsCommand = new RelayCommand<object>(
-                               obj =>
+                               commandParameter =>
                                {
                                    // CanApply can switch the shown page to the first page that
                                    // fails, and in that case nothing is saved and the dialog stays
