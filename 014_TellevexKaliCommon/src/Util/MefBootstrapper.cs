@@ -63,12 +63,12 @@ namespace Tellevex.Kali.Common.Util
                 // stays unmarked, so a later call retries.
                 if (moduleList != null)
                 {
-                    foreach (string s in moduleList)
+                    foreach (string modulePath in moduleList)
                     {
-                        Console.WriteLine("*****  Adding module " + s + " to MEF Catalog (" + sw.ElapsedMilliseconds + " elapsed ms).");
+                        Console.WriteLine("*****  Adding module " + modulePath + " to MEF Catalog (" + sw.ElapsedMilliseconds + " elapsed ms).");
                         // Unlike phase 0, this loop does not skip "//" entries. Any failed
                         // assembly load throws before the phase is marked as loaded.
-                        ComposablePartCatalog newCatalog = new AssemblyCatalog(Assembly.LoadFrom(s));
+                        ComposablePartCatalog newCatalog = new AssemblyCatalog(Assembly.LoadFrom(modulePath));
                         if(FilteredCatalogFactory != null)
                         {
                             newCatalog = FilteredCatalogFactory(newCatalog);
@@ -126,16 +126,16 @@ namespace Tellevex.Kali.Common.Util
                             // field. Entries starting with "//" are skipped, which lets a module
                             // be commented out in configuration.
                             string[] moduleList = GetModuleList(0);
-                            foreach (string s in moduleList)
+                            foreach (string modulePath in moduleList)
                             {
 
-                                if (s.StartsWith("//"))
+                                if (modulePath.StartsWith("//"))
                                 {
-                                    Console.WriteLine("*****  Skipping module " + s + " to MEF Catalog (" + sw.ElapsedMilliseconds + " elapsed ms).");
+                                    Console.WriteLine("*****  Skipping module " + modulePath + " to MEF Catalog (" + sw.ElapsedMilliseconds + " elapsed ms).");
                                     continue;
                                 }
-                                Console.WriteLine("*****  Adding module " + s + " to MEF Catalog (" + sw.ElapsedMilliseconds + " elapsed ms).");
-                                ComposablePartCatalog newCatalog = new AssemblyCatalog(Assembly.LoadFrom(s));
+                                Console.WriteLine("*****  Adding module " + modulePath + " to MEF Catalog (" + sw.ElapsedMilliseconds + " elapsed ms).");
+                                ComposablePartCatalog newCatalog = new AssemblyCatalog(Assembly.LoadFrom(modulePath));
                                 if(FilteredCatalogFactory != null)
                                 {
                                     newCatalog = FilteredCatalogFactory(newCatalog);
@@ -161,7 +161,7 @@ namespace Tellevex.Kali.Common.Util
         /// </summary>
         private static string[] GetModuleList(int phase)
         {
-            List<string> phased = new List<string>();
+            List<string> modulePaths = new List<string>();
             SimpleConfiguration configGetter = new SimpleConfiguration();
             ConfigurationDictionary labels = configGetter.GetDictionary("AppModules");
             string[] phases;
@@ -171,21 +171,21 @@ namespace Tellevex.Kali.Common.Util
                 {
                     return null;
                 }
-                string[] phaseLabel;
-                labels.TryGetArray(phases[phase], out phaseLabel, ModuleSplitter);
-                foreach (string x in phaseLabel)
+                string[] entries;
+                labels.TryGetArray(phases[phase], out entries, ModuleSplitter);
+                foreach (string entry in entries)
                 {
-                    if (null != x)
+                    if (null != entry)
                     {
-                        string path = x.Trim();
+                        string path = entry.Trim();
                         if(path != "")
                         {
-                            phased.Add(path);
+                            modulePaths.Add(path);
                         }
                     }
                 }
             }
-            return phased.ToArray();
+            return modulePaths.ToArray();
         }
     }
 }
