@@ -62,19 +62,19 @@ namespace Tellevex.Kali.Common.Util
                             {
                                 if (arg is object[])
                                 {
-                                    object[] oa = arg as object[];
+                                    object[] elements = arg as object[];
                                     // An index outside the array throws; it is not turned into
                                     // empty text.
-                                    arg = oa[(int)index];
+                                    arg = elements[(int)index];
                                 }
                                 else
                                 {
-                                    ICollection ic = arg as ICollection;
-                                    if (ic != null)
+                                    ICollection collection = arg as ICollection;
+                                    if (collection != null)
                                     {
-                                        int count = ic.Count;
+                                        int count = collection.Count;
                                         object[] array = new object[count];
-                                        ic.CopyTo(array, 0);
+                                        collection.CopyTo(array, 0);
 
                                         arg = array[(int)index];
                                     }
@@ -85,10 +85,10 @@ namespace Tellevex.Kali.Common.Util
                             {
                                 // Throws if the argument, or the element selected by the index, is
                                 // null.
-                                System.Reflection.PropertyInfo pi = arg.GetType().GetProperty(property);
-                                if (pi != null)
+                                System.Reflection.PropertyInfo propertyInfo = arg.GetType().GetProperty(property);
+                                if (propertyInfo != null)
                                 {
-                                    arg = pi.GetValue(arg, null);
+                                    arg = propertyInfo.GetValue(arg, null);
                                 }
                             }
                         }
@@ -140,12 +140,12 @@ namespace Tellevex.Kali.Common.Util
             {
                 bIndex++; // skip over '['
                 int eIndex = name.IndexOf(']');
-                int i;
+                int parsed;
                 if (eIndex != -1 && eIndex > bIndex)
                 {
-                    if (int.TryParse(name.Substring(bIndex, eIndex - bIndex), out i))
+                    if (int.TryParse(name.Substring(bIndex, eIndex - bIndex), out parsed))
                     {
-                        index = i;
+                        index = parsed;
                     }
                 }
             }
