@@ -28,29 +28,29 @@ namespace Tellevex.Kali.Common.Models
         /// </summary>
         public override bool Equals(object obj)
         {
-            Symbol s = obj as Symbol;     
+            Symbol other = obj as Symbol;     
 
-            if (s == null)
+            if (other == null)
             {
                 return false;
             }
            
-            if (this.Exchange != s.Exchange)
+            if (this.Exchange != other.Exchange)
             {
                 return false;
             }
 
-            if (this.Name != s.Name)
+            if (this.Name != other.Name)
             {
                 return false;
             }
 
-            if (this.ScCode != s.ScCode)
+            if (this.ScCode != other.ScCode)
             {
                 return false;
             }
 
-            if (this.Ticker != s.Ticker)
+            if (this.Ticker != other.Ticker)
             {
                 return false;
             }
