@@ -41,17 +41,17 @@ namespace Tellevex.Kali.Filters
             //check http results.
             if (context.WebResponse is HttpWebResponse)
             {
-                HttpWebResponse hwr = context.WebResponse as HttpWebResponse;
-                if (hwr.StatusCode != HttpStatusCode.OK)
+                HttpWebResponse httpResponse = context.WebResponse as HttpWebResponse;
+                if (httpResponse.StatusCode != HttpStatusCode.OK)
                 {
                     return false;
                 }
             }
             
             Stream responseStream = context.WebResponse.GetResponseStream();
-            using (StreamReader sr = new StreamReader(responseStream))
+            using (StreamReader streamReader = new StreamReader(responseStream))
             {
-                string xml = sr.ReadToEnd();
+                string xml = streamReader.ReadToEnd();
                 if (String.IsNullOrEmpty(xml))
                 {
                     return false;
@@ -69,9 +69,9 @@ namespace Tellevex.Kali.Filters
                     }
                 }
                 // Lets make sure that xml is XML?
-                using (var rdr = new StringReader(xml))
+                using (var stringReader = new StringReader(xml))
                 {
-                    context.XmlData = XDocument.Load(XmlReader.Create(rdr));
+                    context.XmlData = XDocument.Load(XmlReader.Create(stringReader));
                 }
                 return true;
             }
