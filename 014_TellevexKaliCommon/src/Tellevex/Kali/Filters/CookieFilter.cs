@@ -59,19 +59,19 @@ namespace Tellevex.Kali.Filters
         // If processing is not from .config, performance better to convert to a collection.
         public bool Process(ref RequestResponseContext context)
         {
-            HttpWebRequest req = context.WebRequest as HttpWebRequest;
+            HttpWebRequest webRequest = context.WebRequest as HttpWebRequest;
 
-            if (req != null)
+            if (webRequest != null)
             {
                 //request pass the cookies to the service
                 if (context.WebResponse == null)
                 {
-                    req.CookieContainer = new CookieContainer();
+                    webRequest.CookieContainer = new CookieContainer();
                     lock (_cookieCache)
                     {
-                        foreach (var cookie in _cookieCache.GetCookies(req.RequestUri))
+                        foreach (var cookie in _cookieCache.GetCookies(webRequest.RequestUri))
                         {
-                            req.CookieContainer.Add(cookie as Cookie);
+                            webRequest.CookieContainer.Add(cookie as Cookie);
                         }
                     }
                 }
@@ -80,7 +80,7 @@ namespace Tellevex.Kali.Filters
                     HttpWebResponse response = context.WebResponse as HttpWebResponse;
                     // The response's cookie list is replaced by what the request container now
                     // holds for this URI. These are the cookies that get filtered into the cache.
-                    response.Cookies = req.CookieContainer.GetCookies(req.RequestUri);
+                    response.Cookies = webRequest.CookieContainer.GetCookies(webRequest.RequestUri);
 
                     lock (_cookieCache)
                     {
