@@ -46,24 +46,24 @@ namespace Tellevex.Kali.Common.Util
         /// </summary>
         public ConfigurationDictionary GetDictionary(string name)
         {
-            ConfigurationDictionary dct;
+            ConfigurationDictionary section;
             lock (_configuration)
             {
-                if (_configuration.TryGetValue(name, out dct))
+                if (_configuration.TryGetValue(name, out section))
                 {
-                    return dct;
+                    return section;
                 }
             }
 
             //didn't find it - need to create it.
-            dct = new ConfigurationDictionary();
-            string fullKey = name + ".";
+            section = new ConfigurationDictionary();
+            string prefix = name + ".";
             foreach(string key in config.AppSettings.Settings.AllKeys)
             {
-                if(key.StartsWith(fullKey))
+                if(key.StartsWith(prefix))
                 {
-                    string keyName = key.Substring(fullKey.Length);
-                    dct.Add(keyName, GetValue(key));
+                    string keyName = key.Substring(prefix.Length);
+                    section.Add(keyName, GetValue(key));
                 }
             }
 
@@ -75,10 +75,10 @@ namespace Tellevex.Kali.Common.Util
                 {
                     return existing;
                 }
-                _configuration.Add(name, dct);
+                _configuration.Add(name, section);
             }
 
-            return dct;
+            return section;
         }
 
         /// <summary>
