@@ -20,7 +20,7 @@ namespace Tellevex.Kali.Common.Util
         /// </summary>
         public Dictionary<string, ConfigurationDictionary> ParseResponse(XDocument xmlData)
         {
-            Dictionary<string, ConfigurationDictionary> cfg = new Dictionary<string, ConfigurationDictionary>();
+            Dictionary<string, ConfigurationDictionary> sections = new Dictionary<string, ConfigurationDictionary>();
             var addQuery = from add in xmlData.Descendants("appSettings").Elements("add") select add;
 
             foreach (var add in addQuery)
@@ -28,25 +28,25 @@ namespace Tellevex.Kali.Common.Util
                 // Every add element must carry both key and value attributes, or reading Value
                 // throws.
                 string key = add.Attribute("key").Value;
-                string pname = "";
-                string val = add.Attribute("value").Value;
+                string sectionName = "";
+                string value = add.Attribute("value").Value;
                 int period = key.LastIndexOf('.');
                 if (period != -1)
                 {
-                    pname = key.Substring(0, period);
+                    sectionName = key.Substring(0, period);
                     key = key.Substring(period + 1);
                 }
                 
-                ConfigurationDictionary dct;
-                if (!cfg.TryGetValue(pname, out dct))
+                ConfigurationDictionary section;
+                if (!sections.TryGetValue(sectionName, out section))
                 {
-                    dct = new ConfigurationDictionary();
-                    cfg.Add(pname, dct);
+                    section = new ConfigurationDictionary();
+                    sections.Add(sectionName, section);
                 }
 
-                dct.Add(key, val);
+                section.Add(key, value);
             }
-            return cfg;
+            return sections;
         }
 
         #endregion
