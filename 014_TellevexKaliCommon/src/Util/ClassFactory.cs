@@ -50,21 +50,21 @@ namespace Tellevex.Kali.Common.Util
             where T : IInitialize
         {
             List<T> instanceCollection = new List<T>(instanceNames.Length);
-            ConfigurationDictionary cfgDct;
+            ConfigurationDictionary properties;
             string typeName;
             foreach (string instanceName in instanceNames)
             {
-                cfgDct = configuration.GetDictionary(instanceName);
-                if (cfgDct.TryGetValue("typeName", out typeName))
+                properties = configuration.GetDictionary(instanceName);
+                if (properties.TryGetValue("typeName", out typeName))
                 {
                     T instance = CreateInstance<T>(typeName);
-                    instance.Initialize(cfgDct);
+                    instance.Initialize(properties);
                     instanceCollection.Add(instance);
                 }
                 else
                 {
                     T instance = CreateInstance<T>();
-                    instance.Initialize(cfgDct);
+                    instance.Initialize(properties);
                     instanceCollection.Add(instance);
                 }
             }
