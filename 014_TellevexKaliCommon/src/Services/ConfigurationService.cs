@@ -55,13 +55,13 @@ namespace Tellevex.Kali.Common.Services
         protected void ProcessConfigurationAsync(HttpServiceContext<object, Dictionary<string, ConfigurationDictionary>> asyncContext)
         {
             // This throws if _parser was never created in the constructor.
-            Dictionary<string, ConfigurationDictionary> cd = _parser.ParseResponse(asyncContext.Context.XmlData);
-            foreach (var entry in cd)
+            Dictionary<string, ConfigurationDictionary> sections = _parser.ParseResponse(asyncContext.Context.XmlData);
+            foreach (var entry in sections)
             {
                 _configuration.SetDictionary(entry.Key, entry.Value);
             }
 
-            asyncContext.Request.InvokeComplete(cd);
+            asyncContext.Request.InvokeComplete(sections);
         }
 
         /// <summary>
