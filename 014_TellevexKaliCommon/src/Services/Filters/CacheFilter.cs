@@ -27,9 +27,9 @@ namespace Tellevex.Kali.Common.Services.Filters
 	        }
             else
             {
-                ArgumentException ae = new ArgumentException("No cacheType specified for CacheFilter");
-                Logger.Error("CacheFilter", ae);
-                throw ae;
+                ArgumentException exception = new ArgumentException("No cacheType specified for CacheFilter");
+                Logger.Error("CacheFilter", exception);
+                throw exception;
             }
             return true;
         }
