@@ -20,9 +20,9 @@ namespace Tellevex.Kali.Common.Util
 
         public T GetData<T>(string cacheKey) where T : class
         {
-            Object val = null;
-            _contents.TryGetValue(cacheKey, out val);
-            return val as T;
+            Object value = null;
+            _contents.TryGetValue(cacheKey, out value);
+            return value as T;
         }
 
         public void Add<T>(string key, T value)
