@@ -48,8 +48,7 @@ namespace Tellevex.Kali.Filters
                 }
             }
             
-            Stream responseStream = context.WebResponse.GetResponseStream();
-            using (StreamReader streamReader = new StreamReader(responseStream))
+            using (StreamReader streamReader = new StreamReader(context.WebResponse.GetResponseStream()))
             {
                 string xml = streamReader.ReadToEnd();
                 if (String.IsNullOrEmpty(xml))
