@@ -72,8 +72,7 @@ namespace Tellevex.Kali.Common.Util
                                     ICollection collection = arg as ICollection;
                                     if (collection != null)
                                     {
-                                        int count = collection.Count;
-                                        object[] array = new object[count];
+                                        object[] array = new object[collection.Count];
                                         collection.CopyTo(array, 0);
 
                                         arg = array[(int)index];
