@@ -42,9 +42,8 @@ namespace Tellevex.Kali.Common.Services
 
         public void Execute(Request<object, Dictionary<string, ConfigurationDictionary>> request)
         {
-            Dictionary<string, object> parameters = new Dictionary<string, object>();
             Update<object, Dictionary<string, ConfigurationDictionary>>
-                (_endpoints["ConfigurationEndpoint"], request, parameters, ProcessConfigurationAsync,
+                (_endpoints["ConfigurationEndpoint"], request, new Dictionary<string, object>(), ProcessConfigurationAsync,
                 HandleConfigurationExceptionAsync, "");
         }
 
