@@ -480,10 +480,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 {
                     var cusip = asyncContext.Request.RequestParams.Cusip;
                     var sedol = asyncContext.Request.RequestParams.Sedol;
-                    var type = asyncContext.Request.RequestParams.AccountType;
+                    var accountType = asyncContext.Request.RequestParams.AccountType;
                     // The service can return several positions for the account. Only the one
                     // matching the requested CUSIP, SEDOL and account type is used.
-                    var newPosition = GetMatchingPosition(accounts.AccountPositions, cusip, sedol, type);
+                    var newPosition = GetMatchingPosition(accounts.AccountPositions, cusip, sedol, accountType);
                     if (newPosition == null)
                     {
                         // Fail because we didn't find any matching positions in the service results
@@ -494,7 +494,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     }
                     else
                     {
-                        Position existingPosition = GetMatchingPosition(accountNumber, cusip, sedol, type);
+                        Position existingPosition = GetMatchingPosition(accountNumber, cusip, sedol, accountType);
                         if(existingPosition == null)
                         {
                             // Position isn't in the cache.  Add it
@@ -719,8 +719,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 // Only strategies containing a security with the requested symbol are kept. The
                 // strategy's Symbol is its first security, which need not be the requested one.
                 var strategies = doc.Descendants(OptionSummaryNamespace + OptionsTag).SelectMany(optionElem => optionElem.Elements(OptionSummaryNamespace + securityTag), (optionElem, sec) => new { optionElem, sec })
-                    .Where(@t => @t.sec.GetElemValue(OptionSummaryNamespace + symbolTag).Equals(SymbolBeingChecked))
-                    .Select(@t => @t.optionElem).Select(optionElem => new Strategy
+                    .Where(optionSecurity => optionSecurity.sec.GetElemValue(OptionSummaryNamespace + symbolTag).Equals(SymbolBeingChecked))
+                    .Select(optionSecurity => optionSecurity.optionElem).Select(optionElem => new Strategy
                     {
                         Name = optionElem.GetElemValue(OptionSummaryNamespace + PairStrategyDescTag),
                         Symbol = optionElem.Descendants(OptionSummaryNamespace + securityTag).Select(sec => sec.GetElemValue(OptionSummaryNamespace + symbolTag)).FirstOrDefault(),
@@ -786,16 +786,16 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 }
 
                 var hardToBorrowPositions = doc.Descendants(AtHTBPositionNamespace + htbPositionTag).Select(position => new { position, securityElem = position.Descendants(AtHTBPositionNamespace + securityTag).FirstOrDefault() })
-                    .Select(@t => new HardToBorrowPositionResponse
+                    .Select(htb => new HardToBorrowPositionResponse
                     {
-                        Symbol = @t.securityElem.GetElemValue(AtHTBPositionNamespace + symbolTag, ""),
-                        Name = @t.securityElem.GetElemValue(AtHTBPositionNamespace + nameTag, ""),
-                        Quantity = @t.position.GetElemValue(AtHTBPositionNamespace + htbQuantityTag, 0.0, Convert.ToDouble),
-                        ClosePrice = @t.position.GetElemValue(AtHTBPositionNamespace + closePriceTag, 0.0, Convert.ToDouble),
-                        CloseValue = @t.position.GetElemValue(AtHTBPositionNamespace + closeValueTag, 0.0, Convert.ToDouble),
-                        ShortInterestRate = @t.position.GetElemValue(AtHTBPositionNamespace + shortInterestRateTag, 0.0, Convert.ToDouble),
-                        DailyAccrudeInterest = @t.position.GetElemValue(AtHTBPositionNamespace + dailyAccrudeInterestTag, 0.0, Convert.ToDouble),
-                        MonthlyAccrudeInterest = @t.position.GetElemValue(AtHTBPositionNamespace + monthlyAccrudeInterestTag, 0.0, Convert.ToDouble)
+                        Symbol = htb.securityElem.GetElemValue(AtHTBPositionNamespace + symbolTag, ""),
+                        Name = htb.securityElem.GetElemValue(AtHTBPositionNamespace + nameTag, ""),
+                        Quantity = htb.position.GetElemValue(AtHTBPositionNamespace + htbQuantityTag, 0.0, Convert.ToDouble),
+                        ClosePrice = htb.position.GetElemValue(AtHTBPositionNamespace + closePriceTag, 0.0, Convert.ToDouble),
+                        CloseValue = htb.position.GetElemValue(AtHTBPositionNamespace + closeValueTag, 0.0, Convert.ToDouble),
+                        ShortInterestRate = htb.position.GetElemValue(AtHTBPositionNamespace + shortInterestRateTag, 0.0, Convert.ToDouble),
+                        DailyAccrudeInterest = htb.position.GetElemValue(AtHTBPositionNamespace + dailyAccrudeInterestTag, 0.0, Convert.ToDouble),
+                        MonthlyAccrudeInterest = htb.position.GetElemValue(AtHTBPositionNamespace + monthlyAccrudeInterestTag, 0.0, Convert.ToDouble)
                     }).ToList();
 
                 // convert to list of specialized htb responses
@@ -877,10 +877,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         /// </summary>
         internal double? ConvertToNullableDouble(string inValue)
         {
-            double db = Double.NaN;
-            if (Double.TryParse(inValue, out db))
+            double parsedValue = Double.NaN;
+            if (Double.TryParse(inValue, out parsedValue))
             {
-                return db;
+                return parsedValue;
             }
             return null;
         }
@@ -945,10 +945,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             }
 
             Position positionMatch = null;
-            ReadOnlyObservableCollection<Position> acquiredAccount;
-            if (_readOnlyAccountPositions.TryGetValue(accountNumber, out acquiredAccount))
+            ReadOnlyObservableCollection<Position> accountPositions;
+            if (_readOnlyAccountPositions.TryGetValue(accountNumber, out accountPositions))
             {
-                positionMatch = acquiredAccount.FirstOrDefault(pos => symbol.Equals(pos.Symbol));
+                positionMatch = accountPositions.FirstOrDefault(pos => symbol.Equals(pos.Symbol));
             }
 
             return positionMatch;
@@ -966,10 +966,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             }
             
             bool multipleMatches = false;
-            ReadOnlyObservableCollection<Position> acquiredAccount;
-            if (_readOnlyAccountPositions.TryGetValue(accountNumber, out acquiredAccount))
+            ReadOnlyObservableCollection<Position> accountPositions;
+            if (_readOnlyAccountPositions.TryGetValue(accountNumber, out accountPositions))
             {
-                multipleMatches = acquiredAccount.Where(pos => accountType.Equals(pos.AccountType) && cusip.Equals(pos.Cusip)).Count() > 1;
+                multipleMatches = accountPositions.Where(pos => accountType.Equals(pos.AccountType) && cusip.Equals(pos.Cusip)).Count() > 1;
             }
 
             return multipleMatches;
@@ -1276,7 +1276,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             // "CBUPD". Otherwise it is "SPPOS". The value is sent with every tracking request this
             // worker makes.
             string missingAlert = pos.LatestQuantityUpdateTimestamp == null ? "SPPOS" : (pos.LatestCostBasisUpdateTimestamp == null || pos.LatestCostBasisUpdateTimestamp < pos.LatestQuantityUpdateTimestamp) ? "CBUPD" : "SPPOS";
-            AutoResetEvent evt = new AutoResetEvent(false);
+            AutoResetEvent stopEvent = new AutoResetEvent(false);
             
             // The worker registers its own event so that StopBackgroundWorker can signal it. If an
             // entry already exists for this position, that entry is kept, and this worker's event
@@ -1285,13 +1285,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             {
                 if (!_missingOrMismatchedAlertWorkers.ContainsKey(pos))
                 {
-                    _missingOrMismatchedAlertWorkers.Add(pos, evt);
+                    _missingOrMismatchedAlertWorkers.Add(pos, stopEvent);
                 }
             }
             
             // WaitOne returns true only when StopBackgroundWorker signalled the event. That means
             // an alert or a poll brought the position into sync, so nothing more is requested.
-            if (evt.WaitOne(FirstCallbackTimespan))
+            if (stopEvent.WaitOne(FirstCallbackTimespan))
             {
                 return;
             }
@@ -1304,7 +1304,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 return;
             }
 
-            if (evt.WaitOne(SecondCallbackTimespan))
+            if (stopEvent.WaitOne(SecondCallbackTimespan))
             {
                 return;
             }
@@ -1317,7 +1317,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 return;
             }
 
-            if (evt.WaitOne(ThirdCallbackTimespan))
+            if (stopEvent.WaitOne(ThirdCallbackTimespan))
             {
                 return;
             }
@@ -1330,7 +1330,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 return;
             }
 
-            if (evt.WaitOne(FourthCallbackTimespan))
+            if (stopEvent.WaitOne(FourthCallbackTimespan))
             {
                 return;
             }
