@@ -291,9 +291,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 parameters.Add("ACCNUM", request.RequestParams.AccountNumber);
                 parameters.Add("CUSIPNUM", request.RequestParams.Cusip);
 
-                var endpoint = _endpoints["HardToBorrowPositionsEndpoint"];
-
-                Update(endpoint, request, parameters, 
+                Update(_endpoints["HardToBorrowPositionsEndpoint"], request, parameters, 
                     GetShuntedAction<HardToBorrowPositionRequest, ResponseWrapper<ReadOnlyObservableCollection<HardToBorrowPositionResponse>>>(ProcessHardToBorrowPositionsAsync),
                     GetShuntedAction<HardToBorrowPositionRequest, ResponseWrapper<ReadOnlyObservableCollection<HardToBorrowPositionResponse>>>(HandlesHardToBorrowPositionsExceptionAsync), string.Empty);
             }
