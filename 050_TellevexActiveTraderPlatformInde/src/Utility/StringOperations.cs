@@ -122,17 +122,17 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
 
             if (!string.IsNullOrEmpty(origString))
             {
-                string[] tmpArr = null;
+                string[] subjectParts = null;
                 // Needs at least four parts after splitting on space, comma, period or semicolon;
-                // fewer makes tmpArr[2] or tmpArr[3] throw, and empty parts are dropped before
+                // fewer makes subjectParts[2] or subjectParts[3] throw, and empty parts are dropped before
                 // counting.
-                tmpArr = StringOperations.Split(origString); // the default delimeter will be used.
+                subjectParts = StringOperations.Split(origString); // the default delimeter will be used.
 
                 // For example "A.B.C.D" gives "/C.D", or "/C" when isInternational is true.
                 if (isInternational)//for Default the delimiter needs to be single, for international it needs to be double for a two part subject.
-                    retString = string.Format("/{0}", tmpArr[2]);
+                    retString = string.Format("/{0}", subjectParts[2]);
                 else
-                    retString = string.Format("/{0}.{1}", tmpArr[2], tmpArr[3]);
+                    retString = string.Format("/{0}.{1}", subjectParts[2], subjectParts[3]);
             }
 
             return retString;
@@ -304,18 +304,18 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
 
             return template.ParseAsTemplate((name) =>
             {
-                object tempContext = dataContext;
+                object currentValue = dataContext;
                 // Each dotted segment is resolved case-insensitively against public properties;
                 // Single throws when no property or more than one matches, and a null intermediate
                 // value throws on GetType.
                 foreach (string token in name.Split('.'))
                 {
-                    var prop = tempContext.GetType().GetProperties().Where(p => p.Name.Equals(token, StringComparison.InvariantCultureIgnoreCase)).Single();
-                    tempContext = prop.GetValue(tempContext, null);
+                    var prop = currentValue.GetType().GetProperties().Where(p => p.Name.Equals(token, StringComparison.InvariantCultureIgnoreCase)).Single();
+                    currentValue = prop.GetValue(currentValue, null);
                 }
                 // Concatenating with string.Empty turns a null final value into "" rather than
                 // throwing.
-                return string.Empty + tempContext;
+                return string.Empty + currentValue;
             });
         }
 
@@ -327,22 +327,22 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
         {
             Ensure.NotNull(dataContext);
 
-            StringBuilder retValue = new StringBuilder();
+            StringBuilder joined = new StringBuilder();
             string retString = null;
             if (dataContext != null && dataContext.Count > 0)
             {
                 IEnumerable<string> distinctStrings = dataContext.Distinct();
-                foreach (var str in distinctStrings)
+                foreach (var distinctString in distinctStrings)
                 {
-                    if (!string.IsNullOrEmpty(str))
+                    if (!string.IsNullOrEmpty(distinctString))
                     {
-                        retValue.Append(str);
-                        retValue.Append(",");
+                        joined.Append(distinctString);
+                        joined.Append(",");
                     }
                 }
-                if (retValue.Length > 0)
+                if (joined.Length > 0)
                 {
-                    retString = retValue.ToString().Substring(0, retValue.Length - 1);
+                    retString = joined.ToString().Substring(0, joined.Length - 1);
                 }
             }
             return retString;
@@ -429,32 +429,32 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                 if (quoteCount % 2 == 1)
                 {
                     // Dropping the last quote of an odd count makes every remaining quote part of
-                    // a pair, so ri below is always found.
+                    // a pair, so closeQuoteIndex below is always found.
                     original = original.Remove(original.LastIndexOf(quote), 1);
                 }
                 while (original.Contains(quote))
                 {
-                    int li = original.IndexOf(quote);
-                    int ri = original.IndexOf(quote, li + 1);
-                    string token = original.Substring(li, ri - li + 1);
+                    int openQuoteIndex = original.IndexOf(quote);
+                    int closeQuoteIndex = original.IndexOf(quote, openQuoteIndex + 1);
+                    string token = original.Substring(openQuoteIndex, closeQuoteIndex - openQuoteIndex + 1);
 
-                    splitted.AddRange(original.Substring(0, li).Split(seperators, StringSplitOptions.RemoveEmptyEntries));
+                    splitted.AddRange(original.Substring(0, openQuoteIndex).Split(seperators, StringSplitOptions.RemoveEmptyEntries));
                     // An empty pair "" is dropped instead of becoming a term.
                     if (token != "\"\"")
                     {
                         splitted.Add(token);
                     }
-                    original = original.Remove(0, ri + 1);
+                    original = original.Remove(0, closeQuoteIndex + 1);
                 }
             }
             splitted.AddRange(original.Split(seperators, StringSplitOptions.RemoveEmptyEntries));
             // REMOVE OCCURENCES OF SPECIAL CHARACTERS SHOULD BE NON-ALPHANUMERIC
-            var retValue = new List<string>();
+            var terms = new List<string>();
             foreach (var item in splitted)
             {
                 if (item.HasAlphaNumeric())
                 {
-                    retValue.Add(item);
+                    terms.Add(item);
                 }
             }
 
@@ -462,10 +462,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
             {
                 if (item.HasAlphaNumeric())
                 {
-                    retValue.Add(item);
+                    terms.Add(item);
                 }
             }
-            return retValue.ToArray();
+            return terms.ToArray();
         }
 
         /// <summary>
@@ -488,39 +488,39 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                     sbNew.Append(newValue);
                 else
                 {
-                    int st = 0; // track how far along we are with replacements
-                    int a = str.IndexOf(oldValue, comparison);
-                    while (a != -1)
+                    int copiedUpTo = 0; // track how far along we are with replacements
+                    int matchIndex = str.IndexOf(oldValue, comparison);
+                    while (matchIndex != -1)
                     {
                         // look at the character before the start and after the end of the match
                         // if it's in the wordDelimeters array, it's a clean 'word' to replace
-                        char before = a > 0 ? str[a - 1] : 'a';
-                        char after = a + oldValue.Length < str.Length ? str[a + oldValue.Length] : 'a';
-                        bool beforeOk = a == 0;
-                        bool afterOk = a + oldValue.Length == str.Length;
-                        foreach (char d in wordDelimeters)
+                        char before = matchIndex > 0 ? str[matchIndex - 1] : 'a';
+                        char after = matchIndex + oldValue.Length < str.Length ? str[matchIndex + oldValue.Length] : 'a';
+                        bool beforeOk = matchIndex == 0;
+                        bool afterOk = matchIndex + oldValue.Length == str.Length;
+                        foreach (char delimiter in wordDelimeters)
                         {
-                            if (before == d) beforeOk = true;
-                            if (after == d) afterOk = true;
+                            if (before == delimiter) beforeOk = true;
+                            if (after == delimiter) afterOk = true;
                         }
                         bool isWord = beforeOk && afterOk;
 
                         if (isWord)
                         {
                             // append the part of the old str up till here, append new value
-                            sbNew.Append(str.Substring(st, a - st));
+                            sbNew.Append(str.Substring(copiedUpTo, matchIndex - copiedUpTo));
                             sbNew.Append(newValue);
                         }
                         else
                             // append the part of the old str up to the end of the match
-                            sbNew.Append(str.Substring(st, a + oldValue.Length - st));
+                            sbNew.Append(str.Substring(copiedUpTo, matchIndex + oldValue.Length - copiedUpTo));
                         // Searching resumes after the match, so overlapping matches are never
                         // considered.
-                        a += oldValue.Length;
-                        st = a;
-                        a = str.IndexOf(oldValue, a, comparison);
+                        matchIndex += oldValue.Length;
+                        copiedUpTo = matchIndex;
+                        matchIndex = str.IndexOf(oldValue, matchIndex, comparison);
                     }
-                    sbNew.Append(str.Substring(st));
+                    sbNew.Append(str.Substring(copiedUpTo));
                 }
             }
             return sbNew.ToString();
