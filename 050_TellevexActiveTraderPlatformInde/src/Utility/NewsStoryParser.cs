@@ -167,18 +167,18 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                                 if (!string.IsNullOrEmpty(value))
                                 {
                                      string symbol = value;
-                                     int index     = value.IndexOf(Dot);
-                                    if (index != -1)
+                                     int dotIndex  = value.IndexOf(Dot);
+                                    if (dotIndex != -1)
                                     {
-                                        int paren = value.IndexOf(Colon);
-                                        if (paren != -1)
+                                        int colonIndex = value.IndexOf(Colon);
+                                        if (colonIndex != -1)
                                         {
-                                            paren = paren + 1;
-                                            symbol = value.Substring(paren, index - paren);                                       
+                                            colonIndex = colonIndex + 1;
+                                            symbol = value.Substring(colonIndex, dotIndex - colonIndex);                                       
                                         }
                                         else
                                         {
-                                            symbol = value.Substring(0, index);
+                                            symbol = value.Substring(0, dotIndex);
                                         }
                                     }
                                     if (!Symbols.Contains(symbol))
@@ -240,7 +240,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                 string htmlStory                  = string.Empty;
                 string copyright                  = string.Empty;
                 string resource                   = string.Empty;
-                DateTime dt                       = new DateTime();
+                DateTime publicationDateTime      = new DateTime();
 
                 #region Extract News Story Xml Into Strings For Each HTML Tag
                 try
@@ -266,10 +266,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                                                          Element(meta + Resource).
                                                          Element(meta + PublicationTime).Value;
 
-                    dt          = Convert.ToDateTime(dtpublicationTime);
-                    string sDt  = dt.ToShortDateString();
-                    string sTime = dt.ToShortTimeString();
-                    dtpublicationTime = sTime + ET + sDt;
+                    publicationDateTime = Convert.ToDateTime(dtpublicationTime);
+                    string publicationDate = publicationDateTime.ToShortDateString();
+                    string publicationClockTime = publicationDateTime.ToShortTimeString();
+                    dtpublicationTime = publicationClockTime + ET + publicationDate;
                     var quotesRow = string.Empty;
                     if (quoteList != null && quoteList.Count > 0)
                     {
@@ -367,12 +367,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
             {
                 if (Config != null)
                 {
-                    string key;
+                    string endPointUrl;
                     var dictionary = Config.GetDictionary(NewsStoryDictionary);
 
-                    if (dictionary.TryGetValue(endPointKey, out key))
+                    if (dictionary.TryGetValue(endPointKey, out endPointUrl))
                     {
-                        return key;
+                        return endPointUrl;
                     }
 
                     this.Logger.Debug("EndPoint " + endPointKey + "Not Found");
@@ -453,31 +453,31 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                     sbStory.Append("</TR>");
                     sbStory.Append("</THEAD>");
 
-                    foreach (Quote qt in quoteListFiltered)
+                    foreach (Quote quote in quoteListFiltered)
                     {
                         var priceChange = string.Empty;
                         var priceSymbol = string.Empty;
-                        if (qt.LastPrice > qt.ClosePrice)
+                        if (quote.LastPrice > quote.ClosePrice)
                         {
                             priceChange = "ofxChangeUp";
                             priceSymbol = "+";
                         }
-                        else if (qt.LastPrice < qt.ClosePrice)
+                        else if (quote.LastPrice < quote.ClosePrice)
                         {
                             priceChange = "ofxChangeDown";
                         }
                         
                         sbStory.Append("<TR class=\"ofxDottedLine\">");
                         sbStory.Append("<td class=\"ofxQuoteLink\">");
-                        sbStory.Append(qt.Security.Symbol);
+                        sbStory.Append(quote.Security.Symbol);
                         sbStory.Append("</td>");
                         sbStory.Append("<TD class=\"ofxRight\"><SPAN id=\"yfs_l10_axp\">");
-                        sbStory.Append(qt.LastPrice);
-                        if ("U".Equals(qt.Tick))
+                        sbStory.Append(quote.LastPrice);
+                        if ("U".Equals(quote.Tick))
                         {
                             sbStory.Append("<img src=" + "\"" + imageUrl + "up.gif\" alt=\"up\" width=\"8\" height=\"9\">" + "</SPAN>");
                         }
-                        else if ("D".Equals(qt.Tick))
+                        else if ("D".Equals(quote.Tick))
                         {
                             sbStory.Append("<img src=" + "\"" + imageUrl + "down.gif\" alt=\"down\" width=\"8\" height=\"9\">" + "</SPAN>");
                         }
@@ -489,10 +489,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                         sbStory.Append("</TD>");
                         sbStory.Append("<TD class=\"" + priceChange + " ofxRight\"><SPAN id=\"yfs_c10_axp\">");
                         sbStory.Append(priceSymbol);
-                        sbStory.Append(Convert.ToString(qt.Change));
+                        sbStory.Append(Convert.ToString(quote.Change));
                         sbStory.Append(" (");
                         sbStory.Append(priceSymbol);
-                        sbStory.Append(Convert.ToString(qt.ChangePercent));
+                        sbStory.Append(Convert.ToString(quote.ChangePercent));
                         sbStory.Append("%)</SPAN>" + "</TD>");
                         sbStory.Append("</TR>");    
                     }
