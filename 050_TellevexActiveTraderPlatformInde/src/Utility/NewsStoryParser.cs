@@ -194,8 +194,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                         _xmlnodes     = _xmldoc.Descendants(CurrencyTag).ToList();
                         foreach (XElement moneyElement in _xmlnodes)
                         {
-                            var currencyValue = moneyElement.Value.ToString();
-                            moneyElement.ReplaceWith(currencyColor + currencyValue + ColorTagAfter);
+                            moneyElement.ReplaceWith(currencyColor + moneyElement.Value + ColorTagAfter);
                         }
                         _xmlnodes = _xmldoc.Descendants(SymTag).ToList();
                         foreach (XElement symElement in _xmlnodes)
@@ -292,16 +291,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                                                     Element(meta + Resource).
                                                     Elements(meta + VendorData);
 
-                   string biztCss = BizWireCss;
-
                     if (_xmlnodes != null)
                     {
                         foreach (XElement vendorData in _xmlnodes)
                         {
-                            if (vendorData.Value.ToString().ToUpper().Contains(biztCss))
+                            if (vendorData.Value.ToUpper().Contains(BizWireCss))
                             {
                                 sbStory.Append(StyleOpenTag);
-                                sbStory.Append(vendorData.Value. Substring(vendorData.Value.ToString().ToUpper().LastIndexOf(biztCss) + biztCss.Length + 1));
+                                sbStory.Append(vendorData.Value. Substring(vendorData.Value.ToUpper().LastIndexOf(BizWireCss) + BizWireCss.Length + 1));
                                 sbStory.Append(StyleCloseTag);
                                 break;
                             }
@@ -331,10 +328,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                             LegalDisclaimer           = copyright
                         };
 
-                    var newsParserResource = NewsModulePathWPF;
                     try
                     {
-                        using (var reader = new System.IO.StreamReader(typeof(NewsStoryParser).Assembly.GetManifestResourceStream(newsParserResource)))
+                        using (var reader = new System.IO.StreamReader(typeof(NewsStoryParser).Assembly.GetManifestResourceStream(NewsModulePathWPF)))
                         {
                             string parserHtml = reader.ReadToEnd();
                             htmlStory = StringOperations.ParseAsTemplate(parserHtml, storyWindowData);
