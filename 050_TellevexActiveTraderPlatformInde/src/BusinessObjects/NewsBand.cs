@@ -1246,9 +1246,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 case TopicLookUpType.NewsType:
                     if (AvailNewsTypes != null)
                     {
-                        foreach (NewsFilterItem i in AvailNewsTypes)
+                        foreach (NewsFilterItem item in AvailNewsTypes)
                         {
-                            i.IsSelected = value;
+                            item.IsSelected = value;
                         }
                     }
                     break;
@@ -1256,9 +1256,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 case TopicLookUpType.Sector:
                     if (AvailSectorTypes != null)
                     {
-                        foreach (NewsFilterItem i in AvailSectorTypes)
+                        foreach (NewsFilterItem item in AvailSectorTypes)
                         {
-                            i.IsSelected = value;
+                            item.IsSelected = value;
                         }
                     }
                     break;
@@ -1370,14 +1370,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 case TimeFrame.Custom:
                     if (FromDate.Date.CompareTo(DateTime.Now.Date) == 1 || ToDate.Date.CompareTo(DateTime.Now.Date) == 1)
                     {
-                        ATMessageWindow loMessageWindow4 = new ATMessageWindow("You entered a future date for your search", "Please adjust the date field.", MessageButtonType.OK, MessageIconType.None);
-                        loMessageWindow4.ShowDialog();
+                        ATMessageWindow messageWindow = new ATMessageWindow("You entered a future date for your search", "Please adjust the date field.", MessageButtonType.OK, MessageIconType.None);
+                        messageWindow.ShowDialog();
                         return false;
                     }
                     else if (FromDate.Date.CompareTo(ToDate.Date) == 1)
                     {
-                        ATMessageWindow loMessageWindow5 = new ATMessageWindow("You Cannot Select A 'To Date' Earlier Than The 'From Date'", "Please adjust the date field.", MessageButtonType.OK, MessageIconType.None);
-                        loMessageWindow5.ShowDialog();
+                        ATMessageWindow messageWindow = new ATMessageWindow("You Cannot Select A 'To Date' Earlier Than The 'From Date'", "Please adjust the date field.", MessageButtonType.OK, MessageIconType.None);
+                        messageWindow.ShowDialog();
                         return false;
                     }
 
@@ -1495,14 +1495,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                     UserControl userControl = obj as UserControl;
                     if (userControl != null)
                     {
-                        NewsViewModel _parentDataContext = userControl.DataContext as NewsViewModel;
+                        NewsViewModel parentViewModel = userControl.DataContext as NewsViewModel;
                         ATWindow parentWindow = userControl.Parent as ATWindow;
                         if (parentWindow != null)
                         {
                             _filterControl = ClassFactory.CreateInstance<ATModalWindow>("FilterControl");
                             _filterControl.DataContext = this;
 
-                            SelectedTab = Convert.ToInt32(_parentDataContext.SelectedTabIndex);
+                            SelectedTab = Convert.ToInt32(parentViewModel.SelectedTabIndex);
                             GetSelectedProviders();
                             GetSelectedItems(AvailNewsTypes, SelectedNewsTypes);
                             GetSelectedItems(AvailSectorTypes, SelectedSectorTypes);
@@ -1572,20 +1572,20 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 {
                     if (SelectedProviders == null || SelectedProviders.Count == 0)
                     {
-                        ATMessageWindow loMessageWindow = new ATMessageWindow("No News Provider Selected", "Please select at least one news provider for your filter.", MessageButtonType.OK, MessageIconType.None);
-                        loMessageWindow.ShowDialog();
+                        ATMessageWindow messageWindow = new ATMessageWindow("No News Provider Selected", "Please select at least one news provider for your filter.", MessageButtonType.OK, MessageIconType.None);
+                        messageWindow.ShowDialog();
                         return;
                     }
                     if (SelectedNewsTypes == null || SelectedNewsTypes.Count == 0)
                     {
-                        ATMessageWindow loMessageWindow2 = new ATMessageWindow("No News Type Selected", "Please select at least one news type for your filter.", MessageButtonType.OK, MessageIconType.None);
-                        loMessageWindow2.ShowDialog();
+                        ATMessageWindow messageWindow = new ATMessageWindow("No News Type Selected", "Please select at least one news type for your filter.", MessageButtonType.OK, MessageIconType.None);
+                        messageWindow.ShowDialog();
                         return;
                     }
                     if (SelectedSectorTypes == null || SelectedSectorTypes.Count == 0)
                     {
-                        ATMessageWindow loMessageWindow3 = new ATMessageWindow("No News Sector Selected", "Please select at least one news sector for your filter.", MessageButtonType.OK, MessageIconType.None);
-                        loMessageWindow3.ShowDialog();
+                        ATMessageWindow messageWindow = new ATMessageWindow("No News Sector Selected", "Please select at least one news sector for your filter.", MessageButtonType.OK, MessageIconType.None);
+                        messageWindow.ShowDialog();
                         return;
                     }
                     RefreshFilters();
