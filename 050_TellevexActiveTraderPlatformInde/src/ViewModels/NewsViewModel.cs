@@ -429,7 +429,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             return newsband;
         }
 
-        private bool AddNewNewsBand(NewsBand Newsband)
+        private bool AddNewNewsBand(NewsBand newsBand)
         {
             // At most ten bands may be open; the eleventh shows the message box and the caller
             // must discard the band it built.
@@ -439,37 +439,37 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 // inserted at that position and every band is renumbered 0..n-1 to close gaps or
                 // duplicates. Example: with 3 bands, a band with DisplayOrder 5 is appended and
                 // keeps 5 until the next renumbering.
-                if (Bands.Count < (Newsband.DisplayOrder + 1))
+                if (Bands.Count < (newsBand.DisplayOrder + 1))
                 {
-                    Bands.Add(Newsband);
+                    Bands.Add(newsBand);
                 }
                 else
                 {
                     // When the first band follows the global symbol, a band restored at position 0
                     // goes in behind it so the linked band stays first.
-                    if (Bands.Count > 0 && Bands[0].IsLinked && Newsband.DisplayOrder == 0)
+                    if (Bands.Count > 0 && Bands[0].IsLinked && newsBand.DisplayOrder == 0)
                     {
-                        Bands.Insert(1, Newsband);
+                        Bands.Insert(1, newsBand);
                     }
                     else
                     {
-                        Bands.Insert(Newsband.DisplayOrder, Newsband);
+                        Bands.Insert(newsBand.DisplayOrder, newsBand);
                     }
 
                     UpdateNewsBandsDisplayOrderBasedOnSequence();
                 }
 
-                UpdateRecentlyAddedFlag(Newsband);
+                UpdateRecentlyAddedFlag(newsBand);
 
                 return true;
             }
             else
             {
-                ATMessageWindow ATWindow = new ATMessageWindow("",
-                                                               "Only 10 news searches may be open simultaneously.\r\nPlease close one news search before adding another.",
-                                                               MessageButtonType.Ok,
-                                                               MessageIconType.None);
-                ATWindow.ShowDialog();
+                ATMessageWindow messageWindow = new ATMessageWindow("",
+                                                                    "Only 10 news searches may be open simultaneously.\r\nPlease close one news search before adding another.",
+                                                                    MessageButtonType.Ok,
+                                                                    MessageIconType.None);
+                messageWindow.ShowDialog();
                 return false;
             }
         }
@@ -488,8 +488,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                       NewsPreferenceData preferenceData = null,
                                       int displayOrder = 0)
         {
-            var SearchTypeKeyName = string.Empty;
-            string DisplaySearchTypeKeyName = String.Empty;
+            var searchTypeKeyName = string.Empty;
+            string displaySearchTypeKeyName = String.Empty;
             NewsBand newsBand = null;
             // A null search text gives no band. An empty string still builds one.
             if (searchText == null)
@@ -510,7 +510,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     var symbolList = new List<string>();
                     // Stays null when the watch list is not found, so the band then gets an empty
                     // symbol list and no key.
-                    SearchTypeKeyName = null;
+                    searchTypeKeyName = null;
                     if (CustomWatchList != null)
                     {
                         // The all-lists entry is compared case-insensitively against the constant;
@@ -524,7 +524,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                     symbolList.Add(watchListItem.Symbol);
                                 }
                             }
-                            SearchTypeKeyName = "All Watchlists";
+                            searchTypeKeyName = "All Watchlists";
                         }
                         else
                         {
@@ -535,7 +535,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                 {
                                     symbolList.Add(watchListItem.Symbol);
                                 }
-                                SearchTypeKeyName = searhedWatchList.SequenceId;
+                                searchTypeKeyName = searhedWatchList.SequenceId;
                             }
                         }
                     }
@@ -545,7 +545,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     var watchListSymbols = symbolList.ToCommaSeperated();
 
                     newsBand = new NewsBand(searchText, watchListSymbols, true,
-                                                type, displayOrder, SearchTypeKeyName, preferenceData,
+                                                type, displayOrder, searchTypeKeyName, preferenceData,
                                                 Providers, this._newsTypeList, this.SectorTypes, NewsPreferences.Value.ProvidersInPreferences);
                     break;
                 case NewsBandType.Position:
@@ -563,8 +563,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                 }
                             }
                         }
-                        SearchTypeKeyName = "All Accounts";
-                        DisplaySearchTypeKeyName = _allPositionsNews;
+                        searchTypeKeyName = "All Accounts";
+                        displaySearchTypeKeyName = _allPositionsNews;
                     }
                     else
                     {
@@ -582,22 +582,22 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                 }
                             }
                         }
-                        SearchTypeKeyName = saveSearchKeyName;
+                        searchTypeKeyName = saveSearchKeyName;
 
                         // The prefix is added only once, so restoring a saved title that already
                         // carries "Position News: " does not double it.
                         if (!searchText.StartsWith(_positionPrefix))
                         {
-                            DisplaySearchTypeKeyName = _positionPrefix + searchText;
+                            displaySearchTypeKeyName = _positionPrefix + searchText;
                         }
                         else
                         {
-                            DisplaySearchTypeKeyName = searchText;
+                            displaySearchTypeKeyName = searchText;
                         }
                     }
                     searchText = positionSymbolList.ToCommaSeperated();
-                    newsBand = new NewsBand(DisplaySearchTypeKeyName, searchText, true,
-                                            type, displayOrder, SearchTypeKeyName, preferenceData,
+                    newsBand = new NewsBand(displaySearchTypeKeyName, searchText, true,
+                                            type, displayOrder, searchTypeKeyName, preferenceData,
                                             Providers, this._newsTypeList, this.SectorTypes, NewsPreferences.Value.ProvidersInPreferences);
                     break;
                 case NewsBandType.OpenOrder:
@@ -614,8 +614,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                 openOrderSymbolList.Add(openOrder.Symbol);
                             }
                         }
-                        SearchTypeKeyName = "All Accounts";
-                        DisplaySearchTypeKeyName = _allOpenOrdersNews;
+                        searchTypeKeyName = "All Accounts";
+                        displaySearchTypeKeyName = _allOpenOrdersNews;
                     }
                     else
                     {
@@ -627,20 +627,20 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                 openOrderSymbolList.Add(openOrder.Symbol);
                             }
                         }
-                        SearchTypeKeyName = saveSearchKeyName;
+                        searchTypeKeyName = saveSearchKeyName;
                         if (!searchText.StartsWith(_openOrdersPrefix))
                         {
-                            DisplaySearchTypeKeyName = _openOrdersPrefix + searchText;
+                            displaySearchTypeKeyName = _openOrdersPrefix + searchText;
                         }
                         else
                         {
-                            DisplaySearchTypeKeyName = searchText;
+                            displaySearchTypeKeyName = searchText;
                         }
                     }
 
                     searchText = openOrderSymbolList.ToCommaSeperated();
-                    newsBand = new NewsBand(DisplaySearchTypeKeyName, searchText, true,
-                                             type, displayOrder, SearchTypeKeyName, preferenceData,
+                    newsBand = new NewsBand(displaySearchTypeKeyName, searchText, true,
+                                             type, displayOrder, searchTypeKeyName, preferenceData,
                                              Providers, this._newsTypeList, this.SectorTypes, NewsPreferences.Value.ProvidersInPreferences);
                     break;
                 case NewsBandType.AccountGroup:
@@ -683,11 +683,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                             }
                         }
                     }
-                    SearchTypeKeyName = searchText;
-                    DisplaySearchTypeKeyName = searchText;
+                    searchTypeKeyName = searchText;
+                    displaySearchTypeKeyName = searchText;
                     searchText = positionSymbolOfSelectedAccounts.ToCommaSeperated();
-                    newsBand = new NewsBand(DisplaySearchTypeKeyName, searchText, true,
-                                            type, displayOrder, SearchTypeKeyName, preferenceData,
+                    newsBand = new NewsBand(displaySearchTypeKeyName, searchText, true,
+                                            type, displayOrder, searchTypeKeyName, preferenceData,
                                             Providers, this._newsTypeList, this.SectorTypes, NewsPreferences.Value.ProvidersInPreferences);
                     break;
                 case NewsBandType.None:
@@ -740,12 +740,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         /// not trigger saving preferences. Removing the band from Bands raises CollectionChanged,
         /// which saves the remaining bands once the pane is active.
         /// </summary>
-        private void CloseBand(NewsBand NewsBand)
+        private void CloseBand(NewsBand newsBand)
         {
-            NewsBand.PropertyChanged -= OnNewsBandPropertyChanged;
-            NewsBand.Deactivate();
-            Bands.Remove(NewsBand);
-            NewsBand = null;
+            newsBand.PropertyChanged -= OnNewsBandPropertyChanged;
+            newsBand.Deactivate();
+            Bands.Remove(newsBand);
+            newsBand = null;
         }
 
         #endregion
@@ -932,11 +932,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 }
                 else
                 {
-                    ATMessageWindow ATWindow = new ATMessageWindow("DELETE SAVED SEARCH",
-                                                              ItemNotSelectedToDelete,
-                                                              MessageButtonType.Ok,
-                                                              MessageIconType.None);
-                    ATWindow.ShowDialog();
+                    ATMessageWindow messageWindow = new ATMessageWindow("DELETE SAVED SEARCH",
+                                                                   ItemNotSelectedToDelete,
+                                                                   MessageButtonType.Ok,
+                                                                   MessageIconType.None);
+                    messageWindow.ShowDialog();
                 }
             }
         }
@@ -1146,9 +1146,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                         Providers = response.Result;
                         // Bands built before the providers arrived get the list pushed to them
                         // here.
-                        foreach (NewsBand Newsband in Bands.Reverse())
+                        foreach (NewsBand newsBand in Bands.Reverse())
                         {
-                            Newsband.RefineProviders(Providers);
+                            newsBand.RefineProviders(Providers);
                         }
                     });
                 NewsService.Value.Execute(request);
@@ -1713,9 +1713,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
             ToolLayoutProperties.PropertyChanged -= OnToolLayoutPropertyChanged;
             // Bands are closed from a reversed copy, because CloseBand removes items from Bands.
-            foreach (NewsBand Newsband in Bands.Reverse())
+            foreach (NewsBand newsBand in Bands.Reverse())
             {
-                CloseBand(Newsband);
+                CloseBand(newsBand);
             }
 
             if (_connectStateSubscription != null)
