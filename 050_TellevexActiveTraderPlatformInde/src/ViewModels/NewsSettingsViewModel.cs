@@ -117,8 +117,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     // a trailing comma, e.g. "DU,BW,".
                     _preferences.ProvidersInPreferences = GetStringFromSelectedProviders();
                 }
-                Request<object, ResponseWrapper<bool>> SetPreferencesRequest = new Request<object, ResponseWrapper<bool>>();
-                SetPreferencesRequest.Invoke(_preferenceService);
+                Request<object, ResponseWrapper<bool>> setPreferencesRequest = new Request<object, ResponseWrapper<bool>>();
+                setPreferencesRequest.Invoke(_preferenceService);
                 return true;
             }
             return false;
@@ -129,8 +129,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             // Blocks Apply with a modal error when no provider is selected.
             if (SelectedProviders.Count() == 0)
             {
-                ATMessageWindow atmsgWindow = new ATMessageWindow("No news provider selected", "Please select at least one news provider for your filter.", MessageButtonType.OK, MessageIconType.Error);
-                atmsgWindow.ShowDialog();
+                ATMessageWindow messageWindow = new ATMessageWindow("No news provider selected", "Please select at least one news provider for your filter.", MessageButtonType.OK, MessageIconType.Error);
+                messageWindow.ShowDialog();
                 return false;
             }
             return true;
