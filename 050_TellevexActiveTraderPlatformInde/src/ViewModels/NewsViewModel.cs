@@ -478,7 +478,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
         {
             foreach (var band in Bands)
             {
-                band.IsRecentlyAdded = object.ReferenceEquals((object)band, (object)newsBand);
+                band.IsRecentlyAdded = object.ReferenceEquals(band, newsBand);
             }
         }
 
@@ -1369,11 +1369,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             {
                 return _savedNewSearchMenuItemCommand
                        ??
-                       (_savedNewSearchMenuItemCommand = new RelayCommand<NewsSearchMenuItem>((NewsSearchMenuItem obj) =>
+                       (_savedNewSearchMenuItemCommand = new RelayCommand<NewsSearchMenuItem>((NewsSearchMenuItem newsMenuItem) =>
                        {
-                           if (obj != null)
+                           if (newsMenuItem != null)
                            {
-                               var newsMenuItem = obj as NewsSearchMenuItem;
                                if (newsMenuItem.IsDeleteMenuItem)
                                {
                                    DeleteNews();
