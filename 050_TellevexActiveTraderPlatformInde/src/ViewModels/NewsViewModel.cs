@@ -11,6 +11,7 @@ using System.Windows.Input;
 using System.Xml.Linq;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Constants;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject;
@@ -608,7 +609,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                         {
                             // Only orders whose status is "3" count as open here; the same rule is
                             // applied in OnOrdersComplete.
-                            var allOpenOrders = Orders.Where(o => o.Status == "3");
+                            var allOpenOrders = Orders.Where(o => o.Status == OrderConstants.OrderStatusOpen);
                             foreach (var openOrder in allOpenOrders)
                             {
                                 openOrderSymbolList.Add(openOrder.Symbol);
@@ -621,7 +622,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     {
                         if (Orders != null)
                         {
-                            var openOrders = Orders.Where(o => o.AccountNumber == saveSearchKeyName && o.Status == "3");
+                            var openOrders = Orders.Where(o => o.AccountNumber == saveSearchKeyName && o.Status == OrderConstants.OrderStatusOpen);
                             foreach (var openOrder in openOrders)
                             {
                                 openOrderSymbolList.Add(openOrder.Symbol);
@@ -1778,7 +1779,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             // null when there are no accounts, and AccountsList must not be null.
             foreach (var account in AccountsList)
             {
-                var isOpenOrderAuthorized = Orders.Select(o => o.AccountNumber == account.Number && o.Status == "3");
+                var isOpenOrderAuthorized = Orders.Select(o => o.AccountNumber == account.Number && o.Status == OrderConstants.OrderStatusOpen);
                 if (!isAccountInclusive)
                 {
                     OpenOrdersMenuItem = new ObservableCollection<NewsSearchMenuItem>();
