@@ -158,7 +158,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commands
         /// </summary>
         private void ProcessSymbolValidation()
         {
-            string finalstory;
             if (null == _quoteItems.FirstOrDefault(m => m.Quote == null)
                 && !_isSymbolValidated)
             {
@@ -182,8 +181,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commands
                 _quoteItems.ForEach(quoteitem => quoteitem.PropertyChanged -= OnQuoteItemPropertyChanged);
                 // Only symbols whose quote reports IsValidQuote are passed to the HTML, always
                 // with the "light" theme.
-                finalstory = _storyParser.CreateHtml(_story.StoryDocument, validQuoteSymbols, "light");
-                Launch(finalstory);
+                Launch(_storyParser.CreateHtml(_story.StoryDocument, validQuoteSymbols, "light"));
             }
         }
 
