@@ -80,11 +80,11 @@ namespace Tellevex.Ralrivik.Commons.Extensions
         {
             if (dictionary != null && dictionary.ContainsKey(key))
             {
-                TDicValue retVal;
-                dictionary.TryGetValue(key, out retVal);
+                TDicValue value;
+                dictionary.TryGetValue(key, out value);
                 // The stored value already has the dictionary's value type, so it is returned
                 // as is without any conversion.
-                return retVal;
+                return value;
             }
             else
             {
@@ -106,12 +106,12 @@ namespace Tellevex.Ralrivik.Commons.Extensions
             // through conversion.
             if (dictionary != null && dictionary.ContainsKey(key))
             {
-                object retVal;
-                dictionary.TryGetValue(key, out retVal);
+                object value;
+                dictionary.TryGetValue(key, out value);
 
                 // String values from XML are converted here, for example "true" to bool or "30" to
                 // int, always with en-US number formatting.
-                return (T)Convert.ChangeType(retVal, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T), new CultureInfo("en-US"));
+                return (T)Convert.ChangeType(value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T), new CultureInfo("en-US"));
             }
             else
             {
