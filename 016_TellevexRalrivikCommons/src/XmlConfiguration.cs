@@ -120,10 +120,10 @@ namespace Tellevex.Ralrivik.Commons
 
             // Any leading text before the XML declaration, such as a byte order mark or response
             // noise, is cut off so the parser sees the declaration first.
-            int i = xmlResponse.IndexOf("<?");
-            if (i > 0)
+            int declarationStart = xmlResponse.IndexOf("<?");
+            if (declarationStart > 0)
             {
-                xmlResponse = xmlResponse.Substring(i);
+                xmlResponse = xmlResponse.Substring(declarationStart);
             }
 
             if (string.IsNullOrEmpty(xmlResponse))
@@ -131,9 +131,9 @@ namespace Tellevex.Ralrivik.Commons
                 return;
             }
 
-            using (StringReader sw = new StringReader(xmlResponse))
+            using (StringReader reader = new StringReader(xmlResponse))
             {
-                XDocument xdoc = XDocument.Load(XmlReader.Create(sw));
+                XDocument xdoc = XDocument.Load(XmlReader.Create(reader));
 
                 // configuration is stored like:
                 // <appSettings>
