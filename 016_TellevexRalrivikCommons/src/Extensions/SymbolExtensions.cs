@@ -18,8 +18,8 @@ namespace Tellevex.Ralrivik.Commons.Extensions
                 return false;
             }
 
-            var text = symbol.Trim().ToUpperInvariant();
-            return text.Length == 5 && text.EndsWith("X") && text.All(char.IsLetter);
+            var normalizedSymbol = symbol.Trim().ToUpperInvariant();
+            return normalizedSymbol.Length == 5 && normalizedSymbol.EndsWith("X") && normalizedSymbol.All(char.IsLetter);
         }
 
         /// <summary>
