@@ -238,9 +238,8 @@ namespace Tellevex.Ralrivik.Commons
         {
             // Parameters are matched by the static type of T. Values coming from configuration are
             // typed as object, so only object dictionaries match.
-            foreach (var typeToDynamicValue in _configurationList.Values)
+            foreach (var typeDictionary in _configurationList.Values)
             {
-                var typeDictionary = typeToDynamicValue;
                 SetParameterValue(typeDictionary, parameterName, value);
             }
         }
