@@ -20,29 +20,29 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
             {
                 // Lock-free add: combine with a snapshot and publish only if no other thread
                 // changed the field meanwhile, otherwise retry with the newer value.
-                EventHandler<StreamingModeLockedEventArgs> h1 = m_StreamingModeLocked;
-                EventHandler<StreamingModeLockedEventArgs> h2;
+                EventHandler<StreamingModeLockedEventArgs> current = m_StreamingModeLocked;
+                EventHandler<StreamingModeLockedEventArgs> snapshot;
                 do
                 {
-                    h2 = h1;
-                    EventHandler<StreamingModeLockedEventArgs> h3 = (EventHandler<StreamingModeLockedEventArgs>)Delegate.Combine(h2, value);
+                    snapshot = current;
+                    EventHandler<StreamingModeLockedEventArgs> updated = (EventHandler<StreamingModeLockedEventArgs>)Delegate.Combine(snapshot, value);
                     // CompareExchange returns the value it found; if that differs from the
                     // snapshot another thread won, so the loop retries.
-                    h1 = Interlocked.CompareExchange(ref m_StreamingModeLocked, h3, h2);
-                } while (h1 != h2);
+                    current = Interlocked.CompareExchange(ref m_StreamingModeLocked, updated, snapshot);
+                } while (current != snapshot);
             }
             remove
             {
                 // Same retry loop as add, using Delegate.Remove; removing a handler that isn't
                 // present leaves the list unchanged.
-                EventHandler<StreamingModeLockedEventArgs> h1 = m_StreamingModeLocked;
-                EventHandler<StreamingModeLockedEventArgs> h2;
+                EventHandler<StreamingModeLockedEventArgs> current = m_StreamingModeLocked;
+                EventHandler<StreamingModeLockedEventArgs> snapshot;
                 do
                 {
-                    h2 = h1;
-                    EventHandler<StreamingModeLockedEventArgs> h3 = (EventHandler<StreamingModeLockedEventArgs>)Delegate.Remove(h2, value);
-                    h1 = Interlocked.CompareExchange(ref m_StreamingModeLocked, h3, h2);
-                } while (h1 != h2);
+                    snapshot = current;
+                    EventHandler<StreamingModeLockedEventArgs> updated = (EventHandler<StreamingModeLockedEventArgs>)Delegate.Remove(snapshot, value);
+                    current = Interlocked.CompareExchange(ref m_StreamingModeLocked, updated, snapshot);
+                } while (current != snapshot);
             }
         }
 
