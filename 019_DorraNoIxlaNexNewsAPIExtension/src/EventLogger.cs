@@ -46,11 +46,11 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
                 // Skips two frames to reach the code that called the LogXxx method. This depends
                 // on the exact call depth through Log and the LogXxx method, so adding a wrapper layer
                 // shifts the reported caller.
-                StackFrame sf = new System.Diagnostics.StackFrame(2);
+                StackFrame callerFrame = new System.Diagnostics.StackFrame(2);
                 // Listener failures are swallowed so logging never throws into the caller.
                 try
                 {
-                    m_Listener.WriteLine(type, msg, sf, Thread.CurrentThread.Name, Thread.CurrentThread.ManagedThreadId);
+                    m_Listener.WriteLine(type, msg, callerFrame, Thread.CurrentThread.Name, Thread.CurrentThread.ManagedThreadId);
                 }
                 catch (Exception)
                 {
