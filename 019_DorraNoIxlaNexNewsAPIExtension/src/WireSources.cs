@@ -111,10 +111,10 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
         public static bool FindWireInfoByProvider(System.Collections.Generic.List<IWireInfo> wires, string providersvc, out IWireInfo wireInfo)
         {
             wireInfo = null;
-            string pr = providersvc.Substring(0,8);
+            string providerName = providersvc.Substring(0,8);
             foreach (IWireInfo wi in wires)
             {
-                if (wi.ProviderName.Equals(pr))
+                if (wi.ProviderName.Equals(providerName))
                 {
                     wireInfo = wi;
                     return true;
@@ -123,7 +123,7 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
                 {
                     foreach (IWireInfo childwi in wi.Children)
                     {
-                        if (childwi.ProviderName.Equals(pr))
+                        if (childwi.ProviderName.Equals(providerName))
                         {
                             wireInfo = childwi;
                             return true;
