@@ -18,10 +18,8 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
         public static bool IsEntitledCode(System.Collections.Generic.List<IWireInfo> wires, string wirecode, out IWireInfo wireInfo)
         {
             wireInfo = null;
-            IWireInfo wi;
-            if (WireSources.FindWireInfo(wires, wirecode, out wi))
+            if (WireSources.FindWireInfo(wires, wirecode, out wireInfo))
             {
-                wireInfo = wi;
                 return wireInfo.Entitled;
             }
             return false;
