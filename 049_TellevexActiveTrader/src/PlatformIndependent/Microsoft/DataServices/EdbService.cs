@@ -120,12 +120,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         public void Execute(Request<EdbPreferenceType, ResponseWrapper<List<CustomScan>>> request)
         {
 
-            var dicObjects = new Dictionary<string, object>();
+            var templateValues = new Dictionary<string, object>();
             // The template is sent unchanged; the user id placeholder in it is not filled in by
             // this class.
-            dicObjects.Add("REQUEST_XML", CUSTOMSCAN_REQUEST_TEMPLATE);
+            templateValues.Add("REQUEST_XML", CUSTOMSCAN_REQUEST_TEMPLATE);
 
-            Update(_endpoints[CUSTOMSCAN_ENDPOINT], request, dicObjects, LoadEdbResponseAsync, HandleEdbExceptionAsync);
+            Update(_endpoints[CUSTOMSCAN_ENDPOINT], request, templateValues, LoadEdbResponseAsync, HandleEdbExceptionAsync);
         }
 
         private void LoadEdbResponseAsync(
@@ -200,60 +200,60 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             if (!string.IsNullOrWhiteSpace(jsonData))
                             {
                              
-                                    JObject stuff = JObject.Parse(jsonData);
+                                    JObject scanJson = JObject.Parse(jsonData);
 
                                     // The JSON is expected as an object whose first property holds
                                     // an array: the first entry is the description and each later
                                     // entry is one field filter. Any other shape is skipped
                                     // without error.
-                                    if (stuff.First != null)
-                                        if (stuff.First.Children().Count() != 0)
-                                            if (stuff.First.Children().First() != null)
-                                                if (stuff.First.Children().First().Children().Count() != 0)
+                                    if (scanJson.First != null)
+                                        if (scanJson.First.Children().Count() != 0)
+                                            if (scanJson.First.Children().First() != null)
+                                                if (scanJson.First.Children().First().Children().Count() != 0)
                                                 {
-                                                    JEnumerable<JToken> enumChilds = stuff.First.Children().First().Children();
+                                                    JEnumerable<JToken> scanEntries = scanJson.First.Children().First().Children();
                                                     // The scan name is the JSON path of that first
                                                     // property, i.e. its key.
-                                                    string name = stuff.First.Children().First().Path;
-                                                    JToken description = enumChilds.ElementAt(0);
+                                                    string name = scanJson.First.Children().First().Path;
+                                                    JToken description = scanEntries.ElementAt(0);
 
-                                                    Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.CustomScan customScanParam = new BusinessObjects.CustomScan(name.ToString(), description.ToString() );
+                                                    Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.CustomScan customScan = new BusinessObjects.CustomScan(name.ToString(), description.ToString() );
 
                                                     // Starts at 1 because entry 0 is the description,
                                                     // not a field.
-                                                    for (int x = 1; x < enumChilds.Count(); x++)
+                                                    for (int entryIndex = 1; entryIndex < scanEntries.Count(); entryIndex++)
                                                     {
-                                                        string show = (string)enumChilds.ElementAt(x).SelectToken(ShowTag);
+                                                        string show = (string)scanEntries.ElementAt(entryIndex).SelectToken(ShowTag);
                                                         // Only an explicit "N" hides a field; a missing show
                                                         // value keeps it.
                                                         if (show != "N")
                                                         {
-                                                            string minvalue = (string)enumChilds.ElementAt(x).SelectToken(MinValueTag);
-                                                            string maxvalue = (string)enumChilds.ElementAt(x).SelectToken(MaxValueTag);
+                                                            string minText = (string)scanEntries.ElementAt(entryIndex).SelectToken(MinValueTag);
+                                                            string maxText = (string)scanEntries.ElementAt(entryIndex).SelectToken(MaxValueTag);
 
-                                                            string order = (string)enumChilds.ElementAt(x).SelectToken(OrderTag);
-                                                            string sortOrder = (string)enumChilds.ElementAt(x).SelectToken(SortOrderTag);
-                                                            double? pivalue;
-                                                            if (string.IsNullOrWhiteSpace(minvalue) == true)
-                                                                pivalue = null;
+                                                            string order = (string)scanEntries.ElementAt(entryIndex).SelectToken(OrderTag);
+                                                            string sortOrder = (string)scanEntries.ElementAt(entryIndex).SelectToken(SortOrderTag);
+                                                            double? minValue;
+                                                            if (string.IsNullOrWhiteSpace(minText) == true)
+                                                                minValue = null;
                                                             else
-                                                                pivalue = Convert.ToDouble(minvalue);
-                                                            string typevalue = (string)enumChilds.ElementAt(x).SelectToken(TypeValueTag);
-                                                            string paramname = (string)enumChilds.ElementAt(x).SelectToken(ParamNameTag);
-                                                            string fieldid = (string)enumChilds.ElementAt(x).SelectToken(FieldIDTag);
+                                                                minValue = Convert.ToDouble(minText);
+                                                            string typevalue = (string)scanEntries.ElementAt(entryIndex).SelectToken(TypeValueTag);
+                                                            string paramname = (string)scanEntries.ElementAt(entryIndex).SelectToken(ParamNameTag);
+                                                            string fieldid = (string)scanEntries.ElementAt(entryIndex).SelectToken(FieldIDTag);
 
-                                                            double? piMaxValue;
-                                                            if (string.IsNullOrWhiteSpace(maxvalue) == true)
-                                                                piMaxValue = null;
+                                                            double? maxValue;
+                                                            if (string.IsNullOrWhiteSpace(maxText) == true)
+                                                                maxValue = null;
                                                             else
-                                                                piMaxValue = Convert.ToDouble(maxvalue);
+                                                                maxValue = Convert.ToDouble(maxText);
 
-                                                            Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.CustomScan.CustomScanField customScanField = new BusinessObjects.CustomScan.CustomScanField(order, sortOrder, pivalue, typevalue, paramname, fieldid, piMaxValue);
+                                                            Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects.CustomScan.CustomScanField customScanField = new BusinessObjects.CustomScan.CustomScanField(order, sortOrder, minValue, typevalue, paramname, fieldid, maxValue);
 
-                                                            customScanParam.ScanFieldList.Add(customScanField);
+                                                            customScan.ScanFieldList.Add(customScanField);
                                                         }
                                                     }
-                                                    customScanList.Add(customScanParam);
+                                                    customScanList.Add(customScan);
 
                                                 }
                             }
