@@ -68,13 +68,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         {
             try
             {
-                var dicObjects = new Dictionary<string, object>();
+                var templateValues = new Dictionary<string, object>();
                 string xml = GetRequestTemplate(request.RequestParams);
                 if (!string.IsNullOrEmpty(xml))
                 {
-                    dicObjects.Add("REQUEST_XML", xml);
+                    templateValues.Add("REQUEST_XML", xml);
 
-                    Update(_endpoints["MauiPassthroughEndpoint"], request, dicObjects, ProcessHolidayCalendarResponseAsync, HandleHolidayCalendarExceptionAsync);
+                    Update(_endpoints["MauiPassthroughEndpoint"], request, templateValues, ProcessHolidayCalendarResponseAsync, HandleHolidayCalendarExceptionAsync);
                 }
                 else
                 {
