@@ -64,7 +64,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             var parms = new Dictionary<string, object>();
             if (request != null)
             {
-                var r = new Random();
+                var random = new Random();
                 // Names without a case are sent unchanged. The same applies to DESC.
                 parms.Add("PAGE", GetSourceViewnameToPageMapping(request.RequestParams.SourceViewname));
                 parms.Add("MODULE", request.RequestParams.Source.GetEnumDescription());
@@ -73,7 +73,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 // Lower-cased so the channel does not depend on the casing of the enum name.
                 parms.Add("CHANNEL", _sessionModelData.ProductId.ToString().ToLower());
                 // A new random value in [0, 1) on every request.
-                parms.Add("ID", r.NextDouble());
+                parms.Add("ID", random.NextDouble());
                 if (!String.IsNullOrWhiteSpace(request.RequestParams.Bricklet))
                 {
                     // Unlike the other values, this one carries its own "&VSBRICKLET=" prefix. It
