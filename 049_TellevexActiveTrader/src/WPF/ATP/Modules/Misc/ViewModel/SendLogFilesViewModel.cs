@@ -291,11 +291,11 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Misc.ViewModel
             }
             // The folder is everything up to the last backslash. When there is none, it is empty
             // and "Atp.0.log" is looked up relative to the working directory.
-            string tempPath = path.Substring(0, path.LastIndexOf("\\") + 1);
-            string tempPathwithDate = string.Format("{0}Atp.0.log", tempPath);
-            if (System.IO.File.Exists(tempPathwithDate))
+            string logFolder = path.Substring(0, path.LastIndexOf("\\") + 1);
+            string archivedLogPath = string.Format("{0}Atp.0.log", logFolder);
+            if (System.IO.File.Exists(archivedLogPath))
             {
-                builder.Append(tempPathwithDate);
+                builder.Append(archivedLogPath);
                 builder.Append(";");
             }
             // The callback clears the wait indicator. It closes the dialog only on success, so
