@@ -54,20 +54,20 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
             {
                 // GetValue returns null when the key is missing and the default, an empty string,
                 // when only the value is missing, so only a missing key moves on to the Wow path.
-                object val = Registry.GetValue(AtngKeyName, ATAPPLOGSDIR, string.Empty);
+                object registryValue = Registry.GetValue(AtngKeyName, ATAPPLOGSDIR, string.Empty);
 
-                if (val != null)
+                if (registryValue != null)
                 {
                     // A value that is not a string becomes null here.
-                    directory = val as string;
+                    directory = registryValue as string;
                 }
                 else
                 {
-                    val = Registry.GetValue(AtngWowKeyName, ATAPPLOGSDIR, string.Empty);
+                    registryValue = Registry.GetValue(AtngWowKeyName, ATAPPLOGSDIR, string.Empty);
 
-                    if (val != null)
+                    if (registryValue != null)
                     {
-                        directory = val as string;
+                        directory = registryValue as string;
                     }
                 }
             }
@@ -88,8 +88,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
         {
             // Writes under the current user's hive, not the machine key read by
             // GetAppLogDirectory, creating the key if needed.
-            RegistryKey keyRead = Registry.CurrentUser.CreateSubKey(keyName, RegistryKeyPermissionCheck.ReadWriteSubTree);
-            keyRead.SetValue(ATAPPLOGSDIR, data, RegistryValueKind.String);
+            RegistryKey key = Registry.CurrentUser.CreateSubKey(keyName, RegistryKeyPermissionCheck.ReadWriteSubTree);
+            key.SetValue(ATAPPLOGSDIR, data, RegistryValueKind.String);
         }
 
         /// <summary>
@@ -128,25 +128,25 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
                 DirectoryInfo directoryInfo = new DirectoryInfo(path);
                 DirectorySecurity directorySecurity = directoryInfo.GetAccessControl();
 
-                var collection = directorySecurity.GetAccessRules(true, true, typeof(SecurityIdentifier));
+                var accessRules = directorySecurity.GetAccessRules(true, true, typeof(SecurityIdentifier));
                 WindowsIdentity currentUser = WindowsIdentity.GetCurrent();
 
-                foreach (AuthorizationRule rule in collection)
+                foreach (AuthorizationRule rule in accessRules)
                 {
-                    var fsar = rule as FileSystemAccessRule;
+                    var fileSystemRule = rule as FileSystemAccessRule;
 
-                    if (null != fsar && (fsar.IdentityReference.Equals(currentUser.User) ||
-                        (currentUser.Groups != null && currentUser.Groups.Contains(fsar.IdentityReference))))
+                    if (null != fileSystemRule && (fileSystemRule.IdentityReference.Equals(currentUser.User) ||
+                        (currentUser.Groups != null && currentUser.Groups.Contains(fileSystemRule.IdentityReference))))
                     {
                         // Only rules for the current user or its groups count. Any deny rule for
                         // them removes full control; only an exact FullControl allow rule grants it.
-                        if (fsar.AccessControlType == AccessControlType.Deny)
+                        if (fileSystemRule.AccessControlType == AccessControlType.Deny)
                         {
                             isFullControl = false;
                             break;
                         }
 
-                        if (fsar.FileSystemRights == FileSystemRights.FullControl)
+                        if (fileSystemRule.FileSystemRights == FileSystemRights.FullControl)
                         {
                             isFullControl = true;
                         }
