@@ -110,8 +110,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility
         /// <returns>The directory</returns>
         public static string GetTempDirectory()
         {
-            string storageRoot = Path.GetTempPath();
-            return storageRoot;
+            return Path.GetTempPath();
         }
 
         /// <summary>
