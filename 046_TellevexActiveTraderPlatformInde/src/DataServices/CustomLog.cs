@@ -79,7 +79,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         this.Message = string.Format(
                             "{0} : {1}",
                             Enum.GetName(typeof(TraceMasks), this.Mask),
-                            this.Message.ToString());
+                            this.Message);
                     }
                     else
                     {
@@ -90,7 +90,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             Enum.GetName(typeof(TraceMasks), this.Mask),
                             null != this.MethodInfo.DeclaringType ? this.MethodInfo.DeclaringType.Name + "." : "",
                             this.MethodInfo.Name,
-                            this.Message.ToString());
+                            this.Message);
                     }
 
                     return this.Message;
