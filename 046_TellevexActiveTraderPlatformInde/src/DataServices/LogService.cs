@@ -359,7 +359,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
         private bool GetRegistryValues()
         {
-            bool result = false;
+            bool hasLogLocation = false;
 
             // A non-empty directory overrides the configured file and archive paths. It is also
             // the only thing that makes this method return true.
@@ -375,32 +375,32 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 _defaultLogFile = string.Format("{0}\\{1}", logLocation, _fileName);
                 _logArchivalFile = string.Format("{0}\\{1}", logLocation, _archivalFileName);
 
-                result = true;
+                hasLogLocation = true;
             }
 
             if (string.IsNullOrEmpty(masks))
             {
-                return result;
+                return hasLogLocation;
             }
 
-            var data = masks.Split(new[] { ',' });
+            var maskNames = masks.Split(new[] { ',' });
 
-            if (!data.Any())
+            if (!maskNames.Any())
             {
-                return result;
+                return hasLogLocation;
             }
 
             // Registry masks replace, rather than add to, the masks from the configuration file.
             // The reset happens only when the stored string holds at least one entry.
             Masks = (TraceMasks)0;
 
-            foreach (var item in data.ToList())
+            foreach (var maskName in maskNames.ToList())
             {
                 TraceMasks mask;
 
                 // Names are matched case-sensitively, and unknown entries are skipped. If no entry
                 // parses, Masks stays zero rather than null.
-                if (!Enum.TryParse(item, false, out mask))
+                if (!Enum.TryParse(maskName, false, out mask))
                 {
                     continue;
                 }
@@ -408,17 +408,17 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 Masks = Masks | mask;
             }
 
-            return result;
+            return hasLogLocation;
         }
 
         private void SetDefaultPaths()
         {
             try
             {
-                var desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+                var commonDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
 
-                this._defaultLogFile = string.Format("{0}{1}\\{2}", desktopPath, DefaultPath, _fileName);
-                _logArchivalFile = string.Format("{0}{1}\\{2}", desktopPath, DefaultPath, _archivalFileName);
+                this._defaultLogFile = string.Format("{0}{1}\\{2}", commonDataPath, DefaultPath, _fileName);
+                _logArchivalFile = string.Format("{0}{1}\\{2}", commonDataPath, DefaultPath, _archivalFileName);
             }
             catch (Exception exception)
             {
