@@ -392,7 +392,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
             // Registry masks replace, rather than add to, the masks from the configuration file.
             // The reset happens only when the stored string holds at least one entry.
-            Masks = (TraceMasks)0;
+            Masks = TraceMasks.None;
 
             foreach (var maskName in maskNames.ToList())
             {
