@@ -215,14 +215,14 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 					OptionChainConflationRate = configLog.ConflationRates[OptionChainConflationRateKey];
 	        }
 
-	        var type = typeof (TraceMasks);
-	        foreach (var field in type.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
+	        var maskType = typeof (TraceMasks);
+	        foreach (var field in maskType.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
 	        {
 				// One checkbox per mask, in declaration order, under its declared name; the names
 				// callers use for a mask declared above get none. Null masks leave every box
 				// unchecked.
 				var mask = (TraceMasks)field.GetValue(null);
-				if (LogFlags.Any(flag => (TraceMasks)Enum.Parse(type, flag.LogType) == mask))
+				if (LogFlags.Any(flag => (TraceMasks)Enum.Parse(maskType, flag.LogType) == mask))
 				{
 					continue;
 				}
@@ -233,10 +233,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             IsFileLogEnabled = _configLog.IsFileLogEnabled;
 	        // CreateSubKey makes the key when it is absent, so opening the dialog can write to
 	        // HKCU even without a save.
-	        var registry = Registry.CurrentUser.CreateSubKey(RegAtpSubKey, RegistryKeyPermissionCheck.ReadSubTree);
-	        if (registry != null)
+	        var atpKey = Registry.CurrentUser.CreateSubKey(RegAtpSubKey, RegistryKeyPermissionCheck.ReadSubTree);
+	        if (atpKey != null)
 	        {
-		        _origDomainName = registry.GetValue(RegQaOverride) as string;
+		        _origDomainName = atpKey.GetValue(RegQaOverride) as string;
 	        }
 		    // Normalised to lower case so it compares with DomainName, which is always stored
 		    // lower-cased.
@@ -295,10 +295,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 	        // read or written. The restart prompt is shown only then.
 	        if (!_origDomainName.Equals(DomainName))
 	        {
-		        var registry = Registry.CurrentUser.CreateSubKey(RegAtpSubKey, RegistryKeyPermissionCheck.ReadWriteSubTree);
-                if (registry != null)
+		        var atpKey = Registry.CurrentUser.CreateSubKey(RegAtpSubKey, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                if (atpKey != null)
                 {
-	                registry.SetValue(RegQaOverride, DomainName, RegistryValueKind.String);
+	                atpKey.SetValue(RegQaOverride, DomainName, RegistryValueKind.String);
 		        }
 		        // Updated so a second Apply with the same text does not write again or prompt
 		        // again.
