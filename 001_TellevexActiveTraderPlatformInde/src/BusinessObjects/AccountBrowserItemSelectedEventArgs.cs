@@ -74,27 +74,27 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         { 
             get
             {
-                string retval = null;
+                string name = null;
                 switch (AccountBrowserItemType)
                 {
                     case WatchListType.Account:
-                        retval = Account.Number;
+                        name = Account.Number;
                         break;
 
                     case WatchListType.CustomWatchlist:
-                        retval = WatchList.Name;
+                        name = WatchList.Name;
                         break;
 
                     case WatchListType.PredefinedWatchlist:
-                        retval = PredefinedListName;
+                        name = PredefinedListName;
                         break;
 
                     case WatchListType.AccountGroup:
-                        retval = AccountGroup.GroupName;
+                        name = AccountGroup.GroupName;
                         break;
                 }
 
-                return retval;
+                return name;
             }
         }
         /// <summary>
@@ -105,27 +105,27 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         {
             get
             {
-                string retval = null;
+                string uniqueId = null;
                 switch (AccountBrowserItemType)
                 {
                     case WatchListType.Account:
-                        retval = Account.Number;
+                        uniqueId = Account.Number;
                         break;
 
                     case WatchListType.CustomWatchlist:
-                        retval = WatchList.SequenceId;
+                        uniqueId = WatchList.SequenceId;
                         break;
 
                     case WatchListType.PredefinedWatchlist:
-                        retval = PredefinedListName;
+                        uniqueId = PredefinedListName;
                         break;
 
                     case WatchListType.AccountGroup:
-                        retval = AccountGroup.GroupId;
+                        uniqueId = AccountGroup.GroupId;
                         break;
                 }
 
-                return retval;
+                return uniqueId;
             }
         }
         public Account Account { get; private set; }
