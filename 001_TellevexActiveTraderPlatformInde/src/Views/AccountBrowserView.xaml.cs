@@ -144,7 +144,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
                 if (parentWindow.FloatingWindow != null
                     && parentWindow.IsFloating)
                 {
-                    (parentWindow.FloatingWindow as Window).Title = toolsInUseName;
+                    parentWindow.FloatingWindow.Title = toolsInUseName;
                 }
 
             }
