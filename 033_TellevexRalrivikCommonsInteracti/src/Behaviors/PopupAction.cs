@@ -70,17 +70,17 @@ namespace Tellevex.Ralrivik.Commons.Interactivity.Behaviors
 			Action callback = args.Callback;
 			// Declared before it is assigned so the anonymous method can refer to itself and
 			// unsubscribe.
-			EventHandler handler1 = null;
+			EventHandler closedHandler = null;
 			// registers for event to trigger the callback.
-			handler1 = delegate
+			closedHandler = delegate
 			           {
 			           	// The handler removes itself before the callback runs. The same Popup is
 			           	// reused across requests, so a later close must not run earlier callbacks
 			           	// again.
-			           	popup.Closed -= handler1;
+			           	popup.Closed -= closedHandler;
 			           	callback();
 			           };
-			popup.Closed += handler1;
+			popup.Closed += closedHandler;
 			// Subscribed before opening, so even an immediate close runs the callback. Callback is
 			// invoked without a null check.
 			popup.IsOpen = true;
