@@ -78,16 +78,16 @@ namespace Tellevex.Ralrivik.Commons.Interactivity.Actions
 			Action callback = args.Callback;
 			// Declared before it is assigned so the anonymous method can refer to itself and
 			// unsubscribe.
-			EventHandler handler1 = null;
+			EventHandler closedHandler = null;
 			// registers for event to trigger the callback.
-			handler1 = delegate
+			closedHandler = delegate
 			           {
 			           	// Removing the handler first means a reused window does not run earlier
 			           	// callbacks again.
-			           	window.Closed -= handler1;
+			           	window.Closed -= closedHandler;
 			           	callback();
 			           };
-			window.Closed += handler1;
+			window.Closed += closedHandler;
 			// Show is non-modal, so Invoke returns at once and the callback runs only when the
 			// window closes. A window set through the Window property is reused, and WPF refuses
 			// Show on a window that has already closed.
