@@ -44,8 +44,7 @@ namespace Tellevex.Ralrivik.Commons.Interactivity.Actions
 		{
 			get
 			{
-				var window = (Window) GetValue(WindowProperty);
-				return window;
+				return (Window) GetValue(WindowProperty);
 			}
 			set { SetValue(WindowProperty, value); }
 		}
@@ -115,8 +114,7 @@ namespace Tellevex.Ralrivik.Commons.Interactivity.Actions
 		/// <returns></returns>
 		private Window CreateDefaultWindow(IInteraction notification)
 		{
-			var window = new Window {ContentTemplate = ContentTemplate};
-			return window;
+			return new Window {ContentTemplate = ContentTemplate};
 		}
 	}
 }
