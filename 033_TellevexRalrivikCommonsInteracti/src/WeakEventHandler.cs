@@ -46,10 +46,10 @@ namespace Tellevex.Ralrivik.Commons.Interactivity
 			private readonly Action<TEventHandler> _mCleanup;
 			private readonly TEventHandler _mProxyHandler;
 
-			private WeakEventHandlerImpl(Delegate d, Action<TEventHandler> cleanup) : base(d)
+			private WeakEventHandlerImpl(Delegate strongEventHandler, Action<TEventHandler> cleanup) : base(strongEventHandler)
 			{
 				_mCleanup = cleanup;
-				Type targetType = d.Target.GetType();
+				Type targetType = strongEventHandler.Target.GetType();
 
 				Type eventHandlerType = typeof (TEventHandler);
 				// EventHandler<T> takes its args type from the type argument. Other delegate types
@@ -59,31 +59,31 @@ namespace Tellevex.Ralrivik.Commons.Interactivity
 				                	? eventHandlerType.GetGenericArguments()[0]
 				                	: eventHandlerType.GetMethod("Invoke").GetParameters()[1].ParameterType;
 
-				MethodInfo mInfo = typeof (WeakEventHandlerImpl<TEventHandler>).GetMethod("ProxyInvoke",
+				MethodInfo proxyInvokeMethod = typeof (WeakEventHandlerImpl<TEventHandler>).GetMethod("ProxyInvoke",
 				                                                                          BindingFlags.Instance |
 				                                                                          BindingFlags.NonPublic).MakeGenericMethod(
 				                                                                          	new[] {targetType, argsType});
 				// The proxy's target is this instance, which is what Match casts
 				// weakEventHandler.Target to.
 				_mProxyHandler =
-					(TEventHandler) (object) Delegate.CreateDelegate(eventHandlerType, this, mInfo);
+					(TEventHandler) (object) Delegate.CreateDelegate(eventHandlerType, this, proxyInvokeMethod);
 
-				Type openEventHandlerType = typeof (OpenEventHandler<,>).MakeGenericType(d.Target.GetType(), argsType);
+				Type openEventHandlerType = typeof (OpenEventHandler<,>).MakeGenericType(strongEventHandler.Target.GetType(), argsType);
 				// An open instance delegate: the target is null and the instance is supplied as
 				// the first argument on each call.
-				MOpenEventHandler = Delegate.CreateDelegate(openEventHandlerType, null, d.Method);
+				MOpenEventHandler = Delegate.CreateDelegate(openEventHandlerType, null, strongEventHandler.Method);
 			}
 
 			public static TEventHandler Create(TEventHandler eh, Action<TEventHandler> cleanup)
 			{
-				var d = (Delegate) (object) eh;
+				var strongEventHandler = (Delegate) (object) eh;
 				// A static handler has no target to keep alive, so it is returned unwrapped.
-				if (d.Target == null)
+				if (strongEventHandler.Target == null)
 				{
 					return eh;
 				}
 
-				var result = new WeakEventHandlerImpl<TEventHandler>(d, cleanup);
+				var result = new WeakEventHandlerImpl<TEventHandler>(strongEventHandler, cleanup);
 				return result._mProxyHandler;
 			}
 
