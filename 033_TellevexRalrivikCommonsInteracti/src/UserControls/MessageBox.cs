@@ -114,10 +114,10 @@ namespace Tellevex.Ralrivik.Commons.Interactivity.UserControls
 			// The new value is already stored, so the title and content read through
 			// MessageBoxInfo show it. A null new value leaves the current display unchanged.
 			var messageBox = d as MessageBox;
-			var messageBoxBaseViewModel = e.NewValue as MessageBoxEventArgs;
+			var newInfo = e.NewValue as MessageBoxEventArgs;
 			if (messageBox != null)
 			{
-				messageBox.UpdateMessageInfo(messageBoxBaseViewModel);
+				messageBox.UpdateMessageInfo(newInfo);
 			}
 		}
 
@@ -379,17 +379,17 @@ namespace Tellevex.Ralrivik.Commons.Interactivity.UserControls
 		///   Bind the ButtonBase and MessageBoxResult value together, when button clicked, can find the MessageBoxResult value
 		///   from ButtonBase
 		/// </summary>
-		private void SetButtonInfo(ButtonBase Button_First, MessageBoxResult info)
+		private void SetButtonInfo(ButtonBase button, MessageBoxResult info)
 		{
 			// Entries are overwritten, never removed, so a hidden button keeps the last result it
 			// was given.
-			if(_buttonInfos.ContainsKey(Button_First))
+			if(_buttonInfos.ContainsKey(button))
 			{
-				_buttonInfos[Button_First] = info;
+				_buttonInfos[button] = info;
 			}
 			else
 			{
-				_buttonInfos.Add(Button_First, info);
+				_buttonInfos.Add(button, info);
 			}
 		}
 
@@ -412,17 +412,17 @@ namespace Tellevex.Ralrivik.Commons.Interactivity.UserControls
 		/// <summary>
 		///   Get a specify button's name
 		/// </summary>
-		/// <param name="button"></param>
+		/// <param name="result"></param>
 		/// <param name="customButtonNames"></param>
 		/// <returns></returns>
-		private string GetButtonName(MessageBoxResult button, IDictionary<MessageBoxResult, string> customButtonNames)
+		private string GetButtonName(MessageBoxResult result, IDictionary<MessageBoxResult, string> customButtonNames)
 		{
 			// Without a custom name the label is the enum name, e.g. "Retry".
-			if (customButtonNames != null && customButtonNames.ContainsKey(button))
+			if (customButtonNames != null && customButtonNames.ContainsKey(result))
 			{
-				return customButtonNames[button];
+				return customButtonNames[result];
 			}
-			return button.ToString();
+			return result.ToString();
 		}
 	}
 }
