@@ -159,23 +159,23 @@ namespace Tellevex.Ralrivik.Commons.Interactivity.UserControls
             // Fits the paper into the preview area keeping its aspect ratio, then centres it with
             // equal margins on each side.
             double scaleRatio = _printSize.Width / _printSize.Height;
-            double w = this.PreviewArea.ActualWidth;
-            double h = this.PreviewArea.ActualHeight;
+            double paperWidth = this.PreviewArea.ActualWidth;
+            double paperHeight = this.PreviewArea.ActualHeight;
             // Portrait paper is sized from the preview height, landscape from the width; e.g.
             // 1122x793 in a 400x300 area gives height 400/1.415 ≈ 283 and vertical margins of
             // about 8.5.
             if (scaleRatio <= 1)
             {
-                w = this.PreviewArea.ActualHeight * scaleRatio;
+                paperWidth = this.PreviewArea.ActualHeight * scaleRatio;
             }
             else
             {
-                h   = this.PreviewArea.ActualWidth / scaleRatio;
+                paperHeight   = this.PreviewArea.ActualWidth / scaleRatio;
             }
-            double horizontalMargin = (this.PreviewArea.ActualWidth - w) / 2;
+            double horizontalMargin = (this.PreviewArea.ActualWidth - paperWidth) / 2;
             thickness.Left = horizontalMargin;
             thickness.Right = horizontalMargin;
-            double verticalMargin = (this.PreviewArea.ActualHeight - h) / 2;
+            double verticalMargin = (this.PreviewArea.ActualHeight - paperHeight) / 2;
             thickness.Top = verticalMargin;
             thickness.Bottom = verticalMargin;
             this.PaperArea.Margin = thickness;
