@@ -85,19 +85,19 @@ namespace Tellevex.Ralrivik.Commons.Interactivity.UserControls
         private double LeftMargin
         {
             // An empty spinner counts as a zero margin.
-            get { return leftMargin.Value.HasValue ? (double)leftMargin.Value.Value : 0; }
+            get { return leftMargin.Value.HasValue ? leftMargin.Value.Value : 0; }
         }
         private double RightMargin
         {
-            get { return rightMargin.Value.HasValue ? (double)rightMargin.Value.Value : 0; }
+            get { return rightMargin.Value.HasValue ? rightMargin.Value.Value : 0; }
         }
         private double TopMargin
         {
-            get { return topMargin.Value.HasValue ? (double)topMargin.Value.Value : 0; }
+            get { return topMargin.Value.HasValue ? topMargin.Value.Value : 0; }
         }
         private double BottomMargin
         {
-            get { return bottomMargin.Value.HasValue ? (double)bottomMargin.Value.Value : 0; }
+            get { return bottomMargin.Value.HasValue ? bottomMargin.Value.Value : 0; }
         }
 
         public bool StretchToFit
