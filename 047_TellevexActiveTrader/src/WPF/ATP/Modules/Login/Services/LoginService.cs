@@ -133,11 +133,11 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Login.Services
                 XElement loginTag = documentOut.Descendants( "LoginResponse" ).SingleOrDefault();
                 if ( loginTag != null )
                 {
-                    XAttribute versionAtrib = loginTag.Attribute( "status" );
-                    if ( versionAtrib != null )
+                    XAttribute statusAttribute = loginTag.Attribute( "status" );
+                    if ( statusAttribute != null )
                     {
                         // A status not listed here leaves ConnectionFailure.
-                        switch ( versionAtrib.Value )
+                        switch ( statusAttribute.Value )
                         {
                             case "INVALID_SSN_OR_PIN":
                                 loginStatus = LoginStatus.InvalidSsnOrPin;
