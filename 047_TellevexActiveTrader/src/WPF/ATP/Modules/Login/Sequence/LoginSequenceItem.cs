@@ -250,22 +250,22 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Login.Sequence
 
                 // Each listed key of each endpoint dictionary is rewritten on its own; a key the
                 // URL lacks, or a URL without the real domain, is left unchanged.
-                foreach ( KeyValuePair<String, List<String>> uri in domainReplacements )
+                foreach ( KeyValuePair<String, List<String>> endpoint in domainReplacements )
                 {
                     ConfigurationDictionary updateDict = new ConfigurationDictionary();
 
                     // Grab dictionary and extract enpoint uri's
-                    ConfigurationDictionary d = _configuration.GetDictionary( uri.Key );
+                    ConfigurationDictionary endpointDictionary = _configuration.GetDictionary( endpoint.Key );
 
                     String oldURL;
-                    foreach ( String key2 in uri.Value )
+                    foreach ( String urlKey in endpoint.Value )
                     {
-                        if ( d.TryGetValue( key2, out oldURL ) )
+                        if ( endpointDictionary.TryGetValue( urlKey, out oldURL ) )
                         {
                             String newURL = this.ReplaceDomains( oldURL, newDomain );
                             if ( !string.IsNullOrWhiteSpace( newURL ) )
                             {
-                                updateDict.Add( key2, newURL );
+                                updateDict.Add( urlKey, newURL );
                                 Logger.Info( "Login overrides - \r\nOld:" + oldURL + "  \r\nNew:" + newURL );
                             }
                         }
@@ -273,7 +273,7 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Login.Sequence
 
                     if ( updateDict.Count > 0 )
                     {
-                        d.Merge( updateDict );
+                        endpointDictionary.Merge( updateDict );
                     }
                 }
 
@@ -319,14 +319,14 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Login.Sequence
         /// <returns>The new url, or null if the url does not contain the real domain.</returns>
         private string ReplaceDomains( string oldUrl, string newDomain )
         {
-            string rv = null;
+            string newUrl = null;
             try
             {
                 //Replace the string ".dratefen" with the string being retrieved from the registry
                 int index = oldUrl.IndexOf( RealDomain, StringComparison.InvariantCultureIgnoreCase );
                 if ( index > -1 )
                 {
-                    rv = string.Format( "{0}{1}{2}", oldUrl.Substring( 0, index ), newDomain,
+                    newUrl = string.Format( "{0}{1}{2}", oldUrl.Substring( 0, index ), newDomain,
                                         oldUrl.Substring( index + RealDomain.Length ) );
                 }
             }
@@ -335,7 +335,7 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Login.Sequence
                 Logger.Error( MethodBase.GetCurrentMethod(), "Error substituting domains", ex );
             }
 
-            return rv;
+            return newUrl;
         }
     }
 }
