@@ -248,13 +248,13 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Login.ViewModels
         {
             ConfigurationDictionary configurationDictionary = Config.GetDictionary(LoginConfigurationSection);
 
-            string resetPwd;
-            if (configurationDictionary.TryGetValue(ResetPasswordUrlKey, out resetPwd))
+            string resetPasswordUrl;
+            if (configurationDictionary.TryGetValue(ResetPasswordUrlKey, out resetPasswordUrl))
             {
-                Action<Exception> LogExceptions = (exception) => { Logger.Value.Error(String.Format("Error while launching the browser process {0} with arguments:{1}", InternetExplorer, resetPwd), exception); };
+                Action<Exception> LogExceptions = (exception) => { Logger.Value.Error(String.Format("Error while launching the browser process {0} with arguments:{1}", InternetExplorer, resetPasswordUrl), exception); };
                 try
                 {
-                    _externalProcess.Launch(InternetExplorer, resetPwd);
+                    _externalProcess.Launch(InternetExplorer, resetPasswordUrl);
                 }
                 catch (Win32Exception e)
                 {
@@ -835,7 +835,7 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Login.ViewModels
             //..do an explicit dispatcher call (prism isn't detecting this situation sometimes - causing failures on release)
             try
             {
-                Action method = () =>
+                Action releaseMutex = () =>
                 {
                     // The constructor sets CanLogin, which calls this method before MEF has filled
                     // the imported properties, so SessionModel can be null here.
@@ -859,17 +859,17 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Login.ViewModels
                 // this method returns.
                 if (UISync.IsUIThread)
                 {
-                    method();
+                    releaseMutex();
                 }
                 else
                 {
-                    UISync.Post(new UISync.SimpleSendOrPostDelegate(method));
+                    UISync.Post(new UISync.SimpleSendOrPostDelegate(releaseMutex));
                 }
             }
 
-            catch (Exception comEx)
+            catch (Exception ex)
             {
-                Logger.Value.Error(MethodBase.GetCurrentMethod(), "AtpMutex code threw", comEx);
+                Logger.Value.Error(MethodBase.GetCurrentMethod(), "AtpMutex code threw", ex);
             }
         }
 
@@ -884,13 +884,13 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Login.ViewModels
 
             if (processes != null && processes.Length > 0)
             {
-                foreach (Process p in processes)
+                foreach (Process process in processes)
                 {
-                    IntPtr handle = p.MainWindowHandle;
+                    IntPtr handle = process.MainWindowHandle;
 
-                    if (p.MainWindowHandle.ToInt32() != 0)
+                    if (process.MainWindowHandle.ToInt32() != 0)
                     {
-                        hWnd = p.MainWindowHandle;
+                        hWnd = process.MainWindowHandle;
                         break;
                     }
                 }
@@ -1120,10 +1120,10 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Login.ViewModels
                     IsRelogin = false;
                     using (var isolatedStorageHelper = new IsolatedStorageHelper("DRATEFENATPRO", true))
                     {
-                        IList<string> customerId = null;
+                        IList<string> storedCustomerIds = null;
                         try
                         {
-                            customerId = isolatedStorageHelper.Read();
+                            storedCustomerIds = isolatedStorageHelper.Read();
                         }
                         catch (FormatException e)
                         {
@@ -1135,10 +1135,10 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Login.ViewModels
                             Logger.Value.Warn(MethodBase.GetCurrentMethod(), "The remembered username cannot be read", e);
                         }
                         // Only exactly one stored entry is taken as the remembered username.
-                        if ((customerId != null) && (customerId.Count == 1))
+                        if ((storedCustomerIds != null) && (storedCustomerIds.Count == 1))
                         {
                             RememberMe = true;
-                            CustomerID = customerId[0];
+                            CustomerID = storedCustomerIds[0];
                         }
                     }
 
@@ -1201,12 +1201,12 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Login.ViewModels
                                          "NewsServices", "Charts", "History"
                                      };
 
-            Parallel.ForEach(assemblyNames, assembly =>
+            Parallel.ForEach(assemblyNames, assemblyName =>
                                             {
                                                 try
                                                 {
-                                                    Assembly a = Assembly.Load(assembly);
-                                                    Parallel.ForEach(a.GetTypes(), type =>
+                                                    Assembly assembly = Assembly.Load(assemblyName);
+                                                    Parallel.ForEach(assembly.GetTypes(), type =>
                                                                                        {
                                                                                            var methods = type.GetMethods(
                                                                                                BindingFlags.DeclaredOnly |
