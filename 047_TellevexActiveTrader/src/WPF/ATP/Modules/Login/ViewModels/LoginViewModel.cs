@@ -879,15 +879,13 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Login.ViewModels
         /// </summary>
         private static IntPtr GetActiveTraderWindow()
         {
-            IntPtr hWnd = new IntPtr(0);
+            IntPtr hWnd = IntPtr.Zero;
             Process[] processes = Process.GetProcessesByName("ActiveTraderPro");
 
             if (processes != null && processes.Length > 0)
             {
                 foreach (Process process in processes)
                 {
-                    IntPtr handle = process.MainWindowHandle;
-
                     if (process.MainWindowHandle.ToInt32() != 0)
                     {
                         hWnd = process.MainWindowHandle;
