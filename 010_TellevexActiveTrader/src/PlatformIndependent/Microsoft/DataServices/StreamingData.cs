@@ -50,7 +50,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         {
                             _quoteItem.Quote.PropertyChanged -= new PropertyChangedEventHandler(OnQuotePropertyChanged);
                         }
-                        ((ObservableObject)_quoteItem).PropertyChanged -= new PropertyChangedEventHandler(OnQuoteItemPropertyChanged);
+                        _quoteItem.PropertyChanged -= new PropertyChangedEventHandler(OnQuoteItemPropertyChanged);
                     }
 
                     _quoteItem = value;
@@ -64,7 +64,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         }
                         else
                         {
-                            ((ObservableObject)_quoteItem).PropertyChanged += new PropertyChangedEventHandler(OnQuoteItemPropertyChanged);
+                            _quoteItem.PropertyChanged += new PropertyChangedEventHandler(OnQuoteItemPropertyChanged);
                         }
                     }
                 }
