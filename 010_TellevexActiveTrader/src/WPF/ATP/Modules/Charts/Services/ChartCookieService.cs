@@ -28,14 +28,12 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Charts.Services
         public ICollection<Cookie> GetCookies(Uri uri)
         {
             // Cookies for the URI come from the session's cookie cache, copied into a new list.
-            var cookies = new List<Cookie>(_sessionModel.CookieCache.GetCookies(uri).OfType<Cookie>());
-            return cookies;
+            return new List<Cookie>(_sessionModel.CookieCache.GetCookies(uri).OfType<Cookie>());
         }
 
         public IDictionary<string, string> GetCookies()
         {
-            var cookies = new Dictionary<string, string>();
-            return cookies;
+            return new Dictionary<string, string>();
         }
 
         public bool IsLoggedIn()
