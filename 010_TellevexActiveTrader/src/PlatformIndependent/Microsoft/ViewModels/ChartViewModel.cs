@@ -381,8 +381,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             {
                 // The current view is serialized into the layout so SeedTicket can restore it when
                 // the layout is reopened.
-                string currentView = this.ChartModel.CurrentView.Serialize();
-                this.ToolLayoutProperties.ToolContext["CurrentView"] = currentView;
+                this.ToolLayoutProperties.ToolContext["CurrentView"] = this.ChartModel.CurrentView.Serialize();
             }
         }
 
