@@ -78,19 +78,19 @@ namespace DalbeBex.Calculator.Model
             foreach (XElement pointElement in element.Elements("point"))
             {
                 double x = 0, y = 0;
-                var xStr = pointElement.Attribute(XName.Get("x")).ToValue();
+                var xText = pointElement.Attribute(XName.Get("x")).ToValue();
                 // XType ends up matching only the last point's x value. With no points it stays
                 // null.
-                _xType = xStr.Contains("/") ? typeof(DateTime) : typeof(double);
+                _xType = xText.Contains("/") ? typeof(DateTime) : typeof(double);
                 if (_xType == typeof(DateTime))
                 {
                     // Date x values are stored as ticks so dates and numbers can share one double
                     // axis.
-                    x = xStr.ToUSDate().ToDoubleDate();
+                    x = xText.ToUSDate().ToDoubleDate();
                 }
                 else
                 {
-                    x = xStr.ToUSDouble();
+                    x = xText.ToUSDouble();
                 }
                 y = pointElement.Attribute(XName.Get("y")).ToValue().ToUSDouble();
                 var point = new ModelPoint(x, y);
