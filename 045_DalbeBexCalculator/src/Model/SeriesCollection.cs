@@ -12,9 +12,9 @@ namespace DalbeBex.Calculator.Model
 
         public SeriesCollection(XElement xElement)
         {
-            foreach (XElement serie in xElement.Elements("series"))
+            foreach (XElement seriesElement in xElement.Elements("series"))
             {
-                _series.Add(new Series(serie, "series"));
+                _series.Add(new Series(seriesElement, "series"));
             }
         }
         public List<Series> Series { get { return _series; } }
