@@ -161,8 +161,7 @@ namespace DalbeBex.Calculator.Extensions
         /// </summary>
         internal static double ToTime(this eFrequencyType type)
         {
-            eFrequencyType fType = type;
-            switch (fType)
+            switch (type)
             {
                 case eFrequencyType.Unknown:
                     return 0;
@@ -245,8 +244,7 @@ namespace DalbeBex.Calculator.Extensions
         /// </summary>
         internal static eChartType ToChartType(this eSeriesType seriesType)
         {
-            eSeriesType sType = seriesType;
-            switch (sType)
+            switch (seriesType)
             {
                 case eSeriesType.Unknown:
                     return eChartType.Unknown;
