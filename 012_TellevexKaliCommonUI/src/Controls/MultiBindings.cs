@@ -26,25 +26,25 @@ namespace Tellevex.Kali.CommonUI.Controls
             // Loaded.
             _targetElement.Loaded -= Loaded;
 
-            foreach (var b in Bindings)
+            foreach (var multiBinding in Bindings)
             {
                 // Looks up the public static "<TargetProperty>Property" field on the target type
                 // or its base types. Entries with no such field are skipped without error.
-                var f = _targetElement.GetType().GetField(b.TargetProperty + "Property", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy);
+                var propertyField = _targetElement.GetType().GetField(multiBinding.TargetProperty + "Property", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy);
                 
-                if (f != null)
+                if (propertyField != null)
                 {
                     var wpfBinding = new System.Windows.Data.MultiBinding
                                          {
-                                             Converter = b.Converter, ConverterParameter = b.ConverterParameter
+                                             Converter = multiBinding.Converter, ConverterParameter = multiBinding.ConverterParameter
                                          };
 
-                    foreach (var c in b.Bindings)
+                    foreach (var binding in multiBinding.Bindings)
                     {
-                        wpfBinding.Bindings.Add(c);
+                        wpfBinding.Bindings.Add(binding);
                     }
 
-                    var dp = (DependencyProperty)f.GetValue(_targetElement);
+                    var dp = (DependencyProperty)propertyField.GetValue(_targetElement);
                     BindingOperations.SetBinding(_targetElement, dp, wpfBinding);
                 }
             }
