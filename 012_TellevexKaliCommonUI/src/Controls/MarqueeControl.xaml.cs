@@ -67,9 +67,9 @@ namespace Tellevex.Kali.CommonUI.Controls
         /// </summary>
         private static void MarqueeContentValueChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            var d = sender as MarqueeControl;
+            var marquee = sender as MarqueeControl;
             // A null content shows as an empty string.
-            d.tbmarquee.Text = e.NewValue == null ? string.Empty : e.NewValue.ToString();
+            marquee.tbmarquee.Text = e.NewValue == null ? string.Empty : e.NewValue.ToString();
         }
 
         public double Duration
@@ -83,8 +83,8 @@ namespace Tellevex.Kali.CommonUI.Controls
         /// </summary>
         private static void DurationValueChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            var d = sender as MarqueeControl;
-            d.Animate(sender, null);
+            var marquee = sender as MarqueeControl;
+            marquee.Animate(sender, null);
         }
 
         /// <summary>
