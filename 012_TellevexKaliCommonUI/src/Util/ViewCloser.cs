@@ -39,8 +39,7 @@ namespace Tellevex.Kali.CommonUI.Util
                 // A new factory is created on every close, so the layout service used is whatever
                 // the factory returns at that moment.
                 LayoutServiceFactory factory = ClassFactory.CreateInstance<LayoutServiceFactory>();
-                ILayoutService serv = factory.LayoutService;
-                serv.DeleteUIComponent(uc);
+                factory.LayoutService.DeleteUIComponent(uc);
             }
         }
 
