@@ -96,20 +96,20 @@ namespace Tellevex.OptionsCalculator.UI.Controls
             ProbabilityChartOutline.Width = _chartWidth;
             // Before the watermark is laid out its actual size is 0, so fixed minimums are used
             // for centring.
-            var wmActualHeight = WaterMark.ActualWidth;
-            if (wmActualHeight == 0)
-            {
-                wmActualHeight = WM_MIN_WIDTH;
-            }
-            var wmActualWidth = WaterMark.ActualHeight;
+            var wmActualWidth = WaterMark.ActualWidth;
             if (wmActualWidth == 0)
             {
-                wmActualWidth = WM_MIN_HEIGHT;
+                wmActualWidth = WM_MIN_WIDTH;
+            }
+            var wmActualHeight = WaterMark.ActualHeight;
+            if (wmActualHeight == 0)
+            {
+                wmActualHeight = WM_MIN_HEIGHT;
             }
             // This centres the watermark: a chart width of 510 and a watermark width of 60 give a
             // left margin of 225.
-            var wmLeft = _chartWidth/2 - wmActualHeight/2;
-            var wmTop = _chartHeight/2 - wmActualWidth/2;
+            var wmLeft = _chartWidth/2 - wmActualWidth/2;
+            var wmTop = _chartHeight/2 - wmActualHeight/2;
             WaterMark.Margin = new Thickness(wmLeft, wmTop, 0, 0);
             _yAxisLabelPosition = _chartWidth + GridLinesToYAxisLableMarginGet();
             Canvas.SetLeft(LablePriceOriginal, _chartWidth);
@@ -220,9 +220,9 @@ namespace Tellevex.OptionsCalculator.UI.Controls
             var currentMargin = DateIndicatorControl.Margin;
             const int widthOffset = 2;
 
-            var nexMargin = new Thickness(widthOffset, currentMargin.Top, currentMargin.Right, currentMargin.Bottom);
+            var newMargin = new Thickness(widthOffset, currentMargin.Top, currentMargin.Right, currentMargin.Bottom);
 
-            DateIndicatorControl.Margin = nexMargin;
+            DateIndicatorControl.Margin = newMargin;
 
             // 90 and 54 equal the resource margins 10 + 80 and 10 + 44, but they are fixed here
             // and do not follow changes to those resources. With the sizes above, the width equals
@@ -322,10 +322,10 @@ namespace Tellevex.OptionsCalculator.UI.Controls
             // Setting ChartData to null does nothing, so the last chart stays visible.
             if (e.NewValue != null)
             {
-                var item = d as ProbabilityChartView;
-                if (item != null)
+                var chartView = d as ProbabilityChartView;
+                if (chartView != null)
                 {
-                    item.ChartDataUpdated();
+                    chartView.ChartDataUpdated();
                 }
             }
         }
@@ -417,8 +417,8 @@ namespace Tellevex.OptionsCalculator.UI.Controls
         {
             if (e.NewValue != null)
             {
-                var item = d as ProbabilityChartView;
-                if (item != null && item.SetHeight((double)e.NewValue))
+                var chartView = d as ProbabilityChartView;
+                if (chartView != null && chartView.SetHeight((double)e.NewValue))
                 {
                     (d as ProbabilityChartView).SetRelativeDimensions();
                     (d as ProbabilityChartView).DrawGrid();
@@ -432,8 +432,8 @@ namespace Tellevex.OptionsCalculator.UI.Controls
         {
             if (e.NewValue != null)
             {
-                var item = d as ProbabilityChartView;
-                if (item != null && item.SetWidth((double)e.NewValue))
+                var chartView = d as ProbabilityChartView;
+                if (chartView != null && chartView.SetWidth((double)e.NewValue))
                 {
                     (d as ProbabilityChartView).SetRelativeDimensions();
                     (d as ProbabilityChartView).DrawGrid();
@@ -787,25 +787,25 @@ namespace Tellevex.OptionsCalculator.UI.Controls
         private int GetMonthSpan()
         {
             // This throws KeyNotFoundException when _historyMonths is not 0, 1, 3, 6, 9 or 12.
-            var noOfLabelsShouldHide = _monthSpan[_historyMonths];
-            if (noOfLabelsShouldHide > 1)
+            var monthStep = _monthSpan[_historyMonths];
+            if (monthStep > 1)
             {
                 // Each 200 pixels of width beyond the first two shortens the step. With 12 history
                 // months the table gives 4: a width of 1000 gives spareSpace 3 and a step of 1,
                 // 600 gives 1 and a step of 3, and 300 gives -1 and a step of 5. Narrow charts
                 // therefore space date lines wider than the table value.
                 var spareSpace = (int)Math.Floor(_chartWidth / 200) - 2;
-                if (spareSpace < noOfLabelsShouldHide)
+                if (spareSpace < monthStep)
                 {
-                    noOfLabelsShouldHide = noOfLabelsShouldHide - spareSpace;
+                    monthStep = monthStep - spareSpace;
                 }
                 else
                 {
-                    noOfLabelsShouldHide = 1;
+                    monthStep = 1;
                 }
             }
 
-            return noOfLabelsShouldHide;
+            return monthStep;
         }
 
         private double GetNumberOfHorizontalLines()
