@@ -240,8 +240,7 @@ namespace Tellevex.OptionsCalculator.UI.Controls
             // This counts days from the start of the history window: with today March 15 and 3
             // history months, January 1 is 17 days in.
             var fromDate = _today.AddMonths(-_historyMonths);
-            var daysIn = day.Subtract(fromDate).Days;
-            return daysIn;
+            return day.Subtract(fromDate).Days;
         }
 
         private bool SetWidth(double width)
@@ -420,8 +419,8 @@ namespace Tellevex.OptionsCalculator.UI.Controls
                 var chartView = d as ProbabilityChartView;
                 if (chartView != null && chartView.SetHeight((double)e.NewValue))
                 {
-                    (d as ProbabilityChartView).SetRelativeDimensions();
-                    (d as ProbabilityChartView).DrawGrid();
+                    chartView.SetRelativeDimensions();
+                    chartView.DrawGrid();
                 }
             }
         }
@@ -435,8 +434,8 @@ namespace Tellevex.OptionsCalculator.UI.Controls
                 var chartView = d as ProbabilityChartView;
                 if (chartView != null && chartView.SetWidth((double)e.NewValue))
                 {
-                    (d as ProbabilityChartView).SetRelativeDimensions();
-                    (d as ProbabilityChartView).DrawGrid();
+                    chartView.SetRelativeDimensions();
+                    chartView.DrawGrid();
                 }
             }
         }
@@ -547,7 +546,7 @@ namespace Tellevex.OptionsCalculator.UI.Controls
             
             var targetPrice = TargetPriceIndicatorsControl.GetPriceForYPositon(yPosition);
 
-            var dataContext = this.DataContext as OptionsCalculatorAtpViewModel;
+            var calcViewModel = this.DataContext as OptionsCalculatorAtpViewModel;
 
             // A click dated after ChartData.ToDate is ignored completely, and the evaluation date
             // is not changed either.
@@ -556,48 +555,47 @@ namespace Tellevex.OptionsCalculator.UI.Controls
                 return;
             }
 
-            if (dataContext != null)
+            if (calcViewModel != null)
             {
-                var calcvm = dataContext as OptionsCalculatorAtpViewModel;
-                calcvm.EvaluationDate = evaluationDate;
+                calcViewModel.EvaluationDate = evaluationDate;
                 // With no second target (zero or negative), every click replaces FirstTarget.
-                if(calcvm.SecondTarget <= 0)
+                if(calcViewModel.SecondTarget <= 0)
                 {
-                    calcvm.FirstTarget = targetPrice;
+                    calcViewModel.FirstTarget = targetPrice;
                 }
-                else if(targetPrice > calcvm.SecondTarget && targetPrice > calcvm.FirstTarget && (targetPrice-calcvm.SecondTarget < targetPrice - calcvm.FirstTarget))
+                else if(targetPrice > calcViewModel.SecondTarget && targetPrice > calcViewModel.FirstTarget && (targetPrice-calcViewModel.SecondTarget < targetPrice - calcViewModel.FirstTarget))
                 {
-                    calcvm.SecondTarget = targetPrice;
+                    calcViewModel.SecondTarget = targetPrice;
                 }
-                else if(targetPrice > calcvm.SecondTarget && targetPrice > calcvm.FirstTarget && (targetPrice - calcvm.SecondTarget > targetPrice - calcvm.FirstTarget))
+                else if(targetPrice > calcViewModel.SecondTarget && targetPrice > calcViewModel.FirstTarget && (targetPrice - calcViewModel.SecondTarget > targetPrice - calcViewModel.FirstTarget))
                 {
-                    calcvm.FirstTarget = targetPrice;
+                    calcViewModel.FirstTarget = targetPrice;
                 }
-                else if (targetPrice > calcvm.FirstTarget && targetPrice < calcvm.SecondTarget && (targetPrice-calcvm.FirstTarget > calcvm.SecondTarget-targetPrice))
+                else if (targetPrice > calcViewModel.FirstTarget && targetPrice < calcViewModel.SecondTarget && (targetPrice-calcViewModel.FirstTarget > calcViewModel.SecondTarget-targetPrice))
                 {
-                    calcvm.SecondTarget = targetPrice;
+                    calcViewModel.SecondTarget = targetPrice;
                 }
-                else if (targetPrice > calcvm.FirstTarget && targetPrice < calcvm.SecondTarget && (targetPrice - calcvm.FirstTarget < calcvm.SecondTarget - targetPrice))
+                else if (targetPrice > calcViewModel.FirstTarget && targetPrice < calcViewModel.SecondTarget && (targetPrice - calcViewModel.FirstTarget < calcViewModel.SecondTarget - targetPrice))
                 {
-                    calcvm.FirstTarget = targetPrice;
+                    calcViewModel.FirstTarget = targetPrice;
                 }
-                else if (targetPrice < calcvm.FirstTarget && targetPrice > calcvm.SecondTarget && (calcvm.FirstTarget-targetPrice > targetPrice - calcvm.SecondTarget))
+                else if (targetPrice < calcViewModel.FirstTarget && targetPrice > calcViewModel.SecondTarget && (calcViewModel.FirstTarget-targetPrice > targetPrice - calcViewModel.SecondTarget))
                 {
-                    calcvm.SecondTarget = targetPrice;
+                    calcViewModel.SecondTarget = targetPrice;
                 }
-                else if (targetPrice < calcvm.FirstTarget && targetPrice > calcvm.SecondTarget && (calcvm.FirstTarget-targetPrice < targetPrice - calcvm.SecondTarget))
+                else if (targetPrice < calcViewModel.FirstTarget && targetPrice > calcViewModel.SecondTarget && (calcViewModel.FirstTarget-targetPrice < targetPrice - calcViewModel.SecondTarget))
                 {
-                    calcvm.FirstTarget=targetPrice;
+                    calcViewModel.FirstTarget=targetPrice;
                 }
-                else if (targetPrice < calcvm.FirstTarget && targetPrice < calcvm.SecondTarget && (calcvm.FirstTarget - targetPrice > calcvm.SecondTarget - targetPrice))
+                else if (targetPrice < calcViewModel.FirstTarget && targetPrice < calcViewModel.SecondTarget && (calcViewModel.FirstTarget - targetPrice > calcViewModel.SecondTarget - targetPrice))
                 {
-                    calcvm.SecondTarget=targetPrice;
+                    calcViewModel.SecondTarget=targetPrice;
                 }
-                else if (targetPrice < calcvm.FirstTarget && targetPrice < calcvm.SecondTarget && (calcvm.FirstTarget - targetPrice < calcvm.SecondTarget - targetPrice))       
+                else if (targetPrice < calcViewModel.FirstTarget && targetPrice < calcViewModel.SecondTarget && (calcViewModel.FirstTarget - targetPrice < calcViewModel.SecondTarget - targetPrice))       
                 {
-                    calcvm.FirstTarget = targetPrice;
+                    calcViewModel.FirstTarget = targetPrice;
                 }
-                calcvm.EvaluationDateChangeCommand.Execute();
+                calcViewModel.EvaluationDateChangeCommand.Execute();
             }
         }
 
@@ -826,9 +824,7 @@ namespace Tellevex.OptionsCalculator.UI.Controls
         {
             if (ChartData != null)
             {
-                var chartEndEndDate = ChartData.ToDate;
-
-                return chartEndEndDate;
+                return ChartData.ToDate;
             }
 
             // _today keeps its default value until ChartDataUpdated has run.
