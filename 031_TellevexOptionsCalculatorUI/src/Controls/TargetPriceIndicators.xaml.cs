@@ -491,7 +491,7 @@ namespace Tellevex.OptionsCalculator.UI.Controls
 
 			Point mousePosition = e.GetPosition(_canvas);
 			Double y = mousePosition.Y;
-			Double top = DragTargetPriceIndicator(_targetPriceIndicator1, y);
+			Double clampedY = DragTargetPriceIndicator(_targetPriceIndicator1, y);
 
 			// Setting the state directly keeps an out-of-range arrow state from lingering while
 			// the marker is dragged. The move handler depends on the later price callback to set
@@ -500,7 +500,7 @@ namespace Tellevex.OptionsCalculator.UI.Controls
 
 			// Pressing the mouse changes the price but does not raise OnTargetPriceChanged. Only a
 			// move or the release does that.
-			TargetPrice1 = GetPriceForYPositon(top);
+			TargetPrice1 = GetPriceForYPositon(clampedY);
 		}
 
 		private void TargetPriceIndicator1MouseMove(Object sender, MouseEventArgs e)
@@ -509,8 +509,8 @@ namespace Tellevex.OptionsCalculator.UI.Controls
 			{
 				Point mousePosition = e.GetPosition(_canvas);
 				Double y = mousePosition.Y;
-				Double top = DragTargetPriceIndicator(_targetPriceIndicator1, y);
-				TargetPrice1 = GetPriceForYPositon(top);
+				Double clampedY = DragTargetPriceIndicator(_targetPriceIndicator1, y);
+				TargetPrice1 = GetPriceForYPositon(clampedY);
 
 				InvokeOnTargetPriceChanged();
 			}
@@ -533,11 +533,11 @@ namespace Tellevex.OptionsCalculator.UI.Controls
 
 			Point mousePosition = e.GetPosition(_canvas);
 			Double y = mousePosition.Y;
-			Double top = DragTargetPriceIndicator(_targetPriceIndicator2, y);
+			Double clampedY = DragTargetPriceIndicator(_targetPriceIndicator2, y);
 
 			VisualStateManager.GoToState(_targetPriceIndicator2, "InNormalPriceRange", true);
 
-			TargetPrice2 = GetPriceForYPositon(top);
+			TargetPrice2 = GetPriceForYPositon(clampedY);
 		}
 
 		private void TargetPriceIndicator2MouseMove(Object sender, MouseEventArgs e)
@@ -546,8 +546,8 @@ namespace Tellevex.OptionsCalculator.UI.Controls
 			{
 				Point mousePosition = e.GetPosition(_canvas);
 				Double y = mousePosition.Y;
-				Double top = DragTargetPriceIndicator(_targetPriceIndicator2, y);
-				TargetPrice2 = GetPriceForYPositon(top);
+				Double clampedY = DragTargetPriceIndicator(_targetPriceIndicator2, y);
+				TargetPrice2 = GetPriceForYPositon(clampedY);
 
 				InvokeOnTargetPriceChanged();
 			}
