@@ -61,7 +61,7 @@ namespace Tellevex.OptionsCalculator.UI.Controls
                 // at once, so the three callbacks cannot loop through each other.
                 verticalChartDragIndicator.IsAfterDate = false;
                 // Transitions are on, so the template can animate the change between date states.
-                VisualStateManager.GoToState((VerticalChartDragIndicator)d, "BeforeDate", true);
+                VisualStateManager.GoToState(verticalChartDragIndicator, "BeforeDate", true);
             }
         }
 
@@ -87,7 +87,7 @@ namespace Tellevex.OptionsCalculator.UI.Controls
                 // Make sure only one state can be set.
                 verticalChartDragIndicator.IsBeforeDate = false;
                 verticalChartDragIndicator.IsAfterDate = false;
-                VisualStateManager.GoToState((VerticalChartDragIndicator)d, "ValidDate", true);
+                VisualStateManager.GoToState(verticalChartDragIndicator, "ValidDate", true);
             }
         }
 
@@ -113,7 +113,7 @@ namespace Tellevex.OptionsCalculator.UI.Controls
                 // Make sure only one state can be set.
                 verticalChartDragIndicator.IsValidDate = false;
                 verticalChartDragIndicator.IsBeforeDate = false;
-                VisualStateManager.GoToState((VerticalChartDragIndicator)d, "AfterDate", true);
+                VisualStateManager.GoToState(verticalChartDragIndicator, "AfterDate", true);
             }
         }
 
