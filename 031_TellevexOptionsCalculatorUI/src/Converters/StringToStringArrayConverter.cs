@@ -13,16 +13,16 @@ namespace Tellevex.OptionsCalculator.UI.Converters
             System.Globalization.CultureInfo culture)
         {
             var result = string.Empty;
-            var text = value as string[];
+            var words = value as string[];
 
-            if (text == null)
+            if (words == null)
             {
                 return result;
             }
 
             // Joins non-blank entries with a trailing space after each, e.g. {"a", "", "b"} gives
             // "a b ".
-            result = text.Where(item => !string.IsNullOrWhiteSpace(item))
+            result = words.Where(item => !string.IsNullOrWhiteSpace(item))
                 .Aggregate(result, (current, item) => current + item + " ");
 
             return result;
