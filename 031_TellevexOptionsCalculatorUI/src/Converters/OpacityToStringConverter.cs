@@ -22,8 +22,7 @@ namespace Tellevex.OptionsCalculator.UI.Converters
             // Only a boxed double is formatted; null or any other type shows as empty text.
             if (value is double)
             {
-                var opacity = (double)value;    
-                return FormatOpacity(opacity);
+                return FormatOpacity((double)value);
             }
             else
             {
