@@ -165,20 +165,20 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Upgrade.Services
 
         private void SetLocalPackageAvailable()
         {            
-            ModifyRegistry mr = new ModifyRegistry(_logger);            
-            string bwp = mr.Read("NEW_PACKAGE_AVAILABLE_ON_WEB");
-            string bla = mr.Read("NEW_PACKAGE_AVAILABLE_ON_DISK");
-            if(bwp == null || bwp == "TRUE")
+            ModifyRegistry modifyRegistry = new ModifyRegistry(_logger);            
+            string availableOnWeb = modifyRegistry.Read("NEW_PACKAGE_AVAILABLE_ON_WEB");
+            string availableOnDisk = modifyRegistry.Read("NEW_PACKAGE_AVAILABLE_ON_DISK");
+            if(availableOnWeb == null || availableOnWeb == "TRUE")
             {
-                if(mr.Write("NEW_PACKAGE_AVAILABLE_ON_WEB", "FALSE"))
+                if(modifyRegistry.Write("NEW_PACKAGE_AVAILABLE_ON_WEB", "FALSE"))
                 {
                     IsWebPackageAvailable = false;
                     _logger.Debug(MethodBase.GetCurrentMethod(), string.Format("{0}->{1}", "NEW_PACKAGE_AVAILABLE_ON_WEB", "FALSE"));
                 }
             }
-            if(bla == null || bla == "FALSE")
+            if(availableOnDisk == null || availableOnDisk == "FALSE")
             {
-                if(mr.Write("NEW_PACKAGE_AVAILABLE_ON_DISK", "TRUE"))
+                if(modifyRegistry.Write("NEW_PACKAGE_AVAILABLE_ON_DISK", "TRUE"))
                 {
                     IsLocalPackageAvailable = true;
                     _logger.Debug(MethodBase.GetCurrentMethod(), string.Format("{0}->{1}", "NEW_PACKAGE_AVAILABLE_ON_DISK", "TRUE"));
@@ -256,41 +256,41 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Upgrade.Services
 
         private void ClearRegistry()
         {
-            ModifyRegistry mr = new ModifyRegistry(_logger);
-            mr.DeleteKey("NEW_PACKAGE_AVAILABLE_ON_DISK");
-            mr.DeleteKey("NEW_PACKAGE_AVAILABLE_ON_WEB");
-            if (mr.Read("RemindMe") != null)
+            ModifyRegistry modifyRegistry = new ModifyRegistry(_logger);
+            modifyRegistry.DeleteKey("NEW_PACKAGE_AVAILABLE_ON_DISK");
+            modifyRegistry.DeleteKey("NEW_PACKAGE_AVAILABLE_ON_WEB");
+            if (modifyRegistry.Read("RemindMe") != null)
             {
-                mr.DeleteKey("RemindMe");
-                mr.DeleteKey("RemindMeStoredDate");
+                modifyRegistry.DeleteKey("RemindMe");
+                modifyRegistry.DeleteKey("RemindMeStoredDate");
             }
         }
 
         public void Initialize()
         {
-            ModifyRegistry mr = new ModifyRegistry(_logger);
+            ModifyRegistry modifyRegistry = new ModifyRegistry(_logger);
             ConfigurationDictionary dictionary = Configuration.Value.GetDictionary("ATP_CONTENT_URL");
-            string url = mr.Read("NEW_PACKAGE_AVAILABLE_ON_WEB");
-            string content = mr.Read("NEW_PACKAGE_AVAILABLE_ON_DISK");
+            string availableOnWeb = modifyRegistry.Read("NEW_PACKAGE_AVAILABLE_ON_WEB");
+            string availableOnDisk = modifyRegistry.Read("NEW_PACKAGE_AVAILABLE_ON_DISK");
             string atpcontent = string.Empty;
-            if(url == null)
+            if(availableOnWeb == null)
             {
                 IsWebPackageAvailable = true;
             }
             else
             {
-                IsWebPackageAvailable = string.Equals(url, "TRUE", StringComparison.OrdinalIgnoreCase);
+                IsWebPackageAvailable = string.Equals(availableOnWeb, "TRUE", StringComparison.OrdinalIgnoreCase);
             }
-            if(content == null)
+            if(availableOnDisk == null)
             {
                 IsLocalPackageAvailable = false;
             }
             else
             {
-                IsLocalPackageAvailable = string.Equals(content, "TRUE", StringComparison.OrdinalIgnoreCase);
+                IsLocalPackageAvailable = string.Equals(availableOnDisk, "TRUE", StringComparison.OrdinalIgnoreCase);
             }            
-            RemindMe = mr.Read("RemindMe");
-            StoredDate = mr.Read("RemindMeStoredDate");
+            RemindMe = modifyRegistry.Read("RemindMe");
+            StoredDate = modifyRegistry.Read("RemindMeStoredDate");
             if(dictionary.TryGetValue("url", out atpcontent))
             {
                 this.AtpContent = atpcontent;
@@ -336,13 +336,13 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Upgrade.Services
             bool transferred = false;            
             if (backGroundThread)
             {
-                System.ComponentModel.BackgroundWorker bw = new System.ComponentModel.BackgroundWorker();
-                bw.DoWork += (s, e) =>
+                System.ComponentModel.BackgroundWorker backgroundWorker = new System.ComponentModel.BackgroundWorker();
+                backgroundWorker.DoWork += (s, e) =>
                 {
                     _logger.Debug(MethodBase.GetCurrentMethod(), "Background thread Started"); 
                     _bitsHelper.CreateJob("ActiveTraderPro", Url, InstallationFolder + SetupFile);
                 };
-                bw.RunWorkerCompleted += (s, e) =>
+                backgroundWorker.RunWorkerCompleted += (s, e) =>
                 {
                     if (e.Cancelled)
                     {                        
@@ -364,7 +364,7 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Upgrade.Services
                         DownloadCompletedEvent(transferred);
                     }
                 };
-                bw.RunWorkerAsync();
+                backgroundWorker.RunWorkerAsync();
             }
             return transferred;
         }
@@ -381,13 +381,13 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Upgrade.Services
                 Thread.Sleep(3000);
                 if (File.Exists(installableFile))//Added the file check in regular interval to make sure whether the file also been downloaded.
                 {
-                    Process p = new Process();
-                    p.EnableRaisingEvents = false;
-                    p.StartInfo.FileName = installableFile;
-                    p.StartInfo.CreateNoWindow = false;
-                    p.StartInfo.Arguments = "/passive";
+                    Process installer = new Process();
+                    installer.EnableRaisingEvents = false;
+                    installer.StartInfo.FileName = installableFile;
+                    installer.StartInfo.CreateNoWindow = false;
+                    installer.StartInfo.Arguments = "/passive";
                     _logger.Debug(MethodBase.GetCurrentMethod(), string.Format("Intallation Source ->{0}", installableFile));
-                    started = p.Start();
+                    started = installer.Start();
                     _logger.Debug(MethodBase.GetCurrentMethod(), string.Format("Installation Started ->{0}", started.ToString()));                    
                     ClearRegistry();
                     return started;
