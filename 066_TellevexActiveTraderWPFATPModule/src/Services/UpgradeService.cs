@@ -128,8 +128,7 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Upgrade.Services
         /// </summary>
         void BITSHelper_JobStatus(SharpBits.Base.NotificationEventArgs jobevent)
         {
-            string msg = null;
-            msg = string.Format("{0}{1}{2}{3}{4}{5}", "Job name - ", jobevent.Job.DisplayName, " Job ID - ", jobevent.Job.JobId, " Status - ", jobevent.Job.State);
+            string msg = string.Format("{0}{1}{2}{3}{4}{5}", "Job name - ", jobevent.Job.DisplayName, " Job ID - ", jobevent.Job.JobId, " Status - ", jobevent.Job.State);
             _logger.Debug(MethodBase.GetCurrentMethod(), msg);
             if (jobevent.Job.State == SharpBits.Base.JobState.Transferred)
             {
