@@ -76,8 +76,7 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Upgrade.ViewModels
                 // Setting Version also rebuilds the hyperlink text directly into the field, e.g.
                 // "1.2" gives "Recent Enchancements in 1.2", without raising a change for
                 // VersionText.
-                string versionText = String.Format("Recent Enchancements in {0}", value);
-                _versionText = versionText;
+                _versionText = String.Format("Recent Enchancements in {0}", value);
                 RaisePropertyChanged("Version");
             }
         }
