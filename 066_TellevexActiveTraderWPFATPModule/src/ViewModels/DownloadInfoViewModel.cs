@@ -364,11 +364,11 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Upgrade.ViewModels
         private void SetRemindMeOption(RemindMeOption remindMe)
         {
             ModifyRegistry modifyRegistry = new ModifyRegistry(_logger);
-            int result = (int)remindMe;
-            bool success = modifyRegistry.Write("RemindMe", result.ToString());
+            int optionValue = (int)remindMe;
+            bool success = modifyRegistry.Write("RemindMe", optionValue.ToString());
             if (success)
             {
-                _logger.Debug(MethodInfo.GetCurrentMethod(), "RemindMe" + "->" + result.ToString());
+                _logger.Debug(MethodInfo.GetCurrentMethod(), "RemindMe" + "->" + optionValue.ToString());
             }
         }
         #endregion
