@@ -52,11 +52,11 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Upgrade.Sequence
                     {
                         var version = string.Format("{0}", versionCollection.GetNewUpgradeVersion().ToString());
                         var downloadInfoDlg = ClassFactory.CreateInstance<ATModalWindow>("DownloadInfoView");
-                        var dc = new Context();
-                        dc["Version"] = version;
-                        dc["IsOptional"] = true;
+                        var context = new Context();
+                        context["Version"] = version;
+                        context["IsOptional"] = true;
                         var vm = (IViewModel)downloadInfoDlg.DataContext;
-                        vm.LocalContext = new List<Context>() {dc};
+                        vm.LocalContext = new List<Context>() {context};
                         vm.ActivatePane();
                         downloadInfoDlg.ShowDialog();
                         var updateResult = downloadInfoDlg.DialogResult;
