@@ -59,11 +59,11 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.Upgrade.Sequence
                                       {
                                           var downloadInfoDlg = ClassFactory.CreateInstance<ATModalWindow>("DownloadInfoView");
                                           var version = versionCollection.GetNewUpgradeVersion().ToString();
-                                          var dc = new Context();
-                                          dc["Version"] = version;
-                                          dc["IsOptional"] = false;
+                                          var context = new Context();
+                                          context["Version"] = version;
+                                          context["IsOptional"] = false;
                                           var vm = (IViewModel) downloadInfoDlg.DataContext;
-                                          vm.LocalContext = new List<Context>() {dc};
+                                          vm.LocalContext = new List<Context>() {context};
                                           vm.ActivatePane();
                                           downloadInfoDlg.ShowDialog();
 
