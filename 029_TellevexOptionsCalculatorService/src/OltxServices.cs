@@ -60,8 +60,7 @@ namespace Tellevex.OptionsCalculator.Services
                     {
                         if (e.Result != null)
                         {
-                            string strXmlData = e.Result;
-                            functionUpdateData(strXmlData);                            
+                            functionUpdateData(e.Result);                            
                         }
                     }
                     else
@@ -113,8 +112,7 @@ namespace Tellevex.OptionsCalculator.Services
                     {
                         if (e.Result != null)
                         {
-                            string strXmlData = e.Result;
-                            functionUpdateData(strXmlData);                            
+                            functionUpdateData(e.Result);                            
                         }
                     }
                     else
