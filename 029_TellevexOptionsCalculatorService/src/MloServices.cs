@@ -66,13 +66,12 @@ namespace Tellevex.OptionsCalculator.Services
                 //Service URL
                 var wepServiceUrl = ConfigurationService.GetContainer("Option").GetValue("optionschain", (string)null);
 
-                var symbols = symbol;
                 var filterDat = Constants.FilterDat;
                 var moneyFilter = Constants.MoneyFilter;
                 var additional = Constants.Additional;
 
                 // Create the request parameters
-                var inputParams = string.Format("symbols={0}&FILTER_DAT={1}&moneyFilter={2}&additional={3}", symbols, filterDat, moneyFilter, additional);
+                var inputParams = string.Format("symbols={0}&FILTER_DAT={1}&moneyFilter={2}&additional={3}", symbol, filterDat, moneyFilter, additional);
 
                 // Create the service URL
                 var serviceUrl = string.Format("{0}?{1}", wepServiceUrl, inputParams);
@@ -90,11 +89,9 @@ namespace Tellevex.OptionsCalculator.Services
                             // invoked.
                             if (e.Result != null)
                             {
-                                var xmlString = e.Result;
-
                                 // This callback is not passed through DispatcherHelper. It runs on
                                 // the thread that raises DownloadStringCompleted.
-                                functionUpdateData(xmlString);
+                                functionUpdateData(e.Result);
                             }
                         }
                         else
@@ -142,11 +139,9 @@ namespace Tellevex.OptionsCalculator.Services
                         {
                             if (e.Result != null)
                             {
-                                var xmlString = e.Result;
-
                                 // As with the option chain, the result is handed over without
                                 // DispatcherHelper.
-                                functionUpdateData(xmlString);
+                                functionUpdateData(e.Result);
                             }
                         }
                         else
