@@ -231,7 +231,6 @@ namespace Tellevex.OptionsCalculator.Services
             {
                 //Service URL
                 var wepServiceUrl = ConfigurationService.GetContainer("Option").GetValue("quotechain", (string)null);
-                var symbols = symbol;
                 var productid = Constants.ProductIdForActiveQuoteServiceGetStrikePrices;
                 var uuid = ConfigurationService.GetContainer("Option").GetValue("uuid", string.Empty);
                 // Unlike the quote call, the key is sent as "quoteType" and comes before uuid in
@@ -239,7 +238,7 @@ namespace Tellevex.OptionsCalculator.Services
                 var quoteType = ConfigurationService.GetContainer("Option").GetValue("quotetype", (string)null);
 
                 // Create the request parameters
-                var inputParams = string.Format("symbols={0}&productid={1}&quoteType={2}&uuid={3}", symbols, productid, quoteType, uuid);
+                var inputParams = string.Format("symbols={0}&productid={1}&quoteType={2}&uuid={3}", symbol, productid, quoteType, uuid);
 
                 // Create the service URL
                 var serviceUrl = string.Format("{0}?{1}", wepServiceUrl, inputParams);
