@@ -337,8 +337,8 @@ namespace Tellevex.OptionsCalculator.Services
                 {
                     // Any failure after the request started is reported as null on the UI thread,
                     // so the caller still gets one answer.
-                    var funcion = state.Action;
-                    DispatcherHelper.ExecuteOnUiThread(() => funcion(null));
+                    var callback = state.Action;
+                    DispatcherHelper.ExecuteOnUiThread(() => callback(null));
                     Logger.Log(LogSeverity.Warn, LoggerHelper.GetCurrentMethodFullName(), ex);
                 }
             }
@@ -381,8 +381,8 @@ namespace Tellevex.OptionsCalculator.Services
                 }
                 catch (Exception ex)
                 {
-                    var funcion = state.Action;
-                    DispatcherHelper.ExecuteOnUiThread(() => funcion(null));
+                    var callback = state.Action;
+                    DispatcherHelper.ExecuteOnUiThread(() => callback(null));
 
                     Logger.Log(LogSeverity.Warn, LoggerHelper.GetCurrentMethodFullName(), ex);
                 }
