@@ -185,8 +185,7 @@ namespace Tellevex.OptionsCalculator.Services
             {
                 // Each step starts from the day after the previous date, so the next quarter end
                 // is taken from there.
-                var days = daysList.Last().AddDays(1).LastDayOfQuarter();
-                daysList.Add(days);
+                daysList.Add(daysList.Last().AddDays(1).LastDayOfQuarter());
             }
 
             //last length
