@@ -214,18 +214,18 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MockServices.Servi
             try
             {
                 // Handle the cookie for the website session
-                HttpWebResponse res = asyncContext.Context.WebResponse as HttpWebResponse;
+                HttpWebResponse webResponse = asyncContext.Context.WebResponse as HttpWebResponse;
                 // Cookies are joined as "name=value" pairs separated by ';' with no trailing
                 // separator. For example, two cookies a=1 and b=2 become "a=1;b=2".
                 StringBuilder cookie = new StringBuilder();
-                if (res != null)
+                if (webResponse != null)
                 {
-                    for (int i = 0; i < res.Cookies.Count; i++)
+                    for (int i = 0; i < webResponse.Cookies.Count; i++)
                     {
-                        cookie.Append(res.Cookies[i].Name);
+                        cookie.Append(webResponse.Cookies[i].Name);
                         cookie.Append("=");
-                        cookie.Append(res.Cookies[i].Value);
-                        if (i != res.Cookies.Count - 1)
+                        cookie.Append(webResponse.Cookies[i].Value);
+                        if (i != webResponse.Cookies.Count - 1)
                         {
                             cookie.Append(";");
                         }
@@ -247,10 +247,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MockServices.Servi
                     return;
                 }
                 // Verify status is successful before parsing remaining account details
-                XElement accountListTag = data.Root.Element(AccountListNamespace + TimestampValTag);
+                XElement timestampElement = data.Root.Element(AccountListNamespace + TimestampValTag);
                 // The timestamp is required. If the element is missing, Value throws a
                 // NullReferenceException, which the catch below turns into a Fault.
-                SessionModelData.Value.ConfigTime = DateTime.Parse(accountListTag.Value, CultureInfo.InvariantCulture);
+                SessionModelData.Value.ConfigTime = DateTime.Parse(timestampElement.Value, CultureInfo.InvariantCulture);
 
                 // SingleOrDefault throws if more than one entitlementInfo element is present. If
                 // none is present, the Element calls below throw, and the outer catch reports a
@@ -259,8 +259,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MockServices.Servi
 
 
                 // Set ATP entitlement to true or false to determine permission to view entitled accounts
-                String ATPorSOLVENOR = (SessionModelData.Value.ProductId == ProductId.ActiveTrader) ? AtpEntitlementTag : SolvenorEntitlementTag;
-                XElement entAtpElem = entitlementInfo.Element(PersonNamespace + ATPorSOLVENOR);
+                String productEntitlementTag = (SessionModelData.Value.ProductId == ProductId.ActiveTrader) ? AtpEntitlementTag : SolvenorEntitlementTag;
+                XElement entAtpElem = entitlementInfo.Element(PersonNamespace + productEntitlementTag);
                 if (entAtpElem != null)
                 {
 
