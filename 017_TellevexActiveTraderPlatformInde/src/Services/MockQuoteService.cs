@@ -101,13 +101,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MockServices.Servi
         {
             try
             {
-                long i = 0;
+                long parsedInterval = 0;
 
                 var configuredInterval = Configuration.Value.GetValue("MockQuoteService.updateInterval");
 
-                if (Int64.TryParse(configuredInterval, out i))
+                if (Int64.TryParse(configuredInterval, out parsedInterval))
                 {
-                    _updateInterval = i;
+                    _updateInterval = parsedInterval;
                 }
             }
             catch (NullReferenceException)
@@ -361,50 +361,50 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MockServices.Servi
         /// </summary>
         public Quote GetQuote(string symbol)
         {
-            Quote q = new Quote();
+            Quote quote = new Quote();
             Random random = new Random(symbol.GetHashCode());
-            q.Security = new Security();
-            q.Security.Symbol = symbol;
+            quote.Security = new Security();
+            quote.Security.Symbol = symbol;
             if (BaseQuoteViewModel.IsCurrency(symbol))
             {
-                q.Security.Type = SecurityType.Currency;
-                q.Security.SCCode = "X";
+                quote.Security.Type = SecurityType.Currency;
+                quote.Security.SCCode = "X";
                 // Currency and foreign quotes also fill USDQuote; every branch then sets the main
                 // quote fields below.
-                q.USDQuote.LastPrice = random.NextDouble() * 20;
-                q.USDQuote.OpenPrice = q.USDQuote.LastPrice;
-                q.USDQuote.AskPrice = q.USDQuote.LastPrice + (DateTime.Now.Ticks % 10) / 100.0;
-                q.USDQuote.BidPrice = q.USDQuote.LastPrice - (DateTime.Now.Ticks % 10) / 100.0;
+                quote.USDQuote.LastPrice = random.NextDouble() * 20;
+                quote.USDQuote.OpenPrice = quote.USDQuote.LastPrice;
+                quote.USDQuote.AskPrice = quote.USDQuote.LastPrice + (DateTime.Now.Ticks % 10) / 100.0;
+                quote.USDQuote.BidPrice = quote.USDQuote.LastPrice - (DateTime.Now.Ticks % 10) / 100.0;
             }
             else if (BaseQuoteViewModel.IsIndex(symbol))
             {
-                q.Security.Type = SecurityType.Index;
-                q.Security.SCCode = "I";
+                quote.Security.Type = SecurityType.Index;
+                quote.Security.SCCode = "I";
             }
             else if (BaseQuoteViewModel.IsInternationalSymbol(symbol))
             {
-                q.Security.Type = SecurityType.Foreign;
-                q.Security.SCCode = "H";
-                q.USDQuote.LastPrice = random.NextDouble() * 30;
-                q.USDQuote.OpenPrice = q.USDQuote.LastPrice;
-                q.USDQuote.AskPrice = q.USDQuote.LastPrice + (DateTime.Now.Ticks % 10) / 100.0;
-                q.USDQuote.BidPrice = q.USDQuote.LastPrice - (DateTime.Now.Ticks % 10) / 100.0;
+                quote.Security.Type = SecurityType.Foreign;
+                quote.Security.SCCode = "H";
+                quote.USDQuote.LastPrice = random.NextDouble() * 30;
+                quote.USDQuote.OpenPrice = quote.USDQuote.LastPrice;
+                quote.USDQuote.AskPrice = quote.USDQuote.LastPrice + (DateTime.Now.Ticks % 10) / 100.0;
+                quote.USDQuote.BidPrice = quote.USDQuote.LastPrice - (DateTime.Now.Ticks % 10) / 100.0;
             }
             else
             {
-                q.Security.Type = SecurityType.Equity;
-                q.Security.SCCode = "E";
+                quote.Security.Type = SecurityType.Equity;
+                quote.Security.SCCode = "E";
             }
-            q.LastPrice = random.NextDouble() * 20;
-            q.OpenPrice = q.LastPrice;
-            q.AskPrice = q.LastPrice + (DateTime.Now.Ticks % 10) / 100.0;
-            q.BidPrice = q.LastPrice - (DateTime.Now.Ticks % 10) / 100.0;
-            q.FpsSymbol = symbol;
+            quote.LastPrice = random.NextDouble() * 20;
+            quote.OpenPrice = quote.LastPrice;
+            quote.AskPrice = quote.LastPrice + (DateTime.Now.Ticks % 10) / 100.0;
+            quote.BidPrice = quote.LastPrice - (DateTime.Now.Ticks % 10) / 100.0;
+            quote.FpsSymbol = symbol;
 
-            q.Volume = random.Next(1000000);
-            q.OpenInterest = random.Next(1000000);
+            quote.Volume = random.Next(1000000);
+            quote.OpenInterest = random.Next(1000000);
 
-            return q;
+            return quote;
         }
 
         public OptionLeg GetLeg(string underlying, DateTime expiration, double strike, bool isAdjusted, bool isCall)
@@ -528,11 +528,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MockServices.Servi
                         quote = _quoteCache[symbol].QuoteItem.Quote;
                         item.State = CacheItemState.Updating;
 
-                        int c = random.Next();
+                        int roll = random.Next();
 
                         if (quote != null)
                         {
-                            switch (c%4)
+                            switch (roll%4)
                             {
                                 case 0:
                                     var change = random.NextDouble() - .5;
