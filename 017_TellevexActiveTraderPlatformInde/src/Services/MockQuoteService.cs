@@ -539,7 +539,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MockServices.Servi
                                     quote.Change = change;
                                     // Change is between -0.5 and 0.5; e.g. 0.2 on an open of 10
                                     // gives ChangePercent 2.
-                                    quote.ChangePercent = (double)(change * 100) / quote.OpenPrice;
+                                    quote.ChangePercent = (change * 100) / quote.OpenPrice;
                                     quote.LastPrice += change;
                                     quote.BidPrice = quote.LastPrice - .02;
                                     quote.AskPrice = quote.LastPrice + .03;
