@@ -341,13 +341,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 _logger.Error(MethodBase.GetCurrentMethod(), "Atp/SolveNor entitlement tag is missing");
             }
 
-            XElement AtpTierTag = xEntitlement.Element(PersonNamespace + "atpTier");
+            XElement atpTierEntitlement = xEntitlement.Element(PersonNamespace + "atpTier");
             int Tier;
-            if(AtpTierTag != null)
+            if(atpTierEntitlement != null)
             {
                 // A tier that cannot be parsed is stored as 0. A missing tier leaves the previous
                 // value in place.
-                int.TryParse(AtpTierTag.Value, out Tier);
+                int.TryParse(atpTierEntitlement.Value, out Tier);
                 UserConfigModel.Value.AtpTier = Tier;
             }
             else
@@ -470,12 +470,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
             return accountGroups.OrderBy((AccountGroup grp) => grp.GroupName);
         }
 
-        private bool ShowAccounts(XElement accounts)
+        private bool ShowAccounts(XElement account)
         {
             // An account is listed only when it has a number element and an OLTXType element whose
             // text is exactly "0", "5" or "6"; any other type, or a missing element, drops it from
             // both the account list and every group's account numbers.
-            return (accounts.Element(AccountNamespace + AccountNumber) != null && accounts.Element(AccountNamespace + OLTXTypeTag) != null && ("0".Equals(accounts.Element(AccountNamespace + OLTXTypeTag).Value) || "5".Equals(accounts.Element(AccountNamespace + OLTXTypeTag).Value) || "6".Equals(accounts.Element(AccountNamespace + OLTXTypeTag).Value)));
+            return (account.Element(AccountNamespace + AccountNumber) != null && account.Element(AccountNamespace + OLTXTypeTag) != null && ("0".Equals(account.Element(AccountNamespace + OLTXTypeTag).Value) || "5".Equals(account.Element(AccountNamespace + OLTXTypeTag).Value) || "6".Equals(account.Element(AccountNamespace + OLTXTypeTag).Value)));
         }
 
         private void BuildAccountsList(IEnumerable<Account> accounts)
