@@ -74,7 +74,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         {
             _logger = logger;
             _tradingProfileData = new Dictionary<string, TradingProfileData>();
-            (this as IMessagingListener).Subscribe();
+            this.Subscribe();
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 XDocument xmlDocument = asyncContext.Context.XmlData;
                 string accountNumber = asyncContext.Request.RequestParams;
                 ResponseStatusCode responseStatus =
-                (response).ParseStatus(xmlDocument, TradeProfileNameSpace,
+                response.ParseStatus(xmlDocument, TradeProfileNameSpace,
                 MethodBase.GetCurrentMethod().Name);
                 if (ResponseStatusCode.Success == responseStatus)
                 {
