@@ -418,7 +418,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
         private IEnumerable<Account> ParseAccounts(XDocument xmlData)
         {
-            IEnumerable<Account> Accounts = (from account in xmlData.Descendants(PersonNamespace + AccountTag)
+            return (from account in xmlData.Descendants(PersonNamespace + AccountTag)
                                              where ShowAccounts(account)
                                              select new Account
                                              {
@@ -449,7 +449,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                                                  CostBasis = account.GetElemValue(AccountNamespace + CostBasisTag),
                                                  IsLimitedMarginAccount = account.GetElemValue<bool>(AccountNamespace + IsLimitedMarginAccountTag, Convert.ToBoolean)
                                              });
-            return Accounts;
         }
 
         private IEnumerable<AccountGroup> ParseAccountGroups(XDocument xmlData)
