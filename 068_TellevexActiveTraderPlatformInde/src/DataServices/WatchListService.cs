@@ -113,8 +113,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
         {
             lock (this)
             {
-                bool responseObject = false;
-
                 // A request without a list is not sent; it completes as Cached with a false
                 // result.
                 if (request.RequestParams.WatchList != null)
@@ -150,7 +148,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                     request.InvokeComplete(new ResponseWrapper<bool>(null)
                     {
                         Status = ResponseStatusCode.Cached,
-                        Response = responseObject
+                        Response = false
                     });
                 }
             }
