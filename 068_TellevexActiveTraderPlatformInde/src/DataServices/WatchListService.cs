@@ -163,11 +163,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
             try
             {
-                XDocument xmlData = asyncContext.Context.XmlData;
-
                 // Parsing is deferred, so any XML or number errors surface inside the posted
                 // delegate rather than in the catch below.
-                var watchlists = ParseWatchListResponse(xmlData);
+                var watchlists = ParseWatchListResponse(asyncContext.Context.XmlData);
 
                 UISync.Post(() =>
                 {
