@@ -62,11 +62,11 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.BrowserHost.Views
         /// The page's close request becomes a cancelled navigation plus removal by the layout
         /// service. The match is a case-sensitive substring test.
         /// </summary>
-        void browser_Navigating(BrowserExtendedNavigatingEventArgs obj)
+        void browser_Navigating(BrowserExtendedNavigatingEventArgs args)
         {
-            if (obj.Url.ToString().Contains("javascript:window.close()"))
+            if (args.Url.ToString().Contains("javascript:window.close()"))
             {
-                obj.Cancel = true;
+                args.Cancel = true;
                 _layoutService.DeleteUIComponent(this);
             }
         }
@@ -84,17 +84,17 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.BrowserHost.Views
         {
             browserCtrl.GoForward();
         }
-        void StopButtonClicked(object arg1, System.Windows.RoutedEventArgs arg2)
+        void StopButtonClicked(object sender, System.Windows.RoutedEventArgs e)
         {
             browserCtrl.Stop();
         }
 
-        void RefreshButtonClicked(object arg1, System.Windows.RoutedEventArgs arg2)
+        void RefreshButtonClicked(object sender, System.Windows.RoutedEventArgs e)
         {
             browserCtrl.Refresh();
         }
 
-        void PrintButtonClicked(object arg1, System.Windows.RoutedEventArgs arg2)
+        void PrintButtonClicked(object sender, System.Windows.RoutedEventArgs e)
         {
             browserCtrl.Print();
         }
