@@ -47,8 +47,8 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.BrowserHost.Views
         {
             if (DataContext is Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions.IViewModel)
             {
-                var errorViewModel = DataContext as Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions.IViewModel;
-                errorViewModel.ToolLayoutProperties.ToolSize = new System.Windows.Size(browserCtrl.BrowserCtrl.Bounds.Width, browserCtrl.BrowserCtrl.Bounds.Height + 26);
+                var viewModel = DataContext as Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Abstractions.IViewModel;
+                viewModel.ToolLayoutProperties.ToolSize = new System.Windows.Size(browserCtrl.BrowserCtrl.Bounds.Width, browserCtrl.BrowserCtrl.Bounds.Height + 26);
             }
         }
 
@@ -66,11 +66,11 @@ namespace Tellevex.ActiveTrader.WPF.ATP.Modules.BrowserHost.Views
         /// removed through the layout service. The match is a case-sensitive substring test on the
         /// whole URL.
         /// </summary>
-        void browser_Navigating(BrowserExtendedNavigatingEventArgs obj)
+        void browser_Navigating(BrowserExtendedNavigatingEventArgs args)
         {
-            if (obj.Url.ToString().Contains("javascript:window.close()"))
+            if (args.Url.ToString().Contains("javascript:window.close()"))
             {
-                obj.Cancel = true;
+                args.Cancel = true;
                 _layoutService.DeleteUIComponent(this);
             }
         }
