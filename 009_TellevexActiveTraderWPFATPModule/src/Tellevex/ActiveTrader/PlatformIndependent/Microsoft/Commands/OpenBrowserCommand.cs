@@ -161,10 +161,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Commands
                     tool = SimpleBrowserTool;
                 }
 
-                var key = string.Empty;
                 // Read on every path, so a Context built from a string or Uri must still answer
                 // "endpoint".
-                key = (string)context["endpoint"];
+                var key = (string)context["endpoint"];
 
                 if (OutofBrowser.Contains(key))
                 {
