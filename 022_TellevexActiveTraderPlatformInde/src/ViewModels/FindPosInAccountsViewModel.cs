@@ -409,7 +409,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             get
             {
                 return _openOptionSummaryCommand ??
-                (_openOptionSummaryCommand = new RelayCommand<object>(obj =>
+                (_openOptionSummaryCommand = new RelayCommand<object>(menuItem =>
                 {
                     // Account choice order: default account if it holds the position, else the
                     // first listed row, else the default account, else the first known account. It
@@ -419,7 +419,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                     if (AccountPositionsData != null && AccountPositionsData.Count > 0)
                     {
                         if (!string.IsNullOrWhiteSpace(GlobalPreferences.DefaultAccountNumber)
-                            && AccountPositionsData.Any(acc => acc.AccountData.Number.Equals(GlobalPreferences.DefaultAccountNumber)))
+                            && AccountPositionsData.Any(row => row.AccountData.Number.Equals(GlobalPreferences.DefaultAccountNumber)))
                         {
                             accountNumber = GlobalPreferences.DefaultAccountNumber;
                         }
@@ -439,7 +439,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
                     ContextViewModel.BaseContext.AccountNumber = accountNumber;
                    
-                    ContextViewModel.LaunchBrowserCommand.Execute(obj);
+                    ContextViewModel.LaunchBrowserCommand.Execute(menuItem);
                 }));
             }
         }
@@ -501,33 +501,33 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
             _needRefresh = false;
 
             // Release the previous position elements.
-            foreach (PositionAccountData await in AccountPositionsData)
+            foreach (PositionAccountData row in AccountPositionsData)
             {
-                await.PropertyChanged -= OnPositionDataPropertyChanged;
-                await.PositionData.PropertyChanged -= OnPositionPropertyChanged;
-                await.Dispose();
+                row.PropertyChanged -= OnPositionDataPropertyChanged;
+                row.PositionData.PropertyChanged -= OnPositionPropertyChanged;
+                row.Dispose();
             }
 
             AccountPositionsData.Clear();
 
             if (Quote != null)
             {
-                foreach (var position in ContextViewModel.Positions)
+                foreach (var accountPositions in ContextViewModel.Positions)
                 {
                     // Only tradable accounts are listed; positions keyed to other accounts are
                     // skipped.
-                    var account = ContextViewModel.Accounts.Where(acc => acc.Number.Equals(position.Key) && acc.IsTradable).FirstOrDefault();
+                    var account = ContextViewModel.Accounts.Where(acc => acc.Number.Equals(accountPositions.Key) && acc.IsTradable).FirstOrDefault();
                     if (account != null)
                     {
-                        foreach (var pos in position.Value)
+                        foreach (var position in accountPositions.Value)
                         {
                             // Positions are matched on DisplaySymbol, the symbol shown in the tool
                             // header.
-                            if (pos.Symbol.Equals(DisplaySymbol))
+                            if (position.Symbol.Equals(DisplaySymbol))
                             {
                                 PositionAccountData positionAccountData = new PositionAccountData();
                                 positionAccountData.AccountData = account;
-                                positionAccountData.PositionData = pos;
+                                positionAccountData.PositionData = position;
                                 positionAccountData.QuoteData = Quote;
                                 positionAccountData.PositionData.PropertyChanged += OnPositionPropertyChanged;
                                 positionAccountData.PropertyChanged += OnPositionDataPropertyChanged;
@@ -698,11 +698,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
             // Detaches and disposes every row, the same way RefreshData does, so position objects
             // hold no reference to this model.
-            foreach (PositionAccountData await in AccountPositionsData)
+            foreach (PositionAccountData row in AccountPositionsData)
             {
-                await.PropertyChanged -= OnPositionDataPropertyChanged;
-                await.PositionData.PropertyChanged -= OnPositionPropertyChanged;
-                await.Dispose();
+                row.PropertyChanged -= OnPositionDataPropertyChanged;
+                row.PositionData.PropertyChanged -= OnPositionPropertyChanged;
+                row.Dispose();
             }
 
             AccountPositionsData.Clear();
