@@ -376,8 +376,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 return _clearAccountContext ?? 
                 (_clearAccountContext = new RelayCommand<object>(obj =>
                 {                    
-                    Tellevex.Kali.Common.Abstractions.Context context = ContextViewModel.BaseContext;
-                    context.AccountNumber = null;
+                    ContextViewModel.BaseContext.AccountNumber = null;
                 }));
             }
         }
