@@ -153,19 +153,19 @@ namespace Tellevex.Ralrivik.Commons.Services.TLA
         /// </summary>
         private static string FormatAccountList(IList<string> accounts)
         {
-            var str = new StringBuilder();
+            var joined = new StringBuilder();
 
             var first = true;
             foreach (var account in accounts)
             {
                 if (!first)
-                    str.Append(",");
+                    joined.Append(",");
 
-                str.Append(account);
+                joined.Append(account);
                 first = false;
             }
 
-            return str.ToString();
+            return joined.ToString();
         }
     }
 }
