@@ -802,8 +802,8 @@ namespace Tellevex.Ralrivik.Commons.Services.Recognia
                         {
                             // The query body is written as UTF-8 bytes with no further encoding,
                             // so values in the query go out as they were formatted.
-                            byte[] request = Encoding.UTF8.GetBytes(input);
-                            stream.Write(request, 0, request.Length);
+                            byte[] body = Encoding.UTF8.GetBytes(input);
+                            stream.Write(body, 0, body.Length);
                         }
                 };
         }
