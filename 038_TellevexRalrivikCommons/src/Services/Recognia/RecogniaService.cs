@@ -110,8 +110,7 @@ namespace Tellevex.Ralrivik.Commons.Services.Recognia
                             // parsing.
                             if (errorsElement != null && errorsElement.Descendants("parameter").Count() > 0)
                             {
-                                string text = GetErrorMessages(errorsElement);
-                                CallOnError(onError, text);
+                                CallOnError(onError, GetErrorMessages(errorsElement));
                             }
                             else
                             {
@@ -210,8 +209,7 @@ namespace Tellevex.Ralrivik.Commons.Services.Recognia
                     {
                         if (errorsElement != null && errorsElement.Descendants("parameter").Count() > 0)
                         {
-                            string text = GetErrorMessages(errorsElement);
-                            CallOnError(onError, text);
+                            CallOnError(onError, GetErrorMessages(errorsElement));
                         }
                         else
                         {
@@ -327,8 +325,7 @@ namespace Tellevex.Ralrivik.Commons.Services.Recognia
                         {
                             if (errorsElement != null && errorsElement.Descendants("parameter").Count() > 0)
                             {
-                                string text = GetErrorMessages(errorsElement);
-                                CallOnError(onError, text);
+                                CallOnError(onError, GetErrorMessages(errorsElement));
                             }
                             else
                             {
@@ -405,8 +402,7 @@ namespace Tellevex.Ralrivik.Commons.Services.Recognia
                         {
                             if (errorsElement != null && errorsElement.Descendants("parameter").Count() > 0)
                             {
-                                string text = GetErrorMessages(errorsElement);
-                                CallOnError(onError, text);
+                                CallOnError(onError, GetErrorMessages(errorsElement));
                             }
                             else
                             {
@@ -795,8 +791,7 @@ namespace Tellevex.Ralrivik.Commons.Services.Recognia
                         {
                             // The response body is read as a single string using StreamReader's
                             // default encoding detection.
-                            StreamReader reader = new StreamReader(stream);
-                            return reader.ReadToEnd();
+                            return new StreamReader(stream).ReadToEnd();
                         },
                     Serialize = (input, stream) =>
                         {
