@@ -135,9 +135,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Views
             }
         }
 
-        private int GetNextQuantityInFocus(TextBox qauntityTextBox)
+        private int GetNextQuantityInFocus(TextBox quantityTextBox)
         {
-            var cell = qauntityTextBox.FindParent<GridViewCell>();
+            var cell = quantityTextBox.FindParent<GridViewCell>();
             if (cell == null || cell.ParentRow == null)
             {
                 return -1;
