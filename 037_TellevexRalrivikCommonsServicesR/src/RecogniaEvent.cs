@@ -123,24 +123,24 @@ namespace Tellevex.Ralrivik.Commons.Services.Recognia
                 // Only the wave type is remapped; every other event keeps its own event type ID.
                 if (EventTypeID == RecogniaEventType.ElliottWavesTypeID)
                 {
-                    int intSpecificeEvent = 0;
+                    int waveNumber = 0;
                     // A numeric label is used as it stands, so any number parsed here is added to
                     // 77700 unchecked.
-                    if (!int.TryParse(EventTypeSpecific, out intSpecificeEvent))
+                    if (!int.TryParse(EventTypeSpecific, out waveNumber))
                     {
                         // A null EventTypeSpecific on a wave event throws here, because TryParse
                         // fails and ToUpper is then called on null.
-                        string strValue = EventTypeSpecific.ToUpper();
+                        string waveLabel = EventTypeSpecific.ToUpper();
 
-                        if (strValue == "A")
-                            intSpecificeEvent = 6;
-                        else if (strValue == "B")
-                            intSpecificeEvent = 7;
-                        else if (strValue == "C")
-                            intSpecificeEvent = 8;
+                        if (waveLabel == "A")
+                            waveNumber = 6;
+                        else if (waveLabel == "B")
+                            waveNumber = 7;
+                        else if (waveLabel == "C")
+                            waveNumber = 8;
                         else return EventTypeID;
                     }
-                    return 77700 + intSpecificeEvent;
+                    return 77700 + waveNumber;
                 }
                 return EventTypeID;
             }
