@@ -83,8 +83,7 @@ namespace Tellevex.Ralrivik.Commons.Services.Recognia
             {
                 // For 777xx IDs, subtracting 57700 gives 20xx, and an underscore is inserted after
                 // four digits: 77703 → 20003 → "2000_3". Other IDs are returned unchanged.
-                int currentID = this.ID;
-                if (currentID.ToString().StartsWith("777") )
+                if (this.ID.ToString().StartsWith("777") )
                 {
                     int specificeID = this.ID - 57700;
                     return specificeID.ToString().Insert(4, "_");
