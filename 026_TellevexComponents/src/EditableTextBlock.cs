@@ -392,13 +392,13 @@ namespace Tellevex.Components
 
         private static void OnIsSelectedChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
         {
-            var selector = dependencyObject as EditableTextBlock;
-            if (selector == null)
+            var editableTextBlock = dependencyObject as EditableTextBlock;
+            if (editableTextBlock == null)
             {
                 return;
             }
 
-            selector.ChangeCommonVisualStates();
+            editableTextBlock.ChangeCommonVisualStates();
         }
     }
 }
