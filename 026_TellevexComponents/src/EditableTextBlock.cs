@@ -345,27 +345,21 @@ namespace Tellevex.Components
 
             // Shift with a top-row digit key types a symbol, so that combination is not a digit.
             // Numpad digits count regardless of Shift.
-            var result = (key >= Key.D0 && key <= Key.D9 && !isShiftPressed) || (key >= Key.NumPad0 && key <= Key.NumPad9);
-
-            return result;
+            return (key >= Key.D0 && key <= Key.D9 && !isShiftPressed) || (key >= Key.NumPad0 && key <= Key.NumPad9);
         }
 
         private static bool HandlePositiveNumeric(Key key)
         {
             // Only digits and control keys pass, so neither minus nor dot can be typed.
-            var result = !IsControlKeys(key) && !IsDigit(key);
-
-            return result;
+            return !IsControlKeys(key) && !IsDigit(key);
         }
 
         private static bool HandleAlpha(Key key)
         {
             // Letters, digits, space and control keys pass. Shift is not checked, so upper case
             // letters are allowed.
-            var result = !IsControlKeys(key) && !IsDigit(key) && !key.Equals(Key.Space) &&
+            return !IsControlKeys(key) && !IsDigit(key) && !key.Equals(Key.Space) &&
                        !(key >= Key.A && key <= Key.Z);
-
-            return result;
         }
 
         protected override void OnMouseDoubleClick(MouseButtonEventArgs e)
