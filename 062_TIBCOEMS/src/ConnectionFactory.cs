@@ -101,7 +101,7 @@ namespace TIBCO.EMS
 		/// </summary>
 		public void SetReconnAttemptCount(int attempts)
 		{
-			_SetProperty(Talmero.FACTORY_RECONNECT_ATTEMPT_COUNT, attempts);
+			_SetProperty(Tibems.FACTORY_RECONNECT_ATTEMPT_COUNT, attempts);
 		}
 
 		/// <summary>
@@ -109,7 +109,7 @@ namespace TIBCO.EMS
 		/// </summary>
 		public void SetReconnAttemptDelay(int delay)
 		{
-			_SetProperty(Talmero.FACTORY_RECONNECT_ATTEMPT_DELAY, delay);
+			_SetProperty(Tibems.FACTORY_RECONNECT_ATTEMPT_DELAY, delay);
 		}
 
 		/// <summary>

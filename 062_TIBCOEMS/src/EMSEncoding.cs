@@ -12,14 +12,14 @@ namespace TIBCO.EMS
         /// Encoding codes are plain ints; CharToByte and ByteToChar handle only ASCII, Latin-1,
         /// CP1252 and Latin-9, so UTF-8 and UNKNOWN make them throw.
         /// </summary>
-        internal const int TALMERO_ENCODING_UTF_8 = 8;
-        internal const int TALMERO_ENCODING_ASCII = 0;
+        internal const int TIBEMS_ENCODING_UTF_8 = 8;
+        internal const int TIBEMS_ENCODING_ASCII = 0;
 
-        internal const int TALMERO_ENCODING_LATIN_1 = 1;
-        internal const int TALMERO_ENCODING_CP1252 = 2;
-        internal const int TALMERO_ENCODING_LATIN_9 = 9;
+        internal const int TIBEMS_ENCODING_LATIN_1 = 1;
+        internal const int TIBEMS_ENCODING_CP1252 = 2;
+        internal const int TIBEMS_ENCODING_LATIN_9 = 9;
 
-        internal const int TALMERO_ENCODING_UNKNOWN = -1;
+        internal const int TIBEMS_ENCODING_UNKNOWN = -1;
 
         private EMSEncoding()
         {
@@ -301,45 +301,45 @@ namespace TIBCO.EMS
         }
 
         //
-        // Convert encoding name to corresponding TALMERO_ENCODING_* constant.
+        // Convert encoding name to corresponding TIBEMS_ENCODING_* constant.
         //
-        internal static int GetTalmeroEncoding(string encoding)
+        internal static int GetTibemsEncoding(string encoding)
         {
             if (encoding != null) {
                 // Comparisons ignore case, but the 8859 suffix tests are case-sensitive.
                 if(String.Compare(encoding, "US-ASCII", true) == 0 || String.Compare(encoding, "ASCII", true) == 0)
-                    return TALMERO_ENCODING_ASCII;
+                    return TIBEMS_ENCODING_ASCII;
                 else if(String.Compare(encoding, "Cp1252", true) == 0 || String.Compare(encoding, "Windows-1252", true) == 0 || String.Compare(encoding, "x-ansi", true) == 0)
-                    return TALMERO_ENCODING_CP1252;
+                    return TIBEMS_ENCODING_CP1252;
                 else if(encoding.EndsWith("8859-1") || encoding.EndsWith("8859_1"))
-                    return TALMERO_ENCODING_LATIN_1;
+                    return TIBEMS_ENCODING_LATIN_1;
                 else if(encoding.EndsWith("8859-15") || encoding.EndsWith("8859_15"))
-                    return TALMERO_ENCODING_LATIN_9;
+                    return TIBEMS_ENCODING_LATIN_9;
                 else if(String.Compare(encoding, "UTF8", true) == 0 || String.Compare(encoding, "UTF-8", true) == 0)
-                    return TALMERO_ENCODING_UTF_8;
+                    return TIBEMS_ENCODING_UTF_8;
                 else
-                    return TALMERO_ENCODING_UNKNOWN;
+                    return TIBEMS_ENCODING_UNKNOWN;
             } else {
                 // A null name means the default encoding, UTF-8, not UNKNOWN.
-                return TALMERO_ENCODING_UTF_8; // DNET default is utf-8
+                return TIBEMS_ENCODING_UTF_8; // DNET default is utf-8
             }
         }
 
         //
         // Convert a character to a byte using specified encoding
         //
-        internal static byte CharToByte(char c, int talmeroEncoding)
+        internal static byte CharToByte(char c, int tibemsEncoding)
         {
             // Callers must have mapped UTF-8 and UNKNOWN elsewhere; those values reach the default
             // case and throw.
-            switch(talmeroEncoding) {
-            case TALMERO_ENCODING_LATIN_1:
+            switch(tibemsEncoding) {
+            case TIBEMS_ENCODING_LATIN_1:
                 return chartobyte_8859_1(c);
-            case TALMERO_ENCODING_CP1252:
+            case TIBEMS_ENCODING_CP1252:
                 return chartobyte_cp1252(c);
-            case TALMERO_ENCODING_LATIN_9:
+            case TIBEMS_ENCODING_LATIN_9:
                 return chartobyte_8859_15(c);
-            case TALMERO_ENCODING_ASCII:
+            case TIBEMS_ENCODING_ASCII:
                 return chartobyte_ASCII(c);
             default:
                 // Should never get here, but if we do, throw exception!
@@ -350,16 +350,16 @@ namespace TIBCO.EMS
         //
         // Convert a byte to a char using specified encoding
         //
-        internal static char ByteToChar(byte b, int talmeroEncoding)
+        internal static char ByteToChar(byte b, int tibemsEncoding)
         {
-            switch(talmeroEncoding) {
-            case TALMERO_ENCODING_LATIN_1:
+            switch(tibemsEncoding) {
+            case TIBEMS_ENCODING_LATIN_1:
                 return bytetochar_8859_1(b);
-            case TALMERO_ENCODING_CP1252:
+            case TIBEMS_ENCODING_CP1252:
                 return bytetochar_cp1252(b);
-            case TALMERO_ENCODING_LATIN_9:
+            case TIBEMS_ENCODING_LATIN_9:
                 return bytetochar_8859_15(b);
-            case TALMERO_ENCODING_ASCII:
+            case TIBEMS_ENCODING_ASCII:
                 return bytetochar_ASCII(b);
             default:
                 // Should never get here, but if we do, throw exception!

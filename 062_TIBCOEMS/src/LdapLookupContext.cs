@@ -21,15 +21,15 @@ namespace TIBCO.EMS
         /// Private Members of LDAPLookupContext
         /// </summary>
 
-        private const int TALMERO_SSL_ENCODING_AUTO = 0x00;
-        private const int TALMERO_SSL_ENCODING_PEM = 0x01;
-        private const int TALMERO_SSL_ENCODING_DER = 0x02;
-        private const int TALMERO_SSL_ENCODING_BER = 0x04;
-        private const int TALMERO_SSL_ENCODING_PKCS7 = 0x10;
-        private const int TALMERO_SSL_ENCODING_PKCS8 = 0x20;
-        private const int TALMERO_SSL_ENCODING_PKCS12 = 0x40;
-        private const int TALMERO_SSL_ENCODING_ENTRUST = 0x100;
-        private const int TALMERO_SSL_ENCODING_KEYSTORE = 0x200;
+        private const int TIBEMS_SSL_ENCODING_AUTO = 0x00;
+        private const int TIBEMS_SSL_ENCODING_PEM = 0x01;
+        private const int TIBEMS_SSL_ENCODING_DER = 0x02;
+        private const int TIBEMS_SSL_ENCODING_BER = 0x04;
+        private const int TIBEMS_SSL_ENCODING_PKCS7 = 0x10;
+        private const int TIBEMS_SSL_ENCODING_PKCS8 = 0x20;
+        private const int TIBEMS_SSL_ENCODING_PKCS12 = 0x40;
+        private const int TIBEMS_SSL_ENCODING_ENTRUST = 0x100;
+        private const int TIBEMS_SSL_ENCODING_KEYSTORE = 0x200;
 
         private Hashtable _settings = null;
         private string	_url		= null;
@@ -479,7 +479,7 @@ namespace TIBCO.EMS
                         {
                             switch (encoding)
                             {
-                                case TALMERO_SSL_ENCODING_PEM:
+                                case TIBEMS_SSL_ENCODING_PEM:
                                     X509Certificate2 cert = new X509Certificate2(data);
                                     sslParms.trustedList.Add(cert);
                                     break;
@@ -578,11 +578,11 @@ namespace TIBCO.EMS
                     {
                         switch (encoding)
                         {
-                            case TALMERO_SSL_ENCODING_PEM:
+                            case TIBEMS_SSL_ENCODING_PEM:
                                 X509Certificate2 cert = new X509Certificate2(data);
                                 sslParms.clientIdentity = cert;
                                 break;
-                            case TALMERO_SSL_ENCODING_PKCS12:
+                            case TIBEMS_SSL_ENCODING_PKCS12:
                                 cert = new X509Certificate2(data, password);
                                 sslParms.clientIdentity = cert;
                                 break;
@@ -667,12 +667,12 @@ namespace TIBCO.EMS
             }
             // This stays the generic type when destination-type is absent. With XA enabled, the
             // type maps to an XA variant, which is rejected further down.
-            int factoryType = TALMERO_CONNECTION_FACTORY;
+            int factoryType = TIBEMS_CONNECTION_FACTORY;
             if (null != destType)
             {
-                if (destType.Equals("topic")) factoryType = isXA ? TALMERO_XA_TOPIC_CONNECTION_FACTORY : TALMERO_TOPIC_CONNECTION_FACTORY;
-                else if (destType.Equals("queue")) factoryType = isXA ? TALMERO_XA_QUEUE_CONNECTION_FACTORY : TALMERO_QUEUE_CONNECTION_FACTORY;
-                else if (destType.Equals("generic")) factoryType = isXA ? TALMERO_XA_CONNECTION_FACTORY : TALMERO_CONNECTION_FACTORY;
+                if (destType.Equals("topic")) factoryType = isXA ? TIBEMS_XA_TOPIC_CONNECTION_FACTORY : TIBEMS_TOPIC_CONNECTION_FACTORY;
+                else if (destType.Equals("queue")) factoryType = isXA ? TIBEMS_XA_QUEUE_CONNECTION_FACTORY : TIBEMS_QUEUE_CONNECTION_FACTORY;
+                else if (destType.Equals("generic")) factoryType = isXA ? TIBEMS_XA_CONNECTION_FACTORY : TIBEMS_CONNECTION_FACTORY;
             }
 
             // process attributes associated with child elements, general-parameters and
@@ -797,20 +797,20 @@ namespace TIBCO.EMS
 
             ConnectionFactory connFactory = null;
             // now construct the connection factory
-            if (factoryType == TALMERO_XA_CONNECTION_FACTORY
-                || factoryType == TALMERO_XA_TOPIC_CONNECTION_FACTORY
-                || factoryType == TALMERO_XA_QUEUE_CONNECTION_FACTORY)
+            if (factoryType == TIBEMS_XA_CONNECTION_FACTORY
+                || factoryType == TIBEMS_XA_TOPIC_CONNECTION_FACTORY
+                || factoryType == TIBEMS_XA_QUEUE_CONNECTION_FACTORY)
             {
                 throw new System.NotSupportedException("XA Connection factories not supported");
             }
 
-            if (factoryType == TALMERO_CONNECTION_FACTORY)
+            if (factoryType == TIBEMS_CONNECTION_FACTORY)
                 connFactory = new ConnectionFactory(url, clientID, connPropsTable);
 
-            if (factoryType == TALMERO_TOPIC_CONNECTION_FACTORY)
+            if (factoryType == TIBEMS_TOPIC_CONNECTION_FACTORY)
                 connFactory = new TopicConnectionFactory(url, clientID, connPropsTable);
 
-            if (factoryType == TALMERO_QUEUE_CONNECTION_FACTORY)
+            if (factoryType == TIBEMS_QUEUE_CONNECTION_FACTORY)
                 connFactory = new QueueConnectionFactory(url, clientID, connPropsTable);
 
             /* now set the SSL params for the connection factory object */
@@ -1396,11 +1396,11 @@ namespace TIBCO.EMS
             return retval;
         }
 
-        private static int TALMERO_CONNECTION_FACTORY = 0;
-        private static int TALMERO_QUEUE_CONNECTION_FACTORY = 1;
-        private static int TALMERO_TOPIC_CONNECTION_FACTORY = 2;
-        private static int TALMERO_XA_CONNECTION_FACTORY = 3;
-        private static int TALMERO_XA_QUEUE_CONNECTION_FACTORY = 4;
-        private static int TALMERO_XA_TOPIC_CONNECTION_FACTORY = 5;
+        private static int TIBEMS_CONNECTION_FACTORY = 0;
+        private static int TIBEMS_QUEUE_CONNECTION_FACTORY = 1;
+        private static int TIBEMS_TOPIC_CONNECTION_FACTORY = 2;
+        private static int TIBEMS_XA_CONNECTION_FACTORY = 3;
+        private static int TIBEMS_XA_QUEUE_CONNECTION_FACTORY = 4;
+        private static int TIBEMS_XA_TOPIC_CONNECTION_FACTORY = 5;
     }
 }

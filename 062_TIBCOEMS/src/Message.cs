@@ -533,7 +533,7 @@ namespace TIBCO.EMS
             // A reused stream may still carry the encoding of the previous message.
             stream.SetEncoding(encoding);
             bool doCompress = compress;
-            object compressProp = _GetProperty(Talmero.JMS_TIBCO_COMPRESS);
+            object compressProp = _GetProperty(Tibems.JMS_TIBCO_COMPRESS);
             if (compressProp is bool && (bool)compressProp)
                 doCompress = true;
 

@@ -252,12 +252,12 @@ namespace TIBCO.EMS
         internal static long _FC_MAX_INTERVAL = 250;  // use FC if time bet msgs is less than this,
 
         // Whether a non-persistent send waits for the server's reply (the modes of
-        // Talmero.SetNPSendCheckMode); unset means the connection's mode applies.
-        internal const int NPSEND_UNSET = Talmero.NPSEND_CHECK_DEFAULT;
-        internal const int WaitPersistentOnly = Talmero.NPSEND_CHECK_ALWAYS;
-        internal const int NoWait = Talmero.NPSEND_CHECK_NEVER;
-        internal const int WaitTemporary = Talmero.NPSEND_CHECK_TEMP_DEST;
-        internal const int WaitTemporaryOrNonSecure = Talmero.NPSEND_CHECK_TEMP_AUTH;
+        // Tibems.SetNPSendCheckMode); unset means the connection's mode applies.
+        internal const int NPSEND_UNSET = Tibems.NPSEND_CHECK_DEFAULT;
+        internal const int WaitPersistentOnly = Tibems.NPSEND_CHECK_ALWAYS;
+        internal const int NoWait = Tibems.NPSEND_CHECK_NEVER;
+        internal const int WaitTemporary = Tibems.NPSEND_CHECK_TEMP_DEST;
+        internal const int WaitTemporaryOrNonSecure = Tibems.NPSEND_CHECK_TEMP_AUTH;
         // and msg rate is exceeded.
         internal bool IsClosed
         {
@@ -648,7 +648,7 @@ namespace TIBCO.EMS
         /// higher the priority.  The quality of service for priorities 8 and 9 are always three times
         /// higher than 6 and 7, and so forth.  For example, if you were to publish to messages to the 
         /// same destination, one with priority 8 and the other with priority 0, they are not guaranteed
-        /// to leave the TALMERO server in any particular order.  Ten messages published with priority 8
+        /// to leave the EMS server in any particular order.  Ten messages published with priority 8
         /// are guaranteed to get out before 1 message published with priority 0 is, however.
         /// </para>
         /// 

@@ -77,7 +77,7 @@ namespace TIBCO.EMS {
         /// A null encoding means UTF-8 wherever a string falls back to the .NET encoder.
         /// </summary>
         private System.Text.Encoding _encoding = null;
-        private int _talmeroEncoding = ENC_UTF8;
+        private int _tibemsEncoding = ENC_UTF8;
         /// <summary>
         /// The mark is not serialized, so a deserialized stream starts with a mark of 0.
         /// </summary>
@@ -86,7 +86,7 @@ namespace TIBCO.EMS {
 
         /// <summary>
         /// A null name selects "utf-8". Both the numeric code and the .NET Encoding must resolve,
-        /// or the call fails. On failure _encoding keeps its old value, but _talmeroEncoding may
+        /// or the call fails. On failure _encoding keeps its old value, but _tibemsEncoding may
         /// already have changed.
         /// </summary>
         internal void SetEncoding(String value)
@@ -95,13 +95,13 @@ namespace TIBCO.EMS {
             if (szEncoding == null) szEncoding = "utf-8";
             try
             {
-                _talmeroEncoding = EMSEncoding.GetTalmeroEncoding(szEncoding);
+                _tibemsEncoding = EMSEncoding.GetTibemsEncoding(szEncoding);
                 Encoding newEncoding = Encoding.GetEncoding(szEncoding);
                 _encoding = newEncoding;
             }
             catch (Exception)
             {
-                // Any lookup failure, including one from GetTalmeroEncoding, is reported as an
+                // Any lookup failure, including one from GetTibemsEncoding, is reported as an
                 // unsupported encoding.
                 throw new EMSException("Encoding of " + szEncoding + " is not supported");
             }
@@ -741,7 +741,7 @@ namespace TIBCO.EMS {
 		
         /// <summary>
         /// This method writes strings in two passes. First it tries a byte-per-character pass
-        /// selected by _talmeroEncoding. If that pass meets a character it cannot take as a single
+        /// selected by _tibemsEncoding. If that pass meets a character it cannot take as a single
         /// byte, it rewinds and writes the string again through the .NET encoding. In every case
         /// the output is a length, then the bytes, then a terminating zero byte.
         /// </summary>
@@ -755,7 +755,7 @@ namespace TIBCO.EMS {
             // lie outside the string.
             String ss = str.Substring(offset, length);
 
-            if(_talmeroEncoding != ENC_NONE) {
+            if(_tibemsEncoding != ENC_NONE) {
                 // Process characters    
                 char[] characters = ss.ToCharArray();
 
@@ -778,10 +778,10 @@ namespace TIBCO.EMS {
                 int i;
                 // For a single-byte code page, every character is mapped to exactly one byte and
                 // none falls back. The loop cannot break out.
-                if (_talmeroEncoding != ENC_UTF8) {
+                if (_tibemsEncoding != ENC_UTF8) {
                     for (i = 0; i < (int)utflen; i++) {
                         char c = characters[i];
-                        buffer[curpos++] = EMSEncoding.CharToByte(c, _talmeroEncoding);
+                        buffer[curpos++] = EMSEncoding.CharToByte(c, _tibemsEncoding);
                     }
                 } else {
                     for (i = 0; i < (int) utflen; i++) {
@@ -1383,10 +1383,10 @@ namespace TIBCO.EMS {
             int contentStart = curpos;
 
 
-            if (_talmeroEncoding != ENC_NONE) {
+            if (_tibemsEncoding != ENC_NONE) {
                 // -- first try the reserved encoding
                 char[] chararr = new char[utflen == 0 ? 16 : utflen]; // this is where the data is
-                if (_talmeroEncoding != ENC_UTF8)
+                if (_tibemsEncoding != ENC_UTF8)
                 {
                     // -- map each byte through the configured single-byte encoding
                     for (int i = 0; i < utflen - 1; i++)
@@ -1394,7 +1394,7 @@ namespace TIBCO.EMS {
                         // Each byte maps through the single-byte table for the configured
                         // encoding, so this pass never falls back.
                         c = buffer[curpos++] & 0xff;
-                        chararr[i] = EMSEncoding.ByteToChar((byte)c, _talmeroEncoding);
+                        chararr[i] = EMSEncoding.ByteToChar((byte)c, _tibemsEncoding);
                     }
                 }
                 else // -- try the case that the string is plain ASCII

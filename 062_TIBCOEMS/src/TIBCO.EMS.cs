@@ -3503,7 +3503,7 @@ namespace TIBCO.EMS
       {
         if (!_connection._isConnectedToMulticastDaemon())
         {
-          inputMsg = Talmero.CreateFromBytes( msg._GetBytesProperty("mc") );
+          inputMsg = Tibems.CreateFromBytes( msg._GetBytesProperty("mc") );
 
           // The daemon location comes from the global setting if set, else from the connection,
           // else from the server's "mdurl".

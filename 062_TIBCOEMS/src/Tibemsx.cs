@@ -116,10 +116,10 @@ namespace TIBCO.EMS
                                                     SocketSendSize);
 
                 ConnectAttempts =
-                      (string)Talmero.GetProperty("tibco.tibjms.connect.attempts");
+                      (string)Tibems.GetProperty("tibco.tibjms.connect.attempts");
 
                 ReconnectAttempts =
-                      (string)Talmero.GetProperty("tibco.tibjms.reconnect.attempts");
+                      (string)Tibems.GetProperty("tibco.tibjms.reconnect.attempts");
 
                 DupsInterval = _GetIntProperty("TIBCO.EMS.dups.interval",
                                                 DupsInterval);
@@ -163,7 +163,7 @@ namespace TIBCO.EMS
                 MulticastEnabled = _GetBoolProperty("tibco.tibjms.multicast.enabled",
                                                       MulticastEnabled);
                 MulticastDaemon =
-                      (string)Talmero.GetProperty("tibco.tibjms.multicast.daemon");
+                      (string)Tibems.GetProperty("tibco.tibjms.multicast.daemon");
 
                 IsDaemonDispatcher = _GetBoolProperty("tibco.tibjms.daemon.dispatcher",
                                                         IsDaemonDispatcher);
@@ -171,7 +171,7 @@ namespace TIBCO.EMS
                                                         _Debug);
                 PingInterval = _GetIntProperty("tibco.tibjms.ping.interval",
                                                 PingInterval);
-                _Encoding = (string)Talmero.GetProperty("tibco.tibjms.message.encoding");
+                _Encoding = (string)Tibems.GetProperty("tibco.tibjms.message.encoding");
 
                 // Read the application settings
                 string strExeConfigName = ConfigurationManager.AppSettings["ftDelay"];
@@ -208,7 +208,7 @@ namespace TIBCO.EMS
 
         private static int _GetIntProperty(string name, int defaultValue)
         {
-            object val = Talmero.GetProperty(name);
+            object val = Tibems.GetProperty(name);
             if (val != null && val is int)
             {
                 return (int)val;
@@ -218,7 +218,7 @@ namespace TIBCO.EMS
 
         private static bool _GetBoolProperty(string name, bool defaultValue)
         {
-            object val = Talmero.GetProperty(name);
+            object val = Tibems.GetProperty(name);
             if (val != null && val is bool)
             {
                 return (bool)val;

@@ -632,22 +632,22 @@ namespace TIBCO.EMS
     ///         :
     /// Message m;
     ///         :
-    /// Console.WriteLine("Size of msg = "+Talmero.GetMessageSize(m));  // calling static method of "Talmero" class
+    /// Console.WriteLine("Size of msg = "+Tibems.GetMessageSize(m));  // calling static method of "Tibems" class
     ///         :
     /// TopicSubscriber s;
     ///         :
-    /// if(Talmero.IsConsumerMulticast(s))  // calling static method of Talmero class
+    /// if(Tibems.IsConsumerMulticast(s))  // calling static method of Tibems class
     ///
     /// } ...
     /// </code>
     /// </example>
-    public class Talmero
+    public class Tibems
     {
         /// <summary>
         /// Only static members are used; the private constructor keeps instances from being
         /// created.
         /// </summary>
-        private Talmero() {}
+        private Tibems() {}
 
         /// <summary>
         /// Default: the provider will try to save the message only if the message is marked non-persistent and the native send fails inside the provider.
@@ -688,7 +688,7 @@ namespace TIBCO.EMS
         public const String JMS_TIBCO_PRESERVE_UNDELIVERED = "JMS_TIBCO_PRESERVE_UNDELIVERED";
 
         // Properties that can be set in application configuration or by calling
-        // Talmero.SetProperty. Equivalent method is listed, if exists.
+        // Tibems.SetProperty. Equivalent method is listed, if exists.
         public const String PROP_MESSAGE_ENCODING = "tibco.tibjms.message.encoding";
         public const String PROP_SOCKET_RECEIVE  = "tibco.tibjms.socket.receive";
         public const String PROP_SOCKET_SEND = "tibco.tibjms.socket.send";
@@ -780,14 +780,14 @@ namespace TIBCO.EMS
         private static Hashtable parameters;
 
         // Initializes configurable client parameters
-        static Talmero()
+        static Tibems()
         {
             // Seeds the table with the current Tibemsx values, so GetProperty reports the defaults
             // in effect before any setter runs.
             parameters = new Hashtable();
 
             // Failures are swallowed so the type initializer never throws. A throwing static
-            // constructor would make every later use of Talmero fail with
+            // constructor would make every later use of Tibems fail with
             // TypeInitializationException. A failure part way leaves the later keys absent from
             // the table.
             try
@@ -975,7 +975,7 @@ namespace TIBCO.EMS
         /// <example>Sample flag setting in EMSAdmin.config:
         /// <code> tibco.tibjms.close.in.callback=false</code>
         /// </example>
-        [Obsolete("Use Talmero.SetAllowCloseInCallback instead.")]
+        [Obsolete("Use Tibems.SetAllowCloseInCallback instead.")]
         public static void SetAllowCallbackInClose(bool allow)
         {
             // Use recommended version
@@ -1003,7 +1003,7 @@ namespace TIBCO.EMS
         /// <returns>
         /// The flag for allowing callbacks. True indicates callbacks are allowed.
         /// </returns>
-        [Obsolete("Use Talmero.GetAllowCloseInCallback instead.")]
+        [Obsolete("Use Tibems.GetAllowCloseInCallback instead.")]
         public static bool GetAllowCallbackInClose()
         {
             // Use recommended version
@@ -1699,7 +1699,7 @@ namespace TIBCO.EMS
         ///
         /// <remarks>
         /// <br>The byte array can be used to create a copy of the new message
-        /// by calling TIBCO.EMS.Talmero.CreateFromBytes(). Resulting message
+        /// by calling TIBCO.EMS.Tibems.CreateFromBytes(). Resulting message
         /// is a TextMessage in all cases. If the bytes array is produced
         /// from any crafted array which did not result from call to this
         /// function, the resulting message may be corrupt and can generate
@@ -1742,7 +1742,7 @@ namespace TIBCO.EMS
         ///
         /// <remarks>
         /// <br>Creates a copy of the original message from bytes produced
-        /// by calling TIBCO.EMS.Talmero.GetAsBytes. Resulting message is a
+        /// by calling TIBCO.EMS.Tibems.GetAsBytes. Resulting message is a
         /// TextMessage in all cases.</br>
         ///
         /// <br>If the bytes array is produced from any crafted array which did
@@ -1851,7 +1851,7 @@ namespace TIBCO.EMS
         ///
         /// <param name="mode">
         /// The mode for non-persistent send. Valid values are:
-        /// Talmero.NPSEND_CHECK_DEFAULT / NPSEND_CHECK_TEMP_DEST / NPSEND_CHECK_AUTH /
+        /// Tibems.NPSEND_CHECK_DEFAULT / NPSEND_CHECK_TEMP_DEST / NPSEND_CHECK_AUTH /
         /// NPSEND_CHECK_TEMP_AUTH  / NPSEND_CHECK_ALWAYS / NPSEND_CHECK_NEVER
         /// </param>
         ///
@@ -1869,12 +1869,12 @@ namespace TIBCO.EMS
             // such as 6 or -1, throws and leaves the producer's mode unchanged.
             switch(mode)
             {
-            case  Talmero.NPSEND_CHECK_DEFAULT:
-            case  Talmero.NPSEND_CHECK_ALWAYS:
-            case  Talmero.NPSEND_CHECK_NEVER:
-            case  Talmero.NPSEND_CHECK_TEMP_DEST:
-            case  Talmero.NPSEND_CHECK_AUTH:
-            case  Talmero.NPSEND_CHECK_TEMP_AUTH:
+            case  Tibems.NPSEND_CHECK_DEFAULT:
+            case  Tibems.NPSEND_CHECK_ALWAYS:
+            case  Tibems.NPSEND_CHECK_NEVER:
+            case  Tibems.NPSEND_CHECK_TEMP_DEST:
+            case  Tibems.NPSEND_CHECK_AUTH:
+            case  Tibems.NPSEND_CHECK_TEMP_AUTH:
                 // ok
                 break;
             default:
@@ -2044,14 +2044,14 @@ namespace TIBCO.EMS
         /// <example>
         ///<code>
         ///     EMSMulticastExceptionHandler handler = ...; //specify one that can handle enums
-        ///     Talmero.MulticastExceptionHandler += handler;
+        ///     Tibems.MulticastExceptionHandler += handler;
         /// </code>
         ///
         /// <br>
         /// <code>
         ///     EMSMulticastExceptionHandler handler = ...; //specify (or use same) one that can handle enums
         ///     MessageConsumer consumer = session.CreateConsumer(emsDest, null, noLocal, true/*multicast*/);
-        ///     Talmero.MulticastExceptionHandler += handler;
+        ///     Tibems.MulticastExceptionHandler += handler;
         /// </code>
         /// </br>
         ///<br>

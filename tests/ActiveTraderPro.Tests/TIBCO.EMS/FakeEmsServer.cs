@@ -12,7 +12,7 @@ namespace ActiveTraderPro.Tests.Ems
     /// Test stand-in for the EMS server on 127.0.0.1: does the connect handshake, answers every
     /// request with a success reply (adding the ids the client needs), records the requests and can
     /// push a message to a consumer. Frames are read and built with the client's own encoding
-    /// (Talmero.CreateFromBytes / GetAsBytes).
+    /// (Tibems.CreateFromBytes / GetAsBytes).
     /// </summary>
     internal sealed class FakeEmsServer : IDisposable
     {
@@ -62,7 +62,7 @@ namespace ActiveTraderPro.Tests.Ems
         internal void Push(Message message, long sequenceId)
         {
             var frame = new MemoryStream();
-            byte[] encoded = Talmero.GetAsBytes(message);
+            byte[] encoded = Tibems.GetAsBytes(message);
             frame.Write(encoded, 0, encoded.Length);
             frame.WriteByte(26);                          // sequence id (small varlong)
             frame.WriteByte((byte)sequenceId);
@@ -113,7 +113,7 @@ namespace ActiveTraderPro.Tests.Ems
         {
             int type = frame[8];
             int rid = GetInt(frame, 9);
-            Message request = Talmero.CreateFromBytes(frame);
+            Message request = Tibems.CreateFromBytes(frame);
             lock (_requests)
             {
                 _requests.Add(new KeyValuePair<int, Message>(type, request));
@@ -138,7 +138,7 @@ namespace ActiveTraderPro.Tests.Ems
                     answer.SetBooleanProperty("nopre", false);
                     break;
             }
-            byte[] bytes = Talmero.GetAsBytes(answer);
+            byte[] bytes = Tibems.GetAsBytes(answer);
             bytes[8] = 10;                                // success reply
             PutInt(bytes, 9, rid);
             lock (this)

@@ -6,13 +6,13 @@ using Xunit;
 namespace ActiveTraderPro.Tests.Ems
 {
     // Messages are encoded to the wire form and decoded again the way the client sends and
-    // receives them (Talmero.GetAsBytes / Talmero.CreateFromBytes wrap Message.Write and
+    // receives them (Tibems.GetAsBytes / Tibems.CreateFromBytes wrap Message.Write and
     // Message._CreateFromBytes).
     public class MessageWireTests
     {
         private static T RoundTrip<T>(Message message) where T : Message
         {
-            return Assert.IsType<T>(Talmero.CreateFromBytes(Talmero.GetAsBytes(message)));
+            return Assert.IsType<T>(Tibems.CreateFromBytes(Tibems.GetAsBytes(message)));
         }
 
         [Fact]
@@ -209,27 +209,27 @@ namespace ActiveTraderPro.Tests.Ems
             string text = new string('x', 5000) + "end";
             var plain = new TextMessage(null, text);
             var packed = new TextMessage(null, text);
-            packed.SetBooleanProperty(Talmero.JMS_TIBCO_COMPRESS, true);
+            packed.SetBooleanProperty(Tibems.JMS_TIBCO_COMPRESS, true);
 
-            byte[] plainBytes = Talmero.GetAsBytes(plain);
-            byte[] packedBytes = Talmero.GetAsBytes(packed);
+            byte[] plainBytes = Tibems.GetAsBytes(plain);
+            byte[] packedBytes = Tibems.GetAsBytes(packed);
 
             Assert.True(packedBytes.Length < plainBytes.Length / 10);
-            Assert.Equal(text, ((TextMessage)Talmero.CreateFromBytes(packedBytes)).Text);
+            Assert.Equal(text, ((TextMessage)Tibems.CreateFromBytes(packedBytes)).Text);
         }
 
         [Fact]
         public void CorruptWireFormIsRejected()
         {
-            byte[] bytes = Talmero.GetAsBytes(new TextMessage(null, "hello"));
+            byte[] bytes = Tibems.GetAsBytes(new TextMessage(null, "hello"));
 
             byte[] badMagic = (byte[])bytes.Clone();
             badMagic[5] ^= 0xFF;
-            Assert.Throws<EMSException>(() => Talmero.CreateFromBytes(badMagic));
+            Assert.Throws<EMSException>(() => Tibems.CreateFromBytes(badMagic));
 
             byte[] truncated = new byte[bytes.Length - 3];
             Array.Copy(bytes, truncated, truncated.Length);
-            Assert.Throws<EMSException>(() => Talmero.CreateFromBytes(truncated));
+            Assert.Throws<EMSException>(() => Tibems.CreateFromBytes(truncated));
         }
     }
 }
