@@ -225,7 +225,7 @@ namespace Tellevex.Ralrivik.Commons.Services.Account
                 return (T)serializer.Deserialize(element.CreateReader());
             }
 
-            return (T)(object)default(T);
+            return default(T);
         }
 
         private static void Validate(AccountRequest request)
