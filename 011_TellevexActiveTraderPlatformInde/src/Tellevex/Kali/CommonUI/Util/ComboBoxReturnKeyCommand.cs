@@ -34,11 +34,11 @@ namespace Tellevex.Kali.CommonUI.Util
                 // is read at key time.
                 if (e.NewValue != null && e.OldValue == null)
                 {
-                    element.KeyDown += new KeyEventHandler(element_TextChanged);
+                    element.KeyDown += new KeyEventHandler(element_KeyDown);
                 }
                 else if (e.NewValue == null && e.OldValue != null)
                 {
-                    element.KeyDown -= new KeyEventHandler(element_TextChanged);
+                    element.KeyDown -= new KeyEventHandler(element_KeyDown);
                 }
             }
         }
@@ -47,7 +47,7 @@ namespace Tellevex.Kali.CommonUI.Util
         /// Handles KeyDown, and only ComboBox targets are supported because the sender is cast
         /// directly.
         /// </summary>
-        private static void element_TextChanged(object sender, System.EventArgs eventArgs)
+        private static void element_KeyDown(object sender, System.EventArgs eventArgs)
         {
             var keyArgs = eventArgs as KeyEventArgs;
             if (keyArgs.Key == Key.Return)
