@@ -17,7 +17,6 @@ namespace DorraNo.IxlaNex.NewsAPI.Extension
         /// </summary>
         public static bool IsEntitledCode(System.Collections.Generic.List<IWireInfo> wires, string wirecode, out IWireInfo wireInfo)
         {
-            wireInfo = null;
             if (WireSources.FindWireInfo(wires, wirecode, out wireInfo))
             {
                 return wireInfo.Entitled;
