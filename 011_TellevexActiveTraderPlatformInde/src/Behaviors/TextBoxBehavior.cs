@@ -60,15 +60,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Behaviors
             e.Handled = false;
             if (e.Key == Key.Return)
             {
-                // The source is updated before uppercasing. If the binding only updates on lost
-                // focus, the view model receives the text as typed, and the uppercased text
-                // reaches it later.
+                // Uppercased before the source is updated, so the view model receives the text as shown.
+                if (!IsNotUpperCase) textbox.Text = textbox.Text.ToUpper();
                 var expression = textbox.GetBindingExpression(System.Windows.Controls.TextBox.TextProperty);
                 if (expression != null)
                 {
                     expression.UpdateSource();
                 }
-                if (!IsNotUpperCase) textbox.Text = textbox.Text.ToUpper();
                 textbox.SelectAll();
                 e.Handled = true;
             }
