@@ -57,8 +57,8 @@ namespace Tellevex.WealthLab.Chart.IndicatorHelpers {
 
         public override void GenerateIndicators(IndicatorDescriptor descriptor) {
             // The shared movement object comes from Tag, set in ProcessRestore from the linked
-            // ADX; if none was found Tag may be null here.
-            var dm = descriptor.Tag as DirectionalMovement;
+            // ADX; if none was found Tag is null and DI- is computed on its own for its period.
+            var dm = descriptor.Tag as DirectionalMovement ?? new DirectionalMovement(null, Convert.ToInt32(descriptor.Parameters[3]));
             if (dm.Bars == null) {
                 // Bars are filled in only once, so an object shared with the ADX keeps the bars it
                 // already has.
