@@ -46,9 +46,9 @@ namespace Tellevex.WealthLab.Chart.IndicatorHelpers
 
         public override void GenerateIndicators(IndicatorDescriptor descriptor)
         {
-            // Tag must already hold a DirectionalMovement; a null or other Tag makes dm null and
-            // the next line throws.
-            DirectionalMovement dm = descriptor.Tag as DirectionalMovement;
+            // Tag holds the DirectionalMovement shared with the ADX; without one (no ADX of this
+            // period to restore with) DI+ is computed on its own for its period.
+            DirectionalMovement dm = descriptor.Tag as DirectionalMovement ?? new DirectionalMovement(null, Convert.ToInt32(descriptor.Parameters[3]));
             // Bars are filled in only when missing, so a DirectionalMovement already bound to bars
             // keeps them.
             if (dm.Bars == null)

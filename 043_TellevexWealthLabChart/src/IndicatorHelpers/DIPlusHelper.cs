@@ -60,9 +60,9 @@ namespace Tellevex.WealthLab.Chart.IndicatorHelpers
 
         public override void GenerateIndicators(IndicatorDescriptor descriptor)
         {
-            // Tag must already hold a DirectionalMovement, set by InitializeHelpers or
-            // ProcessRestore; otherwise dm is null here.
-            DirectionalMovement dm = descriptor.Tag as DirectionalMovement;
+            // Tag holds the DirectionalMovement set by InitializeHelpers or ProcessRestore; without
+            // one (no ADX of this period to restore with) DI+ is computed on its own for its period.
+            DirectionalMovement dm = descriptor.Tag as DirectionalMovement ?? new DirectionalMovement(null, Convert.ToInt32(descriptor.Parameters[3]));
             // A restored group may have been built without a chart, so bars are filled in on first
             // use.
             if (dm.Bars == null)
