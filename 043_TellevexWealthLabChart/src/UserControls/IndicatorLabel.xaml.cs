@@ -32,11 +32,10 @@ namespace Tellevex.WealthLab.Chart.UserControls
 
     public IndicatorLabel(Chart chart, IndicatorDescriptor descriptor)
     {
-      // Runs before InitializeComponent, so the swatch fields are still null here and the null
-      // checks in the setter skip colouring. The descriptor is stored and read later, and pooled
-      // labels get their swatches coloured when CreateInstance sets Descriptor again.
-      Descriptor = descriptor;
+      // Set after InitializeComponent, so the setter finds the swatches and colours them, as it
+      // does for pooled labels when CreateInstance sets Descriptor again.
       InitializeComponent();
+      Descriptor = descriptor;
 
       Chart = chart;
     }
