@@ -360,12 +360,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                         // that only this strategy's legs are joined.
                         legInvestments.Clear();
                         foreach(var leg in position.StrategyLegs) {
-                            // The quantity is added for every leg, but the symbol and investment
-                            // only when the symbol is non-empty. A blank leg symbol therefore
-                            // shifts the lists out of step.
-                            quantities.Add(leg.Leg.Quantity.ToString());
+                            // The symbol, quantity and investment are added only when the symbol
+                            // is non-empty, so a blank leg symbol keeps the lists in step.
                             if(!String.IsNullOrEmpty(leg.Leg.Symbol)) {
                                 symbols.Add(leg.Leg.Symbol.Replace("-", ""));
+                                quantities.Add(leg.Leg.Quantity.ToString());
                                 if(leg.Leg.IsSimulated) {
                                     string legInvestment;
                                     if (leg.IsOption)

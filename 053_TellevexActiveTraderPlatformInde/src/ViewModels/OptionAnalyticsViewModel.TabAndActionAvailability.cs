@@ -49,8 +49,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
                     // Leaving the profit/loss tab discards its chart, P/L rows and selection, and
                     // drops simulated positions so that only real positions stay listed on the
-                    // other tabs. The flattened list is rebuilt from the full list before the
-                    // simulated items are removed.
+                    // other tabs. The flattened list is rebuilt from the list without the
+                    // simulated items that are removed below.
                     if (oldSelectedTab == OptionAnalyticsTab.ProfitLossCalculator
                         && _selectedTab != OptionAnalyticsTab.ProfitLossCalculator)
                     {
@@ -59,7 +59,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                         IsProfitLossAvailable = false;
                         SelectedOptionPositions.Clear();
 
-                        PopulatePositionsFlattenedList(OptionPositions.ToList());
+                        PopulatePositionsFlattenedList(OptionPositions.Where(item => !item.IsSimulatedPosition).ToList());
                         if (OptionPositions.Count > 0)
                         {
                             // The simulated items are copied to a separate list first, because
