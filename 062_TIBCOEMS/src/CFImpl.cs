@@ -188,25 +188,34 @@ protected CFImpl(SerializationInfo info,
                                 StreamingContext context)
 {
     int externalVer = info.GetInt32("CFImpl_externalUID");
-    // Accepted stored versions are 1, 2 and 3, but anything below 3 is then rejected, so only
-    // version 3 restores.
+    // Accepted stored versions are 1, 2 and 3, but anything below 2 is then rejected, so the
+    // version written below restores.
     if ((externalVer != CFImpl.externalUID) &&
           (externalVer != 1) &&
           (externalVer != 3))
     {
         throw new EMSException("Corrupted input buffer");
     }
-    else if(externalVer < 3)
+    else if(externalVer < CFImpl.externalUID)
     {
         throw new EMSException("Unsupported version");
     }
+    _url = info.GetString("CFImpl_url");
+    _clientID = info.GetString("CFImpl_clientID");
+    _properties = (Hashtable)info.GetValue("CFImpl_properties", typeof(Hashtable));
+    _isAdmin = info.GetBoolean("CFImpl_isAdmin");
     _ProcessAdmin();
 }
 
 public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
 {
-    // Writes the current version, which is 2; the reader above rejects values below 3.
+    // Writes the current version, which is 2, with the address, client id, properties and admin
+    // mark that the reader above restores.
     info.AddValue("CFImpl_externalUID", externalUID);
+    info.AddValue("CFImpl_url", _url);
+    info.AddValue("CFImpl_clientID", _clientID);
+    info.AddValue("CFImpl_properties", _properties);
+    info.AddValue("CFImpl_isAdmin", _isAdmin);
 }
 
 /// <summary>

@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using TIBCO.EMS;
 using Xunit;
@@ -102,6 +104,23 @@ namespace ActiveTraderPro.Tests.Ems
 
             Assert.Throws<EMSException>(() => factory.CreateConnection("user", "pwd"));
             Assert.Throws<EMSException>(() => new ConnectionFactory("tcp://127.0.0.1:notaport").CreateConnection());
+        }
+
+        [Fact]
+        public void SerializedFactoryIsRestoredWithItsUrlClientIdAndProperties()
+        {
+            var factory = new ConnectionFactory("tcp://127.0.0.1:7222", "client1");
+            factory.SetReconnAttemptCount(4);
+            var formatter = new BinaryFormatter();
+            var stream = new MemoryStream();
+            formatter.Serialize(stream, factory);
+            stream.Position = 0;
+
+            var restored = (ConnectionFactory)formatter.Deserialize(stream);
+
+            Assert.Equal("tcp://127.0.0.1:7222", restored.Url);
+            Assert.Equal("client1", restored.ClientID);
+            Assert.Equal(4, restored.Properties[Tibems.FACTORY_RECONNECT_ATTEMPT_COUNT]);
         }
 
         [Fact]
