@@ -358,11 +358,11 @@ namespace TIBCO.EMS
 		{
 			Response response = null;
 			
-			// _responseKey is one shared instance reused for lookups; it is filled in before
-			// taking _lock, so two threads calling this at once can overwrite each other's key.
-			_responseKey.Key = ( int) responseID;
+			// _responseKey is one shared instance reused for lookups; it is filled in only under
+			// _lock, as in PushConnectionRequests, so no other thread can overwrite it meanwhile.
 			lock (_lock)
 			{
+				_responseKey.Key = ( int) responseID;
 				// A reply with no pending entry, such as one that arrives after the caller gave up
 				// waiting, is dropped without any error.
 				response = (Response) _responses[_responseKey];
