@@ -1124,7 +1124,8 @@ namespace TIBCO.EMS
 
         /// <summary>
         /// Stores the presented certificate for later printing, then accepts the server only if a
-        /// chain can be built with the default chain policy.
+        /// chain can be built with the default chain policy and the certificate names the host of
+        /// a server in the url.
         /// </summary>
         bool _verifyServerCertificateCB(
                     System.DirectoryServices.Protocols.LdapConnection conn,
@@ -1133,8 +1134,81 @@ namespace TIBCO.EMS
             _serverCert = cert;
             if (null == cert)
                 return false;
+            X509Certificate2 cert2 = new X509Certificate2(cert);
             X509Chain chain = new X509Chain();
-            return chain.Build(new X509Certificate2(cert));
+            return chain.Build(cert2) && _certNamesServerHost(cert2);
+        }
+
+        /// <summary>
+        /// True when a name of the certificate matches the host of one of the space-separated
+        /// servers in the url, such as "dir.example.com" in "ldaps://dir.example.com:636". The names
+        /// are the DNS names and IP addresses of the subject alternative names, or the common name
+        /// when there are none; a leading "*." matches one label, so "*.example.com" matches
+        /// "dir.example.com" but not "example.com".
+        /// </summary>
+        bool _certNamesServerHost(X509Certificate2 cert)
+        {
+            ArrayList names = new ArrayList();
+            X509Extension altNames = cert.Extensions["2.5.29.17"];
+            if (null != altNames)
+            {
+                // A DER sequence of general names: a dNSName has tag 0x82, an iPAddress tag 0x87.
+                byte[] der = altNames.RawData;
+                int pos = 1;
+                int end = _readDerLength(der, ref pos);
+                end += pos;
+                while (pos < end)
+                {
+                    byte tag = der[pos++];
+                    int len = _readDerLength(der, ref pos);
+                    if (tag == 0x82)
+                        names.Add(System.Text.Encoding.ASCII.GetString(der, pos, len));
+                    else if (tag == 0x87 && (len == 4 || len == 16))
+                    {
+                        byte[] address = new byte[len];
+                        Array.Copy(der, pos, address, 0, len);
+                        names.Add(new IPAddress(address).ToString());
+                    }
+                    pos += len;
+                }
+            }
+            if (names.Count == 0)
+                names.Add(cert.GetNameInfo(X509NameType.SimpleName, false));
+
+            foreach (string server in _url.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string host = server.Substring(server.IndexOf("://") < 0 ? 0 : server.IndexOf("://") + 3);
+                if (host.IndexOf('/') >= 0)
+                    host = host.Substring(0, host.IndexOf('/'));
+                if (host.StartsWith("["))
+                    host = host.Substring(1, Math.Max(host.IndexOf(']') - 1, 0));
+                else if (host.IndexOf(':') >= 0 && host.IndexOf(':') == host.LastIndexOf(':'))
+                    host = host.Substring(0, host.IndexOf(':'));
+                IPAddress hostAddress;
+                if (IPAddress.TryParse(host, out hostAddress))
+                    host = hostAddress.ToString();
+                foreach (string name in names)
+                {
+                    if (string.Equals(name, host, StringComparison.OrdinalIgnoreCase))
+                        return true;
+                    if (name.StartsWith("*.") && host.IndexOf('.') > 0
+                        && string.Equals(name.Substring(1), host.Substring(host.IndexOf('.')), StringComparison.OrdinalIgnoreCase))
+                        return true;
+                }
+            }
+            return false;
+        }
+
+        static int _readDerLength(byte[] der, ref int pos)
+        {
+            int len = der[pos++];
+            if (len < 0x80)
+                return len;
+            int count = len & 0x7F;
+            len = 0;
+            while (count-- > 0)
+                len = (len << 8) | der[pos++];
+            return len;
         }
 
         /// <summary>
