@@ -50,12 +50,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
         /// </summary>
         public static BaseOptionChainItemData GetItemData(OptionStrategy strategy, Quote underlyingQuote)
         {
-            // Unmapped strategies fall back to a single-leg model tagged with the enum's zero
-            // value, not the requested strategy, so callers cannot read the original strategy back
-            // from the result.
+            // Unmapped strategies fall back to a single-leg model tagged with the requested
+            // strategy, so callers can read it back from the result.
             if (!_initializationMap.ContainsKey(strategy))
             {
-                return new SingleLegOptionChainItemData(default(OptionStrategy), underlyingQuote);
+                return new SingleLegOptionChainItemData(strategy, underlyingQuote);
             }
 
             return _initializationMap[strategy].Invoke(underlyingQuote);

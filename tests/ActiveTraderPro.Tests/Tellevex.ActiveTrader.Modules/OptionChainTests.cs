@@ -172,6 +172,20 @@ namespace ActiveTraderPro.Tests.Modules.OptionChain
         }
 
         [Fact]
+        public void ARowOfAStrategyWithoutAModelOfItsOwnKeepsThatStrategy()
+        {
+            // Vertical takes the fallback single-leg model; as a multi-leg row it reports no
+            // adjusted option even when a leg is adjusted.
+            var leg = QuotedLeg("-SPY 250117C500", 6.10, 6.30);
+            leg.IsAdjustedOption = true;
+            var row = OptionChainItemDataFactory.GetItemData(OptionStrategy.Vertical, new Quote { LastPrice = 502 });
+            row.FirstLeg = leg;
+
+            Assert.Equal(OptionStrategy.Vertical, row.CurrentStrategy);
+            Assert.False(row.IsAdjusted);
+        }
+
+        [Fact]
         public void AChosenRowGetsItsProfitAndLossPointsAndGreeksFromTheChartEndpoint()
         {
             List<LocalServer.Call> calls;
