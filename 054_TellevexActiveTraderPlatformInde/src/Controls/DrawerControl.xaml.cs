@@ -112,11 +112,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
                     }
                 }
             }
-            // Both buttons appear only when there is something to scroll. The Collapsed check
-            // means buttons that were hidden here are never shown again by this branch.
+            // Both buttons appear only when there is something to scroll, and hide again when
+            // there is not.
             if (DrawerScrollViewer.ScrollableWidth > 0)
             {
-                if (ScrollLeft.Visibility == Visibility.Collapsed && ScrollRight.Visibility == Visibility.Collapsed)
+                if (ScrollLeft.Visibility == Visibility.Hidden && ScrollRight.Visibility == Visibility.Hidden)
                 {
                     ScrollLeft.Visibility = Visibility.Visible;
                     ScrollRight.Visibility = Visibility.Visible;
@@ -147,7 +147,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Controls
             {
                 if (DrawerScrollViewer.ScrollableWidth > 0)
                 {
-                    if (ScrollLeft.Visibility == Visibility.Collapsed && ScrollRight.Visibility == Visibility.Collapsed)
+                    if (ScrollLeft.Visibility == Visibility.Hidden && ScrollRight.Visibility == Visibility.Hidden)
                     {
                         ScrollLeft.Visibility = Visibility.Visible;
                         ScrollRight.Visibility = Visibility.Visible;
