@@ -58,6 +58,10 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 // Stored upper-cased; validation below still runs on the original text.
                 var upperCased = value.ToUpper();
 
+                // Setting QuoteItem to null calls ClearError, so the quote is cleared before the
+                // symbol is validated and an error set below stays.
+                QuoteItem = null;
+
                 // set the error message when symbol is not valid.
                 if (!String.IsNullOrWhiteSpace(value))
                 {
@@ -81,13 +85,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                         ClearError("RequestedSymbol");
                     }
                 }
-                // Previous symbol is kept before overwrite, and the quote is cleared, which also
-                // clears the error set above.
+                // Previous symbol is kept before overwrite.
                 _lastSymbol = _requestedSymbol;
                 _requestedSymbol = upperCased;
-                // Setting QuoteItem to null calls ClearError, so any error set just above is
-                // removed before the change is raised.
-                QuoteItem = null;
                 RaisePropertyChanged("RequestedSymbol");
             }
         } 
