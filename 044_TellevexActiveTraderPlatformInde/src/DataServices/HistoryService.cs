@@ -768,8 +768,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                             if (wrapper.ParseMauiStatus(doc, MethodBase.GetCurrentMethod().Name) == ResponseStatusCode.Error)
                             {
                                 var errorMessage = string.Empty;
-                                if (statusXElement.GetElemValue(ErrorCodeTag).Equals("E") ||
-                                    statusXElement.GetElemValue(ErrorCodeTag).Equals("W"))
+                                if (statusXElement.GetElemValue(ErrorSeverityTag).Equals("E") ||
+                                    statusXElement.GetElemValue(ErrorSeverityTag).Equals("W"))
                                 {
                                     if (statusXElement.GetElemValue(ErrorCodeTag).Equals(ErrCodeShadosuiteUnavailable) ||
                                         statusXElement.GetElemValue(ErrorCodeTag).Equals(ErrCodeAccessError) ||

@@ -55,7 +55,7 @@ namespace ActiveTraderPro.Tests.Core
         {
             const string reply =
                 "<PSL04XD_RESPONSE><PSL_RESPONSE><PSL_STATUS>2</PSL_STATUS></PSL_RESPONSE>" +
-                "<STATUS><ERROR_CODE>E</ERROR_CODE><ERROR_TEXT>History is not available for this account</ERROR_TEXT></STATUS></PSL04XD_RESPONSE>";
+                "<STATUS><ERROR_CODE>009800</ERROR_CODE><ERROR_SEVERITY>E</ERROR_SEVERITY><ERROR_TEXT>History is not available for this account</ERROR_TEXT></STATUS></PSL04XD_RESPONSE>";
             using (var server = new LocalServer(call => new LocalServer.Answer { Body = reply }))
             {
                 // the history service's trace log takes the trace settings from the class factory
