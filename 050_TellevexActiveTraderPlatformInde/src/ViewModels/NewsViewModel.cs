@@ -973,9 +973,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 IsDeleteMenuItem = true
             });
             NewsBandType searchMenuType;
-            // Saved searches are read only when the preferences object already exists; otherwise
-            // the menu holds just the separator and the delete item.
-            if (NewsPreferences.IsValueCreated)
+            // Reading Value creates the preferences object on first activation, so the stored
+            // saved searches are read; with none the menu holds just the separator and the delete item.
+            if (NewsPreferences.Value != null)
             {
                 if (NewsPreferences.Value.SavedSearches != null && NewsPreferences.Value.SavedSearches.Count > 0)
                 {

@@ -1,6 +1,16 @@
+using System.Collections.ObjectModel;
+using System.ComponentModel.Composition;
+using System.Linq;
 using System.Xml.Linq;
+using ActiveTraderPro.Tests.AdvancedChartCommon;
 using ActiveTraderPro.Tests.Core;
+using ActiveTraderPro.Tests.Kali;
+using ActiveTraderPro.Tests.Quotes;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels;
+using Tellevex.Kali.Common.Abstractions;
 using Xunit;
 
 namespace ActiveTraderPro.Tests.Modules.News
@@ -59,6 +69,44 @@ namespace ActiveTraderPro.Tests.Modules.News
 
             Assert.Contains("Shares of", html);
             Assert.Contains("color:black'>$5", html.Replace("&gt;", ">"));
+        }
+    }
+
+    /// <summary>
+    /// The news pane over the preferences the login stored; its services answer nothing. The pane
+    /// and its bands keep WPF windows in fields, which Mono cannot load.
+    /// </summary>
+    [Collection("Kali class factory")]
+    public class NewsPaneTests
+    {
+        [PresentationCoreFact]
+        public void TheStoredSavedSearchesAreInTheMenuAfterTheFirstActivation()
+        {
+            using (new ImmediateUIThread())
+            {
+                var setup = new CoreServiceSetup(typeof(NewsViewModel), typeof(NewsPreferences), typeof(PreferenceDataStore), typeof(Context), typeof(SessionModel));
+                setup.Container.ComposeExportedValue(InertProxy<IGlobalPreferences>.Create());
+                setup.Container.ComposeExportedValue(InertProxy<IPreferenceService>.Create());
+                setup.Container.ComposeExportedValue(InertProxy<IAccountService>.Create());
+                setup.Container.ComposeExportedValue(InertProxy<IWatchListService>.Create());
+                setup.Container.ComposeExportedValue(InertProxy<IOrderService>.Create());
+                setup.Container.ComposeExportedValue(InertProxy<INewsService>.Create());
+                setup.Container.ComposeExportedValue(InertProxy<IContextViewModel>.Create(call => call.MethodName == "get_BaseContext" ? new Context() : null));
+                setup.Container.ComposeExportedValue(InertProxy<IQuotePreference>.Create());
+                setup.Container.ComposeExportedValue(InertProxy<IQuoteService>.Create());
+                setup.Container.ComposeExportedValue(InertProxy<IOpenNewsStoryCommand>.Create());
+                setup.Container.GetExportedValue<IPreferenceDataStore>()[PreferenceType.UserGeneratedData]["SavedSearches"] =
+                    new ObservableCollection<NewsPreferenceData>
+                    {
+                        new NewsPreferenceData { DisplayName = "Chips", DisplaySearchText = "semiconductors", Type = "Search" }
+                    };
+                var news = (NewsViewModel)setup.Container.GetExportedValue<INewsViewModel>();
+
+                news.ActivatePane();
+
+                Assert.Equal(new[] { "semiconductors", "", "" }, news.SavedSearches.Select(item => item.SearchText).ToArray());
+                Assert.True(news.IsSavedSearchAvailable);
+            }
         }
     }
 }
