@@ -76,8 +76,12 @@ namespace DorraNo.IxlaNex.API.News
             {
                 StartSearchAsync(userToken);
 
-                // The token is passed as timer state so OnTimedOut can report it.
-                m_Timer = new Timer(OnTimedOut, userToken, timedOutms, Timeout.Infinite);
+                // The token is passed as timer state so OnTimedOut can report it. A batch that
+                // already ended in StartSearchAsync needs no timer.
+                if (m_TasksInProgress.Count != 0)
+                {
+                    m_Timer = new Timer(OnTimedOut, userToken, timedOutms, Timeout.Infinite);
+                }
             }
         }
 
@@ -85,9 +89,18 @@ namespace DorraNo.IxlaNex.API.News
         {
             lock (m_SyncLock)
             {
-                StartSearchAsync(userToken);
-
+                // The callback is set first, so a batch that ends in the start still reaches it.
+                EventHandler<MultiSymbolSearchCompletedEventArgs> previousCallBack = m_CompletedCallBack;
                 m_CompletedCallBack = callback;
+                try
+                {
+                    StartSearchAsync(userToken);
+                }
+                catch
+                {
+                    m_CompletedCallBack = previousCallBack;
+                    throw;
+                }
             }
         }
 
@@ -95,9 +108,18 @@ namespace DorraNo.IxlaNex.API.News
         {
             lock (m_SyncLock)
             {
-                StartSearchAsync(userToken, timedOutms);
-
+                // The callback is set first, so a batch that ends in the start still reaches it.
+                EventHandler<MultiSymbolSearchCompletedEventArgs> previousCallBack = m_CompletedCallBack;
                 m_CompletedCallBack = callback;
+                try
+                {
+                    StartSearchAsync(userToken, timedOutms);
+                }
+                catch
+                {
+                    m_CompletedCallBack = previousCallBack;
+                    throw;
+                }
             }
         }
 
@@ -191,6 +213,18 @@ namespace DorraNo.IxlaNex.API.News
                 search.Completed += OnSearchCompleted;
 
                 TakeNextTask(search);
+            }
+
+            // Every start threw, so no search will end the batch; it ends here.
+            if (m_TasksInProgress.Count == 0)
+            {
+                Dictionary<string, List<IHeadline>> headlines = new Dictionary<string, List<IHeadline>>();
+                foreach (TaskContext old in m_TasksCompleted)
+                {
+                    headlines.Add(old.Symbol, old.Headlines);
+                }
+                OnCompleted(new MultiSymbolSearchCompletedEventArgs(headlines, null, false, m_TasksCompleted[0].UserToken, m_TasksCompleted[0].Name));
+                m_TasksCompleted.Clear();
             }
         }
 

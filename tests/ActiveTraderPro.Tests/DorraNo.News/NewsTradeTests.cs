@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using DorraNo.IxlaNex.API.News;
 using DorraNo.IxlaNex.NewsAPI.Extension;
 using Xunit;
+using Api = DorraNo.IxlaNex.API.News;
 using CodeListEventArgs = DorraNo.IxlaNex.NewsAPI.Extension.CodeListEventArgs;
 using ConnectionInfo = DorraNo.IxlaNex.NewsAPI.Extension.ConnectionInfo;
 using ConnectionStatusChangedEventArgs = DorraNo.IxlaNex.NewsAPI.Extension.ConnectionStatusChangedEventArgs;
@@ -177,6 +179,48 @@ namespace ActiveTraderPro.Tests.News
                 Assert.Equal(new[] { "ABC", "ABD", "ABE" }, result.CodeList.Select(c => c.Code));
                 Assert.Contains(quip.ReceivedSoFar(), r => r.StartsWith("&1 PC/CodeList.AB "));
                 trade.Stop();
+            }
+        }
+
+        /// <summary>
+        /// Starts the library's own streaming session on the fake server and waits for its first
+        /// status; the handler also sees every later one.
+        /// </summary>
+        private static IxlaNexSession StartSession(FakeQuipServer quip, EventHandler<Api.ConnectionStatusChangedEventArgs> handler)
+        {
+            var session = new IxlaNexSession(new Api.ConnectionInfo("127.0.0.1", quip.Port.ToString(), "", "", "", "ATP", "1.0", "sid=cookie1"),
+                new StreamingEventListener(new DorraNo.IxlaNex.NewsAPI.Extension.EventLogger()));
+            var status = new ManualResetEvent(false);
+            session.ConnectionStatusChanged += (s, e) => { handler(s, e); status.Set(); };
+            session.Start(null);
+            Assert.True(status.WaitOne(Wait), "no connection status");
+            return session;
+        }
+
+        [Fact]
+        public void MultiSymbolSearchStartedWhileTheLoginWaitsForItsRetryStillCompletes()
+        {
+            using (var quip = new FakeQuipServer())
+            {
+                quip.Answer = r => r.StartsWith("U ") ? "ERR Server busy." : FakeQuipServer.DefaultAnswer(r);
+                // The refused login is retried only in a minute, so the search meets a session that is not logged in.
+                IxlaNexSession session = StartSession(quip, (s, e) => e.NextRetry = 60000);
+                Api.IMultiSymbolSearch search = session.CreateMultiSymbolSearch();
+                search.Symbols = new List<string> { "/IBM" };
+                Api.MultiSymbolSearchCompletedEventArgs result = null;
+                var done = new ManualResetEvent(false);
+                search.Completed += (s, e) => { result = e; done.Set(); };
+
+                search.StartSearchAsync("token");
+
+                Assert.True(done.WaitOne(5000), "no search result");
+                Assert.Equal("token", result.UserToken);
+                Assert.Empty(result.HeadlinesExt["/IBM"]);
+                // The next batch, asked with a callback, ends the same way and reaches its callback.
+                var called = new ManualResetEvent(false);
+                ((Api.MultiSymbolSearchImp)search).StartSearchAsync("again", (s, e) => called.Set());
+                Assert.True(called.WaitOne(5000), "no callback");
+                session.Stop();
             }
         }
     }
