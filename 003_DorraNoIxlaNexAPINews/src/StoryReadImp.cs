@@ -209,9 +209,13 @@ namespace DorraNo.IxlaNex.API.News
                     m_Timer.Dispose();
                     m_Timer = null;
                 }
-                m_ReadTask.NewMessage -= new EventHandler<Message>(OnReadResult);
-                m_ReadTask.Close();                
-                m_ReadTask = null;
+                // A chunked story keeps its context open until the chunk marked as the end.
+                if (!ChunkingEnabled || e.Error || e.End)
+                {
+                    m_ReadTask.NewMessage -= new EventHandler<Message>(OnReadResult);
+                    m_ReadTask.Close();                
+                    m_ReadTask = null;
+                }
                 if (e.Error)
                 {
                     Exception ex;
@@ -320,8 +324,8 @@ namespace DorraNo.IxlaNex.API.News
                 bool bRet=false;
                 lock(m_SyncLock)
                 {
-                    // True from the start of a read until a reply, timeout or cancel clears the
-                    // context.
+                    // True from the start of a read until a reply (with chunking, the last
+                    // chunk), timeout or cancel clears the context.
                     bRet=!(null==m_ReadTask);
                 }
                 return bRet;

@@ -15,7 +15,9 @@ namespace ActiveTraderPro.Tests.News
     /// Test double of the streaming news server on 127.0.0.1: reads QUIP requests (header bytes
     /// 5..20 encrypted with the day key, as the protocol does) and answers each on its channel with
     /// a plain header and the payload Answer returns (none for null; a leading "ERR " marks an
-    /// error reply). CloseAfterLogin drops every connection once the login request arrives.
+    /// error reply). CloseAfterLogin drops every connection once the login request arrives. A reply
+    /// holding ChunkBreak goes out as one message per piece, the first marked as the begin and the
+    /// last as the end, a moment apart.
     /// </summary>
     internal sealed class FakeQuipServer : IDisposable
     {
@@ -29,6 +31,7 @@ namespace ActiveTraderPro.Tests.News
 
         public Func<string, string> Answer;
         public bool CloseAfterLogin;
+        public const char ChunkBreak = '\u0001';
 
         public FakeQuipServer()
         {
@@ -94,10 +97,16 @@ namespace ActiveTraderPro.Tests.News
                         string reply = Answer(request);
                         if (reply == null) continue;
                         bool error = reply.StartsWith("ERR ");
-                        byte[] payload = Encoding.UTF8.GetBytes(error ? reply.Substring(4) : reply);
-                        byte[] replyHeader = Plain(QuipHeader.CreateQuipHeaderBuffer((ushort)channel, false, (uint)payload.Length, error ? (byte)0xFF : (byte)0, 0));
-                        stream.Write(replyHeader, 0, 25);
-                        stream.Write(payload, 0, payload.Length);
+                        string[] chunks = (error ? reply.Substring(4) : reply).Split(ChunkBreak);
+                        for (int i = 0; i < chunks.Length; i++)
+                        {
+                            if (i > 0) Thread.Sleep(200);
+                            byte[] payload = Encoding.UTF8.GetBytes(chunks[i]);
+                            byte[] replyHeader = Plain(QuipHeader.CreateQuipHeaderBuffer((ushort)channel, false, (uint)payload.Length, error ? (byte)0xFF : (byte)0, 0));
+                            if (chunks.Length > 1) Mark(replyHeader, i == 0, i == chunks.Length - 1);
+                            stream.Write(replyHeader, 0, 25);
+                            stream.Write(payload, 0, payload.Length);
+                        }
                     }
                 }
                 catch (Exception)
@@ -117,6 +126,21 @@ namespace ActiveTraderPro.Tests.News
                 read += n;
             }
             return buffer;
+        }
+
+        /// <summary>
+        /// Sets the begin (0x10) and end (0x08) flags of a plain header and its checksum again.
+        /// </summary>
+        private static void Mark(byte[] header, bool begin, bool end)
+        {
+            header[5] = (byte)((header[5] & ~0x18) | (begin ? 0x10 : 0) | (end ? 0x08 : 0));
+            uint sum = 0;
+            for (int i = 0; i < 21; i++) sum += header[i];
+            sum = ~sum;
+            header[21] = (byte)(sum >> 24);
+            header[22] = (byte)(sum >> 16);
+            header[23] = (byte)(sum >> 8);
+            header[24] = (byte)sum;
         }
 
         /// <summary>

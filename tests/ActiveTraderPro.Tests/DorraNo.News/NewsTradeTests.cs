@@ -223,5 +223,36 @@ namespace ActiveTraderPro.Tests.News
                 session.Stop();
             }
         }
+
+        [Fact]
+        public void ChunkedStoryReadDeliversEveryChunkUpToTheEnd()
+        {
+            using (var quip = new FakeQuipServer())
+            {
+                quip.Answer = r => r.StartsWith("R ")
+                    ? "<story>IBM beats" + FakeQuipServer.ChunkBreak + " estimates" + FakeQuipServer.ChunkBreak + ".</story>"
+                    : FakeQuipServer.DefaultAnswer(r);
+                IxlaNexSession session = StartSession(quip, (s, e) => { });
+                Api.IStoryRead read = session.CreateStoryRead();
+                read.ChunkingEnabled = true;
+                read.ResourceID = "PROVIDERSERVICE1.1";
+                var chunks = new List<Api.StoryReadCompletedEventArgs>();
+                var end = new ManualResetEvent(false);
+                read.Completed += (s, e) => { lock (chunks) chunks.Add(e); if (e.End || e.Error != null) end.Set(); };
+
+                read.StartReadAsync("token");
+
+                Assert.True(end.WaitOne(5000), "the last chunk never came");
+                lock (chunks)
+                {
+                    Assert.All(chunks, c => Assert.Null(c.Error));
+                    Assert.Equal("<story>IBM beats estimates.</story>", string.Concat(chunks.Select(c => c.Content)));
+                    Assert.Equal(new[] { true, false, false }, chunks.Select(c => c.Begin));
+                }
+                Assert.False(read.Busy);
+                Assert.Contains(quip.ReceivedSoFar(), r => r.StartsWith("0C 8 "));
+                session.Stop();
+            }
+        }
     }
 }
