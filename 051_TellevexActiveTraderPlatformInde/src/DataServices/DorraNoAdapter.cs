@@ -1572,9 +1572,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 {
                     try
                     {
-                        // The headlines are keyed by the token's request, not the one found
-                        // through the profile, so a null token throws here and is only logged.
-                        var req = e.UserToken as NewsRequest;
+                        // The headlines are keyed by the request, whether it came from the
+                        // token or through the profile.
+                        var req = newsRequest;
                         Dictionary<string, UnFormattedNewsHeadLines> headLineDictionary = new Dictionary<string, UnFormattedNewsHeadLines>();
                         if (e.Headlines != null && e.Headlines.Count > 0)
                         {
@@ -1620,7 +1620,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 {
                     try
                     {
-                        var req = e.UserToken as NewsRequest;
+                        var req = newsRequest;
                         Dictionary<string, UnFormattedNewsHeadLines> headLineDictionary = new Dictionary<string, UnFormattedNewsHeadLines>();
                         if (e.Headlines != null && e.Headlines.Count > 0)
                         {

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using Tellevex.Ralrivik.Commons.Services.Recognia;
 using Xunit;
 
@@ -99,8 +101,20 @@ namespace ActiveTraderPro.Tests.Ralrivik
                     StartDate = new DateTime(2024, 3, 1), EndDate = new DateTime(2024, 3, 15),
                     RiskFactor = RecogniaStopRiskFactor.Loose, PricePeriod = RecogniaStopPricePeriod.Weekly
                 };
+                // The query is built on the caller's thread, here one whose culture writes 4,5.
                 var stops = LocalHttpServer.Await<List<RecogniaStop>>(done =>
-                    new RecogniaService().GetStops(request, done.SetResult, error => done.SetException(new Exception(error.Message))));
+                {
+                    var culture = Thread.CurrentThread.CurrentCulture;
+                    Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                    try
+                    {
+                        new RecogniaService().GetStops(request, done.SetResult, error => done.SetException(new Exception(error.Message)));
+                    }
+                    finally
+                    {
+                        Thread.CurrentThread.CurrentCulture = culture;
+                    }
+                });
 
                 // The second stop has neither level and is skipped.
                 var stop = Assert.Single(stops);

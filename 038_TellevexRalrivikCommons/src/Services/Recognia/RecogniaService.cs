@@ -2,6 +2,7 @@ namespace Tellevex.Ralrivik.Commons.Services.Recognia
 {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.IO;
     using System.Linq;
     using System.Net;
@@ -174,7 +175,7 @@ namespace Tellevex.Ralrivik.Commons.Services.Recognia
             string queryString = string.Format(
                 StopsQueryStringFormat,
                 request.EndPoint,
-                ConvertStopRiskFactor(request.RiskFactor).ToString("0.#"),
+                ConvertStopRiskFactor(request.RiskFactor).ToString("0.#", CultureInfo.InvariantCulture),
                 ConvertPricePeriod(request.PricePeriod),
                 request.StartDate.ToString("yyyy-MM-dd"),
                 request.EndDate.ToString("yyyy-MM-dd"),
