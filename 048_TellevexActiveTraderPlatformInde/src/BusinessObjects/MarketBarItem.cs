@@ -186,6 +186,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                         break;
                 }
                 RaisePropertyChangedForMarketBreadth();
+                RaisePropertyChanged("IsIssuesVisible");
+                RaisePropertyChanged("IsHighLowVisible");
+                RaisePropertyChanged("IsVolumeVisible");
+                RaisePropertyChanged("IsDisplayUnchangedValue");
+                RaisePropertyChanged("IsDisplayTotalValue");
             }
         }
 
