@@ -136,6 +136,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                 {
                     ClearError("RequestedSymbol");
                 }
+                RaisePropertyChangedForMarketBreadth();
                 RaisePropertyChanged("QuoteItem");
             }
         }
