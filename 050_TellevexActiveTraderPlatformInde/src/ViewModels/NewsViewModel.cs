@@ -684,7 +684,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                             }
                         }
                     }
-                    searchTypeKeyName = searchText;
+                    // A group band keys on its group id, which a saved search stores and reopens by.
+                    searchTypeKeyName = type == NewsBandType.AccountGroup ? saveSearchKeyName : searchText;
                     displaySearchTypeKeyName = searchText;
                     searchText = positionSymbolOfSelectedAccounts.ToCommaSeperated();
                     newsBand = new NewsBand(displaySearchTypeKeyName, searchText, true,
@@ -1380,7 +1381,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                }
                                else
                                {
-                                   if (newsMenuItem.Type == NewsBandType.Position || newsMenuItem.Type == NewsBandType.Watchlist || newsMenuItem.Type == NewsBandType.OpenOrder)
+                                   if (newsMenuItem.Type == NewsBandType.Position || newsMenuItem.Type == NewsBandType.Watchlist || newsMenuItem.Type == NewsBandType.OpenOrder || newsMenuItem.Type == NewsBandType.AccountGroup)
                                    {
                                        CreateAndAddNewBand(newsMenuItem.Type, newsMenuItem.SearchText, newsMenuItem.SaveSearchKeyName, newsMenuItem.PreferenceData);
                                    }
