@@ -1278,7 +1278,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 {
                     var openBand = new NewsPreferenceData
                     {
-                        SaveSearchKeyName = band.SaveSearchKeyName,
+                        // Saving a band as a search clears its SaveSearchKeyName, so a group band
+                        // keeps its group id from the selected search type key.
+                        SaveSearchKeyName = band.SelectedSearchType == NewsBandType.AccountGroup ? band.SelectedSearchTypeKeyName : band.SaveSearchKeyName,
                         Type = band.SelectedSearchType.ToString(),
                         DisplaySearchText = band.DisplaySearchText,
                         FromDate = band.FromDate,
