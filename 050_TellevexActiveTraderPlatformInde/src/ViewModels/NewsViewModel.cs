@@ -1231,12 +1231,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
                     if (newsBand != null)
                     {
-                        // A linked band re-subscribes to the global symbol only when the tool
-                        // itself is linked.
-                        if (newsBand.IsLinked && ToolLayoutProperties.IsLinked)
-                        {
-                            SubscribeGlobalContextChanges();
-                        }
                         // A restored band replaces any band already holding the same display
                         // order, such as a default band created before preferences arrived. This
                         // method runs once per data type as each service answers, so without this
@@ -1250,6 +1244,13 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                         UpdateSectorOrProviderSelection(newsBand.DisplaySearchText, newsBand);
 
                         AddNewNewsBand(newsBand);
+
+                        // A linked band re-subscribes to the global symbol only when the tool
+                        // itself is linked, once it is in Bands so that it is the band retargeted.
+                        if (newsBand.IsLinked && ToolLayoutProperties.IsLinked)
+                        {
+                            SubscribeGlobalContextChanges();
+                        }
                     }
                 }
             }
