@@ -144,9 +144,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                                     {
                                         a.orderRecord,
                                         a.baseOrder,
-                                        security = a.baseOrder.Descendants(SecurityMultiTag)
+                                        security = a.baseOrder != null ? a.baseOrder.Descendants(SecurityMultiTag)
                                                               .Select(security => security)
-                                                              .FirstOrDefault()
+                                                              .FirstOrDefault() : null
                                     }
                                 ).Select(a => new
                                     {
@@ -218,22 +218,24 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                                 {
                                     requestedTrades[i].OrderNumber = trades[i].OrderNumber;
                                     // DollarValues and EquityOrder come from SingleOrDefault, so
-                                    // they are null when a record lacks those elements, and
-                                    // reading them here throws on the UI thread rather than in the
-                                    // catch below.
-                                    requestedTrades[i].TotalCost = trades[i].DollarValues.TotalCost;
-                                    requestedTrades[i].NetProceeds = trades[i].DollarValues.NetProceeds;
-                                    requestedTrades[i].EstimatedCommission = trades[i].DollarValues.EstimatedCommission;
+                                    // they are null when a record lacks those elements; such a
+                                    // record leaves the trade's figures as they were.
+                                    if (trades[i].DollarValues != null)
+                                    {
+                                        requestedTrades[i].TotalCost = trades[i].DollarValues.TotalCost;
+                                        requestedTrades[i].NetProceeds = trades[i].DollarValues.NetProceeds;
+                                        requestedTrades[i].EstimatedCommission = trades[i].DollarValues.EstimatedCommission;
+                                    }
                                     requestedTrades[i].TradeRequestStatus = trades[i].Status;
                                     requestedTrades[i].IsExchangeTradedFund = trades[i].IsExchangeTradedFund;
                                     if (requestedTrades[i].Security != null && requestedTrades[i].Security.HardToBorrow != null)
                                     {
                                         // Preview figures are copied only for hard-to-borrow
-                                        // securities, and only when the returned interest rate is
-                                        // negative. The rate is truncated to three decimals, e.g.
+                                        // securities, and only when the reply carries locate fields
+                                        // with a negative interest rate. The rate is truncated to three decimals, e.g.
                                         // -4.56789 becomes -4.567 if TruncateDouble cuts rather
                                         // than rounds.
-                                        if (trades[i].EquityOrder.HTBLocateFields.InterestRate < 0)
+                                        if (trades[i].EquityOrder != null && trades[i].EquityOrder.HTBLocateFields != null && trades[i].EquityOrder.HTBLocateFields.InterestRate < 0)
                                         {
                                             requestedTrades[i].Security.HardToBorrow.PreviewConfirmAvailability = trades[i].EquityOrder.HTBLocateFields.Availability;
                                             requestedTrades[i].Security.HardToBorrow.PreviewConfirmInterest = (trades[i].EquityOrder.HTBLocateFields.InterestRate).TruncateDouble(3);
