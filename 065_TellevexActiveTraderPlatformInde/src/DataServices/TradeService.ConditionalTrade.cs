@@ -97,13 +97,15 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
                     if (orders.Count > 0)
                     {
-                        // DollarValues is null when the record has no dollar-values element, so
-                        // reading TotalCost throws and the catch block turns the reply into an
-                        // error.
+                        // DollarValues is null when the record has no dollar-values element;
+                        // such a leg keeps the figures it held before this reply.
                         conditionalTrade.OrderList[0].TradeItem.OrderNumber = orders[0].OrderNumber;
-                        conditionalTrade.OrderList[0].TradeItem.TotalCost = orders[0].DollarValues.TotalCost;
-                        conditionalTrade.OrderList[0].TradeItem.NetProceeds = orders[0].DollarValues.NetProceeds;
-                        conditionalTrade.OrderList[0].TradeItem.EstimatedCommission = orders[0].DollarValues.EstimatedCommission;
+                        if (orders[0].DollarValues != null)
+                        {
+                            conditionalTrade.OrderList[0].TradeItem.TotalCost = orders[0].DollarValues.TotalCost;
+                            conditionalTrade.OrderList[0].TradeItem.NetProceeds = orders[0].DollarValues.NetProceeds;
+                            conditionalTrade.OrderList[0].TradeItem.EstimatedCommission = orders[0].DollarValues.EstimatedCommission;
+                        }
 						conditionalTrade.OrderList[0].TradeItem.StatusMessage = orders[0].DataError;
 						conditionalTrade.OrderList[0].TradeItem.TradeRequestStatus = orders[0].ErrorSeverity;
                         // "V" maps to Verify and "A" maps to Confirm; any other code, including an
@@ -127,9 +129,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         if (orders.Count >= 2)
                         {
                             conditionalTrade.OrderList[1].TradeItem.OrderNumber = orders[1].OrderNumber;
-                            conditionalTrade.OrderList[1].TradeItem.TotalCost = orders[1].DollarValues.TotalCost;
-                            conditionalTrade.OrderList[1].TradeItem.NetProceeds = orders[1].DollarValues.NetProceeds;
-                            conditionalTrade.OrderList[1].TradeItem.EstimatedCommission = orders[1].DollarValues.EstimatedCommission;
+                            if (orders[1].DollarValues != null)
+                            {
+                                conditionalTrade.OrderList[1].TradeItem.TotalCost = orders[1].DollarValues.TotalCost;
+                                conditionalTrade.OrderList[1].TradeItem.NetProceeds = orders[1].DollarValues.NetProceeds;
+                                conditionalTrade.OrderList[1].TradeItem.EstimatedCommission = orders[1].DollarValues.EstimatedCommission;
+                            }
 							conditionalTrade.OrderList[1].TradeItem.StatusMessage = orders[1].DataError;
 							conditionalTrade.OrderList[1].TradeItem.TradeRequestStatus = orders[1].ErrorSeverity;
                             if ("V".Equals(orders[1].TradeState))
@@ -151,9 +156,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         if (orders.Count >= 3)
                         {
                             conditionalTrade.OrderList[2].TradeItem.OrderNumber = orders[2].OrderNumber;
-                            conditionalTrade.OrderList[2].TradeItem.TotalCost = orders[2].DollarValues.TotalCost;
-                            conditionalTrade.OrderList[2].TradeItem.NetProceeds = orders[2].DollarValues.NetProceeds;
-                            conditionalTrade.OrderList[2].TradeItem.EstimatedCommission = orders[2].DollarValues.EstimatedCommission;
+                            if (orders[2].DollarValues != null)
+                            {
+                                conditionalTrade.OrderList[2].TradeItem.TotalCost = orders[2].DollarValues.TotalCost;
+                                conditionalTrade.OrderList[2].TradeItem.NetProceeds = orders[2].DollarValues.NetProceeds;
+                                conditionalTrade.OrderList[2].TradeItem.EstimatedCommission = orders[2].DollarValues.EstimatedCommission;
+                            }
 							conditionalTrade.OrderList[2].TradeItem.StatusMessage = orders[2].DataError;
 							conditionalTrade.OrderList[2].TradeItem.TradeRequestStatus = orders[2].ErrorSeverity;
                             if ("V".Equals(orders[2].TradeState))
