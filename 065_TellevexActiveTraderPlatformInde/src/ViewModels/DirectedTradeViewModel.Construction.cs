@@ -102,6 +102,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                 }
                                 else if (SecurityType.ETF.Equals(Quote.Security.Type))
                                 {
+                                    StopDepthOfBookStreaming();
                                     CurrentContractType = OptionTypes.Both;
                                 }
                                 else if (SecurityType.Equity.Equals(Quote.Security.Type))
@@ -120,7 +121,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                 // Quote is already known to be non-null here, so the guard only
                                 // protects against it being cleared by ClearDirectedTradeOptions.
                                 // The result must be read before that call runs.
-                                bool isToolEquity = Quote != null ? SecurityType.Equity.Equals(Quote.Security.Type) : false;
+                                bool isToolEquity = Quote != null ? SecurityType.Equity.Equals(Quote.Security.Type) || SecurityType.ETF.Equals(Quote.Security.Type) : false;
                                 ClearDirectedTradeOptions();
                                 // Setting Symbol to null first means that assigning the same
                                 // equity symbol again is a real change and reloads the stock view.

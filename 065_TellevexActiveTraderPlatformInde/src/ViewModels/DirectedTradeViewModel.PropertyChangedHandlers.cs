@@ -79,7 +79,6 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                 //If Symbol is valid, find out the type and do the right thing
                                 switch (Quote.Security.Type)
                                 {
-                                    case SecurityType.ETF:
                                     case SecurityType.Option:
                                         if (CanCustomerTradeOption)
                                         {
@@ -99,6 +98,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                         }
                                         break;
                                     case SecurityType.Equity:
+                                    case SecurityType.ETF:
                                         // Set Margin Availabilty
                                         CurrentTrade.IsSecurityAvailableAsMarginPosition = IsSecurityAvailableAsMarginInPositions();
 
