@@ -390,9 +390,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
 
         /// <summary>
         /// When the symbol is null this filter never sets e.Accepted, so CollectionViewSource's
-        /// default of accepting applies and every trigger is shown. With a symbol, Ask and Bid are
-        /// accepted only for the Stock type, while the other triggers are accepted only when the
-        /// symbol is one of the listed indices.
+        /// default of accepting applies and every trigger is shown. With a symbol, the Stock type
+        /// gets every trigger, while an index gets neither Ask nor Bid, and its other triggers
+        /// only when the symbol is one of the listed indices (Volume only for those with volume).
         /// </summary>
         private void TriggerListFilter(object sender, FilterEventArgs e)
         {
@@ -419,11 +419,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects
                         case TriggerTypes.FiftyTwoWeekLow:
                         case TriggerTypes.PercentageChangeUp:
                         case TriggerTypes.PercentageChangeDown:
-                            e.Accepted = IndicesShowVolume.Contains(Symbol) || IndicesWithoutVolume.Contains(Symbol);
+                            e.Accepted = (Type.Key == SecurityTypes.Stock) || IndicesShowVolume.Contains(Symbol) || IndicesWithoutVolume.Contains(Symbol);
                             break;
 
                         case TriggerTypes.Volume:
-                            e.Accepted = IndicesShowVolume.Contains(Symbol);
+                            e.Accepted = (Type.Key == SecurityTypes.Stock) || IndicesShowVolume.Contains(Symbol);
                             break;
 
                         default:
