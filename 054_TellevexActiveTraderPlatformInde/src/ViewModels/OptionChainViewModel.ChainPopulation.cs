@@ -61,6 +61,9 @@ public partial class OptionChainViewModel : BaseQuoteViewModel, IOptionChainView
         chunkJob = (chunk, chunkCounter, combined) =>
         {
             var request = new QuoteRequest {SymbolList = chunk.ToList(), IsStreaming = true, Conflation = ConflationLevel.Quote, IsOptionChainRequest = true};
+            // Every chunk's symbols are recorded as they are subscribed, so
+            // StopOptionLegQuoteStreaming unsubscribes all of them.
+            _streamingSymbolList.AddRange(request.SymbolList);
             QuoteService.Subscribe(new Request<QuoteRequest, List<QuoteItem>>(request, response =>
             {
                 if (response.Result == null 
@@ -108,9 +111,6 @@ public partial class OptionChainViewModel : BaseQuoteViewModel, IOptionChainView
                 // Legs are updated and the display rebuilt only once, after the last chunk arrives
                 // or the chain is cancelled, using quotes combined across all chunks.
                 combined.UpdateOptionLegQuotes(_optionLegs);
-                // Only the symbols of the final chunk's request are added here, and this list is
-                // what StopOptionLegQuoteStreaming unsubscribes.
-                _streamingSymbolList.AddRange(quoteRequest.SymbolList);
 
                 //after the requests come in the quotes will already exist in the option chain and only the price/volume will need to be updated
                 PopulateOptionChainDisplayList();
