@@ -170,13 +170,16 @@ public partial class OptionChainViewModel : BaseQuoteViewModel, IOptionChainView
             var multiLegOptionChain = _optionSpreads.SpreadGroupList.ToOptionChainItems(CurrentStrategy,
                 exchangeCode, _optionLegs, Quote);
 
-            // Multi-leg view shows a single expiration, the first filter date. Add throws if that
-            // date is already keyed, and the catch below only logs it.
+            // Multi-leg view shows a single expiration, the first filter date. The index and the
+            // display are rebuilt from scratch, since a single-leg rebuild after the leg quotes
+            // arrived may already have keyed that date and filled the display.
+            _itemsByDate.Clear();
             _itemsByDate.Add(_datesToFilterBy[0], multiLegOptionChain);
             // Items are added to the bound collection on the UI thread. Without a quote nothing is
             // added, and the snapshot below is then empty.
             UISync.Send(delegate
             {
+                _optionChainDisplay.Clear();
                 if (Quote != null)
                 {
                     foreach (var item in multiLegOptionChain)
