@@ -297,12 +297,15 @@ namespace DorraNo.IxlaNex.API.News
                 m_TasksCompleted.Add(task);
 
                 // A cancelled search is disposed, not reused. Queued tasks are left to the
-                // remaining searches.
+                // remaining searches; with none left running they complete with no headlines and
+                // the batch ends below.
                 if (e.Cancelled)
                 {
                     search.Completed -= OnSearchCompleted;
                     search.Dispose();
-                    return;
+                    if (m_TasksInProgress.Count != 0) return;
+                    m_TasksCompleted.AddRange(m_Tasks);
+                    m_Tasks.Clear();
                 }
 
                 // A failed search leaves that symbol with an empty list. The error is not passed
