@@ -859,8 +859,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
         /// <summary>
         /// Retries while RetryCount is below MaxRetryAttempts, so a page is tried at most three
-        /// times. A retry re-requests the caller's whole original range, not the narrowed page
-        /// range, and keeps the same sub-request number.
+        /// times. A retry re-requests the failed page's own range and keeps the same sub-request
+        /// number.
         /// </summary>
         private void ProcessError(Request<HistoryWrapper, ResponseWrapper<HistoryResponse>> request, string errorMsg)
         {
@@ -875,7 +875,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 _logger.Trace(_customLog);
                 }
                 UpdateHistory(mainRequest, mainRequest.AccountNumber, 
-                              mainRequest.FromDate, mainRequest.ToDate,
+                              request.RequestParams.FromDate, request.RequestParams.ToDate,
                               request.RequestParams.PopulateIntraDay, 
                               request.RequestParams.RequestType,
                               request.RequestParams.VMRequestCount,

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using ActiveTraderPro.Tests.Core;
 using ActiveTraderPro.Tests.Kali;
@@ -169,6 +170,85 @@ namespace ActiveTraderPro.Tests.Modules.Accounts
                 Assert.Contains("<ACCT_NUM SUBSCR='[0]'>X12345678</ACCT_NUM>", request);
                 Assert.Contains("<FROM_DATE>20250601</FROM_DATE>", request);
                 Assert.Contains("<TO_DATE>20250630</TO_DATE>", request);
+            }
+        }
+
+        private const string NoHistoryReply =
+            "<PSL04XD_RESPONSE><PSL_RESPONSE><PSL_STATUS>1</PSL_STATUS></PSL_RESPONSE>" +
+            "<STATUS><ERROR_CODE>009725</ERROR_CODE></STATUS></PSL04XD_RESPONSE>";
+
+        /// <summary>The history service as the program makes it, on the given server.</summary>
+        private static HistoryService History(LocalServer server)
+        {
+            var setup = Setup("HistoryService", server);
+            var session = new SessionModel(setup.Configuration) { ConfigTime = new DateTime(2025, 7, 1, 9, 0, 0) };
+            return new HistoryService(setup.Configuration, setup.Log, new Lazy<SessionModel>(() => session))
+            {
+                ConfigLog = new QuoteTestConfigLog()
+            };
+        }
+
+        /// <summary>The TO_DATE a history call asks for.</summary>
+        private static string ToDateOf(LocalServer.Call call)
+        {
+            return Regex.Match(Uri.UnescapeDataString(call.Body), "<TO_DATE>(\\d+)</TO_DATE>").Groups[1].Value;
+        }
+
+        /// <summary>A page of records, each given as symbol, trade date and shadow flag.</summary>
+        private static string HistoryPage(string fromDate, string toDate, params string[][] records)
+        {
+            return "<PSL04XD_RESPONSE><PSL_RESPONSE><PSL_STATUS>1</PSL_STATUS></PSL_RESPONSE>" +
+                "<STATUS><ERROR_CODE>000000</ERROR_CODE></STATUS><BROKERAGE_HISTORY_RESPONSE><ACCT_CNT>1</ACCT_CNT>" +
+                "<FROM_DATE>" + fromDate + "</FROM_DATE><TO_DATE>" + toDate + "</TO_DATE>" +
+                "<ACCOUNT_SUMMARY><ACCT_NUM>X12345678</ACCT_NUM><HISTORY_CNT>" + records.Length + "</HISTORY_CNT>" +
+                string.Concat(records.Select(r => "<BROKERAGE_HISTORY><SHADOW_IND>" + r[2] + "</SHADOW_IND><ACCT_TYPE>1</ACCT_TYPE>" +
+                    "<TRANSACTION_DESCRIPTION><TRANS_DESC>YOU BOUGHT</TRANS_DESC><KEY_CODE>01</KEY_CODE><MNEMONIC_CODE>BOT</MNEMONIC_CODE></TRANSACTION_DESCRIPTION>" +
+                    "<HISTORY_DATES><TRADE_DATE>" + r[1] + "</TRADE_DATE></HISTORY_DATES>" +
+                    "<SECURITY><SYMBOL>" + r[0] + "</SYMBOL></SECURITY></BROKERAGE_HISTORY>")) +
+                "</ACCOUNT_SUMMARY></BROKERAGE_HISTORY_RESPONSE></PSL04XD_RESPONSE>";
+        }
+
+        private static void WaitFor(HistoryCacheItem entry, HistoryCacheItemStatus status)
+        {
+            for (int i = 0; i < 200 && entry.ItemStatus != status; i++)
+                Thread.Sleep(50);
+            Assert.Equal(status, entry.ItemStatus);
+        }
+
+        /// <summary>
+        /// The second page (1-19 Jun, after a first page reaching back to 20 Jun) fails once; its
+        /// retry asks for that page again, so each record is listed once.
+        /// </summary>
+        [Fact]
+        public void AFollowUpHistoryPageThatFailsOnceIsAskedAgainForItsOwnRange()
+        {
+            int secondPageCalls = 0;
+            using (new ImmediateUIThread())
+            using (var server = new LocalServer(call =>
+            {
+                string toDate = ToDateOf(call);
+                if (toDate == "20250630")
+                    return new LocalServer.Answer { Body = HistoryPage("20250601", toDate, new[] { "AAA", "20250625", "N" }, new[] { "BBB", "20250620", "N" }) };
+                if (toDate == "20250619")
+                    return new LocalServer.Answer
+                    {
+                        Body = Interlocked.Increment(ref secondPageCalls) == 1
+                            ? "<PSL04XD_RESPONSE><PSL_RESPONSE><PSL_STATUS>1</PSL_STATUS></PSL_RESPONSE></PSL04XD_RESPONSE>"
+                            : HistoryPage("20250601", toDate, new[] { "CCC", "20250610", "N" })
+                    };
+                return new LocalServer.Answer { Body = NoHistoryReply };
+            }))
+            {
+                var result = Call<HistoryRequest, ResponseWrapper<HistoryResponse>>(History(server), new HistoryRequest
+                {
+                    AccountNumber = "X12345678", AccountName = "Brokerage",
+                    FromDate = new DateTime(2025, 6, 1), ToDate = new DateTime(2025, 6, 30)
+                });
+
+                var entry = result.Response.HistoricalData;
+                WaitFor(entry, HistoryCacheItemStatus.Completed);
+                Assert.Equal(new[] { "AAA", "BBB", "CCC" }, entry.Items.Select(h => h.Symbol));
+                Assert.Equal(new[] { "20250630", "20250619", "20250619", "20250609" }, server.Calls.Select(ToDateOf));
             }
         }
     }
