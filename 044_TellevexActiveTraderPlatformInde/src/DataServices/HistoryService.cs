@@ -308,6 +308,9 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                         // lock(this), so none can see the entry before it is marked.
                         if (historicalDataItem.HistoricalData != null)
                         {
+                            // The call returns the whole range again, even when only the intraday
+                            // entry asked for it, so the list is emptied rather than appended to.
+                            historicalDataItem.HistoricalData.Items.Clear();
                             historicalDataItem.HistoricalData.ItemStatus = HistoryCacheItemStatus.InFlight;
                         }
 

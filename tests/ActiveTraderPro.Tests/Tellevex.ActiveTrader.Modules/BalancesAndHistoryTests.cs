@@ -7,7 +7,9 @@ using ActiveTraderPro.Tests.Kali;
 using ActiveTraderPro.Tests.Quotes;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject;
 using Tellevex.Kali.Common.Abstractions;
+using Tellevex.Kali.Common.Services;
 using Xunit;
 
 namespace ActiveTraderPro.Tests.Modules.Accounts
@@ -249,6 +251,83 @@ namespace ActiveTraderPro.Tests.Modules.Accounts
                 WaitFor(entry, HistoryCacheItemStatus.Completed);
                 Assert.Equal(new[] { "AAA", "BBB", "CCC" }, entry.Items.Select(h => h.Symbol));
                 Assert.Equal(new[] { "20250630", "20250619", "20250619", "20250609" }, server.Calls.Select(ToDateOf));
+            }
+        }
+
+        /// <summary>
+        /// A range ending today is loaded, then a history alert marks its intraday entry Dirty; the
+        /// same range asked for again refetches both entries, and the historical one is not listed
+        /// twice.
+        /// </summary>
+        [Fact]
+        public void ARangeEndingTodayAskedForAgainAfterAHistoryAlertListsEachHistoricalRecordOnce()
+        {
+            using (new ImmediateUIThread())
+            using (var server = new LocalServer(call => new LocalServer.Answer
+            {
+                Body = ToDateOf(call) == "20250701"
+                    ? HistoryPage("20250601", "20250701", new[] { "AAA", "20250620", "N" }, new[] { "TTT", "20250701", "S" })
+                    : NoHistoryReply
+            }))
+            {
+                var service = History(server);
+                var request = new HistoryRequest
+                {
+                    AccountNumber = "X12345678", AccountName = "Brokerage",
+                    FromDate = new DateTime(2025, 6, 1), ToDate = new DateTime(2025, 7, 1)
+                };
+                var first = Call<HistoryRequest, ResponseWrapper<HistoryResponse>>(service, request).Response;
+                WaitFor(first.HistoricalData, HistoryCacheItemStatus.Completed);
+                WaitFor(first.IntradayData, HistoryCacheItemStatus.Completed);
+
+                MessagingService<HistoryAlertSubject>.Instance.NotifyObservers(
+                    new HistoryAlertSubject { State = new Alert { AccountNumber = "X12345678" } });
+                WaitFor(first.IntradayData, HistoryCacheItemStatus.Dirty);
+
+                var again = Call<HistoryRequest, ResponseWrapper<HistoryResponse>>(service, request).Response;
+                WaitFor(again.HistoricalData, HistoryCacheItemStatus.Completed);
+                WaitFor(again.IntradayData, HistoryCacheItemStatus.Completed);
+                Assert.Equal(new[] { "AAA" }, again.HistoricalData.Items.Select(h => h.Symbol));
+                Assert.Equal(new[] { "TTT" }, again.IntradayData.Items.Select(h => h.Symbol));
+            }
+        }
+
+        /// <summary>
+        /// The second page fails on every try, leaving the first page's records in an entry marked
+        /// HasError; the range asked for again starts from an empty list, as the service says.
+        /// </summary>
+        [Fact]
+        public void AHistoryRangeAskedForAgainAfterAFailedPageListsEachRecordOnce()
+        {
+            int secondPageCalls = 0;
+            using (new ImmediateUIThread())
+            using (var server = new LocalServer(call =>
+            {
+                string toDate = ToDateOf(call);
+                if (toDate == "20250630")
+                    return new LocalServer.Answer { Body = HistoryPage("20250601", toDate, new[] { "AAA", "20250625", "N" }, new[] { "BBB", "20250620", "N" }) };
+                if (toDate == "20250619")
+                    return new LocalServer.Answer
+                    {
+                        Body = Interlocked.Increment(ref secondPageCalls) <= 3
+                            ? "<PSL04XD_RESPONSE><PSL_RESPONSE><PSL_STATUS>1</PSL_STATUS></PSL_RESPONSE></PSL04XD_RESPONSE>"
+                            : HistoryPage("20250601", toDate, new[] { "CCC", "20250610", "N" })
+                    };
+                return new LocalServer.Answer { Body = NoHistoryReply };
+            }))
+            {
+                var service = History(server);
+                var request = new HistoryRequest
+                {
+                    AccountNumber = "X12345678", AccountName = "Brokerage",
+                    FromDate = new DateTime(2025, 6, 1), ToDate = new DateTime(2025, 6, 30)
+                };
+                WaitFor(Call<HistoryRequest, ResponseWrapper<HistoryResponse>>(service, request).Response.HistoricalData,
+                        HistoryCacheItemStatus.HasError);
+
+                var entry = Call<HistoryRequest, ResponseWrapper<HistoryResponse>>(service, request).Response.HistoricalData;
+                WaitFor(entry, HistoryCacheItemStatus.Completed);
+                Assert.Equal(new[] { "AAA", "BBB", "CCC" }, entry.Items.Select(h => h.Symbol));
             }
         }
     }
