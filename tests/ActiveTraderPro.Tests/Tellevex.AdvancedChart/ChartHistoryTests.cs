@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Threading;
 using ActiveTraderPro.Tests.Ralrivik;
 using Tellevex.AdvancedChart.Common.Contracts;
 using Tellevex.AdvancedChart.Common.Enums;
@@ -120,6 +122,30 @@ namespace ActiveTraderPro.Tests.AdvancedChart
                 Assert.Equal(DateTime.Now.Date.AddWorkDays(-56).ToString("yyyy/MM/dd-HH:mm:ss"), query["dateMin"]);
                 Assert.Equal(7, bars.BarInterval);
                 Assert.Equal(2, bars.CountActual);
+            }
+        }
+
+        [Fact]
+        public void TheRequestedRangeKeepsItsSlashesAndColonsUnderALocaleWithOtherSeparators()
+        {
+            // Finnish culture separates dates and times with dots; the listener answers in the
+            // culture it was started under.
+            using (var server = new LocalHttpServer(request => Reply(3, 5)))
+            {
+                var culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("fi-FI");
+                try
+                {
+                    Load(ComposeProvider(server.BaseUrl), FrequencyScaleType.FiveMinute, 0);
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                }
+
+                var query = Query(server.Requests.Single().PathAndQuery);
+                Assert.Equal(DateTime.Now.Date.AddWorkDays(-5).ToString("yyyy/MM/dd-HH:mm:ss", CultureInfo.InvariantCulture), query["dateMin"]);
+                Assert.StartsWith(DateTime.Now.AddDays(1).ToString("yyyy/MM/dd", CultureInfo.InvariantCulture), query["dateMax"]);
             }
         }
 

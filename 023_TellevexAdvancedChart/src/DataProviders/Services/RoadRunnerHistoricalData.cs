@@ -11,6 +11,7 @@ using Tellevex.WealthLab.Models;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 
@@ -291,9 +292,9 @@ namespace Tellevex.AdvancedChart.DataProviders.Services
 
         private static string FormatDate(DateTime dt)
         {
-            // The / and : in a custom format are the current culture's date and time separators,
-            // so the output follows that culture.
-            return dt.ToString("yyyy/MM/dd-HH:mm:ss");
+            // The / and : in a custom format are the culture's date and time separators, so the
+            // invariant culture keeps them / and : (and the year Gregorian) under every locale.
+            return dt.ToString("yyyy/MM/dd-HH:mm:ss", CultureInfo.InvariantCulture);
         }
 
         private string CreateHistoricalDataUrl(HistoricalDataRequest data, string granularity)
