@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
@@ -60,8 +61,8 @@ namespace Tellevex.AdvancedChart.Services
 
         public RecogniaDataProvider()
         {
-            _cachedTechnicalEvents = new Dictionary<string, List<RecogniaEvent>>();
-            _cachedAnticipatedEvents = new Dictionary<string, List<RecogniaEvent>>();
+            _cachedTechnicalEvents = new ConcurrentDictionary<string, List<RecogniaEvent>>();
+            _cachedAnticipatedEvents = new ConcurrentDictionary<string, List<RecogniaEvent>>();
         }
         #endregion
 
@@ -132,9 +133,10 @@ namespace Tellevex.AdvancedChart.Services
                         item.IsTechnicalEvent = true;
                     });
 
-                    // Add throws if two fetches for the same symbol overlap, because both miss the
-                    // cache before either one stores its result.
-                    _cachedTechnicalEvents.Add(symbol, events);
+                    // Set rather than added, in a concurrent dictionary: two fetches for the same
+                    // symbol may overlap, both missing the cache before either one stores its
+                    // result, and their replies may arrive at once on different threads.
+                    _cachedTechnicalEvents[symbol] = events;
 
                     CallOnCompleted(events, onCompleted);
                 },
@@ -185,7 +187,7 @@ namespace Tellevex.AdvancedChart.Services
                         item.IsTechnicalEvent = false;
                     });
 
-                    _cachedAnticipatedEvents.Add(symbol, events);
+                    _cachedAnticipatedEvents[symbol] = events;
 
                     CallOnCompleted(events, onCompleted);
                 },

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using ActiveTraderPro.Tests.Kali;
 using ActiveTraderPro.Tests.Ralrivik;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
@@ -35,6 +37,7 @@ namespace ActiveTraderPro.Tests.AdvancedChart
             public RecogniaConfiguration(string baseUrl)
             {
                 _recognia["recogniaURL"] = baseUrl;
+                _recognia["modURL"] = baseUrl;
                 _recognia["clientId"] = "g";
                 _recognia["clientUserId"] = "u";
                 _recognia["password"] = "p";
@@ -104,6 +107,35 @@ namespace ActiveTraderPro.Tests.AdvancedChart
 
                 Assert.Equal(new[] { 1.5, 3, 4.5 }, stops.Select(stop => stop.Lower).OrderBy(lower => lower));
                 Assert.Equal(RecogniaStopRiskFactor.Loose, stops.Single(stop => stop.Lower == 4.5).RiskFactor);
+            }
+        }
+
+        [Fact]
+        public void TwoOverlappingTechnicalEventFetchesForOneSymbolBothCallBackWithTheEvents()
+        {
+            // The replies wait until both fetches have been sent, so neither finds the other's
+            // result in the cache.
+            var bothSent = new ManualResetEventSlim();
+            using (var server = new LocalHttpServer(request =>
+            {
+                bothSent.Wait(TimeSpan.FromSeconds(10));
+                return "<data><event><id>E1</id><event_type_id>2</event_type_id></event></data>";
+            }))
+            {
+                var provider = Provider(server.BaseUrl);
+                var first = new TaskCompletionSource<List<RecogniaEvent>>();
+                var second = new TaskCompletionSource<List<RecogniaEvent>>();
+                Task.Run(() =>
+                {
+                    provider.GetTechnicalEvents("AAPL", first.SetResult, error => first.SetException(new Exception(error.Message)));
+                    provider.GetTechnicalEvents("AAPL", second.SetResult, error => second.SetException(new Exception(error.Message)));
+                    bothSent.Set();
+                });
+
+                Assert.True(Task.WaitAll(new Task[] { first.Task, second.Task }, TimeSpan.FromSeconds(20)));
+                Assert.Equal("E1", first.Task.Result.Single().ID);
+                Assert.Equal("E1", second.Task.Result.Single().ID);
+                Assert.Equal(2, server.Requests.Count);
             }
         }
 
