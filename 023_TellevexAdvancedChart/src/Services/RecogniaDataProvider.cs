@@ -454,10 +454,24 @@ namespace Tellevex.AdvancedChart.Services
                     }
 
 
-                    // The list is walked outside the lock while new callers may be adding to it.
+                    // The callbacks are taken and the flags set under the lock, and the taken
+                    // list is walked outside it, so a caller arriving during the walk is called
+                    // straight away instead of changing the list being walked, and no callback is
+                    // cleared unwalked.
                     // An exception from one callback is swallowed so the remaining callbacks still
                     // run.
-                    _onCompletedCallbacks.ForEach(callback =>
+                    List<Action> onCompletedCallbacks;
+                    lock (_locker)
+                    {
+                        _eventTypesInitialized = true;
+                        _initializingEventTypes = false;
+
+                        onCompletedCallbacks = _onCompletedCallbacks.ToList();
+                        _onErrorCallbacks.Clear();
+                        _onCompletedCallbacks.Clear();
+                    }
+
+                    onCompletedCallbacks.ForEach(callback =>
                     {
                         try
                         {
@@ -467,19 +481,24 @@ namespace Tellevex.AdvancedChart.Services
                         {
                         }
                     });
-
-                    lock (_locker)
-                    {
-                        _eventTypesInitialized = true;
-                        _initializingEventTypes = false;
-
-                        _onErrorCallbacks.Clear();
-                        _onCompletedCallbacks.Clear();
-                    }
                 },
                 error =>
                 {
-                    _onErrorCallbacks.ForEach(callback =>
+                    // Taken under the lock and walked outside it, as on success.
+                    List<Action<RecogniaError>> onErrorCallbacks;
+                    lock (_locker)
+                    {
+                        // After a failure both flags are reset, so the next call starts a new
+                        // load.
+                        _eventTypesInitialized = false;
+                        _initializingEventTypes = false;
+
+                        onErrorCallbacks = _onErrorCallbacks.ToList();
+                        _onErrorCallbacks.Clear();
+                        _onCompletedCallbacks.Clear();
+                    }
+
+                    onErrorCallbacks.ForEach(callback =>
                     {
                         try
                         {
@@ -489,17 +508,6 @@ namespace Tellevex.AdvancedChart.Services
                         {
                         }
                     });
-
-                    lock (_locker)
-                    {
-                        // After a failure both flags are reset, so the next call starts a new
-                        // load.
-                        _eventTypesInitialized = false;
-                        _initializingEventTypes = false;
-
-                        _onErrorCallbacks.Clear();
-                        _onCompletedCallbacks.Clear();
-                    }
                 }
             );
         }

@@ -140,6 +140,33 @@ namespace ActiveTraderPro.Tests.AdvancedChart
         }
 
         [Fact]
+        public void ACallerArrivingWhileTheLoadedEventTypesAreHandedOutIsCalledBackWithoutAnError()
+        {
+            using (var server = new LocalHttpServer(request => null))
+            {
+                var provider = Provider(server.BaseUrl);
+                provider.RecogniaEventTypes = new RecogniaEventTypes();
+                var walking = new ManualResetEventSlim();
+                var queued = new ManualResetEventSlim();
+                var errors = new List<string>();
+                var second = new TaskCompletionSource<bool>();
+
+                // The first caller's callback holds the hand-out until the second caller has come.
+                provider.InitializeEventTypes(() => { walking.Set(); queued.Wait(TimeSpan.FromSeconds(10)); },
+                    error => { lock (errors) errors.Add(error.Message); });
+                Assert.True(walking.Wait(TimeSpan.FromSeconds(20)));
+                provider.InitializeEventTypes(() => second.TrySetResult(true),
+                    error => { lock (errors) errors.Add(error.Message); second.TrySetResult(false); });
+                queued.Set();
+
+                Assert.True(second.Task.Wait(TimeSpan.FromSeconds(20)));
+                Assert.True(second.Task.Result);
+                Assert.NotEmpty(provider.RecogniaEventTypes);
+                lock (errors) Assert.Empty(errors);
+            }
+        }
+
+        [Fact]
         public void TheChartsAndTheCalculatorsUsageRecordsReachTheOmnitureService()
         {
             var subjects = new SubjectSubscriptionService();
