@@ -621,6 +621,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
 
 				if (conditionOrder.TradeConditionItem != null && conditionOrder.QuoteItem.Quote.IsValidQuote)
 				{
+					// The condition symbol the request sends is the one entered for this condition.
+					conditionOrder.TradeConditionItem.Symbol = conditionOrder.Symbol;
 					conditionOrder.TradeConditionItem.SetDefaultTIF();
 				}
 			}
