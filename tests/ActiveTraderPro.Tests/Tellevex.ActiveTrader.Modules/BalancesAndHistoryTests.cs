@@ -210,6 +210,29 @@ namespace ActiveTraderPro.Tests.Modules.Accounts
                 "</ACCOUNT_SUMMARY></BROKERAGE_HISTORY_RESPONSE></PSL04XD_RESPONSE>";
         }
 
+        /// <summary>
+        /// Answers June's first page (to 30 Jun, reaching back to 20 Jun) and its second page (to
+        /// 19 Jun), which fails the given number of times first; earlier pages hold nothing.
+        /// </summary>
+        private static LocalServer TwoPageServer(int secondPageFailures)
+        {
+            int secondPageCalls = 0;
+            return new LocalServer(call =>
+            {
+                string toDate = ToDateOf(call);
+                if (toDate == "20250630")
+                    return new LocalServer.Answer { Body = HistoryPage("20250601", toDate, new[] { "AAA", "20250625", "N" }, new[] { "BBB", "20250620", "N" }) };
+                if (toDate == "20250619")
+                    return new LocalServer.Answer
+                    {
+                        Body = Interlocked.Increment(ref secondPageCalls) <= secondPageFailures
+                            ? "<PSL04XD_RESPONSE><PSL_RESPONSE><PSL_STATUS>1</PSL_STATUS></PSL_RESPONSE></PSL04XD_RESPONSE>"
+                            : HistoryPage("20250601", toDate, new[] { "CCC", "20250610", "N" })
+                    };
+                return new LocalServer.Answer { Body = NoHistoryReply };
+            });
+        }
+
         private static void WaitFor(HistoryCacheItem entry, HistoryCacheItemStatus status)
         {
             for (int i = 0; i < 200 && entry.ItemStatus != status; i++)
@@ -224,22 +247,8 @@ namespace ActiveTraderPro.Tests.Modules.Accounts
         [Fact]
         public void AFollowUpHistoryPageThatFailsOnceIsAskedAgainForItsOwnRange()
         {
-            int secondPageCalls = 0;
             using (new ImmediateUIThread())
-            using (var server = new LocalServer(call =>
-            {
-                string toDate = ToDateOf(call);
-                if (toDate == "20250630")
-                    return new LocalServer.Answer { Body = HistoryPage("20250601", toDate, new[] { "AAA", "20250625", "N" }, new[] { "BBB", "20250620", "N" }) };
-                if (toDate == "20250619")
-                    return new LocalServer.Answer
-                    {
-                        Body = Interlocked.Increment(ref secondPageCalls) == 1
-                            ? "<PSL04XD_RESPONSE><PSL_RESPONSE><PSL_STATUS>1</PSL_STATUS></PSL_RESPONSE></PSL04XD_RESPONSE>"
-                            : HistoryPage("20250601", toDate, new[] { "CCC", "20250610", "N" })
-                    };
-                return new LocalServer.Answer { Body = NoHistoryReply };
-            }))
+            using (var server = TwoPageServer(1))
             {
                 var result = Call<HistoryRequest, ResponseWrapper<HistoryResponse>>(History(server), new HistoryRequest
                 {
@@ -299,22 +308,8 @@ namespace ActiveTraderPro.Tests.Modules.Accounts
         [Fact]
         public void AHistoryRangeAskedForAgainAfterAFailedPageListsEachRecordOnce()
         {
-            int secondPageCalls = 0;
             using (new ImmediateUIThread())
-            using (var server = new LocalServer(call =>
-            {
-                string toDate = ToDateOf(call);
-                if (toDate == "20250630")
-                    return new LocalServer.Answer { Body = HistoryPage("20250601", toDate, new[] { "AAA", "20250625", "N" }, new[] { "BBB", "20250620", "N" }) };
-                if (toDate == "20250619")
-                    return new LocalServer.Answer
-                    {
-                        Body = Interlocked.Increment(ref secondPageCalls) <= 3
-                            ? "<PSL04XD_RESPONSE><PSL_RESPONSE><PSL_STATUS>1</PSL_STATUS></PSL_RESPONSE></PSL04XD_RESPONSE>"
-                            : HistoryPage("20250601", toDate, new[] { "CCC", "20250610", "N" })
-                    };
-                return new LocalServer.Answer { Body = NoHistoryReply };
-            }))
+            using (var server = TwoPageServer(3))
             {
                 var service = History(server);
                 var request = new HistoryRequest
