@@ -428,7 +428,8 @@ public partial class OptionChainViewModel : BaseQuoteViewModel, IOptionChainView
 
             if (_currentStrategy.IsFarNear())
             {
-                if (canSeedExpirDates)
+                // A near and a far date are seeded only when two expirations were saved.
+                if (canSeedExpirDates && expirDatesLocalContextCache.Count > 1)
                 {
                     foreach (var cachedExpiryDate in expirDatesLocalContextCache)
                     {
@@ -441,7 +442,6 @@ public partial class OptionChainViewModel : BaseQuoteViewModel, IOptionChainView
                             }
                         }
                     }
-                    // This reads a second saved expiration and throws if only one was saved.
                     NearFarDates = new NearFarDates
                     {
                         nearDate = expirDatesLocalContextCache[0],
@@ -452,8 +452,8 @@ public partial class OptionChainViewModel : BaseQuoteViewModel, IOptionChainView
                 {
                     //for far near only select the first two dates
                     int counter = 0;
-                    // Without saved dates, far/near strategies select the first two expirations in
-                    // list order.
+                    // Without two saved dates, far/near strategies select the first two expirations
+                    // in list order.
                     foreach (var expiryDate in _expirationDates)
                     {
                         if(counter < 2)
