@@ -166,9 +166,12 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                 if (_selectedItemFromSavedSearchList != value)
                 {
                     _selectedItemFromSavedSearchList = value;
-                    // Selecting a saved search copies its display name into the name box. A null
-                    // selection would throw here, because PreferenceData is read without a check.
-                    UserSearchName = _selectedItemFromSavedSearchList.PreferenceData.DisplayName;
+                    // Selecting a saved search copies its display name into the name box; clearing
+                    // the selection leaves the name as it is.
+                    if (_selectedItemFromSavedSearchList != null)
+                    {
+                        UserSearchName = _selectedItemFromSavedSearchList.PreferenceData.DisplayName;
+                    }
                     RaisePropertyChanged("SelectedItemFromSavedSearchList");
                 }
             }
