@@ -1365,6 +1365,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                DisplaySearchText = newsSearchText,
                                SelectedSearchType = NewsBandType.NewSearch
                            };
+                           newsband.ContextViewModel.BaseContext["ContractName"] = ToolLayoutProperties.ContractName;
+                           newsband.PropertyChanged += OnNewsBandPropertyChanged;
                            AddNewNewsBand(newsband);
                        }
                        ));
@@ -1473,6 +1475,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.ViewModels
                                                     this.SectorTypes, NewsPreferences.Value.ProvidersInPreferences);
                                    }
 
+                                   newsBand.ContextViewModel.BaseContext["ContractName"] = ToolLayoutProperties.ContractName;
+                                   newsBand.PropertyChanged += OnNewsBandPropertyChanged;
                                    AddNewNewsBand(newsBand);
                                }
                            }
