@@ -68,13 +68,11 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Collections
         }
 
         /// <summary>
-        /// Gets the count of visible fields
+        /// Gets the count of all fields, hidden ones included; GetCount gives the visible ones
         /// </summary>
         public int Count
         {
-            // Hidden fields are left out of the count but are still enumerated, so enumeration can
-            // yield more items than Count.
-            get { return this.GetCount(); }
+            get { return _innerCollection.Count; }
         }
 
         /// <summary>

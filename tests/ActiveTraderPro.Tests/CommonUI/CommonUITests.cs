@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Linq;
 using System.Xml.Linq;
 using ActiveTraderPro.Tests.Kali;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.BusinessObjects;
+using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Collections;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.Utility;
@@ -208,6 +210,21 @@ namespace ActiveTraderPro.Tests.CommonUI
 
             var failed = new XDocument(new XElement(ns + "root", new XElement(ns + "PSL_RESPONSE", new XElement(ns + "PSL_STATUS", "2"))));
             Assert.Equal(ResponseStatusCode.Failure, new ResponseWrapper<object>(log).ParseMauiStatus(failed, "Maui"));
+        }
+    }
+
+    [Collection("CommonUI")]
+    public class LiquidQuoteOrderedCollectionTests
+    {
+        [Fact]
+        public void ACopyHoldsEveryFieldWhenSomeAreHidden()
+        {
+            var shown = new QuoteField { IsVisible = true };
+            var hidden = new QuoteField { IsVisible = false };
+            var last = new QuoteField { IsVisible = true };
+            var fields = new LiquidQuoteOrderedCollection(new ObservableCollection<QuoteField> { shown, hidden, last });
+
+            Assert.Equal(new[] { shown, hidden, last }, new List<QuoteField>(fields));
         }
     }
 }
