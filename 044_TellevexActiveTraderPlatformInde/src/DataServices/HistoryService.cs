@@ -23,8 +23,7 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
     /// <summary>
     /// Shared MEF export holding one history cache for the whole process. Cache entries are keyed
     /// per account: one for each from/to range, and one date-less key for same-day records. Every
-    /// cache read and write happens under lock(this), except the alert timer, which changes item
-    /// status under its own lock.
+    /// cache read and write happens under lock(this); the alert timer takes it inside its own lock.
     /// </summary>
     [Export(typeof(IHistoryService))]
     [PartCreationPolicy(CreationPolicy.Shared)]
@@ -1186,17 +1185,18 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 _dirtyStateSetterTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 // Only same-day entries are marked Dirty, because ranged entries are never keyed
                 // by alert. Entries still InFlight are left alone so their running fetch is not
-                // repeated.
-                foreach (var accountNumber in _alertAccountNumberList)
+                // repeated. The cache is read under lock(this) like everywhere else.
+                lock (this)
                 {
-                    var key = new HistoryKey(accountNumber);
-                    HistoryCacheItem cacheItem;
-                    // This runs on a timer thread under _alertLockObject, not lock(this), while
-                    // other code changes _historyCache under lock(this).
-                    if (_historyCache.TryGetValue(key, out cacheItem) && 
-                        cacheItem.ItemStatus != HistoryCacheItemStatus.InFlight)
+                    foreach (var accountNumber in _alertAccountNumberList)
                     {
-                        cacheItem.ItemStatus = HistoryCacheItemStatus.Dirty;
+                        var key = new HistoryKey(accountNumber);
+                        HistoryCacheItem cacheItem;
+                        if (_historyCache.TryGetValue(key, out cacheItem) && 
+                            cacheItem.ItemStatus != HistoryCacheItemStatus.InFlight)
+                        {
+                            cacheItem.ItemStatus = HistoryCacheItemStatus.Dirty;
+                        }
                     }
                 }
 
