@@ -918,7 +918,8 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
 
         /// <summary>
         /// Adds one page to the cache and decides whether to fetch another. The work is posted to
-        /// the UI context because the cache collections are handed to the caller.
+        /// the UI context because the cache collections are handed to the caller, and runs there
+        /// under lock(this).
         /// </summary>
         private void UpdateHistoryCache(AccountHistory accountHistory, HistoryWrapper historyWrapper)
         {            
@@ -927,83 +928,87 @@ namespace Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices
                 var histRequest = historyWrapper.OriginalRequestParam;
                 UISync.Post(new UISync.SimpleSendOrPostDelegate(
                     () =>
+                    {
+                        lock (this)
                         {
-                        // Only the first account summary is used, since the request asks for a
-                        // single account.
-                        var accountSummary = accountHistory.AccountSummaryList.FirstOrDefault();
-                        if (accountSummary != null)
-                        {
-                            // Becomes the earliest trade date seen on this page. It drives the
-                            // next page's end date.
-                            var toDate = accountHistory.ToDate;
+                            // Only the first account summary is used, since the request asks for a
+                            // single account.
+                            var accountSummary = accountHistory.AccountSummaryList.FirstOrDefault();
+                            // A settings change while the page waited has cleared the cache, so the page is dropped.
+                            if (accountSummary != null && _showSettlementInCoreAccounts == historyWrapper.ShowSettlementInCoreAccounts)
+                            {
+                                // Becomes the earliest trade date seen on this page. It drives the
+                                // next page's end date.
+                                var toDate = accountHistory.ToDate;
 
-                            var historicalDataKey = new HistoryKey(histRequest.AccountNumber, histRequest.FromDate, 
-                                                                   histRequest.ToDate);
-                            HistoryKey intradayDataKey = null;
+                                var historicalDataKey = new HistoryKey(histRequest.AccountNumber, histRequest.FromDate, 
+                                                                       histRequest.ToDate);
+                                HistoryKey intradayDataKey = null;
 
-                            if (historyWrapper.RequestType == HistoryRequestType.All ||
-                                historyWrapper.RequestType == HistoryRequestType.Intraday)
-                            {                                
-                                if (historyWrapper.PopulateIntraDay)
-                                {
-                                    intradayDataKey = new HistoryKey(histRequest.AccountNumber);
-                                    // Same-day data is replaced, not merged. It is emptied one
-                                    // item at a time from the end, so observers get a removal per
-                                    // item.
-                                    while (_historyCache[intradayDataKey].Items.Count > 0)
+                                if (historyWrapper.RequestType == HistoryRequestType.All ||
+                                    historyWrapper.RequestType == HistoryRequestType.Intraday)
+                                {                                
+                                    if (historyWrapper.PopulateIntraDay)
                                     {
-                                        _historyCache[intradayDataKey].Items.RemoveAt(_historyCache[intradayDataKey].Items.Count - 1);
-                                    }
+                                        intradayDataKey = new HistoryKey(histRequest.AccountNumber);
+                                        // Same-day data is replaced, not merged. It is emptied one
+                                        // item at a time from the end, so observers get a removal per
+                                        // item.
+                                        while (_historyCache[intradayDataKey].Items.Count > 0)
+                                        {
+                                            _historyCache[intradayDataKey].Items.RemoveAt(_historyCache[intradayDataKey].Items.Count - 1);
+                                        }
 
-                                    ResetCacheItem(intradayDataKey);
+                                        ResetCacheItem(intradayDataKey);
+                                    }
                                 }
-                            }
-                            // Clears a historical entry only if it is in HasError. Otherwise each
-                            // page's records are appended to what earlier pages added.
-                            ResetCacheItem(historicalDataKey);
+                                // Clears a historical entry only if it is in HasError. Otherwise each
+                                // page's records are appended to what earlier pages added.
+                                ResetCacheItem(historicalDataKey);
 
-                            foreach (var historyItem in accountSummary.HistoryList)
-                            {                                
-                                if (historyItem.IsIntraDayRecord)
-                                {
-                                    // Same-day records are kept only when intraday data was
-                                    // requested. Otherwise they are dropped.
-                                    if(historyWrapper.PopulateIntraDay)
+                                foreach (var historyItem in accountSummary.HistoryList)
+                                {                                
+                                    if (historyItem.IsIntraDayRecord)
                                     {
-                                        _historyCache[intradayDataKey].Items.Add(historyItem);
+                                        // Same-day records are kept only when intraday data was
+                                        // requested. Otherwise they are dropped.
+                                        if(historyWrapper.PopulateIntraDay)
+                                        {
+                                            _historyCache[intradayDataKey].Items.Add(historyItem);
+                                        }
                                     }
+                                    else
+                                    {
+                                        _historyCache[historicalDataKey].Items.Add(historyItem);
+                                    }
+
+                                    // Records without a trade date do not affect paging.
+                                    if (historyItem.TradeDate.HasValue && historyItem.TradeDate.Value < toDate)
+                                    {
+                                        toDate = historyItem.TradeDate.Value.Date;
+                                    }
+                                }
+
+                                // If this page did not reach back to the start date, the next page
+                                // ends the day before the earliest trade seen. For example, with a
+                                // 1-31 Jan request whose earliest returned trade is 20 Jan, the next
+                                // page covers 1-19 Jan. The loop ends once the earliest date reaches
+                                // the from date or a page holds no earlier trade.
+                                if (toDate.Date > accountHistory.FromDate.Date)
+                                {
+                                    var newToDate = toDate.AddDays(-1);
+                                    // The next page gets a fresh retry budget because retryCount falls
+                                    // back to its default of 0.
+                                    UpdateHistory(historyWrapper.OriginalRequestParam, accountSummary.Number, 
+                                                  accountHistory.FromDate, newToDate, historyWrapper.PopulateIntraDay, 
+                                                  historyWrapper.RequestType, historyWrapper.VMRequestCount, 
+                                                  historyWrapper.SubrequestCount + 1);
                                 }
                                 else
                                 {
-                                    _historyCache[historicalDataKey].Items.Add(historyItem);
-                                }
-
-                                // Records without a trade date do not affect paging.
-                                if (historyItem.TradeDate.HasValue && historyItem.TradeDate.Value < toDate)
-                                {
-                                    toDate = historyItem.TradeDate.Value.Date;
-                                }
+                                    SendResponseComplete(historyWrapper);
+                                }                            
                             }
-
-                            // If this page did not reach back to the start date, the next page
-                            // ends the day before the earliest trade seen. For example, with a
-                            // 1-31 Jan request whose earliest returned trade is 20 Jan, the next
-                            // page covers 1-19 Jan. The loop ends once the earliest date reaches
-                            // the from date or a page holds no earlier trade.
-                            if (toDate.Date > accountHistory.FromDate.Date)
-                            {
-                                var newToDate = toDate.AddDays(-1);
-                                // The next page gets a fresh retry budget because retryCount falls
-                                // back to its default of 0.
-                                UpdateHistory(historyWrapper.OriginalRequestParam, accountSummary.Number, 
-                                              accountHistory.FromDate, newToDate, historyWrapper.PopulateIntraDay, 
-                                              historyWrapper.RequestType, historyWrapper.VMRequestCount, 
-                                              historyWrapper.SubrequestCount + 1);
-                            }
-                            else
-                            {
-                                SendResponseComplete(historyWrapper);
-                            }                            
                         }
                     }));                
             }      

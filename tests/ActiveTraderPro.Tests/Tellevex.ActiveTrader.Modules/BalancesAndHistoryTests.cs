@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using ActiveTraderPro.Tests.Core;
@@ -10,6 +12,7 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject;
 using Tellevex.Kali.Common.Abstractions;
 using Tellevex.Kali.Common.Services;
+using Tellevex.Kali.Common.Util;
 using Xunit;
 
 namespace ActiveTraderPro.Tests.Modules.Accounts
@@ -323,6 +326,49 @@ namespace ActiveTraderPro.Tests.Modules.Accounts
                 var entry = Call<HistoryRequest, ResponseWrapper<HistoryResponse>>(service, request).Response.HistoricalData;
                 WaitFor(entry, HistoryCacheItemStatus.Completed);
                 Assert.Equal(new[] { "AAA", "BBB", "CCC" }, entry.Items.Select(h => h.Symbol));
+            }
+        }
+
+        /// <summary>
+        /// Holds the work the code hands to the UI thread through UISync until the test runs it.
+        /// </summary>
+        private sealed class HeldUIThread : SynchronizationContext, IDisposable
+        {
+            private static readonly FieldInfo UISyncContext = typeof(UISync).GetField("syncContext", BindingFlags.NonPublic | BindingFlags.Static);
+            private readonly object _former = UISyncContext.GetValue(null);
+            public readonly BlockingCollection<Action> Held = new BlockingCollection<Action>();
+
+            public HeldUIThread() { UISyncContext.SetValue(null, this); }
+            public override void Post(SendOrPostCallback d, object state) { Held.Add(() => d(state)); }
+            public void Dispose() { UISyncContext.SetValue(null, _former); }
+        }
+
+        /// <summary>
+        /// A page waits for the UI thread while the settlement setting changes, which empties the
+        /// cache; the page is then dropped instead of looking up its gone entry.
+        /// </summary>
+        [Fact]
+        public void AHistoryPageWaitingForTheUIThreadWhenTheSettlementSettingChangesIsDropped()
+        {
+            using (var ui = new HeldUIThread())
+            using (var server = TwoPageServer(0))
+            {
+                var service = History(server);
+                var entry = Call<HistoryRequest, ResponseWrapper<HistoryResponse>>(service, new HistoryRequest
+                {
+                    AccountNumber = "X12345678", AccountName = "Brokerage",
+                    FromDate = new DateTime(2025, 6, 1), ToDate = new DateTime(2025, 6, 30)
+                }).Response.HistoricalData;
+                Action page;
+                Assert.True(ui.Held.TryTake(out page, 10000), "the page never reached the UI thread");
+
+                Call<HistoryRequest, ResponseWrapper<HistoryResponse>>(service, new HistoryRequest
+                {
+                    AccountNumber = "X12345678", AccountName = "Brokerage", ShowSettlementInCoreAccounts = true,
+                    FromDate = new DateTime(2025, 5, 1), ToDate = new DateTime(2025, 5, 31)
+                });
+                page();
+                Assert.Empty(entry.Items);
             }
         }
     }
