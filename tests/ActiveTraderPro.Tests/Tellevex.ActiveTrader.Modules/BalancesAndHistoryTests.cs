@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using ActiveTraderPro.Tests.Core;
@@ -12,7 +11,6 @@ using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.DataServices;
 using Tellevex.ActiveTrader.PlatformIndependent.Microsoft.MessageSubject;
 using Tellevex.Kali.Common.Abstractions;
 using Tellevex.Kali.Common.Services;
-using Tellevex.Kali.Common.Util;
 using Xunit;
 
 namespace ActiveTraderPro.Tests.Modules.Accounts
@@ -332,15 +330,11 @@ namespace ActiveTraderPro.Tests.Modules.Accounts
         /// <summary>
         /// Holds the work the code hands to the UI thread through UISync until the test runs it.
         /// </summary>
-        private sealed class HeldUIThread : SynchronizationContext, IDisposable
+        private sealed class HeldUIThread : ImmediateUIThread
         {
-            private static readonly FieldInfo UISyncContext = typeof(UISync).GetField("syncContext", BindingFlags.NonPublic | BindingFlags.Static);
-            private readonly object _former = UISyncContext.GetValue(null);
             public readonly BlockingCollection<Action> Held = new BlockingCollection<Action>();
 
-            public HeldUIThread() { UISyncContext.SetValue(null, this); }
             public override void Post(SendOrPostCallback d, object state) { Held.Add(() => d(state)); }
-            public void Dispose() { UISyncContext.SetValue(null, _former); }
         }
 
         /// <summary>

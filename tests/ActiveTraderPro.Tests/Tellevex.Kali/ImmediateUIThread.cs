@@ -10,7 +10,7 @@ namespace ActiveTraderPro.Tests.Kali
     /// calling thread: Mono has no WPF dispatcher, and in a test none is pumped. Disposing puts
     /// the former context back.
     /// </summary>
-    public sealed class ImmediateUIThread : SynchronizationContext, IDisposable
+    public class ImmediateUIThread : SynchronizationContext, IDisposable
     {
         private static readonly FieldInfo UISyncContext = typeof(UISync).GetField("syncContext", BindingFlags.NonPublic | BindingFlags.Static);
         private readonly object _former;
